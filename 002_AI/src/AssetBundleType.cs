@@ -1,0 +1,48 @@
+public enum AssetBundleType
+{
+	None = 0,
+	AvatarItem = 1,
+	BlockGroup = 2,
+	BlockPalette = 3,
+	BlockPaletteCollection = 4,
+	DailyItem = 5,
+	Emoji = 6,
+	Emote = 7,
+	EventBanner = 8,
+	GadgetItem = 9,
+	GameMode = 10,
+	InventoryCurrency = 11,
+	JsonFile = 12,
+	LoadScreen = 13,
+	Music = 14,
+	SoundEffect = 15,
+	SkuData = 16,
+	Sticker = 17,
+	TextFile = 18,
+	Token = 19,
+	Trophy = 20,
+	Outpost = 21,
+	Overmap = 22,
+	VoxelMetadata = 23,
+	UnityAnimation = 24,
+	UnityAudio = 25,
+	UnityFont = 26,
+	UnityMaterial = 27,
+	UnityMesh = 28,
+	UnityModel = 29,
+	UnityPhysicsMaterial = 30,
+	UnityPrefab = 31,
+	UnityScene = 32,
+	UnityShader = 33,
+	UnitySprite = 34,
+	UnityTextAsset = 35,
+	UnityTexture = 36,
+	ManifestFile = 37,
+	DefaultAvatarItems = 38,
+	DefaultVoxelMetadata = 39,
+	/// <summary>
+	/// Unknown shares 0 with None. The two compare equal, and converting 0 to text may give either
+	/// name.
+	/// </summary>
+	Unknown = 0
+}

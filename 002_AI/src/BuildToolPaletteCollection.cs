@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds all build tool palettes.
+/// </summary>
+[CreateAssetMenu]
+public class BuildToolPaletteCollection : ScriptableObject
+{
+    public BuildToolPalette[] buildPalettes;
+}

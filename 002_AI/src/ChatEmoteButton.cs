@@ -1,0 +1,60 @@
+using UnityEngine;
+
+public class ChatEmoteButton : MonoBehaviour
+{
+    public EmojiData EmojiData { get; private set; }
+
+    [SerializeField] private UnityEngine.UI.Image _image;
+
+    internal bool recent = false;
+
+    internal void Populate(EmojiData emojiData)
+    {
+        EmojiData = emojiData;
+        _image.sprite = emojiData.IconSprite;
+    }
+
+    public void UE_Emote()
+    {
+        Emote();
+    }
+
+    private void Emote()
+    {
+        // These per-outpost events are logged for every emote and emoji, before the type check.
+        BellaRen.GALogEventByOutpostType("SpeedwayEmo", OvermapOutpostType.Movement);
+        BellaRen.GALogEventByOutpostType("FindersEmo", OvermapOutpostType.Discovery);
+        BellaRen.GALogEventByOutpostType("CommonsEmo", OvermapOutpostType.Commons);
+        BellaRen.GALogEventByOutpostType("BackyardEmo", OvermapOutpostType.PVP_0);
+        BellaRen.GALogEventByOutpostType("BackyardEmo", OvermapOutpostType.PVP_1);
+        BellaRen.GALogEventByOutpostType("BackyardEmo", OvermapOutpostType.PVP_2);
+
+        // EmoteData plays an animation and counts toward progression; any other EmojiData only
+        // shows the emoji.
+        if (EmojiData is EmoteData)
+        {
+            BellaRen.GALogEvent("EMOTE_USED");
+            BellaRen.GALogEventWithCondition("D0EMOTE_USED", LoginManager.IsD0);
+
+            EmoteData emote = (EmoteData)EmojiData;
+            // The match ignores case, so any animation name containing "dance" also sends dance
+            // analytics.
+            if (emote.AnimationName.ToLower().Contains("dance"))
+            {
+                PlayerCharacter.localInstance?.DoDanceAnalytics();
+            }
+
+            PlayerCharacter.localInstance?.ExpressEmote(emote.AnimationName, emote.particleEffectId);
+            ProgressionDataManager.SyncAggregateMetricWithServer(ProgressionMetric.EmotesUsed, 1);
+        }
+        else // emoji
+        {
+            PlayerCharacter.localInstance?.DoEmote(EmojiData.Type);
+        }
+
+        // Buttons flagged as recent do not re-add themselves, which keeps duplicate entries out of
+        // the recent list.
+        if(!recent)
+            HUDBehaviour<EmotePanel>.instance.AddRecent(EmojiData.Type);
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+/// <summary>
+/// Empty model: no fields are read from the response.
+/// </summary>
+public class ClaimStreakRewardResponse
+{
+
+}

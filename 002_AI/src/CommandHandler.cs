@@ -1,0 +1,4 @@
+/// <summary>
+/// Handlers take one array of string arguments and return nothing.
+/// </summary>
+public delegate void CommandHandler(string[] args);

@@ -1,0 +1,6 @@
+using DG.Tweening;
+using UnityEngine;
+
+[System.Serializable]
+public class GadgetMenuSettings : ScreenshotSettings
+{}

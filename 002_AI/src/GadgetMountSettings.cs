@@ -1,0 +1,8 @@
+using UnityEngine;
+using Sirenix.OdinInspector;
+using DG.Tweening;
+
+[System.Serializable]
+public class GadgetMountSettings : ScreenshotSettings
+{
+}

@@ -1,0 +1,17 @@
+using FullSerializer;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Rendering;
+using u = UGen;
+
+public static class GraphicsQualityManager
+{
+	public const string noShadowsSuffix = "NoShadows";
+
+	public static void UpdateQuality(int index)
+	{
+		// Only the stored setting changes here; index is passed on without range checks.
+		SettingsManager.quality = index;
+	}
+
+}

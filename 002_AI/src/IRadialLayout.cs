@@ -1,0 +1,7 @@
+public interface IRadialLayout
+{
+	/// <summary>
+	/// Recomputes the radial placement of layout elements.
+	/// </summary>
+	void CalculateRadial();
+}

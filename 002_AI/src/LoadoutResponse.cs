@@ -1,0 +1,11 @@
+using System;
+
+[Serializable]
+[ResponsePlayer]
+public class LoadoutResponse
+{
+    /// <summary>
+    /// Wraps a single loadout record.
+    /// </summary>
+    public InventoryLoadoutRecord loadout;
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Has no fields, so it serialises as an empty object.
+/// </summary>
+public class MaterialAssetRecord
+{
+}

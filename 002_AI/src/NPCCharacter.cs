@@ -1,0 +1,8 @@
+internal enum NPCCharacter
+{
+	Hanna,
+	Axel,
+	Ben,
+	Gus,
+	Rylee
+}

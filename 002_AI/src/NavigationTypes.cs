@@ -1,0 +1,20 @@
+internal enum NavigationPanelState
+{
+	Expanded,
+	Closed
+}
+
+/// <summary>
+/// Notification type shown as a pip or button alert on navigation buttons
+/// </summary>
+internal enum NavigationNotificationType
+{
+	Map,
+	Play,
+	Inventory,
+	Quests,
+	Friends,
+	Mail,
+	Avatar,
+	Build
+}

@@ -1,0 +1,6 @@
+public enum NewAlertState
+{
+	Unvisited,
+	New,
+	Visited
+}

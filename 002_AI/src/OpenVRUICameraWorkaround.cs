@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class OpenVRUICameraWorkaround : MonoBehaviour
+{
+	private void Start()
+	{
+	}
+}

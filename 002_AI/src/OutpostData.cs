@@ -1,0 +1,12 @@
+using UnityEngine;
+using EvviNex.ScriptableObjectFoundationEx;
+
+[CreateAssetMenu(fileName = "OutpostData", menuName = "BellaRenData/Objects/OutpostData", order = 0)]
+public class OutpostData : BellaRenBaseScriptableObject<OvermapOutpostType>
+{
+    #region Public Methods
+    public OutpostData(string debug, OvermapOutpostType defaultType) : base(debug, defaultType)
+    {
+    }
+    #endregion
+}

@@ -1,0 +1,12 @@
+internal enum ProfileStatDisplayType
+{
+	None,
+	Time
+}
+
+internal enum ProfileViewStatScope
+{
+	Day,
+	Week,
+	Lifetime
+}

@@ -1,0 +1,15 @@
+using Photon.Pun;
+using Firebase;
+using Loot;
+using TMPro;
+using UnityEngine;
+using static LootModel;
+using Photon.Realtime;
+using EvviNex.TRoutines;
+
+/// <summary>
+/// A singleton with no members of its own.
+/// </summary>
+public class ProgressionLoader : SingleMonoBehaviour<ProgressionLoader>
+{
+}

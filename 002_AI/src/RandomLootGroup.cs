@@ -1,0 +1,5 @@
+internal enum RandomLootGroup
+{
+    None,
+    FindersFalls
+}

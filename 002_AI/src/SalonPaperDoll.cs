@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// An empty marker component.
+/// </summary>
+public class SalonPaperDoll : MonoBehaviour {}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// A singleton hook with no behaviour.
+/// </summary>
+public class SalonWindow : SingleMonoBehaviour<SalonWindow> {
+}

@@ -1,0 +1,7 @@
+public enum ScreenshotState
+{
+	None,
+	Gadget,
+	Avatar,
+	Other,
+}

@@ -1,0 +1,5 @@
+public static class SimpleShader
+{
+	internal const string keyNormalMap = "_NORMALMAP";
+
+}

@@ -1,0 +1,8 @@
+internal enum SocialPlatform
+{
+	Facebook,
+	Twitter,
+	Instagram,
+	Snapchat,
+	Discord
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// A set of timer records with a remaining count.
+/// </summary>
+public class TokenTimersRecord
+{
+    public TimerRecord[] records;
+    
+    public int remaining;
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Firebase.Analytics;
+
+public class UGenAnalyticsTrigger : MonoBehaviour {
+    public UGenAnalytics.Trigger triggerEvent;
+    /// <summary>
+    /// Sends whatever trigger is set in the inspector each time this is called.
+    /// </summary>
+    public void TriggerAnalyticsEvent() {
+      UGenAnalytics.Dispatch(triggerEvent);
+    }
+}

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no behaviour; Start and Update are empty.
+/// </summary>
+public class UGenBaseDataObject : MonoBehaviour 
+{
+	void Start () {
+		
+	}
+	
+	void Update () {
+		
+	}
+
+}

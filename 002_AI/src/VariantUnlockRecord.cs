@@ -1,0 +1,4 @@
+/// <summary>
+/// Carries no fields; it exists only as the type of VariantRecord.unlock.
+/// </summary>
+public class VariantUnlockRecord {}

@@ -1,0 +1,15 @@
+using Photon.Pun;
+using UnityEngine;
+using u = Geo.VoxelScript;
+
+public class WeatherVoxel : VoxelData
+{
+	[SerializeField]
+	internal WeatherType weatherType;
+
+	void OnEnable()
+	{
+		// Runs whenever the block is enabled, spawn or respawn, so the weather is checked again.
+		SingleMonoBehaviour<CameraWeatherManager>.instance.CheckWeatherCondition();
+	}
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using u = Geo.VoxelScript;
+
+public class WheelVoxel : VoxelData
+{
+	/// <summary>
+	/// A wheel is a front wheel when its local z is positive, so the sign sets which wheels count
+	/// as front.
+	/// </summary>
+	internal bool isFrontWheel => transform.localPosition.z > 0;
+	internal bool isSticky => voxelType == VoxelType.stickyWheel;
+}

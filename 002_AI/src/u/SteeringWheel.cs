@@ -1,0 +1,9 @@
+namespace u
+{
+    /// <summary>
+    /// Marker type; GizmoSeat checks for it by type.
+    /// </summary>
+    public class SteeringWheel : GizmoSeat
+    {
+    }
+}
