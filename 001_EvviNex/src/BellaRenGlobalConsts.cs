@@ -145,6 +145,10 @@ public static class BellaRenGlobalConsts
         MesaRaceOutpost = 14,
         MountainNightLarge = 15,
         ScreenshotRenders = 16,
+        // Named by callers; not in ScenesCollection, so loading one only logs an error.
+        SceneLoader, BlockLoader, Login, BlockDisplay, AudioManager, Background, GalleriesSmallDay,
+        GalleriesLargeDay, MountainDayQ4, MesaRace, HomeBase, HouseInterior_Page,
+        NONE = None,
     }
 
     public const string iOSPlatform = "iOS";

@@ -126,6 +126,10 @@ public struct GameCenterSignatureData
 		Succeeded,
 		Failed,
 		AlreadyAuthenticated,
+		// Names LoginManager uses for the same states.
+		NoData = None,
+		IdentifierRetrieved = Succeeded,
+		FailedAuthentication = Failed,
 	};
 	
 	public void OnFailed(string failureReason)

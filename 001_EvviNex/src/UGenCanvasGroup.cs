@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 [ExecuteInEditMode]
-public class UGenCanvasGroup : UGenUIBaseBehaviour
+public class UGenCanvasGroup : BellaRenUIBaseBehaviour
 {
     public Graphic[] ChildrenGraphics
     {

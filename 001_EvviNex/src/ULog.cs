@@ -42,6 +42,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void AddLogFile(string logFileName, string fileExtension = ".txt")
     {
+        logFiles.Add(System.IO.Path.Combine(Application.persistentDataPath, logFileName + fileExtension));
     }
 
 	//-------------------------------------------------------------------------
@@ -49,6 +50,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Log(Object context, string message)
 	{
+		Write(LogType.Log, Compose(null, null, null, message, null), context);
     }
 
 	//-------------------------------------------------------------------------
@@ -56,6 +58,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Log(string message)
 	{
+		Write(LogType.Log, Compose(null, null, null, message, null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -63,6 +66,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Log(Object context, UGenTextStyle style, string message)
 	{
+		Write(LogType.Log, Compose(null, style, null, message, null), context);
 	}
 
 	//-------------------------------------------------------------------------
@@ -70,6 +74,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Log(UGenTextStyle style, string message)
 	{
+		Write(LogType.Log, Compose(null, style, null, message, null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -77,6 +82,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Log(Object context, UnityEngine.Color color, string message)
 	{
+		Write(LogType.Log, Compose(null, null, color, message, null), context);
 	}
 
 	//-------------------------------------------------------------------------
@@ -84,6 +90,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Log(UnityEngine.Color color, string message)
 	{
+		Write(LogType.Log, Compose(null, null, color, message, null), null);
 	}
     
 	//-------------------------------------------------------------------------
@@ -91,6 +98,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Log(Object context, UGenTextStyle style, UnityEngine.Color color, string message )
 	{
+		Write(LogType.Log, Compose(null, style, color, message, null), context);
 	}
 
 	//-------------------------------------------------------------------------
@@ -98,6 +106,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Log(UGenTextStyle style, UnityEngine.Color color, string message )
 	{
+		Write(LogType.Log, Compose(null, style, color, message, null), null);
 	}
 	
 	//-------------------------------------------------------------------------
@@ -105,6 +114,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Log(Object context, string channel, string message)
 	{
+		Write(LogType.Log, Compose(channel, null, null, message, null), context);
 	}
 
 	//-------------------------------------------------------------------------
@@ -112,6 +122,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Log(string channel, string message)
 	{
+		Write(LogType.Log, Compose(channel, null, null, message, null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -119,6 +130,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Log(Object context, string channel, UGenTextStyle style, string message)
 	{
+		Write(LogType.Log, Compose(channel, style, null, message, null), context);
 	}
 		
 	//-------------------------------------------------------------------------
@@ -126,6 +138,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Log(string channel, UGenTextStyle style, string message)
 	{
+		Write(LogType.Log, Compose(channel, style, null, message, null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -133,6 +146,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Log(Object context, string channel, UnityEngine.Color color, string message)
 	{
+		Write(LogType.Log, Compose(channel, null, color, message, null), context);
 	}
 
 	//-------------------------------------------------------------------------
@@ -140,6 +154,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Log(string channel, UnityEngine.Color color, string message)
 	{
+		Write(LogType.Log, Compose(channel, null, color, message, null), null);
 	}
     
 	//-------------------------------------------------------------------------
@@ -147,6 +162,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Log(Object context, string channel, UGenTextStyle style, UnityEngine.Color color, string message )
 	{
+		Write(LogType.Log, Compose(channel, style, color, message, null), context);
 	}
 
 	//-------------------------------------------------------------------------
@@ -154,6 +170,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Log(string channel, UGenTextStyle style, UnityEngine.Color color, string message )
 	{
+		Write(LogType.Log, Compose(channel, style, color, message, null), null);
 	}
 		
 	//-------------------------------------------------------------------------
@@ -161,6 +178,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Log(Object context, UGenChannel channel, string message)
 	{
+		Write(LogType.Log, Compose(channel.ToString(), null, null, message, null), context);
 	}
 	
 	//-------------------------------------------------------------------------
@@ -168,6 +186,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Log(UGenChannel channel, string message)
 	{
+		Write(LogType.Log, Compose(channel.ToString(), null, null, message, null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -175,6 +194,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Log(Object context, UGenChannel channel, UGenTextStyle style, string message)
 	{
+		Write(LogType.Log, Compose(channel.ToString(), style, null, message, null), context);
 	}
 		
 	//-------------------------------------------------------------------------
@@ -182,6 +202,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Log(UGenChannel channel, UGenTextStyle style, string message)
 	{
+		Write(LogType.Log, Compose(channel.ToString(), style, null, message, null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -189,6 +210,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Log(Object context, UGenChannel channel, UnityEngine.Color color, string message)
 	{
+		Write(LogType.Log, Compose(channel.ToString(), null, color, message, null), context);
 	}
 	
 	//-------------------------------------------------------------------------
@@ -196,6 +218,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Log(UGenChannel channel, UnityEngine.Color color, string message)
 	{
+		Write(LogType.Log, Compose(channel.ToString(), null, color, message, null), null);
 	}
     
 	//-------------------------------------------------------------------------
@@ -203,6 +226,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Log(Object context, UGenChannel channel, UGenTextStyle style, UnityEngine.Color color, string message )
 	{
+		Write(LogType.Log, Compose(channel.ToString(), style, color, message, null), context);
 	}
 	
 	//-------------------------------------------------------------------------
@@ -210,6 +234,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Log(UGenChannel channel, UGenTextStyle style, UnityEngine.Color color, string message )
 	{
+		Write(LogType.Log, Compose(channel.ToString(), style, color, message, null), null);
 	}
 	
 	//-------------------------------------------------------------------------
@@ -217,6 +242,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void LogFormat(Object context, string message, params object[] par)
     {
+        Write(LogType.Log, Compose(null, null, null, message, par), context);
     }
 
     //-------------------------------------------------------------------------
@@ -224,6 +250,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void LogFormat(string message, params object[] par)
     {
+        Write(LogType.Log, Compose(null, null, null, message, par), null);
     }
 
     //-------------------------------------------------------------------------
@@ -231,12 +258,14 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void LogFormat(Object context, string channel, string message, params object[] par)
     {
+        Write(LogType.Log, Compose(channel, null, null, message, par), context);
     }
 	
     //-------------------------------------------------------------------------
     [StackTraceIgnore]
     public static bool LogFormat(string channel, string message, params object[] par)
     {
+        Write(LogType.Log, Compose(channel, null, null, message, par), null);
 		// This overload has no [Conditional] attribute because it returns bool, and the compiler
 		// rejects Conditional on non-void methods. Its call therefore stays in release builds, and
 		// it always returns true. Overload resolution also matters here. A call such as
@@ -254,6 +283,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Warning(Object context, object message, params object[] par)
 	{
+		Write(LogType.Warning, Compose(null, null, null, message, par), context);
     }
 	
 	//-------------------------------------------------------------------------
@@ -261,6 +291,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Warning(object message, params object[] par)
 	{
+		Write(LogType.Warning, Compose(null, null, null, message, par), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -268,6 +299,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void WarningChannel(Object context, string channel, string message, params object[] par)
 	{
+		Write(LogType.Warning, Compose(channel, null, null, message, par), context);
 	}
 
     //-------------------------------------------------------------------------
@@ -275,6 +307,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void WarningChannel(string channel, string message, params object[] par)
 	{
+		Write(LogType.Warning, Compose(channel, null, null, message, par), null);
     }
     
 
@@ -283,6 +316,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Error(Object context, object message)
     {
+        Write(LogType.Error, Compose(null, null, null, message, null), context);
     }
 
     //-------------------------------------------------------------------------
@@ -290,6 +324,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Error(object message)
     {
+        Write(LogType.Error, Compose(null, null, null, message, null), null);
     }
 	
     //-------------------------------------------------------------------------
@@ -297,6 +332,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void ErrorFormat(Object context, object message, params object[] par)
 	{
+		Write(LogType.Error, Compose(null, null, null, message, par), context);
     }
 
     //-------------------------------------------------------------------------
@@ -304,6 +340,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void ErrorFormat(object message, params object[] par)
 	{
+		Write(LogType.Error, Compose(null, null, null, message, par), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -311,6 +348,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void ErrorChannel(Object context, string channel, string message, params object[] par)
 	{
+		Write(LogType.Error, Compose(channel, null, null, message, par), context);
     }
 	
 	//-------------------------------------------------------------------------
@@ -318,6 +356,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void ErrorChannel(string channel, string message, params object[] par)
 	{
+		Write(LogType.Error, Compose(channel, null, null, message, par), null);
     }
     
     //-------------------------------------------------------------------------
@@ -325,6 +364,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Error(Object context, UGenTextStyle style, string message)
 	{
+		Write(LogType.Error, Compose(null, style, null, message, null), context);
 	}
 	
     //-------------------------------------------------------------------------
@@ -332,6 +372,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Error(UGenTextStyle style, string message)
 	{
+		Write(LogType.Error, Compose(null, style, null, message, null), null);
 	}
 	
     //-------------------------------------------------------------------------
@@ -339,6 +380,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Error(Object context, UnityEngine.Color color, string message)
 	{
+		Write(LogType.Error, Compose(null, null, color, message, null), context);
 	}
 	
     //-------------------------------------------------------------------------
@@ -346,6 +388,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Error(UnityEngine.Color color, string message)
 	{
+		Write(LogType.Error, Compose(null, null, color, message, null), null);
 	}
 	
 	//-------------------------------------------------------------------------
@@ -353,6 +396,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Error(Object context, UGenTextStyle style, UnityEngine.Color color, string message)
 	{
+		Write(LogType.Error, Compose(null, style, color, message, null), context);
 	}
 	
     //-------------------------------------------------------------------------
@@ -360,6 +404,7 @@ public static class ULog
     [Conditional("UNITY_EDITOR")]
     public static void Error(UGenTextStyle style, UnityEngine.Color color, string message)
 	{
+		Write(LogType.Error, Compose(null, style, color, message, null), null);
 	}
 
 	// ASSERTS
@@ -369,6 +414,7 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
     internal static void Assert(object message, Object context = null)
 	{
+		Write(LogType.Assert, Compose(null, null, null, message, null), context);
 	}
 
 	//-------------------------------------------------------------------------
@@ -377,6 +423,7 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
     internal static void Assert(UGenTextStyle style, object message, Object context = null)
 	{
+		Write(LogType.Assert, Compose(null, style, null, message, null), context);
 	}
 
 	//-------------------------------------------------------------------------
@@ -385,6 +432,7 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
     internal static void Assert(Color32 color, object message, Object context = null)
 	{
+		Write(LogType.Assert, Compose(null, null, color, message, null), context);
 	}
 
 	//-------------------------------------------------------------------------
@@ -393,6 +441,7 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
     internal static void Assert(UGenTextStyle style, Color32 color, object message, Object context = null)
 	{
+		Write(LogType.Assert, Compose(null, style, color, message, null), context);
 	}
 
 	//-------------------------------------------------------------------------
@@ -401,6 +450,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
     public static void AssertTrue(bool condition, string message = null)
 	{
+		if (!condition)
+			Write(LogType.Assert, Compose(null, null, null, message ?? "Assertion failed: expected true", null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -409,6 +460,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
     public static void AssertTrue(UGenTextStyle style, bool condition, string message)
 	{
+		if (!condition)
+			Write(LogType.Assert, Compose(null, style, null, message ?? "Assertion failed: expected true", null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -417,6 +470,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
     public static void AssertTrue(Color32 color, bool condition, string message)
 	{
+		if (!condition)
+			Write(LogType.Assert, Compose(null, null, color, message ?? "Assertion failed: expected true", null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -425,6 +480,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
     public static void AssertTrue(UGenTextStyle style, Color32 color, bool condition, string message)
 	{
+		if (!condition)
+			Write(LogType.Assert, Compose(null, style, color, message ?? "Assertion failed: expected true", null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -433,6 +490,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
     public static void AssertFalse(bool condition, string message = null)
 	{
+		if (condition)
+			Write(LogType.Assert, Compose(null, null, null, message ?? "Assertion failed: expected false", null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -441,6 +500,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
     public static void AssertFalse(UGenTextStyle style, bool condition, string message)
 	{
+		if (condition)
+			Write(LogType.Assert, Compose(null, style, null, message ?? "Assertion failed: expected false", null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -449,6 +510,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
     public static void AssertFalse(Color32 color, bool condition, string message)
 	{
+		if (condition)
+			Write(LogType.Assert, Compose(null, null, color, message ?? "Assertion failed: expected false", null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -457,6 +520,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
     public static void AssertFalse(UGenTextStyle style, Color32 color, bool condition, string message)
 	{
+		if (condition)
+			Write(LogType.Assert, Compose(null, style, color, message ?? "Assertion failed: expected false", null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -465,6 +530,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertAreEqual<T>(T expected, T actual, string message = null)
 	{
+		if (!EqualityComparer<T>.Default.Equals(expected, actual))
+			Write(LogType.Assert, Compose(null, null, null, Values(message, "Values are not equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -473,6 +540,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertAreEqual<T>(T expected, T actual, string message, IEqualityComparer<T> comparer)
 	{
+		if (!(comparer ?? EqualityComparer<T>.Default).Equals(expected, actual))
+			Write(LogType.Assert, Compose(null, null, null, Values(message, "Values are not equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -481,6 +550,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertAreEqual<T>(UGenTextStyle style, T expected, T actual, string message)
 	{
+		if (!EqualityComparer<T>.Default.Equals(expected, actual))
+			Write(LogType.Assert, Compose(null, style, null, Values(message, "Values are not equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -489,6 +560,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertAreEqual<T>(Color32 color, T expected, T actual, string message)
 	{
+		if (!EqualityComparer<T>.Default.Equals(expected, actual))
+			Write(LogType.Assert, Compose(null, null, color, Values(message, "Values are not equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -497,6 +570,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertAreEqual<T>(UGenTextStyle style, Color32 color, T expected, T actual, string message)
 	{
+		if (!EqualityComparer<T>.Default.Equals(expected, actual))
+			Write(LogType.Assert, Compose(null, style, color, Values(message, "Values are not equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -505,6 +580,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertAreEqual<T>(UGenTextStyle style, T expected, T actual, string message, IEqualityComparer<T> comparer)
 	{
+		if (!(comparer ?? EqualityComparer<T>.Default).Equals(expected, actual))
+			Write(LogType.Assert, Compose(null, style, null, Values(message, "Values are not equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -513,6 +590,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertAreEqual<T>(Color32 color, T expected, T actual, string message, IEqualityComparer<T> comparer)
 	{
+		if (!(comparer ?? EqualityComparer<T>.Default).Equals(expected, actual))
+			Write(LogType.Assert, Compose(null, null, color, Values(message, "Values are not equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -521,6 +600,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertAreEqual<T>(UGenTextStyle style, Color32 color, T expected, T actual, string message, IEqualityComparer<T> comparer)
 	{
+		if (!(comparer ?? EqualityComparer<T>.Default).Equals(expected, actual))
+			Write(LogType.Assert, Compose(null, style, color, Values(message, "Values are not equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -529,6 +610,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertNotEqual<T>(T expected, T actual, string message = null)
 	{
+		if (EqualityComparer<T>.Default.Equals(expected, actual))
+			Write(LogType.Assert, Compose(null, null, null, Values(message, "Values are equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -537,6 +620,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertNotEqual<T>(T expected, T actual, string message, IEqualityComparer<T> comparer)
 	{
+		if ((comparer ?? EqualityComparer<T>.Default).Equals(expected, actual))
+			Write(LogType.Assert, Compose(null, null, null, Values(message, "Values are equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -545,6 +630,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertNotEqual<T>(UGenTextStyle style, T expected, T actual, string message)
 	{
+		if (EqualityComparer<T>.Default.Equals(expected, actual))
+			Write(LogType.Assert, Compose(null, style, null, Values(message, "Values are equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -553,6 +640,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertNotEqual<T>(Color32 color, T expected, T actual, string message)
 	{
+		if (EqualityComparer<T>.Default.Equals(expected, actual))
+			Write(LogType.Assert, Compose(null, null, color, Values(message, "Values are equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -561,6 +650,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertNotEqual<T>(UGenTextStyle style, Color32 color, T expected, T actual, string message)
 	{
+		if (EqualityComparer<T>.Default.Equals(expected, actual))
+			Write(LogType.Assert, Compose(null, style, color, Values(message, "Values are equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -569,6 +660,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertNotEqual<T>(UGenTextStyle style, T expected, T actual, string message, IEqualityComparer<T> comparer)
 	{
+		if ((comparer ?? EqualityComparer<T>.Default).Equals(expected, actual))
+			Write(LogType.Assert, Compose(null, style, null, Values(message, "Values are equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -577,6 +670,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertNotEqual<T>(Color32 color, T expected, T actual, string message, IEqualityComparer<T> comparer)
 	{
+		if ((comparer ?? EqualityComparer<T>.Default).Equals(expected, actual))
+			Write(LogType.Assert, Compose(null, null, color, Values(message, "Values are equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -585,6 +680,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertNotEqual<T>(UGenTextStyle style, Color32 color, T expected, T actual, string message, IEqualityComparer<T> comparer)
 	{
+		if ((comparer ?? EqualityComparer<T>.Default).Equals(expected, actual))
+			Write(LogType.Assert, Compose(null, style, color, Values(message, "Values are equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -593,6 +690,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertIsNull(Object value, string message)
 	{
+		if (value != null)
+			Write(LogType.Assert, Compose(null, null, null, message ?? "Assertion failed: value is not null", null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -601,6 +700,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertIsNull<T>(T value, string message = null) where T : class
 	{
+		if (value != null)
+			Write(LogType.Assert, Compose(null, null, null, message ?? "Assertion failed: value is not null", null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -609,6 +710,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertIsNull(UGenTextStyle style, Object value, string message)
 	{
+		if (value != null)
+			Write(LogType.Assert, Compose(null, style, null, message ?? "Assertion failed: value is not null", null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -617,6 +720,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertIsNull(Color32 color, Object value, string message)
 	{
+		if (value != null)
+			Write(LogType.Assert, Compose(null, null, color, message ?? "Assertion failed: value is not null", null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -625,6 +730,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertIsNull(UGenTextStyle style, Color32 color, Object value, string message)
 	{
+		if (value != null)
+			Write(LogType.Assert, Compose(null, style, color, message ?? "Assertion failed: value is not null", null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -633,6 +740,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertIsNull<T>(UGenTextStyle style, T value, string message = null) where T : class
 	{
+		if (value != null)
+			Write(LogType.Assert, Compose(null, style, null, message ?? "Assertion failed: value is not null", null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -641,6 +750,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
     public static void AssertIsNull<T>(Color32 color, T value, string message = null) where T : class
 	{
+		if (value != null)
+			Write(LogType.Assert, Compose(null, null, color, message ?? "Assertion failed: value is not null", null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -649,6 +760,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertIsNull<T>(UGenTextStyle style, Color32 color, T value, string message = null) where T : class
 	{
+		if (value != null)
+			Write(LogType.Assert, Compose(null, style, color, message ?? "Assertion failed: value is not null", null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -657,6 +770,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertIsNotNull(Object value, string message)
 	{
+		if (value == null)
+			Write(LogType.Assert, Compose(null, null, null, message ?? "Assertion failed: value is null", null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -665,6 +780,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")] 
 	public static void AssertIsNotNull<T>(T value, string message = null) where T : class
 	{
+		if (value == null)
+			Write(LogType.Assert, Compose(null, null, null, message ?? "Assertion failed: value is null", null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -673,6 +790,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertIsNotNull(UGenTextStyle style, Object value, string message)
 	{
+		if (value == null)
+			Write(LogType.Assert, Compose(null, style, null, message ?? "Assertion failed: value is null", null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -681,6 +800,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertIsNotNull(Color32 color, Object value, string message)
 	{
+		if (value == null)
+			Write(LogType.Assert, Compose(null, null, color, message ?? "Assertion failed: value is null", null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -689,6 +810,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertIsNotNull(UGenTextStyle style, Color32 color, Object value, string message)
 	{
+		if (value == null)
+			Write(LogType.Assert, Compose(null, style, color, message ?? "Assertion failed: value is null", null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -697,6 +820,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertIsNotNull<T>(UGenTextStyle style, T value, string message = null) where T : class
 	{
+		if (value == null)
+			Write(LogType.Assert, Compose(null, style, null, message ?? "Assertion failed: value is null", null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -705,6 +830,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertIsNotNull<T>(Color32 color, T value, string message = null) where T : class
 	{
+		if (value == null)
+			Write(LogType.Assert, Compose(null, null, color, message ?? "Assertion failed: value is null", null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -713,6 +840,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertIsNotNull<T>(UGenTextStyle style, Color32 color, T value, string message = null) where T : class
 	{
+		if (value == null)
+			Write(LogType.Assert, Compose(null, style, color, message ?? "Assertion failed: value is null", null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -721,6 +850,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertAlmostEqual(float expected, float actual, string message = null)
 	{
+		if (Math.Abs(expected - actual) > defaultTolerance)
+			Write(LogType.Assert, Compose(null, null, null, Values(message, "Values are not almost equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -729,6 +860,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertAlmostEqual(float expected, float actual, float tolerance, string message = null)
 	{
+		if (Math.Abs(expected - actual) > tolerance)
+			Write(LogType.Assert, Compose(null, null, null, Values(message, "Values are not almost equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -737,6 +870,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertAlmostEqual(UGenTextStyle style, float expected, float actual, string message)
 	{
+		if (Math.Abs(expected - actual) > defaultTolerance)
+			Write(LogType.Assert, Compose(null, style, null, Values(message, "Values are not almost equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -745,6 +880,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertAlmostEqual(Color32 color, float expected, float actual, string message)
 	{
+		if (Math.Abs(expected - actual) > defaultTolerance)
+			Write(LogType.Assert, Compose(null, null, color, Values(message, "Values are not almost equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -753,6 +890,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertAlmostEqual(UGenTextStyle style, Color32 color, float expected, float actual, string message)
 	{
+		if (Math.Abs(expected - actual) > defaultTolerance)
+			Write(LogType.Assert, Compose(null, style, color, Values(message, "Values are not almost equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -761,6 +900,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertAlmostEqual(UGenTextStyle style, float expected, float actual, float tolerance, string message)
 	{
+		if (Math.Abs(expected - actual) > tolerance)
+			Write(LogType.Assert, Compose(null, style, null, Values(message, "Values are not almost equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -769,6 +910,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertAlmostEqual(Color32 color, float expected, float actual, float tolerance, string message)
 	{
+		if (Math.Abs(expected - actual) > tolerance)
+			Write(LogType.Assert, Compose(null, null, color, Values(message, "Values are not almost equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -777,6 +920,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertAlmostEqual(UGenTextStyle style, Color32 color, float expected, float actual, float tolerance, string message)
 	{
+		if (Math.Abs(expected - actual) > tolerance)
+			Write(LogType.Assert, Compose(null, style, color, Values(message, "Values are not almost equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -785,6 +930,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertNotAlmostEqual(float expected, float actual, string message = null)
 	{
+		if (Math.Abs(expected - actual) <= defaultTolerance)
+			Write(LogType.Assert, Compose(null, null, null, Values(message, "Values are almost equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -793,6 +940,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertNotAlmostEqual(float expected, float actual, float tolerance, string message = null)
 	{
+		if (Math.Abs(expected - actual) <= tolerance)
+			Write(LogType.Assert, Compose(null, null, null, Values(message, "Values are almost equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -801,6 +950,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertNotAlmostEqual(UGenTextStyle style, float expected, float actual, string message)
 	{
+		if (Math.Abs(expected - actual) <= defaultTolerance)
+			Write(LogType.Assert, Compose(null, style, null, Values(message, "Values are almost equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -809,6 +960,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertNotAlmostEqual(Color32 color, float expected, float actual, string message)
 	{
+		if (Math.Abs(expected - actual) <= defaultTolerance)
+			Write(LogType.Assert, Compose(null, null, color, Values(message, "Values are almost equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -817,6 +970,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertNotAlmostEqual(UGenTextStyle style, Color32 color, float expected, float actual, string message)
 	{
+		if (Math.Abs(expected - actual) <= defaultTolerance)
+			Write(LogType.Assert, Compose(null, style, color, Values(message, "Values are almost equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -825,6 +980,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertNotAlmostEqual(UGenTextStyle style, float expected, float actual, float tolerance, string message)
 	{
+		if (Math.Abs(expected - actual) <= tolerance)
+			Write(LogType.Assert, Compose(null, style, null, Values(message, "Values are almost equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -833,6 +990,8 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertNotAlmostEqual(Color32 color, float expected, float actual, float tolerance, string message)
 	{
+		if (Math.Abs(expected - actual) <= tolerance)
+			Write(LogType.Assert, Compose(null, null, color, Values(message, "Values are almost equal", expected, actual), null), null);
 	}
 
 	//-------------------------------------------------------------------------
@@ -841,22 +1000,62 @@ public static class ULog
     [Conditional("DEVELOPMENT_BUILD")]
 	public static void AssertNotAlmostEqual(UGenTextStyle style, Color32 color, float expected, float actual, float tolerance, string message)
 	{
+		if (Math.Abs(expected - actual) <= tolerance)
+			Write(LogType.Assert, Compose(null, style, color, Values(message, "Values are almost equal", expected, actual), null), null);
     }
     //-------------------------------------------------------------------------
     [LogUnityOnly]
     public static void UnityLog(object message)
 	{
+		Write(LogType.Log, message, null, false);
 	}
 	
     //-------------------------------------------------------------------------
     [LogUnityOnly]
     public static void UnityWarning(object message)
 	{
+		Write(LogType.Warning, message, null, false);
 	}
 	
 	//-------------------------------------------------------------------------
     [LogUnityOnly]
     public static void UnityError(object message)
 	{
+		Write(LogType.Error, message, null, false);
+	}
+
+	const float defaultTolerance = 0.00001f;
+	static readonly List<string> logFiles = new List<string>();
+
+	/// <summary>
+	/// Style goes innermost, then the color tag, then the channel header in front; par formats
+	/// the message when given.
+	/// </summary>
+	static string Compose(string channel, UGenTextStyle? style, Color32? color, object message, object[] par)
+	{
+		string text = par != null && par.Length > 0 ? string.Format(message?.ToString() ?? "", par) : message?.ToString();
+		if (style.HasValue)
+			text = EditorEx.GetRichTextString(text, style.Value);
+		if (color.HasValue)
+			text = EditorEx.GetRichTextString(text, color.Value);
+		return channel == null ? text : channelHeader + channel + " | " + text;
+	}
+
+	static string Values<T>(string message, string failure, T expected, T actual)
+		=> string.Format("{0} (expected: {1}, actual: {2})", message ?? "Assertion failed: " + failure, expected, actual);
+
+	/// <summary>Sends the text to the Unity log and appends it to each file added by AddLogFile.</summary>
+	static void Write(LogType type, object text, Object context, bool toFiles = true)
+	{
+		switch (type)
+		{
+			case LogType.Warning: UnityEngine.Debug.LogWarning(text, context); break;
+			case LogType.Error: UnityEngine.Debug.LogError(text, context); break;
+			case LogType.Assert: UnityEngine.Debug.LogAssertion(text, context); break;
+			default: UnityEngine.Debug.Log(text, context); break;
+		}
+		if (toFiles)
+			foreach (var file in logFiles)
+				System.IO.File.AppendAllText(file, "[" + type + "] " + text + Environment.NewLine);
 	}
 }

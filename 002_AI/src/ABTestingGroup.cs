@@ -8,5 +8,7 @@ public enum ABTestingGroup
 	GroupA = 60,
 	GroupB = 61,
 	GroupC = 62,
-	GroupD = 63
+	GroupD = 63,
+	Group30or60min = 64,
+	Group60min = 65
 }

@@ -2,7 +2,7 @@ using System.Collections;
 using UnityEngine;
 using EvviNex.TRoutines;
 
-public class AccumulatorCounter : BellaRenEx.UI.BellaRenUIBaseBehaviour
+public class AccumulatorCounter : EvviNex.UI.BellaRenUIBaseBehaviour
 {
 	/// <summary>
 	/// None means hidden and idle; each call to StartAccumulatorCounter moves the counter on

@@ -3,7 +3,7 @@ using UnityEngine;
 using TMPro;
 
 [RequireComponent(typeof(AccumulatorCounter))]
-public class AccumulatorRampageElement : BellaRenEx.UI.BellaRenUIBaseBehaviour
+public class AccumulatorRampageElement : EvviNex.UI.BellaRenUIBaseBehaviour
 {
 	[SerializeField] protected TMPro.TextMeshProUGUI blocksDestroyedValueHitLabel;
 	[SerializeField] protected TMPro.TextMeshProUGUI blocksDestroyedHitLabel;

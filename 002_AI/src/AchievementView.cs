@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Cloud.Data;
 using NUnit.Framework;
 using Daldatec;
 using Sirenix.OdinInspector;

@@ -1,12 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using IUx;
 using Photon.Pun;
-using MiniJSON;
 using EvviNex.TRoutines;
 using System;
-using Daldatec.ContextMessaging;
 using Daldatec;
 
 /// <summary>
@@ -55,6 +52,8 @@ public class AdManager : SingleMonoBehaviour<AdManager>
         GadgetRental,
         CreditBonus,
         None,
+        OutfitUnlock,
+        OutfitRental = RoleplayRental,
     };
 
     public static string DynamicPlacement { get => "dynamic_ad_spot"; }
@@ -94,7 +93,7 @@ public class AdManager : SingleMonoBehaviour<AdManager>
 
         TRoutine.Start(ShowAdAsync(AdType.dynamic_ad_spot, kind));
 
-        BellaRen.GALogEvent("AdsWatched");
+        UGen.GALogEvent("AdsWatched");
     }
 
     public void ShowStaticRewardedAd(AdKind kind)
@@ -284,7 +283,7 @@ public class AdManager : SingleMonoBehaviour<AdManager>
 
         if (!adsAllowed)
         {
-            BellaRen.GALogEvent("IronSrcDisabled");
+            UGen.GALogEvent("IronSrcDisabled");
 
             return;
         }
@@ -372,12 +371,12 @@ public class AdManager : SingleMonoBehaviour<AdManager>
         if (adRewardType == AdRewardType.GadgetRental)
         {
             InventoryManager.RentGadget(_data.rentalGadget);
-            BellaRen.GALogEvent("GadgetPreviewStarted");
+            UGen.GALogEvent("GadgetPreviewStarted");
         }
         else
         {
-            u.SingleMonoBehaviourAuto<SalonController>.instance.RentOutfit(_data.rentalOutfit);
-            BellaRen.GALogEvent("RolePlaylPreviewStarted");
+            SingleMonoBehaviourAuto<SalonController>.instance.RentOutfit(_data.rentalOutfit);
+            UGen.GALogEvent("RolePlaylPreviewStarted");
         }
 
         // Stopping the old routine fires OnRentalComplete, which restores cached items and resets
@@ -436,7 +435,7 @@ public class AdManager : SingleMonoBehaviour<AdManager>
         switch (currentRental)
         {
             case AdRewardType.RoleplayRental:
-                u.SingleMonoBehaviourAuto<SalonController>.instance.RestoreCachedOutfit();
+                SingleMonoBehaviourAuto<SalonController>.instance.RestoreCachedOutfit();
                 break;
             case AdRewardType.GadgetRental:
                 InventoryManager.RestoreCachedGadget();

@@ -407,7 +407,7 @@ public class AdminIndexController : SingleWindow<AdminIndexController>
 
     public void OpenApproveGeneralDialog(LevelGridElement menuItem)
     {
-        actionModal.OpenApproveDialog(menuItem);
+        actionModal.OpenApproveDialog(menuItem, false);
     }
 
     public void OpenApproveQuickmatchDialog(LevelGridElement menuItem)
@@ -417,32 +417,32 @@ public class AdminIndexController : SingleWindow<AdminIndexController>
 
     public void OpenAddToFeaturedDialog(LevelGridElement menuItem)
     {
-        actionModal.OpenFeaturedDialog(menuItem);
+        actionModal.OpenFeaturedDialog(menuItem, true);
     }
 
     public void OpenRemoveFromFeaturedDialog(LevelGridElement menuItem)
     {
-        actionModal.OpenFeaturedDialog(menuItem, add: false);
+        actionModal.OpenFeaturedDialog(menuItem, false);
     }
 
     public void OpenAddToRankedDialog(LevelGridElement menuItem)
     {
-        actionModal.OpenRankedDialog(menuItem);
+        actionModal.OpenRankedDialog(menuItem, true);
     }
 
     public void OpenRemoveFromRankedDialog(LevelGridElement menuItem)
     {
-        actionModal.OpenRankedDialog(menuItem, add: false);
+        actionModal.OpenRankedDialog(menuItem, false);
     }
 
     public void OpenAddToQuickmatchDialog(LevelGridElement menuItem)
     {
-        actionModal.OpenQuickmatchDialog(menuItem);
+        actionModal.OpenQuickmatchDialog(menuItem, true);
     }
 
     public void OpenRemoveFromQuickmatchDialog(LevelGridElement menuItem)
     {
-        actionModal.OpenQuickmatchDialog(menuItem, add: false);
+        actionModal.OpenQuickmatchDialog(menuItem, false);
     }
 
     public void OpenRequestChangesDialog(LevelGridElement menuItem)

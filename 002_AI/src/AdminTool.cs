@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Features.AdminTools;
 using EvviNex.TRoutines;
 using UnityEngine;
 

@@ -3,6 +3,7 @@ using EvviNex.TRoutines;
 using UnityEngine.Playables;
 using System.Linq;
 using u;
+using static UGen;
 using MiniGame;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,6 +12,7 @@ using System;
 using DarkTonic.MasterAudio;
 using Photon.Pun;
 using Daldatec;
+using DataOld = Daldatec.DataOld;
 using Unity.Mathematics;
 
 

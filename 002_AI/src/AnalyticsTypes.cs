@@ -257,6 +257,7 @@ public enum UserRole
 	Employee = 1 << 4,
 	Developer = 1 << 5,
 	Admin = 1 << 6,
+	None = 0,
 }
 
 /// <summary>

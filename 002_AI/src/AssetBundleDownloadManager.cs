@@ -4,7 +4,6 @@ using System.Linq;
 using Daldatec.Catalog;
 using EvviNex;
 using EvviNex.TRoutines;
-using EvviNex.UnityTypes;
 using UnityEngine;
 using UnityEngine.Networking;
 using Debug = UnityEngine.Debug;
@@ -159,7 +158,7 @@ public class AssetBundleDownloadManager : SingleMonoBehaviour<AssetBundleDownloa
 
         u.Server.GetAssetBundles(new string[]
             {
-                UGenGlobalConsts.GetCurrentPlatformBuildTargetName()
+                BellaRenGlobalConsts.GetCurrentPlatformBuildTargetName()
             },
             OnGetAssetBundleUrlsSucceeded,
             OnGetAssetBundleUrlsFailed);

@@ -117,7 +117,7 @@ public class AtlasAvatarTextures : MonoBehaviour
             CacheEntry cur = cache[i];
             // On a cache hit the shared mesh is reused, but the material is copied so each avatar
             // can carry its own team colour.
-            if ((BellaRen.Equals(appearance, cur.appearance)))
+            if ((UGen.Equals(appearance, cur.appearance)))
             {
                 for (int j = 0; j < partCount; j++)
                 {

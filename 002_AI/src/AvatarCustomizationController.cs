@@ -4,8 +4,6 @@ using Photon.Pun;
 using Daldatec;
 using Daldatec.Catalog;
 using TMPro;
-using UI.Core;
-using UI.Systems.Notification;
 using UI.Systems.Social.Profile;
 using EvviNex;
 using EvviNex.TRoutines;
@@ -16,8 +14,6 @@ using UnityEngine.Networking;
 using UnityEngine.Animations;
 
 using UnityEngine.Assertions;
-using Daldatec.Catalog.VirtualItems;
-using Daldatec.ContextMessaging;
 /// <summary>
 /// Avatar editor window. It shows the paperdoll, applies saved or preset outfits, and renders and
 /// uploads a 256px portrait.
@@ -83,7 +79,7 @@ public class AvatarCustomizationController : SingleWindow<AvatarCustomizationCon
 
     private SalonNavToggle[] GetSalonNavToggles()
     {
-        if (BellaRen.IsNullOrEmpty(salonNavToggles))
+        if (UGen.IsNullOrEmpty(salonNavToggles))
         {
             salonNavToggles = screenCanvas.GetComponentsInChildren<SalonNavToggle>(true);
         }
@@ -166,7 +162,7 @@ public class AvatarCustomizationController : SingleWindow<AvatarCustomizationCon
         }
         if (NetworkManager.currentOutpostType == OvermapOutpostType.Commons)
         {
-            BellaRen.GALogCohortEvent("MiscEnterCommons");
+            UGen.GALogCohortEvent("MiscEnterCommons");
         }
 
         renderCamera.SetActive(false);
@@ -280,7 +276,7 @@ public class AvatarCustomizationController : SingleWindow<AvatarCustomizationCon
             if (data != null) data.SetAndCacheAvatarImage(avatarUrl);
             PhotonProps.SetPortraitUrl(PhotonNetwork.LocalPlayer, avatarUrl);
             LoginManager.character.avatar_url = avatarUrl;
-            u.SingleMonoBehaviourAuto<PersonalProfileWidget>.instance.PopulatePortrait();
+            SingleMonoBehaviourAuto<PersonalProfileWidget>.instance.PopulatePortrait();
 
             u.BellaRenFirebase.UpdatePlayerInfo();
         });
@@ -293,7 +289,7 @@ public class AvatarCustomizationController : SingleWindow<AvatarCustomizationCon
             // meshes with the new outfit.
             PlayerCharacter.localInstance.photonView.RPC( "UpdateAvatar", RpcTarget.All, false );
         }
-        yield return u.Server.UpdateCharacter(u.Server.Refresh, appearance: outfitData, avatarKey: avatarKey);
+        yield return u.Server.UpdateCharacter(u.Server.Refresh, appearance: outfitData, avatar_key: avatarKey);
 
         yield break;
     }
@@ -374,7 +370,7 @@ public class AvatarCustomizationController : SingleWindow<AvatarCustomizationCon
             {
                 presetsByteData[i] = presets[i].data.PackData();
             }
-            BellaRen.RandomizeOrder(presets);
+            UGen.RandomizeOrder(presets);
         }
     }
 
@@ -382,7 +378,7 @@ public class AvatarCustomizationController : SingleWindow<AvatarCustomizationCon
     {
         TouchPresets();
 
-        BellaRen.GALogEvent("RandomizeAvatar");
+        UGen.GALogEvent("RandomizeAvatar");
 
         // This cycles through the shuffled presets and wraps to 0. An empty preset folder makes
         // the modulo divide by zero.
@@ -412,7 +408,7 @@ public class AvatarCustomizationController : SingleWindow<AvatarCustomizationCon
         // long as items.
         for (int i = 0; i < items.Length; ++i)
         {
-            SalonController.instance.SetItem((DollParts)i, items[i], skipRefresh: true);
+            SalonController.instance.SetItem((DollParts)i, items[i], true);
             SalonController.instance.SetPrimaryDye((DollParts)i, primaries[i]);
             SalonController.instance.SetTeamDye((DollParts)i, tertiaries[i]);;
         }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using Daldatec.Catalog;
+using EvviNex;
 
 /// <summary>
 /// Avatar outfit; PackData turns it into a fixed 58-byte array for network sync, and the Photon

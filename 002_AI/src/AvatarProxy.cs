@@ -54,7 +54,7 @@ public class AvatarProxy : MonoBehaviour, IHandInteractable
                 // Only arena modes reach this case, so the playground text is never chosen and the
                 // prompt always offers Quick Play.
                 var modeText = info.startMode == StartMode.playground ? "Would you like to join in the Playground?" : "Would you like to join in Quick Play?";
-                SingleModalContent<DialogBox>.instance.Open(modeText, () => NetworkManager.StartMatchmaking('q'), "Yes", null, "");
+                SingleModalContent<DialogBox>.instance.Open(modeText, () => NetworkManager.StartMatchmaking('q', true), "Yes", null, "");
                 break;
 
             case (StartMode.personalDaldatec):
@@ -67,7 +67,7 @@ public class AvatarProxy : MonoBehaviour, IHandInteractable
             case (StartMode.race):
             case (StartMode.race_18):
                 var raceText = "Would you like to join in Race?";
-                SingleModalContent<DialogBox>.instance.Open(raceText, () => NetworkManager.StartMatchmaking('r'), "Yes", null, "");
+                SingleModalContent<DialogBox>.instance.Open(raceText, () => NetworkManager.StartMatchmaking('r', true), "Yes", null, "");
                 break;
 
             default:
@@ -114,7 +114,7 @@ public class AvatarProxy : MonoBehaviour, IHandInteractable
         // Does nothing if the profile window does not exist, and logs no analytics in that case.
         if (!SingleWindow<PeerProfileView>.instance) return;
 
-        BellaRen.GALogEvent("OthersTap", AnalyticsEventFlags.None);
+        UGen.GALogEvent("OthersTap", AnalyticsEventFlags.None);
         SingleWindow<PeerProfileView>.instance.Show(GetProfileData());
     }
 }

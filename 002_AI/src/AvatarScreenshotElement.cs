@@ -1,8 +1,6 @@
-using MoreMountains.Tools;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using static SharedDataTypes;
 
 
 public class AvatarScreenshotElement : MonoBehaviour

@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using System;
-using I2.Loc;
 using MiniGame;
 using Newtonsoft.Json;
 using Photon.Pun;
 using Photon.Realtime;
 using AI.Core;
-using Blocks;
 using UnityEngine;
 using UnityEngine.Serialization;
 

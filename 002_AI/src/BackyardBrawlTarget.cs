@@ -6,5 +6,6 @@ public enum BackyardBrawlTarget
 	Baddie,
 	BossBaddie,
 	Player,
-	Turret
+	Turret,
+	BossPhase1 = BossBaddie
 }

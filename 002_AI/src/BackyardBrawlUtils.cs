@@ -1,6 +1,5 @@
 using u;
 using UnityEngine;
-using UnityEngine.PlayerLoop;
 
 public static class BackyardBrawlUtils
 {
@@ -13,7 +12,7 @@ public static class BackyardBrawlUtils
     {
         // Runs once, after remote config has loaded. A config value of -1 or less keeps the
         // built-in cap; otherwise the group offset is added, for example 8 + 3 = 11 for GroupC.
-        if (!initialized && UGenFirebase.remoteConfigInitialized)
+        if (!initialized && BellaRenFirebase.remoteConfigInitialized)
         {
             var addToLevelNeededToTier = 0;
             switch (LoginManager.ABTestingGroup)
@@ -30,15 +29,15 @@ public static class BackyardBrawlUtils
                     break;
             }
 
-            var fromConfig = UGenFirebase.ConfigGetInt("bybTier0MaxLevel", 4);
+            var fromConfig = BellaRenFirebase.ConfigGetInt("bybTier0MaxLevel", 4);
             if (fromConfig > -1)
                 Tier0Max = fromConfig + addToLevelNeededToTier;
             
-            fromConfig = UGenFirebase.ConfigGetInt("bybTier1MaxLevel", 8);
+            fromConfig = BellaRenFirebase.ConfigGetInt("bybTier1MaxLevel", 8);
             if (fromConfig > -1)
                 Tier1Max = fromConfig + addToLevelNeededToTier;
 
-            fromConfig = UGenFirebase.ConfigGetInt("bybTier2MaxLevel", 13);
+            fromConfig = BellaRenFirebase.ConfigGetInt("bybTier2MaxLevel", 13);
             if (fromConfig > -1)
                 Tier2Max = fromConfig + addToLevelNeededToTier;
 

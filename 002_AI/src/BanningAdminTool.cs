@@ -494,7 +494,7 @@ public class BanningAdminTool : MonoBehaviour
 		// Add throw.
 		Dictionary<int, string> nameDictionary = new Dictionary<int, string>();
 
-		foreach (AvatarProxy avatarProxy in u.UGenChat.proxies)
+		foreach (AvatarProxy avatarProxy in u.BellaRenChat.proxies)
 		{
 			nameDictionary.Add(avatarProxy.ugid, avatarProxy.info.name);
 		}

@@ -2,10 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using u;
 using System;
-using BellaRen;
-using pelvivan;
-using ZalsaTo;
-using Stores;
 using EvviNex;
 using UnityEngine;
 using Firebase;
@@ -161,7 +157,7 @@ public static class BellaRenAnalytics
 	{
 		// While Firebase is disabled, actions are only kept until the dependency check has run.
 		// After that they are dropped, not queued.
-		if (BellaRen.firebaseDisabled)
+		if (UGen.firebaseDisabled)
 		{
 			if (u.BellaRenFirebase.dependenciesChecked == false)
 				lock(earlyEvents)
@@ -178,7 +174,7 @@ public static class BellaRenAnalytics
 		DoEvent(() =>
 		{
 			// Records this event's send time so a later timed event can measure from it.
-			BellaRen.SetEventTime(eventName, Time.realtimeSinceStartup);
+			UGen.SetEventTime(eventName, Time.realtimeSinceStartup);
 			// Both times are converted to local time so that the day numbers compare on the same
 			// clock.
 			var createdAt = LoginManager.user.createdAt.ToLocalTime();
@@ -195,7 +191,7 @@ public static class BellaRenAnalytics
 	{
 		DoEvent(() =>
 		{
-			var startTime = BellaRen.GetEventTime(timeKey);
+			var startTime = UGen.GetEventTime(timeKey);
 			float timeDelta = Time.realtimeSinceStartup - startTime;
 			// A negative start time means timeKey was never set. It reports -1 unless ignoreTime
 			// is true, in which case it keeps the raw difference.
@@ -204,7 +200,7 @@ public static class BellaRenAnalytics
 			
 			// The time is stored after reading timeKey, so when eventName equals timeKey the
 			// previous send is measured first.
-			BellaRen.SetEventTime(eventName, Time.realtimeSinceStartup);
+			UGen.SetEventTime(eventName, Time.realtimeSinceStartup);
 			var createdAt = LoginManager.user.createdAt.ToLocalTime();
 			var systemNow = DateTime.Now;
 			var cohortDelta = systemNow.DayOfYear - createdAt.DayOfYear;
@@ -243,21 +239,21 @@ public static class BellaRenAnalytics
 	/// </summary>
 	public static void Dispatch(this Trigger trigger, string parameter, string value)
 	{
-		BellaRen.GALogEvent(trigger.ToString(), parameter, value, AnalyticsEventFlags.None);
+		UGen.GALogEvent(trigger.ToString(), parameter, value, AnalyticsEventFlags.None);
 	}
 
 	public static void Dispatch(this Trigger trigger, string value)
 	{
-		BellaRen.GALogEvent(trigger.ToString(), value, AnalyticsEventFlags.None);
+		UGen.GALogEvent(trigger.ToString(), value, AnalyticsEventFlags.None);
 	}
 
 	public static void Dispatch(this Trigger trigger, long value)
 	{
-		BellaRen.GALogEvent(trigger.ToString(), value, AnalyticsEventFlags.None);
+		UGen.GALogEvent(trigger.ToString(), value, AnalyticsEventFlags.None);
 	}
 
 	public static void Dispatch(this Trigger trigger)
 	{
-		BellaRen.GALogEvent(trigger.ToString(), AnalyticsEventFlags.None);
+		UGen.GALogEvent(trigger.ToString(), AnalyticsEventFlags.None);
 	}
 }

@@ -14,6 +14,6 @@ public class BellaRenAnalyticsHelper : MonoBehaviour {
 	}
 
 	public void FlightButtonPressed() {
-		BellaRen.GALogEvent("BuildTapFly");
+		UGen.GALogEvent("BuildTapFly");
 	}
 }

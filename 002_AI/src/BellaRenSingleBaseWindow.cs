@@ -1,10 +1,9 @@
-using UGeneration.Ex;
 
 /// <summary>
 /// Singleton window base: the first instance to wake claims the static slot and any later duplicate
 /// destroys its own GameObject.
 /// </summary>
-public abstract class BellaRenSingleBaseWindow<T> : BellaRenBaseWindow where T : BellaRenSingleBaseWindow<T>
+public abstract class BellaRenSingleBaseWindow<T> : UGenBaseWindow where T : BellaRenSingleBaseWindow<T>
 {
     public static T instance = null;
 

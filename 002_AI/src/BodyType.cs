@@ -4,5 +4,6 @@ public enum BodyType
 	/// Curvy is 0, so an unset body type reads as Curvy.
 	/// </summary>
 	Curvy,
-	Straight
+	Straight,
+	Female = Curvy, Male = Straight
 }

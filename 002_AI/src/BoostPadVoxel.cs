@@ -1,4 +1,4 @@
-using static BellaRen;
+using static UGen;
 using UnityEngine;
 using DarkTonic.MasterAudio;
 

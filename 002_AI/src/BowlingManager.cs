@@ -139,7 +139,7 @@ public class BowlingManager : MonoBehaviour
 
                     if (anyBallHitByLocalPlayer)
                     {
-                        u.SocialServer.Send(new ChatMessageData(-1, (byte)ChatMessageData.Channel.Global,
+                        u.SocialServer.Send(new ChatMessageData(-1, 0,
                             LoginManager.UniqueID(), "*SPECIALMESSAGE*" + LoginManager.player.name + " got a " + strikeOrSpare,
                             null, null, false, System.DateTime.UtcNow, false, 255));
                     }
@@ -189,7 +189,7 @@ public class BowlingManager : MonoBehaviour
             
             if (localBallHit)
             {
-                UGenAnalytics.Dispatch(UGenAnalytics.Trigger.PlaysBowling, pinsDown);
+                BellaRenAnalytics.Dispatch(BellaRenAnalytics.Trigger.PlaysBowling, pinsDown);
                 //log a match of bowling
                 SyncAggregateMetricWithServer(ProgressionMetric.BowlingGamesCompleted, 1);
             }

@@ -15,7 +15,7 @@ public class BuildIndexElement : IndexElement
 
     [SerializeField] private GameObject[] subStatusElements;
 
-    [SerializeField] private LevelInfo levelInfo;
+    [SerializeField] private LevelVersionSelectModal levelInfo;
     [SerializeField] private ElementNotification elementNotification;
 
     [SerializeField] private Animator infoLayAnim;
@@ -112,7 +112,7 @@ public class BuildIndexElement : IndexElement
         EventSystem.current.SetSelectedGameObject(infoLayAnim.gameObject);
         activeOverlay = infoLayAnim.gameObject;
 
-        levelInfo.PopulateVersionElements(menuItem);
+        levelInfo.PopulateInfo(menuItem, true);
     }
 
     public void Build()

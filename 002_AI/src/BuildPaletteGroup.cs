@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Previews;
 using EvviNex;
 using EvviNex.TRoutines;
 

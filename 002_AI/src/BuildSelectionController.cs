@@ -94,7 +94,7 @@ public class BuildSelectionController : SingleMonoBehaviour<BuildSelectionContro
         PositionSelectionCount(overlapShown: false);
         _canvasGroup.interactable = true;
         isOpen = true;
-        Tween showTween = TweenShortcuts.AnchorPosTo((RectTransform)transform, new Vector2(0, openedPosition), 0.5f, Axis.y);
+        Tween showTween = TweenShortcuts.AnchorPosTo((RectTransform)transform, new Vector2(0, openedPosition), 0.5f, Axis.Y);
         showTween.Ease(showCurve);
         // Restarting replaces any running slide, so quick show and hide toggles do not fight.
         animRoutine = animRoutine.Restart(showTween, false);
@@ -132,7 +132,7 @@ public class BuildSelectionController : SingleMonoBehaviour<BuildSelectionContro
             rect.anchoredPosition = new Vector2(0, closedPosition);
         } else {
 
-            Tween hideTween = TweenShortcuts.AnchorPosTo(rect, new Vector2(0, closedPosition), .75f, Axis.y);
+            Tween hideTween = TweenShortcuts.AnchorPosTo(rect, new Vector2(0, closedPosition), .75f, Axis.Y);
             hideTween.Ease(hideCurve);
             animRoutine = animRoutine.Restart(hideTween, false);
         }
@@ -150,7 +150,7 @@ public class BuildSelectionController : SingleMonoBehaviour<BuildSelectionContro
     /// </summary>
     public void HideAndDeselect() {
         isOpen = false;
-        Tween hideTween = TweenShortcuts.AnchorPosTo((RectTransform)transform, new Vector2(0, closedPosition), .75f, Axis.y);
+        Tween hideTween = TweenShortcuts.AnchorPosTo((RectTransform)transform, new Vector2(0, closedPosition), .75f, Axis.Y);
         hideTween.Ease(hideCurve);
         animRoutine = animRoutine.Restart(hideTween, false);
 

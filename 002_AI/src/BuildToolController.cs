@@ -3,7 +3,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.Rendering;
 using System.Collections.Generic;
-using ApiModels;
 using DarkTonic.MasterAudio;
 
 //Build tool palettes are collected from the palettes object once blocks are loaded

@@ -1,6 +1,4 @@
 using UnityEngine;
-using SQLite4Unity3d;
-using ApiModels;
 using Photon.Pun;
 using DarkTonic.MasterAudio;
 

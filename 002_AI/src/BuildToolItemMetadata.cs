@@ -1,5 +1,4 @@
 using UnityEngine;
-using SQLite4Unity3d;
 using Photon.Pun;
 using DarkTonic.MasterAudio;
 

@@ -204,7 +204,7 @@ public class BuildTopBar : SingleMonoBehaviour<BuildTopBar>
         ProgressionDataManager.SyncAggregateMetricWithServer(ProgressionMetric.HomebaseRennovated, 1);
         ConstructionManager.ResetUnsavedVoxelCount();
         SaveLoadManager.instance.ResetChanges();
-        SingleMonoBehaviour<SaveLoadManager>.instance.SaveLevelToFile();
+        SingleMonoBehaviour<SaveLoadManager>.instance.SaveLevelToFile(SingleMonoBehaviour<SaveLoadManager>.instance.GetLevelNameWithoutInst());
         SingleMonoBehaviour<GameStateManager>.instance.SetGamestateDestructionWrapper();
     }
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using u = Gizmo;
 
 internal sealed class BuildTopBarGizmoStatView : MonoBehaviour {
 	[SerializeField] private Components _components;

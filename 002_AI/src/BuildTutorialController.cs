@@ -15,7 +15,7 @@ public class BuildTutorialController : SingleMonoBehaviour<BuildTutorialControll
         // TUT2 in the user meta records that this tutorial was finished, and UpdateUserMeta saves
         // it.
         LoginManager.user.meta.Add("TUT2");
-        u.SingleMonoBehaviourAuto<LoginManager>.instance.UpdateUserMeta();
+        SingleMonoBehaviourAuto<LoginManager>.instance.UpdateUserMeta();
         gameObject.SetActive(false);
         if (BuildPaletteController.instance != null)
         {

@@ -6,6 +6,7 @@ using DarkTonic.MasterAudio;
 using u;
 using d = UnityEngine.Debug;
 using static Unity.Mathematics.math;
+using EvviNex;
 
 /// <summary>
 /// A networked projectile spawned with owner id, velocity and an ignore list in its instantiation
@@ -261,7 +262,7 @@ public class Bullet : PhotonMonoBehaviour, IPunObservable, IPunInstantiateMagicC
         DoHitEffect(weaponId, c, normal, airborne);
     }
 
-    public static void DoHitEffect(WeaponId weaponId, Vector3 c, Vector3 normal, bool airborne)
+    public static void DoHitEffect(WeaponId weaponId, Vector3 c, Vector3 normal, bool airborne = false)
     {
         MatExplosion.Create(weaponId, c, normal, airborne);
         MasterAudio.PlaySound3DAtVector3AndForget(SoundManager.Id(SoundEvent.bulletExplosion), c);

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Photon.Pun;
-using static BellaRen;
+using static UGen;
 
 public class CapsuleFlowerBlock : VoxelData
 {

@@ -1,5 +1,3 @@
-using Selnevel.CountdownTimer;
-using ProcGen.Gadgets.Data;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;
 using EvviNex;

@@ -5,7 +5,6 @@ using EvviNex.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Animator = PrefsAnims.Animator;
 using Random = UnityEngine.Random;
 
 /// <summary>

@@ -5,7 +5,6 @@ using System.Linq;
 using Daldatec.Catalog;
 using UnityEngine.UI;
 using System;
-using u = EvviNex.EvviNex;
 using Daldatec;
 using EvviNex;
 using TMPro;
@@ -211,7 +210,7 @@ public class CatalogDisplay : MonoBehaviour
 			CatalogItemData item = items[i];
 			if (item.IsOwned || LoginManager.isAdmin || item.unlockLevel <= Config.levelCap)
 			{
-				if (u.SingleMonoBehaviourAuto<LoginManager>.instance.HasRole(item.userRoles))
+				if (SingleMonoBehaviourAuto<LoginManager>.instance.HasRole(item.userRoles))
 				{
 					CatalogItemDisplay display;
 					// Grows the pool when more items pass the filters than tiles exist.
@@ -304,7 +303,7 @@ public class CatalogDisplay : MonoBehaviour
 			CatalogItemData item = items[i];
 			if (LoginManager.isAdmin || item.unlockLevel <= Config.levelCap)
 			{
-				if (u.SingleMonoBehaviourAuto<LoginManager>.instance.HasRole(item.userRoles))
+				if (SingleMonoBehaviourAuto<LoginManager>.instance.HasRole(item.userRoles))
 				{
 					if (item.IsNew)
 					{
@@ -365,7 +364,7 @@ public class CatalogDisplay : MonoBehaviour
 			CatalogItemData item = items[i];
 			if (LoginManager.isAdmin || item.unlockLevel <= Config.levelCap)
 			{
-				if (u.SingleMonoBehaviourAuto<LoginManager>.instance.HasRole(item.userRoles))
+				if (SingleMonoBehaviourAuto<LoginManager>.instance.HasRole(item.userRoles))
 				{
 					CatalogItemDisplay display;
 					var toggleIndex = Mathf.Clamp((int)Daldatec.Catalog.Avatar.CategoryToPart(item.category), 0, toggleGroups.Length - 1);
@@ -431,12 +430,12 @@ public class CatalogDisplay : MonoBehaviour
 	{
 		if (category == Daldatec.Catalog.AvatarCategory.Body)
 		{
-			return u.SingleMonoBehaviourAuto<SalonController>.instance.GetBody().id;
+			return SingleMonoBehaviourAuto<SalonController>.instance.GetBody().id;
 		}
 		else
 		{
 			var part = Daldatec.Catalog.Avatar.CategoryToPart(category);
-			return u.SingleMonoBehaviourAuto<SalonController>.instance.GetItem(part).FriendlyId;
+			return SingleMonoBehaviourAuto<SalonController>.instance.GetItem(part).FriendlyId;
 		}
 	}
 
@@ -447,7 +446,7 @@ public class CatalogDisplay : MonoBehaviour
 		// and Contains only checks presence.
 		for (int i = 0; i < 11; i++)
 		{
-			ids.Add(u.SingleMonoBehaviourAuto<SalonController>.instance.GetItemWithMeshData((DollParts)i).LookupData.FriendlyId);
+			ids.Add(SingleMonoBehaviourAuto<SalonController>.instance.GetItemWithMeshData((DollParts)i).LookupData.FriendlyId);
 		}
 
 
@@ -463,13 +462,13 @@ public class CatalogDisplay : MonoBehaviour
 
 		if (tag.Equals(Dye.Tag.skin))
 		{
-			item = u.SingleMonoBehaviourAuto<SalonController>.instance.GetSkinColor();
+			item = SingleMonoBehaviourAuto<SalonController>.instance.GetSkinColor();
 			return item == null ? -1 : item.friendlyId;
 		}
 
 		if (tag.Equals(Dye.Tag.hair))
 		{
-			item = u.SingleMonoBehaviourAuto<SalonController>.instance.GetHairDye();
+			item = SingleMonoBehaviourAuto<SalonController>.instance.GetHairDye();
 			return item == null ? -1 : item.friendlyId;
 		}
 

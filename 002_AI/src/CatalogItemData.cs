@@ -1,5 +1,4 @@
 using Daldatec.Catalog;
-using Daldatec.GameRolePlay;
 using System;
 
 using UnityEngine;

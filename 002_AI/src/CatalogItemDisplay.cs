@@ -94,7 +94,7 @@ public class CatalogItemDisplay : MonoBehaviour {
         get {
             if (LoginManager.isAdmin) return false;
             if (!isItem) return false;
-            var salon = u.SingleMonoBehaviourAuto<SalonController>.instance;
+            var salon = SingleMonoBehaviourAuto<SalonController>.instance;
             var navToggle = salon.CurrentNavToggle;
             if (navToggle.AllowStolenItems) return false;
             var unpurchased = !itemData.Value.IsOwned;
@@ -136,7 +136,7 @@ public class CatalogItemDisplay : MonoBehaviour {
     /// joining the given group, so it does not stay listed in two groups.
     /// </summary>
     public static CatalogItemDisplay Create(Transform parent, CatalogDisplay display, ToggleGroup toggleGroup) {
-        var prefab = u.SingleMonoBehaviourAuto<SalonController>.instance.catalogItemPrefab;
+        var prefab = SingleMonoBehaviourAuto<SalonController>.instance.catalogItemPrefab;
         var go = Instantiate(prefab, parent, false);
         var catItem = go.GetComponent<CatalogItemDisplay>();
         if (catItem.toggle.group != null) {
@@ -225,7 +225,7 @@ public class CatalogItemDisplay : MonoBehaviour {
         rasterThumbnail.gameObject.SetActive(false);
         thumbnailImage.gameObject.SetActive(true);
         if (isDye) {
-            thumbnailImage.overrideSprite = u.SingleMonoBehaviourAuto<SalonController>.instance.colorIconSprite;
+            thumbnailImage.overrideSprite = SingleMonoBehaviourAuto<SalonController>.instance.colorIconSprite;
             thumbnailImage.color = dyeData.Value.color;
         } else if (isItem) {
             var data = itemData.Value;
@@ -403,7 +403,7 @@ public class CatalogItemDisplay : MonoBehaviour {
         catalogDisplay.ToggleUnpurchasedBangs(false);
         catalogDisplay.Refresh(this);
 
-        u.SingleMonoBehaviourAuto<SalonController>.instance?.ToggleCurrentNavToggleBang(false);
+        SingleMonoBehaviourAuto<SalonController>.instance?.ToggleCurrentNavToggleBang(false);
 
 
 
@@ -440,7 +440,7 @@ public class CatalogItemDisplay : MonoBehaviour {
     private void SetVisited() {
         if (!isItem || newAlert == null) return;
         newAlert.SetState(avatarPrefix + itemData.Value.id, NewAlertState.Visited);
-        u.SingleMonoBehaviourAuto<SalonController>.instance.RefreshCurrentNavToggleNewAlert();
+        SingleMonoBehaviourAuto<SalonController>.instance.RefreshCurrentNavToggleNewAlert();
     }
 
     /// <summary>

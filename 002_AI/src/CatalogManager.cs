@@ -37,7 +37,7 @@ public class CatalogManager : SingleMonoBehaviour<CatalogManager>
 
     void Start()
     {
-        SalonController salonController = u.SingleMonoBehaviourAuto<SalonController>.instance;
+        SalonController salonController = SingleMonoBehaviourAuto<SalonController>.instance;
         if ((object)salonController != null)
         {
             salonController.RefreshCatalogDisplay();
@@ -151,7 +151,7 @@ public class CatalogManager : SingleMonoBehaviour<CatalogManager>
 
             if (LoginManager.isAdmin || item.unlockLevel <= Config.levelCap)
             {
-                if (!u.SingleMonoBehaviourAuto<LoginManager>.instance.HasRole(item.userRoles))
+                if (!SingleMonoBehaviourAuto<LoginManager>.instance.HasRole(item.userRoles))
                 {
                 continue;
                 }
@@ -189,7 +189,7 @@ public class CatalogManager : SingleMonoBehaviour<CatalogManager>
 
             if (LoginManager.isAdmin || item.unlockLevel <= Config.levelCap)
             {
-                if (!u.SingleMonoBehaviourAuto<LoginManager>.instance.HasRole(item.userRoles))
+                if (!SingleMonoBehaviourAuto<LoginManager>.instance.HasRole(item.userRoles))
                 {
                 continue;
                 }

@@ -69,10 +69,10 @@ public class Catapult : Weapon
     private AmmoType GetAmmoType()
     {
         var ammoLayer = ammo.layer;
-        if (ammoLayer == (int) Layer.DynamicCube || ammoLayer == (int) Layer.FrozenCube ||
-            ammoLayer == (int) Layer.NonDestructible)
+        if (ammoLayer == Layer.dynamicCube || ammoLayer == Layer.kinematicCube ||
+            ammoLayer == Layer.noPathCube)
             return ammo.GetComponent<Gizmo>() != null ? AmmoType.gizmo : AmmoType.voxel;
-        if (ammoLayer == (int) Layer.Player) return AmmoType.player;
+        if (ammoLayer == Layer.player) return AmmoType.player;
 
         UGen.Exception("invalidCatapultAmmo:" + ammo + ToString(), null);
         return AmmoType.invalid;
@@ -103,8 +103,8 @@ public class Catapult : Weapon
             new Vector3(5.25f, 3f, 4f),
             Geometry.physicsOverlapBuffer,
             ammoRot,
-            Layer.DynamicCube.Enabled() | Layer.FrozenCube.Enabled() | Layer.Player.Enabled() |
-            Layer.NonDestructible.Enabled()
+            (1 << Layer.dynamicCube) | (1 << Layer.kinematicCube) | (1 << Layer.player) |
+            (1 << Layer.noPathCube)
         );
 
         for (var i = 0; i < count; i++)
@@ -202,7 +202,7 @@ public class Catapult : Weapon
                     ammo.GetComponent<Collider>().enabled = true;
                     var vd = ammo.GetComponent<VoxelData>();
                     ammo.transform.position = ammoPos;
-                    var ammoRb = vd.GetRb();
+                    var ammoRb = vd.GetRb(true, false);
                     if (ammoRb)
                     {
                         ammoRb.velocity = velocity;
@@ -262,9 +262,9 @@ public class Catapult : Weapon
                 else
                     ammoName = ammo.ToString();
 
-                UGenAnalytics.Dispatch(UGenAnalytics.Trigger.CatapultUse, ammoName);
+                BellaRenAnalytics.Dispatch(BellaRenAnalytics.Trigger.CatapultUse, ammoName);
 
-                UGenAnalytics.SendCohortEvent("ActivityInCommons");
+                BellaRenAnalytics.SendCohortEvent("ActivityInCommons");
             }
 
             // Cleared after launch so Update stops holding the object on the spoon.

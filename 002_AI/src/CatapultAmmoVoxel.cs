@@ -31,7 +31,7 @@ public class CatapultAmmoVoxel : VoxelData
 
             u.MatExplosion.Create(WeaponId.bazooka, pos, Vector3.up, true);
 
-            BellaRen.DoExplosion(pos, explosionRadius, explosionForce, 
+            UGen.DoExplosion(pos, explosionRadius, explosionForce, 
               damagePerShot, lastHitBy, WeaponId.bazooka, 
               12f, 
               isFire?0.75f:0f, 

@@ -41,7 +41,7 @@ public class CatapultHelper : MonoBehaviour
 
             var clip = false;
             foreach (var c in Physics.OverlapSphere(point, 0.5f,
-                         Layer.DynamicCube.Enabled() | Layer.FrozenCube.Enabled() | Layer.NonDestructible.Enabled()))
+                         (1 << Layer.dynamicCube) | (1 << Layer.kinematicCube) | (1 << Layer.noPathCube)))
             {
                 // A point is blocked if any other block already overlaps a 0.5 radius sphere
                 // there.

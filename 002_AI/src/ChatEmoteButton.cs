@@ -22,19 +22,19 @@ public class ChatEmoteButton : MonoBehaviour
     private void Emote()
     {
         // These per-outpost events are logged for every emote and emoji, before the type check.
-        BellaRen.GALogEventByOutpostType("SpeedwayEmo", OvermapOutpostType.Movement);
-        BellaRen.GALogEventByOutpostType("FindersEmo", OvermapOutpostType.Discovery);
-        BellaRen.GALogEventByOutpostType("CommonsEmo", OvermapOutpostType.Commons);
-        BellaRen.GALogEventByOutpostType("BackyardEmo", OvermapOutpostType.PVP_0);
-        BellaRen.GALogEventByOutpostType("BackyardEmo", OvermapOutpostType.PVP_1);
-        BellaRen.GALogEventByOutpostType("BackyardEmo", OvermapOutpostType.PVP_2);
+        UGen.GALogEventByOutpostType("SpeedwayEmo", OvermapOutpostType.Movement);
+        UGen.GALogEventByOutpostType("FindersEmo", OvermapOutpostType.Discovery);
+        UGen.GALogEventByOutpostType("CommonsEmo", OvermapOutpostType.Commons);
+        UGen.GALogEventByOutpostType("BackyardEmo", OvermapOutpostType.PVP_0);
+        UGen.GALogEventByOutpostType("BackyardEmo", OvermapOutpostType.PVP_1);
+        UGen.GALogEventByOutpostType("BackyardEmo", OvermapOutpostType.PVP_2);
 
         // EmoteData plays an animation and counts toward progression; any other EmojiData only
         // shows the emoji.
         if (EmojiData is EmoteData)
         {
-            BellaRen.GALogEvent("EMOTE_USED");
-            BellaRen.GALogEventWithCondition("D0EMOTE_USED", LoginManager.IsD0);
+            UGen.GALogEvent("EMOTE_USED");
+            UGen.GALogEventWithCondition("D0EMOTE_USED", LoginManager.IsD0);
 
             EmoteData emote = (EmoteData)EmojiData;
             // The match ignores case, so any animation name containing "dance" also sends dance

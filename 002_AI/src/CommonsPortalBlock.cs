@@ -1,8 +1,7 @@
 using DarkTonic.MasterAudio;
-using static BellaRen;
+using static UGen;
 using UnityEngine;
 using EvviNex;
-using EvviNex.Reflection;
 using EvviNex.UI;
 using u;
 
@@ -39,13 +38,13 @@ public class CommonsPortalBlock : VoxelData
 
     int GetIdInMap()
     {
-        return FindIndexObject(instances, this);
+        return UGen.FindIndexObject(instances, this);
     }
 
     int GetDelta()
     {
         // Example: with lobbyCount 4 the first portal gives 3 and all others give 1.
-        return GetIdInMap() == 0 ? BellaRen.lobbyCount - 1 : 1 ;
+        return GetIdInMap() == 0 ? UGen.lobbyCount - 1 : 1 ;
     }
 
     public override void ModeChanged(GameState priorState)
@@ -62,7 +61,7 @@ public class CommonsPortalBlock : VoxelData
 
         if (GameStateManager.isStateDestruction || (GameStateManager.IsBuildOutpost && GameStateManager.isStateConstruction))
         {
-            int idInCommons = GetIndexOfObject(instances, this);
+            int idInCommons = instances.GetIndexOfObject(this);
             var thumbObject = transform.Find("Label").GetComponent<TMPro.TextMeshPro>();
             // In the commons, indices 1 and up shift by one, so the second portal maps to lobby 2
             // and lobby 1 is skipped; outside the commons every portal leads to lobby 1.
@@ -181,6 +180,6 @@ public class CommonsPortalBlock : VoxelData
             }
             break;
         }
-        BellaRen.GALogEvent(eventName);
+        UGen.GALogEvent(eventName);
     }
 }

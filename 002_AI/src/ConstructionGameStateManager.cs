@@ -1,8 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using u = UGen;
-using static UGen.VoxelStruct;
+using static u.VoxelStruct;
 
 public class ConstructionGameStateManager : SingleMonoBehaviour<ConstructionGameStateManager>
 {
@@ -179,7 +178,7 @@ public class ConstructionGameStateManager : SingleMonoBehaviour<ConstructionGame
 				}
 				if (SaveLoadManager.isLevelGizmo)
 					yield break;
-				if (!u.IsMouseOverUI() && !GameStateManager.isStateLobby)
+				if (!UGen.IsMouseOverUI() && !GameStateManager.isStateLobby)
 					break;
 				// While the pointer is over UI or the lobby is up, the reminder is retried every
 				// two minutes.

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Collections;
-using u = UGen;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using System.Collections.Generic;
@@ -12,14 +11,7 @@ using EvviNex.TRoutines;
 using EvviNex;
 using TMPro;
 using Player = Photon.Realtime.Player;
-using Prefabs;
 using NewtonVR;
-using Stores;
-using ProfileIcon = Prefabs.ProfileIcon;
-using ConfirmationCallback = Prefabs.ConfirmationCallback;
-using GalleryStructure = UIPanelGalleryBrowser.GalleryStructure;
-using ActionCallback = MigrationCheckoutPrompt.ActionCallback;
-using IdentityResult = EvviNex.IdResult.IdentityResult;
 
 
 public class ConstructionManager : SingletonPhotonMonoBehaviour<ConstructionManager> {
@@ -66,7 +58,7 @@ public class ConstructionManager : SingletonPhotonMonoBehaviour<ConstructionMana
 		None
 	};
 
-	[SerializeField] private TRoutines.Curve voxelSpawnCurve = TRoutines.Curve.OutQuart;
+	[SerializeField] private EvviNex.TRoutines.Curve voxelSpawnCurve = EvviNex.TRoutines.Curve.OutQuart;
 	[SerializeField] private float voxelSpawnTime = 0.2f;
 	
 	static Dictionary<VoxelCategories, int> voxelCategoryCount = new Dictionary<VoxelCategories, int>();
@@ -763,7 +755,7 @@ public class ConstructionManager : SingletonPhotonMonoBehaviour<ConstructionMana
 		
 	
 	internal static GameObject CreatePlaceholderBlock(VoxelType constructionPrefab, Color outlineColor, bool forceOutline=false) {
-		GameObject placeholderBlock = u.CreatePlaceholder(constructionPrefab);
+		GameObject placeholderBlock = UGen.CreatePlaceholder(constructionPrefab);
 		foreach (Renderer r in placeholderBlock.GetComponentsInChildren<Renderer>()) {
             r.SetTransparent(.625f);
 		}
@@ -944,20 +936,20 @@ public class ConstructionManager : SingletonPhotonMonoBehaviour<ConstructionMana
 		voxelData = voxelGameObject.GetComponent<VoxelData>();
 
 		if (NUXManager.instance.isActive && NUXManager.instance.HasCompletedTarget(NUXTarget.VoxelPlacementAssociation)) {
-            u.GALogTutEvent("tut_BuildMulti");
+            UGen.GALogTutEvent("tut_BuildMulti");
             if (PlayerPrefs.GetInt(placedBlock, 0) != (int)voxelData.voxelType) {
-				u.GALogTutEvent("tut_BuildMultiUnique");
+				UGen.GALogTutEvent("tut_BuildMultiUnique");
 			}
 		}
 
 		if (NUXManager.instance.target == NUXTarget.VoxelPlacementAssociation) {
-			u.GALogEvent(AnalyticsEvents.GizmoTutGunMountPlaced);
+			UGen.GALogEvent(AnalyticsEvents.GizmoTutGunMountPlaced);
 
 			if (voxelData.voxelType == VoxelType.gizmoGunMount) {
-				u.GALogTutEvent("tut_6_GunMountInstalled");
+				UGen.GALogTutEvent("tut_6_GunMountInstalled");
 				PlayerPrefs.SetInt(placedGunMount, 1);
 			} else {
-                u.GALogTutEvent("tut_6B_NonGunMountInstalled");
+                UGen.GALogTutEvent("tut_6B_NonGunMountInstalled");
             }
 			PlayerPrefs.SetInt(placedBlock, (int)voxelData.voxelType);
 			NUXManager.instance.TryAdvanceTarget(NUXTarget.VoxelPlacementAssociation);
@@ -1038,7 +1030,7 @@ public class ConstructionManager : SingletonPhotonMonoBehaviour<ConstructionMana
 		if (chosenDeleteBlock == null) { return; }
 		chosenDeleteBlockScale = chosenDeleteBlock.transform.localScale;
 		var curveMove = chosenDeleteBlock.transform.ScaleTo(chosenDeleteBlockScale*1.2f, 1f, Axis.XYZ);
-		curveMove.Ease(TRoutines.Curve.InSine);
+		curveMove.Ease(EvviNex.TRoutines.Curve.InSine);
 		wobbleRoutine = curveMove.Start(true);
 	}
 
@@ -1220,7 +1212,7 @@ public class ConstructionManager : SingletonPhotonMonoBehaviour<ConstructionMana
 		}
 		CheckPickedForDelete();
 
-		if (!u.IsMouseOverUI() && CameraManager.isFree) {
+		if (!UGen.IsMouseOverUI() && CameraManager.isFree) {
 			if (Input.GetKeyDown(KeyCode.X) && !inBuildMode && GameStateManager.isStateConstruction) {
 				inBuildMode = true;
 			}
@@ -1270,7 +1262,7 @@ public class ConstructionManager : SingletonPhotonMonoBehaviour<ConstructionMana
 				isInLongPress = false;
 				EndLongDelete();
 			}
-			if (u.IsShiftPressed() && placeholderBlock) {
+			if (UGen.IsShiftPressed() && placeholderBlock) {
 				float scroll = Input.mouseScrollDelta.y;
 				Vector3 euler = placeholderBlock.transform.rotation.eulerAngles;
 				euler.y = Mathf.Round(euler.y / 90f + scroll) * 90f;
@@ -1360,7 +1352,7 @@ public class ConstructionManager : SingletonPhotonMonoBehaviour<ConstructionMana
 				Vector3[] offsets = new Vector3[] {Vector3.zero, Vector3.up, Vector3.down, Vector3.back, Vector3.forward, Vector3.left, Vector3.right};
 				foreach (Vector3 offset in offsets) {
 					Vector3 candidate = placePos + offset * 2f;
-					if (CanPlace(candidate, placeholderBlock.transform.rotation, selectedConstructionType, false, null, u.GetMeta(selectedConstructionType))) {
+					if (CanPlace(candidate, placeholderBlock.transform.rotation, selectedConstructionType, false, null, UGen.GetMeta(selectedConstructionType))) {
 						if (offset != Vector3.zero) {
 							shiftedPlacement = true;
 						}
@@ -1412,7 +1404,7 @@ public class ConstructionManager : SingletonPhotonMonoBehaviour<ConstructionMana
 								Remove(hitObj);
 							}
 						} else if (placeholderBlock != null) {
-							placeholderBlock.transform.rotation = OrientTowardCamera(placeholderBlockRotation, u.GetMeta(selectedConstructionType));
+							placeholderBlock.transform.rotation = OrientTowardCamera(placeholderBlockRotation, UGen.GetMeta(selectedConstructionType));
 							if (CanPlaceSelectedConstructionPrefab(placePos, placeholderBlock.transform.rotation)) {
 								placeholderBlock.transform.position = placePos;
 								EnablePlaceHolderBlock(true);
@@ -1461,7 +1453,7 @@ public class ConstructionManager : SingletonPhotonMonoBehaviour<ConstructionMana
 		bool isRotatingPlatform = hitType == VoxelType.rotatingPlatform;
 		if (hitType == VoxelType.gizmoGunMount) {
 			if (NUXManager.instance.target == NUXTarget.VoxelRotationAssociation) {
-				u.GALogEvent("GizmoTutGunMountRotated", AnalyticsEventFlags.None);
+				UGen.GALogEvent("GizmoTutGunMountRotated", AnalyticsEventFlags.None);
 			}
 			NUXManager.instance.TryAdvanceTarget(NUXTarget.VoxelRotationAssociation);
 		}
@@ -1897,7 +1889,7 @@ public class ConstructionManager : SingletonPhotonMonoBehaviour<ConstructionMana
 		int blockCost = GameStateManager.IsBuildOutpost ? GetCostedBlockCountByUgid(ugid) : GetCostedBlockCount();
 		if (!bypassMax && blockCost >= GetMaxBlockCost() && !allowBlockQueueReplacement) return false;
 
-		if (!IsUnderMaxQty(u.GetMeta(type))) {
+		if (!IsUnderMaxQty(UGen.GetMeta(type))) {
 			return false;
 		}
 		

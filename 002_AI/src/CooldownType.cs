@@ -4,5 +4,6 @@ public enum CooldownType
 	/// Two kinds only; an unset value reads as SprintCooldown.
 	/// </summary>
 	SprintCooldown,
-	FireCooldown
+	FireCooldown,
+	SpeedCooldown
 }

@@ -86,7 +86,7 @@ public class CurrencyRecord
         
         // Every fragment type counts MysteryCar fragments.
         if (CurrencyData.IsTokenFragment)
-            return TokenRecord.FragmentCountFromType((int)TokenType.MysteryCar);
+            return TokenRecord.FragmentCountFromType((int)TokenRecord.Type.treasure);
         
         return 0;
     }

@@ -1,4 +1,5 @@
 using System; //For: string
+using EvviNex;
 
 public class DaldatecVersion {
     public int v0;

@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using u = UGen;
-using static UGen.VoxelStruct;
-using static UGen.VoxelLevel;
-using static UGen.LodManager;
+using static u.VoxelStruct;
+using static u.VoxelLevel;
+using static u.LodManager;
 
 using AI.Core;
 using UnityEngine.Rendering;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using EvviNex;
 
 #region Get NPC Definitions
 [ResponseProgression]

@@ -14,7 +14,7 @@ public class DynamiteVoxelData : VoxelData
 		base.DoDestructionOnClient(WeaponFamily.none);
 		u.MatExplosion.Create(WeaponId.bazooka, transform.position, Vector3.up, true);
 		
-		BellaRen.DoExplosion(transform.position, explosionRadius, explosionForce, damagePerShot, lastHitBy, WeaponId.bazooka);
+		UGen.DoExplosion(transform.position, explosionRadius, explosionForce, damagePerShot, lastHitBy, WeaponId.bazooka);
 	}
 
 	/// <summary>

@@ -5,5 +5,6 @@ internal enum EmotePanelState
 	/// </summary>
 	Closed,
 	Compact,
-	Advanced
+	Advanced,
+	Hide = Closed
 }

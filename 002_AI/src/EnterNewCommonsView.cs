@@ -1,6 +1,5 @@
 using UnityEngine;
 using TMPro;
-using EvviNex.CanvasGroupExAlpha;
 
 public class EnterNewCommonsView : SingleMonoBehaviour<EnterNewCommonsView>
 {

@@ -67,19 +67,19 @@ public static class FirstTimeUserExperience
     {
         CompleteNUE(FTUE.Quickmatch);
         // Saving the user meta sends the completed step to the account.
-        u.SingleMonoBehaviourAuto<LoginManager>.instance.UpdateUserMeta();
+        SingleMonoBehaviourAuto<LoginManager>.instance.UpdateUserMeta();
     }
 
     public static void CompleteTinkering()
     {
         CompleteNUE(FTUE.Tinkering);
-        u.SingleMonoBehaviourAuto<LoginManager>.instance.UpdateUserMeta();
+        SingleMonoBehaviourAuto<LoginManager>.instance.UpdateUserMeta();
     }
 
     public static void CompleteVendingMachine()
     {
         CompleteNUE(FTUE.VendingMachine);
-        u.SingleMonoBehaviourAuto<LoginManager>.instance.UpdateUserMeta();
+        SingleMonoBehaviourAuto<LoginManager>.instance.UpdateUserMeta();
     }
 
     private static void CompleteNUE(FTUE nue)

@@ -1,6 +1,6 @@
 using NewtonVR;
 using Photon.Pun;
-using static BellaRen;
+using static UGen;
 using UnityEngine;
 
 public class FloaterVoxelData : VoxelData
@@ -21,7 +21,7 @@ public class FloaterVoxelData : VoxelData
 		if( player ){
 			player.photonView.RPC("RpcSetHoldingBaloon", RpcTarget.All, false, true);
 			GALogEventByOutpostType("SpeedwayFlyBalloon", OvermapOutpostType.Movement);
-			BellaRen.GALogEvent("BalloonRide");
+			UGen.GALogEvent("BalloonRide");
 			BellaRenAnalytics.SendCohortEvent("ActivityInCommons");
 			
 			// Foot pull and traction are disabled briefly so the lift is not held back by the

@@ -1,7 +1,5 @@
-using BreadPlayer;
 using DarkTonic.MasterAudio;
-using MultiGridPlane;
-using static BellaRen;
+using static UGen;
 using UnityEngine;
 using Sirenix.OdinInspector;
 using EvviNex;

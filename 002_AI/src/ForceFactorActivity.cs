@@ -1,5 +1,4 @@
 using System;
-using MyBox;
 using Sirenix.OdinInspector;
 using TMPro;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using PureMVC.Interfaces;
 using EvviNex.TRoutines;
 using EvviNex.TRoutines.Internal;
 using UnityEngine;
@@ -9,7 +8,7 @@ using UnityEngine.Serialization;
 /// <summary>
 /// Handles the creation of Force Factor to travel from the city to the HUD.
 /// </summary>
-public class ForceFactorJuiceManager : u.SingleMonoBehaviourAuto<ForceFactorJuiceManager>
+public class ForceFactorJuiceManager : SingleMonoBehaviourAuto<ForceFactorJuiceManager>
 {
     [System.Serializable]
     private class Dynamics

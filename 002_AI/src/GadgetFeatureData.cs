@@ -1,4 +1,3 @@
-using DG.Tweening;
 using Sirenix.OdinInspector;
 using Sirenix.Utilities;
 using EvviNex;

@@ -1,9 +1,7 @@
 using Sirenix.OdinInspector;
-using DG.Tweening;
 using FlatBuffers;
 using Photon.Pun;
 using EvviNex;
-using UGenProps;
 using UnityEngine;
 using UnityEngine.Serialization;
 using EvviNex.DataTypes;

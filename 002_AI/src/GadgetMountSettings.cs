@@ -1,6 +1,5 @@
 using UnityEngine;
 using Sirenix.OdinInspector;
-using DG.Tweening;
 
 [System.Serializable]
 public class GadgetMountSettings : ScreenshotSettings

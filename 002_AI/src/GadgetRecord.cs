@@ -1,5 +1,4 @@
 using System;
-using MG;
 using EvviNex;
 using UnityEngine;
 

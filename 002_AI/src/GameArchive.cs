@@ -1,4 +1,3 @@
-using u = UGen;
 using UnityEngine;
 using System.IO;
 using System;
@@ -59,7 +58,7 @@ public static class GameArchive
 		return result;
 	}
 
-	public static u.UGWMeta LoadGameDataFromArchive(byte[] compressed, u.Gizmo target)
+	public static u.UGWMeta LoadGameDataFromArchive(byte[] compressed, u.Gizmo target = null)
 	{
 		u.ByteStreamReader reader = null;
 		int version = 0;
@@ -209,7 +208,7 @@ public static class GameArchive
 		return true;
 	}
 
-	public static u.UGWMeta LoadGameDataFromVoxels(byte[] compressed, u.Gizmo target, bool isGizmo)
+	public static u.UGWMeta LoadGameDataFromVoxels(byte[] compressed, u.Gizmo target = null, bool isGizmo = false)
 	{
 		if (isGizmo && target == null)
 		{
@@ -252,7 +251,7 @@ public static class GameArchive
 		int byteCount = stream.Read(bytes, 0, 4);
 		if (byteCount < 4) 
 		{
-			u.UGen.Exception("BadVoxelFile");
+			UGen.Exception("BadVoxelFile");
 			return GameMode.destruction;
 		}
 
@@ -421,7 +420,7 @@ public static class GameArchive
 	public static u.UGWMeta Deserialize(u.ByteStreamReader reader, u.Gizmo target)
 	{
 		long idCounter;
-		if (!u.UGen.IsNull(target))
+		if (!UGen.IsNull(target))
 		{
 			// Use top 32 of id counter for gizmo id
 			idCounter = ((long)target.voxelIdHeader << 32) + 1;
@@ -840,7 +839,7 @@ public static class GameArchive
 
 	public static int ComputeCostFromVoxels(byte[] compressed)
 	{
-		return EnumVoxelTypesFromVoxels(compressed, (_vt) => u.UGen.GetMeta(_vt).cost);
+		return EnumVoxelTypesFromVoxels(compressed, (_vt) => UGen.GetMeta(_vt).cost);
 	}
 
 	public static int EnumVoxelTypesFromFile(string levelName, Func<VoxelType, int> func)
@@ -881,6 +880,6 @@ public static class GameArchive
 
 	public static int ComputeCostFromFile(string levelName)
 	{
-		return EnumVoxelTypesFromFile(levelName, (_vt) => u.UGen.GetMeta(_vt).cost);
+		return EnumVoxelTypesFromFile(levelName, (_vt) => UGen.GetMeta(_vt).cost);
 	}
 }

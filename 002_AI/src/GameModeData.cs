@@ -1,11 +1,10 @@
-using Daldatec.UI.GameModeSelector;
 using UnityEngine;
 
 /// <summary>
 /// Asset holding the icon for one GameMode value.
 /// </summary>
 [CreateAssetMenu(fileName = "GameModeData", menuName = "BellaRenData/Objects/GameModeData", order = 2)]
-public class GameModeData : BellaRenBaseScriptableObject<GameMode>
+public class GameModeData : UGenBaseScriptableObject<GameMode>
 {
     [SerializeField]
     private Sprite iconSprite;

@@ -1,8 +1,7 @@
 using DarkTonic.MasterAudio;
-using static BellaRen;
+using static UGen;
 using UnityEngine;
 using EvviNex;
-using EvviNex.Reflection;
 using EvviNex.UI;
 
 public class GameModePortalBlock : VoxelData
@@ -38,7 +37,7 @@ public class GameModePortalBlock : VoxelData
 
     int GetIdInMap()
     {
-        return FindIndexObject(instances, this);
+        return UGen.FindIndexObject(instances, this);
     }
 
     int GetDelta()
@@ -140,6 +139,6 @@ public class GameModePortalBlock : VoxelData
 
     void LogTravelingAnalytics()
     {
-        BellaRen.GALogEvent("PortalCommons2GameMode");
+        UGen.GALogEvent("PortalCommons2GameMode");
     }
 }

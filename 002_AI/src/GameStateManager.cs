@@ -3,13 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using AI;
 using AI.Core;
-using ControllerIntegration;
 using DarkTonic.MasterAudio;
 using ExitGames.Client.Photon;
-using LorviVio.Metrics;
 using Photon.Pun;
 using Photon.Realtime;
-using Stores;
 using EvviNex.TRoutines;
 using UnityEngine;
 using u;
@@ -17,19 +14,8 @@ using EvviNex;
 using UnityEngine.Video;
 using UI.Systems.Social.Chat;
 using UnityEngine.SceneManagement;
+using MiniGame;
 using Random = UnityEngine.Random;
-
-/// <summary>
-/// Flags which state the game should be set to after the next transition.
-/// </summary>
-public enum GameState {
-    earlyMenus,
-    construction,
-    lobby,
-    destruction,
-    quit,
-    preGame
-}
 
 /// <summary>
 /// The Game State Manager is a singleton persistent object that stores data about the current game state, and
@@ -151,7 +137,7 @@ public class GameStateManager : SingleMonoBehaviour<GameStateManager> {
 
     public GameObject lobbyEnterPanel {
         get {
-            return BellaRen.IsAdminPreview && LoginManager.isAdmin && BellaRen.IsAdminPreview 
+            return UGen.IsAdminPreview && LoginManager.isAdmin && UGen.IsAdminPreview 
                 ? SingleWindow<LobbyMenuController>.instance.gameObject 
                 : SingleWindow<MobileLobbyMenuController>.instance.gameObject;
         }
@@ -245,7 +231,7 @@ public class GameStateManager : SingleMonoBehaviour<GameStateManager> {
         get {
             // The commons instance wraps by the lobby count. With a count of 5, instance 7 gets
             // the name for 2.
-            return BellaRenChat.GetNameById(NetworkManager.commonsInstance % BellaRen.lobbyCount);
+            return BellaRenChat.GetNameById(NetworkManager.commonsInstance % UGen.lobbyCount);
         }
     }
 
@@ -302,7 +288,7 @@ public class GameStateManager : SingleMonoBehaviour<GameStateManager> {
     }
 
     public static bool IsCurrentOutpost(OvermapOutpostType outpostType) {
-        return BellaRen.IsActive(outpostType);
+        return UGen.IsActive(outpostType);
     }
 
     public static bool IsInOutpost => NetworkManager.isPreLobby; 
@@ -362,7 +348,7 @@ public class GameStateManager : SingleMonoBehaviour<GameStateManager> {
                         // The camera target is lifted 3.5 units in both branches. Only the canvas
                         // scale depends on canvasScale being set.
                         SingleMonoBehaviour<CameraManager>.instance.targetCameraTransform.Translate(0f, 3.5f, 0f);
-                        trans.localScale = BellaRen._xxx(0.001875f);
+                        trans.localScale = UGen._xxx(0.001875f);
                     }
                     else {
                         SingleMonoBehaviour<CameraManager>.instance.targetCameraTransform.Translate(0f, 3.5f, 0f);
@@ -393,12 +379,12 @@ public class GameStateManager : SingleMonoBehaviour<GameStateManager> {
                     if (NetworkManager.isQuickmatch) {
                         if (ScoreManager.isDeathMatchAny) {
                             SingleMonoBehaviourAuto<GadgetLoadoutTray>.instance?.EquipCurrentWeapon();
-                            BellaRen.GALogTimedEvent("LobbyBattle", "QueStartBattle");
-                            BellaRen.GALogEventWithCondition("D0LobbyBattle", LoginManager.IsD0);
+                            UGen.GALogTimedEvent("LobbyBattle", "QueStartBattle");
+                            UGen.GALogEventWithCondition("D0LobbyBattle", LoginManager.IsD0);
                         }
                         else if (!ScoreManager.isRampage && !ScoreManager.isInfection && !ScoreManager.isKeepAway &&
                                  ScoreManager.isRace) {
-                            BellaRen.GALogTimedEvent("LobbyRace", "QueStartRace");
+                            UGen.GALogTimedEvent("LobbyRace", "QueStartRace");
                         }
                     }
 
@@ -504,7 +490,7 @@ public class GameStateManager : SingleMonoBehaviour<GameStateManager> {
         // Persist advances in coins / upgrades / etc on every transition where this either gets called or was called somewhere else first.
         PlayerPrefs.Save();
 
-        BellaRen.LogCrashlytics(gameState + " => " + newGameState);
+        UGen.LogCrashlytics(gameState + " => " + newGameState);
 
         // This switch runs on the old state, before it is overwritten, so the construction or
         // destruction end metrics go to the mode being left.
@@ -906,26 +892,26 @@ public class GameStateManager : SingleMonoBehaviour<GameStateManager> {
         if (LoginManager.player.matches > 1 && PersistantSingletonMonobehaviour<NUXManager>.instance.HasCompletedTarget(NUXTarget.PlayAssociation)) {
             if (PersistantSingletonMonobehaviour<NUXManager>.instance.TryAdvanceTarget(NUXTarget.PlayAssociation2) && PersistantSingletonMonobehaviour<NUXManager>.instance.HasCompletedTarget(NUXTarget.GizmoBuildAssociation)) {
                 if (PlayerPrefs.GetInt(multiMatch, 0) < 1) {
-                    BellaRen.GALogTutEvent("tut_9_tdm_played");
+                    UGen.GALogTutEvent("tut_9_tdm_played");
                     if (PlayerPrefs.GetInt(ConstructionManager.placedGunMount, 0) > 0) {
-                        BellaRen.GALogTutEvent("tut_9c_PlayedWithGun");
+                        UGen.GALogTutEvent("tut_9c_PlayedWithGun");
                     }
                 }
             }
             else {
-                BellaRen.GALogTutEvent("tut_9b_tdm_playedEarly");
+                UGen.GALogTutEvent("tut_9b_tdm_playedEarly");
             }
         }
         // The first match completion advances the play target once. TryAdvanceTarget stops this
         // from repeating.
         if (LoginManager.player.matches > 0 && PersistantSingletonMonobehaviour<NUXManager>.instance.TryAdvanceTarget(NUXTarget.PlayAssociation)) {
-            BellaRen.GALogTutEvent("tut_4_tdm_played");
+            UGen.GALogTutEvent("tut_4_tdm_played");
         }
 
         // This flag records that several matches were played before the gizmo build target. It
         // suppresses the later tutorial event.
         if (LoginManager.player.matches > 1 && !PersistantSingletonMonobehaviour<NUXManager>.instance.HasCompletedTarget(NUXTarget.GizmoBuildAssociation)) {
-            BellaRen.GALogEvent("MultiMatchesBeforeNUX");
+            UGen.GALogEvent("MultiMatchesBeforeNUX");
             PlayerPrefs.SetInt(multiMatch, 1);
         }
 
@@ -1218,7 +1204,7 @@ public class GameStateManager : SingleMonoBehaviour<GameStateManager> {
 
         PersistantSingletonMonobehaviour<QuickMenuHelper>.instance?.visibilityControlledList.SetState(false);
 
-        BellaRen.LogCrashlytics("ExitLevel " + NetworkManager.startMode + " => " + nextStartMode);
+        UGen.LogCrashlytics("ExitLevel " + NetworkManager.startMode + " => " + nextStartMode);
 
         NetworkManager.AbortPhotonConnect();
 
@@ -1344,7 +1330,7 @@ public class GameStateManager : SingleMonoBehaviour<GameStateManager> {
 
     public void ExitToPlayground() {
         if (NetworkManager.isPreLobby) {
-            BellaRen.GALogEvent("QuickMatchPlayground");
+            UGen.GALogEvent("QuickMatchPlayground");
         }
 
         FirstTimeUserExperience.CompleteQuickmatch();
@@ -1376,11 +1362,11 @@ public class GameStateManager : SingleMonoBehaviour<GameStateManager> {
 
     public void ExitToJoinRankedPlay() {
         UserMetricsManager.joinedMatchViaPlayer = true;
-        BellaRen.GALogEvent("quickMatchEnterViaPlayer");
+        UGen.GALogEvent("quickMatchEnterViaPlayer");
         SingleWindow<PlayTerminal>.instance.Push(false);
     }
 
-    public void LoadLevelFromCommons(LevelRef levelRef, bool isConstruction, VoxelType previousKiosk) {
+    public void LoadLevelFromCommons(LevelRef levelRef, bool isConstruction, VoxelType previousKiosk = VoxelType.invalid) {
         NetworkManager.SetMenuToLevelRef(levelRef);
         NetworkManager.menuToLevelIsConstruction = isConstruction;
         ExitLevelToNewStartMode(StartMode.menuToLevel);
@@ -1403,8 +1389,8 @@ public class GameStateManager : SingleMonoBehaviour<GameStateManager> {
         ExitLevelToNewStartMode(StartMode.menuToGizmo);
     }
 
-    public void LoadLevelFromBackup(LevelRef levelRef, bool isConstruction, VoxelType previousKiosk) {
-        NetworkManager.SetMenuToLevelRef(levelRef, fromBackup: true);
+    public void LoadLevelFromBackup(LevelRef levelRef, bool isConstruction, VoxelType previousKiosk = VoxelType.invalid) {
+        NetworkManager.SetMenuToLevelRef(levelRef, isBackup: true);
         NetworkManager.menuToLevelIsConstruction = isConstruction;
         ExitLevelToNewStartMode(StartMode.menuToLevel);
     }
@@ -1449,7 +1435,7 @@ public class GameStateManager : SingleMonoBehaviour<GameStateManager> {
     /// Used for cross commons navigation
     /// </summary>
     public void ExitToOutpost(OvermapOutpostType type) {
-        NetworkManager.SetLobbyId(BellaRen.LobbyId(type), true, false);
+        NetworkManager.SetLobbyId(UGen.LobbyId(type), true, false);
     }
     
     public void ExitToPreLobby() {
@@ -1608,12 +1594,12 @@ public class GameStateManager : SingleMonoBehaviour<GameStateManager> {
         float regulationInterval = 900f; // Every 15 minites.
         // This event fires after 900 seconds measured from the same timestamp.
         if ((Time.time - _lastRegulationTimeLogged) >= regulationInterval) {
-            BellaRen.GALogEvent((gameState == GameState.construction) ? "TimeBuilding" : "TimePlaying");
+            UGen.GALogEvent((gameState == GameState.construction) ? "TimeBuilding" : "TimePlaying");
             _lastRegulationTimeLogged = Time.time;
         }
     }
 
-    public static void ShowYouAreDeadMenu(string message) { }
+    public static void ShowYouAreDeadMenu(string message = null) { }
 
     private float _lastRegulationTimeLogged;
 
@@ -1745,7 +1731,7 @@ public class GameStateManager : SingleMonoBehaviour<GameStateManager> {
         // The summed finger movement projected on the direction must beat 7 units per finger. With
         // two fingers and direction (1, 0), the total x movement must exceed 14. A success blocks
         // further swipes for 4 seconds.
-        if (BellaRen.Dot(swipeDelta, direction) > touchCount * 7) {
+        if (UGen.Dot(swipeDelta, direction) > touchCount * 7) {
             nextSwipe = Time.time + 4f;
             return true;
         }
@@ -1931,7 +1917,7 @@ public class GameStateManager : SingleMonoBehaviour<GameStateManager> {
     /// Returns the position of a spawn point in the construction area.
     /// </summary>
     internal static Vector3 GetBuiltInSpawnPoint() {
-        var randomSpawnPoint = BellaRen.SelectRandom<GameObject>(GameObject.FindGameObjectsWithTag("SpawnPoint"));
+        var randomSpawnPoint = UGen.SelectRandom<GameObject>(GameObject.FindGameObjectsWithTag("SpawnPoint"));
         // The spawn is jittered up to 8 units in x and z and raised 2, then checked for overlap.
         // This needs at least one tagged spawn point.
         return GetElevatedValidPosition(new Vector3(randomSpawnPoint.transform.position.x + Random.Range(-8f,8f), randomSpawnPoint.transform.position.y + 2f, randomSpawnPoint.transform.position.z + Random.Range(-8f, 8f)));
@@ -1941,7 +1927,7 @@ public class GameStateManager : SingleMonoBehaviour<GameStateManager> {
     /// Returns the position of a spawn point in the daldatec area.
     /// </summary>
     internal static Vector3 GetPQSpawnPoint() {
-        var randomSpawnPoint = BellaRen.SelectRandom<GameObject>(GameObject.FindGameObjectsWithTag("HomeSpawnPoint"));
+        var randomSpawnPoint = UGen.SelectRandom<GameObject>(GameObject.FindGameObjectsWithTag("HomeSpawnPoint"));
         return GetElevatedValidPosition(new Vector3(randomSpawnPoint.transform.position.x + Random.Range(-8f,8f), randomSpawnPoint.transform.position.y + 2f, randomSpawnPoint.transform.position.z + Random.Range(-8f, 8f)));
     }
 

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using MyBox;
 using TMPro;
 using UnityEngine;
+using MiniGame;
 
 internal sealed class GenericRewardManager : SingleWindow<GenericRewardManager>
 {

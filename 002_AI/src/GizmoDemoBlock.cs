@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using UGen;
 using EvviNex.TRoutines;
 using UnityEngine;
 using TMPro;
@@ -62,7 +61,7 @@ public class GizmoDemoBlock : VoxelData
 			// The demo index is the registration order plus idOffset. On the commons outpost, the
 			// third block registered (length 2) gets index 2 + 6 = 8.
 			gizmoDemoIndex = instances.Length + idOffset; // This block is about to get added at the end of instances
-			UGen.UGen.Add( ref instances, this );
+			UGen.Add( ref instances, this );
 			gizmoDemoCollider = gameObject.AddComponent<BoxCollider>();
 			gizmoDemoCollider.size = new Vector3(offsetColiderSize, offsetColiderSize, offsetColiderSize);
 			gizmoDemoCollider.enabled = true;
@@ -89,7 +88,7 @@ public class GizmoDemoBlock : VoxelData
 	
 	void OnDestroy()
 	{
-		UGen.UGen.RemoveObject( ref instances, this );
+		UGen.RemoveObject( ref instances, this );
 		if(gizmoDemoCollider)
 		{
 			gizmoDemoCollider.enabled = false;
@@ -136,9 +135,9 @@ public class GizmoDemoBlock : VoxelData
 
 		isLoadingGizmo = false;
 
-		if ( !UGen.UGen.IsNullOrEmpty( www.error ) )
+		if ( !UGen.IsNullOrEmpty( www.error ) )
 		{
-			UGen.UGen.Exception( "FailedToLoadGizmo", new Dictionary<string, string>
+			UGen.Exception( "FailedToLoadGizmo", new Dictionary<string, string>
 				{
 					{ "url", url },
 					{ "error", www.error }
@@ -219,7 +218,7 @@ public class GizmoDemoBlock : VoxelData
 
 		PlayerCharacter.localInstance.lastUsedDemoBlock = gizmoDemoParent;
 
-		if ( NUXManager.instance.state != NUXManager.NUXState.NotYetIdentified )
+		if ( NUXManager.instance.state != NUXState.NotYetIdentified )
 		{
 			if ( NUXManager.instance.target == NUXTarget.MovementAssociation || NUXManager.instance.target == NUXTarget.WelcomeAssociation )
 			{
@@ -245,7 +244,7 @@ public class GizmoDemoBlock : VoxelData
 				GizmoRecord deployedGizmo =
 					PlayerCharacter.localInstance.DeployDemoGizmo( gizmoRecord.id, true );
 
-				u.SingleMonoBehaviourAuto<GizmoLoadoutTray>.instance.Show( gizmoRecord ?? deployedGizmo );
+				SingleMonoBehaviourAuto<GizmoLoadoutTray>.instance.Show( gizmoRecord ?? deployedGizmo );
 			}
 		}
 

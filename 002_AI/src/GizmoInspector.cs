@@ -1,4 +1,3 @@
-using I2.Loc;
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;
@@ -368,7 +367,7 @@ public class GizmoInspector : SingleWindow<GizmoInspector>
 
         InventoryManager.CurrentGizmoIndex = Mathf.Max(0, index);
         var gizmoRecord = InventoryManager.CurrentGizmoRecord;
-        playerCharacter.DeployGizmo(gizmoRecord.id, checkDupes: false, buildInfo: null);
+        playerCharacter.DeployGizmo(gizmoRecord.id, false, null);
 
         // Stores the raw index, which may be negative even though the current index was clamped to
         // 0.

@@ -1,12 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Gambit.NUX;
-using Home;
 using MiniGame;
 using EvviNex.TRoutines;
 using u;
-using UE;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

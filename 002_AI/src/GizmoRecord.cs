@@ -1,4 +1,3 @@
-using MG;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using EvviNex.TRoutines;
 using u;
-using UE;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;

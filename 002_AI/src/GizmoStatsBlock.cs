@@ -1,4 +1,3 @@
-using u = UGen.UGen;
 using UnityEngine;
 
 sealed class GizmoStatsBlock : VoxelData

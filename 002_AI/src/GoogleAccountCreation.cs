@@ -113,7 +113,7 @@ public class GoogleAccountCreation : SingleWindow<GoogleAccountCreation> {
 	/// still leaves the new name in place.
 	/// </summary>
 	IEnumerator SetPlayerName() {
-		UGenAnalytics.Dispatch(UGenAnalytics.Trigger.AuthEnteredDisplayName);
+		BellaRenAnalytics.Dispatch(BellaRenAnalytics.Trigger.AuthEnteredDisplayName);
 
 		WWWForm form = new WWWForm();
 		form.AddField("dname", displayName);
@@ -150,12 +150,12 @@ public class GoogleAccountCreation : SingleWindow<GoogleAccountCreation> {
 
 		// Order matters: the window closes before the tutorial starts and the overmap opens.
 		Pop();
-		UGenAnalytics.Dispatch(UGenAnalytics.Trigger.Tut02_TutAvatarExit);
+		BellaRenAnalytics.Dispatch(BellaRenAnalytics.Trigger.Tut02_TutAvatarExit);
 		PersistantSingletonMonobehaviour<NUXManager>.instance.Enter();
 		PersistantSingletonMonobehaviour<NUXManager>.instance.DoTutDialogue();
 		OvermapManager.IsStartup = false;
 		SingleMonoBehaviour<GameStateManager>.instance.ExitToOvermap();
-		u.SingleMonoBehaviourAuto<LoginManager>.instance.RegisterForceFactorLogin();
+		SingleMonoBehaviourAuto<LoginManager>.instance.RegisterForceFactorLogin();
 	}
 
 	/// <summary>

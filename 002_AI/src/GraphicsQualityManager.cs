@@ -1,8 +1,6 @@
-using FullSerializer;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Rendering;
-using u = UGen;
 
 public static class GraphicsQualityManager
 {

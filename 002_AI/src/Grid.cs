@@ -61,7 +61,7 @@ public static class Grid
 
 	// for build containment
 	public static Bounds buildBounds => new(new Vector3(0, gridHeightInMeters * 0.5f, 0), new Vector3((gridSpanInMetersX - 0.125f), (gridHeightInMeters - 0.125f), (gridSpanInMetersZ - 0.125f)));
-	public static Bounds GetCollisionBounds(float extraSpace) => new(new Vector3(0, gridHeightInMeters * 0.5f, 0), new Vector3(gridSpanInMetersX + extraSpace, gridHeightInMeters + collisionExtraSpaceY, gridSpanInMetersZ + extraSpace));
+	public static Bounds GetCollisionBounds(float extraSpace = 0) => new(new Vector3(0, gridHeightInMeters * 0.5f, 0), new Vector3(gridSpanInMetersX + extraSpace, gridHeightInMeters + collisionExtraSpaceY, gridSpanInMetersZ + extraSpace));
 
 	// for camera containment
 	public static Bounds cameraBounds => new(new Vector3(0, gridHeightInMeters*0.75f, 0), new Vector3(gridSpanInMetersX * 2f, gridHeightInMeters*1.5f, gridSpanInMetersZ * 2f));

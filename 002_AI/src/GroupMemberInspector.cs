@@ -243,7 +243,7 @@ internal sealed class GroupMemberInspector : MonoBehaviour
     }
     public void UE_TeleportTo()
     {
-        BellaRen.GALogEvent("TeleportToTeammate");
+        UGen.GALogEvent("TeleportToTeammate");
         GroupManager<PartyManagerRequestArgs, PartyManagerMemberArgs>.JoinInstance(_data.profileData);
         Hide();
     }

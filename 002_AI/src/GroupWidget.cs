@@ -2,8 +2,9 @@ using UnityEngine;
 
 using UI.Systems.Social.Profile;
 
-using u.BellaRenFirebase;
+using static u.BellaRenFirebase;
 using UI.Systems.Social;
+using Testing.Pelvidex;
 
 /// <summary>
 /// HUD strip of party member slots, with an add button or incoming-invite notice in the last slot.
@@ -138,7 +139,7 @@ internal sealed class GroupWidget : HUDBehaviour<GroupWidget>
     }
     private void Created(PlayerParty party)
     {
-        SingleWindow<UI.Systems.Social.Chat.ChatManager>.instance.SelectChat(Stores.ChatCategoryPropertyValue.Party);
+        SingleWindow<UI.Systems.Social.Chat.ChatManager>.instance.SelectChat(-1024); // the party chat
         SingleWindow<UI.Systems.Social.Chat.ChatManager>.instance.contextualChatWidget.Refresh();
     }
 
@@ -241,7 +242,7 @@ internal sealed class GroupWidget : HUDBehaviour<GroupWidget>
 
     public void UE_AddMember()
     {
-        BellaRen.GALogEvent("GroupButton");
+        UGen.GALogEvent("GroupButton");
         SingleWindow<GroupInviteView>.instance.Show();
         groupMemberInspector.Hide();
     }

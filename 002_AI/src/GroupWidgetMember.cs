@@ -3,7 +3,7 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using UI.Systems.Social.Profile;
 
-using u.BellaRenFirebase;
+using static u.BellaRenFirebase;
 
 /// <summary>
 /// One party slot showing a portrait, leader crown and pending marker; a null profile marks the

@@ -275,7 +275,7 @@ public class GuestbookMenuController : SingleWindow<GuestbookMenuController>
     void CreateGuestbookEntry()
     {
         u.Server.Send<GuestbookEntryResponse>(
-            $"player/{ownerUgid}/home/{pqId}/guestbook", BellaRen.Form(
+            $"player/{ownerUgid}/home/{pqId}/guestbook", UGen.Form(
                                                         "message", "",
                                                         "emoji", GetEmojisFromMap()),
                 (ge) =>
@@ -291,7 +291,7 @@ public class GuestbookMenuController : SingleWindow<GuestbookMenuController>
     }
     void UpdateGuestbookEntry()
     {
-        WWWForm form = BellaRen.Form(
+        WWWForm form = UGen.Form(
                 "message", "",
                 "emoji", GetEmojisFromMap());
         u.Server.Send<GuestbookEntryResponse>(
@@ -531,7 +531,7 @@ public class GuestbookMenuController : SingleWindow<GuestbookMenuController>
     {
         base.Pop();
 
-        BellaRen.GaLogScreenCommons();
+        UGen.GaLogScreenCommons();
     }
 
     /// <summary>

@@ -107,14 +107,14 @@ internal sealed class HUDBackyardBrawl : HUDBehaviour<HUDBackyardBrawl>
     {
 		// The matching panel hides while the queue is active or a menu is open; checked every
 		// frame because neither raises an event here.
-		_components.matchingContainer.SetActive(!u.SingleMonoBehaviourAuto<MatchQueue>.instance.isActive && !GameStateManager.instance.menuOn);
+		_components.matchingContainer.SetActive(!SingleMonoBehaviourAuto<MatchQueue>.instance.isActive && !GameStateManager.instance.menuOn);
 		// Exit is offered only before the first point; after that the player must end the streak
 		// through the confirmation dialog.
 		_components.exitButton.SetActive(_data.displayedScore == 0);
 		_components.endStreakButton.SetActive(_data.displayedScore > 0);
     }
 
-    internal void SetVisible(bool all, bool safeZone)
+    internal void SetVisible(bool all, bool safeZone = false)
 	{
 		if (all)
 		{
@@ -123,7 +123,7 @@ internal sealed class HUDBackyardBrawl : HUDBehaviour<HUDBackyardBrawl>
 
 		_components.safeZone.SetActive(safeZone);
 		_components.hudContainer.SetActive(all);
-		u.SingleMonoBehaviourAuto<MinimapController>.instance.gameObject.SetActive(all);
+		SingleMonoBehaviourAuto<MinimapController>.instance.gameObject.SetActive(all);
 	}
 
 	internal override void RefreshForContext()

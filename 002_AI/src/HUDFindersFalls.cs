@@ -1,6 +1,5 @@
 using UnityEngine;
 using TMPro;
-using PlayerPrefsExtensions;
 using UnityEngine.Events;
 using EvviNex;
 using System.Collections.Generic;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-internal class HUDHealthBar : u.SingleMonoBehaviourAuto<HUDHealthBar>
+internal class HUDHealthBar : SingleMonoBehaviourAuto<HUDHealthBar>
 {
   [SerializeField]
   private HUDHealthBar.Data _data;

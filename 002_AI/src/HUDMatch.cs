@@ -33,7 +33,7 @@ internal sealed class HUDMatch : HUDBehaviour<HUDMatch>
         this._components.teamRow?.SetActive(ScoreManager.isDeathMatchAny || ScoreManager.isInfection);
         this._components.roulettePicker?.SetActive(ScoreManager.isInfection);
         (_components.killFeed)?.gameObject.SetActive(GameStateManager.isInActiveMatch);
-        (u.SingleMonoBehaviourAuto<MinimapController>.instance).gameObject.gameObject.SetActive((GameStateManager.isInActiveMatch || BackyardBrawlMiniGame.SessionIsActive) && !ScoreManager.isRace && !GameStateManager.isPreviewMode);
+        (SingleMonoBehaviourAuto<MinimapController>.instance).gameObject.gameObject.SetActive((GameStateManager.isInActiveMatch || BackyardBrawlMiniGame.SessionIsActive) && !ScoreManager.isRace && !GameStateManager.isPreviewMode);
         (_components.matchPrologue)?.gameObject.SetActive(GameStateManager.isInActiveMatch && !ScoreManager.isRace);
     }
 

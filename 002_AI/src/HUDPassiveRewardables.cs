@@ -1,4 +1,5 @@
 using UnityEngine;
+using MiniGame;
 
 /// <summary>
 /// Daily-reward button, shown only when the calendar is available and nothing else competes for the
@@ -34,7 +35,7 @@ internal sealed class HUDPassiveRewardables : HUDBehaviour<HUDPassiveRewardables
 			return;
 		}
 		
-		bool active = NetworkManager.startMode == u.StartMode.preLobby;
+		bool active = NetworkManager.startMode == StartMode.preLobby;
         active = active && !GameStateManager.instance.menuOn;
 		active = active && !WindowManager.hasAnyOpenWindow;
 		active = active && !OvermapManager.IsOverMapVisible;

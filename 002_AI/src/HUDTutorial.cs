@@ -144,7 +144,7 @@ internal sealed class HUDTutorial : SingleMonoBehaviour<HUDTutorial>
     {
         OnDialogueSequenceComplete(doAnalytics: false);
         UGen.GALogEvent("NuxDialogGizmoBuildYes");
-        u.SingleMonoBehaviourAuto<GizmoLoadoutTray>.instance.UE_Click();
+        SingleMonoBehaviourAuto<GizmoLoadoutTray>.instance.UE_Click();
     }
 
     public void UE_ExitGizmo()

@@ -1,5 +1,6 @@
 using TMPro;
 using UnityEngine;
+using MiniGame;
 
 public class HandHeldWeapon : Weapon
 {
@@ -60,7 +61,7 @@ public class HandHeldWeapon : Weapon
             return;
         }
 
-        u.SingleMonoBehaviourAuto<GadgetLoadoutTray>.instance.PopulateAmmunition(shotsLeft, shotsPerClip);
+        SingleMonoBehaviourAuto<GadgetLoadoutTray>.instance.PopulateAmmunition(shotsLeft, shotsPerClip);
 
         Transform shotsCounter = GetShotsCounter();
 

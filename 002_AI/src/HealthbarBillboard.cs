@@ -3,12 +3,10 @@ using u;
 using EvviNex;
 using UnityEngine;
 using Photon.Realtime;
-using PhotonProps;
 using TMPro;
 using UnityEngine.Events;
 using UI.Systems.Social.Profile;
 using UI.Systems.Social.Chat;
-using DataManagers;
 using DarkTonic.MasterAudio;
 using UI.Systems.Social;
 using MiniGame;
@@ -249,7 +247,7 @@ public class HealthbarBillboard : MonoBehaviour
     if (GameStateManager.isInActiveMatch || GameStateManager.IsPvPOutpost)
     {
       // With no source, team 0's colour is used.
-      TeamColor tc = Team.GetTeamColor(_playerOrAi != null ? _playerOrAi.team : 0);
+      TeamColor tc = Team.GetTeamColor(_playerOrAi != null ? _playerOrAi.team : (byte)0);
 
       chatColor = new ChatColor
       {
@@ -459,7 +457,7 @@ public class HealthbarBillboard : MonoBehaviour
     _mapName.SetText(levelText);
   }
 
-  internal void SetRaceLabels(bool showPlace, string place, bool finished)
+  internal void SetRaceLabels(bool showPlace, string place, bool finished = false)
   {
     _raceElement.SetActive(showPlace);
 

@@ -4,11 +4,9 @@ using UnityEngine.UI;
 using MiniGame;
 using TMPro;
 using EvviNex;
-using PhotonProps;
 using UnityEngine.Events;
 using DarkTonic.MasterAudio;
 using UI;
-using CoreAnimation;
 using u;
 
 /// <summary>

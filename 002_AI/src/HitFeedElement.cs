@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using MiniGame;
 using TMPro;
-using UGen;
 using EvviNex;
 using UnityEngine;
 using UnityEngine.UI;

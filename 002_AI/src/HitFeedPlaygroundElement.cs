@@ -1,7 +1,7 @@
 using MiniGame;
-using UGen;
 using UnityEngine;
 using u;
+using EvviNex;
 
 /// <summary>
 /// Playground row whose wording depends on whether the target is the local player.

@@ -1,14 +1,5 @@
 using UnityEngine.EventSystems;
 
-/// <summary>
-/// Generic event handle to be shared by all touch pad event interfaces
-/// </summary>
-public struct TouchPadEventData
-{
-	public BaseEventData baseEventData;
-	public TouchPadScrollRect scrollRect;
-}
-
 #region Swipe Handlers
 /// <summary>
 /// Left-to-right swipe; each swipe direction has its own interface so a handler can listen for only

@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.Purchasing;
-using u = UGen;
-using static UGen.Server;
-using FullSerializer;
+using static u.Server;
 using static MarketplaceController;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,8 +1,6 @@
-using u = NewtonVR.NVRUser;
 using UnityEngine;
 using UnityEngine.Events;
 using NewtonVR;
-using Ugens.UIAnimation;
 
 /// <summary>
 /// Drives the single interact button: each frame it picks one labelled face to show from the

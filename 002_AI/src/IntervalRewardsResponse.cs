@@ -15,9 +15,9 @@ public class IntervalRewardsResponse
     /// Sums counts per kind over every reward with this name; ids 1 and 2 of kind credits, counts 5
     /// and 10, give credits 15.
     /// </summary>
-    public Dictionary<String, int> GetCombinedRewardsByName(String name)
+    public Dictionary<string, int> GetCombinedRewardsByName(string name)
     {
-        var ans = new Dictionary<String, int>();
+        var ans = new Dictionary<string, int>();
         foreach (Reward reward in rewards)
         {
             if (reward.name == name)
@@ -41,7 +41,7 @@ public class IntervalRewardsResponse
     /// Returned in UTC; an unknown name gives local DateTime.Now, so the next check reads as
     /// available.
     /// </summary>
-    public DateTime GetAvailableAtByName(String name)
+    public DateTime GetAvailableAtByName(string name)
     {
         foreach (Reward reward in rewards)
         {
@@ -57,7 +57,7 @@ public class IntervalRewardsResponse
     /// <summary>
     /// Compares against local time, unlike the UTC check below; an unknown name gives zero.
     /// </summary>
-    public TimeSpan GetTimeSpanByName(String name)
+    public TimeSpan GetTimeSpanByName(string name)
     {
         foreach (Reward reward in rewards)
         {
@@ -70,7 +70,7 @@ public class IntervalRewardsResponse
         return new TimeSpan(0);
     }
 
-    public bool CheckAvailableByName(String name)
+    public bool CheckAvailableByName(string name)
     {
         // Both sides are UTC, so a time exactly equal to now counts as available.
         TimeSpan timeTillAvailable = GetAvailableAtByName(name) - DateTime.UtcNow;

@@ -128,6 +128,7 @@ public abstract class InventoryBaseElement : UIBehaviour
         }
         OnValuesChanged();
     }
+    public virtual void UpdatePrimaryImage(Sprite newSprite) => UpdatePrimaryImage(newSprite, Color.white);
     public virtual void UpdatePrimaryImage(Color newColor)
     {
         if (primaryCardImage != null)

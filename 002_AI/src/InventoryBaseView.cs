@@ -10,13 +10,11 @@ using Null = EvviNex.TRoutines.TRoutine;
 using EvviNex.TRoutines;
 using static UGen;
 using EvviNex;
-using EvviNex.CoroutineEx;
-using EvviNex.BouncinessEx;
 
 /// <summary>
 /// Base class that represents a view of a inventory window. 
 /// </summary>
-public class InventoryBaseView<T> : UGenUIBaseBehaviour, IInventoryView
+public class InventoryBaseView<T> : BellaRenUIBaseBehaviour, IInventoryView
 {
     #region Fields
     /// <summary>
@@ -269,7 +267,7 @@ public class InventoryBaseView<T> : UGenUIBaseBehaviour, IInventoryView
     {
         // Restarting stops any running update first, so overlapping calls never run two update
         // routines together.
-        updateViewTRoutine = updateViewTRoutine.Restart(UpdateViewRoutine(forceUpdate: forceViewUpdate, onComplete), useCoroutineExInstance: false);
+        updateViewTRoutine = updateViewTRoutine.Restart(UpdateViewRoutine(forceUpdate: forceViewUpdate, onComplete), executeInline: false);
     }
 
     protected virtual IEnumerator UpdateViewRoutine(bool forceUpdate, Action onComplete = null)

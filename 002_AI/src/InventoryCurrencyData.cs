@@ -7,7 +7,7 @@ using UnityEngine;
 /// </summary>
 [CreateAssetMenu(menuName = "BellaRenData/Objects/InventoryCurrencyData", fileName = "InventoryCurrencyData", order = 10)]
 [System.Serializable]
-public class InventoryCurrencyData : BellaRenBaseScriptableObject<InventoryCurrencyType>
+public class InventoryCurrencyData : UGenBaseScriptableObject<InventoryCurrencyType>
 {
     public int PriorityOrder;
     

@@ -2,18 +2,13 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using UGen;
-using UGen.Logging;
-using UGen.Trays.Overlay;
 using EvviNex.TRoutines;
 using EvviNex;
-using EvviNex.Logging;
 using UnityEngine;
 using UnityEngine.UI;
 using Sirenix.OdinInspector;
 using TMPro;
-using EvviNex.Extensions.Logging;
-using u = UGen;
+using MiniGame;
 
 /// <summary>
 /// Lists one slot per currency record, keeps new-alert state per slot and opens the token info

@@ -1,12 +1,9 @@
-using u = UGen;
 
 using System;
 using System.Collections.Generic;
-using UGen;
 using EvviNex;
 using UnityEngine;
 
-using UGen.Systems.ThreeDimensional;
 using UnityEngine.UI;
 using Sirenix.OdinInspector;
 using TMPro;
@@ -30,7 +27,7 @@ public class InventoryDemoGizmoElement : InventoryBaseElement
     {
       SingleWindow<GizmoInspector>.instance.slideIndices.Add(InventoryManager.DemoGizmoRecordCache[i].id);
     }
-    u.SingleMonoBehaviourAuto<GizmoLoadoutTray>.instance.Show(thisGizmoRecord);
+    SingleMonoBehaviourAuto<GizmoLoadoutTray>.instance.Show(thisGizmoRecord);
   }
 
   public void SetDemoGizmoRecord(GizmoRecord record)

@@ -1,9 +1,6 @@
-using UGen;
 using EvviNex;
 using UnityEngine;
 
-using UGen.Systems.ThreeDimensional;
-using UGen.ThreeDimensional;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Sirenix.OdinInspector;

@@ -1,10 +1,7 @@
-using u = UGen;
 
-using UGen;
 using EvviNex;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using EvviNex.Extensions.Guard;
 using UnityEngine.UI;
 using Sirenix.OdinInspector;
 using TMPro;

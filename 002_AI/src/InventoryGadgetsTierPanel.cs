@@ -1,5 +1,4 @@
 using TMPro;
-using BellaRen.UI.Slider;
 using EvviNex.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -3,11 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Sirenix.OdinInspector;
-using BellaRen.UI.Animation;
 using EvviNex;
 using EvviNex.TRoutines;
 using EvviNex.UI;
-using EvviNex.UI.Animation;
 using UnityEngine;
 using UnityEngine.Assertions;
 public class InventoryGadgetsView : InventoryBaseView<GadgetRecord>
@@ -131,7 +129,7 @@ public class InventoryGadgetsView : InventoryBaseView<GadgetRecord>
 
         // The view waits until gadgets are initialized, the force factor response has arrived and
         // the gadget cache holds entries before it asks the server again.
-        yield return new WaitUntil(() => InventoryManager.GadgetsInitialized && ProgressionDataManager.HasForceFactorResponse && !BellaRen.IsNullOrEmpty(InventoryManager.GadgetRecordCache));
+        yield return new WaitUntil(() => InventoryManager.GadgetsInitialized && ProgressionDataManager.HasForceFactorResponse && !UGen.IsNullOrEmpty(InventoryManager.GadgetRecordCache));
 
         getPlayersGadgetsTRoutine = getPlayersGadgetsTRoutine.Restart(GetPlayersGadgetsRoutine());
         yield return getPlayersGadgetsTRoutine.Wait();

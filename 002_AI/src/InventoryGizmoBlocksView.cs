@@ -64,7 +64,7 @@ public class InventoryGizmoBlocksView : InventoryBaseView<VoxelMetadata> {
     private List<GameObject> gizmoBlocksGameObjects = null;
     private VoxelMetadata infoPanelGizmoBlock = null;
 
-    private TRoutines.TRoutine updateGizmoBlocksTRoutine = TRoutines.TRoutine.Null;
+    private EvviNex.TRoutines.TRoutine updateGizmoBlocksTRoutine = EvviNex.TRoutines.TRoutine.Null;
 
     public override bool isDebug => false;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Sirenix.OdinInspector;
 using TMPro;
-using UGen;
 using EvviNex;
 using EvviNex.TRoutines;
 using UnityEngine;

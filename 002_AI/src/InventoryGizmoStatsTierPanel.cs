@@ -9,7 +9,7 @@ using UnityEngine.UI;
 /// Panel for one tier: shows a lock message and background until the player reaches LevelToUnlock,
 /// then grows to fit its slot grid.
 /// </summary>
-public class InventoryGizmoStatsTierPanel : UGenUIBaseBehaviour
+public class InventoryGizmoStatsTierPanel : BellaRenUIBaseBehaviour
 {
 	[SerializeField]
 	private Image tierImage = null;

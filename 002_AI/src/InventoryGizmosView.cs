@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;
 using System.Collections;
+using MiniGame;
 
 /// <summary>
 /// Inventory view listing owned gizmo builds as slots, plus marketplace demo builds once the player

@@ -881,7 +881,7 @@ public class InventoryManager
         UpdateInventory(InventoryType.None, true);
     }
 
-    public static void UpdateInventory(InventoryType type, bool forceUpdate, Action onComplete = null)
+    public static void UpdateInventory(InventoryType type = InventoryType.UpdateAll, bool forceUpdate = false, Action onComplete = null)
     {
         SingleWindow<InventoryMenuController>.instance?.UpdateInventory(type, forceUpdate, onComplete);
     }

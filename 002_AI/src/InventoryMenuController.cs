@@ -127,12 +127,12 @@ public class InventoryMenuController : SingleWindow<InventoryMenuController>
 		UGen.GALogCohortEvent("EntryInInventory");
 		if (LoginManager.IsD0)
 		{
-			UGenAnalytics.SendCohortEvent("D0EntryInInventory");
+			BellaRenAnalytics.SendCohortEvent("D0EntryInInventory");
 		}
 
 		if (GameStateManager.IsCommonsOutpost)
 		{
-			UGenAnalytics.SendCohortEvent("MiscEnterCommons");
+			BellaRenAnalytics.SendCohortEvent("MiscEnterCommons");
 			
 			UGen.GALogEvent("InventoryEnterCommons");
 		}

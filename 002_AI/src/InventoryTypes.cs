@@ -65,5 +65,6 @@ public enum InventoryCurrencyType
 	/// <summary>
 	/// All equals Count, the number of currency types before it.
 	/// </summary>
-	All = Count
+	All = Count,
+	Credit = Credits, Crystal = Crystals
 }

@@ -1,7 +1,6 @@
 using DarkTonic.MasterAudio;
-using UGen;
-using u = UGen.UGen;
 using UnityEngine;
+using u;
 
 /// <summary>
 /// Terminal block. Its voxelType selects what Triggered opens.
@@ -154,7 +153,7 @@ public class KioskBlock : VoxelData
 		{
 			PlayDefaultSound();
 			onAcceptQueueRace();
-			UGen.UGen.GALogEventByOutpostType("PortalTimeTrial", OvermapOutpostType.Movement);
+			UGen.GALogEventByOutpostType("PortalTimeTrial", OvermapOutpostType.Movement);
 		}
 		else if(voxelType == VoxelType.raceChallengeKiosk)
 		{
@@ -164,7 +163,7 @@ public class KioskBlock : VoxelData
 		else if (voxelType == VoxelType.ffNPCBee)
 		{
 			// Only logs an event, with a limit argument of 1.
-			UGen.UGen.GALogEventWithMaxLimit("FirstChatBeeKeeper", 1);
+			UGen.GALogEventWithMaxLimit("FirstChatBeeKeeper", 1);
 		}
 		else
 		{

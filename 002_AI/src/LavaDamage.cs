@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using u;
 
 /// <summary>
 /// Trigger volume that sets things on fire. Players, bots and gizmos are told by RPC from their
@@ -215,7 +216,7 @@ public class LavaDamage : MonoBehaviour
 				timeTillExtinguish[entity.gameObject] = timeLeft;
 			}
 
-			entity.TakeDamage( delta );
+			entity.TakeDamage( delta, WeaponFamily.fire, entity.transform.position );
 		}
 	}
 

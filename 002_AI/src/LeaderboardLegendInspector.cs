@@ -1,6 +1,5 @@
 using System;
 using u;
-using UI.Screens;
 using UnityEngine;
 using UnityStandardAssets.CrossPlatformInput;
 

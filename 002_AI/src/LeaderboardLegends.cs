@@ -84,8 +84,8 @@ internal sealed class LeaderboardLegends : SingleMonoBehaviour<LeaderboardLegend
             {
                 if(leaderboard.ugid == LoginManager.ugid)
                 {
-                    BellaRen.GALogEvent("BackyardArenaRanked");
-                    BellaRen.GALogEventWithCondition("D0BackyardArenaRanked", LoginManager.IsD0);
+                    UGen.GALogEvent("BackyardArenaRanked");
+                    UGen.GALogEventWithCondition("D0BackyardArenaRanked", LoginManager.IsD0);
                 }
             }
 
@@ -247,7 +247,7 @@ internal sealed class LeaderboardLegends : SingleMonoBehaviour<LeaderboardLegend
             hand.EndInteraction();
             hand.enabled = false;
             
-            BellaRen.ClearOutline(LeaderboardLegends.instance.gameObject);
+            UGen.ClearOutline(LeaderboardLegends.instance.gameObject);
         }
         else
         {
@@ -264,7 +264,7 @@ internal sealed class LeaderboardLegends : SingleMonoBehaviour<LeaderboardLegend
             outlineColor.g = 1;
             outlineColor.b = 1;
             outlineColor.a = 1;
-            BellaRen.SetOutline(LeaderboardLegends.instance.gameObject, 1, outlineColor);
+            UGen.SetOutline(LeaderboardLegends.instance.gameObject, 1, outlineColor);
         }
     }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Text.RegularExpressions;
 using Daldatec;
-using UI.Screens;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
@@ -327,7 +326,7 @@ internal sealed class LeaderboardManager : SingleMonoBehaviour<LeaderboardManage
 
     internal static void GetRewardableMetrics(string outpost, Action<GetOutpostRewardResponse> responseHandler)
     {
-        var apiUri = String.Format("player/{0}/outpost/{1}/games/rewards", LoginManager.ugid, outpost);
+        var apiUri = string.Format("player/{0}/outpost/{1}/games/rewards", LoginManager.ugid, outpost);
         u.Server.Send<GetOutpostRewardResponse>(apiUri, responseHandler);
     }
 
@@ -348,7 +347,7 @@ internal sealed class LeaderboardManager : SingleMonoBehaviour<LeaderboardManage
                                                       builder.CreateString(activeMetricKey),
                                                       (ulong)LoginManager.ugid,
                                                       totalRaceTime,
-                                                      builder.CreateString(BellaRen.ToRfc3339String(System.DateTime.Now)),
+                                                      builder.CreateString(UGen.ToRfc3339String(System.DateTime.Now)),
                                                       builder.CreateString("{}"));
         }, OnSendRaceMetricsToServerResponse);
     }
@@ -362,7 +361,7 @@ internal sealed class LeaderboardManager : SingleMonoBehaviour<LeaderboardManage
                                                                                                                     getLeaderboardResponseHandler,
                                                                                                   Action<ErrorMap> getLeaderboardErrorHandler)
     {
-        var apiUri = String.Format("player/{0}/leaderboard?outpost={1}&metric={2}",
+        var apiUri = string.Format("player/{0}/leaderboard?outpost={1}&metric={2}",
                                     LoginManager.ugid,
                                     GetSafeLevelName(activeLevelSafeName),
                                     activeMetricKey);

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using System;
 using System.Linq;
-using Munchkin;
 
 [Serializable]
 [ResponseFastParse]

@@ -82,7 +82,7 @@ internal sealed class LevelUpScreen : SingleWindow<LevelUpScreen>
     /// Returns true only when a feature-unlock reward was shown. At most one unlock is shown per
     /// call, checked in the order Commons, Brawl, Speedway, Finders.
     /// </summary>
-    public bool TryShowGenericReward(bool lastInQueue)
+    public bool TryShowGenericReward(bool lastInQueue = true)
     {
         if (!GameStateManager.IsInOutpost || WindowManager.hasAnyOpenWindow)
         {
@@ -107,25 +107,25 @@ internal sealed class LevelUpScreen : SingleWindow<LevelUpScreen>
                 return;
             });
                 
-            BellaRen.GALogEvent("CommonsUnlocked");
-            BellaRen.GALogEventWithCondition("D0CommonsUnlocked", LoginManager.IsD0);
-            BellaRen.GALogTutEvent("tut_10_CommonsUnlocked");
+            UGen.GALogEvent("CommonsUnlocked");
+            UGen.GALogEventWithCondition("D0CommonsUnlocked", LoginManager.IsD0);
+            UGen.GALogTutEvent("tut_10_CommonsUnlocked");
 
             if (PlayerPrefs.GetInt(GameStateManager.multiMatch, 0) > 0)
             {
-                BellaRen.GALogTutEvent("tut_10b_CommonsUnlockedAlt");
+                UGen.GALogTutEvent("tut_10b_CommonsUnlockedAlt");
             }
             
             PersistantSingletonMonobehaviour<NUXManager>.instance.TryAdvanceTarget(NUXTarget.CommonsUnlocked);
             SingleWindow<GenericRewardManager>.instance.TryShow("The Commons",
                 "Use The Map To Travel \nTo Any Location",
-                lastInQueue ? null : commonsUnlockCallback, sharedUnlock: true, showStillDescription: false, "SHOW ME!");
+                lastInQueue ? null : commonsUnlockCallback, true, false, "SHOW ME!");
             return true; // Commons
         }
 
         if (GameStateManager.IsCommonsOutpost && !PersistantSingletonMonobehaviour<NUXManager>.instance.HasCompletedTarget(NUXTarget.CommonsAssociation))
         {
-            BellaRen.GALogTutEvent("tut_11_CommonsEntered");
+            UGen.GALogTutEvent("tut_11_CommonsEntered");
             PersistantSingletonMonobehaviour<NUXManager>.instance.TryAdvanceTarget(NUXTarget.CommonsAssociation);
         }
 
@@ -142,13 +142,13 @@ internal sealed class LevelUpScreen : SingleWindow<LevelUpScreen>
             });
             SingleWindow<GenericRewardManager>.instance.TryShow("Backyard Brawl",
                 "Battle Baddies and score max\npoints before you're out!",
-                lastInQueue ? null : ABunlockCallback, sharedUnlock: false, showStillDescription: false, "LET'S GO!");
-            BellaRen.GALogEvent("BackyardUnlocked");
-            BellaRen.GALogEventWithCondition("D0BackyardUnlocked", LoginManager.IsD0);
+                lastInQueue ? null : ABunlockCallback, false, false, "LET'S GO!");
+            UGen.GALogEvent("BackyardUnlocked");
+            UGen.GALogEventWithCondition("D0BackyardUnlocked", LoginManager.IsD0);
             
             if (!PersistantSingletonMonobehaviour<NUXManager>.instance.HasCompletedTarget(NUXTarget.GizmoBuildAssociation))
             {
-                BellaRen.GALogEvent("BackyardUnlockedBeforeNUX");
+                UGen.GALogEvent("BackyardUnlockedBeforeNUX");
             }
             
             // Written after showing, so this unlock is skipped on later calls.
@@ -168,8 +168,8 @@ internal sealed class LevelUpScreen : SingleWindow<LevelUpScreen>
             });
             SingleWindow<GenericRewardManager>.instance.TryShow("Gizmo Speedway",
                 "Clear the checkpoints\nin record time to win the race!",
-                lastInQueue ? null : movementUnclockCallback, sharedUnlock: false, showStillDescription: false, "LET'S GO!");
-            BellaRen.GALogEvent("SpeedwayUnlocked");
+                lastInQueue ? null : movementUnclockCallback, false, false, "LET'S GO!");
+            UGen.GALogEvent("SpeedwayUnlocked");
             
             PlayerPrefs.SetInt("ffUnlockGenericCount", movementUnlockLevel);
             return true; // Speedway
@@ -186,9 +186,9 @@ internal sealed class LevelUpScreen : SingleWindow<LevelUpScreen>
             });
             SingleWindow<GenericRewardManager>.instance.TryShow("Finder's Falls",
                 "Collect the bees\nto earn rewards!!",
-                lastInQueue ? null : discoverUnlockCallback, sharedUnlock: false, showStillDescription: false, "LET'S GO!");
-            BellaRen.GALogEvent("FindersUnlocked");
-            BellaRen.GALogEventWithCondition("D0FindersUnlocked", LoginManager.IsD0);
+                lastInQueue ? null : discoverUnlockCallback, false, false, "LET'S GO!");
+            UGen.GALogEvent("FindersUnlocked");
+            UGen.GALogEventWithCondition("D0FindersUnlocked", LoginManager.IsD0);
             
             PlayerPrefs.SetInt("ffUnlockGenericCount", discoverUnlockLevel);
             return true; // Finders
@@ -245,9 +245,9 @@ internal sealed class LevelUpScreen : SingleWindow<LevelUpScreen>
             _data.activeLevelShown++;
         }
         
-        BellaRen.GALogEvent("ForceFactorLevelUp", AnalyticsEventFlags.None, ("Level", ProgressionDataManager.PlayerLevel));
+        UGen.GALogEvent("ForceFactorLevelUp", AnalyticsEventFlags.None, ("Level", ProgressionDataManager.PlayerLevel));
         if (LoginManager.IsD0) {
-            BellaRen.GALogEvent("D0ForceFactorLevelUp", AnalyticsEventFlags.None, ("Level", ProgressionDataManager.PlayerLevel));
+            UGen.GALogEvent("D0ForceFactorLevelUp", AnalyticsEventFlags.None, ("Level", ProgressionDataManager.PlayerLevel));
         }
         // A queued level-up only shows if no unlock reward took this close.
         if (!genericShown && _data.queued)

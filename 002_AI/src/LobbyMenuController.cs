@@ -83,7 +83,7 @@ public class LobbyMenuController : SingleWindow<LobbyMenuController>
     /// </summary>
     void ExecuteExitToAdminIndex()
     {
-        BellaRen.IsAdminPreview = false;
+        UGen.IsAdminPreview = false;
         SingleMonoBehaviour<GameStateManager>.instance.ExitToOvermap();
     }
 

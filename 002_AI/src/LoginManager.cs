@@ -27,7 +27,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using UStore;
 using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
 
@@ -71,7 +70,7 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
     [UnityEngine.SerializeField]
     private int abTestingGroupVersionInEditor = -1;
 
-    internal bool mainSceneLoaded => BellaRen.IsNotNull(SingleMonoBehaviour<SaveLoadManager>.instance);
+    internal bool mainSceneLoaded => UGen.IsNotNull(SingleMonoBehaviour<SaveLoadManager>.instance);
     internal const int durationThreshold1 = 60 * 8;
     internal const int durationThreshold2 = 60 * 27;
     private const float longSessionDuration = 60f * 16f;
@@ -98,7 +97,7 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
     /// </summary>
     internal static void FireBaseSetMaxSessionDuration()
     {
-        if (!BellaRen.firebaseDisabled)
+        if (!UGen.firebaseDisabled)
         {
             // Zero means no session length has been recorded yet, so no property is sent.
             if (maxDuration > 0)
@@ -116,7 +115,7 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
                 {
                     user.meta.SetLongSessionUser();
                     user.meta.Save();
-                    BellaRen.GALogEvent("LongSession", AnalyticsEventFlags.shareWithAppFlyer);
+                    UGen.GALogEvent("LongSession", AnalyticsEventFlags.shareWithAppFlyer);
                 }
             }
         }
@@ -259,7 +258,7 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
     {
         if (!File.Exists(idPath)) return false;
 
-        return BellaRen.IsNullOrEmpty(File.ReadAllText(idPath));
+        return UGen.IsNullOrEmpty(File.ReadAllText(idPath));
     }
 
     [PropertySpace(20)]
@@ -365,7 +364,7 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
 
     public static void SetCharacter(Daldatec.Character _character)
     {
-        character = new Character(_character);
+        character = new Character(_character, (int)_character.Id);
 
 
         CharacterHasBeenSet();
@@ -377,7 +376,7 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
     /// </summary>
     public static void CharacterHasBeenSet()
     {
-        if ((character.appearance == null) || BellaRen.IsNullOrEmpty(character.appearance.itemIDs))
+        if ((character.appearance == null) || UGen.IsNullOrEmpty(character.appearance.itemIDs))
         {
             character.appearance = new AvatarOutfitData();
             character.appearance.SetDefaults();
@@ -417,7 +416,7 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
 
     IEnumerator SignInWithoutGoogle(bool uuidExists)
     {
-        BellaRen.GALogEvent("SigninWithoutGoogle");
+        UGen.GALogEvent("SigninWithoutGoogle");
         string location      = idPath;
         string uuid;
         // If an id file exists but reads as empty, a new id is minted and saved so the account
@@ -425,7 +424,7 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
         if (uuidExists)
         {
             uuid = GetExistingUUID(location);
-            if (BellaRen.IsNullOrEmpty(uuid))
+            if (UGen.IsNullOrEmpty(uuid))
             {
                 RollbarNotifier.ErrorMsg("hashCacheEmpty");
                 Debug.LogError("Hash empty!");
@@ -454,11 +453,11 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
         // player can only quit, and the coroutine ends without logging in.
         while (true)
         {
-            www = new WWW(Server.auth + "auth", form.data, BellaRen.flatBufferHeaders);
+            www = new WWW(Server.auth + "auth", form.data, UGen.flatBufferHeaders);
             yield return www;
-            if (BellaRen.IsNullOrEmpty(www.error)) break;
+            if (UGen.IsNullOrEmpty(www.error)) break;
 
-            BellaRen.GALogEvent("AuthServerError");
+            UGen.GALogEvent("AuthServerError");
             if (failCount++ >= 4)
             {
                 RollbarNotifier.ErrorMsg("ServerAuthError " + www.error);
@@ -480,7 +479,7 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
     /// </summary>
     string GetExistingUUID(string fileName)
     {
-        if (!BellaRen.IsNullOrEmpty(_testSpoofID)) return _testSpoofID;
+        if (!UGen.IsNullOrEmpty(_testSpoofID)) return _testSpoofID;
         return File.ReadAllText(fileName);
     }
 
@@ -533,7 +532,7 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
                 if (Time.realtimeSinceStartup - google >= 20f)
                 {
                     RollbarNotifier.ErrorMsg("SilentAuthHardfailed");
-                    BellaRen.GALogEvent("SilentAuthHardfailed");
+                    UGen.GALogEvent("SilentAuthHardfailed");
                     StartCoroutine(SignInWithoutGoogle(false));
                     yield break;
                 }
@@ -575,9 +574,9 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
         form.AddField("create",  "false");
 
 
-        WWW wwwLogin = new WWW(Server.auth + "auth", form.data, BellaRen.flatBufferHeaders);
+        WWW wwwLogin = new WWW(Server.auth + "auth", form.data, UGen.flatBufferHeaders);
         yield return wwwLogin;
-        if (!BellaRen.IsNullOrEmpty(wwwLogin.error))
+        if (!UGen.IsNullOrEmpty(wwwLogin.error))
         {
             Debug.Log("Error " + wwwLogin.error);
 
@@ -629,9 +628,9 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
         {
             SetLinked();
             WWWForm form      = CreateGameCenterWWWForm(false);
-            WWW     wwwLogin  = new WWW(Server.auth + "auth", form.data, BellaRen.flatBufferHeaders);
+            WWW     wwwLogin  = new WWW(Server.auth + "auth", form.data, UGen.flatBufferHeaders);
             yield return wwwLogin;
-            if (!BellaRen.IsNullOrEmpty(wwwLogin.error))
+            if (!UGen.IsNullOrEmpty(wwwLogin.error))
             {
                 string aa = wwwLogin.error;
                 SingleModalContent<DialogBox>.instance.OpenErrorNotification("Login Error " + aa + " ",
@@ -677,7 +676,7 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
 
 
         BellaRenAnalytics.Dispatch(BellaRenAnalytics.Trigger.ShowRegistrationForm);
-        BellaRen.GALogCohortEventWithCondition("D0ShowRegistrationForm", LoginManager.IsD0);
+        UGen.GALogCohortEventWithCondition("D0ShowRegistrationForm", LoginManager.IsD0);
     }
 
     void TurnOnAuthPanel()
@@ -710,7 +709,7 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
     void OnNativeAccountLoginFail(int code, string error)
     {
         Debug.LogError($"Login Failed: {code} {error}");
-        BellaRen.LogCrashlytics($"Login Failed: {code} {error}");
+        UGen.LogCrashlytics($"Login Failed: {code} {error}");
         BellaRenAnalytics.Dispatch(BellaRenAnalytics.Trigger.AuthNoBellaRenAccount);
         SingleModalContent<DialogBox>.instance.OpenErrorNotification("Lost connection to server. Please try again.",
         () => StatisticsManager.Quit(), "Okay");
@@ -730,10 +729,10 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
             return;
         }
 
-        if (!player.states.Contains((int)state)) BellaRen.Add(ref player.states, (int)state);
+        if (!player.states.Contains((int)state)) UGen.Add(ref player.states, (int)state);
 
         if (player.meta == null) player.meta = new ServerPlayer.Meta();
-        if (!player.meta.states.Contains((int)state)) BellaRen.Add(ref player.meta.states, (int)state);
+        if (!player.meta.states.Contains((int)state)) UGen.Add(ref player.meta.states, (int)state);
 
         PlayerPrefs.SetInt("playerStateKey" + state, 1);
 
@@ -748,11 +747,11 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
             return;
         }
 
-        if (!player.states.Contains(state)) BellaRen.Add(ref player.states, state);
+        if (!player.states.Contains(state)) UGen.Add(ref player.states, state);
 
         if (player.meta == null) player.meta = new ServerPlayer.Meta();
 
-        if (!player.meta.states.Contains(state)) BellaRen.Add(ref player.meta.states, state);
+        if (!player.meta.states.Contains(state)) UGen.Add(ref player.meta.states, state);
 
         PlayerPrefs.SetInt("playerStateKey" + state, 1);
 
@@ -782,7 +781,7 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
     {
         SingleMonoBehaviour<SplashScreen>.instance.FadeOut();
         BellaRenAnalytics.Dispatch(BellaRenAnalytics.Trigger.ShowRegistrationForm);
-        BellaRen.GALogEventWithCondition("D0ShowRegistrationForm", LoginManager.IsD0);
+        UGen.GALogEventWithCondition("D0ShowRegistrationForm", LoginManager.IsD0);
         if (!googleAccountCreationPanel.gameObject.activeSelf) WindowManager.WindowPush(googleAccountCreationPanel);
     }
 
@@ -853,7 +852,7 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
         if (new DaldatecVersion(u.BellaRenFirebase.ConfigGetString(remoteConfigVersion, "0")).AmINewer(
                CurrentVersion.version))
         {
-            BellaRen.GALogEvent("VersionUpdate");
+            UGen.GALogEvent("VersionUpdate");
             SingleMonoBehaviour<SplashScreen>.instance.FadeOut();
             SingleModalContent<DialogBox>.instance.OpenErrorNotification(
                "There is a new version of Daldatec, please update", () => DoUpdate(), "Update");
@@ -863,7 +862,7 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
             for (int x = 0; ; x++)
             {
                 if (x == 20) DoUpdate();
-                yield return BellaRen.waitFor1Second;
+                yield return UGen.waitFor1Second;
             }
         }
 
@@ -886,7 +885,7 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
             for (int x = 0; ; x++)
             {
                 if (x == 16) StatisticsManager.Quit();
-                yield return BellaRen.waitFor1Second;
+                yield return UGen.waitFor1Second;
             }
         }
 
@@ -970,13 +969,13 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
             // Init is polled with up to six attempts, two seconds apart; after the sixth failure
             // an error dialog offers only quitting. The id file check runs once, on the first
             // attempt only.
-            www = new WWW($"{Server.auth}init?signature=DALDATEC@v{CurrentVersion.version}", null, BellaRen.flatBufferHeaders);
+            www = new WWW($"{Server.auth}init?signature=DALDATEC@v{CurrentVersion.version}", null, UGen.flatBufferHeaders);
             if (failCount == 0) uuidExists = UUIDExists();
             yield return www;
-            if (BellaRen.IsNullOrEmpty(www.error)) break;
+            if (UGen.IsNullOrEmpty(www.error)) break;
 
             Debug.LogError("Init Error");
-            BellaRen.LogWww(www);
+            UGen.LogWww(www);
             if (failCount++ >= 5)
             {
                 SingleModalContent<DialogBox>.instance.OpenErrorNotification(
@@ -1016,7 +1015,7 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
     bool UUIDExists()
     {
         // A test id counts as an existing id even when no file is present.
-        return !BellaRen.IsNullOrEmpty(_testSpoofID) || File.Exists(idPath);
+        return !UGen.IsNullOrEmpty(_testSpoofID) || File.Exists(idPath);
     }
 
     public IEnumerator GetAuthTokenAndUserDataFromSteamTicket(string steamTicketAsHex)
@@ -1027,11 +1026,11 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
         form.AddField("create",  "true");
         form.AddField("ticket",  steamTicketAsHex);
         
-        WWW wwwLogin = new WWW(Server.auth + "auth", form.data, BellaRen.flatBufferHeaders);
+        WWW wwwLogin = new WWW(Server.auth + "auth", form.data, UGen.flatBufferHeaders);
         yield return wwwLogin;
-        if (!BellaRen.IsNullOrEmpty(wwwLogin.error))
+        if (!UGen.IsNullOrEmpty(wwwLogin.error))
         {
-            BellaRen.LogWww(wwwLogin);
+            UGen.LogWww(wwwLogin);
             Debug.Log("Error " + wwwLogin.error);
             SingleMonoBehaviour<SplashScreen>.instance.FadeOut();
             TurnOnCreateAccountPanel();
@@ -1060,9 +1059,9 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
         WWWForm form = new WWWForm();
         form.AddField("email", email);
         form.AddField("pass",  password);
-        WWW wwwLogin = new WWW(path, form.data, BellaRen.garmerioHeaders);
+        WWW wwwLogin = new WWW(path, form.data, UGen.garmerioHeaders);
         yield return wwwLogin;
-        if (!BellaRen.IsNullOrEmpty(wwwLogin.error))
+        if (!UGen.IsNullOrEmpty(wwwLogin.error))
         {
             Debug.Log("Error " + wwwLogin.error);
 
@@ -1100,7 +1099,7 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
         {
             player.meta.dirty = false;
             Server.UpdateMeta(player, ugid);
-            if (!BellaRen.firebaseDisabled) FirebaseAnalytics.SetUserProperty("skill", GetSkill().ToString("N2"));
+            if (!UGen.firebaseDisabled) FirebaseAnalytics.SetUserProperty("skill", GetSkill().ToString("N2"));
         }
     }
 
@@ -1139,7 +1138,7 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
         }
         else
         {
-            if (!BellaRen.firebaseDisabled)
+            if (!UGen.firebaseDisabled)
                 FirebaseAnalytics.SetUserProperty("matches", player.matches.ToString());
 
 
@@ -1147,14 +1146,14 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
             PhotonProps.SetPortraitUrl(PhotonNetwork.LocalPlayer, character.avatar_url);
 
 
-            if (BellaRen.IsNullOrEmpty(player.name))
+            if (UGen.IsNullOrEmpty(player.name))
             {
-                BellaRen.GALogEvent("InvalidPlayerName");
+                UGen.GALogEvent("InvalidPlayerName");
                 player.name = "Pending";
             }
 
             PhotonNetwork.NickName = player.name;
-            if (!BellaRen.firebaseDisabled)
+            if (!UGen.firebaseDisabled)
             {
                 FirebaseAnalytics.SetUserProperty("TKL1", player.Country);
                 FirebaseAnalytics.SetUserProperty("dname", player.name);
@@ -1314,7 +1313,7 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
     /// </summary>
     public static IEnumerator ProcessStreakAndCalender(Daldatec.DailyTracks data)
     {
-        while (SingleMonoBehaviour<MarketplaceController>.instance.skuRecords == null) yield return BellaRen.waitFor1Second;
+        while (SingleMonoBehaviour<MarketplaceController>.instance.skuRecords == null) yield return UGen.waitFor1Second;
 
         if (SingleWindow<LoginCalendar>.instance)
             SingleWindow<LoginCalendar>.instance.Populate(new LoginCalendarResponse(data.Records(0).Value));
@@ -1331,10 +1330,10 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
 
         if (!Config.serverOffline && isLoggedIn)
         {
-            if (!BellaRen.firebaseDisabled && isAdmin)
+            if (!UGen.firebaseDisabled && isAdmin)
                 FirebaseMessaging.SubscribeAsync(adminTopic).ContinueWith(task => { });
 
-            BellaRen.GALogScreen("Launch", BellaRen.ScreenOperation.transition);
+            UGen.GALogScreen("Launch", UGen.ScreenOperation.transition);
         }
 
         DoSessionStartup();
@@ -1353,26 +1352,26 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
         if (NetworkManager.isPreLobby)
         {
             StartCoroutine(PlayMusicDeferred(MusicManager.Song.lobby));
-            BellaRen.GaLogScreenCommons();
+            UGen.GaLogScreenCommons();
         }
         else if (NetworkManager.isMatch)
         {
             if (ScoreManager.isRace || NetworkManager.isRace)
-                BellaRen.GALogScreen("Race", BellaRen.ScreenOperation.transition);
+                UGen.GALogScreen("Race", UGen.ScreenOperation.transition);
             else if (NetworkManager.isPlayground)
-                BellaRen.GALogScreen("Playground", BellaRen.ScreenOperation.transition);
+                UGen.GALogScreen("Playground", UGen.ScreenOperation.transition);
             else if (ScoreManager.isDeathMatchAny || NetworkManager.isTimeTrial || NetworkManager.isTimeTrialAi)
             {
-                if (NetworkManager.soloPlay) BellaRen.GALogScreen("BattleAI", BellaRen.ScreenOperation.transition);
-                else                         BellaRen.GALogScreen("Battle",   BellaRen.ScreenOperation.transition);
+                if (NetworkManager.soloPlay) UGen.GALogScreen("BattleAI", UGen.ScreenOperation.transition);
+                else                         UGen.GALogScreen("Battle",   UGen.ScreenOperation.transition);
             }
             else if (!ScoreManager.isKeepAway && !ScoreManager.isInfection && !ScoreManager.isRampage)
-                BellaRen.GALogScreen("Play", BellaRen.ScreenOperation.transition);
+                UGen.GALogScreen("Play", UGen.ScreenOperation.transition);
         }
         else if (NetworkManager.isAvatarCustomization)
         {
-            BellaRen.GALogScreen("Avatar", BellaRen.ScreenOperation.transition);
-            BellaRen.GALogEvent("AvatarEnter");
+            UGen.GALogScreen("Avatar", UGen.ScreenOperation.transition);
+            UGen.GALogEvent("AvatarEnter");
             SingleWindow<AvatarCustomizationController>.instance.Push(false);
             MasterAudio.PlaySoundAndForget("EnterAvatarShop");
         }
@@ -1384,10 +1383,10 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
         else if (NetworkManager.isMenuToLevel)
         {
             var level = NetworkManager.MenuToLevelRef;
-            if (BellaRen.IsNull(level)) failed = true;
+            if (UGen.IsNull(level)) failed = true;
             else
             {
-                BellaRen.GALogCohortEventWithCondition("MapBuild", NetworkManager.menuToLevelIsConstruction && !level.isPersonalDaldatec);
+                UGen.GALogCohortEventWithCondition("MapBuild", NetworkManager.menuToLevelIsConstruction && !level.isPersonalDaldatec);
 
                 // The ref is cleared before selection, using the local copy, so a failed selection
                 // does not leave a stale ref behind.
@@ -1398,15 +1397,15 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
         else if (NetworkManager.isRaceChallenge || NetworkManager.isAiTest)
         {
             var level = NetworkManager.MenuToLevelRef;
-            failed = BellaRen.IsNull(level) ||
+            failed = UGen.IsNull(level) ||
                      !SaveLoadManager.instance.SelectLevel(level, true, NetworkManager.menuToLevelIsConstruction);
         }
         else if (NetworkManager.isMenuToGizmo)
         {
-            BellaRen.GALogScreen("Gizmo", BellaRen.ScreenOperation.transition);
+            UGen.GALogScreen("Gizmo", UGen.ScreenOperation.transition);
             NetworkManager.menuToLevelIsConstruction = true;
             var levelID = NetworkManager.MenuToGizmoRef;
-            failed = BellaRen.IsNull(levelID) || !SaveLoadManager.instance.SelectGizmo(new LevelRef(levelID));
+            failed = UGen.IsNull(levelID) || !SaveLoadManager.instance.SelectGizmo(new LevelRef(levelID));
         }
         else if (!NetworkManager.isPersonalDaldatec)
         {
@@ -1565,7 +1564,7 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
                 future.Status == GoogleSignInStatusCode.SuccessCached)
                 break;
 
-            BellaRen.GALogEvent("AuthFailed1" + future.Status);
+            UGen.GALogEvent("AuthFailed1" + future.Status);
             GoogleSignIn.DefaultInstance.Disconnect();
             if (++tryCount >= 3)
             {
@@ -1576,27 +1575,27 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
                 yield break;
             }
 
-            yield return BellaRen.waitFor1Second;
+            yield return UGen.waitFor1Second;
         }
 
         BellaRenAnalytics.Dispatch(BellaRenAnalytics.Trigger.AuthGoogleRegisterStage0);
         WWWForm form = new WWWForm();
         form.AddField("ticket",  future.Result.AuthCode);
         form.AddField("service", "google");
-        WWW www = new WWW(Server.auth + "link", form.data, BellaRen.garmerioHeaders);
+        WWW www = new WWW(Server.auth + "link", form.data, UGen.garmerioHeaders);
         yield return www;
         // An empty body is treated like a transport error because the JSON parse below needs text.
-        if (!BellaRen.IsNullOrEmpty(www.error) || BellaRen.IsNullOrEmpty(www.text))
+        if (!UGen.IsNullOrEmpty(www.error) || UGen.IsNullOrEmpty(www.text))
         {
-            BellaRen.GALogEvent("AuthFailedServer");
-            BellaRen.LogWww(www);
+            UGen.GALogEvent("AuthFailedServer");
+            UGen.LogWww(www);
             SingleModalContent<DialogBox>.instance.OpenNotification("Server Error, please try again later");
             OnFail?.Invoke();
         }
         else
         {
             LinkAccountResponse joob = JsonUtility.FromJson<LinkAccountResponse>(www.text);
-            BellaRen.GALogEvent("LinkGoogleAccount");
+            UGen.GALogEvent("LinkGoogleAccount");
             // A different ugid means the Google account already belongs to another user. The local
             // id, uuid and createdAt are dropped, the player is told to restart, and the app
             // hard-quits after 12 seconds if they do not.
@@ -1606,7 +1605,7 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
                 PlayerPrefs.DeleteKey(uuidPrefs);
                 PlayerPrefs.DeleteKey("createdAt");
                 PlayerPrefs.Save();
-                BellaRen.GALogEvent("LinkExistingGoogleAccount");
+                UGen.GALogEvent("LinkExistingGoogleAccount");
                 NUXManager.isReturningUser = true;
 
                 SingleModalContent<DialogBox>.instance.OpenErrorNotification(
@@ -1636,8 +1635,8 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
     {
         LoginManager.token     = _token;
         if (setTokenRaw) tokenRaw     = System.Text.Encoding.UTF8.GetBytes(_token);
-        BellaRen.garmerioHeaders["Authorization"]     = "Bearer " + _token;
-        BellaRen.flatBufferHeaders["Authorization"] = "Bearer " + _token;
+        UGen.garmerioHeaders["Authorization"]     = "Bearer " + _token;
+        UGen.flatBufferHeaders["Authorization"] = "Bearer " + _token;
     }
 
     public enum PlayerSex : byte

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using TMPro;
-using UGen;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 using TMPro;
-using UGen;
 using EvviNex.TRoutines;
 
 using Debug = UnityEngine.Debug;

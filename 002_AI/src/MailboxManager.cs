@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Photon.Realtime;
-using UGen;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 
@@ -81,11 +80,11 @@ internal class MailboxManager : SingleWindow<MailboxManager> {
 
 		// GA Analytics
 		SettingsManager.mailboxEnterTimes++;
-		UGenAnalytics.SendCohortEvent("EntryInMailbox");
+		BellaRenAnalytics.SendCohortEvent("EntryInMailbox");
 
 		// track in commons
 		if (GameStateManager.IsCommonsOutpost) {
-			UGenAnalytics.SendCohortEvent("MiscEnterCommons");
+			BellaRenAnalytics.SendCohortEvent("MiscEnterCommons");
 			UGen.GALogEvent("MailboxEnterCommons");
 		}
 

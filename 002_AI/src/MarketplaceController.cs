@@ -539,6 +539,9 @@ public class MarketplaceController : SingleMonoBehaviour<MarketplaceController>
     /// if we can't then it opens the appropriate currency purchase menu</summary>
     /// <param name="sku"></param>
     /// <param name="index"></param>
+    /// <summary>Where a purchase was started, passed as the price index (the default price).</summary>
+    public static class PurchaseIntentMethod { public const int BuildPaletteGroup = 0; }
+
     public void ExpressPurchaseIntent(SkuData sku, int index = 0)
     {
         if (sku.Currency.key == Credits.key && sku.BasePrice > LoginManager.player.credits)

@@ -1,3 +1,4 @@
+using System.Linq;
 using Photon.Realtime;
 using EvviNex.TRoutines;
 using UnityEngine;
@@ -98,7 +99,7 @@ public class MarketplaceDLCPurchasable : MonoBehaviour
 	private System.Collections.IEnumerator RefreshRoutine()
 	{
 		// Waits for login and the controller, since ownership cannot be decided before both exist.
-		while (LoginManager.player == null || BellaRen.IsNull(SingleMonoBehaviour<MarketplaceController>.instance))
+		while (LoginManager.player == null || UGen.IsNull(SingleMonoBehaviour<MarketplaceController>.instance))
 		{
 			yield return null;
 		}
@@ -196,12 +197,12 @@ public class MarketplaceDLCPurchasable : MonoBehaviour
 	{
 		// Clearing the cache on failure or cancel lets the offer show again.
 		MarketplaceController.cachedDLCItem = -1;
-		SingleMonoBehaviour<MarketplaceController>.instance?.EnableCurrentActivePurchasableDisplayObjects(state: true);
+		SingleMonoBehaviour<MarketplaceController>.instance?.EnableCurrentActivePurchasableDisplayObjects(true);
 	}
 
 	private void OnCanceled()
 	{
 		MarketplaceController.cachedDLCItem = -1;
-		SingleMonoBehaviour<MarketplaceController>.instance?.EnableCurrentActivePurchasableDisplayObjects(state: true);
+		SingleMonoBehaviour<MarketplaceController>.instance?.EnableCurrentActivePurchasableDisplayObjects(true);
 	}
 }

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Concurrent;
 using System.Linq;
 using UnityEngine;
+using EvviNex;
 
 #region UE Additions
 /// <summary>

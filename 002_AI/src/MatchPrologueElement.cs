@@ -9,7 +9,7 @@ using UnityEngine;
 /// throws, so it cannot be replayed.
 /// </summary>
 [RequireComponent(typeof(CanvasGroup))]
-public class MatchPrologueElement : UGenUIBaseBehaviour
+public class MatchPrologueElement : BellaRenUIBaseBehaviour
 {
     [SerializeField] private GameMode gameMode = GameMode.count;
 

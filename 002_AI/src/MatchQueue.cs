@@ -1,4 +1,3 @@
-using AssetBundles;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
@@ -7,7 +6,7 @@ using UnityEngine.UI;
 /// <summary>
 /// Overlay showing the queued, searching and launching stages of matchmaking.
 /// </summary>
-internal sealed class MatchQueue : u.SingleMonoBehaviourAuto<MatchQueue>
+internal sealed class MatchQueue : SingleMonoBehaviourAuto<MatchQueue>
 {
   [SerializeField] private Components _components;
   [SerializeField] private Data _data = new Data();

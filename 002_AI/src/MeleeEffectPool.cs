@@ -1,5 +1,4 @@
 using UnityEngine;
-using UGen;
 
 /// <summary>
 /// Fixed ring of 10 melee hit effects; the 11th call reuses the first and restarts it even if still
@@ -19,7 +18,7 @@ public static class MeleeEffectPool {
         particleSystems = new ParticleSystem[maxParticles];
         for (int i = 0; i < maxParticles; i++) {
             GameObject hitEffectMelee = GameObject.Instantiate(
-                UGen.UGen.SelectRandom<GameObject>(
+                UGen.SelectRandom<GameObject>(
                     SingleMonoBehaviour<GameStateManager>.instance.hitEffectMelee
                 )
             );

@@ -9,7 +9,7 @@ public class MenuWindow : Window
         // Tutorial exits send an analytics event before leaving.
         if (NetworkManager.isTutorial)
         {
-            UGenAnalytics.Dispatch(UGenAnalytics.Trigger.TutorialExitMenu);
+            BellaRenAnalytics.Dispatch(BellaRenAnalytics.Trigger.TutorialExitMenu);
         }
 
         SingleMonoBehaviour<GameStateManager>.instance.ExitToPreLobby();

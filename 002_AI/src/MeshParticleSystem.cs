@@ -108,7 +108,7 @@ public class MeshParticleSystem : MonoBehaviour
 		int num6;
 		// Orders particles back to front relative to the camera for blending: forward from
 		// youngest when emission points toward the camera, reversed otherwise.
-		if ((UGen.UGen.Dot(vector, CameraManager.instance.targetCameraTransform.position - position) >= 0f))
+		if ((UGen.Dot(vector, CameraManager.instance.targetCameraTransform.position - position) >= 0f))
 		{
 			num6 = 1;
 		}

@@ -21,6 +21,6 @@ public class MinigameSensor : VoxelData {
             return;
         }
 
-        UGenAnalytics.Dispatch(UGenAnalytics.Trigger.CatapultMinigame);
+        BellaRenAnalytics.Dispatch(BellaRenAnalytics.Trigger.CatapultMinigame);
     }
 }

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using MatchEnd;
 using Photon.Pun;
 using TMPro;
 using UnityEngine;

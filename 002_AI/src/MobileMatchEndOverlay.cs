@@ -1,4 +1,3 @@
-using MatchEnd;
 using TMPro;
 using UnityEngine;
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Config;
+using static Config;
 
 public class MovementSettings : SingleMonoBehaviour<MovementSettings>
 {

@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using DialogueStyle = NPCDialogeStyleData.Style;
+using EvviNex;
 
 /// <summary>
 /// Modal talk-to-character window: types out one slide at a time, eases the camera toward the
@@ -186,22 +187,22 @@ internal sealed class NPCDialogueView : SingleWindow<NPCDialogueView>
 		// its own outpost type.
 		if (GameStateManager.IsToyboxOutpost)
 		{
-			BellaRen.SetEventTime("ToyBoxNPCBriefingEnter");
+			UGen.SetEventTime("ToyBoxNPCBriefingEnter");
 			return;
 		}
 		if (GameStateManager.IsCommonsOutpost)
 		{
-			BellaRen.SetEventTime("CommonsNPCBriefingEnter");
+			UGen.SetEventTime("CommonsNPCBriefingEnter");
 			return;
 		}
 		if (GameStateManager.IsDiscoveryOutpost)
 		{
-			BellaRen.SetEventTime("FindersNPCBriefingEnter");
+			UGen.SetEventTime("FindersNPCBriefingEnter");
 			return;
 		}
 		if (GameStateManager.IsMovementOutpost)
 		{
-			BellaRen.SetEventTime("SpeedwayNPCBriefingEnter");
+			UGen.SetEventTime("SpeedwayNPCBriefingEnter");
 		}
 	}
 
@@ -360,10 +361,10 @@ internal sealed class NPCDialogueView : SingleWindow<NPCDialogueView>
 		{
 			InternalActionManager.Invoke(_data.queuedAction);
 		}
-		BellaRen.GALogTimedEventByOutpostType("ToyBoxNPCBriefingExit", "ToyBoxNPCBriefingEnter", OvermapOutpostType.Toybox, false);
-		BellaRen.GALogTimedEventByOutpostType("CommonsNPCBriefingExit", "CommonsNPCBriefingEnter", OvermapOutpostType.Commons, false);
-		BellaRen.GALogTimedEventByOutpostType("FindersNPCBriefingExit", "FindersNPCBriefingEnter", OvermapOutpostType.Discovery, false);
-		BellaRen.GALogTimedEventByOutpostType("SpeedwayNPCBriefingExit", "SpeedwayNPCBriefingEnter", OvermapOutpostType.Movement, false);
+		UGen.GALogTimedEventByOutpostType("ToyBoxNPCBriefingExit", "ToyBoxNPCBriefingEnter", OvermapOutpostType.Toybox, false);
+		UGen.GALogTimedEventByOutpostType("CommonsNPCBriefingExit", "CommonsNPCBriefingEnter", OvermapOutpostType.Commons, false);
+		UGen.GALogTimedEventByOutpostType("FindersNPCBriefingExit", "FindersNPCBriefingEnter", OvermapOutpostType.Discovery, false);
+		UGen.GALogTimedEventByOutpostType("SpeedwayNPCBriefingExit", "SpeedwayNPCBriefingEnter", OvermapOutpostType.Movement, false);
 	}
 
 	private void UpdateCamera()

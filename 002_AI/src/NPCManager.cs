@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using GameUtils;
 using Newtonsoft.Json;
 using Sirenix.OdinInspector;
 using EvviNex.TRoutines;
@@ -157,7 +156,7 @@ internal sealed class NPCManager : SingleMonoBehaviour<NPCManager>
 		DialogueSequence simpleSequenceOfId = Array.Find(_data.getNpcDefinitionsResponse.npcs, (GetNpcDefinitionsResponse.NPC p) => p.id == (int)(nPCVoxel.nPCCharacter + 1)).GetSimpleSequenceOfId(sequenceId);
 		if (simpleSequenceOfId != null)
 		{
-			NPCDialogueView.instance.Show(nPCVoxel, simpleSequenceOfId, _data.nPCDialogeStyleData.GetStyleByNPCCharacter(nPCVoxel.nPCCharacter, quest: false), quest: false);
+			NPCDialogueView.instance.Show(nPCVoxel, simpleSequenceOfId, _data.nPCDialogeStyleData.GetStyleByNPCCharacter(nPCVoxel.nPCCharacter, false), quest: false);
 			if (_data.delayedNPCCharacter == nPCVoxel.nPCCharacter)
 			{
 				StopAutoSpeak();
@@ -215,28 +214,28 @@ internal sealed class NPCManager : SingleMonoBehaviour<NPCManager>
 		switch (sequenceId)
 		{
 		case "entry":
-			BellaRen.GALogEvent("NuxDialogWelcome");
+			UGen.GALogEvent("NuxDialogWelcome");
 			break;
 		case "exit_gizmo":
-			BellaRen.GALogEvent("NuxDialogExitGizmo");
+			UGen.GALogEvent("NuxDialogExitGizmo");
 			break;
 		case "ready_for_battle_1":
-			BellaRen.GALogEvent("NuxDialogPlay1");
+			UGen.GALogEvent("NuxDialogPlay1");
 			break;
 		case "ready_for_gizmo_build":
 			// A delay over 2 seconds logs the main event; shorter delays log the alternate event.
-			BellaRen.GALogEvent((delay > 2f) ? "NuxDialogGizmoBuild" : "NuxDialogGizmoBuildAlt");
+			UGen.GALogEvent((delay > 2f) ? "NuxDialogGizmoBuild" : "NuxDialogGizmoBuildAlt");
 			break;
 		case "ready_for_battle_2":
-			BellaRen.GALogEvent("NuxDialogPlay2");
+			UGen.GALogEvent("NuxDialogPlay2");
 			break;
 		case "goodbye":
-			BellaRen.GALogEvent("NuxDialogCommons");
+			UGen.GALogEvent("NuxDialogCommons");
 			break;
 		}
 		if (delay > 5f)
 		{
-			BellaRen.GALogEvent("NUXNPCReminderPop");
+			UGen.GALogEvent("NUXNPCReminderPop");
 		}
 		NPCVoxel[] array = UnityEngine.Object.FindObjectsOfType<NPCVoxel>();
 		foreach (NPCVoxel nPCVoxel in array)

@@ -2,6 +2,7 @@ using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using EvviNex;
 
 /// <summary>
 /// World-space marker above an NPC showing a generic, quest, prompt or alert state.

@@ -1,7 +1,10 @@
 internal enum NUXState
 {
 	Passive,
-	Active
+	Active,
+	NeverStarted,
+	NotYetIdentified,
+	Off
 }
 
 /// <summary>

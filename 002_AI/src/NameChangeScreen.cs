@@ -2,7 +2,6 @@ using Photon.Pun;
 using Daldatec;
 using TMPro;
 using UI.Systems.Social.Chat;
-using UI.Systems.Social.Profiles;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -140,7 +139,7 @@ public class NameChangeScreen : SingleWindow<NameChangeScreen>
 
 	public void UE_Cancel()
 	{
-		BellaRen.GALogEvent("NmChange_Cancel");
+		UGen.GALogEvent("NmChange_Cancel");
 		Pop();
 		if (showProfileOnClose)
 		{
@@ -159,7 +158,7 @@ public class NameChangeScreen : SingleWindow<NameChangeScreen>
 	public void TryRenameTo(string name)
 	{
 		// Empty names are ignored without an error message.
-		if (!BellaRen.IsNullOrEmpty(name))
+		if (!UGen.IsNullOrEmpty(name))
 		{
 			if (name == LoginManager.player.name)
 			{
@@ -256,7 +255,7 @@ public class NameChangeScreen : SingleWindow<NameChangeScreen>
 		if (dictionary.TryGetValue("name", out var value) || dictionary.TryGetValue("dname", out value))
 		{
 			string text = value[0];
-			BellaRen.GALogEvent("Rename" + text);
+			UGen.GALogEvent("Rename" + text);
 			if (text == "USED")
 			{
 				LogError("This display name is unavailable. Please choose another name.");

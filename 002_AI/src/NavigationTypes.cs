@@ -1,7 +1,8 @@
 internal enum NavigationPanelState
 {
 	Expanded,
-	Closed
+	Closed,
+	Compact = Closed
 }
 
 /// <summary>

@@ -64,9 +64,9 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
     private static bool isMatchCoroutineRunning = false;
     static int connectFails = 0;
     int lobbyConnectFails = 0;
-    public static u.StartMode startMode = u.StartMode.overmap;
-    public static u.StartMode lastMode = u.StartMode.overmap;
-    public static u.StartMode lastEntryMode = u.StartMode.overmap;
+    public static StartMode startMode = StartMode.overmap;
+    public static StartMode lastMode = StartMode.overmap;
+    public static StartMode lastEntryMode = StartMode.overmap;
     internal const string quepidRefPlayground = "pg";
     internal const string quepidRefDeathMatch = "dm";
     internal const string quepidRefRace = "rc";
@@ -119,7 +119,7 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
     public static OvermapOutpostType currentOutpostType { get { return CommonsInstanceToOutpost(commonsInstance); } }
     public static OvermapOutpostType CommonsInstanceToOutpost(int index)
     {
-        return index == -1 ? OvermapOutpostType.None : (OvermapOutpostType)((index % BellaRen.lobbyCount) + 1);
+        return index == -1 ? OvermapOutpostType.None : (OvermapOutpostType)((index % UGen.lobbyCount) + 1);
     }
 
     public static LevelRef MenuToLevelRef { get { return menuToLevelRef; } }
@@ -184,7 +184,7 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
                 if (IsInstancePersonalDaldatec(inst))
                     return RoomInstanceToInt(inst) == LoginManager.ugid;
                 else
-                    BellaRen.Exception("notInPersonalDaldatec");
+                    UGen.Exception("notInPersonalDaldatec");
             }
             return PhotonNetwork.IsMasterClient;
         }
@@ -197,16 +197,16 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
     public static string IntToNormalInstance(int inst) { return prefixNormal + inst.ToString(); }
     public static string IntToPrefixInstance(char prefix, int inst) { return prefix + inst.ToString(); }
 
-    internal static char GetMatchPrefix(u.StartMode mode, double skill)
+    internal static char GetMatchPrefix(StartMode mode, double skill)
     {
         if (soloPlay) return prefixSolo;
         switch (mode)
         {
-            case u.StartMode.timeTrial:
+            case StartMode.timeTrial:
                 return PhotonNetwork.CountOfPlayers < minPlayersForTiers || skill >= 5d ? prefixQuickMatch : prefixJuniorQuickMatch;
-            case u.StartMode.playground:
+            case StartMode.playground:
                 return prefixPlayground;
-            case u.StartMode.race:
+            case StartMode.race:
                 return prefixRace;
             default:
                 return prefixInvalid;
@@ -265,41 +265,41 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
     public static bool IsInstanceTimeTrialOrAi(string inst) { return IsInstanceTimeTrial(inst) || IsInstanceTimeTrialAI(inst); }
     public static bool IsInstanceTimeTrialOrAiOrPlayground(string inst) { return IsInstanceTimeTrial(inst) || IsInstanceTimeTrialAI(inst) || IsInstancePlayground(inst); }
 
-    public static bool isPreLobby { get { return startMode == u.StartMode.preLobby; } }
-    public static bool isOutpostAndNotPVP { get { return startMode == u.StartMode.none && !BackyardBrawlUtils.IsPvP(currentOutpostType); } }
-    public static bool isOutpostAndNotPVPOrFinders { get { return startMode == u.StartMode.none && !BackyardBrawlUtils.IsPvP(currentOutpostType) && !BackyardBrawlUtils.IsFinders(currentOutpostType); } }
-    public static bool isPersonalDaldatec { get { return startMode == u.StartMode.personalDaldatec; } }
-    public static bool IsPersonalDaldatec(u.StartMode m)
+    public static bool isPreLobby { get { return startMode == StartMode.preLobby; } }
+    public static bool isOutpostAndNotPVP { get { return startMode == StartMode.none && !BackyardBrawlUtils.IsPvP(currentOutpostType); } }
+    public static bool isOutpostAndNotPVPOrFinders { get { return startMode == StartMode.none && !BackyardBrawlUtils.IsPvP(currentOutpostType) && !BackyardBrawlUtils.IsFinders(currentOutpostType); } }
+    public static bool isPersonalDaldatec { get { return startMode == StartMode.personalDaldatec; } }
+    public static bool IsPersonalDaldatec(StartMode m)
     {
-        return m == u.StartMode.personalDaldatec;
+        return m == StartMode.personalDaldatec;
     }
     public static bool isPersonalDaldatecOwner { get { return isPersonalDaldatec && ownsLevel; } }
     public static bool isPersonalDaldatecGuest { get { return isPersonalDaldatec && !ownsLevel; } }
-    public static bool isAvatarCustomization { get { return startMode == u.StartMode.avatarCustomization; } }
-    public static bool isOvermap { get { return startMode == u.StartMode.overmap; } }
+    public static bool isAvatarCustomization { get { return startMode == StartMode.avatarCustomization; } }
+    public static bool isOvermap { get { return startMode == StartMode.overmap; } }
     public static bool isBattle { get { return u.StartModeHelper.IsBattle(startMode); } }
     public static bool isTutorial { get { return isPreTutorial; } }
-    public static bool isPreTutorial { get { return startMode == u.StartMode.tutorialStage2 || startMode == u.StartMode.tutorialStage3 || startMode == u.StartMode.tutorialStage1 || isTutorialIntro; } }
-    public static bool isTimeTrial { get { return startMode == u.StartMode.timeTrial; } }
-    public static bool isTimeTrialAi { get { return startMode == u.StartMode.timeTrialAi; } }
-    internal static bool isPlayground { get { return startMode == u.StartMode.playground; } }
-    internal static bool isRace { get { return startMode == u.StartMode.race; } }
-    internal static bool isRaceChallenge { get { return startMode == u.StartMode.raceChallenge; } }
-    public static bool isTimeTrialOrAi { get { return startMode == u.StartMode.timeTrial || startMode == u.StartMode.timeTrialAi; } }
+    public static bool isPreTutorial { get { return startMode == StartMode.tutorialStage2 || startMode == StartMode.tutorialStage3 || startMode == StartMode.tutorialStage1 || isTutorialIntro; } }
+    public static bool isTimeTrial { get { return startMode == StartMode.timeTrial; } }
+    public static bool isTimeTrialAi { get { return startMode == StartMode.timeTrialAi; } }
+    internal static bool isPlayground { get { return startMode == StartMode.playground; } }
+    internal static bool isRace { get { return startMode == StartMode.race; } }
+    internal static bool isRaceChallenge { get { return startMode == StartMode.raceChallenge; } }
+    public static bool isTimeTrialOrAi { get { return startMode == StartMode.timeTrial || startMode == StartMode.timeTrialAi; } }
     public static bool isMatch { get { return u.StartModeHelper.IsMatch(startMode); } }
     public static bool isPlayTutorial { get { return isTutorial && !TutorialInstructionVoxel.DoesLevelHaveBuildTutorialInstructions(); } }
     public static bool isBuildTutorial { get { return isTutorial && TutorialInstructionVoxel.DoesLevelHaveBuildTutorialInstructions(); } }
-    public static bool isMenuToLevel { get { return startMode == u.StartMode.menuToLevel; } }
-    public static bool isMenuToGizmo { get { return startMode == u.StartMode.menuToGizmo; } }
-    public static bool isTutorialStage1 { get { return startMode == u.StartMode.tutorialStage1; } }
-    public static bool isTutorialStage2 { get { return startMode == u.StartMode.tutorialStage2; } }
-    public static bool isTutorialStage3 { get { return startMode == u.StartMode.tutorialStage3; } }
-    public static bool isTutorialIntro { get { return startMode == u.StartMode.tutorialIntro; } }
-    public static bool isTinkering { get { return startMode == u.StartMode.tinkering; } }
-    public static bool isAdminIndex { get { return startMode == u.StartMode.adminIndex; } }
+    public static bool isMenuToLevel { get { return startMode == StartMode.menuToLevel; } }
+    public static bool isMenuToGizmo { get { return startMode == StartMode.menuToGizmo; } }
+    public static bool isTutorialStage1 { get { return startMode == StartMode.tutorialStage1; } }
+    public static bool isTutorialStage2 { get { return startMode == StartMode.tutorialStage2; } }
+    public static bool isTutorialStage3 { get { return startMode == StartMode.tutorialStage3; } }
+    public static bool isTutorialIntro { get { return startMode == StartMode.tutorialIntro; } }
+    public static bool isTinkering { get { return startMode == StartMode.tinkering; } }
+    public static bool isAdminIndex { get { return startMode == StartMode.adminIndex; } }
     public static bool isQuickmatch { get { return isTimeTrialOrAi || isPlayground || isRace; } }
-    public static bool isAiTest { get { return startMode == u.StartMode.aiTest; } }
-    public static bool isJoinLevel { get { return startMode == u.StartMode.joinLevel; } }
+    public static bool isAiTest { get { return startMode == StartMode.aiTest; } }
+    public static bool isJoinLevel { get { return startMode == StartMode.joinLevel; } }
 
     public const int maxPlayersPerRoom = 8;
     public const int maxPlayersPerRoomDM = 8;
@@ -309,15 +309,15 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
     public const int maxPlayersPerRoomPersonalDaldatec = 16;
     public const int maxPlayersPerRoomConstruction = 8;
 
-    public static int GetMaxPlayersPerRoom(GameState state, u.StartMode startMode)
+    public static int GetMaxPlayersPerRoom(GameState state, StartMode startMode)
     {
-        if (startMode == u.StartMode.personalDaldatec)
+        if (startMode == StartMode.personalDaldatec)
             return maxPlayersPerRoomPersonalDaldatec;
         if (state == GameState.construction)
             return maxPlayersPerRoomConstruction;
-        if (startMode == u.StartMode.race)
+        if (startMode == StartMode.race)
             return maxPlayersPerRoomRace;
-        if (startMode == u.StartMode.playground)
+        if (startMode == StartMode.playground)
             return maxPlayersPerRoomPlayground;
         return maxPlayersPerRoom;
     }
@@ -392,13 +392,13 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
         PhotonHandler.StopFallbackSendAckThread();
     }
 
-    public static void SetStartMode(u.StartMode _startMode)
+    public static void SetStartMode(StartMode _startMode)
     {
-        if (startMode == u.StartMode.personalDaldatec || startMode == u.StartMode.none)
+        if (startMode == StartMode.personalDaldatec || startMode == StartMode.none)
             lastEntryMode = startMode;
         lastMode = startMode;
         startMode = _startMode;
-        BellaRen.LogCrashlytics("Network Start Mode: " + lastMode.ToString() + " => " + startMode.ToString());
+        UGen.LogCrashlytics("Network Start Mode: " + lastMode.ToString() + " => " + startMode.ToString());
     }
 
     public void LeaveRoom()
@@ -433,7 +433,7 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
 
     public IEnumerator ReconnectAndRejoin()
     {
-        yield return BellaRen.waitFor2Seconds;
+        yield return UGen.waitFor2Seconds;
 
         while (PhotonNetwork.NetworkClientState == ClientState.Disconnecting)
         {
@@ -463,7 +463,7 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
 
     public void OnConnectedToMaster()
     {
-        BellaRen.GALogEvent("PhotonConnectedToMaster");
+        UGen.GALogEvent("PhotonConnectedToMaster");
 
         connectFails = 0;
         hasConnectedToMasterAtLeastOnce = true;
@@ -487,7 +487,7 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
 
     public void OnConnected()
     {
-        BellaRen.GALogEvent("PhotonConnected");
+        UGen.GALogEvent("PhotonConnected");
     }
 
     IEnumerator DoPhotonConnect()
@@ -554,9 +554,9 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
 
         switch (startMode)
         {
-            case u.StartMode.avatarCustomization:
-            case u.StartMode.adminAccess:
-            case u.StartMode.adminIndex:
+            case StartMode.avatarCustomization:
+            case StartMode.adminAccess:
+            case StartMode.adminIndex:
                 u.BellaRenFirebase.SetPlayerStatus(startMode);
                 yield break;
         }
@@ -581,10 +581,10 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
             bool isNewOutpostPlayer = true;
             if (commonsInstance == -1)
             {
-                commonsInstance = BellaRen.LobbyId(OvermapOutpostType.Commons);
+                commonsInstance = UGen.LobbyId(OvermapOutpostType.Commons);
             }
             int requestedInstance = commonsInstance;
-            commonsInstance %= BellaRen.lobbyCount;
+            commonsInstance %= UGen.lobbyCount;
 
             List<u.BellaRenFirebase.OutpostRoomData> rooms = null;
             u.BellaRenFirebase.GetOutpostPlayerCounts(commonsInstance, _rooms => rooms = rooms ?? _rooms);
@@ -637,12 +637,12 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
                         break;
                     }
 
-                    closestIndex += BellaRen.lobbyCount;
+                    closestIndex += UGen.lobbyCount;
                 }
             }
             commonsInstance = closestIndex;
             anyCommonsInstanceIsOkay = true;
-            nextLevelRef = new LevelRef(BellaRen.GetLobbyLevelName(commonsInstance), 0, IntToLobbyInstance(commonsInstance), false, false);
+            nextLevelRef = new LevelRef(UGen.GetLobbyLevelName(commonsInstance), 0, IntToLobbyInstance(commonsInstance), false, false);
             bool showLoadingScreen = CommonsInstanceToOutpost(commonsInstance) == OvermapOutpostType.Build;
             bool allowRollback = true;
             if (showLoadingScreen)
@@ -852,15 +852,15 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
             doPhotonConnect = EvviNex.TRoutines.TRoutine.Null;
         }
 
-        yield return BellaRen.waitFor1Second;
+        yield return UGen.waitFor1Second;
 
         MemoryManager.UnloadResourcesAndCollectGarbageIfAppropriate();
         doPhotonConnect = EvviNex.TRoutines.TRoutine.Null;
     }
 
-    static IEnumerator PickRandomLevel(u.StartMode mode, GameMode gameMode = GameMode.count, Action<LevelRecord> onComplete = null)
+    static IEnumerator PickRandomLevel(StartMode mode, GameMode gameMode = GameMode.count, Action<LevelRecord> onComplete = null)
     {
-        string tag = mode == u.StartMode.race ? "race" : mode == u.StartMode.timeTrial ? "ranked" : "playground";
+        string tag = mode == StartMode.race ? "race" : mode == StartMode.timeTrial ? "ranked" : "playground";
         if (ScoreManager.isRampage || ScoreManager.isRace)
         {
             tag = ScoreManager.gameMode.ToString();
@@ -1008,16 +1008,16 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
             case prefixQuickMatch:
             case prefixJuniorQuickMatch:
                 {
-                    BellaRen.GALogEvent("BattleQueCancelled");
+                    UGen.GALogEvent("BattleQueCancelled");
                     break;
                 }
             case prefixRace:
                 {
-                    BellaRen.GALogEvent("RaceQueCancelled");
+                    UGen.GALogEvent("RaceQueCancelled");
                     break;
                 }
         }
-        BellaRen.GALogEvent("MatchQueCancelled");
+        UGen.GALogEvent("MatchQueCancelled");
     }
 
     static IEnumerator WaitOnMatchCorroutoutine(char quePrefix, bool allowJoinInProgress)
@@ -1043,15 +1043,15 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
             case prefixSolo:
             case prefixJuniorQuickMatch:
             case prefixQuickMatch:
-                BellaRen.GALogEvent("QueStartBattle");
-                BellaRen.GALogEventWithCondition("D0QueStartBattle", LoginManager.IsD0);
+                UGen.GALogEvent("QueStartBattle");
+                UGen.GALogEventWithCondition("D0QueStartBattle", LoginManager.IsD0);
 
                 if (GameStateManager.IsCommonsOutpost && PersistantSingletonMonobehaviour<NUXManager>.instance.isFinished) {
                     PlayerPrefs.SetInt(NavigationPanel.playedAfterNUX, 1);
                 }
                 break;
             case prefixRace:
-                BellaRen.GALogEvent("QueStartRace");
+                UGen.GALogEvent("QueStartRace");
                 break;
             default:
                 break;
@@ -1065,7 +1065,7 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
         {
             if (!isMatchmaking)
             {
-                u.SingleMonoBehaviourAuto<MatchQueue>.instance.Exit();
+                SingleMonoBehaviourAuto<MatchQueue>.instance.Exit();
                 break;
             }
 
@@ -1095,11 +1095,11 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
                     if (isFirstRun)
                     {
                         result.count++;
-                        BellaRen.Add(ref result.ugids, LoginManager.ugid);
+                        UGen.Add(ref result.ugids, LoginManager.ugid);
                     }
 
                     matchMakingPlayersQueued = result;
-                    u.SingleMonoBehaviourAuto<MatchQueue>.instance.UpdatePortraits(matchMakingPlayersQueued.ugids);
+                    SingleMonoBehaviourAuto<MatchQueue>.instance.UpdatePortraits(matchMakingPlayersQueued.ugids);
                     requestResponse = result.count >= (IsPrefixRace(quePrefix) ? PregameMultiplayer.minPlayersToMatchMakeRace : PregameMultiplayer.minPlayersToMatchMake);
                 });
             }
@@ -1108,7 +1108,7 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
             {
                 if (!isMatchmaking)
                 {
-                    u.SingleMonoBehaviourAuto<MatchQueue>.instance.Exit();
+                    SingleMonoBehaviourAuto<MatchQueue>.instance.Exit();
                     break;
                 }
                 yield return null;
@@ -1124,7 +1124,7 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
 
                 MasterAudio.PlaySoundAndForget("QuickMatchFound");
 
-                u.SingleMonoBehaviourAuto<MatchQueue>.instance.SetState(MatchQueue.QueueState.Launching);
+                SingleMonoBehaviourAuto<MatchQueue>.instance.SetState(MatchQueue.QueueState.Launching);
 
                 yield return new WaitForSeconds(1.5f);
 
@@ -1343,9 +1343,9 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
         NetworkConnectivityView.EndProblem();
         ResetPhotonTimeout();
         endedFurtherMatchmaking = false;
-        BellaRen.GALogEvent("PhotonJoinedRoom");
+        UGen.GALogEvent("PhotonJoinedRoom");
         ScoreManager.hasGameEnded = false;
-        BellaRen.LogCrashlytics("PhotonJoinedRoom");
+        UGen.LogCrashlytics("PhotonJoinedRoom");
 
         GameStateManager.serverTimeOffset = GameStateManager.GetServerTimeAsDouble() - Time.fixedUnscaledTime;
         PhotonNetwork.disableStateUpdates = false; // allow photon state updates on join to play sounds/do stuff
@@ -1361,7 +1361,7 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
             }
         }
 
-        if (LoginManager.player != null && !BellaRen.IsNullOrEmpty(LoginManager.player.name))
+        if (LoginManager.player != null && !UGen.IsNullOrEmpty(LoginManager.player.name))
         {
             PhotonNetwork.NickName = LoginManager.player.name;
         }
@@ -1462,7 +1462,7 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
         {
             if (!hasConnectedToMasterAtLeastOnce || connectFails > 1)
             {
-                BellaRen.GALogEvent("PhotonSwitchToTCP");
+                UGen.GALogEvent("PhotonSwitchToTCP");
 
                 // we have disconnected rapidly more than 1 time OR we never connected to master in the first place
                 useTCP = true;
@@ -1482,14 +1482,14 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
         bool deep = (Time.realtimeSinceStartup <= (StatisticsManager.pauseEndTime + 8f)); // 8 second window after app pause ends
         string deepStr = deep ? "P" : "";
 
-        BellaRen.GALogScreen(string.Format("LostPhoton{0}{1}", deepStr, cause));
-        BellaRen.GALogEvent(string.Format("PhotonDisconnect{0}{1}", deepStr, cause));
+        UGen.GALogScreen(string.Format("LostPhoton{0}{1}", deepStr, cause));
+        UGen.GALogEvent(string.Format("PhotonDisconnect{0}{1}", deepStr, cause));
 
         connectFails++;
         if (connectFails > (hasConnectedToMasterAtLeastOnce ? 6 : 3)) // Never connected to master at all? Must be network problem.
         {
             SingleModalContent<DialogBox>.instance.OpenErrorNotification("There appears to be an issue with the Internet connection.  Please check your connection and try again in a few minutes.", StatisticsManager.Quit, "Quit");
-            BellaRen.GALogEvent("PhotonDisconnectHard");
+            UGen.GALogEvent("PhotonDisconnectHard");
             return;
         }
 
@@ -1546,7 +1546,7 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
 
         while (WindowManager.stack.Count > 0)
         {
-            BellaRenBaseWindow w = WindowManager.stack.Peek();
+            UGenBaseWindow w = WindowManager.stack.Peek();
             w.OnNetworkError();
             if (WindowManager.stack.Contains(w))     // make sure the window didn't pop itself during the error callback
                 w.Pop();
@@ -1812,7 +1812,7 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
             var matchId = PhotonProps.GetMatchId(PhotonNetwork.CurrentRoom);
             if (matchId != null)
             {
-                u.Server.Send<SocialPOST>("match/" + matchId + "/update", BellaRen.Form("host", LoginManager.ugid));
+                u.Server.Send<SocialPOST>("match/" + matchId + "/update", UGen.Form("host", LoginManager.ugid));
             }
             else if (GameStateManager.isInActiveMatch)
             {
@@ -1887,7 +1887,7 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
 
     public static void SetLobbyIdNoLoad(OvermapOutpostType type)
     {
-        commonsInstance = BellaRen.LobbyId(type);
+        commonsInstance = UGen.LobbyId(type);
         u.BellaRenChat.LeavingCommonsInstance();
     }
 
@@ -1895,10 +1895,10 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
     {
         if (GameStateManager.IsDiscoveryOutpost)
         {
-            BellaRen.GALogEvent("FindersFallsExit", AnalyticsEventFlags.None, ("Bees", HUDFindersFalls.instance.Score));
+            UGen.GALogEvent("FindersFallsExit", AnalyticsEventFlags.None, ("Bees", HUDFindersFalls.instance.Score));
         }
         isOutpostEntryIntentional = isIntentional;
-        PersistantSingletonMonobehaviour<OvermapManager>.instance?.UpdateLastNodeSelected(OvermapNodeType.Commons, id % BellaRen.lobbyCount);
+        PersistantSingletonMonobehaviour<OvermapManager>.instance?.UpdateLastNodeSelected(OvermapNodeType.Commons, id % UGen.lobbyCount);
         if (PlayerCharacter.localInstance != null) {
             PlayerCharacter.localInstance.SetDancingFlag(false);
         }
@@ -1931,7 +1931,7 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
             case OvermapOutpostType.Commons:
                 BellaRenAnalytics.SendCohortEvent("EntryInCommonsNewDelta");
                 BellaRenAnalytics.SendCohortEvent("EntryInCommonsNew");
-                BellaRen.GALogEventWithMaxLimit("FirstEntryInCommonsNew", 1);
+                UGen.GALogEventWithMaxLimit("FirstEntryInCommonsNew", 1);
                 if (LoginManager.IsD0)
                 {
                     BellaRenAnalytics.SendCohortEvent("D0EntryInCommonsNew");
@@ -1949,10 +1949,10 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
                 break;
             case OvermapOutpostType.Toybox:
                 BellaRenAnalytics.SendCohortEvent("EntryInToybox");
-                BellaRen.GALogEventWithMaxLimit("FirstEntryInToybox", 1);
+                UGen.GALogEventWithMaxLimit("FirstEntryInToybox", 1);
                 if (!LoginManager.HasPlayerState(PlayerState.CompletedNUX) && ProgressionDataManager.PlayerLevel < 3) {
                     // we want to track if this is intentional or an accident
-                    BellaRen.GALogTutEvent("tut_1_EntryInToybox");
+                    UGen.GALogTutEvent("tut_1_EntryInToybox");
                 }
                 if (LoginManager.IsD0)
                     BellaRenAnalytics.SendTimedCohortEvent("D0EntryInToyBox", "D0SetNameSuccess");
@@ -1961,12 +1961,12 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
             case OvermapOutpostType.Selfie:
                 break;
             default:
-                BellaRen.Exception("invalidOutpost");
+                UGen.Exception("invalidOutpost");
                 break;
         }
 
         if (outpostType >= 0){
-            BellaRen.LogCrashlytics("Moving to outpost: "+outpostType.ToString());
+            UGen.LogCrashlytics("Moving to outpost: "+outpostType.ToString());
         }
     }
 

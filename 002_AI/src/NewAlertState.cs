@@ -2,5 +2,7 @@ public enum NewAlertState
 {
 	Unvisited,
 	New,
-	Visited
+	Visited,
+	// Older names: Active shows the alert; the others are seen.
+	Active = New, Inactive = Visited, NotNew = Visited, Seen = Visited
 }

@@ -74,7 +74,7 @@ public class NotificationManager : SingleMonoBehaviour<NotificationManager>
         LeanTween.moveY(bobberTrans, -390, 0.5f);
         yield return new WaitForSeconds(3.5f);
         LeanTween.alphaCanvas(notificationPopup.canvasGroup, 0, 0.75f);
-        yield return BellaRen.waitFor1Second;
+        yield return UGen.waitFor1Second;
         // Set before the bobber flight, so ForceDisableBlockingBackground from here on hides the
         // background at once.
         notificationAnimFinished = true;
@@ -217,7 +217,7 @@ public class NotificationManager : SingleMonoBehaviour<NotificationManager>
 
     IEnumerator CheckUpdates()
     {
-        yield return BellaRen.waitFor1Second;
+        yield return UGen.waitFor1Second;
     }
 
     /// <summary>

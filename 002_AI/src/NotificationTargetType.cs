@@ -14,4 +14,5 @@ public enum NotificationType
 {
 	FTUE,
 	Upgrade,
+	Daldatec,
 }

@@ -1,12 +1,9 @@
 using System;
 using TMPro;
-using BellaRen;
-using BellaRen.SignalSingleton;
 using UI.Systems.Social.Chat;
 using UI.Systems.Social.Privacy;
 using UnityEngine;
 using UnityEngine.UI;
-using u = EvviNex.BellaRenUtils;
 
 /// <summary>
 /// Settings window; controls are bound once in Start, so listeners are added once per instance,
@@ -36,10 +33,10 @@ internal class OptionsManager : SingleWindow<OptionsManager>
     public override void Push(bool isModal = false)
     {
         base.Push(isModal);
-        BellaRen.GALogEvent("Set_Enter", AnalyticsEventFlags.None);
+        UGen.GALogEvent("Set_Enter", AnalyticsEventFlags.None);
         if (NetworkManager.currentOutpostType == OvermapOutpostType.Commons)
         {
-            BellaRen.GALogCohortEvent("MiscEnterCommons", true);
+            UGen.GALogCohortEvent("MiscEnterCommons", true);
         }
         SetAgeVerifiedState(LoginManager.player.isApproved);
         SetNativeLinkedState(LoginManager.linkedToNativeAccount);
@@ -60,9 +57,9 @@ internal class OptionsManager : SingleWindow<OptionsManager>
         // The exit event is timed against the enter event, so it is skipped when no enter time
         // exists, which keeps an unmatched exit out of the log.
         if (NetworkManager.currentOutpostType == OvermapOutpostType.Commons
-            && BellaRen.GetEventTime("MiscEnterCommons", true) > 0)
+            && UGen.GetEventTime("MiscEnterCommons", true) > 0)
         {
-            BellaRen.GALogTimedEvent("MiscExitCommons", "MiscEnterCommons", false);
+            UGen.GALogTimedEvent("MiscExitCommons", "MiscEnterCommons", false);
         }
     }
 
@@ -387,7 +384,7 @@ internal class OptionsManager : SingleWindow<OptionsManager>
     public void UE_LinkNativeAccount()
     {
         SetNativeLinkedState(true);
-        EvviNex.TRoutines.TRoutine.Start(u.SingleMonoBehaviourAuto<LoginManager>.instance.NativeAccountLinkCoroutine(null, () =>
+        EvviNex.TRoutines.TRoutine.Start(SingleMonoBehaviourAuto<LoginManager>.instance.NativeAccountLinkCoroutine(null, () =>
         {
             SetNativeLinkedState(false);
         }), true);

@@ -3,7 +3,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using EvviNex;
-using BellaRen;
 
 /// <summary>
 /// Slider row whose label shows the value times a multiplier, or fixed text at the ends of the

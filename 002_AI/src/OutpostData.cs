@@ -1,8 +1,7 @@
 using UnityEngine;
-using EvviNex.ScriptableObjectFoundationEx;
 
 [CreateAssetMenu(fileName = "OutpostData", menuName = "BellaRenData/Objects/OutpostData", order = 0)]
-public class OutpostData : BellaRenBaseScriptableObject<OvermapOutpostType>
+public class OutpostData : UGenBaseScriptableObject<OvermapOutpostType>
 {
     #region Public Methods
     public OutpostData(string debug, OvermapOutpostType defaultType) : base(debug, defaultType)

@@ -1,8 +1,7 @@
 using UnityEngine;
-using EvviNex.ScriptableObjectFoundationEx;
 
 [CreateAssetMenu(fileName = "OutpostDataCollection", menuName = "BellaRenData/Collections/OutpostDataCollection", order = 0)]
-public class OutpostDataCollection : BellaRenBaseDataCollectionObject<OutpostData, OvermapOutpostType>
+public class OutpostDataCollection : UGenBaseDataCollectionObject<OutpostData, OvermapOutpostType>
 {
     #region Getters / Setters
     public OutpostData PvPOutpostData

@@ -51,7 +51,7 @@ internal sealed class OutpostMiniGameEndOfWeek : SingleWindow<OutpostMiniGameEnd
     
     // The flag is cleared before pushing so the window is shown only once per Populate.
     _data.queuedForDisplay = false;
-    Push(teardown: false);
+    Push(false);
     return true;
   }
 

@@ -1,4 +1,3 @@
-using I2.Loc;
 using Daldatec;
 using System;
 using System.Text;
@@ -70,7 +69,7 @@ internal sealed class OutpostMiniGameEndOfWeekElement : MonoBehaviour {
     _components.rewardAContainer.SetActive(false);
     _components.rewardBContainer.SetActive(false);
     for (int i = 0; i < leaderboardReward.Rewards.Value.RecordsLength; ++i) {
-      PackageYield? package = leaderboardReward.Rewards.Value.Records(i);
+      Daldatec.PackageYield? package = leaderboardReward.Rewards.Value.Records(i);
       // The item kind is stored as bytes, and this string is used as the key for the marketplace
       // icon lookup.
       string kind = Encoding.Default.GetString(package.Value.Kind.Value.GetValueBytes().Value.Array);

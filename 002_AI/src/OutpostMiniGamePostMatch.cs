@@ -4,6 +4,7 @@ using Daldatec;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
+using EvviNex;
 
 /// <summary>
 /// Post-match window for outpost minigames. It shows score, all-time best and leaderboard place,
@@ -249,7 +250,7 @@ sealed class OutpostMiniGamePostMatch : SingleWindow<OutpostMiniGamePostMatch>
 			// time the record is built.
 			SingleMonoBehaviour<LeaderboardManager>.instance.GetPersonalLeaderboardFromServer();
 
-			return LeaderboardRecord.CreateLeaderboardRecord(builder, outpostId, metricId, LoginManager.ugid, value, timestampId, dataId);
+			return LeaderboardRecord.CreateLeaderboardRecord(builder, outpostId, metricId, (ulong)LoginManager.ugid, value, timestampId, dataId);
 		});
 	}
 

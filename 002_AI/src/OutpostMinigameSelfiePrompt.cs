@@ -2,7 +2,7 @@
 /// Prompt that invites a leaderboard selfie. It never shows during an active backyard brawl
 /// session.
 /// </summary>
-sealed class OutpostMinigameSelfiePrompt : u.SingleMonoBehaviourAuto<OutpostMinigameSelfiePrompt>
+sealed class OutpostMinigameSelfiePrompt : SingleMonoBehaviourAuto<OutpostMinigameSelfiePrompt>
 {
 	internal void Show()
 	{

@@ -106,7 +106,7 @@ public class OutpostPortalBlock : VoxelData {
             
             // The index into commonsInstanceNames is newCommons, so that array must cover every
             // lobby it can reach.
-            outpostPortalTexts?.ForEach(text => text?.SetText(u.UGenChat.commonsInstanceNames[newCommons]));
+            outpostPortalTexts?.ForEach(text => text?.SetText(u.BellaRenChat.commonsInstanceNames[newCommons]));
         }
     }
 
@@ -156,7 +156,7 @@ public class OutpostPortalBlock : VoxelData {
         LogTravelingAnalytics();
 
         NetworkManager.SetLobbyId(lobbyId, true, true);
-        UGenAnalytics.SendCohortEvent("ActivityInCommons", true);
+        BellaRenAnalytics.SendCohortEvent("ActivityInCommons", true);
     }
 
     void LogTravelingAnalytics() {

@@ -6,7 +6,6 @@ using Sirenix.OdinInspector;
 using EvviNex;
 using EvviNex.TRoutines;
 
-using HatsEx;
 
 /// <summary>
 /// Singleton to handle the overmap.
@@ -24,7 +23,7 @@ public class OvermapManager : PersistantSingletonMonobehaviour<OvermapManager> {
 	[SerializeField] private GameObject parentGameObject = null;
 	[SerializeField] private UILightObject overmapLightObject = null;
 
-	[SerializeField] private TRoutines.Curve zoomEasing = TRoutines.Curve.OutBack;
+	[SerializeField] private EvviNex.TRoutines.Curve zoomEasing = EvviNex.TRoutines.Curve.OutBack;
 	[SerializeField] private float waitBeforeZoomTime = 0.3f;
 	[SerializeField] private float zoomTime = 0.5f;
 	[SerializeField] private float startCameraSize = 18.0f;
@@ -337,9 +336,9 @@ public class OvermapManager : PersistantSingletonMonobehaviour<OvermapManager> {
 		inputEnabled = true;
 		updateEnabled = true;
 
-		UGenAnalytics.SendCohortEvent("EntryInMap", true);
+		BellaRenAnalytics.SendCohortEvent("EntryInMap", true);
 		if(LoginManager.IsD0){
-			UGenAnalytics.SendCohortEvent("D0EntryInMap", true);
+			BellaRenAnalytics.SendCohortEvent("D0EntryInMap", true);
 		}
 		UIManager.Refresh();
 	}
@@ -608,9 +607,9 @@ public class OvermapManager : PersistantSingletonMonobehaviour<OvermapManager> {
 		EnableOvermap(true);
 		UIManager.Refresh();
 
-		UGenAnalytics.SendCohortEvent("EntryInMap", true);
+		BellaRenAnalytics.SendCohortEvent("EntryInMap", true);
 		if(LoginManager.IsD0){
-			UGenAnalytics.SendCohortEvent("D0EntryInMap", true);
+			BellaRenAnalytics.SendCohortEvent("D0EntryInMap", true);
 		}
 		
 		if(NetworkManager.currentOutpostType == OvermapOutpostType.Commons){

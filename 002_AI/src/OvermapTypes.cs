@@ -3,7 +3,8 @@ public enum OvermapHomeBaseType
 	None,
 	PersonalHomeBase,
 	VisitorHomeBase,
-	FriendHomeBase
+	FriendHomeBase,
+	HomeBase = PersonalHomeBase
 }
 
 public enum OvermapGameModeType
@@ -26,7 +27,9 @@ public enum OvermapOutpostType
 	Selfie,
 	Toybox,
 	PVP_0,
-	PVP_2
+	PVP_2,
+	Christmas_2021,
+	Christmas_2022
 }
 
 public enum OvermapMiscType

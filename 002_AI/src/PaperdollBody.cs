@@ -53,7 +53,7 @@ public class PaperdollBody : MonoBehaviour
         }
         : m_dollParts;
 
-    private SalonController salon => u.SingleMonoBehaviourAuto<SalonController>.instance;
+    private SalonController salon => SingleMonoBehaviourAuto<SalonController>.instance;
 
     public void WaveOrThumbsUp()
     {

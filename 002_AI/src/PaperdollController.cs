@@ -367,6 +367,6 @@ public class PaperdollController : SingleMonoBehaviour<PaperdollController>
 
     public void TogglePreset()
     {
-        u.SingleMonoBehaviourAuto<SalonController>.instance.TogglePreset();
+        SingleMonoBehaviourAuto<SalonController>.instance.TogglePreset();
     }
 }

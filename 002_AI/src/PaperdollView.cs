@@ -5,7 +5,6 @@ using Daldatec;
 using Daldatec.Catalog;
 using EvviNex.TRoutines;
 using EvviNex;
-using u = EvviNex.EvviNex;
 using Newtonsoft.Json.Linq;
 
 /// <summary>
@@ -215,7 +214,7 @@ public class PaperdollView : SingleMonoBehaviour<PaperdollView>
 
     public void SaveConfiguration()
     {
-        u.SingleMonoBehaviourAuto<SalonController>.instance.SaveConfiguration(false);
+        SingleMonoBehaviourAuto<SalonController>.instance.SaveConfiguration(false);
     }
 
     /// <summary>
@@ -285,7 +284,7 @@ public class PaperdollView : SingleMonoBehaviour<PaperdollView>
 
         // Falls back to the straight body when no SalonController exists or its body type is not
         // Curvy.
-        if (u.SingleMonoBehaviourAuto<SalonController>.instance && u.SingleMonoBehaviourAuto<SalonController>.instance.BodyType == BodyType.Curvy)
+        if (SingleMonoBehaviourAuto<SalonController>.instance && SingleMonoBehaviourAuto<SalonController>.instance.BodyType == BodyType.Curvy)
             SetCurvyDoll();
         else
             SetStraightDoll();

@@ -1,5 +1,4 @@
 using System;
-using Cloud.Data;
 using Daldatec;
 using Sirenix.OdinInspector;
 using UI.Systems.Social.Profile;
@@ -46,7 +45,7 @@ internal sealed class PersonalProfileView : SingleWindow<PersonalProfileView>
         // Progression loading waits until login is active and the player has a non-empty name,
         // because PopulateView reads that name.
         waitOnLoaded = TRoutine.WaitThenExecute(() => LoginManager.isLoggedInAndActivated && LoginManager.player != null &&
-                                                      !BellaRen.IsNullOrEmpty(LoginManager.player.name), InitProgression);
+                                                      !UGen.IsNullOrEmpty(LoginManager.player.name), InitProgression);
     }
 
     /// <summary>
@@ -105,7 +104,7 @@ internal sealed class PersonalProfileView : SingleWindow<PersonalProfileView>
         _components.leaderboardTabImage.color = showLeaderboards ? _data.selectedTabColor : _data.unselectedTabColor;
         
         if (showAchievements) 
-            BellaRen.GALogEvent("EntryInAchievements");
+            UGen.GALogEvent("EntryInAchievements");
     }
 
     //UE
@@ -157,7 +156,7 @@ internal sealed class PersonalProfileView : SingleWindow<PersonalProfileView>
                 // AchievementCategory name exactly. Otherwise Enum.Parse throws.
                 var achievementCategory = (AchievementCategory)Enum.Parse(typeof(AchievementCategory), getPlayerAchievementDefinitionsResponseDefinition.kind.ToUppercaseFirst());
                 SingleMonoBehaviour<AchievementPopup>.instance.Show(achievementCategory, getPlayerAchievementDefinitionsResponseDefinition);
-                BellaRen.GALogEvent("AchievementCompleted");
+                UGen.GALogEvent("AchievementCompleted");
             }
         });
     }

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 /// Profile widget showing the player's portrait, level and XP bar; enabling it also asks the
 /// profile window to populate itself if it has no data yet.
 /// </summary>
-public class PersonalProfileWidget : u.SingleMonoBehaviourAuto<PersonalProfileWidget>
+public class PersonalProfileWidget : SingleMonoBehaviourAuto<PersonalProfileWidget>
 {
     #region Unity Lifecycle
 

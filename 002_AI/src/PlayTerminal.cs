@@ -13,8 +13,8 @@ using Photon.Realtime;
 using EvviNex.TRoutines;
 using u;
 
-using UI.Systems.Skins2;
 using UI.Systems.Social;
+using Testing.Pelvidex;
 
 /// <summary>
 /// Window listing the match types a player can queue; the selected type is kept in _data and acted
@@ -204,14 +204,14 @@ public class PlayTerminal : SingleWindow<PlayTerminal> {
 
     private void LogQueueBattleEvents() {
         if (openedFromPortal) {
-            BellaRen.GALogEvent("PortalPlayBattle");
-            BellaRen.GALogEventWithCondition("D0PortalPlayBattle", LoginManager.IsD0);
+            UGen.GALogEvent("PortalPlayBattle");
+            UGen.GALogEventWithCondition("D0PortalPlayBattle", LoginManager.IsD0);
         } else {
-            BellaRen.GALogEvent("QMenu_Battle");
-            BellaRen.GALogEventWithCondition("D0QMenu_Battle", LoginManager.IsD0);
+            UGen.GALogEvent("QMenu_Battle");
+            UGen.GALogEventWithCondition("D0QMenu_Battle", LoginManager.IsD0);
             // Tutorial event fires only for a player with no matches yet.
             if (LoginManager.player.matches < 1) {
-                BellaRen.GALogTutEvent("tut_BattleQueue");
+                UGen.GALogTutEvent("tut_BattleQueue");
             }
         }
     }
@@ -264,10 +264,10 @@ public class PlayTerminal : SingleWindow<PlayTerminal> {
 
     private void LogQueueRaceEvents() {
         if (openedFromPortal) {
-            BellaRen.GALogEvent("PortalPlayRace");
-            BellaRen.GALogEventWithCondition("D0PortalPlayRace", LoginManager.IsD0);
+            UGen.GALogEvent("PortalPlayRace");
+            UGen.GALogEventWithCondition("D0PortalPlayRace", LoginManager.IsD0);
         } else {
-            BellaRen.GALogEvent("QMenu_Race");
+            UGen.GALogEvent("QMenu_Race");
         }
     }
 
@@ -367,12 +367,12 @@ public class PlayTerminal : SingleWindow<PlayTerminal> {
         switch (_data.matchmakingType) {
             case MatchmakingType.Rampage:      QueueRampage();     break;
             case MatchmakingType.Battle:
-                BellaRen.GALogEvent("PlayBattleTeam");
-                BellaRen.GALogEventWithCondition("D0PlayBattleTeam", LoginManager.IsD0);
+                UGen.GALogEvent("PlayBattleTeam");
+                UGen.GALogEventWithCondition("D0PlayBattleTeam", LoginManager.IsD0);
                 QueueBattle();
                 break;
             case MatchmakingType.BattleAI:
-                BellaRen.GALogEvent("PortalPlayBattleAI");
+                UGen.GALogEvent("PortalPlayBattleAI");
                 QueueBattle(false, true);
                 break;
             case MatchmakingType.Race:         QueueRace();        break;
@@ -380,8 +380,8 @@ public class PlayTerminal : SingleWindow<PlayTerminal> {
                 // Race challenges do not matchmake; the terminal closes and the selector opens in
                 // its place.
                 Pop();
-                BellaRen.GALogEvent("PortalPlayRaceChallenge");
-                BellaRen.GALogEventWithCondition("D0PortalPlayRaceChallenge", LoginManager.IsD0);
+                UGen.GALogEvent("PortalPlayRaceChallenge");
+                UGen.GALogEventWithCondition("D0PortalPlayRaceChallenge", LoginManager.IsD0);
                 SingleWindow<RaceChallengeSelector>.instance.Push();
                 break;
             case MatchmakingType.Infection:    QueueInfection();   break;

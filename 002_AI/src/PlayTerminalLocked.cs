@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
-using UI.Systems.Skins2;
 using UI.Systems.Social;
 
 /// <summary>

@@ -14,6 +14,7 @@ using UnityStandardAssets.CrossPlatformInput;
 using UI.Systems.Social.Profile;
 using Sirenix.OdinInspector;
 using u;
+using MiniGame;
 
 #pragma warning disable CS0618
 
@@ -1083,7 +1084,7 @@ public sealed class PlayerCharacter : PlayerOrAi, IPunObservable, IHandInteracta
             photonView.RPC(nameof(RpcShowPlayerStunned), RpcTarget.All, false, false);
     }
 
-    public void SetInvulnerable(float duration, bool _invulnerabilityIsFromSpawn)
+    public void SetInvulnerable(float duration, bool _invulnerabilityIsFromSpawn = false)
     {
         isInvulnerabilityFromSpawn = _invulnerabilityIsFromSpawn;
         bool wasInvulnerable = isInvulnerable;
@@ -1949,7 +1950,7 @@ public sealed class PlayerCharacter : PlayerOrAi, IPunObservable, IHandInteracta
     public static readonly int animRoleplaySetState = Animator.StringToHash("roleplaySet");
     public static readonly int animEmoteDanceHash = Animator.StringToHash("emoteDance");
 
-    public void ExpressEmote(int animationId, EmoteData.ParticleEffectId particleEffectId)
+    public void ExpressEmote(int animationId, EmoteData.ParticleEffectId particleEffectId = EmoteData.ParticleEffectId.none)
     {
         photonView.RPC(nameof(RpcPlayerAnimation), RpcTarget.All, false, animationId, (byte)particleEffectId);
     }
@@ -3283,7 +3284,7 @@ public sealed class PlayerCharacter : PlayerOrAi, IPunObservable, IHandInteracta
         isDancing = true;
         if (GameStateManager.IsCommonsOutpost)
         {
-            UGenAnalytics.SendCohortEvent("SocialEnterCommons");
+            BellaRenAnalytics.SendCohortEvent("SocialEnterCommons");
             UGen.GALogEvent("DanceEnterCommons");
         }
     }
@@ -3531,7 +3532,7 @@ public sealed class PlayerCharacter : PlayerOrAi, IPunObservable, IHandInteracta
                     isInPhotonLimbo = true;
                     UpdateGhostMaterial();
                     UpdatePlayerText();
-                    if (IsLocalPlayer() && GameStateManager.IsCommonsOutpost) UGenAnalytics.SendCohortEvent("IdleEnterCommons");
+                    if (IsLocalPlayer() && GameStateManager.IsCommonsOutpost) BellaRenAnalytics.SendCohortEvent("IdleEnterCommons");
                 }
             }
             else if (isInPhotonLimbo)
@@ -3999,8 +4000,8 @@ public sealed class PlayerCharacter : PlayerOrAi, IPunObservable, IHandInteracta
 
                                 if(NetworkManager.isPreLobby && canPVP)
                                 {
-                                    UGenAnalytics.Dispatch(UGenAnalytics.Trigger.HighFive, otherPlayer.GetName());
-                                    UGenAnalytics.SendCohortEvent("ActivityInCommons");
+                                    BellaRenAnalytics.Dispatch(BellaRenAnalytics.Trigger.HighFive, otherPlayer.GetName());
+                                    BellaRenAnalytics.SendCohortEvent("ActivityInCommons");
                                 }
                             }
                         }

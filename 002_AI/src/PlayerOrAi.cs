@@ -5,6 +5,7 @@ using System.Linq;
 using u;
 using Unity.Mathematics;
 using UnityEngine;
+using MiniGame;
 using PhotonNetwork = Photon.Pun.PhotonNetwork;
 using PhotonPlayer = Photon.Realtime.Player;
 using MasterAudio = DarkTonic.MasterAudio.MasterAudio;
@@ -1143,7 +1144,7 @@ public abstract partial class PlayerOrAi : PhotonMonoBehaviour {
             return;
         if (obj.IsLayerPickup()) {
             if ( NetworkManager.isPreLobby )
-                UGenAnalytics.SendCohortEvent("ActivityInCommons");
+                BellaRenAnalytics.SendCohortEvent("ActivityInCommons");
             if ( vd.voxelType == VoxelType.ammoPickup ) {
                 if ( hasWeapon ) {
                     WeaponReload(true);
@@ -1188,7 +1189,7 @@ public abstract partial class PlayerOrAi : PhotonMonoBehaviour {
         RpcSetJetpack(false, 0);
     }
 
-	internal void AbandonJetpack (bool localOnly, bool force) {
+	internal void AbandonJetpack (bool localOnly, bool force = false) {
         if (!hasJetpack)
             return;
         if (ScoreManager.isDaldatecBall && SettingBlockStatic.IsNotSet(SettingBlock.Setting.disableAutoJetpack) && !force)
@@ -1423,7 +1424,7 @@ public abstract partial class PlayerOrAi : PhotonMonoBehaviour {
                     UGen.GALogTimedEvent("ExitCommonsDemoGizmo", "RideCommonsGizmo");
             }
             else if (GameStateManager.IsCommonsOutpost)
-                UGenAnalytics.SendCohortEvent("GizmoDeployedCommons");
+                BellaRenAnalytics.SendCohortEvent("GizmoDeployedCommons");
         }
 
         var priorSeat = gizmoSeat;

@@ -6,7 +6,7 @@ public class PlayerTokensTimersRequest : u.ServerRequest<PlayerTokensTimersRespo
 {
     public override string Endpoint => u.Server.game + "player/tokens/timers";
 
-    public PlayerTokensTimersRequest() : base(default)
+    public PlayerTokensTimersRequest() : base()
     {
     }
 }

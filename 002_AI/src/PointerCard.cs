@@ -1,4 +1,3 @@
-using Dynamics;
 using EvviNex.UI;
 using UnityEngine;
 using UnityEngine.Events;
@@ -16,7 +15,7 @@ public class PointerCard : MonoBehaviour
     internal void Show()
     {
         // Selfie cards stay hidden below player level 3.
-        if (type == PointerCardType.SELFIE && ProgressionDataManager.PlayerLevel < 3)
+        if (type == PointerCardType.Selfie && ProgressionDataManager.PlayerLevel < 3)
             return;
 
         gameObject.SetActive(true);

@@ -193,7 +193,7 @@ public class PostgameMultiplayer : SingleWindow<PostgameMultiplayer>
       _components.stat1PersonalBest.SetActive(false);
       _components.stat2PersonalBest.SetActive(false);
       
-      PlayerCharacterStats stats = PlayerCharacter.localInstance.stats;
+      PlayerMatchStats stats = PlayerCharacter.localInstance.stats;
       PlayerGameStats persona = RecordPersonalStatistics();
       string levelName = SaveLoadManager.instance.GetLevelName();
 

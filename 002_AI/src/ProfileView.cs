@@ -5,8 +5,8 @@ using Firebase.Analytics;
 using Photon.Pun;
 using Photon.Realtime;
 using Daldatec;
+using Player = Photon.Realtime.Player;
 using Sirenix.OdinInspector;
-using Stores.Catalog;
 using TMPro;
 using UI.Systems.Social;
 using UI.Systems.Social.Profile;
@@ -220,7 +220,7 @@ internal sealed class ProfileView : MonoBehaviour
     {
         Server.Send(
             $"player/{LoginManager.ugid}/metrics",
-            callback: (PlayerMetricsResponse data) =>
+            successHandler: (PlayerMetricsResponse data) =>
             {
                 var playDef = ProgressionDataManager.GetMetricDefinitionByMetric(ProgressionMetric.TimeSpentPlaying);
                 var buildDef = ProgressionDataManager.GetMetricDefinitionByMetric(ProgressionMetric.TimeSpentPlaying);
@@ -239,7 +239,7 @@ internal sealed class ProfileView : MonoBehaviour
                     ("Time", time)
                 );
             },
-            onError: (ErrorMap errorMap) => { }
+            errorHandler: (ErrorMap errorMap) => { }
             );
     }
 
@@ -528,9 +528,9 @@ internal sealed class ProfileView : MonoBehaviour
 
         // The buttons are set inside the status callback, so they keep their previous state until
         // the status arrives.
-        UGenFirebase.GetStatusAsync(ugid, (_1, status) =>
+        BellaRenFirebase.GetStatusAsync(ugid, (_1, status) =>
         {
-            UGenChat.GetProxy(ugid);
+            BellaRenChat.GetProxy(ugid);
             
             // being online is unique to being in a Party and being in an Instance
             bool isOnline = status.isOnline;
@@ -696,7 +696,7 @@ internal sealed class ProfileView : MonoBehaviour
     {
         Server.Send(
             $"player/{ugid}/forcefactor",
-            callback: (PlayerForceFactorResponse data) =>
+            successHandler: (PlayerForceFactorResponse data) =>
             {
                 PopulateXp(data);
 
@@ -707,7 +707,7 @@ internal sealed class ProfileView : MonoBehaviour
                     RefreshLocalProgression(data, ffLevelUp);
                 }
             },
-            onError: (ErrorMap errorMap) => { }
+            errorHandler: (ErrorMap errorMap) => { }
         );
     }
 
@@ -715,11 +715,11 @@ internal sealed class ProfileView : MonoBehaviour
     {
         Server.Send(
             $"player/{ugid}/metrics",
-            callback: (PlayerMetricsResponse data) =>
+            successHandler: (PlayerMetricsResponse data) =>
             {
                 PopulateStats(data.metrics);
             },
-            onError: (ErrorMap errorMap) => { }
+            errorHandler: (ErrorMap errorMap) => { }
         );
     }
 
@@ -727,11 +727,11 @@ internal sealed class ProfileView : MonoBehaviour
     {
         Server.Send(
             $"player/{ugid}",
-            callback: (PlayerResponse data) =>
+            successHandler: (PlayerResponse data) =>
             {
                 PopulatePlayer(data);
             },
-            onError: (ErrorMap errorMap) => { }
+            errorHandler: (ErrorMap errorMap) => { }
         );
     }
 

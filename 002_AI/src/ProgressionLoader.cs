@@ -1,9 +1,7 @@
 using Photon.Pun;
 using Firebase;
-using Loot;
 using TMPro;
 using UnityEngine;
-using static LootModel;
 using Photon.Realtime;
 using EvviNex.TRoutines;
 

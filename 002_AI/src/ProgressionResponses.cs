@@ -1,5 +1,6 @@
 using System;
 using Daldatec;
+using Daldatec.Catalog;
 using UnityEngine;
 using Newtonsoft.Json;
 
@@ -181,6 +182,7 @@ public class SpendTokenRecord
         Credits,
         Crystals,
         Wearable,
+        Unknown = None,
     }
 
     public string kind;

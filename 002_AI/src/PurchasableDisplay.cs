@@ -7,7 +7,6 @@ using Daldatec.Catalog;
 using Sirenix.OdinInspector;
 using TMPro;
 using u;
-using UGen;
 using EvviNex;
 using EvviNex.TRoutines;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using TMPro;
-using UGen;
 using EvviNex;
 using UnityEngine;
 

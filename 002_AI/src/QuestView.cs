@@ -28,32 +28,32 @@ public class QuestView : SingleWindow<QuestView>
     public override void Pop()
     {
         base.Pop();
-        BellaRen.GALogTimedEventByOutpostType("QuestsExitToyBox",
+        UGen.GALogTimedEventByOutpostType("QuestsExitToyBox",
                                           "QuestsEnterToyBox",
                                           OvermapOutpostType.Toybox,
                                           false);
-        BellaRen.GALogTimedEventByOutpostType("QuestsExitCommons",
+        UGen.GALogTimedEventByOutpostType("QuestsExitCommons",
                                           "QuestsEnterCommons",
                                           OvermapOutpostType.Commons,
                                           false);
-        BellaRen.GALogTimedEventByOutpostType("QuestsExitFinders",
+        UGen.GALogTimedEventByOutpostType("QuestsExitFinders",
                                           "QuestsEnterFinders",
                                           OvermapOutpostType.Discovery,
                                           false);
-        BellaRen.GALogTimedEventByOutpostType("QuestsExitSpeedway",
+        UGen.GALogTimedEventByOutpostType("QuestsExitSpeedway",
                                           "QuestsEnterSpeedway",
                                           OvermapOutpostType.Movement,
                                           false);
 
-        BellaRen.GALogTimedEventByOutpostType("QuestsExitBackyard",
+        UGen.GALogTimedEventByOutpostType("QuestsExitBackyard",
                                           "QuestsEnterBackyard",
                                           OvermapOutpostType.PVP_0,
                                           false);
-        BellaRen.GALogTimedEventByOutpostType("QuestsExitBackyard",
+        UGen.GALogTimedEventByOutpostType("QuestsExitBackyard",
                                           "QuestsEnterBackyard",
                                           OvermapOutpostType.PVP_1,
                                           false);
-        BellaRen.GALogTimedEventByOutpostType("QuestsExitBackyard",
+        UGen.GALogTimedEventByOutpostType("QuestsExitBackyard",
                                           "QuestsEnterBackyard",
                                           OvermapOutpostType.PVP_2,
                                           false);
@@ -70,25 +70,25 @@ public class QuestView : SingleWindow<QuestView>
         base.Push(isModal);
         if(GameStateManager.IsPvPOutpost)
         {
-            BellaRen.SetEventTime("QuestsEnterBackyard");
+            UGen.SetEventTime("QuestsEnterBackyard");
         }
         else if(GameStateManager.IsToyboxOutpost)
         {
-            BellaRen.SetEventTime("QuestsEnterToyBox");
+            UGen.SetEventTime("QuestsEnterToyBox");
         }
         else if(GameStateManager.IsCommonsOutpost)
         {
-            BellaRen.SetEventTime("QuestsEnterCommons");
+            UGen.SetEventTime("QuestsEnterCommons");
         }
         else if(GameStateManager.IsDiscoveryOutpost)
         {
-            BellaRen.SetEventTime("QuestsEnterFinders");
+            UGen.SetEventTime("QuestsEnterFinders");
         }
         else if(GameStateManager.IsMovementOutpost)
         {
-            BellaRen.SetEventTime("QuestsEnterSpeedway");
+            UGen.SetEventTime("QuestsEnterSpeedway");
         }
-        BellaRen.GALogEvent("EntryInQuests");
+        UGen.GALogEvent("EntryInQuests");
     }
 
     [Button]

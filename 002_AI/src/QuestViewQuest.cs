@@ -228,11 +228,11 @@ internal sealed class QuestViewQuest : MonoBehaviour
         ShowCeremonyScreen(_data.simpleQuest.rewards);
         if(_data.simpleQuest.isDirected)
         {
-            BellaRen.GALogEvent("MasterQuestClaimed");
+            UGen.GALogEvent("MasterQuestClaimed");
         }
         else
         {
-            BellaRen.GALogEvent("QuestClaimed");
+            UGen.GALogEvent("QuestClaimed");
         }
         _data.claimed = true;
     }
@@ -247,7 +247,7 @@ internal sealed class QuestViewQuest : MonoBehaviour
         AdManager.instance.ShowDynamicRewardedAd(AdManager.AdKind.quest);
         if(_data.simpleQuest.isDirected)
         {
-            BellaRen.GALogEvent("MasterQuestClaimed");
+            UGen.GALogEvent("MasterQuestClaimed");
         }
     }
 

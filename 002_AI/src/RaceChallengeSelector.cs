@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Globalization;
-using Stores;
 using UI.Systems.Social.Profile;
 using UnityEngine;
 using UnityEngine.UI;
@@ -424,7 +423,7 @@ internal sealed class RaceChallengeSelector : SingleWindow<RaceChallengeSelector
     {
         //Set Game Mode
         ScoreManager.gameMode = GameMode.raceChallenge;
-        NetworkManager.SetStartMode(u.StartMode.raceChallenge);
+        NetworkManager.SetStartMode(StartMode.raceChallenge);
 
         GameStateManager.instance.LoadRaceChallengeLevelFromCommons(new LevelId(_data.mapName, _data.mapId));
 

@@ -1,10 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Firebase.Analytics;
-using Stores;
 using MiniGame;
 using UI.Systems.Social.Profile;
-using Crosstales.FB.Demo;
 using DarkTonic.MasterAudio;
 using TMPro;
 

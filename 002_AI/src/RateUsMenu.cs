@@ -63,7 +63,7 @@ sealed class RateUsMenu : SingleWindow<RateUsMenu> {
     }
 
     public void UE_RateOnMarket() {
-        Application.OpenURL(UGenGlobalConsts.MarketLink);
+        Application.OpenURL(BellaRenGlobalConsts.MarketLink);
         SettingsManager.ratingsMenuTimestamp = int.MaxValue;
         Pop();
     }

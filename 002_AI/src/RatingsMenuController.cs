@@ -3,6 +3,7 @@ using TMPro;
 using System.Collections;
 using u;
 using Photon.Pun;
+using EvviNex;
 
 /// <summary>
 /// Prompt asking for a star rating, feedback or survey; each prompt can be turned off or put off by
@@ -145,10 +146,10 @@ public class RatingsMenuController : SingleWindow<RatingsMenuController> {
 	}
 
 	IEnumerator SubmitStarRatingToServerCoroutine (int stars) {
-		WWW www = new WWW(string.Format("{0}player/{1}/rate/{2}", Server.social, LoginManager.ugid, stars), BellaRen.GetDummyWWWFormData(), BellaRen.garmerioHeaders);
+		WWW www = new WWW(string.Format("{0}player/{1}/rate/{2}", Server.social, LoginManager.ugid, stars), UGen.GetDummyWWWFormData(), UGen.garmerioHeaders);
 		yield return www;
 		if (!www.error.IsNullOrEmpty()) {
-			BellaRen.LogWww(www);
+			UGen.LogWww(www);
 		}
 	}
 
@@ -169,10 +170,10 @@ public class RatingsMenuController : SingleWindow<RatingsMenuController> {
 			form.AddField("token", BellaRenFirebase.firebaseMessagingToken);
 		}
 
-		WWW www = new WWW(string.Format("{0}player/{1}/review", Server.social, LoginManager.ugid), form.data, BellaRen.garmerioHeaders);
+		WWW www = new WWW(string.Format("{0}player/{1}/review", Server.social, LoginManager.ugid), form.data, UGen.garmerioHeaders);
 		yield return www;
 		if (!www.error.IsNullOrEmpty()) {
-			BellaRen.LogWww(www);
+			UGen.LogWww(www);
 		}
 	}
 
@@ -190,10 +191,10 @@ public class RatingsMenuController : SingleWindow<RatingsMenuController> {
 	}
 
 	IEnumerator ExitToAppStoreCoroutine () {
-		WWW www = new WWW(string.Format("{0}player/{1}/review/external", Server.social, LoginManager.ugid), BellaRen.GetDummyWWWFormData(), BellaRen.garmerioHeaders);
+		WWW www = new WWW(string.Format("{0}player/{1}/review/external", Server.social, LoginManager.ugid), UGen.GetDummyWWWFormData(), UGen.garmerioHeaders);
 		yield return www;
 		if (!www.error.IsNullOrEmpty()) {
-			BellaRen.LogWww(www);
+			UGen.LogWww(www);
 		}
 	}
 

@@ -6,7 +6,7 @@ using UnityEngine.Events;
 /// <summary>
 /// Two-team ratio bar: local team left, other team right, with blocks remaining in Rampage.
 /// </summary>
-internal sealed class RatioScoreboard : EvviNex.UI.UGenUIBaseBehaviour
+internal sealed class RatioScoreboard : EvviNex.UI.BellaRenUIBaseBehaviour
 {
 	[Serializable]
 	private class Components

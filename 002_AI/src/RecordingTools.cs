@@ -103,7 +103,7 @@ public class RecordingTools : SingleMonoBehaviour<RecordingTools>
         SingleMonoBehaviour<MobileInputCanvasController>.instance?.constructionControls.SetActive(showHud);
 
         // Nameplates read these flags, so they are rebuilt after any change.
-        u.UGenChat.RefreshProxyNameplates();
+        u.BellaRenChat.RefreshProxyNameplates();
         PlayerOrAi.RefreshNameplates();
     }
 
@@ -111,7 +111,7 @@ public class RecordingTools : SingleMonoBehaviour<RecordingTools>
     {
         showPlayerNames = !showPlayerNames;
 
-        u.UGenChat.RefreshProxyNameplates();
+        u.BellaRenChat.RefreshProxyNameplates();
         PlayerOrAi.RefreshNameplates();
     }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Sirenix.OdinInspector;
 using TMPro;
-using UI.Systems.Modals;
 using UI.Systems.Social.Chat;
 using UnityEngine;
 using UnityEngine.Networking;

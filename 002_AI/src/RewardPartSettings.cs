@@ -1,4 +1,3 @@
-using ProcGen.Gadgets.Data;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;
 using UnityEngine;

@@ -240,7 +240,7 @@ public class RoulettePicker : SingleMonoBehaviour<RoulettePicker>
             if (PlayerCharacter.allPlayers.Count < 2)
             {
                 hasPicked = true;
-                MiniGame.Infection.SetInfected(aggressorPC: null, PlayerCharacter.localInstance);
+                MiniGame.Infection.SetInfected(null, PlayerCharacter.localInstance);
                 yield break;
             }
         

@@ -1,5 +1,5 @@
 using UnityEngine;
-using static u.MathEx;
+using static EvviNex.MathEx;
 
 // How to use:
 // 1. Compute the acceleration for a given position and velocity.

@@ -237,7 +237,7 @@ public class SalonController : SingleMonoBehaviourAuto<SalonController>
             if (!isInitialization)
             {
                 modified = true;
-                UGenAnalytics.Dispatch(UGenAnalytics.Trigger.TapsInTypes);
+                BellaRenAnalytics.Dispatch(BellaRenAnalytics.Trigger.TapsInTypes);
             }
         }
     }

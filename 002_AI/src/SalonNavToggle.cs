@@ -33,14 +33,14 @@ public class SalonNavToggle : MonoBehaviour {
         get {
             // DollParts.count means this tab has no single part, so there is no current item.
             if (partCategory != DollParts.count)
-                return u.SingleMonoBehaviourAuto<SalonController>.instance.GetItemWithMeshData(partCategory);
+                return SingleMonoBehaviourAuto<SalonController>.instance.GetItemWithMeshData(partCategory);
             return null;
         }
     }
     
     public BodyTypeData CurrentBody {
         get {
-            return u.SingleMonoBehaviourAuto<SalonController>.instance.BodyTypeData;
+            return SingleMonoBehaviourAuto<SalonController>.instance.BodyTypeData;
         }
     }
 
@@ -72,7 +72,7 @@ public class SalonNavToggle : MonoBehaviour {
     public void OpenCatalogPage(bool isOn) {
         if (isOn)
         {
-            u.SingleMonoBehaviourAuto<SalonController>.instance.SalonNavbar.SelectNavToggleToggles(false,false);
+            SingleMonoBehaviourAuto<SalonController>.instance.SalonNavbar.SelectNavToggleToggles(false,false);
             toggle.SetIsOn(true, false);
             UpdateCatalogAndBangs();
         } else {
@@ -84,7 +84,7 @@ public class SalonNavToggle : MonoBehaviour {
     {
         if (isOn)
         {
-            u.SingleMonoBehaviourAuto<SalonController>.instance.SelectDyeToggles(false, false);
+            SingleMonoBehaviourAuto<SalonController>.instance.SelectDyeToggles(false, false);
             toggle.SetIsOn(true, false);
             UpdateCatalogAndBangs();
         } else {
@@ -105,16 +105,16 @@ public class SalonNavToggle : MonoBehaviour {
         }
         // Despite its name, this is true when the tab changed, and that case resets the scroll
         // position.
-        bool sameTab = u.SingleMonoBehaviourAuto<SalonController>.instance.currentCatalogData != pageData;
+        bool sameTab = SingleMonoBehaviourAuto<SalonController>.instance.currentCatalogData != pageData;
         // The current tab is marked visited before the new toggle takes over, so it is the
         // previous tab that gets marked.
-        u.SingleMonoBehaviourAuto<SalonController>.instance.SetCurrentTabAsVisited();
-        u.SingleMonoBehaviourAuto<SalonController>.instance.SetCurrentNavToggle(this);
-        u.SingleMonoBehaviourAuto<SalonController>.instance.OpenCatalogDisplay(pageData);
-        u.SingleMonoBehaviourAuto<SalonController>.instance.RefreshAvailableTabs();
-        u.SingleMonoBehaviourAuto<SalonController>.instance.RefreshUnpurchasedBangs();
+        SingleMonoBehaviourAuto<SalonController>.instance.SetCurrentTabAsVisited();
+        SingleMonoBehaviourAuto<SalonController>.instance.SetCurrentNavToggle(this);
+        SingleMonoBehaviourAuto<SalonController>.instance.OpenCatalogDisplay(pageData);
+        SingleMonoBehaviourAuto<SalonController>.instance.RefreshAvailableTabs();
+        SingleMonoBehaviourAuto<SalonController>.instance.RefreshUnpurchasedBangs();
         if (sameTab) {
-            u.SingleMonoBehaviourAuto<SalonController>.instance.ResetScrollPosition();
+            SingleMonoBehaviourAuto<SalonController>.instance.ResetScrollPosition();
         }
     }
 
@@ -129,8 +129,8 @@ public class SalonNavToggle : MonoBehaviour {
 
     public void OpenPageData()
     {
-        u.SingleMonoBehaviourAuto<SalonController>.instance.OpenCatalogDisplay(pageData);
-        u.SingleMonoBehaviourAuto<SalonController>.instance.RefreshAvailableTabs();
+        SingleMonoBehaviourAuto<SalonController>.instance.OpenCatalogDisplay(pageData);
+        SingleMonoBehaviourAuto<SalonController>.instance.RefreshAvailableTabs();
     }
     
     public void RefreshNewAlert()

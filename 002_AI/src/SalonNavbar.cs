@@ -42,19 +42,19 @@ public class SalonNavbar : MonoBehaviour {
             return;
         }
         UGen.GALogEvent("AvatarExit");        
-        if (!u.SingleMonoBehaviourAuto<SalonController>.instance.modifiedOrAppliedPreset)
+        if (!SingleMonoBehaviourAuto<SalonController>.instance.modifiedOrAppliedPreset)
         {
             OnAccept();
             return;
         }
         
         
-        if (u.SingleMonoBehaviourAuto<SalonController>.instance.IsWearingStolenClothing()) {
+        if (SingleMonoBehaviourAuto<SalonController>.instance.IsWearingStolenClothing()) {
             string message = "OH NO! You're still wearing items \nthat you haven't purchased yet.";
 
             // "Go Back" reopens the current tab's catalog and refreshes its unpaid flags. "Don't
             // Save" discards the changes.
-            SingleModalContent<AvatarDialogBox>.instance.Open(message, u.SingleMonoBehaviourAuto<SalonController>.instance.CurrentNavToggle.UpdateCatalogAndBangs, "Go Back", OnReject, "Don't Save", false);       
+            SingleModalContent<AvatarDialogBox>.instance.Open(message, SingleMonoBehaviourAuto<SalonController>.instance.CurrentNavToggle.UpdateCatalogAndBangs, "Go Back", OnReject, "Don't Save", false);       
                 
         } else {
             // This is set to true before the user answers. OnReject sets it back to false if the
@@ -114,7 +114,7 @@ public class SalonNavbar : MonoBehaviour {
     /// </summary>
     void OnAccept() {
         OnCloseDialogBox();
-        if (u.SingleMonoBehaviourAuto<SalonController>.instance.modifiedOrAppliedPreset) {
+        if (SingleMonoBehaviourAuto<SalonController>.instance.modifiedOrAppliedPreset) {
             UGen.GALogEvent("AvatarMakeoversDone");
             if (LoginManager.IsD0) {
                 UGen.GALogTimedEvent("D0AvatarMakeoversDone", "D0screenAvatarInitial");
@@ -141,7 +141,7 @@ public class SalonNavbar : MonoBehaviour {
     /// </summary>
     public void SaveAvatarConfiguration()
     {
-        u.SingleMonoBehaviourAuto<SalonController>.instance.SaveConfiguration();
+        SingleMonoBehaviourAuto<SalonController>.instance.SaveConfiguration();
     }
 
     /// <summary>
@@ -165,7 +165,7 @@ public class SalonNavbar : MonoBehaviour {
         if (!LoginManager.user.isActivated)
         {
             SingleWindow<AvatarCustomizationController>.instance.Pop();
-            u.SingleMonoBehaviourAuto<LoginManager>.instance.TurnOnMobileCreationPanel();
+            SingleMonoBehaviourAuto<LoginManager>.instance.TurnOnMobileCreationPanel();
             yield break;
         }
         SingleWindow<AvatarCustomizationController>.instance.Pop();
@@ -195,7 +195,7 @@ public class SalonNavbar : MonoBehaviour {
         List<CatalogItemData> allAvatarDataPage = SingleMonoBehaviour<CatalogManager>.instance.AllAvatarData;
 		for (int i = 0; i < allAvatarDataPage.Count; i++) {
 			// this is very similar to pass rules, should really be able to use similar method
-			if (u.SingleMonoBehaviourAuto<LoginManager>.instance.HasRole(allAvatarDataPage[i].userRoles)) {
+			if (SingleMonoBehaviourAuto<LoginManager>.instance.HasRole(allAvatarDataPage[i].userRoles)) {
                 if (!LoginManager.isAdmin) {
 					if (SingleMonoBehaviour<CatalogManager>.instance.IsPackLimited(allAvatarDataPage[i].id)) {
 						if (!allAvatarDataPage[i].IsOwned)
@@ -217,7 +217,7 @@ public class SalonNavbar : MonoBehaviour {
 		hatFFDataPage.RemoveAll(x => x.id == 900);
         for (int i = 0; i < hatFFDataPage.Count; i++) {
 			// this is very similar to pass rules, should really be able to use similar method
-			if (u.SingleMonoBehaviourAuto<LoginManager>.instance.HasRole(hatFFDataPage[i].userRoles)) {
+			if (SingleMonoBehaviourAuto<LoginManager>.instance.HasRole(hatFFDataPage[i].userRoles)) {
                 if (!LoginManager.isAdmin) {
 					if (SingleMonoBehaviour<CatalogManager>.instance.IsPackLimited(hatFFDataPage[i].id)) {
 						if (!hatFFDataPage[i].IsOwned)
@@ -241,7 +241,7 @@ public class SalonNavbar : MonoBehaviour {
         List<CatalogItemData> topFFDataPage = SingleMonoBehaviour<CatalogManager>.instance.GetAvatarDataByCategory(AvatarCategory.TopFF);
         for (int i = 0; i < topFFDataPage.Count; i++) {
 			// this is very similar to pass rules, should really be able to use similar method
-			if (u.SingleMonoBehaviourAuto<LoginManager>.instance.HasRole(topFFDataPage[i].userRoles)) {
+			if (SingleMonoBehaviourAuto<LoginManager>.instance.HasRole(topFFDataPage[i].userRoles)) {
 				if (topFFDataPage[i].IsOwned || LoginManager.isAdmin) {
 					return true;
 				}

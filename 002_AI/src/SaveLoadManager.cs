@@ -9,13 +9,14 @@ using UnityEngine;
 using Util;
 using Debug = UnityEngine.Debug;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
-using u = BellaRen;
+using u;
 using Daldatec.Catalog;
 using System.Linq;
 using Firebase.Storage;
 using Photon.Pun.UtilityScripts;
 using Daldatec.UI;
 using Task = System.Threading.Tasks.Task;
+using EvviNex;
 
 public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 {
@@ -629,7 +630,7 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 		{
 			yield return Server.GetArenaById(level.id, (response) =>
 			{
-				BellaRen.Add(ref levelRecordCache, response.arena);
+				UGen.Add(ref levelRecordCache, response.arena);
 				AddUserToArenaCache(response.owner);
 				onComplete(response.arena);
 			});
@@ -888,8 +889,8 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 	        {
 		        if (ScoreManager.isRace || ScoreManager.isRaceChallenge)
 		        {
-			        BellaRen.LogCrashlytics("User tried to deploy an invalid gizmo into race; switching to default!");
-			        BellaRen.GALogEvent("GizmoMissingParts");
+			        UGen.LogCrashlytics("User tried to deploy an invalid gizmo into race; switching to default!");
+			        UGen.GALogEvent("GizmoMissingParts");
 			        gizmoRecord = null;
 			        gizmoId = starterGizmoId;
 		        }
@@ -1035,55 +1036,55 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 	    var qtys = gizmoRecord.GetGizmoBlocks();
 		
 	        
-	    BellaRen.GALogEventCountIncremented("GizmoDeployed", "Deploy");
-	    BellaRen.GALogEventCompound("GizmoBlocks", qtys);
-	    BellaRen.GALogEventAtCount("MutlipleGizmoDeployed", 2);
+	    UGen.GALogEventCountIncremented("GizmoDeployed", "Deploy");
+	    UGen.GALogEventCompound("GizmoBlocks", qtys);
+	    UGen.GALogEventAtCount("MutlipleGizmoDeployed", 2);
 	    
 	    if(LoginManager.IsD0)
 	    {
-		    BellaRen.GALogEventAtCount("D0MutlipleGizmoDeployed", 2);
+		    UGen.GALogEventAtCount("D0MutlipleGizmoDeployed", 2);
 	    }
 	    
 		if(!gizmoRecord.IsStarterGizmo)
 		{
-			BellaRen.GALogEventCountIncremented("CustomGizmoDeployed", "Deploy");
-			BellaRen.GALogEventWithCondition("CustomGizmoDeployOutposts", GameStateManager.IsInOutpost);
+			UGen.GALogEventCountIncremented("CustomGizmoDeployed", "Deploy");
+			UGen.GALogEventWithCondition("CustomGizmoDeployOutposts", GameStateManager.IsInOutpost);
 		}
 
 		if(GameStateManager.IsInOutpost)
 		{
-			BellaRen.GALogEventCountIncremented("GizmoDeployOutposts", "Deploy");
-		    BellaRen.GALogEventAtCount("MutlipleGizmoDeployOutposts", 2);
+			UGen.GALogEventCountIncremented("GizmoDeployOutposts", "Deploy");
+		    UGen.GALogEventAtCount("MutlipleGizmoDeployOutposts", 2);
 		}
 		
 		LoginManager.AddPlayerState(PlayerState.DeployedGizmo);
 
 		if (NetworkManager.isQuickmatch && GameStateManager.isInActiveMatch)
 		{
-			BellaRen.GALogEventCountIncremented("GizmoDeployMatches", "Deploy");
-			BellaRen.GALogEventAtCount("MutlipleGizmoDeployMatches", 2);
-			BellaRen.GALogEventWithCondition("CustomGizmoDeployMatches", !gizmoRecord.IsStarterGizmo);
+			UGen.GALogEventCountIncremented("GizmoDeployMatches", "Deploy");
+			UGen.GALogEventAtCount("MutlipleGizmoDeployMatches", 2);
+			UGen.GALogEventWithCondition("CustomGizmoDeployMatches", !gizmoRecord.IsStarterGizmo);
 			
 			if (ScoreManager.isDeathMatchAny)
 			{
-				BellaRen.GALogEventCountIncremented("GizmoDeployBattle", "Deploy");
-				BellaRen.GALogEventCompound("GizmoBlocksBattle", qtys);
-				BellaRen.GALogEventAtCount("MultipleGizmoDeployBattle", 2);
-				BellaRen.GALogEventWithCondition("CustomGizmoDeployBattle", !gizmoRecord.IsStarterGizmo);
+				UGen.GALogEventCountIncremented("GizmoDeployBattle", "Deploy");
+				UGen.GALogEventCompound("GizmoBlocksBattle", qtys);
+				UGen.GALogEventAtCount("MultipleGizmoDeployBattle", 2);
+				UGen.GALogEventWithCondition("CustomGizmoDeployBattle", !gizmoRecord.IsStarterGizmo);
 			}
 
 			if (ScoreManager.isRace && buttonPressed)
 			{
-				BellaRen.GALogEventCountIncremented("GizmoDeployRace", "Deploy");
-				BellaRen.GALogEventCompound("GizmoBlocksRace", qtys);
-				BellaRen.GALogEventAtCount("MultipleGizmoDeployRace", 2);
+				UGen.GALogEventCountIncremented("GizmoDeployRace", "Deploy");
+				UGen.GALogEventCompound("GizmoBlocksRace", qtys);
+				UGen.GALogEventAtCount("MultipleGizmoDeployRace", 2);
 				if (gizmoRecord.IsStarterGizmo)
 				{
-					BellaRen.GALogEventCountIncremented("DefaultGizmoDeployRace", "Deploy");
+					UGen.GALogEventCountIncremented("DefaultGizmoDeployRace", "Deploy");
 				}
 				else
 				{
-					BellaRen.GALogEventCountIncremented("CustomGizmoDeployRace", "Deploy");
+					UGen.GALogEventCountIncremented("CustomGizmoDeployRace", "Deploy");
 				}
 			}
 
@@ -1095,17 +1096,17 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 		{
 			if (NetworkManager.currentOutpostType == OvermapOutpostType.Commons)
 			{
-				BellaRen.GALogEventCountIncremented("GizmoDeployCommons", "Deploy");
-				BellaRen.GALogEventCompound("GizmoBlocksCommons", qtys);
-				BellaRen.GALogEventAtCount("MultipleGizmoDeployCommons", 2);
-				BellaRen.GALogEventWithCondition("CustomGizmoDeployCommons", !gizmoRecord.IsStarterGizmo);
+				UGen.GALogEventCountIncremented("GizmoDeployCommons", "Deploy");
+				UGen.GALogEventCompound("GizmoBlocksCommons", qtys);
+				UGen.GALogEventAtCount("MultipleGizmoDeployCommons", 2);
+				UGen.GALogEventWithCondition("CustomGizmoDeployCommons", !gizmoRecord.IsStarterGizmo);
 			}
 			else if (NetworkManager.currentOutpostType == OvermapOutpostType.Discovery)
 			{
-				BellaRen.GALogEventCountIncremented("GizmoDeployFinders", "Deploy");
-				BellaRen.GALogEventCompound("GizmoBlocksFinders", qtys);
-				BellaRen.GALogEventAtCount("MultipleGizmoDeployFinders", 2);
-				BellaRen.GALogEventWithCondition("CustomGizmoDeployFinders", !gizmoRecord.IsStarterGizmo);
+				UGen.GALogEventCountIncremented("GizmoDeployFinders", "Deploy");
+				UGen.GALogEventCompound("GizmoBlocksFinders", qtys);
+				UGen.GALogEventAtCount("MultipleGizmoDeployFinders", 2);
+				UGen.GALogEventWithCondition("CustomGizmoDeployFinders", !gizmoRecord.IsStarterGizmo);
 			}
 			else if (BackyardBrawlUtils.IsPvP(NetworkManager.currentOutpostType))
 			{
@@ -1115,38 +1116,38 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 					// A PvP outpost with no known tier logs nothing.
 					return;
 				}
-				BellaRen.GALogEventCountIncremented("GizmoDeployBackyard", "Deploy");
-				BellaRen.GALogEventCompound("GizmoBlocksBackyard", qtys);
-				BellaRen.GALogEventAtCount("MultipleGizmoDeployBackyard", 2);
-				BellaRen.GALogEventWithCondition("CustomGizmoDeployBackyard", !gizmoRecord.IsStarterGizmo);
+				UGen.GALogEventCountIncremented("GizmoDeployBackyard", "Deploy");
+				UGen.GALogEventCompound("GizmoBlocksBackyard", qtys);
+				UGen.GALogEventAtCount("MultipleGizmoDeployBackyard", 2);
+				UGen.GALogEventWithCondition("CustomGizmoDeployBackyard", !gizmoRecord.IsStarterGizmo);
 				if (BackyardBrawlMiniGame.SessionIsActive)
 				{
-					BellaRen.GALogEvent("GizmoDeployBackyardArena");
-					BellaRen.GALogEventCompound("GizmoBlocksBackyardArena", qtys);
+					UGen.GALogEvent("GizmoDeployBackyardArena");
+					UGen.GALogEventCompound("GizmoBlocksBackyardArena", qtys);
 				}
 			}
 			else if (NetworkManager.currentOutpostType == OvermapOutpostType.Movement)
 			{
-				BellaRen.GALogEventCountIncremented("GizmoDeploySpeedway", "Deploy");
-				BellaRen.GALogEventCompound("GizmoBlocksSpeedway", qtys);
-				BellaRen.GALogEventAtCount("MultipleGizmoDeploySpeedway", 2);
-				BellaRen.GALogEventWithCondition("CustomGizmoDeploySpeedway", !gizmoRecord.IsStarterGizmo);
+				UGen.GALogEventCountIncremented("GizmoDeploySpeedway", "Deploy");
+				UGen.GALogEventCompound("GizmoBlocksSpeedway", qtys);
+				UGen.GALogEventAtCount("MultipleGizmoDeploySpeedway", 2);
+				UGen.GALogEventWithCondition("CustomGizmoDeploySpeedway", !gizmoRecord.IsStarterGizmo);
 				if (MiniGame.ChallengeRace.SessionIsActive)
 				{
-					BellaRen.GALogEvent("GizmoDeployedRaceChallenge");
+					UGen.GALogEvent("GizmoDeployedRaceChallenge");
 				}
 
 				if (MiniGame.OutpostRace.SessionIsActive)
 				{
-					BellaRen.GALogEvent("GizmoDeployedTimeTrial");
+					UGen.GALogEvent("GizmoDeployedTimeTrial");
 				}
 			}
 			else if (NetworkManager.currentOutpostType == OvermapOutpostType.Toybox)
 			{
-				BellaRen.GALogEventCountIncremented("GizmoDeployToyBox", "Deploy");
-				BellaRen.GALogEventCompound("GizmoBlocksToyBox", qtys);
-				BellaRen.GALogEventAtCount("MultipleGizmoDeployToyBox", 2);
-				BellaRen.GALogEventWithCondition("CustomGizmoDeployToyBox", !gizmoRecord.IsStarterGizmo);
+				UGen.GALogEventCountIncremented("GizmoDeployToyBox", "Deploy");
+				UGen.GALogEventCompound("GizmoBlocksToyBox", qtys);
+				UGen.GALogEventAtCount("MultipleGizmoDeployToyBox", 2);
+				UGen.GALogEventWithCondition("CustomGizmoDeployToyBox", !gizmoRecord.IsStarterGizmo);
 			}
 		}
 	}
@@ -1155,7 +1156,7 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 	{
 		WWW www = new WWW(SingleMonoBehaviour<SaveLoadManager>.instance.GetSpecialGizmoPathForWWW(gizmoId));
 		yield return www;
-		if (BellaRen.IsNullOrEmpty(www.error))
+		if (UGen.IsNullOrEmpty(www.error))
 		{
 			if(gizmoId == starterGizmoId)
 			{
@@ -1175,7 +1176,7 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 	{
 		WWW www = new WWW(SingleMonoBehaviour<SaveLoadManager>.instance.GetSpecialGizmoPathForWWW(gizmoId));
 		yield return www;
-		if (BellaRen.IsNullOrEmpty(www.error))
+		if (UGen.IsNullOrEmpty(www.error))
 		{
 			byte[] b = null;
 			using (MemoryStream compressedStream = new MemoryStream(www.bytes))
@@ -1203,7 +1204,7 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 
     public bool SelectLevel(LevelRef levelRef, bool loadAsHost, bool _loadIntoConstructionMode, bool isCommons = false)
     {
-        BellaRen.LogCrashlytics("SelectLevel " + levelRef.debugName);
+        UGen.LogCrashlytics("SelectLevel " + levelRef.debugName);
 		// Selecting outside the early menus schedules an exit after 1 s and refuses the selection.
 		if(GameStateManager.gameState != GameState.earlyMenus)
 		{
@@ -1302,7 +1303,7 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
         ConstructionManager.ResetUnsavedVoxelCount();
 
         BellaRenAnalytics.SendCohortEvent("EntryInGizmo", true);
-        BellaRen.GALogTutEvent("tut_5_EntryInGizmo");
+        UGen.GALogTutEvent("tut_5_EntryInGizmo");
         if(LoginManager.IsD0)
         {
 	        BellaRenAnalytics.SendTimedCohortEvent("D0EntryInGizmo", "D0GizmoButton", true);
@@ -1374,7 +1375,7 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
         if (NetworkManager.isPersonalDaldatec)
         {
 	        // -active.id turns the negated local home id back into the server id.
-	        Server.Send<HomeResponsePost>("player/" + LoginManager.ugid + "/home/" + -active.id + "/update", BellaRen.Form(
+	        Server.Send<HomeResponsePost>("player/" + LoginManager.ugid + "/home/" + -active.id + "/update", UGen.Form(
 							"title", LoginManager.HomeBaseTitle(),
 							"private", GetMyPersonaDaldatec().@private.ToString().ToLower(),
 							"image", new byte[1],
@@ -1505,7 +1506,7 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 
     public void IsNameAvailable(string level, Action<bool> onComplete)
     {
-		if(BellaRen.IsNullOrEmpty(level))
+		if(UGen.IsNullOrEmpty(level))
 		{
 			onComplete(false);
             return;
@@ -1576,7 +1577,7 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 
         string blocksForSaving = GizmoRecord.GetBlocksForSaving(gizmoId);
 
-        BellaRen.GALogEventCompound("GizmoUsage", ConstructionManager.GetAllGizmoBlockQuantities());
+        UGen.GALogEventCompound("GizmoUsage", ConstructionManager.GetAllGizmoBlockQuantities());
 
 		// First save after purchase means the player has never saved a gizmo and the level has no
 		// changes. Only then is the starter flag sent in meta.
@@ -1608,29 +1609,29 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
         }, null, false);
         if (id == 0)
 		{
-			BellaRen.GALogEvent("GizmoAdded");
+			UGen.GALogEvent("GizmoAdded");
 		}
-        BellaRen.GALogEventWithCondition("GizmoSaved", isLevelGizmo, AnalyticsEventFlags.shareWithAppFlyer);
+        UGen.GALogEventWithCondition("GizmoSaved", isLevelGizmo, AnalyticsEventFlags.shareWithAppFlyer);
 
         if (isLevelGizmo && LoginManager.IsD0)
         {
-	        BellaRen.GALogTimedEvent("D0GizmoSaved", "D0EntryInGizmo", false);
+	        UGen.GALogTimedEvent("D0GizmoSaved", "D0EntryInGizmo", false);
         }
 
         
         var gizmoStats = SingleMonoBehaviour<ConstructionGameStateManager>.instance.GetGizmoStats();
-        BellaRen.GALogEventWithCondition("GSavedNoGun", !gizmoStats.HasGunMountBlock);
-        BellaRen.GALogEventWithCondition("GSavedNoWheel", !gizmoStats.HasWheelOrPropeller);
-        BellaRen.GALogEventWithCondition("GSavedNoSteering", !gizmoStats.HasSteeringWheelBlock);
-        BellaRen.GALogEventWithCondition("GSavedNoEngine", !gizmoStats.HasEngineBlock);
-        BellaRen.GALogEventWithCondition("GSavedWithWheel", gizmoStats.HasWheel);
-        BellaRen.GALogEventWithCondition("GSavedWithPropel", gizmoStats.HasPropeller);
-        BellaRen.GALogEventWithCondition("GSavedwithBuddy", ConstructionManager.ContainsVoxelType(VoxelType.gizmoPassengerStand));
-        BellaRen.GALogEventWithCondition("GSavedWithWing", gizmoStats.HasWing);
-        BellaRen.GALogEventWithCondition("GSavedWithBalloon", gizmoStats.HasBalloon);
-        BellaRen.GALogEventWithCondition("GSavedWithSticky", ConstructionManager.ContainsVoxelType(VoxelType.stickyWheel));
-        BellaRen.GALogEventWithCondition("GSavedWithVanity", gizmoStats.GetBlockCount(VoxelCategories.Vanity) > 0);
-        BellaRen.GALogEventWithCondition("GSavedWithL2", gizmoStats.GetBlockCount(VoxelCategories.Level2) > 0);
+        UGen.GALogEventWithCondition("GSavedNoGun", !gizmoStats.HasGunMountBlock);
+        UGen.GALogEventWithCondition("GSavedNoWheel", !gizmoStats.HasWheelOrPropeller);
+        UGen.GALogEventWithCondition("GSavedNoSteering", !gizmoStats.HasSteeringWheelBlock);
+        UGen.GALogEventWithCondition("GSavedNoEngine", !gizmoStats.HasEngineBlock);
+        UGen.GALogEventWithCondition("GSavedWithWheel", gizmoStats.HasWheel);
+        UGen.GALogEventWithCondition("GSavedWithPropel", gizmoStats.HasPropeller);
+        UGen.GALogEventWithCondition("GSavedwithBuddy", ConstructionManager.ContainsVoxelType(VoxelType.gizmoPassengerStand));
+        UGen.GALogEventWithCondition("GSavedWithWing", gizmoStats.HasWing);
+        UGen.GALogEventWithCondition("GSavedWithBalloon", gizmoStats.HasBalloon);
+        UGen.GALogEventWithCondition("GSavedWithSticky", ConstructionManager.ContainsVoxelType(VoxelType.stickyWheel));
+        UGen.GALogEventWithCondition("GSavedWithVanity", gizmoStats.GetBlockCount(VoxelCategories.Vanity) > 0);
+        UGen.GALogEventWithCondition("GSavedWithL2", gizmoStats.GetBlockCount(VoxelCategories.Level2) > 0);
     }
 
     public static GizmoBuildMetrics CachedBuildMetrics = null;
@@ -1675,21 +1676,21 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
         }        
 
         int lvl3Count = gizmoMetrics.lvl3Count;
-        BellaRen.GALogEventWithCondition("GSavedWithL3", lvl3Count > 0);
+        UGen.GALogEventWithCondition("GSavedWithL3", lvl3Count > 0);
         if (lvl3Count >= 5)
         {
             ProgressionDataManager.SyncMetricWithServer(ProgressionMetric.GizmosCreated5level3parts);
         }
 
         int lvl4Count = gizmoMetrics.lvl4Count;
-        BellaRen.GALogEventWithCondition("GSavedWithL4", lvl4Count > 0);
+        UGen.GALogEventWithCondition("GSavedWithL4", lvl4Count > 0);
         if (lvl4Count >= 4)
         {
             ProgressionDataManager.SyncMetricWithServer(ProgressionMetric.GizmosCreated4level4parts);
         }        
 
         int lvl5Count = gizmoMetrics.lvl5Count;
-        BellaRen.GALogEventWithCondition("GSavedWithL5", lvl5Count > 0);
+        UGen.GALogEventWithCondition("GSavedWithL5", lvl5Count > 0);
         if (lvl5Count >= 5)
         {
             ProgressionDataManager.SyncMetricWithServer(ProgressionMetric.GizmosCreated5level5parts);
@@ -1856,13 +1857,13 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
         if(tags != null)
 		foreach (string s in tags)
 		{
-			if(!BellaRen.IsNullOrEmpty(s))
+			if(!UGen.IsNullOrEmpty(s))
 				form.AddField("tags", s);
         }
         if(feature != null)
 		foreach (string s in feature)
 		{
-			if(!BellaRen.IsNullOrEmpty(s))
+			if(!UGen.IsNullOrEmpty(s))
 				form.AddField("feature", s);
         }
 		if (includeBinaryData)
@@ -1871,19 +1872,19 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
             form.AddBinaryData("voxels", voxelsOverride != null ? voxelsOverride : SaveLevelToMemory());
 		}
 		var headers = form.headers;
-		Photon.Realtime.Extensions.Merge(headers, BellaRen.garmerioHeaders);
+		Photon.Realtime.Extensions.Merge(headers, UGen.garmerioHeaders);
         ++LoginManager.wwwsInFlight;
         // Id 0 creates a new arena. Any other id posts to that arena's update endpoint.
         WWW www = new WWW(Server.inventory + "player/" + owner + "/arena" + (id == 0 ? "" : ("/" + id + "/update")), form.data, headers);
         yield return www;
         --LoginManager.wwwsInFlight;
-        BellaRen.LogWww(www);
+        UGen.LogWww(www);
 
 	    SubmitLevelResponse res = JsonConvert.DeserializeObject<SubmitLevelResponse>(www.text);
         Action onComplete;
 	    if (!string.IsNullOrEmpty(www.error))
 	    {
-		    BellaRen.LogIfError(res.errors);
+		    UGen.LogIfError(res.errors);
             onComplete = onFailure;
 	    }
 	    else
@@ -1901,7 +1902,7 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 	{
 		sceneSize = size;
 
-		if(BellaRen.IsNullOrEmpty(sceneName))
+		if(UGen.IsNullOrEmpty(sceneName))
 		{
 			ugwMeta = null;
 		}
@@ -2056,7 +2057,7 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 	    {
 		    foreach (string s in tags)
 		    {
-			    if (!BellaRen.IsNullOrEmpty(s))
+			    if (!UGen.IsNullOrEmpty(s))
 				    form.AddField("tags", s);
 		    }
 	    }
@@ -2065,21 +2066,21 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 	    {
 		    foreach (string s in feature)
 		    {
-			    if (!BellaRen.IsNullOrEmpty(s))
+			    if (!UGen.IsNullOrEmpty(s))
 				    form.AddField("feature", s);
 		    }
 	    }
 		    
         ++LoginManager.wwwsInFlight;
-        WWW www = new WWW(Server.catalog + "arenas" + refinedIDs, form.data, BellaRen.garmerioHeaders);
+        WWW www = new WWW(Server.catalog + "arenas" + refinedIDs, form.data, UGen.garmerioHeaders);
         yield return www;
         --LoginManager.wwwsInFlight;
-        BellaRen.LogWww(www);
+        UGen.LogWww(www);
 	    SubmitLevelResponse res = JsonConvert.DeserializeObject<SubmitLevelResponse>(www.text);
         Action onComplete;
 	    if (!string.IsNullOrEmpty(www.error))
 	    {
-		    BellaRen.LogIfError(res.errors);
+		    UGen.LogIfError(res.errors);
             onComplete = onFailure;
 	    }
 	    else
@@ -2109,13 +2110,13 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 	    }
     }
 
-    public IEnumerator DeleteOrRejectLevel(LevelId level, bool isReject, Action completeCallback)
+    public IEnumerator DeleteOrRejectLevel(LevelId level, bool isReject = false, Action completeCallback = null)
     {
         ++LoginManager.wwwsInFlight;
-        WWW www = new WWW(Server.inventory + "player/" + LoginManager.ugid + "/arena/" + level.id + (isReject ? "/reject" : "/delete"), BellaRen.GetDummyWWWFormData(), BellaRen.garmerioHeaders);
+        WWW www = new WWW(Server.inventory + "player/" + LoginManager.ugid + "/arena/" + level.id + (isReject ? "/reject" : "/delete"), UGen.GetDummyWWWFormData(), UGen.garmerioHeaders);
         yield return www;
         --LoginManager.wwwsInFlight;
-        BellaRen.LogWww(www);
+        UGen.LogWww(www);
 
         yield return LoadLevelsFromServerCoroutine(false, completeCallback);
     }
@@ -2169,7 +2170,7 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 		
 		// With no scene in the meta, homes use the small gallery and everything else uses the
 		// large one. An unparsable name also falls back to the large gallery.
-		if (meta == null || BellaRen.IsNullOrEmpty(meta.scene))
+		if (meta == null || UGen.IsNullOrEmpty(meta.scene))
 		{
 			if (NetworkManager.isPersonalDaldatec)
 			{
@@ -2208,7 +2209,7 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 					}
 					catch (Exception e)
 					{
-						BellaRen.LogException(e);
+						UGen.LogException(e);
 					}
 				}
 				else
@@ -2490,7 +2491,7 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 		}
 		Server.Send<HomesResponse>("player/" + ugid + "/homes", (response) =>
 		{
-			if (!BellaRen.IsNullOrEmpty(response.homes))
+			if (!UGen.IsNullOrEmpty(response.homes))
 			{
 				for (int i = 0; i < response.homes.Length; ++i)
 				{
@@ -2539,7 +2540,7 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 			GameArchive.ConvertFromBytesToVoxelsAndImage(task.Result, out image, out voxels);
 			SyncContext.RunOnUnityThread(() =>
 			{
-				Server.Send<HomeResponsePost>("player/" + LoginManager.ugid + "/home", BellaRen.Form(
+				Server.Send<HomeResponsePost>("player/" + LoginManager.ugid + "/home", UGen.Form(
 				"title", LoginManager.HomeBaseTitle(),
 				"image", image,
 				"voxels", voxels), (response) =>
@@ -2597,7 +2598,7 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
     {
         WWW www = new WWW(levelPath);
         yield return www;
-        if (!BellaRen.IsNullOrEmpty(www.error))
+        if (!UGen.IsNullOrEmpty(www.error))
         {
             RollbarNotifier.ErrorMsg("Failed to load level " + www.error);
             SingleMonoBehaviour<GameStateManager>.instance.ExitToPreLobby();
@@ -2623,7 +2624,7 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 		LoadPersonalDaldatec(new LevelRef(lr, NetworkManager.PersonalDaldatecInstance(lr.owner), true));
 	}
 
-	static internal void JoinPersonalDaldatec(int ugid, Action noPersonalDaldatec)
+	static internal void JoinPersonalDaldatec(int ugid, Action noPersonalDaldatec = null)
 	{
 		GetPersonalDaldatecByOwner(ugid, LoadPersonalDaldatec, noPersonalDaldatec);
 	}
@@ -2666,10 +2667,10 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
         else
         {
             ++LoginManager.wwwsInFlight;
-            var www = new WWW(Server.game + "arena/" + levelRecord.id + "/activate", BellaRen.GetDummyWWWFormData(), BellaRen.garmerioHeaders);
+            var www = new WWW(Server.game + "arena/" + levelRecord.id + "/activate", UGen.GetDummyWWWFormData(), UGen.garmerioHeaders);
             yield return www;
             --LoginManager.wwwsInFlight;
-            BellaRen.LogWww(www);
+            UGen.LogWww(www);
 
             yield return (LoadLevelsFromServerCoroutine(false, null));
             onComplete?.Invoke();
@@ -2854,7 +2855,7 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 				            continue;
 			            }
 					
-			            BellaRen.SafetyWrapper(() =>
+			            UGen.SafetyWrapper(() =>
 			            {
 				            SyncGizmoBuildMetricsWithServer(gizmoRecordsForMetrics[i].id);
 			            });
@@ -2909,11 +2910,11 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 
                 if(InventoryManager.GizmoRecordCache.IsEqualToValue(2))
                 {
-                    BellaRen.GALogEventWithMaxLimit("GizmosTwo");
+                    UGen.GALogEventWithMaxLimit("GizmosTwo");
                 }
                 else if(InventoryManager.GizmoRecordCache.IsEqualToValue(3))
                 {
-                    BellaRen.GALogEventWithMaxLimit("GizmosThree");
+                    UGen.GALogEventWithMaxLimit("GizmosThree");
                 }
 
                 gizmoCacheDirty = false;
@@ -2939,7 +2940,7 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 
     public IEnumerator CheckIfLevelNameIsFree(string levelName, Action<bool> callBack)
     {
-	    if (BellaRen.IsNullOrEmpty(levelName) || levelName == "New")
+	    if (UGen.IsNullOrEmpty(levelName) || levelName == "New")
 	    {
 		    callBack(false);
 		    yield break;
@@ -2948,30 +2949,30 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 	    // Free only when the server answers with exactly one NOT-FOUND error for the arena title,
 	    // or when the existing arena belongs to the current user, so the user can overwrite their
 	    // own title.
-	    var www = new WWW(Server.inventory + "player/" + LoginManager.user.ugid + "/arena/verify?title=" + WWW.EscapeURL(levelName), null, BellaRen.garmerioHeaders);
+	    var www = new WWW(Server.inventory + "player/" + LoginManager.user.ugid + "/arena/verify?title=" + WWW.EscapeURL(levelName), null, UGen.garmerioHeaders);
 	    yield return www;
 	    
 	    // An empty body gives nothing to parse, so the name counts as taken.
-	    if (BellaRen.IsNullOrEmpty(www.text))
+	    if (UGen.IsNullOrEmpty(www.text))
 	    {
 		    callBack(false);
 		    yield break;
 	    }
 
 	    CheckIfLevelNameIsFreeResult result = JsonConvert.DeserializeObject<CheckIfLevelNameIsFreeResult>(www.text);
-	    BellaRen.LogIfError(result.errors);
-	    BellaRen.LogWww(www);
+	    UGen.LogIfError(result.errors);
+	    UGen.LogWww(www);
 
 	    // An errors map takes priority over the transport error, because a NOT-FOUND comes back as
 	    // an error response yet still means the name is free.
-	    if (!BellaRen.IsNullOrEmpty(result.errors))
+	    if (!UGen.IsNullOrEmpty(result.errors))
 	    {
 		    callBack(result.errors.ContainsKey("arena") 
 		            && result.errors["arena"].ContainsKey("title") 
 		            && result.errors["arena"]["title"].Length == 1 
 		            && result.errors["arena"]["title"][0] == "NOT-FOUND");
 	    }
-	    else if (!BellaRen.IsNullOrEmpty(www.error))
+	    else if (!UGen.IsNullOrEmpty(www.error))
 	    {
 		    callBack(false);
 	    }
@@ -3000,14 +3001,14 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
                     counts[approved][r.title] = r;
                     // Older duplicates are deleted on the server only while Shift is held. Without
                     // Shift this only rebuilds the lookup and refreshes the list.
-                    if (BellaRen.IsShiftPressed())
+                    if (UGen.IsShiftPressed())
                     {
                         SingleMonoBehaviour<SaveLoadManager>.instance.StartCoroutine(SingleMonoBehaviour<SaveLoadManager>.instance.DeleteOrRejectLevel(new LevelId(l), false, null));
                     }
                 }
                 else
                 {
-                    if (BellaRen.IsShiftPressed())
+                    if (UGen.IsShiftPressed())
                     {
                         SingleMonoBehaviour<SaveLoadManager>.instance.StartCoroutine(SingleMonoBehaviour<SaveLoadManager>.instance.DeleteOrRejectLevel(new LevelId(r), false, null));
                     }
@@ -3077,7 +3078,7 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
             }
             else
             {
-                BellaRen.Exception($"AsyncLoadovertake {oldScene} -> {_backgroundScene}");
+                UGen.Exception($"AsyncLoadovertake {oldScene} -> {_backgroundScene}");
                 onComplete?.Invoke(null);
             }
         }

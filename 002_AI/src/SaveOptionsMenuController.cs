@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using u = UGen;
-using Stores;
 using System;
 using System.IO;
 
@@ -180,7 +178,7 @@ public class SaveOptionsMenuController : SingleWindow<SaveOptionsMenuController>
         {
             if (!isFree)
             {
-                if (!LoginManager.isAdmin || !u.IsShiftPressed())
+                if (!LoginManager.isAdmin || !UGen.IsShiftPressed())
                 {
                     Debug.LogError("Level is not available");
                     string dialogMessage = "DALDATEC Name is already in use!";

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Rewired;
 using TMPro;
 using UnityEngine.UI;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using ExitGames.Client.Photon;
 using u;
-using BellaRenGlobalConsts;
+using static BellaRenGlobalConsts;
 using UnityEngine;
 
 public class SceneLoader : MonoBehaviour
@@ -80,7 +80,7 @@ public class SceneLoader : MonoBehaviour
         EvviNex.TRoutines.TRoutine.Initialize();
         MemoryManager.Init();
         u.Dynamics.Init();
-        BellaRen.RandomizeOrder(tips);
+        UGen.RandomizeOrder(tips);
         Daldatec.Catalog.Voxels.OnStartup();
 
         // LoadScene is run by TRoutine, so it keeps going apart from this component's coroutines.
@@ -123,14 +123,14 @@ public class SceneLoader : MonoBehaviour
         while (!u.BellaRenFirebase.dependenciesChecked)
             yield return null;        
         
-        if ( !BellaRen.firebaseDisabled ){
+        if ( !UGen.firebaseDisabled ){
             
             Firebase.Crashlytics.Crashlytics.SetCustomKey("copy texture", SystemInfo.copyTextureSupport.ToString());
             Firebase.Crashlytics.Crashlytics.SetCustomKey("supports instancing", SystemInfo.supportsInstancing.ToString());
             Firebase.Crashlytics.Crashlytics.SetCustomKey("supports compute", SystemInfo.supportsComputeShaders.ToString());
                         
-            BellaRen.GALogScreen("Load", BellaRen.ScreenOperation.transition, true);
-            BellaRen.GALogEvent("Launch");
+            UGen.GALogScreen("Load", UGen.ScreenOperation.transition, true);
+            UGen.GALogEvent("Launch");
              
             // Any reachability other than carrier data or none is logged as WIFI.
             string reach = Application.internetReachability == NetworkReachability.ReachableViaCarrierDataNetwork ? 
@@ -138,7 +138,7 @@ public class SceneLoader : MonoBehaviour
                 Application.internetReachability == NetworkReachability.NotReachable ? 
                     "NetworkNone" :
                     "NetworkWIFI"; 
-            BellaRen.GALogEvent(reach);
+            UGen.GALogEvent(reach);
 
             // Every status but Unknown and Discharging, including NotCharging and Full, is logged
             // as ChargingYes.
@@ -147,14 +147,14 @@ public class SceneLoader : MonoBehaviour
                 SystemInfo.batteryStatus == BatteryStatus.Discharging ?
                     "ChargingNo" :
                     "ChargingYes"; 
-            BellaRen.GALogEvent(charging);
+            UGen.GALogEvent(charging);
         }
         
         QualityManager.Startup();
         
         // int.Parse throws on a stored value that is not a whole number, ending this coroutine
         // before the session duration is set.
-        if ( !BellaRen.firebaseDisabled && File.Exists(LoginManager.maxDurationPath)){
+        if ( !UGen.firebaseDisabled && File.Exists(LoginManager.maxDurationPath)){
             LoginManager.maxDuration = int.Parse( File.ReadAllText(LoginManager.maxDurationPath ) );
             LoginManager.FireBaseSetMaxSessionDuration();
         }
@@ -272,7 +272,7 @@ public class SceneLoader : MonoBehaviour
         SceneLoaderLog("SCENELOADER 20");
         LoadingManager.UseLowPriorityLoading();
 
-        BellaRen.LogCrashlytics("[startup] Loading Scene <MountainDay>");
+        UGen.LogCrashlytics("[startup] Loading Scene <MountainDay>");
         
         // Chooses a background scene only if none is set yet, so an earlier choice is kept.
         if ( SaveLoadManager.backgroundScene == SceneType.NONE )

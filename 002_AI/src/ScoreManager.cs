@@ -384,7 +384,7 @@ public class ScoreManager : SingleMonoBehaviour<ScoreManager>
         return false;
     }
 
-    public static void AddTeamPoints(byte team, int pts)
+    public static void AddTeamPoints(byte team, int pts = 1)
     {
         // Points are ignored after the match ends or outside a room, so the room properties are
         // not written then.
@@ -423,7 +423,7 @@ public class ScoreManager : SingleMonoBehaviour<ScoreManager>
             foreach (var p in NetworkManager.roomPlayers)
             {
                 var status = PartyManager.instance.GetMemberStatus(PhotonProps.GetUGID(p));
-                if (status == UGenFirebase.PlayerPartyMemberStatus.Member || status == UGenFirebase.PlayerPartyMemberStatus.Leader)
+                if (status == BellaRenFirebase.PlayerPartyMemberStatus.Member || status == BellaRenFirebase.PlayerPartyMemberStatus.Leader)
                 {
                     partyCount++;
                 }

@@ -158,10 +158,10 @@ public class ScreenResolutionManager : SingleMonoBehaviour<ScreenResolutionManag
         // Normal Resolution Setting - UI, Aspect Ratio correction
         int resolutionLevel = setting switch
         {
-            QualityManager.QUALITY.OFF => 0,
-            QualityManager.QUALITY.LOW or QualityManager.QUALITY.MEDIUM => 1,
-            QualityManager.QUALITY.HIGH => 2,
-            QualityManager.QUALITY.ULTRA => 2,
+            QualitySetting.Unspecified => 0,
+            QualitySetting.Low or QualitySetting.Medium => 1,
+            QualitySetting.High => 2,
+            QualitySetting.Fancy => 2,
             _ => 0
         };
         // The screen (UI) size and the render size use separate level mappings, so LOW gets a
@@ -172,9 +172,9 @@ public class ScreenResolutionManager : SingleMonoBehaviour<ScreenResolutionManag
         // Render Resolution Setting - Render Res, Reflections
         int renderResolutionLevel = setting switch
         {
-            QualityManager.QUALITY.OFF or QualityManager.QUALITY.LOW => 0,
-            QualityManager.QUALITY.MEDIUM or QualityManager.QUALITY.HIGH => 1,
-            QualityManager.QUALITY.ULTRA => 2,
+            QualitySetting.Unspecified or QualitySetting.Low => 0,
+            QualitySetting.Medium or QualitySetting.High => 1,
+            QualitySetting.Fancy => 2,
             _ => 0
         };
         renderResolution = GetResolution(renderResolutionLevel, ratio);
@@ -190,7 +190,7 @@ public class ScreenResolutionManager : SingleMonoBehaviour<ScreenResolutionManag
         // The tonemapper may be absent in a scene; in that case its setup is skipped. It is turned
         // off only for OFF quality.
         if (dt){ 
-            if (setting == QualityManager.QUALITY.OFF)
+            if (setting == QualitySetting.Unspecified)
             {
                 dt.enabled = false;
             }

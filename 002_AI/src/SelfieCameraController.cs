@@ -1,11 +1,12 @@
+using System.Linq;
 using System.Collections.Generic;
 using DarkTonic.MasterAudio;
-using u = RPGData.AccessPoint;
 using TMPro;
 using EvviNex;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityStandardAssets.CrossPlatformInput;
+using MiniGame;
 using static PlayerCharacter;
 
 class SelfieCameraController : SingleWindow<SelfieCameraController>
@@ -108,11 +109,11 @@ class SelfieCameraController : SingleWindow<SelfieCameraController>
 
         // GA Events below  -----------------------------------------
 
-        UGenAnalytics.SendCohortEvent("EntryInSelfie", true);
+        BellaRenAnalytics.SendCohortEvent("EntryInSelfie", true);
         UGen.GALogScreen("Selfie", UGen.ScreenOperation.transition, true);
 
         if ( LoginManager.IsD0 ) {
-            UGenAnalytics.SendCohortEvent("D0EntryInSelfie", true );
+            BellaRenAnalytics.SendCohortEvent("D0EntryInSelfie", true );
         }
 
         if ( NetworkManager.currentOutpostType == OvermapOutpostType.Commons ) {
@@ -304,7 +305,7 @@ class SelfieCameraController : SingleWindow<SelfieCameraController>
 
         UGen.GALogEvent("SelfieTaken");
 
-        UGenAnalytics.SendCohortEvent("ActivityInCommons", true);
+        BellaRenAnalytics.SendCohortEvent("ActivityInCommons", true);
         // GA Events above  -----------------------------------------
 
         ProgressionDataManager.SyncAggregateMetricWithServer(ProgressionMetric.SelfiesTaken, 1);
@@ -345,6 +346,6 @@ class SelfieCameraController : SingleWindow<SelfieCameraController>
         // local player and proxies can have nameplates. no one else should be rendering them...
         foreach (var player in allPlayers) { player.healthbar?.gameObject.SetActive(value); }
         // Proxies are reached through a separate list, since allPlayers does not cover them.
-        foreach (AvatarProxy proxy in u.UGenChat.proxies) { proxy.Healthbar?.gameObject.SetActive(value); }
+        foreach (AvatarProxy proxy in u.BellaRenChat.proxies) { proxy.Healthbar?.gameObject.SetActive(value); }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using EvviNex;
-using RPGData;
 using TMPro;
 using UI.Generic.ScrollRects;
 using UnityEngine;
@@ -304,13 +303,13 @@ class SelfieEditor : SingleWindow<SelfieEditor>
                                                     {
                                                         EvviNex.TRoutines.TRoutine.Start( NetworkManager.PreparePhotonForExtendedPause( () =>
                                                         {
-                                                            RPGData.AccessPoint.UGenFirebase.GenerateInvite( false,
+                                                            u.BellaRenFirebase.GenerateInvite( false,
                                                                                                              ( link ) =>
                                                                                                              {
                                                                                                                  new NativeShare().AddFile( path, "image/jpeg" )
                                                                                                                                   .SetTarget( target )
                                                                                                                                   .SetTitle( "Share Picture" )
-                                                                                                                                  .SetSubject( RPGData.AccessPoint.UGenFirebase.ConfigGetString( "shareText" ) )
+                                                                                                                                  .SetSubject( u.BellaRenFirebase.ConfigGetString( "shareText" ) )
                                                                                                                                   .SetText( link )
                                                                                                                                   .Share();
                                                                                                              } );

@@ -12,7 +12,7 @@ using Unity.Mathematics;
 [Serializable]
 public class ServerPlayer
 {
-    public enum KillType { player, ai, gizmo, assist }
+    public enum KillType { player, ai, gizmo, assist, AI = ai, playerControlledGizmo = gizmo }
 
     public int ugid;
     public string name;

@@ -64,7 +64,7 @@ public static class ServiceUtils
 		form.AddField(ServiceUtils.authUserLegal, "on");
 		// The ticket field is left out when there is no Steam ticket, so the server sees no ticket
 		// field at all.
-		if(!u.IsNullOrEmpty(steamTicketAsHex)) {
+		if(!EvviNex.CollectionEx.IsNullOrEmpty(steamTicketAsHex)) {
 			form.AddField(ServiceUtils.authUserTicket, steamTicketAsHex);
 		}
 		return form;
@@ -78,7 +78,7 @@ public static class ServiceUtils
 		// bool.ToString gives "True" or "False" with a capital first letter.
 		form.AddField(ServiceUtils.authUserSubscribe, subscribe.ToString());
 		form.AddField(ServiceUtils.authUserLegal, "on");
-		if(!u.IsNullOrEmpty(steamTicketAsHex)) {
+		if(!EvviNex.CollectionEx.IsNullOrEmpty(steamTicketAsHex)) {
 			form.AddField(ServiceUtils.authUserTicket, steamTicketAsHex);
 		}
 		return form;
@@ -89,7 +89,7 @@ public static class ServiceUtils
 		form.AddField(ServiceUtils.authUserEmail, email);
 		form.AddField(ServiceUtils.authUserSubscribe, subscribe.ToString());
 		form.AddField(ServiceUtils.authUserLegal, "on");
-		if(!u.IsNullOrEmpty(steamTicketAsHex)) {
+		if(!EvviNex.CollectionEx.IsNullOrEmpty(steamTicketAsHex)) {
 			form.AddField(ServiceUtils.authUserTicket, steamTicketAsHex);
 		}
 		return form;

@@ -1,4 +1,3 @@
-using Stats;
 using System;
 using UnityEngine;
 
@@ -823,7 +822,7 @@ public class SettingsManager : SingleMonoBehaviour<SettingsManager>
         {
             // The byte casts keep only the low 8 bits, so stored values above 255 wrap before
             // being cast to PlayerSex.
-            return (LoginManager.PlayerSex)(byte)PlayerPrefs.GetInt(genderKey, (int)(byte)LoginManager.PlayerSex.Male);
+            return (LoginManager.PlayerSex)(byte)PlayerPrefs.GetInt(genderKey, (int)(byte)LoginManager.PlayerSex.male);
         }
 
         set

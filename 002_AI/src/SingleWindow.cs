@@ -77,7 +77,7 @@ public class SingleWindow<T> : Window where T : SingleWindow<T>
             dialog = "Quit tutorial and return to the Outpost?";
         }
 
-        DialogBox.instance.Open(dialog, ExecuteExitFromInGame, actionDescriptor: "Yes");
+        DialogBox.instance.Open(dialog, ExecuteExitFromInGame, "Yes");
         
     }
 

@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using Sirenix.OdinInspector;
 using System.Linq;
 using Sirenix.Serialization;
+using EvviNex;
 
 /// <summary>
 /// Represents an item which can be purchased.

@@ -1,5 +1,5 @@
 using UnityEngine;
-using static u.MathEx;
+using static EvviNex.MathEx;
 
 internal struct SpringComputeAcceleration
 {

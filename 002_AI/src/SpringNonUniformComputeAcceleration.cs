@@ -1,5 +1,5 @@
 using UnityEngine;
-using static u.MathEx;
+using static EvviNex.MathEx;
 
 internal struct SpringNonUniformComputeAcceleration
 {
@@ -10,6 +10,6 @@ internal struct SpringNonUniformComputeAcceleration
 	internal Vector3 ComputeAcceleration(Vector3 x, Vector3 v) {
 		// Stiffness and damping act per axis, and damping pulls toward the target velocity v0
 		// instead of toward zero.
-		return BellaRen.TTProd(v0 - v, kd) + BellaRen.TTProd(x0 - x, ks);
+		return UGen.TTProd(v0 - v, kd) + UGen.TTProd(x0 - x, ks);
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using NetworkCommsDotNet.Tools;
 using UnityEngine;
 
 public class StandardToolbar : MonoBehaviour

@@ -40,7 +40,7 @@ public class StarRating : MonoBehaviour
 		}
 
 		// The event name is one-based: index 2 logs "Rate_3Star".
-		BellaRen.GALogEvent($"Rate_{index + 1}Star", AnalyticsEventFlags.None);
+		UGen.GALogEvent($"Rate_{index + 1}Star", AnalyticsEventFlags.None);
 		// All stars are cleared first, so choosing a lower rating switches off the higher stars.
 		ResetStars();
 		for (int i = 0; i <= index; i++)

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using static BellaRen;
+using static UGen;
 using EvviNex;
 using u;
 using UnityEngine;
@@ -309,7 +309,7 @@ public class StatisticsManager : SingleMonoBehaviour<StatisticsManager> {
                                    ScoreManager.isRace ? "race" :
                              ScoreManager.isPlayground ? "playground" : "";
 
-        if(BellaRen.IsNullOrEmpty(gameModeString)) {
+        if(UGen.IsNullOrEmpty(gameModeString)) {
             yield break;
         }
         yield return Server.PostEndMatch(matchId, LoginManager.player.ugid, levelRecord.id, gameModeString, matchSummary,
@@ -347,8 +347,8 @@ public class StatisticsManager : SingleMonoBehaviour<StatisticsManager> {
 		form.AddField("room", JsonUtility.ToJson(room));
 		var www = new WWW(url, form.data, garmerioHeaders);
 		yield return www;
-		if(!BellaRen.IsNullOrEmpty(www.error)) {
-			BellaRen.LogWww(www);
+		if(!UGen.IsNullOrEmpty(www.error)) {
+			UGen.LogWww(www);
             RollbarNotifier.ErrorMsg("Error start match Id " + www.error);
             // When this client is master and the match could not be started, mastership goes to
             // the first non-local player so another client can try; alone in the room it stays
@@ -378,7 +378,7 @@ public class StatisticsManager : SingleMonoBehaviour<StatisticsManager> {
 			if (PhotonNetwork.InRoom) {
 				PhotonProps.SetMatchId(PhotonNetwork.CurrentRoom, submitGameMatch.data.match.id);
 			} else {
-				BellaRen.Exception("matchStartNotInRoom");
+				UGen.Exception("matchStartNotInRoom");
 				yield break;
 			}
 
@@ -391,7 +391,7 @@ public class StatisticsManager : SingleMonoBehaviour<StatisticsManager> {
 			// The screen push happens only on the first pause callback, so repeated pause
 			// notifications do not stack "Pause" screens.
 			if (!isPaused) {
-				BellaRen.GAPushScreen("Pause");
+				UGen.GAPushScreen("Pause");
 			}
 			BellaRenFirebase.StartPause();
 			isPaused = true;
@@ -425,10 +425,10 @@ public class StatisticsManager : SingleMonoBehaviour<StatisticsManager> {
 		else {
 			// Resume logic runs only after a recorded pause, so a stray unpause event is ignored.
 			if (isPaused) {
-				BellaRen.GAPopScreen("Pause");
+				UGen.GAPopScreen("Pause");
 	            NetworkManager.ResetPhotonTimeout();
 				isPaused = false;
-				BellaRen.GALogEvent("SessionResume");
+				UGen.GALogEvent("SessionResume");
 
 				pauseEndTime = Time.realtimeSinceStartup;
 				float t = pauseEndTime - pauseStartTime;
@@ -439,8 +439,8 @@ public class StatisticsManager : SingleMonoBehaviour<StatisticsManager> {
 	            // example: paused at 100s and resumed at 190s gives t = 90, so it counts as long.
 	            if (t > 60) {
 	                UserMetricsManager.playersHasEnteredCommonsThisSession = false;
-					BellaRen.GALogEvent("LongPause");
-					BellaRen.screenLastTime = pauseEndTime;
+					UGen.GALogEvent("LongPause");
+					UGen.screenLastTime = pauseEndTime;
 				}
 				BellaRenFirebase.EndPause();
 				SocketManager.UnPause();
@@ -559,7 +559,7 @@ public class StatisticsManager : SingleMonoBehaviour<StatisticsManager> {
 
         PlayerPrefs.Save();
 
-        BellaRen.GALogScreen("Quit", BellaRen.ScreenOperation.transition, true);
+        UGen.GALogScreen("Quit", UGen.ScreenOperation.transition, true);
 
         SocketManager.Shutdown();
 		if (!GameStateManager.isStateEarlyMenus && GameStateManager.instance) {
@@ -590,8 +590,8 @@ public class StatisticsManager : SingleMonoBehaviour<StatisticsManager> {
 			tokenIsClosed = true;
 			var www = new WWW(Server.auth + "session/close", GetDummyWWWFormData(), garmerioHeaders);
 			yield return www;
-			if (!BellaRen.IsNullOrEmpty(www.error)) {
-				BellaRen.LogWww(www);
+			if (!UGen.IsNullOrEmpty(www.error)) {
+				UGen.LogWww(www);
 			}
 		}
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using Blocks;
 using TMPro;
 using UnityEngine;
 using Debug = UnityEngine.Debug;

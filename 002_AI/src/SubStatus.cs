@@ -13,4 +13,5 @@ public enum SubStatus
 	Deactivated = 4,
 	Autosave = 5,
 	Invalid = 6,
+	ChangesRequested = 7,
 }

@@ -22,7 +22,7 @@ public static class SupportInfo
 			deviceModel = SystemInfo.deviceModel,
 			deviceOS = SystemInfo.operatingSystem,
 			appVersion = CurrentVersion.version,
-			bellaRenID = LoginManager.user.ugid.ToString()
+			uGenID = LoginManager.user.ugid.ToString()
 		};
 	}
 	private static SupportDetails GetPCInfo() {

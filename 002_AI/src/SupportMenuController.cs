@@ -1,5 +1,4 @@
 using TMPro;
-using u = UGen;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

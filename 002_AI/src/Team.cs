@@ -13,6 +13,8 @@ public static class Team
     public const int matchMaxTotalPlayers = 8;
     public const byte teamIDInvalid = 255;
     internal const byte freeForAllTeam = 0;
+    /// <summary>Backyard Brawl players share this team; its baddies spawn on team 1.</summary>
+    internal const byte arena = 2;
     private const int TeamCount = 2;
 
     public static Action teamChanged;

@@ -1,10 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using Game;
 using System;
 using TMPro;
-using u = UGen;
 
 /// <summary>
 /// Team roster panel: one button per team marker, listing players and AIs on each team.
@@ -69,10 +67,10 @@ public class TeamSelectController : SingleMonoBehaviour<TeamSelectController>
         }
 
         // Only applied when VR is simulated, and only once because it runs in Start.
-        transform.localPosition -= u._00x(300f);
+        transform.localPosition -= UGen._00x(300f);
 
-        leftFlags.localPosition += u._x00(100f);
-        leftFlags.localPosition -= u._x00(100f);
+        leftFlags.localPosition += UGen._x00(100f);
+        leftFlags.localPosition -= UGen._x00(100f);
     }
 
     private void RefreshVisibleButtons()

@@ -1,10 +1,7 @@
 using System;
 using ExitGames.Client.Photon;
 using EvviNex;
-using EvviNex.Input;
 using EvviNex.UI;
-using EvviNex.UI.Utility.Animation;
-using EvviNex.UI.Utility.Events;
 using UnityEngine;
 using UnityEngine.UI;
 

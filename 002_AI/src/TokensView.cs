@@ -1,6 +1,5 @@
 using System.Linq;
 using EvviNex;
-using EvviNex.UI.Utility.Animation;
 using UnityEngine;
 
 public class TokensView : MonoBehaviour

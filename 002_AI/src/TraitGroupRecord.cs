@@ -7,6 +7,7 @@ using Sirenix.Serialization;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.Serialization;
+using EvviNex;
 
 /// <summary>
 /// A set of cosmetic traits sharing one id, with required and optional category names used to

@@ -1,9 +1,6 @@
 using System;
-using UGen;
 using UnityEngine;
 using NewtonVR;
-using UnityEngine.RendererUtils;
-using PerformanceTracker;
 
 /// <summary>
 /// Draws an aim trajectory by sphere-casting between sampled points of a ballistic or straight
@@ -63,17 +60,17 @@ public class TrajectoryRenderer
 		noTrajectoryMesh = trajectoryMarkerPrefab == null && trajectoryMarkerEndHitPrefab == null &&
                            trajectoryMarkerEndMissPrefab == null;
 
-        trajectoryMarkerScale = UGen.UGen.Ref(trajectoryMarkerPrefab)?.transform.localScale ?? Vector3.one;
-        trajectoryMarkerMesh = UGen.UGen.Ref(trajectoryMarkerPrefab)?.GetComponent<MeshFilter>().sharedMesh;
-        trajectoryMarkerMaterial = UGen.UGen.Ref(trajectoryMarkerPrefab)?.GetComponent<Renderer>().sharedMaterial;
+        trajectoryMarkerScale = UGen.Ref(trajectoryMarkerPrefab)?.transform.localScale ?? Vector3.one;
+        trajectoryMarkerMesh = UGen.Ref(trajectoryMarkerPrefab)?.GetComponent<MeshFilter>().sharedMesh;
+        trajectoryMarkerMaterial = UGen.Ref(trajectoryMarkerPrefab)?.GetComponent<Renderer>().sharedMaterial;
 
-        trajectoryMarkerEndHitScale = UGen.UGen.Ref(trajectoryMarkerEndHitPrefab)?.transform.localScale ?? Vector3.one;
-        trajectoryMarkerEndHitMesh = UGen.UGen.Ref(trajectoryMarkerEndHitPrefab)?.GetComponent<MeshFilter>().sharedMesh;
-        trajectoryMarkerEndHitMaterial = UGen.UGen.Ref(trajectoryMarkerEndHitPrefab)?.GetComponent<Renderer>().sharedMaterial;
+        trajectoryMarkerEndHitScale = UGen.Ref(trajectoryMarkerEndHitPrefab)?.transform.localScale ?? Vector3.one;
+        trajectoryMarkerEndHitMesh = UGen.Ref(trajectoryMarkerEndHitPrefab)?.GetComponent<MeshFilter>().sharedMesh;
+        trajectoryMarkerEndHitMaterial = UGen.Ref(trajectoryMarkerEndHitPrefab)?.GetComponent<Renderer>().sharedMaterial;
 
-        trajectoryMarkerEndMissScale = UGen.UGen.Ref(trajectoryMarkerEndMissPrefab)?.transform.localScale ?? Vector3.one;
-        trajectoryMarkerEndMissMesh = UGen.UGen.Ref(trajectoryMarkerEndMissPrefab)?.GetComponent<MeshFilter>().sharedMesh;
-        trajectoryMarkerEndMissMaterial = UGen.UGen.Ref(trajectoryMarkerEndMissPrefab)?.GetComponent<Renderer>().sharedMaterial;
+        trajectoryMarkerEndMissScale = UGen.Ref(trajectoryMarkerEndMissPrefab)?.transform.localScale ?? Vector3.one;
+        trajectoryMarkerEndMissMesh = UGen.Ref(trajectoryMarkerEndMissPrefab)?.GetComponent<MeshFilter>().sharedMesh;
+        trajectoryMarkerEndMissMaterial = UGen.Ref(trajectoryMarkerEndMissPrefab)?.GetComponent<Renderer>().sharedMaterial;
 
         // Starts true so the first call with no enemy hit still applies the non-enemy colour.
         hasEnemy = true;
@@ -82,7 +79,7 @@ public class TrajectoryRenderer
 		{
 			lineDrawGo = new GameObject("trajectoryRoot");
 			lineDrawGo.SetActive(false);
-			lineRenderer = UGen.UGen.CreateLineRenderer(lineDrawGo, Color.cyan, SingleMonoBehaviour<GameStateManager>.instance.lineMaterialWeaponAim);
+			lineRenderer = UGen.CreateLineRenderer(lineDrawGo, Color.cyan, SingleMonoBehaviour<GameStateManager>.instance.lineMaterialWeaponAim);
 			var gradient = new Gradient();
 			gradient.colorKeys = new[] { new GradientColorKey(Color.red, 0), new GradientColorKey(Color.red, 1) };
 			gradient.alphaKeys = new[] { new GradientAlphaKey(1, 0), new GradientAlphaKey(1, 1) };
@@ -242,7 +239,7 @@ public class TrajectoryRenderer
 					// Scales by the square root of camera distance so far markers stay readable
 					// without growing linearly.
 					var scale = 0.375f * Mathf.Sqrt(
-						UGen.UGen.Distance(CameraManager.instance.transform.position, vector));
+						UGen.Distance(CameraManager.instance.transform.position, vector));
 					var matrix = Matrix4x4.TRS(vector, lookRotation, (hasHit ? trajectoryMarkerEndHitScale : trajectoryMarkerEndMissScale) * scale);
 					Graphics.DrawMesh(mesh, matrix, mat, 0, null, 0, null, false);
 				}

@@ -1,12 +1,11 @@
 using System.Collections.Generic;
 using Sirenix.OdinInspector;
 using UnityEngine;
-using BellaRen;
 using EvviNex;
 using System.Linq;
 
 [CreateAssetMenu(fileName = "TrophyData", menuName = "BellaRenData/Objects/TrophyData", order = 4)]
-public class TrophyData : BellaRenBaseScriptableObject<TrophyType>
+public class TrophyData : UGenBaseScriptableObject<TrophyType>
 {
     [SerializeField] private string alternateTextName = string.Empty;
     [SerializeField] private string trophyIdText = string.Empty;

@@ -1,11 +1,10 @@
 using UnityEngine;
-using BellaRen;
 using EvviNex;
 using System.Linq;
 
 
 [CreateAssetMenu(fileName = "TrophyDataCollection", menuName = "BellaRenData/Collections/TrophyDataCollection", order = 4)]
-public class TrophyDataCollection : BellaRenBaseDataCollectionObject<TrophyData, TrophyType>
+public class TrophyDataCollection : UGenBaseDataCollectionObject<TrophyData, TrophyType>
 {
     /// <summary>
     /// Joins static trophy config with a player's result entry for the same type. The flag picks

@@ -25,4 +25,5 @@ public enum TrophyType
 	/// Number of trophy types, one past the last value.
 	/// </summary>
 	count,
+	MVP, // after count so stored values keep their meaning
 }

@@ -1,5 +1,6 @@
 using TMPro;
 using UnityEngine;
+using EvviNex;
 
 /// <summary>
 /// This class controls the text found along the wall of the tutorial level.

@@ -3,11 +3,11 @@ using UnityEngine.UI;
 using Firebase.Analytics;
 
 public class UGenAnalyticsTrigger : MonoBehaviour {
-    public UGenAnalytics.Trigger triggerEvent;
+    public BellaRenAnalytics.Trigger triggerEvent;
     /// <summary>
     /// Sends whatever trigger is set in the inspector each time this is called.
     /// </summary>
     public void TriggerAnalyticsEvent() {
-      UGenAnalytics.Dispatch(triggerEvent);
+      BellaRenAnalytics.Dispatch(triggerEvent);
     }
 }

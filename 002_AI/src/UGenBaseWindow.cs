@@ -1,8 +1,5 @@
 using EvviNex;
-using EvviNex.Audio;
 using EvviNex.UI;
-using EvviNex.UI.Input;
-using EvviNex.UI.Utility.Animation;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -10,7 +7,7 @@ using UnityEngine.UI;
 /// Base window: direct Window instances use the internal push/pop hooks, and everything else goes
 /// through WindowManager.
 /// </summary>
-public abstract class UGenBaseWindow : UGenUIBaseBehaviour, IWindowMenu
+public abstract class UGenBaseWindow : BellaRenUIBaseBehaviour, IWindowMenu
 {
     protected bool isModal;
 

@@ -1,6 +1,5 @@
 using NewtonVR;
 using EvviNex;
-using UISystem;
 using UnityEngine;
 
 /// <summary>

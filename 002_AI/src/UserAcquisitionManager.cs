@@ -91,7 +91,7 @@ public class UserAcquisitionManager : SingleMonoBehaviour<UserAcquisitionManager
 	/// </summary>
 	private void InviteeArrived(ProfileData profileData)
 	{
-		BellaRen.GALogEvent("InviteeAccepted");
+		UGen.GALogEvent("InviteeAccepted");
 		_components.inviteeArrivedContainer.SetActive(value: true);
 		_dynamics.profileData = profileData;
 		_components.recentPlayer.Populate(profileData);
@@ -109,7 +109,7 @@ public class UserAcquisitionManager : SingleMonoBehaviour<UserAcquisitionManager
 
 	public void UE_Invite()
 	{
-		BellaRen.GALogEvent("InviteSent");
+		UGen.GALogEvent("InviteSent");
 		// The invite send runs only through the young user protection check.
 		SingleWindow<YoungUserProtectionManager>.instance.SafeGuard(delegate {
 			u.BellaRenFirebase.SendInvites();

@@ -4,9 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Firebase.Analytics;
 using Photon.Pun;
-using UI.Systems.LevelInfoMenu;
 using UI.Systems.Social;
-using UI.Systems.TabbedLevelInfoMenu;
 
 /// <summary>
 /// Static tracker for build, match and lobby sessions. A start time of zero means no session is
@@ -48,7 +46,7 @@ public static class UserMetricsManager {
 	internal static bool playersHasEnteredCommonsThisSession;
 	
 	public enum LevelResult : int {
-		quit, won, lost, construction
+		quit, won, lost, construction, Win = won, Loss = lost
 	}
 
 	/// <summary>
@@ -80,7 +78,7 @@ public static class UserMetricsManager {
 		// The pre-lobby is the commons. Its entry events go to analytics only when Firebase is
 		// enabled.
 		if(NetworkManager.isPreLobby) {
-			if(!BellaRen.firebaseDisabled) {
+			if(!UGen.firebaseDisabled) {
 				BellaRenAnalytics.Dispatch(BellaRenAnalytics.Trigger.PlayerEntersCommons, PhotonNetwork.GetPing());
 				BellaRenAnalytics.SendCohortEvent("EntryInCommons", true);
 				if(LoginManager.IsD0) {
@@ -97,7 +95,7 @@ public static class UserMetricsManager {
 				// The new-user flag is cleared first, so the tutorial event fires only once.
 				if(LoginManager.isNewUserPendingCommonsEnter) {
 					LoginManager.isNewUserPendingCommonsEnter = false;
-					BellaRen.GALogTutEvent("PlayerEntersCommons1stTime");
+					UGen.GALogTutEvent("PlayerEntersCommons1stTime");
 				}
 			}
 		}
@@ -108,18 +106,18 @@ public static class UserMetricsManager {
 				SingleMonoBehaviour<StatisticsManager>.instance.AllocateMatchId(false);
 			}
 			if(NetworkManager.isRaceChallenge) {
-				BellaRen.GALogEvent("EntryInRaceChallenge");
+				UGen.GALogEvent("EntryInRaceChallenge");
 				string levelName = SingleMonoBehaviour<SaveLoadManager>.instance.GetLevelName();
 				// Names are matched case-insensitively by substring. The first match wins, so a
 				// name with "track" never counts as "crazy".
 				if(levelName.ToLower().Contains("track")) {
-					BellaRen.GALogEvent("EntryInRaceChallengeQTrack");
+					UGen.GALogEvent("EntryInRaceChallengeQTrack");
 				}
 				else if(levelName.ToLower().Contains("crazy")) {
-					BellaRen.GALogEvent("EntryInRaceChallengeCrazy8s");
+					UGen.GALogEvent("EntryInRaceChallengeCrazy8s");
 				}
 				else if(levelName.ToLower().Contains("familiar")) {
-					BellaRen.GALogEvent("EntryInRaceChallengeFamiliar");
+					UGen.GALogEvent("EntryInRaceChallengeFamiliar");
 				}
 			}
 			if(NetworkManager.isTimeTrialOrAi || NetworkManager.isPlayground || NetworkManager.isRace) {
@@ -134,28 +132,28 @@ public static class UserMetricsManager {
 					if(NetworkManager.soloPlay) {
 						BellaRenAnalytics.SendCohortEvent("EntryInTDMAI", true);
 						BellaRenAnalytics.SendCohortEvent("D0EntryInTDMAI", true);
-						if(PartyManager.instance.PartyExists) { BellaRen.GALogEvent("EntryInTDMAIG"); }
+						if(PartyManager.instance.PartyExists) { UGen.GALogEvent("EntryInTDMAIG"); }
 					}
 					else {
 						BellaRenAnalytics.SendCohortEvent("EntryInTDMPVP", true);
 						BellaRenAnalytics.SendCohortEvent("D0EntryInTDMPVP", true);
-						if(PartyManager.instance.PartyExists) { BellaRen.GALogEvent("EntryInTDMPVPG"); }
+						if(PartyManager.instance.PartyExists) { UGen.GALogEvent("EntryInTDMPVPG"); }
 					}
 
 					// TDM tutorial analytics
 					if(LoginManager.player.matches > 0 && !PersistantSingletonMonobehaviour<NUXManager>.instance.HasCompletedTarget(NUXTarget.PlayAssociation2)) {
 						if(PersistantSingletonMonobehaviour<NUXManager>.instance.HasCompletedTarget(NUXTarget.GizmoBuildAssociation)) {
-							BellaRen.GALogTutEvent("tut_8_EntryInTDM");
+							UGen.GALogTutEvent("tut_8_EntryInTDM");
 							if(PlayerPrefs.GetInt(ConstructionManager.placedGunMount, 0) > 0) {
-								BellaRen.GALogTutEvent("tut_8c_EntryWithGun");
+								UGen.GALogTutEvent("tut_8c_EntryWithGun");
 							}
 						}
 						else {
-							BellaRen.GALogTutEvent("tut_8b_EntryInTDM_early");
+							UGen.GALogTutEvent("tut_8b_EntryInTDM_early");
 						}
 					}
 					else if(LoginManager.player.matches < 1) {
-						BellaRen.GALogTutEvent("tut_3_EntryInTDM");
+						UGen.GALogTutEvent("tut_3_EntryInTDM");
                     }
 
 					if(LoginManager.IsD0) {
@@ -165,7 +163,7 @@ public static class UserMetricsManager {
 				else if(ScoreManager.isRace) {
 					BellaRenAnalytics.SendTimedCohortEvent("EntryInRace", "LobbyRace");
 
-					if(PartyManager.instance.PartyExists) { BellaRen.GALogEvent("EntryInRaceG"); }
+					if(PartyManager.instance.PartyExists) { UGen.GALogEvent("EntryInRaceG"); }
 
 					if(LoginManager.IsD0) {
 						BellaRenAnalytics.SendCohortEvent("D0EntryInRace", true);
@@ -179,7 +177,7 @@ public static class UserMetricsManager {
 			if(pc) {
 				pc.ResetGizmoIdTracker();
 
-				if(!NetworkManager.isTutorialIntro && !BellaRen.firebaseDisabled) {
+				if(!NetworkManager.isTutorialIntro && !UGen.firebaseDisabled) {
 					FirebaseAnalytics.LogEvent("MATCH_START", 
 					                           new Parameter("GameType", (byte)ScoreManager.gameMode),
 					                           new Parameter("playerNumber", PlayerCharacter.allPlayers.Count),
@@ -217,7 +215,7 @@ public static class UserMetricsManager {
 
 		if(!Config.serverOffline) {
 			BellaRenAnalytics.SendCohortEvent("EntryInBuild", true);
-			if(!BellaRen.firebaseDisabled) {
+			if(!UGen.firebaseDisabled) {
 				// TimeBeforeBuild is Time.time, the seconds since the app started, not time spent
 				// in any menu.
 				FirebaseAnalytics.LogEvent("BUILD_START", 
@@ -245,7 +243,7 @@ public static class UserMetricsManager {
 		}
 
 		if(!SaveLoadManager.isLevelGizmo) {
-			BellaRen.GALogEvent("map saved", AnalyticsEventFlags.shareWithAppFlyer);
+			UGen.GALogEvent("map saved", AnalyticsEventFlags.shareWithAppFlyer);
 		}
 	}
 
@@ -271,7 +269,7 @@ public static class UserMetricsManager {
 				// The per-session edit counters are reset only when all four managers exist,
 				// because the reset writes into SelectionStateManager.
 				if(SingleMonoBehaviour<GameStateManager>.instance && SingleMonoBehaviour<SelectionStateManager>.instance && SingleMonoBehaviour<SaveLoadManager>.instance && SingletonPhotonMonoBehaviour<ConstructionManager>.instance) {
-					if(!BellaRen.firebaseDisabled) {
+					if(!UGen.firebaseDisabled) {
 						FirebaseAnalytics.LogEvent("BUILD_END",
 					                           new Parameter("BuildDuration", constructionDuration),
 					                           new Parameter("Submitted", levelSubmits),
@@ -323,9 +321,9 @@ public static class UserMetricsManager {
 							case UserMetricsManager.LevelResult.quit: winLossId = "MatchQuit"; break;
 							case UserMetricsManager.LevelResult.won: winLossId = "MatchWon"; break;
 						}
-						if(winLossId != null) { BellaRen.GALogScreen(winLossId); }
+						if(winLossId != null) { UGen.GALogScreen(winLossId); }
 
-						if(NetworkManager.isMatch && !BellaRen.firebaseDisabled) {
+						if(NetworkManager.isMatch && !UGen.firebaseDisabled) {
 							FirebaseAnalytics.LogEvent("MatchEnd", 
 						                           new Parameter("ExitCode", (byte)result),
 						                           new Parameter("GameType", (byte)NetworkManager.startMode),
@@ -342,12 +340,12 @@ public static class UserMetricsManager {
 						// Quitting or an empty room never counts as a played ranked match.
 						if(result != UserMetricsManager.LevelResult.quit && peakPlayerCount > 0 && NetworkManager.isQuickmatch) {
 							if(NetworkManager.isTimeTrialOrAi || ScoreManager.isPlayground || ScoreManager.isRace) {
-								BellaRen.GALogEvent("rm_played");
-								BellaRen.GALogEventWithCondition("D0rm_played", LoginManager.IsD0);
+								UGen.GALogEvent("rm_played");
+								UGen.GALogEventWithCondition("D0rm_played", LoginManager.IsD0);
 								// The first-match event depends on persisted meta, so it fires
 								// once per user across sessions.
 								if(!LoginManager.user.meta.RankedMatchNewUserExperienceCompleted()) {
-									BellaRen.GALogEvent("first_rm_played");
+									UGen.GALogEvent("first_rm_played");
 									LoginManager.user.meta.AddRankedMatchNUE();
 									LoginManager.instance.UpdateUserMeta();
 								}
@@ -357,7 +355,7 @@ public static class UserMetricsManager {
 								}
 							}
 							if(NetworkManager.isTimeTrialOrAi) {
-								if(!BellaRen.firebaseDisabled) {
+								if(!UGen.firebaseDisabled) {
 									FirebaseAnalytics.LogEvent("tdm_played", 
 									                           new Parameter("team0SizeMax", PlayerCharacter.allPlayers.Count(u => u.team == 0)),
 									                           new Parameter("team1SizeMax", PlayerCharacter.allPlayers.Count(u => u.team == 1)),
@@ -366,31 +364,31 @@ public static class UserMetricsManager {
 									                           new Parameter("RLKills", pc.hits.Count(u => u.wasKill && u.weapon == WeaponFamily.bazooka)),
 									                           new Parameter("ZGKills", pc.hits.Count(u => u.wasKill && u.weapon == WeaponFamily.stunGun))
 									);
-									BellaRen.GALogEventWithCondition("D0tdm_played", LoginManager.IsD0);
+									UGen.GALogEventWithCondition("D0tdm_played", LoginManager.IsD0);
 									if(NetworkManager.soloPlay) {
-										BellaRen.GALogEvent("tdmai_played");
-										BellaRen.GALogEvent("D0tdmai_played");
+										UGen.GALogEvent("tdmai_played");
+										UGen.GALogEvent("D0tdmai_played");
 									}
 									else {
-										BellaRen.GALogEvent("tdmpvp_played");
-										BellaRen.GALogEvent("D0tdmpvp_played");
+										UGen.GALogEvent("tdmpvp_played");
+										UGen.GALogEvent("D0tdmpvp_played");
 									}
 								}
 								if(!LoginManager.user.meta.TDMNewUserExperienceCompleted()) {
-									BellaRen.GALogEvent("first_tdm_played");
+									UGen.GALogEvent("first_tdm_played");
 									LoginManager.user.meta.AddTDMNUE();
 									LoginManager.instance.UpdateUserMeta();
 								}
 							}
-							else if(ScoreManager.isPlayground && BellaRen.IsNotNull(PlayerCharacter.localInstance)) {
+							else if(ScoreManager.isPlayground && UGen.IsNotNull(PlayerCharacter.localInstance)) {
 								if(!LoginManager.user.meta.KeepAwayNewUserExperienceCompleted()) {
 									LoginManager.user.meta.AddKeepAwayNUE();
 									LoginManager.instance.UpdateUserMeta();
 								}
 							}
-							else if(ScoreManager.isRace && BellaRen.IsNotNull(PlayerCharacter.localInstance)) {
-								BellaRen.GALogEvent("race_played");
-								BellaRen.GALogEventWithCondition("D0race_played", LoginManager.IsD0);
+							else if(ScoreManager.isRace && UGen.IsNotNull(PlayerCharacter.localInstance)) {
+								UGen.GALogEvent("race_played");
+								UGen.GALogEventWithCondition("D0race_played", LoginManager.IsD0);
 							}
 							SingleMonoBehaviour<StatisticsManager>.instance.matchesPlayed++;
 						}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using EvviNex;
 
 /// <summary>
 /// Player profile record as stored and exchanged with the backend.

@@ -1,8 +1,7 @@
 using UnityEngine;
 using TMPro;
-using u = UGen;
-using Rewired.Integration.UnityUI;
 using System.Collections;
+using EvviNex.TRoutines;
 using TRoutine = EvviNex.TRoutines.TRoutine;
 
 /// <summary>

@@ -8,7 +8,6 @@ using Photon.Pun;
 using MiniGame;
 using System;
 
-using u = Geo.VoxelScript;
 using Debug = UnityEngine.Debug;
 
 /// <summary>
@@ -568,9 +567,9 @@ public class VoxelData : MonoBehaviour, IHandInteractable
 							{
 								player.TakeDamage(
 									damage:100f,
-									sourcePlayerId:lastHitBy,
-									weaponId: WeaponFamily.none,
-									syncDeath: true
+									hitByPhotonPlayerId:lastHitBy,
+									weapon: WeaponFamily.none,
+									desaturate: true
 								);
 							}
 						}

@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 using Photon.Pun;
 using UnityEngine;
-using u = Geo.VoxelScript;
 
 public static class VoxelExtentions
 {

@@ -471,5 +471,7 @@ public enum VoxelType : int
 	npcToybox,
 	commonsJewel1,
 	count,
-	invalid = 0xffff
+	invalid = 0xffff,
+	Cube = cube1, // the plain block, named by NetworkManager
+	invisibleNote = note1, noteC0 = note1, noteC1 = note6, // the note blocks' range
 }

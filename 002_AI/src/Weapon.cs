@@ -264,7 +264,7 @@ public class Weapon : MonoBehaviour
     {
 	    if (!bulletTransform)
 	    {
-		    bulletTransform = u.UGen.FindBreadthFirst(transform, "ProjectileStart");
+		    bulletTransform = transform.FindBreadthFirst("ProjectileStart");
 		    if (!bulletTransform)
 		    {
 			    bulletTransform = transform;
@@ -417,7 +417,7 @@ public class Weapon : MonoBehaviour
 		}
 	}
 
-	public void Reload(bool isBuff)
+	public void Reload(bool isBuff = false)
 	{
 		// Ammo is never lowered by a reload: the result is the larger of the current count (at
 		// least 1) and a full clip. With extraAmmo it is 1000. Otherwise it is shotsPerClip plus 5
@@ -494,7 +494,7 @@ public class Weapon : MonoBehaviour
 			// low shots skimming along the floor instead of into it.
 			if (dotUp < 0 && dotUp > -0.825f
 			              && Physics.Raycast(bulletPosition, forward, out var hit, 24, (1 << 9) | (1 << 24))
-			              && u.UGen.Dot(hit.normal, pc.groundNormal) > 0.5f
+			              && UGen.Dot(hit.normal, pc.groundNormal) > 0.5f
 			              && Vector3.Dot(hit.point - pc.tr.position, pc.groundNormal) >= -1)
 			{
 				forward -= dotUp * (Vector3) pc.groundNormal;

@@ -22,4 +22,7 @@ public enum WeaponFamily:byte
     boomerang,
 	poisonTurret,
     none,
+    // Named by callers; after none so stored values keep their meaning.
+    turret2, RubberSquirrel, burnBullets, fire, fireGun, meleeGun, terminusGun, Fists, gizmo,
+    grapplingGun = grapplingHook,
 }

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Serialization;
 using Sirenix.OdinInspector;
-using DG.Tweening;
 using PhysicMaterial = UnityEngine.PhysicMaterial;
 
 /// <summary>

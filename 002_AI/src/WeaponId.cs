@@ -27,6 +27,12 @@ public struct WeaponId : IComparable<WeaponId>
         index = 4
     };
     
+    // Named weapons, compared by family: the poison turret's spores, the exploding top's blast and the
+    // rocket launcher are the bazooka's and poison turret's families; napalm is the fire gun.
+    public const WeaponFamily SpawnerPoison = WeaponFamily.poisonTurret, poisonGun = WeaponFamily.poisonTurret;
+    public const WeaponFamily ExplodingTop = WeaponFamily.bazooka, rocketLauncher = WeaponFamily.bazooka;
+    public const WeaponFamily napalmzooka = WeaponFamily.fireGun, boomerang = WeaponFamily.boomerang;
+
     public static WeaponId melee = new WeaponId
     {
         id = WeaponFamily.melee,

@@ -1,6 +1,5 @@
 using Photon.Pun;
 using UnityEngine;
-using u = Geo.VoxelScript;
 
 public class WeatherVoxel : VoxelData
 {

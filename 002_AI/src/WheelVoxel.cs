@@ -1,5 +1,4 @@
 using UnityEngine;
-using u = Geo.VoxelScript;
 
 public class WheelVoxel : VoxelData
 {

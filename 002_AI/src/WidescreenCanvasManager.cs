@@ -8,7 +8,6 @@ using UnityEngine.UI;
 using Sirenix.OdinInspector;
 
 using EvviNex;
-using UI.Systems.GameLobby;
 using EvviNex.TRoutines;
 
 /// <summary>
@@ -32,7 +31,7 @@ public class WidescreenCanvasManager : SingleMonoBehaviour<WidescreenCanvasManag
 	public Tuple<Canvas, CanvasScaler>[] ScreenspaceCanvases => GetScreenspaceCanvases();
 
 	private Tuple<Canvas,CanvasScaler>[] GetScreenspaceCanvases() {
-		if(BellaRen.IsNullOrEmpty(screenspaceCanvases)) {
+		if(UGen.IsNullOrEmpty(screenspaceCanvases)) {
 			// Skips world-space canvases and the letterbox canvas itself. A canvas without a
 			// scaler is kept here with a null second item.
 			screenspaceCanvases = GetComponentsInChildren<Canvas>(true)?.Where(c => c.renderMode != RenderMode.WorldSpace && c != letterboxCanvas)?.ToArray()?.Select(i => new Tuple<Canvas, CanvasScaler>(i, i.GetComponent<CanvasScaler>())).ToArray();

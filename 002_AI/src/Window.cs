@@ -1,18 +1,15 @@
 using System;
 using System.Linq;
-using UGeneration;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using NetworkCommsDotNet.Tools;
 using Sirenix.OdinInspector;
-using Tweens;
 
 /// <summary>
 /// Stack-based window: pushing hides the window below unless this push is modal or multi-window,
 /// and popping shows it again.
 /// </summary>
-public class Window : BellaRenBaseWindow
+public class Window : UGenBaseWindow
 {
     [HideInInspector]
     public UnityEvent onPop;

@@ -1,16 +1,14 @@
 using System.Collections.Generic;
 using UnityEngine;
 using EvviNex;
-using UGeneration;
-using UGeneration.Ex;
 
 /// <summary>
-/// These casts throw InvalidCastException when an entry is a BellaRenBaseWindow that is not a
+/// These casts throw InvalidCastException when an entry is a UGenBaseWindow that is not a
 /// Window.
 /// </summary>
 public static class WindowExtensions
 {
-    public static Window AsWindow(this BellaRenBaseWindow iWindowMenu)
+    public static Window AsWindow(this UGenBaseWindow iWindowMenu)
     {
         return (Window)iWindowMenu;
     }
@@ -18,12 +16,12 @@ public static class WindowExtensions
     /// <summary>
     /// Throws on an empty stack; callers check Count first.
     /// </summary>
-    public static Window PopWindow(this Stack<BellaRenBaseWindow> stack)
+    public static Window PopWindow(this Stack<UGenBaseWindow> stack)
     {
         return stack.Pop().AsWindow();
     }
 
-    public static Window PeekWindow(this Stack<BellaRenBaseWindow> stack)
+    public static Window PeekWindow(this Stack<UGenBaseWindow> stack)
     {
         return stack.Peek().AsWindow();
     }
@@ -31,14 +29,14 @@ public static class WindowExtensions
     /// <summary>
     /// Treats the list's last element as the top of the stack.
     /// </summary>
-    public static Window PopWindow(this List<BellaRenBaseWindow> list)
+    public static Window PopWindow(this List<UGenBaseWindow> list)
     {
-        BellaRenBaseWindow windowMenu = list.GetLast();
+        UGenBaseWindow windowMenu = list.GetLast();
         list.Remove(windowMenu);
         return windowMenu.AsWindow();
     }
 
-    public static Window PeekWindow(this List<BellaRenBaseWindow> list)
+    public static Window PeekWindow(this List<UGenBaseWindow> list)
     {
         return list.GetLast().AsWindow();
     }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using UGeneration;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UGeneration;
 using UnityEngine;
 using UnityEngine.UI;
 using EvviNex;
@@ -12,8 +11,8 @@ using EvviNex;
 /// </summary>
 public static class WindowManager
 {
-    public static Stack<BellaRenBaseWindow> stack = new Stack<BellaRenBaseWindow>();
-    public static Stack<BellaRenBaseWindow> nonWindowStack = new Stack<BellaRenBaseWindow>();
+    public static Stack<UGenBaseWindow> stack = new Stack<UGenBaseWindow>();
+    public static Stack<UGenBaseWindow> nonWindowStack = new Stack<UGenBaseWindow>();
 
     public static bool hasOpenWindow
     {
@@ -115,7 +114,7 @@ public static class WindowManager
         return stack.PeekWindow();
     }
 
-    public static BellaRenBaseWindow GetTopNonWindow()
+    public static UGenBaseWindow GetTopNonWindow()
     {
         if (nonWindowStack.Count < 1)
         {
@@ -125,7 +124,7 @@ public static class WindowManager
     }
 
     //Extensions
-    public static void WindowPush(this BellaRenBaseWindow window)
+    public static void WindowPush(this UGenBaseWindow window)
     {
         window.Push();
     }
@@ -135,7 +134,7 @@ public static class WindowManager
         window.PushThenSetMenuOn();
     }
 
-    public static void WindowPop(this BellaRenBaseWindow window)
+    public static void WindowPop(this UGenBaseWindow window)
     {
         window.Pop();
     }
@@ -148,7 +147,7 @@ public static class WindowManager
     /// <summary>
     /// A menu already on the stack is not pushed again.
     /// </summary>
-    public static void PushWindowMenu(this BellaRenBaseWindow windowMenu, bool isReplace = false)
+    public static void PushWindowMenu(this UGenBaseWindow windowMenu, bool isReplace = false)
     {
         if ((nonWindowStack.Contains(windowMenu) == false))
         {
@@ -157,7 +156,7 @@ public static class WindowManager
 
             if (nonWindowStack.Count > 0)
             {
-                BellaRenBaseWindow block;
+                UGenBaseWindow block;
 
                 // Replace removes the current top before the new menu is pushed.
                 if (isReplace == false)
@@ -178,7 +177,7 @@ public static class WindowManager
     /// <summary>
     /// Pops the top even if windowMenu sits lower in the stack.
     /// </summary>
-    public static void PopWindowMenu(this BellaRenBaseWindow windowMenu)
+    public static void PopWindowMenu(this UGenBaseWindow windowMenu)
     {
         if (nonWindowStack.Count > 0 && nonWindowStack.Contains(windowMenu))
         {

@@ -1,5 +1,3 @@
-using Portal;
-using Portal.Server;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -5,7 +5,6 @@ using Photon.Pun;
 using UnityEngine;
 using u;
 using static u.GizoStaticHelper;
-using IntVector3 = u.IntVector3;
 using Random = UnityEngine.Random;
 
 /// <summary>
@@ -332,7 +331,7 @@ public class ZapGun : HandHeldWeapon
             {
                 if (!Team.IsSameTeam(aiWander.team, owner.team))
                 {
-                    aiWander.photonView.RPC(nameof(u.AiWander.RPCAITakeDamage), RpcTarget.All, false, bfgDamage, owner.playerId, weaponId.data, effectDuration, fireDamage);
+                    aiWander.photonView.RPC(nameof(AiWander.RPCAITakeDamage), RpcTarget.All, false, bfgDamage, owner.playerId, weaponId.data, effectDuration, fireDamage);
                     if (hpHeal > 0)
                     {
                         owner.StartCoroutine(owner.StealHpCoroutine(bfgDamage * hpHeal, effectDuration));
@@ -365,7 +364,7 @@ public class ZapGun : HandHeldWeapon
                 }
                 else
                 {
-                    hitBullet.photonView.RPC(nameof(u.Bullet.RPCBulletHitByMelee), RpcTarget.All, false, owner.playerId, weaponId.data, point, -direction);
+                    hitBullet.photonView.RPC(nameof(Bullet.RPCBulletHitByMelee), RpcTarget.All, false, owner.playerId, weaponId.data, point, -direction);
                 }
             }
         }
@@ -376,7 +375,7 @@ public class ZapGun : HandHeldWeapon
             // horizontal direction at this point.
             if (!Team.IsSameTeam(playerCharacter.team, owner.team) && !playerCharacter.IsProtectedByFlag(direction.xz(), point))
             {
-                playerCharacter.photonView.RPC(nameof(u.PlayerCharacter.RpcPlayerTakeDamage), RpcTarget.All, false, bfgDamage, owner.playerId, effectDuration, fireDamage, weaponId.data, point, -direction);
+                playerCharacter.photonView.RPC(nameof(PlayerCharacter.RpcPlayerTakeDamage), RpcTarget.All, false, bfgDamage, owner.playerId, effectDuration, fireDamage, weaponId.data, point, -direction);
             }
         }
     }

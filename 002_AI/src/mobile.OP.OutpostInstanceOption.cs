@@ -1,7 +1,6 @@
 using TMPro;
 using UnityEngine;
-using NetworkProfile;
-using static u.UGenChat;
+using static u.BellaRenChat;
 
 public class OutpostInstanceOption : MonoBehaviour
 {

@@ -25,7 +25,7 @@ public class OutpostInstanceOptionList : SingleMonoBehaviour<OutpostInstanceOpti
     public void Refresh()
     {
         Clear();
-        u.UGenFirebase.GetOutpostPlayerCounts((i) =>
+        u.BellaRenFirebase.GetOutpostPlayerCounts((i) =>
             {
                 // Only outposts with players get a row. An entry with zero players triggers Sort
                 // instead.

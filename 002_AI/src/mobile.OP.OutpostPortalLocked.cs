@@ -15,7 +15,7 @@ public class OutpostPortalLocked : SingleWindow<OutpostPortalLocked>
     /// <summary>
     /// A null showMeAction hides the Show Me button.
     /// </summary>
-    internal void Show(string unlock, string task, System.Action showMeAction)
+    internal void Show(string unlock, string task, System.Action showMeAction = null)
     {
         _components.unlockText.text = "TO UNLOCK \n" + unlock;
         _components.showMeButton.SetActive(showMeAction != null);

@@ -630,7 +630,7 @@ namespace EvviNex
         /// <summary>
         /// Begin wrapping around a collection so it is an infinite loop. Good for directional controls. weeee.
         /// </summary>
-        public static int WrapIndex<T>(int indexValue, List<T> list)
+        public static int WrapIndex<T>(this int indexValue, List<T> list)
         {
             if (list is not null)
             {
@@ -651,7 +651,7 @@ namespace EvviNex
         /// <summary>
         /// Begin wrapping around a collection so it is an infinite loop. Good for directional controls. weeee.
         /// </summary>
-        public static int WrapIndex<T>(int indexValue, T[] array)
+        public static int WrapIndex<T>(this int indexValue, T[] array)
         {
             if (array != null)
             {
@@ -672,7 +672,7 @@ namespace EvviNex
         /// <summary>
         /// Will clamp the value of an index to the beginning or end based off wether it overflows.
         /// </summary>
-        public static int ClampIndex<T>(int indexValue, T[] array)
+        public static int ClampIndex<T>(this int indexValue, T[] array)
         {
             if (array != null)
             {
@@ -693,7 +693,7 @@ namespace EvviNex
         /// <summary>
         /// Will clamp the value of an index to the beginning or end based off wether it overflows.
         /// </summary>
-        public static int ClampIndex<T>(int indexValue, List<T> list)
+        public static int ClampIndex<T>(this int indexValue, List<T> list)
         {
             if (list is not null)
             {
@@ -718,7 +718,7 @@ namespace EvviNex
         /// <para>float.MaxValue and FLT_MAX are both equal: 3.402823466e+38f</para>
         /// <para>int.MaxValue is equal to 2147483647 </para>
         /// </summary>
-        public static int Wrap(int value, int min, int max)
+        public static int Wrap(this int value, int min, int max)
         {
             if (value < min)
             {
@@ -740,7 +740,7 @@ namespace EvviNex
         /// <para>float.MaxValue and FLT_MAX are both equal: 3.402823466e+38f</para>
         /// <para>int.MaxValue is equal to 2147483647 </para>
         /// </summary>
-        public static float Wrap(float value, float min, float max)
+        public static float Wrap(this float value, float min, float max)
         {
             if (value < min)
             {

@@ -132,7 +132,7 @@ namespace EvviNex
 		}
 
 		// colors has to have hex values of RGB, RGBA, 8 length Hex values
-		public static Color HexToColor(string hex)
+		public static Color HexToColor(this string hex)
 		{
 			hex = hex.Replace("#", "");
 

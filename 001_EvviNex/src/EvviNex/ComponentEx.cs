@@ -438,7 +438,7 @@ namespace EvviNex
 			return null;
 		}
 
-		public static T[] GetComponentsInSiblings<T>(this Component component, bool includeInactive) where T : Component
+		public static T[] GetComponentsInSiblings<T>(this Component component, bool includeInactive = false) where T : Component
 		{
 			if (component != null)
 			{

@@ -100,28 +100,28 @@ namespace EvviNex
 			return minutes * (float)MinutesInAnHour;
 		}
 
-		public static float SecondsToMinutes( float seconds )
+		public static float SecondsToMinutes( this float seconds )
 		{
 			return seconds / (float)MinutesInAnHour;
 		}
 
-		public static float SecondsToHours( float seconds )
+		public static float SecondsToHours( this float seconds )
 		{
 			return seconds / ( (float)MinutesInAnHour * (float)SecondsInAMinute );
 		}
 
-		public static float HoursToSeconds( float hours )
+		public static float HoursToSeconds( this float hours )
 		{
 			return hours * ( (float)MinutesInAnHour * (float)SecondsInAMinute );
 		}
 
-		public static int HoursToSeconds( int hours )
+		public static int HoursToSeconds( this int hours )
 		{
 			// The int form overflows for hours beyond about 596,523.
 			return hours * ( (int)MinutesInAnHour * (int)SecondsInAMinute );
 		}
 
-		public static int SecondsToHours( int seconds )
+		public static int SecondsToHours( this int seconds )
 		{
 			// Integer division drops partial hours, e.g. 7199 seconds gives 1.
 			return seconds / ( (int)MinutesInAnHour * (int)SecondsInAMinute );
@@ -152,17 +152,17 @@ namespace EvviNex
 			return minutes * (double)MinutesInAnHour;
 		}
 
-		public static double SecondsToMinutes( double seconds )
+		public static double SecondsToMinutes( this double seconds )
 		{
 			return seconds / (double)MinutesInAnHour;
 		}
 
-		public static double SecondsToHours( double seconds )
+		public static double SecondsToHours( this double seconds )
 		{
 			return seconds / ( (double)MinutesInAnHour * (double)SecondsInAMinute );
 		}
 
-		public static double HoursToSeconds( double hours )
+		public static double HoursToSeconds( this double hours )
 		{
 			return hours * ( (double)MinutesInAnHour * (double)SecondsInAMinute );
 		}
@@ -289,7 +289,7 @@ namespace EvviNex
 			return truncateNum;
 		}
 
-		public static string Ordinal( int rank )
+		public static string Ordinal( this int rank )
 		{
 			var ordinal = "th";
 			// Uses the last two digits so 11, 12 and 13 all get "th" even inside 111 or 212.

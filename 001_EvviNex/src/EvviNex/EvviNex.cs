@@ -994,7 +994,7 @@ namespace EvviNex
         /// </summary>
         /// <param name="canvasGroup"></param>
         /// <param name="alphaValue"></param>
-        public static void SetAlpha(this BellaRenCanvasGroup canvasGroup, float alphaValue)
+        public static void SetAlpha(this UGenCanvasGroup canvasGroup, float alphaValue)
         {
             // A null check on a Unity object also catches destroyed objects because of Unity's
             // overloaded ==.

@@ -105,6 +105,7 @@ namespace u {
 		}
 
 		public void AssertUsedUp() {
+			Debug.Assert(isUsedUp, "BitStreamReader: data left unread");
 		}
 	}
 }

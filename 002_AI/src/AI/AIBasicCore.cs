@@ -9,12 +9,14 @@ namespace AI
 	{
 		Grounded,
 		Liftoff,
-		InFlight
+		InFlight,
+		Inactive
 	}
 
 	public enum AgentState : int
 	{
 		Active,
-		Paused
+		Paused,
+		Inactive
 	}
 }

@@ -12,7 +12,7 @@ namespace MiniGame
 	/// <summary>
 	/// In-match weapon tray. It shows ammo, swaps through the loadout and equips the chosen weapon.
 	/// </summary>
-	sealed class GadgetLoadoutTray : u.SingleMonoBehaviourAuto<GadgetLoadoutTray>
+	sealed class GadgetLoadoutTray : SingleMonoBehaviourAuto<GadgetLoadoutTray>
 	{
 		#region Methods
 

@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using DarkTonic.MasterAudio;
-using u = UGen;
 using UnityEngine;
 
 namespace MiniGame
@@ -99,7 +98,7 @@ namespace MiniGame
 
          if ( IsInfected( pc ) )
          {
-            u.SingleMonoBehaviourAuto<MinimapController>.instance?.UpdateSymbols();
+            SingleMonoBehaviourAuto<MinimapController>.instance?.UpdateSymbols();
             return;
          }
 
@@ -120,7 +119,7 @@ namespace MiniGame
          }
 
          CheckWinCondition();
-         u.SingleMonoBehaviourAuto<MinimapController>.instance?.UpdateSymbols();
+         SingleMonoBehaviourAuto<MinimapController>.instance?.UpdateSymbols();
       }
 
       private void CheckWinCondition()

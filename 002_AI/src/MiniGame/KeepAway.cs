@@ -2,7 +2,6 @@ using System.Collections;
 using DarkTonic.MasterAudio;
 using Photon.Pun;
 using static UGen;
-using u = UGen;
 using UnityEngine;
 
 namespace MiniGame
@@ -35,7 +34,7 @@ namespace MiniGame
          }
 
          Bounds a = Grid.buildBounds;
-         b.SetMinMax( u.Max ( b.min, a.min ), u.Min ( b.max, a.max ) );
+         b.SetMinMax( UGen.Max ( b.min, a.min ), UGen.Min ( b.max, a.max ) );
 
          Vector3 p = new Vector3();
          p.x = Random.Range( b.min.x, b.max.x );

@@ -1,7 +1,6 @@
 using Photon.Pun;
 using Photon.Realtime;
 using System.Runtime.CompilerServices;
-using u = UGen;
 using UnityEngine;
 
 namespace MiniGame
@@ -34,12 +33,12 @@ namespace MiniGame
       internal virtual void Awake()
       {
          photonView = PhotonView.Get( this );
-         u.Add( ref all, this );
+         UGen.Add( ref all, this );
       }
 
       protected virtual void OnDestroy()
       {
-         u.RemoveObject( ref all, this );
+         UGen.RemoveObject( ref all, this );
       }
 
       internal static void DestructionStarted()

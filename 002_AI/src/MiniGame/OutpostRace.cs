@@ -6,7 +6,6 @@ using u;
 using DarkTonic.MasterAudio;
 using UI.Systems.Social.Profile;
 using EvviNex;
-using UIAutomation;
 
 
 namespace MiniGame

@@ -7,7 +7,6 @@ using DarkTonic.MasterAudio;
 using UI.Systems.Social.Profile;
 using u;
 using EvviNex;
-using UIAutomation;
 
 namespace MiniGame
 {

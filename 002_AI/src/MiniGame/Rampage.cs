@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using static u;
+using u;
 
 namespace MiniGame
 {

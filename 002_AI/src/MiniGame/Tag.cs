@@ -86,7 +86,7 @@ namespace MiniGame
             // null.
             if (it == null && hasAuthority)
             {
-                SetIt(BellaRen.SelectRandom(PlayerOrAi.all));
+                SetIt(UGen.SelectRandom(PlayerOrAi.all));
             }
         }
     }

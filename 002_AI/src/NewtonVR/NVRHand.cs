@@ -663,7 +663,7 @@ namespace NewtonVR
 			}
 		}
 
-		public void EndInteraction( bool isThrow ) {
+		public void EndInteraction( bool isThrow = false ) {
 			CleanHolding();
 			if( held != null ) {
 				UGen.ClearOutline( heldGo );
@@ -707,8 +707,8 @@ namespace NewtonVR
 				}
 
 				if( isThrow && NetworkManager.isPreLobby ) {
-					UGenAnalytics.Dispatch( UGenAnalytics.Trigger.ThrowBlocks );
-					UGenAnalytics.SendCohortEvent( "ActivityInCommons" );
+					BellaRenAnalytics.Dispatch( BellaRenAnalytics.Trigger.ThrowBlocks );
+					BellaRenAnalytics.SendCohortEvent( "ActivityInCommons" );
 					UGen.GALogEventByOutpostType( "CommonsNewThrowBlock", OvermapOutpostType.Commons );
 
 					UGen.GALogEventByOutpostType( "BackyardThrowBlock", OvermapOutpostType.PVP_0 );

@@ -21,7 +21,7 @@ namespace Util
 		/// Captures through the texture overload and encodes it; anything but jpg falls back to
 		/// PNG.
 		/// </summary>
-		public static byte[] GrabScreenshotSynchronous(int width, int height, Format format, bool hideUILayer, int superCount, bool wantAlpha = false)
+		public static byte[] GrabScreenshotSynchronous(int width, int height, Format format, bool hideUILayer = true, int superCount = 1, bool wantAlpha = false)
 		{
 			var tex = GrabScreenshotSynchronous(width, height, hideUILayer, superCount, wantAlpha);
 			return format switch
@@ -36,7 +36,7 @@ namespace Util
 		/// for anti-aliasing; e.g. 512×256 with superCount 2 renders 2048×1024 and reads back
 		/// 512×256.
 		/// </summary>
-		public static Texture2D GrabScreenshotSynchronous(int width, int height, bool hideUILayer, int superCount, bool wantAlpha = false)
+		public static Texture2D GrabScreenshotSynchronous(int width, int height, bool hideUILayer, int superCount = 1, bool wantAlpha = false)
         {
             var oldRect = new Rect(CameraManager.uiCamera.rect);
             // The UI camera takes the main camera's rect for the capture so both fill the same

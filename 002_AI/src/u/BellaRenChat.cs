@@ -12,6 +12,7 @@ using UI.Systems.Social.Profile;
 using UnityEngine.Networking;
 using Unity.Mathematics;
 using static Unity.Mathematics.math;
+using EvviNex;
 
 namespace u
 {
@@ -210,7 +211,7 @@ public class BellaRenChat : MonoBehaviour
             proxy.info = pi;
             
             proxy.transform.SetPositionAndRotation(pi.commonsLocation,
-                Quaternion.Euler(0, BellaRen.random.NextFloat() * 360, 0));
+                Quaternion.Euler(0, UGen.random.NextFloat() * 360, 0));
             
             proxy.Healthbar?.SetSource(proxy);
             proxy.Healthbar?.Refresh();
@@ -269,7 +270,7 @@ public class BellaRenChat : MonoBehaviour
     {
         // Wraps the id into the lobby range; a negative id stays negative after %, and ids past
         // the name list give "error".
-        id = id % BellaRen.lobbyCount;
+        id = id % UGen.lobbyCount;
         if (id >= 0 && id < commonsInstanceNames.Length)
             return commonsInstanceNames[id];
         return "error";

@@ -6,6 +6,8 @@ using System.Collections.Generic;
 using EvviNex.TRoutines;
 using Unity.Mathematics;
 using UnityEngine;
+using EvviNex;
+using MiniGame;
 
 namespace u
 {
@@ -581,6 +583,29 @@ namespace u
 		internal void CmdDie(int hitByPhotonPlayerId)
 		{
 			photonView.RPC("RPCGizmoDie", RpcTarget.All, true, hitByPhotonPlayerId);
+		}
+
+		/// <summary>
+		/// On every peer: the driver is thrown out, the blocks fly apart and dissolve, the kill is
+		/// shown and counted, and the owner destroys the gizmo after destroyDelay.
+		/// </summary>
+		[PunRPC]
+		internal void RPCGizmoDie(int hitByPhotonPlayerId)
+		{
+			if (isDestroyed) return;
+			isDestroyed = true;
+			var victim = controller;
+			EjectDriver(true);
+			var v = rb != null ? rb.velocity : Vector3.zero;
+			DissolveBlocks(transform.position, v + Vector3.up * explosionForce, Vector3.zero);
+			var killer = PlayerOrAi.GetFromPlayerId(hitByPhotonPlayerId);
+			if (victim != null && killer != null && killer != victim)
+			{
+				KillFeed.instance?.RegisterGizmoKill(hitByPhotonPlayerId, victim.playerId);
+				if (killer.IsLocalPlayer())
+					ProgressionDataManager.SyncAggregateMetricWithServer(ProgressionMetric.EnemyGizmoDestroyed, 1);
+			}
+			if (hasAuthority) Invoke(nameof(DelayedDestroy), destroyDelay);
 		}
 		#endregion // damage functions
 

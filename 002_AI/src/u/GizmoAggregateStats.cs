@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Sirenix.OdinInspector;
-using UGen;
 using EvviNex;
 using UnityEngine;
 using UnityEngine.Assertions;

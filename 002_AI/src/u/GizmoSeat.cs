@@ -1,5 +1,4 @@
 using Sirenix.OdinInspector;
-using UGen;
 using UnityEngine;
 
 namespace u

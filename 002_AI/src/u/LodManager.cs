@@ -6,6 +6,7 @@ using Unity.Mathematics;
 using UnityEngine;
 using static Unity.Mathematics.math;
 using Time = UnityEngine.Time;
+using EvviNex;
 
 namespace u {
     public static partial class LodManager {

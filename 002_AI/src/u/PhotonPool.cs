@@ -3,6 +3,7 @@ using Photon.Pun;
 using u;
 using UnityEngine;
 using System.Linq;
+using EvviNex;
 
 namespace u
 {
@@ -84,7 +85,7 @@ public class PhotonPool : SingleMonoBehaviour<PhotonPool>, IPunPrefabPool
         BellaRenChat.femaleProxyPrefab = playerProxyFemale;
         BellaRenChat.maleProxyPrefab = playerProxyMale;
         
-        BellaRen.ExecuteWhen(() => !InventoryManager.GadgetRecordCache.IsNullOrEmpty(), InventoryManager.UpdateGadgetRuntimeData);
+        UGen.ExecuteWhen(() => !InventoryManager.GadgetRecordCache.IsNullOrEmpty(), InventoryManager.UpdateGadgetRuntimeData);
             
         PlayerOrAi.deadMaterial = new PhysicMaterial
         {

@@ -1,6 +1,4 @@
 using System;
-using com.ootii.Helpers;
-using com.ootii.Messages;
 using ExitGames.Client.Photon;
 using Newtonsoft.Json;
 using Photon.Pun;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
-using QServer;
 using Newtonsoft.Json;
 using Daldatec;
 using FlatBuffers;
@@ -164,12 +163,12 @@ namespace u
         public static Coroutine Get(string endpoint, Action<HTTPResponse> successHandler, Action<int, string> errorHandler = null, ServerFlags flags = ServerFlags.none, bool isBlocking = false)
         {
             // ORing in GET marks the request as a GET whatever flags the caller passes.
-            return instance.StartCoroutine(ServerRequestFB.Send(endpoint, postData: null, headers: null, flags | ServerFlags.GET, successHandler, errorHandler, isBlocking));
+            return instance.StartCoroutine(ServerRequestFB.Send(endpoint, _postData: null, _headers: null, flags | ServerFlags.GET, successHandler, errorHandler, isBlocking));
         }
 
         public static TRoutine GetAsTRoutine(string endpoint, Action<HTTPResponse> successHandler, Action<int, string> errorHandler = null, ServerFlags flags = ServerFlags.none, bool isBlocking = false)
         {
-            return TRoutine.Start(ServerRequestFB.Send(endpoint, postData: null, headers: null, flags | ServerFlags.GET, successHandler, errorHandler, isBlocking), true);
+            return TRoutine.Start(ServerRequestFB.Send(endpoint, _postData: null, _headers: null, flags | ServerFlags.GET, successHandler, errorHandler, isBlocking), true);
         }
 
         public static Coroutine Post(string endpoint, WWWForm form, Action<HTTPResponse> successHandler = null, Action<int, string> errorHandler = null, ServerFlags flags = ServerFlags.none, bool isBlocking = false)
@@ -268,7 +267,7 @@ namespace u
             string searchString = data.SearchString;
             // A null or empty search string is still sent. Strings of 1 or 2 characters are left
             // out, so the request searches as if no string was given.
-            if (BellaRen.IsNullOrEmpty(searchString) || searchString.Length >= 3)   // only send the search string if it's 3 characters or more.
+            if (UGen.IsNullOrEmpty(searchString) || searchString.Length >= 3)   // only send the search string if it's 3 characters or more.
             {
                 form.AddField("search_string", searchString);
             }
@@ -535,7 +534,7 @@ namespace u
         /// </summary>
         const ServerFlags CHARACTER_POST      = ServerFlags.player;
 
-        public static Coroutine UpdateCharacter(Action<Character> successHandler, Action<int, string> errorHandler = null, 
+        public static Coroutine UpdateCharacter(Action<Daldatec.Character> successHandler, Action<int, string> errorHandler = null, 
                                                 string name = null, AvatarOutfitData appearance = null, string meta = null, string avatar_key = null)
         {
             WWWForm form = new WWWForm();
@@ -557,7 +556,7 @@ namespace u
             }
 
             // Needs a logged-in user and a current character, since both ids are read here.
-            return Send<Character>($"player/{LoginManager.ugid}/character/{LoginManager.character.id}/update", form, successHandler, errorHandler, CHARACTER_POST);
+            return Send<Daldatec.Character>($"player/{LoginManager.ugid}/character/{LoginManager.character.id}/update", form, successHandler, errorHandler, CHARACTER_POST);
         }
 
         public static void Refresh(Daldatec.Character data)
@@ -663,8 +662,8 @@ namespace u
 
         public static Coroutine TokenTimerReset(int rechargeId, Action<TokenTimerResetResponse> successHandler = null, Action<ErrorMap> errorHandler = null, bool isBlocking = false)
         {
-            // The token reset carries a fixed placeholder form from BellaRen.
-            return Send(new TokenTimerResetRequest(rechargeId, BellaRen.dummyServerFormData), successHandler, errorHandler, isBlocking);
+            // The token reset carries a fixed placeholder form from UGen.
+            return Send(new TokenTimerResetRequest(rechargeId, UGen.dummyServerFormData), successHandler, errorHandler, isBlocking);
         }
 
         #endregion

@@ -10,6 +10,7 @@ namespace u
     using Newtonsoft.Json;
 using System.Reflection;
 using System.Text;
+using Trackmania;
 
 using Object = UnityEngine.Object;
 

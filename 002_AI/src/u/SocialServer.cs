@@ -11,6 +11,8 @@ using UI.Systems.Social.Chat;
 using UI.Systems.Social.Chat.Data;
 using UI.Systems.Social.Profile;
 using UnityEngine;
+using EvviNex;
+using Trackmania;
 
 namespace u
 {
@@ -64,13 +66,13 @@ namespace u
 
                 BellaRenAnalytics.SendCohortEvent("ActivityInCommons", true);
 
-                BellaRen.GALogEvent("FriendTeleport");
+                UGen.GALogEvent("FriendTeleport");
 
 
                 // Join outpost if needed
                 if (!PhotonNetwork.InRoom || status.outpostInstance != NetworkManager.commonsInstance)
                 {
-                    NetworkManager.SetLobbyId(ugid: status.outpostInstance);
+                    NetworkManager.SetLobbyId(id: status.outpostInstance);
                 }
 
                 // Join friend
@@ -129,7 +131,7 @@ namespace u
         {
             if (!outgoingFriendRequests.Contains(pd))
             {
-                BellaRen.Add(ref outgoingFriendRequests, pd);
+                UGen.Add(ref outgoingFriendRequests, pd);
             }
             Server.Send<SocialPOST>(string.Format("player/{0}/friend/{1}/add", LoginManager.ugid, pd.ugid));
 	        BellaRenFirebase.SendPrivateMessage(pd.ugid, MessageType.friendRequest);
@@ -201,7 +203,7 @@ namespace u
 
         internal static void CancelFriendRequest(ProfileData pd)
         {
-            BellaRen.RemoveObject(ref outgoingFriendRequests, pd);
+            UGen.RemoveObject(ref outgoingFriendRequests, pd);
             Server.Send<SocialPOST>(string.Format("player/{0}/friend/{1}/request/cancel", LoginManager.ugid, pd.ugid));
         }
 
@@ -291,7 +293,7 @@ namespace u
         internal static void UpdateRoomMessages(string roomId)
         {
             Server.Send<RoomMessagesResponse>(string.Format("player/{0}/chat/room/{1}/open", LoginManager.ugid, roomId),
-                BellaRen.Form("room", roomId), response =>
+                UGen.Form("room", roomId), response =>
                 {
                     var room = response.room;
                     // Refresh...
@@ -358,7 +360,7 @@ namespace u
                 {
                     friends.Clear();
 
-                    BellaRen.GALogEvent("Friend_Num", response.friends.Length);
+                    UGen.GALogEvent("Friend_Num", response.friends.Length);
 
                     foreach (var item in response.friends)
                     {
@@ -456,7 +458,7 @@ namespace u
             {
                 case MessageType.friendRequest:
                     {
-                        BellaRen.GALogEvent("Friend_Request_Received");
+                        UGen.GALogEvent("Friend_Request_Received");
                         ProfileData.Get(senderUgid, (pd) =>
                         {
                             RefreshFriendsListsDelayed(pd, onFriendRequest);
@@ -466,11 +468,11 @@ namespace u
 
                 case MessageType.friendRequestAccepted:
                     {
-                        BellaRen.GALogEvent("Friend_Accept");
+                        UGen.GALogEvent("Friend_Accept");
                         ProfileData.Get(senderUgid, (pd) =>
                         {
                             // Remove this data from outgoing
-                            BellaRen.RemoveObject(ref outgoingFriendRequests, pd);
+                            UGen.RemoveObject(ref outgoingFriendRequests, pd);
                             RefreshFriendsListsDelayed(pd, onFriendRequestAccepted);
                         });
 
@@ -482,7 +484,7 @@ namespace u
                         ProfileData.Get(senderUgid, (pd) =>
                         {
                             // Remove this data from outgoing
-							BellaRen.RemoveObject(ref outgoingFriendRequests, pd);
+							UGen.RemoveObject(ref outgoingFriendRequests, pd);
                             onFriendRequestDeclined?.Invoke(pd);
                         });
 

@@ -136,7 +136,7 @@ public class SocketManager : SingleMonoBehaviour<SocketManager>
             }
             catch (Exception e)
             {
-                BellaRen.LogException(e);
+                UGen.LogException(e);
                 CloseAllInternal();
                 continue;
             }
@@ -171,7 +171,7 @@ public class SocketManager : SingleMonoBehaviour<SocketManager>
             sslStream = null;
             client = null;
             networkStream = null;
-            BellaRen.LogException(e);   
+            UGen.LogException(e);   
         }
     }
 
@@ -223,10 +223,10 @@ public class SocketManager : SingleMonoBehaviour<SocketManager>
                 }
                 catch (AuthenticationException e)
                 {
-                    BellaRen.LogException(e);
+                    UGen.LogException(e);
                     // Can be another (internal) exception not only from validation function
                     if (e.InnerException != null)
-                        BellaRen.LogException(e.InnerException);
+                        UGen.LogException(e.InnerException);
                     // Prints to Unity\Editor.log, just for info
                     Debug.LogError("Authentication failed - closing the connection.");
                     // All streams can be disposed here as error with certificate can signal some MITM-attack
@@ -240,7 +240,7 @@ public class SocketManager : SingleMonoBehaviour<SocketManager>
             }
             catch (Exception e)
             {
-                BellaRen.LogException(e);
+                UGen.LogException(e);
                 failCount = Mathf.Min(maxFailCount, failCount + 1);
                 Thread.Sleep(failCount*2000);
                 continue;
@@ -360,7 +360,7 @@ public class SocketManager : SingleMonoBehaviour<SocketManager>
                         {
                             // The terminator byte is not part of the body; the body is the len
                             // bytes starting at pos.
-                            var thisBuf = BellaRen.SubBuffer(inBuf, pos, pos + len);
+                            var thisBuf = UGen.SubBuffer(inBuf, pos, pos + len);
 
                             var howManyLeft = currentBufferSize - len - pos;
                             // Moves what is left of the next message to the front of the buffer.

@@ -1,6 +1,4 @@
-using StructPunch;
 using u;
-using UI.Systems.MidScreenOverlay.Logic;
 using UnityEngine;
 
 /// <summary>
@@ -22,6 +20,11 @@ public enum StartMode : byte
     raceChallenge, //Head to head, Race challenge
     overmap, //If this is a dev build that starts inside the city center
     invalid, //nobody should use it, but it is a default if nothing else is set yet
+    // Appended for callers: the modes of the other copy (StartMode.2.cs) and older names; none and
+    // commons are the outpost (preLobby), menu the main menu (offline).
+    tutorialStage1, tutorialStage2, tutorialStage3, tutorialIntro, tinkering, adminIndex, aiTest, adminAccess,
+    arena1, arena_18, arena_22, race_18,
+    none = preLobby, commons = preLobby, menu = offline,
 }
 
 namespace u

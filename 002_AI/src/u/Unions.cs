@@ -35,5 +35,12 @@ namespace u
         /// </summary>
         [FieldOffset(0)]
         public int data;
+
+        /// <summary>Points of team i (0..3).</summary>
+        public byte this[int i]
+        {
+            get => points[i];
+            set => points[i] = value;
+        }
     }
 }

@@ -6,7 +6,6 @@ using static UGen;
 using Unity.Mathematics;
 using System.Runtime.CompilerServices;
 using System.Collections.Generic;
-using Extensions;
 
 
 public static class Geometry {
@@ -290,7 +289,7 @@ struct Extents {
 			center = math.transform(lb,s.center);
 			// A sphere's extents stay the same under any rotation, so only the center is
 			// transformed.
-			extents = (float3)_xxx(s.radius);
+			extents = (float3)s.radius._xxx();
 			return;
 		}
 		var b = c as BoxCollider;

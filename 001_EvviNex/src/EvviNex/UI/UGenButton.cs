@@ -2,22 +2,21 @@ using UnityEngine;
 using UnityEngine.Events;
 using EvviNex.TRoutines;
 using Sirenix.OdinInspector;
-using ObjectEx;
 
 namespace EvviNex.UI
 {
     /// <summary>
     /// This class provide all the functionality of a UI button and also provides additional functionality. Please use this class if you want to create button that go above and beyond what the standard Unity button provides.
     /// </summary>
-    [RequireComponent(typeof(CanvasRenderer)), DisallowMultipleComponent, RequireComponent(typeof(global::UI.Generic.Animatable.GraphicAnimatable), typeof(UGenUIEventClick))]
-    public class UGenButton : UGenUIElement
+    [RequireComponent(typeof(CanvasRenderer)), DisallowMultipleComponent, RequireComponent(typeof(global::UI.Generic.Animatable.GraphicAnimatable), typeof(BellaRenUIEventClick))]
+    public class UGenButton : BellaRenUIElement
     {
         /// <summary>
-        /// Cached lazily by ClickEvent; the required UGenUIEventClick component guarantees it can
+        /// Cached lazily by ClickEvent; the required BellaRenUIEventClick component guarantees it can
         /// be found.
         /// </summary>
-        private UGenUIEventClick clickEvent = null;
-        public UGenUIEventClick ClickEvent
+        private BellaRenUIEventClick clickEvent = null;
+        public BellaRenUIEventClick ClickEvent
         {
             get
             {

@@ -3,7 +3,6 @@ using UnityEngine;
 using System;
 using Sirenix.OdinInspector;
 using DarkTonic.MasterAudio;
-using CollectionEx;
 
 namespace EvviNex.UI
 {

@@ -3,7 +3,6 @@ using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.UI;
 using EvviNex.TRoutines;
-using ObjectEx;
 
 namespace EvviNex.UI
 {
@@ -11,7 +10,7 @@ namespace EvviNex.UI
     /// This is class is for the UGenImage component. This component will have one (1) image component attached to it and will provide the user a property drawer in the Unity Editor to manipulate members for the Image component. Members like Image.Type, Image.FillMethod controlled by a dropdown when the current image type is set to Filled. Sets the image to be raycast target or not
     /// </summary>
     [RequireComponent(typeof(CanvasRenderer)), DisallowMultipleComponent]
-    public class UGenImage : UGenUIElement
+    public class UGenImage : BellaRenUIElement
     {
         #region Inspector Methods
         /// <summary>

@@ -2,7 +2,6 @@ using EvviNex;
 using UnityEngine;
 using UnityEngine.UI;
 using Sirenix.OdinInspector;
-using ObjectEx;
 
 namespace EvviNex.UI
 {
@@ -12,7 +11,7 @@ namespace EvviNex.UI
     /// If you load a texture via script or code during runtime use the mutator methods to properly update the aspect ratio component if neccessary.
     /// </summary>
     [RequireComponent(typeof(RawImage), typeof(AspectRatioFitter)), DisallowMultipleComponent]
-    public class UGenRawImage : UGenUIElement
+    public class UGenRawImage : BellaRenUIElement
     {
         /// <summary>
         /// If you are changing the image texture from the inspector, or via the Value Drawer make sure to update the

@@ -8,7 +8,7 @@ namespace EvviNex.UI
     /// This class provides is a style of UI animation that tweens the RectTransform. This animation style is very customizable
     /// </summary>
     [RequireComponent(typeof(RectTransform))]
-    public class UGenRectTransformTween : UGenUIBaseBehaviour
+    public class UGenRectTransformTween : BellaRenUIBaseBehaviour
     {
         private TRoutine rectTransformTweenTRoutine = TRoutine.Null;
         private Tween rectTransformTween = null;

@@ -3,8 +3,6 @@ using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
 using UI.Generic.Animatable;
-using ObjectEx;
-using CollectionEx;
 
 namespace EvviNex.UI
 {
@@ -13,7 +11,7 @@ namespace EvviNex.UI
     /// </summary>
     [ExecuteInEditMode]
     [RequireComponent(typeof(MeshRenderer))]
-    public class UGenUIMesh : UGenUIBaseBehaviour
+    public class UGenUIMesh : BellaRenUIBaseBehaviour
     {
         public enum FitMode
         {
@@ -113,7 +111,7 @@ namespace EvviNex.UI
             if (useParentCanvasGroupAlpha)
             {
                 // Assumes the Canvas object has a CanvasGroup; without one this throws.
-                EvviNex.CanvasHider.SetAlpha(CanvasGroup, Canvas.GetComponent<CanvasGroup>().alpha);
+                CanvasHider.SetAlpha(CanvasGroup, Canvas.GetComponent<CanvasGroup>().alpha);
             }
             
             //enable/disable the mesh renderer as needed.

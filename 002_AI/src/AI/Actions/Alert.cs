@@ -1,6 +1,5 @@
 using AI.Components;
 using AI.Core;
-using AI.Utilities;
 
 namespace AI.Actions
 {

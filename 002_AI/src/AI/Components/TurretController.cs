@@ -35,6 +35,7 @@ namespace AI.Components
         public static readonly List<TurretController> allTurrets = new List<TurretController>();
         private float fullyGrownTime;
         private MeshRenderer meshRenderer;
+        private MeshRenderer _meshRendererCached, _gooRenderer;
         public float growthTime;
 
         /// <summary>

@@ -21,7 +21,9 @@ namespace AI.Core
         /// IsSet and IsNotSet take no operand to compare.
         /// </summary>
         IsSet,
-        IsNotSet
+        IsNotSet,
+        // Older names the trees use: flags are set when true and cleared when false.
+        IsTrue = IsSet, IsFalse = IsNotSet, IsEqual = Equal
     }
 
 }

@@ -6,6 +6,8 @@ namespace AI.Core
     public enum BehaviorTreeEvent
     {
         Attacked,
-        Contacted
+        Contacted,
+        // Names the trees wait on: both are the agent being attacked (the Hider waits only while burrowed).
+        WasAttacked = Attacked, Burrowed = Attacked
     }
 }

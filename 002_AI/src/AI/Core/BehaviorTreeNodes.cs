@@ -207,6 +207,8 @@ namespace AI.Core {
 
         public SelectorNode(string name, List<Node> nodes) : base(name, nodes) {
         }
+        public SelectorNode(string name, params Node[] nodes) : base(name, new List<Node>(nodes)) {
+        }
         protected override NodeState DoEvaluate(BehaviorTreeContext context) {
             
             var key = Hash();
@@ -246,6 +248,8 @@ namespace AI.Core {
     public class SequenceNode : CompositorNode {
 
         public SequenceNode(string name, List<Node> nodes) : base(name, nodes) {
+        }
+        public SequenceNode(string name, params Node[] nodes) : base(name, new List<Node>(nodes)) {
         }
         protected override NodeState DoEvaluate(BehaviorTreeContext context) {
             

@@ -4,8 +4,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;
-using UGen;
-using EvviNex.CollectionEx;
+using static EvviNex.CollectionEx;
 using EvviNex.TRoutines;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -586,11 +585,11 @@ namespace Daldatec.Catalog
             yield return u.Server.GetTraits(HandleTraitsResponse, null);
             // Polls every frame until the catalog and salon exist, so that the newly applied data
             // can be pushed into both.
-            while(!CatalogManager.IsInitialized || u.SingleMonoBehaviourAuto<SalonController>.instance == null) {
+            while(!CatalogManager.IsInitialized || SingleMonoBehaviourAuto<SalonController>.instance == null) {
                 yield return null;
             }
             SingleMonoBehaviour<CatalogManager>.instance.UpdateAvatarData();
-            u.SingleMonoBehaviourAuto<SalonController>.instance.RefreshCatalogDisplay();
+            SingleMonoBehaviourAuto<SalonController>.instance.RefreshCatalogDisplay();
             // Set only after the catalog and display have been refreshed. If the coroutine stops
             // early, this stays false.
             IsInitialized = true;

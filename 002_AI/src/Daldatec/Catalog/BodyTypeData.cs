@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Serialization;
-using UGen;
-using EvviNex.CollectionEx;
+using static EvviNex.CollectionEx;
 
 namespace Daldatec.Catalog
 {

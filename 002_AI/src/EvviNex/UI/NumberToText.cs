@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using EvviNex;
 using Sirenix.OdinInspector;
-using static u;
+using u;
 
 namespace EvviNex.UI
 {

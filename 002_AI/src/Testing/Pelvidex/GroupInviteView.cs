@@ -81,37 +81,37 @@ namespace Testing.Pelvidex
         {
             base.Push(isModal);
 
-            BellaRen.GALogEvent("EntryInGroup", AnalyticsEventFlags.None,
+            UGen.GALogEvent("EntryInGroup", AnalyticsEventFlags.None,
                 ("GroupSize", (object) PartyManager.instance.GetActiveMemberCount()));
-            BellaRen.GALogEventByOutpostType("EntryInGroupToybox", OvermapOutpostType.Toybox);
-            BellaRen.GALogEventByOutpostType("EntryInGroupCommons", OvermapOutpostType.Commons);
-            BellaRen.GALogEventByOutpostType("EntryInGroupFinders", OvermapOutpostType.Discovery);
-            BellaRen.GALogEventByOutpostType("EntryInGroupSpeedway", OvermapOutpostType.Movement);
-            BellaRen.GALogEventByOutpostType("EntryInGroupBackyard", OvermapOutpostType.PVP_0);
-            BellaRen.GALogEventByOutpostType("EntryInGroupBackyard", OvermapOutpostType.PVP_1);
-            BellaRen.GALogEventByOutpostType("EntryInGroupBackyard", OvermapOutpostType.PVP_2);
+            UGen.GALogEventByOutpostType("EntryInGroupToybox", OvermapOutpostType.Toybox);
+            UGen.GALogEventByOutpostType("EntryInGroupCommons", OvermapOutpostType.Commons);
+            UGen.GALogEventByOutpostType("EntryInGroupFinders", OvermapOutpostType.Discovery);
+            UGen.GALogEventByOutpostType("EntryInGroupSpeedway", OvermapOutpostType.Movement);
+            UGen.GALogEventByOutpostType("EntryInGroupBackyard", OvermapOutpostType.PVP_0);
+            UGen.GALogEventByOutpostType("EntryInGroupBackyard", OvermapOutpostType.PVP_1);
+            UGen.GALogEventByOutpostType("EntryInGroupBackyard", OvermapOutpostType.PVP_2);
         }
 
         public override void Pop()
         {
             base.Pop();
             
-            BellaRen.GALogEvent("GroupExit", AnalyticsEventFlags.None,
+            UGen.GALogEvent("GroupExit", AnalyticsEventFlags.None,
                 ("GroupSize", (object) PartyManager.instance.GetActiveMemberCount()));
             // Each exit event is timed against the matching entry event logged in Push, so the
             // name pairs must stay in step with it.
-            BellaRen.GALogTimedEventByOutpostType("GroupExitToybox", "EntryInGroupToybox", OvermapOutpostType.Toybox, false);
-            BellaRen.GALogTimedEventByOutpostType("GroupExitCommons", "EntryInGroupCommons", OvermapOutpostType.Commons,
+            UGen.GALogTimedEventByOutpostType("GroupExitToybox", "EntryInGroupToybox", OvermapOutpostType.Toybox, false);
+            UGen.GALogTimedEventByOutpostType("GroupExitCommons", "EntryInGroupCommons", OvermapOutpostType.Commons,
                 false);
-            BellaRen.GALogTimedEventByOutpostType("GroupExitFinders", "EntryInGroupFinders", OvermapOutpostType.Discovery,
+            UGen.GALogTimedEventByOutpostType("GroupExitFinders", "EntryInGroupFinders", OvermapOutpostType.Discovery,
                 false);
-            BellaRen.GALogTimedEventByOutpostType("GroupExitSpeedway", "EntryInGroupSpeedway",
+            UGen.GALogTimedEventByOutpostType("GroupExitSpeedway", "EntryInGroupSpeedway",
                 OvermapOutpostType.Movement, false);
-            BellaRen.GALogTimedEventByOutpostType("GroupExitBackyard", "EntryInGroupBackyard", OvermapOutpostType.PVP_0,
+            UGen.GALogTimedEventByOutpostType("GroupExitBackyard", "EntryInGroupBackyard", OvermapOutpostType.PVP_0,
                 false);
-            BellaRen.GALogTimedEventByOutpostType("GroupExitBackyard", "EntryInGroupBackyard", OvermapOutpostType.PVP_1,
+            UGen.GALogTimedEventByOutpostType("GroupExitBackyard", "EntryInGroupBackyard", OvermapOutpostType.PVP_1,
                 false);
-            BellaRen.GALogTimedEventByOutpostType("GroupExitBackyard", "EntryInGroupBackyard", OvermapOutpostType.PVP_2,
+            UGen.GALogTimedEventByOutpostType("GroupExitBackyard", "EntryInGroupBackyard", OvermapOutpostType.PVP_2,
                 false);
         }
         
@@ -273,7 +273,7 @@ namespace Testing.Pelvidex
         /// </summary>
         private void CreateFriends(ProfileData[] profileDatas)
         {
-            if (BellaRen.IsNullOrEmpty(profileDatas))
+            if (UGen.IsNullOrEmpty(profileDatas))
             {
                 return;
             }

@@ -66,7 +66,7 @@ namespace Trackmania.Admin
 			// The game mode and the network start mode are both set to race challenge before the
 			// level load begins.
 			ScoreManager.gameMode = GameMode.raceChallenge;
-			NetworkManager.SetStartMode( u.StartMode.raceChallenge );
+			NetworkManager.SetStartMode( StartMode.raceChallenge );
 			GameStateManager.instance.LoadRaceChallengeLevelFromCommons( new LevelId( _data.levelRecord.title, _data.levelRecord.id ) );
 			MiniGame.ChallengeRace.instance.RecordDefaultGhost = true;
 			// The admin tool is popped last, after the launch has been requested.

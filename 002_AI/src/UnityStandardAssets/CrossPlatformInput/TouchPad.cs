@@ -367,7 +367,7 @@ namespace UnityStandardAssets.CrossPlatformInput
 							bool notQuickDeleteDrag = !canLongDelete || Time.time < deleteTimestamp + (delTimeThreshold * 0.5f);
 							if(isValidPlacementTap && notQuickDeleteDrag)
 							{
-								ConstructionManager.ProcessConstruction(data.position);
+								ConstructionManager.ProcessConstruction(data.position, true, false);
 							}
 						}
 						else

@@ -29,7 +29,7 @@ namespace UI.Systems.PushNotifications
         protected override void Awake()
         {
             base.Awake();
-            if (!BellaRen.firebaseDisabled)
+            if (!UGen.firebaseDisabled)
             {
                 FirebaseMessaging.SubscribeAsync(NOTIFICATION_TOPIC).ContinueWith((Task task) => {
                 });

@@ -240,19 +240,19 @@ namespace UI.Systems.Social
                 var queryTasks = new Task[friends.Count];
                 for (int i = 0; i < friends.Count; i++)
                 {
-                    queryTasks[i] = u.UGenFirebase.GetStatusAsync(friends[i], onFriendStatusUpdated);
+                    queryTasks[i] = u.BellaRenFirebase.GetStatusAsync(friends[i], onFriendStatusUpdated);
                 }
                 var waiter = Task.WhenAll(queryTasks);
                 while (!waiter.IsCompleted && !waiter.IsFaulted) yield return null;
                 OnlineMemberCount = _newOnlineMemberCount;
-                u.SingleMonoBehaviourAuto<UI.Systems.Social.Friends.FriendManagerView>.instance.onFriendsOnlineStatusUpdated();
+                SingleMonoBehaviourAuto<UI.Systems.Social.Friends.FriendManagerView>.instance.onFriendsOnlineStatusUpdated();
                 // Real seconds are used so the poll keeps its 3.5 second pace however game time is
                 // scaled.
                 yield return TRoutine.WaitRealSeconds(3.5F);
             }
         }
 
-        private void onFriendStatusUpdated(int ugid, u.UGenFirebase.PlayerInfo.Status status)
+        private void onFriendStatusUpdated(int ugid, u.BellaRenFirebase.PlayerInfo.Status status)
         {
             // Counts every online reply, including outgoing requests, so OnlineMemberCount can
             // exceed the members shown online.

@@ -1,5 +1,5 @@
 using u;
-using u.UGenFirebase;
+using static u.BellaRenFirebase;
 using UI.Systems.Social.Profile;
 
 namespace UI.Systems.Social

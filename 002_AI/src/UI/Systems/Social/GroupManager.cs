@@ -35,11 +35,11 @@ namespace UI.Systems.Social
         public int OutgoingRequestCount => _outgoingMemberRequests.Count;
 
         /// <summary>
-        /// Does nothing when UGenChat has no proxy for this ugid.
+        /// Does nothing when BellaRenChat has no proxy for this ugid.
         /// </summary>
         internal static void JoinGame(int ugid)
         {
-            var proxy = UGenChat.GetProxy(ugid);
+            var proxy = BellaRenChat.GetProxy(ugid);
             if (proxy != null) proxy.Triggered();
         }
 

@@ -13,57 +13,57 @@ namespace UI.Systems.Social
         /// Maps each start mode to the status shown to friends. Several modes share one status, for
         /// example both time-trial modes map to InQuickMatch.
         /// </summary>
-        internal static OnlineStatus Get(u.StartMode mode)
+        internal static OnlineStatus Get(StartMode mode)
         {
-            if (mode == u.StartMode.commons)
+            if (mode == StartMode.commons)
             {
                 return OnlineStatus.InCommons;
             }
-            if (mode == u.StartMode.personalDaldatec)
+            if (mode == StartMode.personalDaldatec)
             {
                 return OnlineStatus.InHomeBase;
             }
-            if (mode == u.StartMode.playground)
+            if (mode == StartMode.playground)
             {
                 return OnlineStatus.InPlayground;
             }
             
-            if (mode == u.StartMode.race)
+            if (mode == StartMode.race)
             {
                 return OnlineStatus.InRace;
             }
 
-            if (mode == u.StartMode.raceChallenge)
+            if (mode == StartMode.raceChallenge)
             {
                 return OnlineStatus.InRaceChallenge;
             }
 
-            if (mode == u.StartMode.timeTrial || mode == u.StartMode.timeTrialAi)
+            if (mode == StartMode.timeTrial || mode == StartMode.timeTrialAi)
             {
                 return OnlineStatus.InQuickMatch;
             }
 
-            if (mode == u.StartMode.joinLevel || mode == u.StartMode.menuToLevel)
+            if (mode == StartMode.joinLevel || mode == StartMode.menuToLevel)
             {
                 return OnlineStatus.InGallery;
             }
 
-            if (mode == u.StartMode.menuToGizmo)
+            if (mode == StartMode.menuToGizmo)
             {
                 return OnlineStatus.InBuilder;
             }
 
-            if (mode == u.StartMode.overmap)
+            if (mode == StartMode.overmap)
             {
                 return OnlineStatus.InOvermap;
             }
 
-            if (mode == u.StartMode.avatarCustomization)
+            if (mode == StartMode.avatarCustomization)
             {
                 return OnlineStatus.InAvatarCustomization;
             }
             
-            if (mode == u.StartMode.aiTest)
+            if (mode == StartMode.aiTest)
             {
                 return OnlineStatus.InAiTest;
             }

@@ -7,7 +7,8 @@ using UI.Systems.Social.Chat;
 using UI.Systems.Social.Chat.Data;
 using UI.Systems.Social.Profile;
 using UnityEngine;
-using static u.UGenFirebase;
+using Testing.Pelvidex;
+using static u.BellaRenFirebase;
 using static UGen;
 
 namespace UI.Systems.Social
@@ -111,7 +112,7 @@ namespace UI.Systems.Social
             // invites are cleared.
             CleanupPreviousParty();
             
-            UGenFirebase.SubscribeToPartyInviteMailbox(HandleFirebaseRequestAdded, HandleFirebaseRequestRemoved);
+            BellaRenFirebase.SubscribeToPartyInviteMailbox(HandleFirebaseRequestAdded, HandleFirebaseRequestRemoved);
         }
 
         /// <summary>
@@ -120,10 +121,10 @@ namespace UI.Systems.Social
         /// </summary>
         private async Task CleanupPreviousParty()
         {
-            var partyId = await UGenFirebase.GetPlayerPartyAsync(LoginManager.ugid);
+            var partyId = await BellaRenFirebase.GetPlayerPartyAsync(LoginManager.ugid);
             if (partyId != 0)
             {
-                PlayerParty party = await UGenFirebase.GetPartyAsync(partyId);
+                PlayerParty party = await BellaRenFirebase.GetPartyAsync(partyId);
                 if (party != null)
                 {
                     // SetParty has to run before Leave, which reads _party.id and LeaderUgid.
@@ -148,10 +149,10 @@ namespace UI.Systems.Social
                 }
             }
 
-            var requests = await UGenFirebase.GetPartyRequestsAsync(LoginManager.ugid);
+            var requests = await BellaRenFirebase.GetPartyRequestsAsync(LoginManager.ugid);
             
             for (var i = 0; i < requests.Count; i++)
-                await UGenFirebase.DeclinePartyRequestAsync(requests[i].Item1);
+                await BellaRenFirebase.DeclinePartyRequestAsync(requests[i].Item1);
         }
 
         internal async Task Create()
@@ -162,17 +163,17 @@ namespace UI.Systems.Social
             var partyId = ((long) LoginManager.ugid << 32) + System.DateTime.UtcNow.Ticks;
             // Subscriptions are made before the party node is written, so the creator's own
             // member-added event is received.
-            UGenFirebase.SubscribeToPartyEvents(partyId, HandleFirebaseMemberAdded, HandleFirebaseMemberChanged, HandleFirebaseMemberRemoved);
-            UGenFirebase.SubscribeToPartyChat(partyId, HandleFirebaseChatMessageAdded, HandleFirebaseChatMessageRemoved);
-            UGenFirebase.SubscribeToPartyQueue(partyId, HandleFirebaseQueueEventSet, HandleFirebaseQueueRequested);
+            BellaRenFirebase.SubscribeToPartyEvents(partyId, HandleFirebaseMemberAdded, HandleFirebaseMemberChanged, HandleFirebaseMemberRemoved);
+            BellaRenFirebase.SubscribeToPartyChat(partyId, HandleFirebaseChatMessageAdded, HandleFirebaseChatMessageRemoved);
+            BellaRenFirebase.SubscribeToPartyQueue(partyId, HandleFirebaseQueueEventSet, HandleFirebaseQueueRequested);
             
-            var party = await UGenFirebase.CreatePartyAsync(partyId, LoginManager.ugid);
+            var party = await BellaRenFirebase.CreatePartyAsync(partyId, LoginManager.ugid);
             HandlePartyCreated(party);
         }
 
         internal async Task Join(long pid)
         {
-            var party = await UGenFirebase.GetPartyAsync(pid);
+            var party = await BellaRenFirebase.GetPartyAsync(pid);
             // A null party returns early inside HandlePartyCreated, but the loop below would still
             // dereference it.
             HandlePartyCreated(party);
@@ -185,9 +186,9 @@ namespace UI.Systems.Social
                 ProfileData.Get(member.Key, p => HandleMemberAdded(PartyManagerMemberArgs.Create(p, (PlayerPartyMemberStatus) member.Value)));
             }
            
-            UGenFirebase.SubscribeToPartyEvents(party.id, HandleFirebaseMemberAdded, HandleFirebaseMemberChanged, HandleFirebaseMemberRemoved);
-            UGenFirebase.SubscribeToPartyChat(party.id, HandleFirebaseChatMessageAdded, HandleFirebaseChatMessageRemoved);
-            UGenFirebase.SubscribeToPartyQueue(party.id, HandleFirebaseQueueEventSet, HandleFirebaseQueueRequested);
+            BellaRenFirebase.SubscribeToPartyEvents(party.id, HandleFirebaseMemberAdded, HandleFirebaseMemberChanged, HandleFirebaseMemberRemoved);
+            BellaRenFirebase.SubscribeToPartyChat(party.id, HandleFirebaseChatMessageAdded, HandleFirebaseChatMessageRemoved);
+            BellaRenFirebase.SubscribeToPartyQueue(party.id, HandleFirebaseQueueEventSet, HandleFirebaseQueueRequested);
         }
 
         /// <summary>
@@ -216,7 +217,7 @@ namespace UI.Systems.Social
             _outgoingMemberRequests.Clear();
 
             IsValid = false;
-            await UGenFirebase.DestroyPartyAsync(_party.id);
+            await BellaRenFirebase.DestroyPartyAsync(_party.id);
         }
 
         /// <summary>
@@ -292,7 +293,7 @@ namespace UI.Systems.Social
                     await SetNewLeader(newLeader);
                 }
 
-                await UGenFirebase.RemovePartyMemberAsync(_party.id, LoginManager.ugid);
+                await BellaRenFirebase.RemovePartyMemberAsync(_party.id, LoginManager.ugid);
             }
             else
             {
@@ -310,7 +311,7 @@ namespace UI.Systems.Social
             
             if (_party == null)
             {
-                var requests = await UGenFirebase.GetPartyRequestsAsync(LoginManager.ugid);
+                var requests = await BellaRenFirebase.GetPartyRequestsAsync(LoginManager.ugid);
                 for (var i = 0; i < requests.Count; i++)
                 {
                     if (requests[i].Item2 == args.profileData.ugid)
@@ -339,7 +340,7 @@ namespace UI.Systems.Social
             if (_members.Count >= MaxPartySize)
                 return;
 
-            await UGenFirebase.SendPartyRequestAsync(_party.id, LoginManager.ugid, args.profileData.ugid);
+            await BellaRenFirebase.SendPartyRequestAsync(_party.id, LoginManager.ugid, args.profileData.ugid);
 
             base.SendRequest(args);
         }
@@ -348,7 +349,7 @@ namespace UI.Systems.Social
         {
             GALogEvent("GroupInviteCancelled", AnalyticsEventFlags.None);
             
-            await UGenFirebase.CancelPartyRequestAsync(_party.id, args.profileData.ugid);
+            await BellaRenFirebase.CancelPartyRequestAsync(_party.id, args.profileData.ugid);
         }
 
         internal override async void AcceptRequest(PartyManagerRequestArgs args)
@@ -359,14 +360,14 @@ namespace UI.Systems.Social
             // Join runs before the accept write so the subscriptions exist when this player's
             // status changes from pending to member.
             await Join(args.pid);
-            await UGenFirebase.AcceptPartyRequestAsync(args.pid);
+            await BellaRenFirebase.AcceptPartyRequestAsync(args.pid);
 
             base.AcceptRequest(args);
         }
 
         internal override async void DeclineRequest(PartyManagerRequestArgs args)
         {
-            await UGenFirebase.DeclinePartyRequestAsync(args.pid);
+            await BellaRenFirebase.DeclinePartyRequestAsync(args.pid);
 
             base.DeclineRequest(args);
         }
@@ -385,7 +386,7 @@ namespace UI.Systems.Social
                     await SetNewLeader(newLeader);
                 }
 
-                await UGenFirebase.RemovePartyMemberAsync(_party.id, ugid);
+                await BellaRenFirebase.RemovePartyMemberAsync(_party.id, ugid);
             }
             else
             {
@@ -407,19 +408,19 @@ namespace UI.Systems.Social
         {
             if (GetMemberStatus(LoginManager.ugid) == PlayerPartyMemberStatus.Leader)
             {
-                await UGenFirebase.SetMemberStatusAsync(_party.id, LeaderUgid, PlayerPartyMemberStatus.Member);
-                await UGenFirebase.SetMemberStatusAsync(_party.id, ugid, PlayerPartyMemberStatus.Leader);
+                await BellaRenFirebase.SetMemberStatusAsync(_party.id, LeaderUgid, PlayerPartyMemberStatus.Member);
+                await BellaRenFirebase.SetMemberStatusAsync(_party.id, ugid, PlayerPartyMemberStatus.Leader);
             }
         }
 
         internal Task SendMessage(string message)
         {
-            return UGenFirebase.SendPartyChatAsync(_party.id, LoginManager.ugid, message);
+            return BellaRenFirebase.SendPartyChatAsync(_party.id, LoginManager.ugid, message);
         }
 
         internal async Task GetRecentChat()
         {
-            List<FirebaseChatMessage> messages = await UGenFirebase.GetRecentPartyChat(_party.id, 3);
+            List<FirebaseChatMessage> messages = await BellaRenFirebase.GetRecentPartyChat(_party.id, 3);
             
             if (messages == null)
                 return;
@@ -450,14 +451,14 @@ namespace UI.Systems.Social
                         break;
                 }
                 
-                await UGenFirebase.RequestPartyQueueAsync(_party.id, LoginManager.ugid, mode);
+                await BellaRenFirebase.RequestPartyQueueAsync(_party.id, LoginManager.ugid, mode);
             }
         }
 
         internal async Task ClearPartyQueueRequest()
         {
             if (GetMemberStatus(LoginManager.ugid) == PlayerPartyMemberStatus.Leader)
-                await UGenFirebase.ClearPartyQueueRequestAsync(_party.id);
+                await BellaRenFirebase.ClearPartyQueueRequestAsync(_party.id);
         }
 
         /// <summary>
@@ -487,14 +488,14 @@ namespace UI.Systems.Social
                         break;
                 }
                 
-                await UGenFirebase.SignalPartyQueueEventAsync(_party.id, queuePrefix);
+                await BellaRenFirebase.SignalPartyQueueEventAsync(_party.id, queuePrefix);
             }
         }
 
         internal async Task ResetPartyQueueEvent()
         {
             if (GetMemberStatus(LoginManager.ugid) == PlayerPartyMemberStatus.Leader)
-                await UGenFirebase.ResetPartyQueueEventAsync(_party.id);
+                await BellaRenFirebase.ResetPartyQueueEventAsync(_party.id);
         }
 
         /// <summary>
@@ -861,9 +862,9 @@ namespace UI.Systems.Social
         /// </summary>
         private void HandlePartyDestroyed()
         {
-            UGenFirebase.UnsubscribeFromPartyEvents(_party.id, HandleFirebaseMemberAdded, HandleFirebaseMemberChanged, HandleFirebaseMemberRemoved);
-            UGenFirebase.UnsubscribeFromPartyChat(_party.id, HandleFirebaseChatMessageAdded, HandleFirebaseChatMessageRemoved);
-            UGenFirebase.UnsubscribeFromPartyQueue(_party.id, HandleFirebaseQueueEventSet, HandleFirebaseQueueRequested);
+            BellaRenFirebase.UnsubscribeFromPartyEvents(_party.id, HandleFirebaseMemberAdded, HandleFirebaseMemberChanged, HandleFirebaseMemberRemoved);
+            BellaRenFirebase.UnsubscribeFromPartyChat(_party.id, HandleFirebaseChatMessageAdded, HandleFirebaseChatMessageRemoved);
+            BellaRenFirebase.UnsubscribeFromPartyQueue(_party.id, HandleFirebaseQueueEventSet, HandleFirebaseQueueRequested);
             
             ChatManager.instance.LogPartyMessage("The group was destroyed");
 

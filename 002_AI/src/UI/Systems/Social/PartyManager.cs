@@ -26,12 +26,12 @@ namespace UI.Systems.Social
 
     internal class PartyManagerMemberArgs : IProfileDataProvider
     {
-        public static PartyManagerMemberArgs Create(ProfileData profileData, u.UGenFirebase.PlayerPartyMemberStatus status)
+        public static PartyManagerMemberArgs Create(ProfileData profileData, u.BellaRenFirebase.PlayerPartyMemberStatus status)
         {
             return new PartyManagerMemberArgs(profileData, status);
         }
 
-        PartyManagerMemberArgs(ProfileData profileData, u.UGenFirebase.PlayerPartyMemberStatus status)
+        PartyManagerMemberArgs(ProfileData profileData, u.BellaRenFirebase.PlayerPartyMemberStatus status)
         {
             this.profileData = profileData;
             Status = status;
@@ -42,6 +42,6 @@ namespace UI.Systems.Social
         /// replacing its entry.
         /// </summary>
         public ProfileData profileData { get; set; }
-        public UGenFirebase.PlayerPartyMemberStatus Status { get; set; }
+        public BellaRenFirebase.PlayerPartyMemberStatus Status { get; set; }
     }
 }

@@ -28,7 +28,7 @@ namespace UI.Systems.Social
 
 		public void UE_Show()
 		{
-			BellaRen.GALogEvent("Friend_Tap");
+			UGen.GALogEvent("Friend_Tap");
 			ShowFriendsList();
 		}
 
@@ -120,7 +120,7 @@ namespace UI.Systems.Social
 				if (GameStateManager.IsCommonsOutpost)
 				{
 					BellaRenAnalytics.SendCohortEvent("SocialEnterCommons", true);
-					BellaRen.GALogEvent("FriendsEnterCommons");
+					UGen.GALogEvent("FriendsEnterCommons");
 				}
 				if (LoginManager.IsD0)
 					BellaRenAnalytics.SendCohortEvent("D0EntryInFriends", true);
@@ -135,12 +135,12 @@ namespace UI.Systems.Social
 		{
 			// Null-conditional so hiding during teardown does not throw if the container is gone.
 			_container?.SetActive(false);
-			BellaRen.GALogTimedEvent("FriendsExit", "EntryInFriends", false);
+			UGen.GALogTimedEvent("FriendsExit", "EntryInFriends", false);
 
 			if (GameStateManager.IsCommonsOutpost)
 			{
-				BellaRen.GALogTimedEvent("SocialExitCommons", "SocialEnterCommons", false);
-				BellaRen.GALogTimedEvent("FriendsExitCommons", "FriendsEnterCommons", false);
+				UGen.GALogTimedEvent("SocialExitCommons", "SocialEnterCommons", false);
+				UGen.GALogTimedEvent("FriendsExitCommons", "FriendsEnterCommons", false);
 			}
 		}
 

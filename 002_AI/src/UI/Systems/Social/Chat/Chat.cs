@@ -3,18 +3,11 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Firebase.Analytics;
 using UI.Systems.Social.Chat.Data;
-using UI.Systems.Social.Chat.Messaging;
-using UI.Systems.Social.Chat.Widget;
-using UI.Systems.Social.Chat.Widget.AllPlayers;
-using UI.Systems.Social.Chat.Widget.EmojiPicker;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using TMPro;
-using UI.Components;
-using UI.Systems.Social.UI.SocialWidget.Social.PlayersList;
-using UnityEngine.UISystem;
 
 namespace UI.Systems.Social.Chat
 {
@@ -240,7 +233,7 @@ namespace UI.Systems.Social.Chat
             if (chatId > 0)
             {
                 // The name arrives asynchronously and overwrites whatever title is set in between.
-                u.UGenChat.GetNameFromUGID(chatId, (s) =>
+                u.BellaRenChat.GetNameFromUGID(chatId, (s) =>
                 {
                     _components.contextText.text = _dynamics.contextPrefix + s;
                 });

@@ -1,9 +1,5 @@
 using System;
-using Cosmetics;
-using I2.Loc;
 using TMPro;
-using UI.Components;
-using UI.Systems.Social.UI.SocialWidget.Social.PlayersList;
 using UnityEngine;
 using UnityEngine.UI;
 

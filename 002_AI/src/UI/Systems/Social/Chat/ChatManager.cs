@@ -97,7 +97,7 @@ namespace UI.Systems.Social.Chat
 			BellaRenAnalytics.SendCohortEvent("EntryInChat", true);
 			if (GameStateManager.IsCommonsOutpost)
 			{
-				BellaRen.GALogEvent("SocialEnterCommons");
+				UGen.GALogEvent("SocialEnterCommons");
 			}
 			SwitchView(PartyManager.instance.PartyExists);
 		}
@@ -105,10 +105,10 @@ namespace UI.Systems.Social.Chat
 		public override void Pop()
 		{
 			base.Pop();
-			BellaRen.GALogTimedEvent("ChatExit", "EntryInChat");
+			UGen.GALogTimedEvent("ChatExit", "EntryInChat");
 			if (GameStateManager.IsCommonsOutpost)
 			{
-				BellaRen.GALogTimedEvent("SocialExitCommons", "SocialEnterCommons");
+				UGen.GALogTimedEvent("SocialExitCommons", "SocialEnterCommons");
 			}
 			_components.chatList.DeselectAll();
 			if (instance.SelectedChat == -1024)
@@ -117,7 +117,7 @@ namespace UI.Systems.Social.Chat
 			}
 			else if (instance.SelectedChat == -1)
 			{
-				BellaRen.GALogTimedEventByOutpostType("ChatExitCommons", "ChatEnterCommons", OvermapOutpostType.Commons);
+				UGen.GALogTimedEventByOutpostType("ChatExitCommons", "ChatEnterCommons", OvermapOutpostType.Commons);
 			}
 		}
 
@@ -161,7 +161,7 @@ namespace UI.Systems.Social.Chat
 
 		private void EmojiCallback(EmojiDefinition emojiDefinition)
 		{
-			BellaRen.GALogEvent("ChatWin_Emo_" + emojiDefinition.type);
+			UGen.GALogEvent("ChatWin_Emo_" + emojiDefinition.type);
 			_components.chatList.InsertTextAtEndOfChatInput(emojiDefinition.structuralString);
 			_emojiValues.emojiMenuContainer.SetActive(false);
 		}
@@ -194,9 +194,9 @@ namespace UI.Systems.Social.Chat
 				case -1024:
 					if (generalChat)
 					{
-						if (BellaRen.GetEventTime("ChatEnterCommons", true) > 0)
+						if (UGen.GetEventTime("ChatEnterCommons", true) > 0)
 						{
-							BellaRen.GALogTimedEventByOutpostType("ChatExitCommons", "ChatEnterCommons", OvermapOutpostType.Commons);
+							UGen.GALogTimedEventByOutpostType("ChatExitCommons", "ChatEnterCommons", OvermapOutpostType.Commons);
 						}
 					}
 					_components.generalTabBackgroundGraphic.color = _data.unselectedTabColor;
@@ -222,7 +222,7 @@ namespace UI.Systems.Social.Chat
 			{
 				if (chatId == -1)
                 {
-					BellaRen.GALogEventByOutpostType("ChatEnterCommons", OvermapOutpostType.Commons);
+					UGen.GALogEventByOutpostType("ChatEnterCommons", OvermapOutpostType.Commons);
 				}
 				SelectChat(chatId);
 			}
@@ -307,7 +307,7 @@ namespace UI.Systems.Social.Chat
 			if (local)
 			{
 				chatMessageData = new ChatMessageData(-1, 0, "", text, new List<ChatMessageData.Reaction>(),
-					new List<int>());
+					new List<int>(), false, System.DateTime.UtcNow, false);
 				chatMessageData.special = true;
 				InboundMessage(chatMessageData);
 			}
@@ -315,7 +315,7 @@ namespace UI.Systems.Social.Chat
 			{
 				text = SPECIAL_MESSAGE_STRING + text;
 				chatMessageData = new ChatMessageData(-1, 0, "", text, new List<ChatMessageData.Reaction>(),
-					new List<int>());
+					new List<int>(), false, System.DateTime.UtcNow, false);
 				OutboundMessage(chatMessageData);
 			}
 		}
@@ -353,7 +353,7 @@ namespace UI.Systems.Social.Chat
 		internal void LogPartyMessage(string text)
 		{
 			var chatMessageData = new ChatMessageData(-1024, 0, "", text, new List<ChatMessageData.Reaction>(),
-				new List<int>(), false, System.DateTime.UtcNow);
+				new List<int>(), false, System.DateTime.UtcNow, false);
 			chatMessageData.special = true;
 			InboundMessage(chatMessageData);
 		}
@@ -400,7 +400,7 @@ namespace UI.Systems.Social.Chat
         {
 			var chatMessageData = new ChatMessageData(-1, 0, "", 
 				string.Format("{0},{1},{2}", RECALL_MESSAGE_STRING, -1, messageId), new List<ChatMessageData.Reaction>(),
-				new List<int>(), LoginManager.isAdmin);
+				new List<int>(), LoginManager.isAdmin, System.DateTime.UtcNow, false);
 			OutboundMessage(chatMessageData);
 		}
 
@@ -408,7 +408,7 @@ namespace UI.Systems.Social.Chat
 		{
 			if (SingleWindow<ChatManager>.instance.SelectedChat != -1)
 			{
-				BellaRen.GALogEventByOutpostType("ChatEnterCommons", OvermapOutpostType.Commons);
+				UGen.GALogEventByOutpostType("ChatEnterCommons", OvermapOutpostType.Commons);
 			}
 			SelectChat(-1);
 		}
@@ -427,30 +427,30 @@ namespace UI.Systems.Social.Chat
 		}
 		private void GroupChatAnalytics()
 		{
-			BellaRen.GALogEvent("EntryInGroupChat");
-			BellaRen.GALogEventByOutpostType("EntryInGroupChatToybox", OvermapOutpostType.Toybox);
-			BellaRen.GALogEventByOutpostType("EntryInGroupChatCommons", OvermapOutpostType.Commons);
-			BellaRen.GALogEventByOutpostType("EntryInGroupChatFinders", OvermapOutpostType.Discovery);
-			BellaRen.GALogEventByOutpostType("EntryInGroupChatSpeedway", OvermapOutpostType.Movement);
-			BellaRen.GALogEventByOutpostType("EntryInGroupChatBackyard", OvermapOutpostType.PVP_0);
-			BellaRen.GALogEventByOutpostType("EntryInGroupChatBackyard", OvermapOutpostType.PVP_1);
-			BellaRen.GALogEventByOutpostType("EntryInGroupChatBackyard", OvermapOutpostType.PVP_2);
-			BellaRen.GALogEventWithCondition("EntryInGroupChatBattle", GameStateManager.isInActiveMatch);
+			UGen.GALogEvent("EntryInGroupChat");
+			UGen.GALogEventByOutpostType("EntryInGroupChatToybox", OvermapOutpostType.Toybox);
+			UGen.GALogEventByOutpostType("EntryInGroupChatCommons", OvermapOutpostType.Commons);
+			UGen.GALogEventByOutpostType("EntryInGroupChatFinders", OvermapOutpostType.Discovery);
+			UGen.GALogEventByOutpostType("EntryInGroupChatSpeedway", OvermapOutpostType.Movement);
+			UGen.GALogEventByOutpostType("EntryInGroupChatBackyard", OvermapOutpostType.PVP_0);
+			UGen.GALogEventByOutpostType("EntryInGroupChatBackyard", OvermapOutpostType.PVP_1);
+			UGen.GALogEventByOutpostType("EntryInGroupChatBackyard", OvermapOutpostType.PVP_2);
+			UGen.GALogEventWithCondition("EntryInGroupChatBattle", GameStateManager.isInActiveMatch);
 		}
 		private void GroupChatExitAnalytics()
         {
-			if (BellaRen.GetEventTime("EntryInGroupChat", true) < 0) return;
-			BellaRen.GALogTimedEvent("GroupChatExit", "EntryInGroupChat");
-			BellaRen.GALogTimedEventByOutpostType("GroupChatExitToybox", "EntryInGroupChatToybox", OvermapOutpostType.Toybox);
-			BellaRen.GALogTimedEventByOutpostType("GroupChatExitCommons", "EntryInGroupChatCommons", OvermapOutpostType.Commons);
-			BellaRen.GALogTimedEventByOutpostType("GroupChatExitFinders", "EntryInGroupChatFinders", OvermapOutpostType.Discovery);
-			BellaRen.GALogTimedEventByOutpostType("GroupChatExitSpeedway", "EntryInGroupChatSpeedway", OvermapOutpostType.Movement);
-			BellaRen.GALogTimedEventByOutpostType("GroupChatExitBackyard", "EntryInGroupChatBackyard", OvermapOutpostType.PVP_0);
-			BellaRen.GALogTimedEventByOutpostType("GroupChatExitBackyard", "EntryInGroupChatBackyard", OvermapOutpostType.PVP_1);
-			BellaRen.GALogTimedEventByOutpostType("GroupChatExitBackyard", "EntryInGroupChatBackyard", OvermapOutpostType.PVP_2);
+			if (UGen.GetEventTime("EntryInGroupChat", true) < 0) return;
+			UGen.GALogTimedEvent("GroupChatExit", "EntryInGroupChat");
+			UGen.GALogTimedEventByOutpostType("GroupChatExitToybox", "EntryInGroupChatToybox", OvermapOutpostType.Toybox);
+			UGen.GALogTimedEventByOutpostType("GroupChatExitCommons", "EntryInGroupChatCommons", OvermapOutpostType.Commons);
+			UGen.GALogTimedEventByOutpostType("GroupChatExitFinders", "EntryInGroupChatFinders", OvermapOutpostType.Discovery);
+			UGen.GALogTimedEventByOutpostType("GroupChatExitSpeedway", "EntryInGroupChatSpeedway", OvermapOutpostType.Movement);
+			UGen.GALogTimedEventByOutpostType("GroupChatExitBackyard", "EntryInGroupChatBackyard", OvermapOutpostType.PVP_0);
+			UGen.GALogTimedEventByOutpostType("GroupChatExitBackyard", "EntryInGroupChatBackyard", OvermapOutpostType.PVP_1);
+			UGen.GALogTimedEventByOutpostType("GroupChatExitBackyard", "EntryInGroupChatBackyard", OvermapOutpostType.PVP_2);
 			if (GameStateManager.isInActiveMatch)
 			{
-				BellaRen.GALogTimedEvent("GroupChatExitBattle", "EntryInGroupChatBattle");
+				UGen.GALogTimedEvent("GroupChatExitBattle", "EntryInGroupChatBattle");
 			}
 		}
 	}

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using UI.Systems.Social.Chat.Data;
 using System;
 using ProfileData = UI.Systems.Social.Profile.ProfileData;
-using LazyFollow = u.LazyFollow;
 
 namespace UI.Systems.Social.Chat
 {

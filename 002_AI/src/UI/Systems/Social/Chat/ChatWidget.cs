@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using LazyFollow = u.LazyFollow;
 using UnityEngine;
 using TMPro;
 using UnityEngine.Events;

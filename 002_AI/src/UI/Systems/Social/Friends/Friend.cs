@@ -3,6 +3,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using static u.BellaRenFirebase;
+using EvviNex;
 
 namespace UI.Systems.Social.Friends {
     /// <summary>

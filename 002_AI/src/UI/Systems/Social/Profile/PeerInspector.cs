@@ -115,7 +115,7 @@ namespace UI.Systems.Social.Profile {
         public void UE_Message() {
         }
         public void UE_Report() {
-            BellaRen.GALogEvent("Friend_Report");
+            UGen.GALogEvent("Friend_Report");
             Pop();
             SingleWindow<SocialManager>.instance.UE_Hide();
             SingleWindow<ReportManager>.instance.ReportPlayer(profileData.ugid, profileData.name);
@@ -126,15 +126,15 @@ namespace UI.Systems.Social.Profile {
         public void UE_JoinGame() {
             PopAll();
             FriendManager.JoinGame(profileData.ugid);
-            BellaRen.GALogEventWithCondition("MatchJoinFriend", !NetworkManager.isPersonalDaldatec);
+            UGen.GALogEventWithCondition("MatchJoinFriend", !NetworkManager.isPersonalDaldatec);
         }
         public void UE_JoinInstance() {
             PopAll();
             FriendManager.JoinInstance(profileData);
             SingleWindow<SocialManager>.instance.Pop();
 
-            BellaRen.GALogEvent("TeleportToFriend");
-            BellaRen.GALogEvent("GoToFriendOutposts");
+            UGen.GALogEvent("TeleportToFriend");
+            UGen.GALogEvent("GoToFriendOutposts");
         }
 
         public void UE_VisitHomeBase() {
@@ -166,7 +166,7 @@ namespace UI.Systems.Social.Profile {
             if (profileData.ugid == LoginManager.ugid) return;
             if (OvermapManager.IsOverMapVisible) return;
 
-            BellaRen.GALogEvent("Friend_TapProfile");
+            UGen.GALogEvent("Friend_TapProfile");
 
             // The view is shown before profileData is stored; ShowProfileView takes its data from
             // the parameter, not from the field.

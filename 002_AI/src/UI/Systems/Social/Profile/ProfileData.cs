@@ -6,7 +6,6 @@ using Photon.Realtime;
 
 using Daldatec;
 
-using UI.Systems.Avatar;
 
 using UnityEngine;
 
@@ -30,7 +29,7 @@ namespace UI.Systems.Social.Profile
 		/// </summary>
 		internal int chatId => ugid;
 
-		internal bool pendingRequest => BellaRen.ContainsRef(u.SocialServer.outgoingFriendRequests, this);
+		internal bool pendingRequest => UGen.ContainsRef(u.SocialServer.outgoingFriendRequests, this);
 
 		/// <summary>
 		/// Looks up the avatar in order: known url, current room players, Firebase, then the game
@@ -38,7 +37,7 @@ namespace UI.Systems.Social.Profile
 		/// </summary>
 		internal void GetAvatarImage(Action<Sprite> setImage)
 		{
-			if (!BellaRen.IsNullOrEmpty(avatarImageUrl))
+			if (!UGen.IsNullOrEmpty(avatarImageUrl))
 			{
 				AvatarPortraitCache.Get(avatarImageUrl, setImage);
 				return;
@@ -185,7 +184,7 @@ namespace UI.Systems.Social.Profile
 						   var charMaybe = u.ServerFBHelpers.Get<Characters>(response).Chars(0);
 						   // A missing character or avatar url still gives a profile, just with no
 						   // image url.
-						   if (charMaybe is Character c)
+						   if (charMaybe is Daldatec.Character c)
 						   {
 							   if (c.AvatarUrl is Daldatec.String s)
 								   profileData.SetAndCacheAvatarImage(u.ServerFBHelpers.S(s));

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>The build index's level details popup (a LevelInfoPanel set up by the scene).</summary>
+public class LevelInfoModal : MonoBehaviour
+{
+}

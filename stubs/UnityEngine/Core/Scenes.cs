@@ -1,0 +1,153 @@
+// Stand-in for the Unity engine: SceneManagement over scenes the host registers (EngineHost.RegisterScene).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.Events;
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single, Additive }
+    public enum UnloadSceneOptions { None, UnloadAllEmbeddedSceneObjects }
+    public enum LocalPhysicsMode { None, Physics2D, Physics3D }
+    public struct LoadSceneParameters
+    {
+        public LoadSceneMode loadSceneMode; public LocalPhysicsMode localPhysicsMode;
+        public LoadSceneParameters(LoadSceneMode mode) { loadSceneMode = mode; localPhysicsMode = LocalPhysicsMode.None; }
+    }
+
+    public struct Scene : IEquatable<Scene>
+    {
+        readonly int h;
+        internal Scene(int handle) { h = handle; }
+        internal SceneManager.Data D => SceneManager.Get(h);
+        public int handle => h;
+        public string name => D?.name ?? "";
+        public string path => D == null ? "" : "Assets/Scenes/" + D.name + ".unity";
+        public int buildIndex => D?.buildIndex ?? -1;
+        public bool isLoaded => D != null && D.loaded;
+        public bool isDirty => false;
+        public int rootCount => GetRootGameObjects().Length;
+        public bool IsValid() => D != null;
+        public GameObject[] GetRootGameObjects() { var hh = h; return EngineHost.objects.Where(g => !g.destroyed && g.tr.parentTr == null && !g.assetRoot && g.sceneHandle == hh).ToArray(); }
+        public void GetRootGameObjects(List<GameObject> rootGameObjects) { rootGameObjects.Clear(); rootGameObjects.AddRange(GetRootGameObjects()); }
+        public static bool operator ==(Scene a, Scene b) => a.h == b.h;
+        public static bool operator !=(Scene a, Scene b) => a.h != b.h;
+        public override bool Equals(object o) => o is Scene s && s.h == h;
+        public bool Equals(Scene o) => o.h == h;
+        public override int GetHashCode() => h;
+    }
+
+    public static class SceneManager
+    {
+        internal class Data { public int handle, buildIndex; public string name; public bool loaded; }
+        class Pending { public string name; public LoadSceneMode mode; public AsyncOperation op; public Data unload; }
+        static readonly List<(string name, Action build)> registry = new List<(string, Action)>();
+        static readonly List<Data> scenes = new List<Data>();
+        static readonly List<Pending> pending = new List<Pending>();
+        static int nextHandle = 1, active, building;
+        internal const int DdolHandle = -1;
+        static readonly Data ddol = new Data { handle = DdolHandle, name = "DontDestroyOnLoad", buildIndex = -1, loaded = true };
+
+        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+        public static event UnityAction<Scene> sceneUnloaded;
+        public static event UnityAction<Scene, Scene> activeSceneChanged;
+
+        static SceneManager() => ResetAll();
+        internal static void ResetAll()
+        {
+            registry.Clear(); scenes.Clear(); pending.Clear(); nextHandle = 1; building = 0;
+            var first = new Data { handle = nextHandle++, name = "Main", buildIndex = -1, loaded = true };
+            scenes.Add(first); active = first.handle;
+        }
+        internal static Data Get(int h) => h == DdolHandle ? ddol : scenes.FirstOrDefault(s => s.handle == h);
+        internal static int TargetHandle => building != 0 ? building : active;
+        internal static bool IsRegistered(string name) => registry.Any(r => r.name == name);
+        internal static void Register(string name, Action build)
+        {
+            registry.RemoveAll(r => r.name == name);
+            registry.Add((name, build));
+        }
+        static string NameOf(int buildIndex) => buildIndex >= 0 && buildIndex < registry.Count ? registry[buildIndex].name : null;
+
+        public static int sceneCount => scenes.Count;
+        public static int sceneCountInBuildSettings => registry.Count;
+        public static int loadedSceneCount => scenes.Count(s => s.loaded);
+        public static Scene GetActiveScene() => new Scene(active);
+        public static bool SetActiveScene(Scene scene)
+        {
+            if (!scene.isLoaded || scene.handle == DdolHandle) return false;
+            var old = active; active = scene.handle;
+            if (old != active) activeSceneChanged?.Invoke(new Scene(old), scene);
+            return true;
+        }
+        public static Scene GetSceneAt(int index) => new Scene(scenes[index].handle);
+        public static Scene GetSceneByName(string name) => new Scene(scenes.FirstOrDefault(s => s.name == name)?.handle ?? 0);
+        public static Scene GetSceneByBuildIndex(int buildIndex) => new Scene(scenes.FirstOrDefault(s => s.buildIndex == buildIndex)?.handle ?? 0);
+        public static Scene GetSceneByPath(string path) => new Scene(scenes.FirstOrDefault(s => new Scene(s.handle).path == path)?.handle ?? 0);
+        public static Scene CreateScene(string sceneName) { var d = new Data { handle = nextHandle++, name = sceneName, buildIndex = -1, loaded = true }; scenes.Add(d); return new Scene(d.handle); }
+        public static void MoveGameObjectToScene(GameObject go, Scene scene) { if (go.transform.parent == null) go.sceneHandle = scene.handle; }
+
+        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
+        public static void LoadScene(string sceneName, LoadSceneMode mode) => Queue(sceneName, mode);
+        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => Queue(NameOf(sceneBuildIndex), mode);
+        public static Scene LoadScene(string sceneName, LoadSceneParameters parameters) { Queue(sceneName, parameters.loadSceneMode); return default; }
+        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => Queue(sceneName, mode);
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => Queue(NameOf(sceneBuildIndex), mode);
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneParameters parameters) => Queue(sceneName, parameters.loadSceneMode);
+        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
+        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
+        public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options = UnloadSceneOptions.None)
+        {
+            var d = scene.D;
+            if (d == null || !d.loaded || scenes.Count <= 1) { Debug.LogError("Unloading the last loaded scene or an invalid scene is not supported"); return null; }
+            var p = new Pending { unload = d, op = new AsyncOperation() };
+            pending.Add(p); return p.op;
+        }
+        [Obsolete] public static bool UnloadScene(string sceneName) { Unload(GetSceneByName(sceneName).D); return true; }
+
+        static AsyncOperation Queue(string name, LoadSceneMode mode)
+        {
+            if (name == null) { Debug.LogError("Scene couldn't be loaded: invalid build index"); return null; }
+            if (!IsRegistered(name)) Debug.LogWarning($"Scene '{name}' is not registered with EngineHost.RegisterScene; loading it empty.");
+            var p = new Pending { name = name, mode = mode, op = new AsyncOperation() };
+            pending.Add(p); return p.op;
+        }
+        internal static void ProcessPending()
+        {
+            foreach (var p in pending.ToArray())
+            {
+                if (!p.op.allowSceneActivation) { p.op.progress = 0.9f; continue; }
+                pending.Remove(p);
+                if (p.unload != null) Unload(p.unload); else Load(p.name, p.mode);
+                p.op.Complete();
+            }
+        }
+        static void Unload(Data d)
+        {
+            if (d == null || !d.loaded) return;
+            foreach (var g in new Scene(d.handle).GetRootGameObjects()) EngineHost.DestroyNow(g);
+            d.loaded = false; scenes.Remove(d);
+            if (active == d.handle && scenes.Count > 0) SetActiveScene(new Scene(scenes[0].handle));
+            sceneUnloaded?.Invoke(new Scene(d.handle));
+        }
+        static void Load(string name, LoadSceneMode mode)
+        {
+            if (mode == LoadSceneMode.Single) foreach (var s in scenes.ToArray()) { foreach (var g in new Scene(s.handle).GetRootGameObjects()) EngineHost.DestroyNow(g); }
+            var d = new Data { handle = nextHandle++, name = name, buildIndex = registry.FindIndex(r => r.name == name), loaded = true };
+            scenes.Add(d);
+            var build = registry.FirstOrDefault(r => r.name == name).build;
+            var prev = building; building = d.handle;
+            try { if (build != null) EngineHost.Build(build); } finally { building = prev; }
+            if (mode == LoadSceneMode.Single)
+            {
+                var old = scenes.Where(s => s != d).ToList();
+                foreach (var s in old) { scenes.Remove(s); s.loaded = false; }
+                Time.levelLoadTime = Time.time;
+                SetActiveScene(new Scene(d.handle));
+                foreach (var s in old) sceneUnloaded?.Invoke(new Scene(s.handle));
+            }
+            sceneLoaded?.Invoke(new Scene(d.handle), mode);
+        }
+    }
+}
