@@ -20,6 +20,7 @@ public static class UnityTypeEx
     /// <summary>Component-wise quotient; a zero divisor gives 0 on that axis.</summary>
     public static Vector3 DivideBy(this Vector3 v, Vector3 d) =>
         new Vector3(d.x != 0 ? v.x / d.x : 0f, d.y != 0 ? v.y / d.y : 0f, d.z != 0 ? v.z / d.z : 0f);
+    public static bool IsZero(this Vector3 v) => v.sqrMagnitude == 0f;
     public static bool AlmostEquals(this Vector3 a, Vector3 b, float tolerance) => (a - b).sqrMagnitude <= tolerance * tolerance;
 
     /// <summary>The item nearest to position, or null when there is none.</summary>

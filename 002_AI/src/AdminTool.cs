@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using EvviNex.TRoutines;
 using UnityEngine;
+using Trackmania.Admin;
 
 /// <summary>
 /// Admin window: tabs, tool panels, and startup actions run for admins only.

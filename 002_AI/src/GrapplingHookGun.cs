@@ -178,7 +178,7 @@ public class GrapplingHookGun : Weapon
     private void LateUpdate()
     {
         // A gun with no parent has no owner to follow, so it hides itself.
-        if (transform.parent == null)
+        if (this.transform.parent == null)
         {
             gameObject.SetActive(false);
             return;

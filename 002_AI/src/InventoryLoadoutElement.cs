@@ -154,7 +154,7 @@ public class InventoryLoadoutElement : InventoryBaseElement
                 // leaves the rental running against the new loadout.
                 AdManager.instance.StopRentalTimer();
                 UpdateLoadoutElement(element, isDragAndDrop);
-            });
+            }, "Yes", null, "No");
             return;
         }
 

@@ -132,7 +132,7 @@ internal class MailboxManager : SingleWindow<MailboxManager> {
 				Populate(data);
 			},
 			(errors) => {
-				Debug.LogError("mailboxFailed " + errors.ToStringFull());
+				Debug.LogError("mailboxFailed " + errors.ToString());
 			}
 		);
 	}

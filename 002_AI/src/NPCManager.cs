@@ -117,7 +117,7 @@ internal sealed class NPCManager : SingleMonoBehaviour<NPCManager>
 		}
 		else
 		{
-			NPCWUIIndicator component = UnityEngine.Object.Instantiate(_prefabs.nPCWUIIndicator.gameObject, _components.npcWUIIndicatorContainer, instantiateInWorldSpace: false).GetComponent<NPCWUIIndicator>();
+			NPCWUIIndicator component = UnityEngine.Object.Instantiate(_prefabs.nPCWUIIndicator.gameObject, _components.npcWUIIndicatorContainer, false).GetComponent<NPCWUIIndicator>();
 			nPCVoxel.nPCWUIIndicator = component;
 			nPCVoxel.nPCWUIIndicator.Pair(nPCVoxel);
 		}

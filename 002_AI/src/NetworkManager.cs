@@ -2019,7 +2019,7 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
     internal static void RotateTowardsOnSerialize(Quaternion rot, Rigidbody rb)
     {
         quaternion currentRb = rb.rotation;
-        var angularVelocity = u.Quat.ToAxis(u.Quat.DotT(rot, currentRb)) * remoteSendInverseDt;
+        var angularVelocity = u.Quat.ToAxis(u.Quat.DotT((quaternion)rot, currentRb)) * remoteSendInverseDt;
         rb.angularVelocity = angularVelocity;
     }
 

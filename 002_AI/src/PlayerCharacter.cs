@@ -2618,7 +2618,7 @@ public sealed class PlayerCharacter : PlayerOrAi, IPunObservable, IHandInteracta
                 Vector3 dmgV = hitPoint - rb.worldCenterOfMass;
                 dmgV.y += dmgV.magnitude * meleeSwingAttackTime;
                 dmgV.Normalize();
-                g.photonView.RPC(nameof(RPCGizmoHitByMelee), RpcTarget.All, false,
+                g.photonView.RPC(nameof(Gizmo.RPCGizmoHitByMelee), RpcTarget.All, false,
                     dmgV * MELEE_GIZMO_DAMAGE, hitPoint, photonView.ownerId, massSuper, this.team);
             }
         }
@@ -3854,7 +3854,7 @@ public sealed class PlayerCharacter : PlayerOrAi, IPunObservable, IHandInteracta
                             var dmg = hammerDamage * GetBfgDamageMultiplyer();
                             if (!GameStateManager.IsPassiveSpace)
                                 otherGizmo.photonView.RPC(
-                                    nameof(PlayerOrAi.RPCGizmoHitByMelee),
+                                    nameof(Gizmo.RPCGizmoHitByMelee),
                                     RpcTarget.All, false,
                                     rotation * meleeVelocityChange *
                                     hammer.forceGain,

@@ -415,7 +415,7 @@ public abstract partial class PlayerOrAi : PhotonMonoBehaviour {
 
     IEnumerator UpdateAvatarParts () {
         yield return playerAvatar.UpdateAvatar(this);
-        var c = Team.WantTeamColors() ? Team.GetTeamColor(team).primary : playerAvatar.appearance.GetTorsoTeamColor();
+        var c = Team.WantTeamColors() ? Team.GetTeamColor(team).primary : AvatarOutfitData.GetTorsoTeamColor(playerAvatar.appearance);
         yield return StartCoroutine(GetComponentInChildren<AtlasAvatarTextures>().AtlasSkinMeshTextures(c, playerAvatar));
         atlasedMeshMaterial = atlasedMesh.material;
         UpdateMeshRenderer();

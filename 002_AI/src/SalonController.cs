@@ -119,11 +119,10 @@ public class SalonController : SingleMonoBehaviourAuto<SalonController>
             var message = "OH NO! You're still wearing items \nthat you haven't purchased yet.";
             AvatarDialogBox.instance.Open(
                 message,
-                action1: SalonController.instance.CurrentNavToggle.UpdateCatalogAndBangs,
-                buttonText1: "Go Back",
-                action2: OnReject,
-                buttonText2: "Don't Save",
-                autoDestroy: false
+                onAccept: SalonController.instance.CurrentNavToggle.UpdateCatalogAndBangs,
+                acceptText: "Go Back",
+                onReject: OnReject,
+                rejectText: "Don't Save"
             );
         }
         else

@@ -1912,7 +1912,7 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 		}
 	}
 
-	public static (int spanX, int spanZ) GetSceneDims(SceneSize sceneSize)
+	public static (int dimsX, int dimsY) GetSceneDims(SceneSize sceneSize)
 	{
 		switch(sceneSize)
 		{

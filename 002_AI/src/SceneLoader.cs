@@ -97,7 +97,7 @@ public class SceneLoader : MonoBehaviour
         var newDependencies = new List<ColorManager.PaletteData>();
         var blockRecordDependencies = new List<BlocksResponse.BlockRecord>();
         var messageRoomDependencies = new List<u.SocialServer.MessagesResponse.Room>();
-        var nullintDependencies = new Newtonsoft.Json.Utilities.DictionaryWrapper<string, int?>();
+        var nullintDependencies = new Dictionary<string, int?>();
         var colorDependencies = new List<ColorManager.ColorData>();
         var dependencies4 = new Sirenix.Serialization.DictionaryFormatter<string, Daldatec.Catalog.AvatarItemLookupData>();
         var dependencies5 = new System.Collections.Generic.Dictionary<string, Daldatec.Catalog.AvatarItemLookupData>();

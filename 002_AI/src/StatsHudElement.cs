@@ -17,8 +17,8 @@ public class StatsHudElement : MonoBehaviour
     private int totalVal;
     private int cachedVal;
 
-    [SerializeField] TweenParams colorTween = null;
-    [SerializeField] TweenParams textTween = null;
+    [SerializeField] TweenParams colorTween = default;
+    [SerializeField] TweenParams textTween = default;
 
     [SerializeField] bool _isOrdinal = false;
 

@@ -121,7 +121,7 @@ public class TrajectoryRenderer
 
     public void SetTrajectoryPoints(Vector3 pStartPosition, Vector3 velocity,
         float radius, float trajectoryTimeBetweenMarkers, int numberOfAllowedTrajectoryMarkers,
-        Rigidbody ignoreMe)
+        Rigidbody ignoreMe = null)
 	{
 		if (lineDrawGo == null && noTrajectoryMesh)
 		{

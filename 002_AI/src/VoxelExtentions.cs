@@ -4,6 +4,9 @@ using UnityEngine;
 
 public static class VoxelExtentions
 {
+	/// <summary>The block's metadata description, or its name when it has no metadata.</summary>
+	public static string GetDescription(this VoxelType type) => VoxelMetadata.GetMeta(type)?.description ?? type.ToString();
+
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static bool IsMovingPlatform(this VoxelType nvt)
 	{

@@ -368,22 +368,22 @@ public class Weapon : MonoBehaviour
 		{
 			trajectoryRenderer = new TrajectoryRenderer(
 				trajectoryMarkerPrefab: GadgetPrefabs?.TrajectoryMarkerPrefab,
-				trajectoryMarkerEndPrefabEnemy: GadgetPrefabs?.TrajectoryMarkerEndEnemyPrefab,
-				trajectoryMarkerEndPrefab: GadgetPrefabs?.TrajectoryMarkerEndPrefab,
-				dashedLine: true, 
-				wantsGravity: WantsGravity(),
-				arcIsDrawnDownward: false
+				trajectoryMarkerEndHitPrefab: GadgetPrefabs?.TrajectoryMarkerEndEnemyPrefab,
+				trajectoryMarkerEndMissPrefab: GadgetPrefabs?.TrajectoryMarkerEndPrefab,
+				wantLineRenderer: false, 
+				_wantsGravity: WantsGravity(),
+				showPlaceEnd: false
 			);
 			return;
 		}
 		
 		trajectoryRenderer = new TrajectoryRenderer(
 				trajectoryMarkerPrefab: trajectoryMarkerPrefab,
-				trajectoryMarkerEndPrefabEnemy: trajectoryMarkerEndPrefab,
-				trajectoryMarkerEndPrefab: trajectoryMarkerEndPrefab,
-				dashedLine: !WantsGravity(),
-				wantsGravity: WantsGravity(),
-				arcIsDrawnDownward: false
+				trajectoryMarkerEndHitPrefab: trajectoryMarkerEndPrefab,
+				trajectoryMarkerEndMissPrefab: trajectoryMarkerEndPrefab,
+				wantLineRenderer: WantsGravity(),
+				_wantsGravity: WantsGravity(),
+				showPlaceEnd: false
 			);
 	}
     

@@ -120,7 +120,7 @@ public class ZapGun : HandHeldWeapon
 
     public override Bullet Fire(GameObject ignoreCollisions, bool hasBfg, List<int> otherBullets, bool isReentry)
     {
-        if (PlayerHelpers.IsLocalPlayer(owner))
+        if (PlayerHelpers.IsLocalPlayer(this.owner))
         {
             SingleMonoBehaviour<CameraManager>.instance.AddShake(_cameraShake, 1f);
             Vibration.Vibrate(32);

@@ -6,7 +6,6 @@ namespace Unity.Mathematics
     public static class math
     {
         public const float PI = 3.14159265f;
-        public const float EPSILON = 1.1920929e-7f;
 
         static float2 M(float2 a, Func<float, float> f) => new float2(f(a.x), f(a.y));
         static float3 M(float3 a, Func<float, float> f) => new float3(f(a.x), f(a.y), f(a.z));
@@ -64,7 +63,6 @@ namespace Unity.Mathematics
         public static float atan2(float y, float x) => MathF.Atan2(y, x);
         public static float pow(float x, float y) => MathF.Pow(x, y);
         public static float log(float x) => MathF.Log(x);
-        public static float exp(float x) => MathF.Exp(x);
         public static float radians(float x) => x * (PI / 180f);
         public static float degrees(float x) => x * (180f / PI);
         public static void sincos(float x, out float s, out float c) { s = MathF.Sin(x); c = MathF.Cos(x); }
@@ -130,9 +128,6 @@ namespace Unity.Mathematics
         public static float3 normalizesafe(float3 a, float3 d = default) { float l = dot(a, a); return l > 1.17549435e-38f ? a * rsqrt(l) : d; }
         public static bool all(bool3 b) => b.x && b.y && b.z;
         public static bool any(bool3 b) => b.x || b.y || b.z;
-        public static float csum(float3 a) => a.x + a.y + a.z;
-        public static float cmax(float3 a) => MathF.Max(a.x, MathF.Max(a.y, a.z));
-        public static float cmin(float3 a) => MathF.Min(a.x, MathF.Min(a.y, a.z));
 
         // rotations and transforms
         public static float mul(float a, float b) => a * b;

@@ -23,11 +23,6 @@ namespace Unity.Mathematics
         public static quaternion RotateX(float angle) => Axis(angle, 0);
         public static quaternion RotateY(float angle) => Axis(angle, 1);
         public static quaternion RotateZ(float angle) => Axis(angle, 2);
-        public static quaternion AxisAngle(float3 axis, float angle)
-        {
-            math.sincos(0.5f * angle, out float s, out float c);
-            return new quaternion(new float4(axis * s, c));
-        }
 
         // Rotation whose z axis is forward and y axis lies in the plane of up.
         public static quaternion LookRotation(float3 forward, float3 up)

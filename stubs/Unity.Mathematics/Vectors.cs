@@ -59,7 +59,6 @@ namespace Unity.Mathematics
         public float2 xz => new float2(x, z);
         public float2 yz => new float2(y, z);
         public float3 yzx => new float3(y, z, x);
-        public float3 zxy => new float3(z, x, y);
         public float this[int i] { get => i == 0 ? x : i == 1 ? y : z; set { if (i == 0) x = value; else if (i == 1) y = value; else z = value; } }
         public bool Equals(float3 o) => x == o.x && y == o.y && z == o.z;
         public override bool Equals(object o) => o is float3 v && Equals(v);
@@ -118,7 +117,6 @@ namespace Unity.Mathematics
         public static bool3 operator ==(int3 a, int3 b) => new bool3(a.x == b.x, a.y == b.y, a.z == b.z);
         public static bool3 operator !=(int3 a, int3 b) => new bool3(a.x != b.x, a.y != b.y, a.z != b.z);
         public int3 yzx => new int3(y, z, x);
-        public int3 zxy => new int3(z, x, y);
         public int this[int i] { get => i == 0 ? x : i == 1 ? y : z; set { if (i == 0) x = value; else if (i == 1) y = value; else z = value; } }
         public bool Equals(int3 o) => x == o.x && y == o.y && z == o.z;
         public override bool Equals(object o) => o is int3 v && Equals(v);

@@ -1,4 +1,4 @@
-// Stand-in for Unity UI: Canvas, CanvasGroup, CanvasRenderer, UIVertex and RectTransformUtility (plain maths).
+// Stand-in for Unity UI: Canvas, CanvasGroup, CanvasRenderer, UIVertex, RectTransformUtility (plain maths), RectOffset, driven-rect records.
 using System;
 using System.Collections.Generic;
 
@@ -89,9 +89,6 @@ namespace UnityEngine
         public Mesh mesh { get; private set; }
         public Texture texture { get; private set; }
         public bool cull { get; set; }
-        public bool cullTransparentMesh { get; set; }
-        public bool hasMoved => false;
-        public int absoluteDepth { get; set; }
         public int materialCount { get => m_Materials.Count; set { while (m_Materials.Count < value) m_Materials.Add(null); if (m_Materials.Count > value) m_Materials.RemoveRange(value, m_Materials.Count - value); } }
         public void SetColor(Color color) => m_Color = color;
         public Color GetColor() => m_Color;

@@ -90,17 +90,6 @@ namespace UnityEngine.UI
             AddTriangle(start, start + 1, start + 2);
             AddTriangle(start + 2, start + 3, start);
         }
-        public void AddUIVertexStream(List<UIVertex> verts, List<int> indices) { if (verts != null) m_Verts.AddRange(verts); if (indices != null) m_Indices.AddRange(indices); }
-        public void AddUIVertexTriangleStream(List<UIVertex> verts)
-        {
-            if (verts == null) return;
-            for (int i = 0; i < verts.Count; i++) { m_Indices.Add(m_Verts.Count); m_Verts.Add(verts[i]); }
-        }
-        public void GetUIVertexStream(List<UIVertex> stream)
-        {
-            stream.Clear();
-            foreach (var i in m_Indices) stream.Add(m_Verts[i]);
-        }
         public void FillMesh(Mesh mesh)
         {
             mesh.Clear();
@@ -122,23 +111,18 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour, ICanvasElement
     {
         static Material s_DefaultUI;
-        public static Material defaultGraphicMaterial => s_DefaultUI;
+        public static Material defaultGraphicMaterial => s_DefaultUI != null ? s_DefaultUI : (s_DefaultUI = new Material(Shader.Find("UI/Default")));
         [SerializeField] protected Material m_Material;
         [SerializeField] Color m_Color = Color.white;
         [SerializeField] bool m_RaycastTarget = true;
-        [SerializeField] Vector4 m_RaycastPadding;
         protected bool m_VertsDirty, m_MaterialDirty, m_LayoutDirty;
         CanvasRenderer m_CanvasRenderer;
         RectTransform m_RectTransform;
         Canvas m_Canvas;
-        static Mesh s_WorkerMesh;
         Mesh m_CachedMesh;
-        protected static Mesh workerMesh => s_WorkerMesh ??= new Mesh();
-        protected static readonly VertexHelper s_VertexHelper = new VertexHelper();
 
         public virtual Color color { get => m_Color; set { if (m_Color == value) return; m_Color = value; SetVerticesDirty(); } }
         public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
-        public Vector4 raycastPadding { get => m_RaycastPadding; set => m_RaycastPadding = value; }
         public virtual Material defaultMaterial => defaultGraphicMaterial;
         public virtual Material material { get => m_Material != null ? m_Material : defaultMaterial; set { if (m_Material == value) return; m_Material = value; SetMaterialDirty(); } }
         public virtual Material materialForRendering
@@ -247,8 +231,6 @@ namespace UnityEngine.UI
         }
         public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => canvasRenderer.SetAlpha(alpha);
 
-        public void RegisterDirtyVerticesCallback(UnityAction action) { }
-        public void UnregisterDirtyVerticesCallback(UnityAction action) { }
         Transform ICanvasElement.transform => transform;
         bool ICanvasElement.IsDestroyed() => IsDestroyed();
     }
@@ -266,7 +248,6 @@ namespace UnityEngine.UI
         public virtual void RecalculateMasking() { SetMaterialDirty(); }
         public virtual void Cull(Rect clipRect, bool validRect) { }
         public virtual void SetClipRect(Rect clipRect, bool validRect) { }
-        public virtual void SetClipSoftness(Vector2 clipSoftness) { }
     }
 
     public abstract class BaseMeshEffect : UIBehaviour, IMeshModifier
@@ -305,7 +286,7 @@ namespace UnityEngine.UI
             {
                 var g = graphics[i];
                 if (!g.raycastTarget || !g.isActiveAndEnabled || g.canvasRenderer.cull) continue;
-                if (g.canvas != null && g.canvas.rootCanvas != cv.rootCanvas) continue;
+                if (g.canvas != cv) continue;
                 if (!RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, eventData.position, cam)) continue;
                 if (!g.Raycast(eventData.position, cam)) continue;
                 float dist = cam == null ? 0f : Vector3.Distance(cam.transform.position, g.transform.position);

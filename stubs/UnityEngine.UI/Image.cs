@@ -24,9 +24,6 @@ namespace UnityEngine.UI
         [Range(0, 1), SerializeField] float m_FillAmount = 1f;
         [SerializeField] bool m_FillClockwise = true;
         [SerializeField] int m_FillOrigin;
-        [SerializeField] bool m_UseSpriteMesh;
-        [SerializeField] float m_PixelsPerUnitMultiplier = 1f;
-        float m_AlphaHitTestMinimumThreshold;
 
         public Sprite sprite { get => m_Sprite; set { if (m_Sprite == value) return; m_Sprite = value; SetAllDirty(); } }
         public Sprite overrideSprite { get => activeSprite; set { if (m_OverrideSprite == value) return; m_OverrideSprite = value; SetAllDirty(); } }
@@ -38,9 +35,6 @@ namespace UnityEngine.UI
         public float fillAmount { get => m_FillAmount; set { var v = Mathf.Clamp01(value); if (m_FillAmount == v) return; m_FillAmount = v; SetVerticesDirty(); } }
         public bool fillClockwise { get => m_FillClockwise; set { if (m_FillClockwise == value) return; m_FillClockwise = value; SetVerticesDirty(); } }
         public int fillOrigin { get => m_FillOrigin; set { if (m_FillOrigin == value) return; m_FillOrigin = value; SetVerticesDirty(); } }
-        public bool useSpriteMesh { get => m_UseSpriteMesh; set { m_UseSpriteMesh = value; SetVerticesDirty(); } }
-        public float pixelsPerUnitMultiplier { get => m_PixelsPerUnitMultiplier; set => m_PixelsPerUnitMultiplier = Mathf.Max(0.01f, value); }
-        public float alphaHitTestMinimumThreshold { get => m_AlphaHitTestMinimumThreshold; set => m_AlphaHitTestMinimumThreshold = value; }
         public bool hasBorder => activeSprite != null && activeSprite.border.sqrMagnitude > 0f;
         public override Texture mainTexture => activeSprite != null ? activeSprite.texture : (material != null ? material.mainTexture : null);
 

@@ -195,12 +195,13 @@ namespace UnityEngine.UI
     public class LayoutRebuilder
     {
         public static void MarkLayoutForRebuild(RectTransform rect) { }
+        static bool Live<T>(T c) => !(c is Behaviour b) || b.isActiveAndEnabled;
 
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
         {
             if (layoutRoot == null) return;
-            var elements = layoutRoot.GetComponentsInChildren<ILayoutElement>();
-            var controllers = layoutRoot.GetComponentsInChildren<ILayoutController>();
+            var elements = Array.FindAll(layoutRoot.GetComponentsInChildren<ILayoutElement>(), Live);
+            var controllers = Array.FindAll(layoutRoot.GetComponentsInChildren<ILayoutController>(), Live);
             for (int i = elements.Length - 1; i >= 0; i--) elements[i].CalculateLayoutInputHorizontal();
             foreach (var c in controllers) c.SetLayoutHorizontal();
             for (int i = elements.Length - 1; i >= 0; i--) elements[i].CalculateLayoutInputVertical();

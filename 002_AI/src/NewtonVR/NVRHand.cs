@@ -218,7 +218,7 @@ namespace NewtonVR
 		{
 			// Built in Start, so Update and EndInteraction must not run before Start has created
 			// it.
-			trajectoryRenderer = new TrajectoryRenderer(trajectoryMarkerPrefab, trajectoryPlaceMarkerEndPrefab, trajectoryMarkerEndPrefab, result: false, directional: true, canAlwaysCollide: true);
+			trajectoryRenderer = new TrajectoryRenderer(trajectoryMarkerPrefab, trajectoryPlaceMarkerEndPrefab, trajectoryMarkerEndPrefab, false, true, true);
 		}
 
 		bool PreventAllSelections {

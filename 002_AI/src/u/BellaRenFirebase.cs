@@ -775,7 +775,7 @@ public static class BellaRenFirebase
                 if (!found || skill > bestSkill) { best = m.Key; bestSkill = skill; found = true; }
             }
         }
-        FirebaseMainThread.Post(() => onResult?.Invoke(best, bestSkill));
+        onResult?.Invoke(best, bestSkill);
     }
 
     #endregion

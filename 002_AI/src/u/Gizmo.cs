@@ -805,7 +805,7 @@ namespace u
 
 				foreach (var vd in voxels)
 				{
-					vd.transform.localPosition = Quat.Dot(W, vd.transform.localPosition);
+					vd.transform.localPosition = Quat.Dot(W, (float3)vd.transform.localPosition);
 				}
 			}
 		}
@@ -1829,7 +1829,7 @@ namespace u
 			vY -= math.min(0, vN);
 			float airTime = -vY * 2 / Physics.gravity.y;
 			var camFlat = new float3(CameraManager.cameraZ.x, 0, CameraManager.cameraZ.z);
-			var spin = Quat.ToAxis(Quat.DotT(Quat.LookRotationYZ(n, camFlat), body.rotation));
+			var spin = Quat.ToAxis(Quat.DotT(Quat.LookRotationYZ(n, camFlat), (quaternion)body.rotation));
 			body.AddForce(n * vY, ForceMode.VelocityChange);
 			if (wantFlip)
 			{

@@ -94,7 +94,7 @@ namespace u {
         }
 
         private static bool IsUsable(ref VoxelStruct v) =>
-            v.voxelType != 0 && v.voxelType < VoxelMetadata.all.Length && VoxelMetadata.all[v.voxelType] != null
+            v.voxelType < VoxelMetadata.all.Length && VoxelMetadata.all[v.voxelType] != null
             && SaveLoadManager.prefabs != null && v.voxelType < SaveLoadManager.prefabs.Length && SaveLoadManager.prefabs[v.voxelType] != null;
 
         /// <summary>

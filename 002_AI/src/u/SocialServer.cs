@@ -246,12 +246,12 @@ namespace u
 											var data = new ChatMessageData
 											(
 												chatId: pd.chatId,
-												senderUgid: ProfileData.Find(summary.sender).ugid,
-												receiverUgid: LoginManager.UniqueID(),
+												senderUGid: ProfileData.Find(summary.sender).ugid,
+												messageId: LoginManager.UniqueID(),
 												text: summary.message,
-												type: room.priority,
-												sentAt: DateTime.Parse(summary.updated_at),
-												delivered: true
+												reactions: new List<ChatMessageData.Reaction>(), deletedUsers: new List<int>(), isAdminMessage: false,
+												updatedAtUtc: DateTime.Parse(summary.updated_at),
+												history: true
 											);
 											onChatMessage?.Invoke(data);
 										}
@@ -307,12 +307,12 @@ namespace u
                                 var data = new ChatMessageData
                                 (
                                     chatId: pd.chatId,
-                                    senderUgid: ProfileData.Find(summary.sender).ugid,
-                                    receiverUgid: LoginManager.UniqueID(),
+                                    senderUGid: ProfileData.Find(summary.sender).ugid,
+                                    messageId: LoginManager.UniqueID(),
                                     text: summary.message,
-                                    type: room.priority,
-                                    sentAt: DateTime.Parse(summary.updated_at),
-                                    delivered: true
+                                    reactions: new List<ChatMessageData.Reaction>(), deletedUsers: new List<int>(), isAdminMessage: false,
+                                    updatedAtUtc: DateTime.Parse(summary.updated_at),
+                                    history: true
                                 );
                                 onChatMessage?.Invoke(data);
                             }

@@ -253,13 +253,13 @@ namespace u
 		internal static quaternion LookRotationYZ(this float3 Y, float3 Z)
 		{
 			Z -= Geometry.dot(Z, Y) * Y;
-			return quaternion.LookRotation(Z, Y);
+			return Unity.Mathematics.quaternion.LookRotation(Z, Y);
 		}
 
 		internal static quaternion LookRotationZY(this float3 Z, float3 Y)
 		{
 			Y -= Geometry.dot(Y, Z) * Z;
-			return quaternion.LookRotation(Z, Y);
+			return Unity.Mathematics.quaternion.LookRotation(Z, Y);
 		}
 
 		internal static quaternion LookRotationY(this float3 Y) => Geometry.GetRotation(math.up(), Y);
@@ -298,7 +298,7 @@ namespace u
 		internal static quaternion AsAxis(this float3 w)
 		{
 			var mag = Geometry.Length(w);
-			if (mag <= 0) return quaternion.identity;
+			if (mag <= 0) return Unity.Mathematics.quaternion.identity;
 			var mag_2 = mag * .5f;
 			var cos = math.cos(mag_2);
 			var scale = math.sin(mag_2) / mag;
@@ -674,10 +674,10 @@ namespace u
 		}
 
 		[MethodImpl(256)]
-		public static void RotateLX(ref quaternion a, float angle) => a = a.Mul(quaternion.RotateX(angle));
+		public static void RotateLX(ref quaternion a, float angle) => a = a.Mul(Unity.Mathematics.quaternion.RotateX(angle));
 
 		[MethodImpl(256)]
-		public static void RotateLZ(ref quaternion a, float angle) => a = a.Mul(quaternion.RotateZ(angle));
+		public static void RotateLZ(ref quaternion a, float angle) => a = a.Mul(Unity.Mathematics.quaternion.RotateZ(angle));
 
 		[MethodImpl(256)]
 		public static void RotateLY(ref Quaternion a, float angle)
@@ -694,7 +694,7 @@ namespace u
 		}
 
 		[MethodImpl(256)]
-		public static void RotateLY(ref quaternion a, float angle) => a = a.Mul(quaternion.RotateY(angle));
+		public static void RotateLY(ref quaternion a, float angle) => a = a.Mul(Unity.Mathematics.quaternion.RotateY(angle));
 
 		#endregion
 
@@ -750,7 +750,7 @@ namespace u
 
 		/// <param name="z">Recommended must be unit vector</param>
 		/// <returns>rotation towards z-axis with ambiguous x/y plane rotations, use LookRotationWithRandomRoll for better random</returns>
-		public static quaternion LookRotationYUp(this float3 z) => quaternion.LookRotationSafe(z, math.up());
+		public static quaternion LookRotationYUp(this float3 z) => Unity.Mathematics.quaternion.LookRotationSafe(z, math.up());
 
 		#endregion
 

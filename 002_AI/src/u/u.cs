@@ -295,7 +295,7 @@ struct Extents {
 		var b = c as BoxCollider;
 		if (b != null) {
 			center = math.transform(lb,b.center);
-			extents = Quat.RotateExtents(lb.rot,b.extents);
+			extents = Quat.RotateExtents(lb.rot,(float3)b.extents);
 			return;
 		}
 		// Other collider types fall back to the world-space bounds extents around the local

@@ -55,7 +55,7 @@ namespace Firebase.Database
 			foreach (var op in ops) Write(op.path, op.value, false);
 		}
 
-		internal void AddOnDisconnect(string path, object value) { lock (this) onDisconnect.Add((path, value)); }
+		internal void AddOnDisconnect(string path, object value) { lock (this) { onDisconnect.RemoveAll(o => o.path == path); onDisconnect.Add((path, value)); } }
 		internal void CancelOnDisconnect(string path) { lock (this) onDisconnect.RemoveAll(o => o.path == path || o.path.StartsWith(path + "/") || path == ""); }
 
 		internal static string Norm(string path) => string.Join("/", (path ?? "").Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries));

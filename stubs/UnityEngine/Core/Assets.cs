@@ -12,7 +12,6 @@ namespace UnityEngine
         public TextAsset(byte[] bytes) { data = bytes ?? new byte[0]; }
         public string text => Encoding.UTF8.GetString(data);
         public byte[] bytes => data;
-        public long dataSize => data.Length;
         public override string ToString() => text;
     }
 

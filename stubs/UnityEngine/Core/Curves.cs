@@ -38,8 +38,6 @@ namespace UnityEngine
             if (m_Keys.Any(k => k.time == key.time)) return -1;
             m_Keys.Add(key); m_Keys = m_Keys.OrderBy(k => k.time).ToList(); return m_Keys.IndexOf(key);
         }
-        public int MoveKey(int index, Keyframe key) { m_Keys.RemoveAt(index); return AddKey(key); }
-        public void RemoveKey(int index) => m_Keys.RemoveAt(index);
         public float Evaluate(float time)
         {
             int n = m_Keys.Count;

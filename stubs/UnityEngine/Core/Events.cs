@@ -10,14 +10,13 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
     public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
-    public enum UnityEventCallState { Off, EditorAndRuntime, RuntimeOnly }
     public enum PersistentListenerMode { EventDefined, Void, Object, Int, Float, String, Bool }
 
     /// A listener set up "in the inspector": target object, method name, optional fixed argument.
     [Serializable]
     public class PersistentCall
     {
-        public Object target; public string methodName; public object argument; public PersistentListenerMode mode; public UnityEventCallState callState = UnityEventCallState.RuntimeOnly;
+        public Object target; public string methodName; public object argument; public PersistentListenerMode mode;
     }
 
     [Serializable]
@@ -26,10 +25,6 @@ namespace UnityEngine.Events
         [SerializeField] internal List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
         [NonSerialized] internal List<Delegate> runtime = new List<Delegate>();
         public int GetPersistentEventCount() => m_PersistentCalls.Count;
-        public Object GetPersistentTarget(int index) => m_PersistentCalls[index].target;
-        public string GetPersistentMethodName(int index) => m_PersistentCalls[index].methodName;
-        public void SetPersistentListenerState(int index, UnityEventCallState state) => m_PersistentCalls[index].callState = state;
-        public UnityEventCallState GetPersistentListenerState(int index) => m_PersistentCalls[index].callState;
         /// Adds a persistent ("inspector") listener, as a scene would have it.
         public void AddPersistentListener(Object target, string methodName, PersistentListenerMode mode = PersistentListenerMode.EventDefined, object argument = null) =>
             m_PersistentCalls.Add(new PersistentCall { target = target, methodName = methodName, mode = mode, argument = argument });
@@ -40,7 +35,7 @@ namespace UnityEngine.Events
         {
             foreach (var pc in m_PersistentCalls.ToArray())
             {
-                if (pc.callState == UnityEventCallState.Off || pc.target == null) continue;
+                if (pc.target == null) continue;
                 var a = pc.mode == PersistentListenerMode.EventDefined ? args : pc.mode == PersistentListenerMode.Void ? Array.Empty<object>() : new[] { pc.argument };
                 var m = FindMethod(pc.target.GetType(), pc.methodName, a);
                 if (m != null) Run(() => m.Invoke(pc.target, a));

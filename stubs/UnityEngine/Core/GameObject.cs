@@ -34,7 +34,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public Transform transform => tr;
         public int layer { get; set; }
-        public bool isStatic { get; set; }
         public string tag { get => tagName; set => tagName = value ?? "Untagged"; }
         public bool CompareTag(string t) => tagName == t;
         public Scene scene => new Scene(SceneHandleOfRoot);
@@ -42,7 +41,6 @@ namespace UnityEngine
         internal bool IsAsset => tr.root.gameObject.assetRoot;
         public bool activeSelf => activeSelfFlag;
         public bool activeInHierarchy => activeSelfFlag && (tr.parent == null || tr.parent.gameObject.activeInHierarchy);
-        [Obsolete] public bool active { get => activeInHierarchy; set => SetActive(value); }
         public void SetActive(bool value)
         {
             if (activeSelfFlag == value || destroyed) return;
@@ -114,13 +112,6 @@ namespace UnityEngine
             if (!EngineHost.Message(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError($"SendMessage {methodName} has no receiver!");
         }
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool any = false;
-            foreach (var g in Ancestry(false).ToArray()) any |= EngineHost.Message(g, methodName, value);
-            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError($"SendMessage {methodName} has no receiver!");
-        }
-        public void SendMessageUpwards(string methodName, SendMessageOptions options) => SendMessageUpwards(methodName, null, options);
         public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
         public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {

@@ -35,14 +35,12 @@ namespace UnityEngine
             return true;
         }
         public static string ToHtmlStringRGB(Color color) { Color32 c = color; return $"{c.r:X2}{c.g:X2}{c.b:X2}"; }
-        public static string ToHtmlStringRGBA(Color color) { Color32 c = color; return $"{c.r:X2}{c.g:X2}{c.b:X2}{c.a:X2}"; }
     }
 
     public static class GUI
     {
         public static Color color { get; set; } = Color.white;
         public static Color backgroundColor { get; set; } = Color.white;
-        public static Color contentColor { get; set; } = Color.white;
         public static bool enabled { get; set; } = true;
     }
     public sealed class GUILayoutOption { internal GUILayoutOption() { } }
@@ -54,7 +52,5 @@ namespace UnityEngine
         public static bool Button(string text, params GUILayoutOption[] options) => false;
         public static void BeginHorizontal(params GUILayoutOption[] options) { }
         public static void EndHorizontal() { }
-        public static void BeginVertical(params GUILayoutOption[] options) { }
-        public static void EndVertical() { }
     }
 }

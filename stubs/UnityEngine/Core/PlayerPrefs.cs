@@ -6,7 +6,6 @@ using Newtonsoft.Json.Linq;
 
 namespace UnityEngine
 {
-    public class PlayerPrefsException : System.Exception { public PlayerPrefsException(string error) : base(error) { } }
 
     public static class PlayerPrefs
     {

@@ -7,13 +7,6 @@ using UnityEngine.Events;
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
-    public enum UnloadSceneOptions { None, UnloadAllEmbeddedSceneObjects }
-    public enum LocalPhysicsMode { None, Physics2D, Physics3D }
-    public struct LoadSceneParameters
-    {
-        public LoadSceneMode loadSceneMode; public LocalPhysicsMode localPhysicsMode;
-        public LoadSceneParameters(LoadSceneMode mode) { loadSceneMode = mode; localPhysicsMode = LocalPhysicsMode.None; }
-    }
 
     public struct Scene : IEquatable<Scene>
     {
@@ -25,9 +18,7 @@ namespace UnityEngine.SceneManagement
         public string path => D == null ? "" : "Assets/Scenes/" + D.name + ".unity";
         public int buildIndex => D?.buildIndex ?? -1;
         public bool isLoaded => D != null && D.loaded;
-        public bool isDirty => false;
-        public int rootCount => GetRootGameObjects().Length;
-        public bool IsValid() => D != null;
+        public bool IsValid() => D != null && D.loaded;
         public GameObject[] GetRootGameObjects() { var hh = h; return EngineHost.objects.Where(g => !g.destroyed && g.tr.parentTr == null && !g.assetRoot && g.sceneHandle == hh).ToArray(); }
         public void GetRootGameObjects(List<GameObject> rootGameObjects) { rootGameObjects.Clear(); rootGameObjects.AddRange(GetRootGameObjects()); }
         public static bool operator ==(Scene a, Scene b) => a.h == b.h;
@@ -43,6 +34,7 @@ namespace UnityEngine.SceneManagement
         class Pending { public string name; public LoadSceneMode mode; public AsyncOperation op; public Data unload; }
         static readonly List<(string name, Action build)> registry = new List<(string, Action)>();
         static readonly List<Data> scenes = new List<Data>();
+        static readonly Dictionary<int, Data> known = new Dictionary<int, Data>(); // every scene made, so unloaded ones keep their names
         static readonly List<Pending> pending = new List<Pending>();
         static int nextHandle = 1, active, building;
         internal const int DdolHandle = -1;
@@ -55,11 +47,12 @@ namespace UnityEngine.SceneManagement
         static SceneManager() => ResetAll();
         internal static void ResetAll()
         {
-            registry.Clear(); scenes.Clear(); pending.Clear(); nextHandle = 1; building = 0;
-            var first = new Data { handle = nextHandle++, name = "Main", buildIndex = -1, loaded = true };
-            scenes.Add(first); active = first.handle;
+            registry.Clear(); scenes.Clear(); known.Clear(); pending.Clear(); nextHandle = 1; building = 0;
+            sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null;
+            var first = Add("Main", -1); active = first.handle;
         }
-        internal static Data Get(int h) => h == DdolHandle ? ddol : scenes.FirstOrDefault(s => s.handle == h);
+        internal static Data Get(int h) => h == DdolHandle ? ddol : known.TryGetValue(h, out var d) ? d : null;
+        static Data Add(string name, int buildIndex) { var d = new Data { handle = nextHandle++, name = name, buildIndex = buildIndex, loaded = true }; scenes.Add(d); known[d.handle] = d; return d; }
         internal static int TargetHandle => building != 0 ? building : active;
         internal static bool IsRegistered(string name) => registry.Any(r => r.name == name);
         internal static void Register(string name, Action build)
@@ -70,8 +63,6 @@ namespace UnityEngine.SceneManagement
         static string NameOf(int buildIndex) => buildIndex >= 0 && buildIndex < registry.Count ? registry[buildIndex].name : null;
 
         public static int sceneCount => scenes.Count;
-        public static int sceneCountInBuildSettings => registry.Count;
-        public static int loadedSceneCount => scenes.Count(s => s.loaded);
         public static Scene GetActiveScene() => new Scene(active);
         public static bool SetActiveScene(Scene scene)
         {
@@ -80,31 +71,22 @@ namespace UnityEngine.SceneManagement
             if (old != active) activeSceneChanged?.Invoke(new Scene(old), scene);
             return true;
         }
-        public static Scene GetSceneAt(int index) => new Scene(scenes[index].handle);
         public static Scene GetSceneByName(string name) => new Scene(scenes.FirstOrDefault(s => s.name == name)?.handle ?? 0);
-        public static Scene GetSceneByBuildIndex(int buildIndex) => new Scene(scenes.FirstOrDefault(s => s.buildIndex == buildIndex)?.handle ?? 0);
-        public static Scene GetSceneByPath(string path) => new Scene(scenes.FirstOrDefault(s => new Scene(s.handle).path == path)?.handle ?? 0);
-        public static Scene CreateScene(string sceneName) { var d = new Data { handle = nextHandle++, name = sceneName, buildIndex = -1, loaded = true }; scenes.Add(d); return new Scene(d.handle); }
-        public static void MoveGameObjectToScene(GameObject go, Scene scene) { if (go.transform.parent == null) go.sceneHandle = scene.handle; }
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(string sceneName, LoadSceneMode mode) => Queue(sceneName, mode);
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => Queue(NameOf(sceneBuildIndex), mode);
-        public static Scene LoadScene(string sceneName, LoadSceneParameters parameters) { Queue(sceneName, parameters.loadSceneMode); return default; }
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => Queue(sceneName, mode);
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => Queue(NameOf(sceneBuildIndex), mode);
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneParameters parameters) => Queue(sceneName, parameters.loadSceneMode);
         public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
-        public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options = UnloadSceneOptions.None)
+        public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             var d = scene.D;
             if (d == null || !d.loaded || scenes.Count <= 1) { Debug.LogError("Unloading the last loaded scene or an invalid scene is not supported"); return null; }
             var p = new Pending { unload = d, op = new AsyncOperation() };
             pending.Add(p); return p.op;
         }
-        [Obsolete] public static bool UnloadScene(string sceneName) { Unload(GetSceneByName(sceneName).D); return true; }
 
         static AsyncOperation Queue(string name, LoadSceneMode mode)
         {
@@ -134,8 +116,7 @@ namespace UnityEngine.SceneManagement
         static void Load(string name, LoadSceneMode mode)
         {
             if (mode == LoadSceneMode.Single) foreach (var s in scenes.ToArray()) { foreach (var g in new Scene(s.handle).GetRootGameObjects()) EngineHost.DestroyNow(g); }
-            var d = new Data { handle = nextHandle++, name = name, buildIndex = registry.FindIndex(r => r.name == name), loaded = true };
-            scenes.Add(d);
+            var d = Add(name, registry.FindIndex(r => r.name == name));
             var build = registry.FirstOrDefault(r => r.name == name).build;
             var prev = building; building = d.handle;
             try { if (build != null) EngineHost.Build(build); } finally { building = prev; }

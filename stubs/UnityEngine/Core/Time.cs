@@ -9,28 +9,21 @@ namespace UnityEngine
         static bool inFixed;
         static readonly Stopwatch frameClock = Stopwatch.StartNew();
         public static float time => inFixed ? ft : t;
-        public static double timeAsDouble => time;
         public static float deltaTime => inFixed ? fixedDeltaTime : dt;
         public static float unscaledTime => ut;
-        public static double unscaledTimeAsDouble => ut;
         public static float unscaledDeltaTime => udt;
         public static float fixedTime => ft;
         public static float fixedUnscaledTime => ft;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
+        const float maximumDeltaTime = 0.3333333f;
         public static float smoothDeltaTime => sdt;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
-        public static int renderedFrameCount => frameCount;
-        public static int captureFramerate { get; set; }
-        public static bool inFixedTimeStep => inFixed;
         public static float timeSinceLevelLoad => t - levelLoadTime;
         internal static float levelLoadTime;
         /// Simulated unscaled time plus the real time spent inside the current frame.
         public static float realtimeSinceStartup => lastReal = System.Math.Max(lastReal, ut + (float)frameClock.Elapsed.TotalSeconds);
         static float lastReal;
-        public static double realtimeSinceStartupAsDouble => realtimeSinceStartup;
 
         internal static void BeginFrame(float frame)
         {
@@ -45,7 +38,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             t = dt = udt = ut = ft = sdt = levelLoadTime = lastReal = 0; inFixed = false; frameCount = 0;
-            timeScale = 1f; fixedDeltaTime = 0.02f; maximumDeltaTime = 0.3333333f; frameClock.Restart();
+            timeScale = 1f; fixedDeltaTime = 0.02f; frameClock.Restart();
         }
     }
 }

@@ -44,10 +44,7 @@ namespace UnityEngine
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
         public Matrix4x4 localToWorldMatrix => parentTr == null ? Matrix4x4.TRS(localPosition, lrot, lscale) : parentTr.localToWorldMatrix * Matrix4x4.TRS(localPosition, lrot, lscale);
         public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
-        public bool hasChanged { get; set; } = true;
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
-        public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation) { this.localPosition = localPosition; this.localRotation = localRotation; }
-        public void GetPositionAndRotation(out Vector3 position, out Quaternion rotation) { position = this.position; rotation = this.rotation; }
 
         public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
         public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
@@ -73,12 +70,6 @@ namespace UnityEngine
         public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
         {
             if (relativeTo == Space.Self) localRotation = lrot * Quaternion.AngleAxis(angle, axis); else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            var q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
         }
         public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
         public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
@@ -110,11 +101,11 @@ namespace UnityEngine
                 var ps = p == null ? Vector3.one : p.lossyScale;
                 localScale = new Vector3(ps.x == 0 ? ws.x : ws.x / ps.x, ps.y == 0 ? ws.y : ws.y / ps.y, ps.z == 0 ? ws.z : ws.z / ps.z);
             }
-            hasChanged = true;
             EngineHost.UpdateActivation(go);
             if (go.hierActive) EngineHost.Message(go, "OnTransformParentChanged", null);
         }
         public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null, true); }
+        [Obsolete] public Transform FindChild(string n) => Find(n);
         public Transform Find(string n)
         {
             var t = this;
@@ -127,7 +118,6 @@ namespace UnityEngine
             }
             return t;
         }
-        [Obsolete] public Transform FindChild(string n) => Find(n);
         public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentTr) if (t == p) return true; return false; }
         public int GetSiblingIndex() => parentTr != null ? parentTr.children.IndexOf(this) : RootList().IndexOf(go);
         public void SetSiblingIndex(int index)
@@ -144,8 +134,6 @@ namespace UnityEngine
     {
         public enum Axis { Horizontal, Vertical }
         public enum Edge { Left, Right, Top, Bottom }
-        public delegate void ReapplyDrivenProperties(RectTransform driven);
-        public static event ReapplyDrivenProperties reapplyDrivenProperties;
         Vector2 amin = new Vector2(0.5f, 0.5f), amax = new Vector2(0.5f, 0.5f), piv = new Vector2(0.5f, 0.5f), apos, size = new Vector2(100, 100);
         float z;
 
@@ -192,7 +180,6 @@ namespace UnityEngine
                 return new Rect(-piv.x * s.x, -piv.y * s.y, s.x, s.y);
             }
         }
-        public Transform drivenByObject => null;
         public void GetLocalCorners(Vector3[] fourCornersArray)
         {
             var r = rect;
@@ -209,15 +196,6 @@ namespace UnityEngine
             int i = (int)axis; var ps = ParentRect.size;
             var sd = size; sd[i] = s - ps[i] * (amax[i] - amin[i]); size = sd;
         }
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float s)
-        {
-            int i = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            float a = end ? 1 : 0;
-            var mn = amin; mn[i] = a; amin = mn; var mx = amax; mx[i] = a; amax = mx;
-            var sd = size; sd[i] = s; size = sd;
-            var ap = apos; ap[i] = end ? -inset - s * (1 - piv[i]) : inset + s * piv[i]; apos = ap;
-        }
-        public void ForceUpdateRectTransforms() => reapplyDrivenProperties?.Invoke(this);
+        public void ForceUpdateRectTransforms() { }
     }
 }

@@ -66,17 +66,18 @@ namespace UnityEngine
         public static bool operator !=(Hash128 x, Hash128 y) => !x.Equals(y);
     }
 
-    // Which bundle versions were downloaded; nothing is stored on disk.
+    // Downloaded bundle versions, kept in memory by bundle name and hash.
     public static class Caching
     {
-        static readonly Dictionary<string, HashSet<Hash128>> versions = new Dictionary<string, HashSet<Hash128>>();
+        static readonly Dictionary<string, Dictionary<Hash128, byte[]>> versions = new Dictionary<string, Dictionary<Hash128, byte[]>>();
         public static bool ready => true;
         public static bool compressionEnabled { get; set; } = true;
-        internal static void Mark(string bundleName, Hash128 hash) { if (!versions.TryGetValue(bundleName, out var s)) versions[bundleName] = s = new HashSet<Hash128>(); s.Add(hash); }
-        public static bool IsVersionCached(string url, Hash128 hash) => versions.TryGetValue(Name(url), out var s) && s.Contains(hash);
-        public static void GetCachedVersions(string assetBundleName, List<Hash128> outCachedVersions) { outCachedVersions.Clear(); if (versions.TryGetValue(assetBundleName, out var s)) outCachedVersions.AddRange(s); }
+        internal static void Mark(string bundleName, Hash128 hash, byte[] data) { if (!versions.TryGetValue(bundleName, out var s)) versions[bundleName] = s = new Dictionary<Hash128, byte[]>(); s[hash] = data; }
+        internal static bool TryGet(string bundleName, Hash128 hash, out byte[] data) { data = null; return versions.TryGetValue(bundleName, out var s) && s.TryGetValue(hash, out data); }
+        public static bool IsVersionCached(string url, Hash128 hash) => TryGet(Name(url), hash, out _);
+        public static void GetCachedVersions(string assetBundleName, List<Hash128> outCachedVersions) { outCachedVersions.Clear(); if (versions.TryGetValue(assetBundleName, out var s)) outCachedVersions.AddRange(s.Keys); }
         public static bool ClearCachedVersion(string assetBundleName, Hash128 hash) => versions.TryGetValue(assetBundleName, out var s) && s.Remove(hash);
-        public static bool ClearOtherCachedVersions(string assetBundleName, Hash128 hash) { if (versions.TryGetValue(assetBundleName, out var s)) s.RemoveWhere(h => h != hash); return true; }
+        public static bool ClearOtherCachedVersions(string assetBundleName, Hash128 hash) { if (versions.TryGetValue(assetBundleName, out var s)) foreach (var h in s.Keys.ToArray()) if (h != hash) s.Remove(h); return true; }
         public static bool ClearAllCachedVersions(string assetBundleName) => versions.Remove(assetBundleName);
         public static bool ClearCache() { versions.Clear(); return true; }
         internal static string Name(string url) { var p = url ?? ""; int q = p.IndexOf('?'); if (q >= 0) p = p.Substring(0, q); return p.Substring(p.LastIndexOf('/') + 1); }

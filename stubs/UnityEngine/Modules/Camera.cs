@@ -6,9 +6,7 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
     public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5, Landscape = 3 }
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
     public enum DeviceType { Unknown, Handheld, Console, Desktop }
     public enum BatteryStatus { Unknown, Charging, Discharging, NotCharging, Full }
     public enum CursorLockMode { None, Locked, Confined }
@@ -21,9 +19,6 @@ namespace UnityEngine
         internal override Object CloneObject() { var c = base.CloneObject(); all.Add((Camera)c); return c; }
         static IEnumerable<Camera> Live => all.Where(c => !c.destroyed && c.go != null && c.go.hierActive && c.enabled);
         public static Camera main => Live.FirstOrDefault(c => c.CompareTag("MainCamera"));
-        public static Camera current => null;
-        public static Camera[] allCameras => Live.ToArray();
-        public static int allCamerasCount => Live.Count();
 
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
@@ -32,16 +27,11 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public RenderTexture targetTexture { get; set; }
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
-        public bool allowHDR { get; set; } = true;
-        public bool allowMSAA { get; set; } = true;
-        public bool useOcclusionCulling { get; set; } = true;
         float? fixedAspect;
         public float aspect { get => fixedAspect ?? (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f); set => fixedAspect = value; }
-        public void ResetAspect() => fixedAspect = null;
         public Rect pixelRect
         {
             get { float w = targetTexture != null ? targetTexture.width : Screen.width, h = targetTexture != null ? targetTexture.height : Screen.height; var r = rect; return new Rect(r.x * w, r.y * h, r.width * w, r.height * h); }
@@ -49,8 +39,6 @@ namespace UnityEngine
         }
         public int pixelWidth => (int)pixelRect.width;
         public int pixelHeight => (int)pixelRect.height;
-        public int scaledPixelWidth => pixelWidth;
-        public int scaledPixelHeight => pixelHeight;
         public void ResetProjectionMatrix() { }
         public void Render() { }
 
@@ -93,16 +81,12 @@ namespace UnityEngine
     {
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
-        public static float dpi { get; set; } = 96f;
         public static bool fullScreen { get; set; }
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
         public static bool autorotateToPortrait { get; set; } = true;
         public static bool autorotateToPortraitUpsideDown { get; set; } = true;
         public static bool autorotateToLandscapeLeft { get; set; } = true;
         public static bool autorotateToLandscapeRight { get; set; } = true;
-        public static int sleepTimeout { get; set; } = -2;
-        public static Rect safeArea => new Rect(0, 0, width, height);
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = refreshRate };
         static int refreshRate = 60;
         public static Resolution[] resolutions { get; set; } =
@@ -115,8 +99,6 @@ namespace UnityEngine
             Screen.width = width; Screen.height = height; fullScreen = fullscreen;
             if (preferredRefreshRate > 0) refreshRate = preferredRefreshRate;
         }
-        public static void SetResolution(int width, int height, FullScreenMode mode, int preferredRefreshRate = 0)
-        { SetResolution(width, height, mode != FullScreenMode.Windowed, preferredRefreshRate); fullScreenMode = mode; }
     }
 
     public static class Cursor
@@ -128,7 +110,6 @@ namespace UnityEngine
     // Facts about this machine; deviceUniqueIdentifier is stable per machine (hash of its machine id).
     public static class SystemInfo
     {
-        public const string unsupportedIdentifier = "n/a";
         static string uid;
         public static string deviceUniqueIdentifier
         {
@@ -150,13 +131,11 @@ namespace UnityEngine
         public static string processorType => System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture.ToString();
         public static int processorCount => Environment.ProcessorCount;
         public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
-        public static int graphicsMemorySize { get; set; } = 1024;
         public static string graphicsDeviceName { get; set; } = "Null Device";
         public static bool supportsInstancing => true;
         public static bool supportsComputeShaders => false;
         public static CopyTextureSupport copyTextureSupport => CopyTextureSupport.Basic | CopyTextureSupport.RTToTexture | CopyTextureSupport.TextureToRT;
         public static BatteryStatus batteryStatus { get; set; } = BatteryStatus.Unknown;
-        public static float batteryLevel { get; set; } = -1f;
         public static bool SupportsTextureFormat(TextureFormat format) => true;
         public static bool SupportsRenderTextureFormat(RenderTextureFormat format) => true;
     }

@@ -11,12 +11,8 @@ namespace UnityEngine
     public sealed class AnimationClip : Motion
     {
         public float length { get; set; }
-        public float frameRate { get; set; } = 60f;
     }
-    public class RuntimeAnimatorController : Object
-    {
-        public AnimationClip[] animationClips { get; set; } = Array.Empty<AnimationClip>();
-    }
+
     public struct AnimatorClipInfo
     {
         public AnimationClip clip { get; set; }
@@ -35,10 +31,7 @@ namespace UnityEngine
     public abstract class StateMachineBehaviour : ScriptableObject
     {
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash) { }
-        public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash) { }
     }
 
     // Parameters set on an Animator are kept and read back; Play records the state asked for.
@@ -54,9 +47,6 @@ namespace UnityEngine
         }
         public float speed { get; set; } = 1f;
         public AnimatorCullingMode cullingMode { get; set; }
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-        public bool applyRootMotion { get; set; }
-        public bool isInitialized => runtimeAnimatorController != null;
 
         T Get<T>(int id) => parameters.TryGetValue(id, out var v) && v is T t ? t : default;
         public void SetBool(string name, bool value) => parameters[StringToHash(name)] = value;
@@ -82,10 +72,8 @@ namespace UnityEngine
 
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f) => Play(StringToHash(stateName), layer, normalizedTime);
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f) => state = new AnimatorStateInfo { shortNameHash = stateNameHash, fullPathHash = stateNameHash, normalizedTime = normalizedTime, speed = 1 };
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = 0f) => Play(stateName, layer, normalizedTimeOffset);
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => state;
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) => Array.Empty<AnimatorClipInfo>();
-        public void Rebind() { parameters.Clear(); state = default; }
         public void Update(float deltaTime) { }
     }
 
@@ -107,7 +95,6 @@ namespace UnityEngine
         internal override Object CloneObject() { var c = (Animation)base.CloneObject(); c.states = new Dictionary<string, AnimationState>(); return c; }
         public AnimationState this[string name] => states.TryGetValue(name, out var s) ? s : states[name] = new AnimationState { name = name };
         public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
         public bool isPlaying { get; private set; }
         public string playing { get; private set; }
         public float speed { get; set; } = 1f;
@@ -139,13 +126,11 @@ namespace UnityEngine
         public bool loop { get; set; }
         public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public float spatialBlend { get; set; }
         public float time { get; set; }
         public int oneShots { get; private set; }
         public bool isPlaying => startedAt >= 0 && (loop || clip == null || clip.length <= 0 || Time.time - startedAt < clip.length / Mathf.Max(0.01f, Mathf.Abs(pitch)));
         public void Play() { startedAt = Time.time; }
         public void Play(ulong delay) => Play();
-        public void PlayDelayed(float delay) => Play();
         public void Stop() { startedAt = -1f; }
         public void Pause() { startedAt = -1f; }
         public void UnPause() => Play();
@@ -160,8 +145,6 @@ namespace UnityEngine
             public Vector3 velocity { get; set; }
             public Vector3 rotation3D { get; set; }
             public Vector3 angularVelocity3D { get; set; }
-            public float startSize { get; set; }
-            public float startLifetime { get; set; }
             public Color32 startColor { get; set; }
         }
         // Module handles write through to the system, as in Unity.
@@ -175,10 +158,9 @@ namespace UnityEngine
             internal ParticleSystem ps;
             public float duration { get => ps.duration; set => ps.duration = value; }
             public bool loop { get => ps.looping; set => ps.looping = value; }
-            public float simulationSpeed { get => ps.simSpeed; set => ps.simSpeed = value; }
         }
         bool emissionEnabled = true, looping = true, playing, paused;
-        float duration = 5f, simSpeed = 1f;
+        float duration = 5f;
         public EmissionModule emission => new EmissionModule { ps = this };
         public MainModule main => new MainModule { ps = this };
         public int particleCount { get; private set; }
@@ -186,7 +168,6 @@ namespace UnityEngine
         public bool isPlaying => playing;
         public bool isPaused => paused;
         public bool isStopped => !playing && !paused;
-        public bool isEmitting => playing && emissionEnabled;
         IEnumerable<ParticleSystem> Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>() : new[] { this };
         public void Play(bool withChildren = true) { foreach (var p in Systems(withChildren)) { p.playing = true; p.paused = false; } }
         public void Pause(bool withChildren = true) { foreach (var p in Systems(withChildren)) { p.playing = false; p.paused = true; } }
@@ -195,7 +176,6 @@ namespace UnityEngine
         public void Clear(bool withChildren = true) { foreach (var p in Systems(withChildren)) p.particleCount = 0; }
         public void Emit(int count) => particleCount += Math.Max(0, count);
         public void Emit(EmitParams emitParams, int count) => Emit(count);
-        public void Simulate(float t, bool withChildren = true, bool restart = true) { time = restart ? t : time + t; }
     }
 }
 

@@ -15,20 +15,15 @@ namespace UnityEngine
         Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6,
     }
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-    public enum TouchType { Direct, Indirect, Stylus }
 
     public struct Touch
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 rawPosition { get; set; }
         public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
         public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
-        public float pressure { get; set; }
-        public float radius { get; set; }
-        public TouchType type { get; set; }
     }
 
     // What the player does is set from outside: SetKey, SetMouseButton, SetAxis, SetTouches, mousePosition, mouseScrollDelta.
@@ -62,10 +57,6 @@ namespace UnityEngine
         public static Vector3 mousePosition { get; set; }
         public static Vector2 mouseScrollDelta { get; set; }
         public static bool multiTouchEnabled { get; set; } = true;
-        public static bool touchSupported { get; set; }
-        public static bool mousePresent { get; set; } = true;
-        public static bool anyKey => held.Count > 0;
-        public static bool anyKeyDown => down.Count > 0 || nextDown.Count > 0;
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key) || nextDown.Contains(key);
@@ -77,7 +68,6 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out var v) ? v : axisName == "Mouse ScrollWheel" ? mouseScrollDelta.y : 0f;
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
 
         public static Touch[] touches => (Touch[])touchList.Clone();
         public static int touchCount => touchList.Length;

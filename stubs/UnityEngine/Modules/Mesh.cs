@@ -35,11 +35,10 @@ namespace UnityEngine
         {
             verts = s.verts.ToArray(); norms = s.norms.ToArray(); tans = s.tans.ToArray(); cols = s.cols.ToArray(); weights = s.weights.ToArray();
             for (int i = 0; i < uvs.Length; i++) uvs[i] = s.uvs[i]?.ToArray();
-            subs = s.subs.Select(a => a.ToArray()).ToList(); topo = s.topo.ToList(); bounds = s.bounds; bindposes = s.bindposes.ToArray();
+            subs = s.subs.Select(a => a.ToArray()).ToList(); topo = s.topo.ToList(); bounds = s.bounds;
         }
 
         public Bounds bounds { get; set; }
-        public bool isReadable => true;
         public int vertexCount => verts.Length;
         public int subMeshCount { get => subs.Count; set { while (subs.Count < value) { subs.Add(new int[0]); topo.Add(MeshTopology.Triangles); } if (value < subs.Count) { subs.RemoveRange(value, subs.Count - value); topo.RemoveRange(value, topo.Count - value); } } }
         public Vector3[] vertices { get => verts.ToArray(); set => verts = (value ?? new Vector3[0]).ToArray(); }
@@ -51,7 +50,6 @@ namespace UnityEngine
         public Vector2[] uv2 { get => GetUv(1); set => uvs[1] = value?.ToArray(); }
         public Vector2[] uv3 { get => GetUv(2); set => uvs[2] = value?.ToArray(); }
         public BoneWeight[] boneWeights { get => weights.ToArray(); set => weights = (value ?? new BoneWeight[0]).ToArray(); }
-        public Matrix4x4[] bindposes { get; set; } = new Matrix4x4[0];
         public int[] triangles { get => subs.SelectMany(s => s).ToArray(); set { subs = new List<int[]> { (value ?? new int[0]).ToArray() }; topo = new List<MeshTopology> { MeshTopology.Triangles }; RecalculateBounds(); } }
         Vector2[] GetUv(int ch) => uvs[ch]?.ToArray() ?? new Vector2[0];
 
@@ -81,10 +79,8 @@ namespace UnityEngine
             }
             norms = n.Select(v => v.normalized).ToArray();
         }
-        public void RecalculateTangents() { tans = new Vector4[verts.Length]; }
         public void MarkDynamic() { }
         public void UploadMeshData(bool markNoLongerReadable) { }
-        public void Optimize() { }
 
         public void SetVertices(List<Vector3> inVertices) => verts = inVertices.ToArray();
         public void SetVertices(Vector3[] inVertices) => verts = inVertices.ToArray();
@@ -102,14 +98,11 @@ namespace UnityEngine
             if (calculateBounds) RecalculateBounds();
         }
         public void SetIndices(List<int> indices, MeshTopology topology, int submesh, bool calculateBounds = true) => SetIndices(indices.ToArray(), topology, submesh, calculateBounds);
-        public int[] GetTriangles(int submesh) => subs[submesh].ToArray();
         public int[] GetIndices(int submesh) => subs[submesh].ToArray();
         public void GetIndices(List<int> indices, int submesh) { indices.Clear(); indices.AddRange(subs[submesh]); }
         public uint GetIndexCount(int submesh) => (uint)subs[submesh].Length;
-        public MeshTopology GetTopology(int submesh) => topo[submesh];
         public void GetVertices(List<Vector3> vertices) { vertices.Clear(); vertices.AddRange(verts); }
         public void GetNormals(List<Vector3> normals) { normals.Clear(); normals.AddRange(norms); }
-        public void GetTangents(List<Vector4> tangents) { tangents.Clear(); tangents.AddRange(tans); }
         public void GetUVs(int channel, List<Vector2> uvs) { uvs.Clear(); if (this.uvs[channel] != null) uvs.AddRange(this.uvs[channel]); }
         public void GetBoneWeights(List<BoneWeight> boneWeights) { boneWeights.Clear(); boneWeights.AddRange(weights); }
     }

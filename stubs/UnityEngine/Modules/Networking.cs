@@ -58,10 +58,10 @@ namespace UnityEngine.Networking
     public sealed class DownloadHandlerAssetBundle : DownloadHandler
     {
         AssetBundle bundle;
-        readonly string url; readonly Hash128 hash;
+        internal readonly string url; internal readonly Hash128 hash;
         public DownloadHandlerAssetBundle(string url, uint crc) { this.url = url; }
         public DownloadHandlerAssetBundle(string url, Hash128 hash, uint crc) { this.url = url; this.hash = hash; }
-        internal override void Received(byte[] body, UnityWebRequest request) { bytes = body; if (hash.isValid && request.responseCode == 200) Caching.Mark(Caching.Name(url), hash); }
+        internal override void Received(byte[] body, UnityWebRequest request) { bytes = body; if (hash.isValid && request.responseCode == 200) Caching.Mark(Caching.Name(url), hash, body); }
         public AssetBundle assetBundle => bundle ??= bytes == null ? null : AssetBundle.LoadFromMemory(bytes);
         public static AssetBundle GetContent(UnityWebRequest www) => (www.downloadHandler as DownloadHandlerAssetBundle)?.assetBundle;
     }
@@ -75,7 +75,6 @@ namespace UnityEngine.Networking
     public class UnityWebRequest : IDisposable
     {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
-        public const string kHttpVerbGET = "GET", kHttpVerbHEAD = "HEAD", kHttpVerbPOST = "POST", kHttpVerbPUT = "PUT", kHttpVerbCREATE = "CREATE", kHttpVerbDELETE = "DELETE";
 
         // Where the game's hosts (*.sandboxgame.example) are sent: env SANDBOX_SERVER, else this machine's loopback.
         // The original host goes along in the X-Original-Host header; https becomes http.
@@ -102,26 +101,16 @@ namespace UnityEngine.Networking
         public Uri uri { get => new Uri(url); set => url = value?.ToString(); }
         public string method { get; set; } = "GET";
         public int timeout { get; set; }
-        public int redirectLimit { get; set; } = 32;
-        public bool chunkedTransfer { get; set; }
-        public bool useHttpContinue { get; set; } = true;
         public UploadHandler uploadHandler { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public CertificateHandler certificateHandler { get; set; }
-        public bool disposeDownloadHandlerOnDispose { get; set; } = true;
-        public bool disposeUploadHandlerOnDispose { get; set; } = true;
-        public bool disposeCertificateHandlerOnDispose { get; set; } = true;
         public long responseCode { get; private set; }
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
         public bool isDone { get; private set; }
         public bool isNetworkError => result == Result.ConnectionError;
         public bool isHttpError => result == Result.ProtocolError;
-        public bool isModifiable => op == null;
         public ulong downloadedBytes { get; private set; }
-        public ulong uploadedBytes { get; private set; }
-        public float downloadProgress => isDone ? 1f : 0f;
-        public float uploadProgress => isDone ? 1f : 0f;
 
         public void SetRequestHeader(string name, string value) => reqHeaders[name] = value;
         public string GetRequestHeader(string name) => reqHeaders.TryGetValue(name, out var v) ? v : null;
@@ -136,11 +125,13 @@ namespace UnityEngine.Networking
             if (timeout > 0) cts.CancelAfter(TimeSpan.FromSeconds(timeout));
             string u = url, m = method ?? "GET"; var body = uploadHandler?.data; var ctype = uploadHandler?.contentType;
             var headers = new Dictionary<string, string>(reqHeaders); var cert = certificateHandler; var token = cts.Token;
-            task = Task.Run(() => Run(u, m, body, ctype, headers, cert, token));
+            // A bundle version already in the cache is served from it without a request (response code 0).
+            if (downloadHandler is DownloadHandlerAssetBundle ab && ab.hash.isValid && Caching.TryGet(Caching.Name(ab.url), ab.hash, out var cached))
+                task = Task.FromResult((0L, cached, new Dictionary<string, string>(), (string)null, Result.Success));
+            else task = Task.Run(() => Run(u, m, body, ctype, headers, cert, token));
             lock (running) running.Add(this);
             return op;
         }
-        [Obsolete] public UnityWebRequestAsyncOperation Send() => SendWebRequest();
         public void Abort() { cts?.Cancel(); }
 
         // Finishes requests whose work is done; runs on the main thread at the start of each frame.
@@ -153,7 +144,7 @@ namespace UnityEngine.Networking
         {
             var (code, body, headers, err, res) = task.Result;
             responseCode = code; respHeaders = headers; error = err; result = res;
-            downloadedBytes = (ulong)(body?.Length ?? 0); uploadedBytes = (ulong)(uploadHandler?.data?.Length ?? 0);
+            downloadedBytes = (ulong)(body?.Length ?? 0);
             if (downloadHandler != null) { downloadHandler.Received(body, this); downloadHandler.isDone = true; }
             isDone = true;
             op.Finish();
@@ -211,19 +202,18 @@ namespace UnityEngine.Networking
 
         public void Dispose()
         {
-            if (disposeDownloadHandlerOnDispose) downloadHandler?.Dispose();
-            if (disposeUploadHandlerOnDispose) uploadHandler?.Dispose();
+            downloadHandler?.Dispose(); uploadHandler?.Dispose();
             cts?.Dispose(); cts = null;
         }
 
         public static string EscapeURL(string s) => s == null ? null : WebUtility.UrlEncode(s);
         public static string UnEscapeURL(string s) => s == null ? null : WebUtility.UrlDecode(s);
 
-        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
+        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET", new DownloadHandlerBuffer(), null);
         public static UnityWebRequest Get(Uri uri) => Get(uri.ToString());
-        public static UnityWebRequest Delete(string uri) => new UnityWebRequest(uri, kHttpVerbDELETE);
-        public static UnityWebRequest Head(string uri) => new UnityWebRequest(uri, kHttpVerbHEAD);
-        public static UnityWebRequest Put(string uri, byte[] bodyData) => new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData) { contentType = "application/octet-stream" });
+        public static UnityWebRequest Delete(string uri) => new UnityWebRequest(uri, "DELETE");
+        public static UnityWebRequest Head(string uri) => new UnityWebRequest(uri, "HEAD");
+        public static UnityWebRequest Put(string uri, byte[] bodyData) => new UnityWebRequest(uri, "PUT", new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData) { contentType = "application/octet-stream" });
         public static UnityWebRequest Put(string uri, string bodyData) => Put(uri, Encoding.UTF8.GetBytes(bodyData));
         public static UnityWebRequest Post(string uri, string postData) => PostBody(uri, Encoding.UTF8.GetBytes(EscapeURL(postData) ?? ""), "application/x-www-form-urlencoded");
         public static UnityWebRequest Post(string uri, WWWForm formData) => PostBody(uri, formData?.data, formData?.headers["Content-Type"]);
@@ -233,7 +223,7 @@ namespace UnityEngine.Networking
             return Post(uri, f);
         }
         static UnityWebRequest PostBody(string uri, byte[] data, string type)
-            => new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), data == null || data.Length == 0 ? null : new UploadHandlerRaw(data) { contentType = type });
+            => new UnityWebRequest(uri, "POST", new DownloadHandlerBuffer(), data == null || data.Length == 0 ? null : new UploadHandlerRaw(data) { contentType = type });
     }
 
     public static class UnityWebRequestTexture
@@ -312,7 +302,6 @@ namespace UnityEngine
         public byte[] bytes => req.isDone ? req.downloadHandler.data ?? Array.Empty<byte>() : Array.Empty<byte>();
         public string text => req.isDone ? req.downloadHandler.text ?? "" : "";
         public Texture2D texture { get { var t = new Texture2D(2, 2); t.LoadImage(bytes); return t; } }
-        public Dictionary<string, string> responseHeaders => req.GetResponseHeaders() ?? new Dictionary<string, string>();
         public long responseCode => req.responseCode;
         public void Dispose() => req.Dispose();
         public static string EscapeURL(string s) => UnityWebRequest.EscapeURL(s);

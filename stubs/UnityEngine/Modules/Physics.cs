@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: physics queries against collider bounds, rigidbodies that integrate velocity (no collision response).
+// Stand-in for the Unity engine: physics queries against collider bounds, trigger and collision messages on overlap (no collision response).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -47,7 +47,7 @@ namespace UnityEngine
         public Collider otherCollider { get; set; }
     }
 
-    // Built by whoever reports a contact (a test acting as the physics engine); this stand-in never collides.
+    // Reported on overlap by the contact pass below; nothing is pushed apart.
     public class Collision
     {
         public Collider collider { get; set; }
@@ -75,20 +75,14 @@ namespace UnityEngine
 
         // Local box this collider occupies, before the transform.
         internal virtual void LocalBox(out Vector3 center, out Vector3 size) { center = Vector3.zero; size = Vector3.zero; }
-        public Bounds bounds
+        public Bounds bounds => WorldBounds();
+        internal virtual Bounds WorldBounds()
         {
-            get
-            {
-                LocalBox(out var c, out var s);
-                var m = transform.localToWorldMatrix; var e = s * 0.5f;
-                var b = new Bounds(m.MultiplyPoint3x4(c), Vector3.zero); bool first = true;
-                for (int i = 0; i < 8; i++)
-                {
-                    var p = m.MultiplyPoint3x4(c + new Vector3((i & 1) != 0 ? e.x : -e.x, (i & 2) != 0 ? e.y : -e.y, (i & 4) != 0 ? e.z : -e.z));
-                    if (first) { b = new Bounds(p, Vector3.zero); first = false; } else b.Encapsulate(p);
-                }
-                return b;
-            }
+            LocalBox(out var c, out var s);
+            var m = transform.localToWorldMatrix; var e = s * 0.5f;
+            var b = new Bounds(m.MultiplyPoint3x4(c), Vector3.zero);
+            for (int i = 0; i < 8; i++) b.Encapsulate(m.MultiplyPoint3x4(c + new Vector3((i & 1) != 0 ? e.x : -e.x, (i & 2) != 0 ? e.y : -e.y, (i & 4) != 0 ? e.z : -e.z)));
+            return b;
         }
         public virtual Vector3 ClosestPoint(Vector3 position)
         {
@@ -124,8 +118,9 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
         internal override void LocalBox(out Vector3 c, out Vector3 s) { c = center; s = Vector3.one * (2 * radius); }
-        Vector3 WorldCenter => transform.TransformPoint(center);
-        float WorldRadius { get { var l = transform.lossyScale; return radius * Mathf.Max(Mathf.Abs(l.x), Mathf.Max(Mathf.Abs(l.y), Mathf.Abs(l.z))); } }
+        internal override Bounds WorldBounds() => new Bounds(WorldCenter, Vector3.one * (2 * WorldRadius));
+        internal Vector3 WorldCenter => transform.TransformPoint(center);
+        internal float WorldRadius { get { var l = transform.lossyScale; return radius * Mathf.Max(Mathf.Abs(l.x), Mathf.Max(Mathf.Abs(l.y), Mathf.Abs(l.z))); } }
         public override Vector3 ClosestPoint(Vector3 p)
         {
             var c = WorldCenter; var d = p - c; float r = WorldRadius;
@@ -137,9 +132,9 @@ namespace UnityEngine
             t = 0; n = Vector3.zero;
             var c = WorldCenter; float r = WorldRadius + radius;
             var oc = o - c; float b = Vector3.Dot(oc, d), q = oc.sqrMagnitude - r * r;
-            if (q > 0 && b > 0) return false;
+            if (q <= 0 || b > 0) return false;
             float disc = b * b - q; if (disc < 0) return false;
-            t = Mathf.Max(0, -b - Mathf.Sqrt(disc));
+            t = -b - Mathf.Sqrt(disc);
             if (t > maxDist) return false;
             n = (o + d * t - c).normalized;
             return true;
@@ -176,7 +171,7 @@ namespace UnityEngine
         public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
         public static bool queriesHitTriggers { get; set; } = true;
         static readonly HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();
-        static Physics() { EngineHost.Resetting += () => { ignored.Clear(); gravity = new Vector3(0, -9.81f, 0); }; }
+        static Physics() { EngineHost.Resetting += () => { ignored.Clear(); touching.Clear(); gravity = new Vector3(0, -9.81f, 0); }; }
 
         public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
         {
@@ -207,9 +202,8 @@ namespace UnityEngine
                 if (t2 < tmax) tmax = t2;
                 if (tmin > tmax) return false;
             }
-            if (tmin > maxT) return false;
-            t = tmin;
-            if (axis >= 0) n[axis] = sign; else n = -d.normalized;
+            if (axis < 0 || tmin > maxT) return false; // a ray starting inside is not a hit, as in Unity
+            t = tmin; n[axis] = sign;
             return true;
         }
 
@@ -249,6 +243,53 @@ namespace UnityEngine
         }
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => SphereCast(ray.origin, radius, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
+
+        // Each fixed step: pairs of live colliders, one with a rigidbody, whose world bounds overlap get
+        // OnTrigger* (either is a trigger) or OnCollision* (a non-kinematic body is involved) Enter/Stay/Exit.
+        static Dictionary<(Collider, Collider), bool> touching = new Dictionary<(Collider, Collider), bool>();
+        internal static void Contacts()
+        {
+            Collider.all.RemoveAll(c => c.destroyed);
+            var live = Collider.all.Where(c => c.Live).ToArray();
+            var rbs = live.Select(c => c.attachedRigidbody).ToArray();
+            var now = new Dictionary<(Collider, Collider), bool>();
+            for (int i = 0; i < live.Length; i++)
+                for (int j = i + 1; j < live.Length; j++)
+                {
+                    Collider a = live[i], b = live[j]; Rigidbody ra = rbs[i], rb = rbs[j];
+                    if ((ra == null && rb == null) || ra == rb || ignored.Contains((a, b))) continue;
+                    bool trigger = a.isTrigger || b.isTrigger;
+                    if (!trigger && (ra == null || ra.isKinematic) && (rb == null || rb.isKinematic)) continue;
+                    if (!a.bounds.Intersects(b.bounds)) continue;
+                    if (a is SphereCollider sa && !b.OverlapsSphere(sa.WorldCenter, sa.WorldRadius)) continue;
+                    if (b is SphereCollider sb && !a.OverlapsSphere(sb.WorldCenter, sb.WorldRadius)) continue;
+                    now[(a, b)] = trigger;
+                }
+            var prev = touching; touching = now;
+            foreach (var kv in now) Send(kv.Key.Item1, kv.Key.Item2, kv.Value, prev.ContainsKey(kv.Key) ? "Stay" : "Enter");
+            foreach (var kv in prev) if (!now.ContainsKey(kv.Key)) Send(kv.Key.Item1, kv.Key.Item2, kv.Value, "Exit");
+        }
+        static void Send(Collider a, Collider b, bool trigger, string phase)
+        {
+            foreach (var (self, other) in new[] { (a, b), (b, a) })
+            {
+                if (self == null || self.gameObject == null) continue;
+                object arg = other;
+                if (!trigger)
+                {
+                    var p = self.ClosestPoint(other.bounds.center); var ro = other.attachedRigidbody; var rs = self.attachedRigidbody;
+                    arg = new Collision
+                    {
+                        collider = other, relativeVelocity = (ro != null ? ro.velocity : Vector3.zero) - (rs != null ? rs.velocity : Vector3.zero),
+                        contacts = new[] { new ContactPoint { point = p, normal = (p - other.bounds.center).normalized, thisCollider = self, otherCollider = other } },
+                    };
+                }
+                var name = (trigger ? "OnTrigger" : "OnCollision") + phase;
+                EngineHost.Message(self.gameObject, name, arg);
+                var body = self.attachedRigidbody;
+                if (body != null && body.gameObject != self.gameObject) EngineHost.Message(body.gameObject, name, arg);
+            }
+        }
 
         static Collider[] Sphere(Vector3 p, float r, int mask, QueryTriggerInteraction q) => Candidates(mask, q).Where(c => c.OverlapsSphere(p, r)).ToArray();
         static Collider[] Box(Vector3 center, Vector3 halfExtents, Quaternion orientation, int mask, QueryTriggerInteraction q)

@@ -23,8 +23,6 @@ namespace UnityEngine.Rendering
 namespace UnityEngine
 {
     public enum ShadowQuality { Disable, HardOnly, All }
-    public enum LightType { Spot, Directional, Point, Area }
-    public enum LightShadows { None, Hard, Soft }
 
     public struct SortingLayer
     {
@@ -33,29 +31,19 @@ namespace UnityEngine
         public string name => IDToName(id);
         public int value => GetLayerValueFromID(id);
         public static SortingLayer[] layers => names.Select((n, i) => new SortingLayer { id = i }).ToArray();
-        public static int NameToID(string name) => Math.Max(0, Array.IndexOf(names, name));
         public static string IDToName(int id) => id >= 0 && id < names.Length ? names[id] : "<unknown layer>";
         public static int GetLayerValueFromID(int id) => id;
-        public static int GetLayerValueFromName(string name) => NameToID(name);
     }
 
     public sealed class Light : Behaviour
     {
-        public LightType type { get; set; } = LightType.Point;
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
-        public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
-        public LightShadows shadows { get; set; }
-        public float shadowStrength { get; set; } = 1f;
-        public int cullingMask { get; set; } = -1;
     }
 
     public sealed class ShaderVariantCollection : Object
     {
         public bool isWarmedUp { get; private set; }
-        public int shaderCount { get; set; }
-        public int variantCount { get; set; }
         public void WarmUp() => isWarmedUp = true;
     }
     public enum ShadowResolution { Low, Medium, High, VeryHigh }
@@ -73,7 +61,6 @@ namespace UnityEngine
         // Any shader name is found; the same name gives the same shader.
         public static Shader Find(string name) { if (!found.TryGetValue(name, out var s)) found[name] = s = new Shader { name = name }; return s; }
         public int renderQueue { get; set; } = 2000;
-        public bool isSupported => true;
     }
 
     // Named values shared by Material and MaterialPropertyBlock.
@@ -100,7 +87,6 @@ namespace UnityEngine
         public void SetVectorArray(string name, Vector4[] values) => this.values[name] = values.ToArray();
         public void SetVectorArray(int nameID, Vector4[] values) => SetVectorArray(Shader.IdToName(nameID), values);
         public void SetVectorArray(int nameID, List<Vector4> values) => SetVectorArray(Shader.IdToName(nameID), values.ToArray());
-        public void SetMatrix(string name, Matrix4x4 value) => values[name] = value;
         public void SetTexture(string name, Texture value) => values[name] = value;
         public void SetTexture(int nameID, Texture value) => SetTexture(Shader.IdToName(nameID), value);
         public Texture GetTexture(string name) => Get<Texture>(name, null);
@@ -142,16 +128,14 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public int renderQueue { get => queue ?? (shader != null ? shader.renderQueue : 2000); set => queue = value < 0 ? null : value; }
         public bool enableInstancing { get; set; }
-        public bool doubleSidedGI { get; set; }
         public string[] shaderKeywords { get => keywords.ToArray(); set { keywords.Clear(); foreach (var k in value ?? Array.Empty<string>()) keywords.Add(k); } }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public Vector2 mainTextureScale { get { var v = sheet.GetVector("_MainTex_ST"); return v == Vector4.zero ? Vector2.one : new Vector2(v.x, v.y); } set { var o = mainTextureOffset; sheet.SetVector("_MainTex_ST", new Vector4(value.x, value.y, o.x, o.y)); } }
         public Vector2 mainTextureOffset { get { var v = sheet.GetVector("_MainTex_ST"); return new Vector2(v.z, v.w); } set { var s = mainTextureScale; sheet.SetVector("_MainTex_ST", new Vector4(s.x, s.y, value.x, value.y)); } }
-        public int passCount => 1;
 
-        // A property is there once it has been set on this material.
-        public bool HasProperty(string name) => name != null && sheet.values.ContainsKey(name);
+        // A property is there once set on this material; every shader here has _Color and _MainTex.
+        public bool HasProperty(string name) => name != null && (name == "_Color" || name == "_MainTex" || sheet.values.ContainsKey(name));
         public bool HasProperty(int nameID) => HasProperty(Shader.IdToName(nameID));
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
@@ -179,7 +163,6 @@ namespace UnityEngine
         public void SetVector(int nameID, Vector4 value) => sheet.SetVector(nameID, value);
         public Vector4 GetVector(string name) => sheet.GetVector(name);
         public Vector4 GetVector(int nameID) => sheet.GetVector(nameID);
-        public void SetMatrix(string name, Matrix4x4 value) => sheet.SetMatrix(name, value);
         public void SetTexture(string name, Texture value) => sheet.SetTexture(name, value);
         public void SetTexture(int nameID, Texture value) => sheet.SetTexture(nameID, value);
         public Texture GetTexture(string name) => sheet.GetTexture(name);
@@ -190,8 +173,12 @@ namespace UnityEngine
     {
         Material[] mats = new Material[0];
         bool instanced;
-        readonly MaterialPropertyBlock block = new MaterialPropertyBlock();
-        internal override Object CloneObject() { var c = (Renderer)base.CloneObject(); c.mats = (Material[])mats.Clone(); c.instanced = false; return c; }
+        MaterialPropertyBlock block = new MaterialPropertyBlock();
+        internal override Object CloneObject()
+        {
+            var c = (Renderer)base.CloneObject(); c.mats = (Material[])mats.Clone(); c.instanced = false;
+            c.block = new MaterialPropertyBlock(); c.block.CopyFrom(block); return c;
+        }
 
         public bool enabled { get; set; } = true;
         public bool isVisible => enabled && gameObject.activeInHierarchy;
@@ -214,7 +201,6 @@ namespace UnityEngine
             set { mats = (Material[])(value ?? new Material[0]).Clone(); instanced = true; }
         }
         public void GetSharedMaterials(List<Material> m) { m.Clear(); m.AddRange(mats); }
-        public void GetMaterials(List<Material> m) { m.Clear(); m.AddRange(materials); }
         public void SetPropertyBlock(MaterialPropertyBlock properties) { if (properties == null) block.Clear(); else block.CopyFrom(properties); }
         public void GetPropertyBlock(MaterialPropertyBlock dest) => dest.CopyFrom(block);
         internal virtual Bounds LocalBounds => new Bounds(Vector3.zero, Vector3.zero);
@@ -238,13 +224,9 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh { get; set; }
-        public Transform rootBone { get; set; }
-        public Transform[] bones { get; set; } = new Transform[0];
-        public bool updateWhenOffscreen { get; set; }
         public Bounds localBounds { get => local ?? (sharedMesh != null ? sharedMesh.bounds : default); set => local = value; }
         Bounds? local;
         internal override Bounds LocalBounds => localBounds;
-        public void BakeMesh(Mesh mesh) { if (sharedMesh != null) mesh.CopyFrom(sharedMesh); }
     }
 
     public sealed class MeshFilter : Component
@@ -272,13 +254,10 @@ namespace UnityEngine
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
         public Gradient colorGradient { get; set; } = new Gradient();
-        public AnimationCurve widthCurve { get; set; } = new AnimationCurve();
-        public int numCapVertices { get; set; }
-        public int numCornerVertices { get; set; }
         public void SetPosition(int index, Vector3 position) => points[index] = position;
         public Vector3 GetPosition(int index) => points[index];
         public void SetPositions(Vector3[] positions) { points = positions.ToArray(); }
-        public int GetPositions(Vector3[] positions) { int n = Math.Min(positions.Length, points.Length); Array.Copy(points, positions, n); return n; }
+        internal override Object CloneObject() { var c = (LineRenderer)base.CloneObject(); c.points = points.ToArray(); return c; }
         internal override Bounds LocalBounds
         {
             get
@@ -311,18 +290,13 @@ namespace UnityEngine
 
     public static class GL
     {
-        public const int TRIANGLES = 4, TRIANGLE_STRIP = 5, QUADS = 7, LINES = 1, LINE_STRIP = 2;
+        public const int QUADS = 7;
+
         public static void Begin(int mode) { }
         public static void End() { }
         public static void LoadOrtho() { }
-        public static void PushMatrix() { }
-        public static void PopMatrix() { }
         public static void Vertex3(float x, float y, float z) { }
-        public static void Vertex(Vector3 v) { }
         public static void TexCoord(Vector3 v) { }
-        public static void TexCoord2(float x, float y) { }
-        public static void Color(Color c) { }
-        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor, float depth = 1f) { }
     }
 
     public static class QualitySettings
@@ -332,12 +306,5 @@ namespace UnityEngine
         public static ShadowResolution shadowResolution { get; set; } = ShadowResolution.Medium;
         public static float shadowDistance { get; set; } = 150f;
         public static float lodBias { get; set; } = 1f;
-        public static int antiAliasing { get; set; }
-        public static int pixelLightCount { get; set; } = 4;
-        public static int masterTextureLimit { get; set; }
-        static int level;
-        public static string[] names { get; } = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
-        public static int GetQualityLevel() => level;
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => level = Math.Clamp(index, 0, names.Length - 1);
     }
 }

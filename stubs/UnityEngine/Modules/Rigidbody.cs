@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Rigidbody integrating velocity, forces, gravity and drag each fixed step (no collision response).
+// Stand-in for the Unity engine: Rigidbody integrating velocity, forces, gravity and drag each fixed step, then the contact pass (no collision response).
 using System;
 using System.Collections.Generic;
 
@@ -11,6 +11,7 @@ namespace UnityEngine
         {
             EngineHost.Resetting += () => all.Clear();
             EngineHost.PhysicsStep += StepAll;
+            EngineHost.PhysicsStep += Physics.Contacts;
         }
         public Rigidbody() { all.Add(this); }
         internal override Object CloneObject() { var c = base.CloneObject(); all.Add((Rigidbody)c); return c; }

@@ -43,9 +43,6 @@ namespace UnityEngine.Profiling
         public static bool enabled { get; set; }
         public static bool enableBinaryLog { get; set; }
         public static string logFile { get; set; } = "";
-        public static void BeginSample(string name) { }
-        public static void BeginSample(string name, Object targetObject) { }
-        public static void EndSample() { }
     }
 }
 
@@ -75,12 +72,9 @@ namespace UnityEngine.Video
     {
         public VideoClip clip { get; set; }
         public string url { get; set; }
-        public bool isLooping { get; set; }
         public bool playOnAwake { get; set; } = true;
         public bool isPlaying { get; private set; }
-        public bool isPrepared => clip != null || !string.IsNullOrEmpty(url);
         public double time { get; set; }
-        public float playbackSpeed { get; set; } = 1f;
         public RenderTexture targetTexture { get; set; }
         public void Play() => isPlaying = true;
         public void Pause() => isPlaying = false;

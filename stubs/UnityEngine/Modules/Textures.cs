@@ -9,8 +9,6 @@ namespace UnityEngine
     public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14, RHalf = 15, RGHalf = 16, RGBAHalf = 17, RFloat = 18, RGFloat = 19, RGBAFloat = 20, RG16 = 62, R8 = 63, ETC2_RGBA8 = 47, ASTC_6x6 = 50 }
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Shadowmap = 3, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7, ARGB2101010 = 8, DefaultHDR = 9, ARGBFloat = 11, RGFloat = 12, RGHalf = 13, RFloat = 14, RHalf = 15, R8 = 16, RG16 = 25 }
     public enum RenderTextureReadWrite { Default, Linear, sRGB }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
     public enum SpriteMeshType { FullRect, Tight }
 
     public class Texture : Object
@@ -18,11 +16,6 @@ namespace UnityEngine
         internal int w, h;
         public virtual int width { get => w; set => w = value; }
         public virtual int height { get => h; set => h = value; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; } = 1;
-        public virtual bool isReadable => true;
-        public Vector2 texelSize => new Vector2(1f / Math.Max(1, w), 1f / Math.Max(1, h));
         // Pixels, bottom row first as in Unity.
         internal Color32[] px = Array.Empty<Color32>();
         internal void Alloc(int width, int height) { w = Math.Max(0, width); h = Math.Max(0, height); px = new Color32[w * h]; }
@@ -31,7 +24,6 @@ namespace UnityEngine
     public sealed class Texture2D : Texture
     {
         public TextureFormat format { get; private set; }
-        public int mipmapCount => 1;
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) { format = textureFormat; Alloc(width, height); }
@@ -40,15 +32,10 @@ namespace UnityEngine
 
         public Color GetPixel(int x, int y) => w == 0 ? default : (Color)px[Math.Clamp(y, 0, h - 1) * w + Math.Clamp(x, 0, w - 1)];
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < w && y < h) px[y * w + x] = color; }
-        public Color GetPixelBilinear(float u, float v) => GetPixel((int)(u * w), (int)(v * h));
-        public Color[] GetPixels() => Array.ConvertAll(px, c => (Color)c);
-        public void SetPixels(Color[] colors) { for (int i = 0; i < px.Length && i < colors.Length; i++) px[i] = colors[i]; }
         public Color32[] GetPixels32() => (Color32[])px.Clone();
-        public void SetPixels32(Color32[] colors) { Array.Copy(colors, px, Math.Min(colors.Length, px.Length)); }
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
         public void Compress(bool highQuality) { }
         public bool Resize(int width, int height) { Alloc(width, height); return true; }
-        public bool Reinitialize(int width, int height) => Resize(width, height);
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
         {
             var src = RenderTexture.active;
@@ -161,11 +148,10 @@ namespace UnityEngine
         public int height { get; set; }
         public RenderTextureFormat colorFormat { get; set; }
         public int depthBufferBits { get; set; }
-        public int msaaSamples { get; set; }
         public bool useMipMap { get; set; }
         public bool autoGenerateMips { get; set; }
         public RenderTextureDescriptor(int width, int height, RenderTextureFormat colorFormat = RenderTextureFormat.Default, int depthBufferBits = 0)
-        { this.width = width; this.height = height; this.colorFormat = colorFormat; this.depthBufferBits = depthBufferBits; msaaSamples = 1; }
+        { this.width = width; this.height = height; this.colorFormat = colorFormat; this.depthBufferBits = depthBufferBits; }
     }
 
     public class RenderTexture : Texture
@@ -181,7 +167,6 @@ namespace UnityEngine
         public RenderTexture(RenderTextureDescriptor desc) : this(desc.width, desc.height, desc.depthBufferBits, desc.colorFormat) { useMipMap = desc.useMipMap; autoGenerateMips = desc.autoGenerateMips; }
         public void GenerateMips() { }
         public bool Create() => true;
-        public bool IsCreated() => true;
         public void Release() { }
         public void DiscardContents() { }
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default, RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default, int antiAliasing = 1)
@@ -199,7 +184,6 @@ namespace UnityEngine
         public float pixelsPerUnit { get; private set; } = 100f;
         public Vector4 border { get; private set; }
         public bool packed => false;
-        public Texture2D associatedAlphaSplitTexture => null;
         public Bounds bounds => new Bounds((new Vector2(rect.width * 0.5f, rect.height * 0.5f) - pivot) / pixelsPerUnit, new Vector3(rect.width, rect.height, 0) / pixelsPerUnit);
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f, uint extrude = 0, SpriteMeshType meshType = SpriteMeshType.Tight, Vector4 border = default)
             => new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, border = border, name = texture != null ? texture.name : "" };

@@ -8,7 +8,7 @@ namespace EvviNex.TRoutines
     public enum TweenLoopMode { Once, LoopForever, LoopByAmount, YoyoOnce, YoyoForever, YoyoByAmount }
 
     /// <summary>Easing curves: map a 0-1 time to a 0-1 (Back may overshoot) progress.</summary>
-    public enum Curve { Linear, Smooth, SmoothStep, EaseIn, EaseOut, InSine, InOutQuad, OutQuart, OutBack, OSCILATE_EASE }
+    public enum Curve { Linear, Smooth, SmoothStep, EaseIn, InSine, InOutQuad, OutQuart, OutBack, OSCILATE_EASE }
 
     [Flags]
     public enum Axis { X = 1, Y = 2, Z = 4, XY = X | Y, XZ = X | Z, YZ = Y | Z, XYZ = X | Y | Z, Both = XY }
@@ -51,7 +51,6 @@ namespace EvviNex.TRoutines
                 case Curve.Smooth: return t * t * t * (t * (t * 6f - 15f) + 10f);
                 case Curve.SmoothStep: return t * t * (3f - 2f * t);
                 case Curve.EaseIn: return t * t;
-                case Curve.EaseOut: return t * (2f - t);
                 case Curve.InSine: return 1f - Mathf.Cos(t * Mathf.PI * 0.5f);
                 case Curve.InOutQuad: return t < 0.5f ? 2f * t * t : 1f - (2f - 2f * t) * (2f - 2f * t) * 0.5f;
                 case Curve.OutQuart: { float u = 1f - t; return 1f - u * u * u * u; }
@@ -118,7 +117,6 @@ namespace EvviNex.TRoutines
         public Tween OnComplete(Action action) { m_OnComplete += action; return this; }
 
         public TRoutine Start(bool singular = false) => TRoutine.Start(this, singular);
-        public TRoutine Start(MonoBehaviour host, bool singular = false) => TRoutine.Start(host, this, singular);
 
         bool Yoyos => m_Mode >= TweenLoopMode.YoyoOnce;
         // A count of 0 or less loops forever.

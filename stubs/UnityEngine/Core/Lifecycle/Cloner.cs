@@ -47,7 +47,7 @@ namespace UnityEngine
 
         static GameObject CopyTree(GameObject src, Dictionary<object, object> map)
         {
-            var go = new GameObject(src.name) { layer = src.layer, tag = src.tag, isStatic = src.isStatic };
+            var go = new GameObject(src.name) { layer = src.layer, tag = src.tag };
             go.activeSelfFlag = src.activeSelfFlag;
             map[src] = go;
             if (src.tr.GetType() != go.tr.GetType()) go.AddComponent(src.tr.GetType());
@@ -92,7 +92,7 @@ namespace UnityEngine
             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
             if (t.IsArray) return t.GetArrayRank() == 1 && Serializable(t.GetElementType());
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]);
-            if (t.IsInterface || t.IsAbstract && !typeof(Object).IsAssignableFrom(t)) return false;
+            if (t.IsInterface || t.IsAbstract && !typeof(Object).IsAssignableFrom(t) || t.Assembly == typeof(object).Assembly) return false;
             if (t.IsGenericType && typeof(IDictionary).IsAssignableFrom(t)) return false;
             return t.IsValueType && t.Namespace != null && t.Namespace.StartsWith("UnityEngine") || t.IsSerializable || t.IsDefined(typeof(SerializableAttribute), false);
         }

@@ -19,20 +19,23 @@ namespace UnityEngine
         static int hold;
         static readonly List<GameObject> held = new List<GameObject>();
         internal static int phase; // 0 outside a frame, 1 fixed, 2 update, 3 late, 4 end of frame
-        internal static int fixedSteps;
+        internal static int fixedSteps, mainThread = Environment.CurrentManagedThreadId;
 
-        /// Scaled-free length of each stepped frame in seconds.
+        // Unscaled length of each stepped frame, in seconds.
         public static float FrameDeltaTime { get; set; } = 1f / 60f;
         public static bool QuitRequested { get; internal set; }
         public static List<string> OpenedURLs { get; } = new List<string>();
         public static bool LogToConsole { get; set; } = true;
-        public static string DataRoot { get; set; } = Environment.GetEnvironmentVariable("UNITY_STANDIN_ROOT") ?? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "unity-standin");
+        // Paths: DataRoot (env SANDBOX_DATA, else <temp>/sandbox-data) holds persistent/, cache/, data/, data/StreamingAssets/ and
+        // prefs/playerprefs.json; each can also be set on its own below (null = under DataRoot).
+        public static string DataRoot { get; set; } = Environment.GetEnvironmentVariable("SANDBOX_DATA") ?? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "sandbox-data");
         public static string PersistentDataPath { get; set; }
         public static string TemporaryCachePath { get; set; }
         public static string DataPath { get; set; }
         public static string StreamingAssetsPath { get; set; }
         public static string PlayerPrefsFile { get; set; }
         public static RuntimePlatform Platform { get; set; } = RuntimePlatform.LinuxPlayer;
+        // Hooks for other stand-ins: Resetting (on Reset), EarlyUpdate (frame start), PhysicsStep (after each FixedUpdate), PostLateUpdate.
         public static event Action Resetting, EarlyUpdate, PhysicsStep, PostLateUpdate;
 
         public static void Step(int frames = 1) { for (int i = 0; i < frames && !QuitRequested; i++) Frame(); }
@@ -41,7 +44,7 @@ namespace UnityEngine
             for (int i = 0; i < maxFrames && !QuitRequested; i++) { if (condition()) return true; Frame(); }
             return condition();
         }
-        public static void RunFor(float seconds) { var end = Time.unscaledTime + seconds; while (Time.unscaledTime < end - 1e-6f) Frame(); }
+        public static void RunFor(float seconds) { var end = Time.unscaledTime + seconds; while (Time.unscaledTime < end - 1e-6f && !QuitRequested) Frame(); }
 
         public static void RegisterResource(string path, Object obj)
         {
@@ -92,9 +95,10 @@ namespace UnityEngine
         {
             foreach (var mb in LiveBehaviours()) Call(mb, "OnApplicationPause", paused);
             foreach (var mb in LiveBehaviours()) Call(mb, "OnApplicationFocus", !paused);
-            Application.RaiseFocus(!paused);
         }
+        public static void LowMemory() => Application.RaiseLowMemory();
 
+        // Destroys every object and clears registries, scenes, time, in-memory PlayerPrefs and the game's handlers on Application/SceneManager events.
         public static void Reset()
         {
             hold = 0; phase = 0; held.Clear();
@@ -111,7 +115,9 @@ namespace UnityEngine
 
         static void Frame()
         {
+            mainThread = Environment.CurrentManagedThreadId;
             Time.BeginFrame(FrameDeltaTime);
+            Application.FlushLogs();
             EarlyUpdate?.Invoke();
             RunStarts();
             phase = 1;

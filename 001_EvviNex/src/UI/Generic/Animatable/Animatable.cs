@@ -25,8 +25,6 @@ namespace UI.Generic.Animatable
                 OnPendingStartDelay(_playing);
         }
 
-        public void Stop() => _playing = null;
-
         protected virtual void Update()
         {
             if (_playing == null)
