@@ -6,7 +6,7 @@ namespace Tests
     public class BuildTests
     {
         [Fact]
-        public void GameAssemblyLoads()
+        public void GameAssemblyBuildsBothParts()
         {
             var game = typeof(FlatBuffers.Offset<int>).Assembly;
             Assert.Equal("Assembly-CSharp", game.GetName().Name);

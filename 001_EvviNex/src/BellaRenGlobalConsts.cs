@@ -59,7 +59,13 @@ public static class BellaRenGlobalConsts
             {SceneType.DevEnvironment, DevEnvironment},
             {SceneType.MtQjiSunset, MtQjiSunset},
             {SceneType.MesaRaceOutpost, MesaRaceOutpost},
-            {SceneType.MountainNightLarge, MountainNightLarge}
+            {SceneType.MountainNightLarge, MountainNightLarge},
+            {SceneType.SceneLoader, GetScenePath("SceneLoader")},
+            {SceneType.BlockLoader, GetScenePath("BlockLoader")},
+            {SceneType.Login, GetScenePath("Login")},
+            {SceneType.BlockDisplay, GetScenePath("BlockDisplay")},
+            {SceneType.AudioManager, GetScenePath("AudioManager")},
+            {SceneType.Background, GetScenePath("Background")}
         };
 
         public static string GetScenePath(string sceneName)
@@ -145,7 +151,7 @@ public static class BellaRenGlobalConsts
         MesaRaceOutpost = 14,
         MountainNightLarge = 15,
         ScreenshotRenders = 16,
-        // Named by callers; not in ScenesCollection, so loading one only logs an error.
+        // Named by callers; the start-up scenes are in ScenesCollection, the others only log an error.
         SceneLoader, BlockLoader, Login, BlockDisplay, AudioManager, Background, GalleriesSmallDay,
         GalleriesLargeDay, MountainDayQ4, MesaRace, HomeBase, HouseInterior_Page,
         NONE = None,

@@ -8,7 +8,7 @@ using UnityEngine;
 /// </summary>
 public class CameraManager : SingleMonoBehaviour<CameraManager>
 {
-    public enum CameraType { thirdPerson, firstPerson, free, construction, selfie, vr }
+    public enum CameraType { thirdPerson, firstPerson, free }
 
     public static class Data
     {
@@ -84,6 +84,15 @@ public class CameraManager : SingleMonoBehaviour<CameraManager>
                 transform.SetPositionAndRotation(pc.tr.position + rot * (offset + offsetOffset), rot);
                 cameraTooCloseToPlayer = cameraType != CameraType.firstPerson && (offset + offsetOffset).sqrMagnitude < 1f;
             }
+        }
+        else if (selfieMode && PlayerCharacter.localInstance != null)
+        {
+            // Selfie: the camera faces the player from the front (or looks over the shoulder), nearer when zoomed in.
+            var t = PlayerCharacter.localInstance.transform;
+            var dir = selfieThirdPerson ? -t.forward : t.forward;
+            var head = t.position + Vector3.up * 1.5f;
+            transform.position = head + dir * Mathf.Lerp(1.5f, 5f, selfieZoom);
+            transform.LookAt(head);
         }
         ApplyShakes();
         UpdatePose();
@@ -167,7 +176,6 @@ public class CameraManager : SingleMonoBehaviour<CameraManager>
     public void SetSelfieMode(bool on)
     {
         selfieMode = on;
-        IsManualCameraUpdate = on;
     }
 
     public void ZoomSelfie(float value)

@@ -13,8 +13,6 @@ public class Coin : MonoBehaviour
     static readonly Stack<Coin> pool = new Stack<Coin>();
     static readonly List<Coin> active = new List<Coin>();
 
-    public static int ActiveCount => active.Count;
-
     static Coin Instantiate()
     {
         var prefab = u.PhotonPool.IsInstanceNull ? null : u.PhotonPool.FindPrefab(prefabName);

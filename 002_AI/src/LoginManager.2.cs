@@ -15,7 +15,14 @@ public partial class LoginManager
     /// </summary>
     IEnumerator GetUserAndCharacterRecord(HTTPResponse login)
     {
+        // The token is the "token" string, else (as in the init response) an unnamed string.
         var tokenS = login.GetN<Daldatec.String>("token");
+        for (int i = 0; !tokenS.HasValue && i < login.BodyLength; i++)
+        {
+            var body = login.Body(i);
+            if (body.HasValue && body.Value.BodyType == Model.String && string.IsNullOrEmpty(body.Value.Key))
+                tokenS = body.Value.Body<Daldatec.String>();
+        }
         if (tokenS.HasValue && !string.IsNullOrEmpty(tokenS.Value.Value))
         {
             SetToken(tokenS.Value.Value, true);

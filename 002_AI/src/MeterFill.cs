@@ -6,12 +6,9 @@ public class MeterFill : MonoBehaviour
 {
     [SerializeField] private Image fillImage;
 
-    public float value { get; private set; }
-
     public void SetMeter(float fraction)
     {
-        value = Mathf.Clamp01(fraction);
         if (fillImage == null) fillImage = GetComponent<Image>();
-        if (fillImage != null) fillImage.fillAmount = value;
+        if (fillImage != null) fillImage.fillAmount = Mathf.Clamp01(fraction);
     }
 }

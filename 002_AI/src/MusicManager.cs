@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 /// <summary>
@@ -11,8 +10,6 @@ public class MusicManager : SingleMonoBehaviour<MusicManager>
 
     [SerializeField] private AudioSource source;
     [SerializeField] private AudioClip[] songClips = new AudioClip[0];
-
-    public Song? current { get; private set; }
 
     protected override void Awake()
     {
@@ -40,7 +37,6 @@ public class MusicManager : SingleMonoBehaviour<MusicManager>
 
     public void Play(Song song)
     {
-        current = song;
         if (source == null) return;
         int i = (int)song;
         if (i < songClips.Length && songClips[i] != null) source.clip = songClips[i];
@@ -51,7 +47,6 @@ public class MusicManager : SingleMonoBehaviour<MusicManager>
 
     public void Stop()
     {
-        current = null;
         if (source != null) source.Stop();
     }
 }

@@ -8,11 +8,8 @@ public static class PlayerLoopManager
 {
     public static float fixedDeltaTime = 0.02f;
 
-    public static bool started { get; private set; }
-
     public static void Start()
     {
         fixedDeltaTime = Time.fixedDeltaTime;
-        started = true;
     }
 }

@@ -1,19 +1,18 @@
 /// <summary>
-/// Which outposts the player's force factor level unlocks (the levels depend on the A/B testing
-/// group), and the matching lock state of the overmap's outpost nodes.
+/// Which outposts the player's force factor level unlocks (the levels the outpost portals check),
+/// and the matching lock state of the overmap's outpost nodes.
 /// </summary>
 public static class ProgressionFeatureManager
 {
     /// <summary>The level an outpost unlocks at; 0 for outposts that are always open.</summary>
     public static int AB_OutpostUnlockLevel(OvermapOutpostType outpost)
     {
-        bool groupB = LoginManager.isLoggedIn && LoginManager.ABTestingGroup == ABTestingGroup.GroupB;
         switch (outpost)
         {
             case OvermapOutpostType.Movement: return 3;
             case OvermapOutpostType.PVP_0:
             case OvermapOutpostType.PVP_1:
-            case OvermapOutpostType.PVP_2: return groupB ? 4 : 6;
+            case OvermapOutpostType.PVP_2: return 6;
             case OvermapOutpostType.Discovery: return 7;
             case OvermapOutpostType.Build: return 8;
             default: return 0;
@@ -23,7 +22,7 @@ public static class ProgressionFeatureManager
     public static bool CheckIfOutpostUnlocked(OvermapOutpostType outpost)
     {
         if (outpost == OvermapOutpostType.Commons)
-            return LoginManager.player != null && LoginManager.player.matches > 0 || ProgressionDataManager.PlayerLevel >= AB_OutpostUnlockLevel(OvermapOutpostType.Movement);
+            return LoginManager.player != null && LoginManager.player.matches > 0;
         return ProgressionDataManager.PlayerLevel >= AB_OutpostUnlockLevel(outpost);
     }
 

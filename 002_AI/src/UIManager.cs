@@ -36,12 +36,7 @@ public class UIManager : SingleMonoBehaviour<UIManager>
     public static void Refresh() => onRefresh?.Invoke();
 
     /// <summary>The game context (mode, seat, outpost) changed: HUD pieces re-evaluate what they show.</summary>
-    public static void RefreshForContextChange()
-    {
-        Refresh();
-        if (instance != null && instance.rightTouchPadInput != null && instance.rightTouchPadInput.isActiveAndEnabled)
-            instance.rightTouchPadInput.SetMenu(null);
-    }
+    public static void RefreshForContextChange() => Refresh();
 
     public static void SetOrthographic(bool orthographic)
     {

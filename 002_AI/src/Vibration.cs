@@ -9,7 +9,6 @@ using EvviNex.TRoutines;
 public static class Vibration
 {
     public static long lastDurationMs { get; private set; }
-    public static int pulseCount { get; private set; }
 
     static readonly Dictionary<string, TRoutine> delayed = new Dictionary<string, TRoutine>();
 
@@ -17,7 +16,6 @@ public static class Vibration
     {
         if (!SettingsManager.allowVibration || milliseconds <= 0) return;
         lastDurationMs = milliseconds;
-        pulseCount++;
     }
 
     public static void StartDelayedVibration(string key, long milliseconds, float delaySeconds)

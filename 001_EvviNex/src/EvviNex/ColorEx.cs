@@ -179,7 +179,7 @@ namespace EvviNex
 		public static Color BlendColors(float blendAmount, params Color[] colors)
 		{
 			var len = colors.Length;
-			Color color = Color.black;
+			Color color = Color.clear;
 
 			for (var i = 0; i < len; i++)
 			{

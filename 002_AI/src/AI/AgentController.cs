@@ -1211,7 +1211,10 @@ namespace AI
 			invulnerableEndTime = Mathf.Max(invulnerableEndTime, Time.time + duration);
 
 			if (start)
+			{
+				isInvulnerable = true;
 				StartCoroutine(InvulnerableOutlineCoroutine());
+			}
 		}
 
 		[PunRPC]

@@ -86,7 +86,10 @@ namespace UnityEngine
         public ScriptableObject() { EngineHost.scriptables.Add(this); }
         public static ScriptableObject CreateInstance(Type type)
         {
-            var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            // Like the engine, a type without a parameterless constructor is still created (base constructors only).
+            ScriptableObject so;
+            if (type.GetConstructor(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null) so = (ScriptableObject)Activator.CreateInstance(type, true);
+            else { so = (ScriptableObject)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type); typeof(ScriptableObject).GetConstructor(Type.EmptyTypes).Invoke(so, null); }
             so.name = "";
             EngineHost.ScriptableCreated(so);
             return so;

@@ -140,7 +140,7 @@ namespace UnityEngine
                 if (!all.Contains(e) || Time.time < e.at - 1e-6f) continue;
                 if (e.rate > 0) e.at += e.rate; else all.Remove(e);
                 if (e.mb.destroyed) { all.Remove(e); continue; }
-                if (e.mb.go.hierActive) EngineHost.Call(e.mb, e.name);
+                EngineHost.Call(e.mb, e.name); // Unity runs Invoke on inactive objects too
             }
         }
     }

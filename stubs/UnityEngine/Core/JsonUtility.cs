@@ -84,12 +84,17 @@ namespace UnityEngine
         {
             if (string.IsNullOrEmpty(json)) return null;
             if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
-            return JsonConvert.DeserializeObject(json, type, settings);
+            if (type.IsPrimitive || type == typeof(string) || typeof(IEnumerable).IsAssignableFrom(type)) throw new ArgumentException("JSON must represent an object type.");
+            // Only a JSON object fills fields: other text (e.g. a bare array) gives the type's defaults.
+            if (!json.TrimStart().StartsWith("{")) return Activator.CreateInstance(type, true);
+            try { return JsonConvert.DeserializeObject(json, type, settings); }
+            catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
         }
         public static void FromJsonOverwrite(string json, object objectToOverwrite)
         {
-            if (string.IsNullOrEmpty(json) || objectToOverwrite == null) return;
-            JsonConvert.PopulateObject(json, objectToOverwrite, settings);
+            if (string.IsNullOrEmpty(json) || objectToOverwrite == null || !json.TrimStart().StartsWith("{")) return;
+            try { JsonConvert.PopulateObject(json, objectToOverwrite, settings); }
+            catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
         }
     }
 }

@@ -23,7 +23,7 @@ namespace UnityEngine
                 return data;
             }
         }
-        internal static void ResetMemory() => data = new Dictionary<string, object>();
+        internal static void ResetMemory() => data = null; // a restart reads the file again
         public static void SetInt(string key, int value) => D[key] = value;
         public static void SetFloat(string key, float value) => D[key] = value;
         public static void SetString(string key, string value) => D[key] = value ?? "";

@@ -79,7 +79,9 @@ namespace UnityEngine.SceneManagement
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => Queue(sceneName, mode);
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => Queue(NameOf(sceneBuildIndex), mode);
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
+        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(Bare(sceneName)));
+        // Load and unload take a scene name or its path ("Assets/Scenes/X.unity").
+        static string Bare(string n) => n != null && n.EndsWith(".unity") ? System.IO.Path.GetFileNameWithoutExtension(n) : n;
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             var d = scene.D;
@@ -91,6 +93,7 @@ namespace UnityEngine.SceneManagement
         static AsyncOperation Queue(string name, LoadSceneMode mode)
         {
             if (name == null) { Debug.LogError("Scene couldn't be loaded: invalid build index"); return null; }
+            name = Bare(name);
             if (!IsRegistered(name)) Debug.LogWarning($"Scene '{name}' is not registered with EngineHost.RegisterScene; loading it empty.");
             var p = new Pending { name = name, mode = mode, op = new AsyncOperation() };
             pending.Add(p); return p.op;

@@ -139,6 +139,7 @@ namespace UnityEngine
             phase = 3;
             foreach (var mb in LiveBehaviours()) if (mb.started && mb.enableCalled) Call(mb, "LateUpdate");
             PostLateUpdate?.Invoke();
+            foreach (var mb in LiveBehaviours()) if (mb.started && mb.enableCalled) Call(mb, "OnRenderObject"); // after the cameras render
             phase = 4;
             Coroutine.RunPhase(4);
             FlushDestroys();

@@ -38,7 +38,7 @@ namespace UI.Generic.Animatable
                 if (_playing.loop && _playing.duration > 0f)
                 {
                     _time = _playing.startDelay + t % _playing.duration;
-                    Animate(_playing, _time / _playing.duration);
+                    Animate(_playing, (t % _playing.duration) / _playing.duration);
                     return;
                 }
                 var done = _playing;

@@ -1,0 +1,182 @@
+// Stand-in for the game's server: currency, catalog (skus, blocks, gadgets), purchases in game currency, tokens, loadouts.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+    public partial class Server
+    {
+        // Catalog data the server sells or describes, in the game's JSON record shapes (SkuRecord, BlockRecord, GadgetRecord); tests fill them.
+        public readonly Dictionary<int, JObject> Skus = new Dictionary<int, JObject>();
+        public readonly List<JObject> BlockCatalog = new List<JObject>(), BlockGroups = new List<JObject>(), GadgetCatalog = new List<JObject>();
+        // What spending a token of a type can give: packages in ItemPackageRecord shape, one picked at random.
+        public readonly Dictionary<int, List<JObject>> TokenPrizes = new Dictionary<int, List<JObject>>();
+        public Random Rng = new Random();
+        // DLC records (DlcRecord JSON) the store lists; buying one needs a store receipt, which is never paid here.
+        public readonly List<JObject> Dlcs = new List<JObject>();
+
+        // Adds a package (ItemPackageRecord JSON) to the player; returns the yield records (kind, pkey, quantity).
+        public List<object> GivePackage(PlayerRec p, JObject pkg)
+        {
+            var y = new List<object>();
+            void Y(string kind, string key, int q) => y.Add(new { kind, pkey = key, quantity = q });
+            if ((int?)pkg["credit"] is int c && c != 0) { p.Credits += c; Y("currency.credits", "credits", c); }
+            if ((int?)pkg["crystal"] is int k && k != 0) { p.Crystals += k; Y("currency.crystals", "crystals", k); }
+            foreach (var t in pkg["tokens"]?.Values<int>() ?? Enumerable.Empty<int>()) { p.Tokens[t] = p.Tokens.GetValueOrDefault(t) + 1; Y("tokens.token", t.ToString(), 1); }
+            if (pkg["blocks"] is JObject blocks) foreach (var b in blocks.Properties()) { int q = (int?)b.Value ?? 1; p.Blocks[b.Name] = p.Blocks.GetValueOrDefault(b.Name) + q; Y("blocks.block", b.Name, q); }
+            foreach (var g in pkg["gadgets"]?.Values<string>() ?? Enumerable.Empty<string>()) { if (!p.Gadgets.Contains(g)) p.Gadgets.Add(g); Y("gadgets.gadget", g, 1); }
+            foreach (var d in pkg["dyes"]?.Values<int>() ?? Enumerable.Empty<int>()) { if (!p.Dyes.Contains(d)) p.Dyes.Add(d); Y("wearables.dye", d.ToString(), 1); }
+            foreach (var e in pkg["emotes"]?.Values<string>() ?? Enumerable.Empty<string>()) { if (!p.Emotes.Contains(e)) p.Emotes.Add(e); Y("emotes.emote", e, 1); }
+            foreach (var e in pkg["emojis"]?.Values<string>() ?? Enumerable.Empty<string>()) { if (!p.Emojis.Contains(e)) p.Emojis.Add(e); Y("emojis.emoji", e, 1); }
+            if (pkg["roleplay"] is JObject rp) foreach (var v in rp.Properties().SelectMany(x => x.Value.Values<string>())) { if (!p.Variants.Contains(v)) p.Variants.Add(v); Y("wearables.variant", v, 1); }
+            foreach (var v in pkg["variants"]?.Values<string>() ?? Enumerable.Empty<string>()) { if (!p.Variants.Contains(v)) p.Variants.Add(v); Y("wearables.variant", v, 1); }
+            foreach (var g in pkg["gizmos"]?.Values<int>() ?? Enumerable.Empty<int>()) Y("gizmos.gizmo", g.ToString(), 1);
+            foreach (var t in pkg["traits"]?.Values<string>() ?? Enumerable.Empty<string>()) Y("traits.trait", t, 1);
+            return y;
+        }
+
+        // Charges a sku's price (price id, count) in credits or crystals; null when paid, else the error reply.
+        Reply Charge(PlayerRec me, JObject sku, int priceId, int count)
+        {
+            var price = sku["prices"]?.FirstOrDefault(p => (int?)p["id"] == priceId) ?? (priceId <= 0 ? sku["prices"]?.FirstOrDefault() : null);
+            if (price == null) return Reply.Error(400, "price_id", "no such price");
+            var credit = price["credit"] as JObject; var crystal = price["crystal"] as JObject;
+            var rec = credit ?? crystal;
+            if (rec == null) return Reply.Error(402, "price", "this item is sold for real money only");
+            long cost = ((int?)rec["discounted_price"] ?? (int?)rec["base_price"] ?? 0) * (long)count;
+            if (credit != null) { if (me.Credits < cost) return Reply.Error(402, "credits", "not enough credits"); me.Credits -= cost; }
+            else { if (me.Crystals < cost) return Reply.Error(402, "crystals", "not enough crystals"); me.Crystals -= cost; }
+            return null;
+        }
+
+        Reply BuySku(PlayerRec me, int skuId, int priceId, int count, Func<List<object>, object> shape)
+        {
+            if (!Skus.TryGetValue(skuId, out var sku)) return Reply.Error(400, "sku", "no such sku");
+            if (count < 1) return Reply.Error(400, "count", "count must be positive");
+            var err = Charge(me, sku, priceId, count); if (err != null) return err;
+            var y = new List<object>();
+            for (int i = 0; i < count; i++) y.AddRange(GivePackage(me, sku["package"] as JObject ?? new JObject()));
+            me.SkusOwned.Add(skuId);
+            return Reply.Json(shape(y));
+        }
+
+        object BlocksJson(PlayerRec me) => BlockCatalog.Count > 0
+            ? BlockCatalog.Select(b => { var o = (JObject)b.DeepClone(); o["quantity"] = me.Blocks.GetValueOrDefault((string)b["id"]); return o; }).ToArray()
+            : me.Blocks.Select(b => (object)new { id = b.Key, quantity = b.Value }).ToArray();
+
+        object GadgetsJson(PlayerRec me) => new
+        {
+            gadgets = me.Gadgets.Select(g => (object)GadgetCatalog.FirstOrDefault(c => (string)c["gadget"] == g) ?? new { gadget = g }).ToArray(),
+            rarities = new object[0], tiers = new object[0],
+        };
+
+        object TokensJson(PlayerRec me) => new { tokens = me.Tokens.Where(t => t.Value > 0 || me.Fragments.ContainsKey(t.Key)).Select(t => new { token = t.Key, quantity = t.Value, fragments = me.Fragments.GetValueOrDefault(t.Key) }).ToArray() };
+
+        void EconomyRoutes()
+        {
+            On("skus/{platform}", req => Reply.Json(new { skus = new { records = Skus.Values.ToArray() } }));
+            On("sku/{id}", req => Skus.TryGetValue(req.Int("id"), out var s) ? Reply.Json(new { skuRecord = s }) : Reply.Error(400, "sku", "no such sku"));
+            On("items/{platform}", req => Reply.Json(new { skus = Skus.Values.ToArray(), dlcs = Dlcs, rewards = new object[0], special = new object[0] }));
+            On("player/{ugid}/sku/{sku}/buy", Auth((req, me) => BuySku(me, req.Int("sku"), req.Int("price_id", -1), req.Int("count", 1), y => new { purchased = y })));
+            On("player/{ugid}/wearables/group/{group}/complete", Auth((req, me) =>
+            {
+                var skus = JsonConvert.DeserializeObject<Dictionary<string, JToken>>(req["skus"] ?? "{}");
+                // Checks every price first so a set is bought whole or not at all.
+                long credits = me.Credits, crystals = me.Crystals;
+                var y = new List<object>();
+                foreach (var s in skus)
+                {
+                    var priceId = s.Value.Type == JTokenType.Object ? (int?)s.Value["id"] ?? -1 : (int?)s.Value ?? -1;
+                    if (!Skus.TryGetValue(int.Parse(s.Key), out var sku)) { me.Credits = credits; me.Crystals = crystals; return Reply.Error(400, "sku", "no such sku " + s.Key); }
+                    var err = Charge(me, sku, priceId, 1);
+                    if (err != null) { me.Credits = credits; me.Crystals = crystals; return err; }
+                }
+                foreach (var s in skus) y.AddRange(GivePackage(me, Skus[int.Parse(s.Key)]["package"] as JObject ?? new JObject()));
+                return Reply.Json(new { yields = y });
+            }));
+            // Store receipts: no purchase with real money is ever paid here.
+            On("player/{ugid}/dlc/{platform}/{dlc}/buy", req => Reply.Error(402, "receipt", "unpaid: store receipts are not accepted"));
+            On("player/{ugid}/reward/{record}/buy", Auth((req, me) =>
+            {
+                if (!me.ClaimedRewards.Add("daily:" + req["record"] + ":" + DateTime.UtcNow.ToString("yyyy-MM-dd"))) return Reply.Error(409, "reward", "already claimed today");
+                if (!Skus.TryGetValue(req.Int("record"), out var s)) return Reply.Error(400, "reward", "no such reward");
+                var y = GivePackage(me, s["package"] as JObject ?? new JObject()).Select(o => JObject.FromObject(o));
+                return Reply.Json(new { purchased = new { records = y.Select(o => new { kind = (string)o["kind"], quantity = (int)o["quantity"] }).ToArray() } });
+            }));
+
+            On("blocks", req => Reply.Json(new { blocks = BlockCatalog, groups = BlockGroups, stats = new object[0] }));
+            On("player/{ugid}/blocks", Auth((req, me) => Reply.Json(new { blocks = BlocksJson(me), groups = BlockGroups, stats = new object[0] })));
+            On("player/{ugid}/gadgets", Auth((req, me) => Reply.Json(GadgetsJson(me))));
+            On("player/{ugid}/gadget/{gadget}/pips/buy", Auth((req, me) => PipBuy(me, "GADGET.PIP.PRICE.SKU", () => { if (!me.Gadgets.Contains(req["gadget"])) me.Gadgets.Add(req["gadget"]); return GadgetsJson(me); })));
+            On("player/{ugid}/block/{block}/pips/buy", Auth((req, me) => PipBuy(me, "BLOCK.PIP.PRICE.SKU", () =>
+            {
+                me.Blocks[req["block"]] = me.Blocks.GetValueOrDefault(req["block"]) + 1;
+                return new { yield = new[] { new { kind = "blocks.block", pkey = req["block"], quantity = 1 } } };
+            })));
+
+            On("player/{ugid}/loadout/{id}/update", Auth((req, me) =>
+            {
+                var kind = req["kind"]; var objects = req.All("object").ToList();
+                var store = kind == "gizmo" ? me.GizmoLoadouts : kind == "gadget" ? me.GadgetLoadouts : null;
+                if (store == null) return Reply.Error(400, "kind", "unknown loadout kind");
+                if (kind == "gadget" && objects.Any(o => !string.IsNullOrEmpty(o) && !me.Gadgets.Contains(o))) return Reply.Error(403, "object", "gadget not owned");
+                if (kind == "gizmo" && objects.Any(o => int.TryParse(o, out var g) && g != 0 && !(State.Gizmos.TryGetValue(g, out var r) && (r.Owner == me.Ugid || r.Sort > 0) && !r.Deleted))) return Reply.Error(403, "object", "gizmo not owned");
+                store[req.Int("id")] = objects;
+                return Reply.Json(new { loadout = new { loadout = req.Int("id"), objects } });
+            }));
+
+            On("player/{ugid}/tokens", Auth((req, me) => Reply.Json(TokensJson(me))));
+            On("player/{ugid}/tokens/spend", Auth((req, me) =>
+            {
+                int t = req.Int("token");
+                if (me.Tokens.GetValueOrDefault(t) < 1) return Reply.Error(402, "token", "no token of this type");
+                if (!TokenPrizes.TryGetValue(t, out var prizes) || prizes.Count == 0) return Reply.Error(400, "token", "nothing to win with this token");
+                me.Tokens[t]--;
+                return Reply.Json(new { yields = GivePackage(me, prizes[Rng.Next(prizes.Count)]) });
+            }));
+            // Recharging token timers: each refill adds a token of the recharge type while under the pouch limit.
+            On("player/tokens/timers/refill/{id}", req =>
+            {
+                var me = req.Caller; if (me == null) return Unauthorized(req);
+                int t = req.Int("id"); int max = Convert.ToInt32(State.Settings.GetValueOrDefault("VENDING.POUCH_MAX_COUNT") ?? 10);
+                if (me.Tokens.GetValueOrDefault(t) >= max) return Reply.Error(409, "token", "pouch full");
+                me.Tokens[t] = me.Tokens.GetValueOrDefault(t) + 1;
+                return Reply.Json(new { timers = new { records = new object[0], remaining = max - me.Tokens[t] } });
+            });
+
+            // Admin tools.
+            On("player/{target}/currency/modify", Admin((req, p) =>
+            {
+                long amount = req.Int("amount") * (req["method"] == "subtract" || req["method"] == "remove" ? -1 : 1);
+                if (req["method"] == "set") { if (req["type"] == "crystals" || req["type"] == "crystal") p.Crystals = amount; else p.Credits = amount; }
+                else if (req["type"] == "crystals" || req["type"] == "crystal") p.Crystals = Math.Max(0, p.Crystals + amount); else p.Credits = Math.Max(0, p.Credits + amount);
+                return Reply.Ok();
+            }));
+            On("player/{target}/wearable/{variant}/give", Admin((req, p) => { if (!p.Variants.Contains(req["variant"])) p.Variants.Add(req["variant"]); return Reply.Ok(); }));
+            On("player/{target}/blocks/give", Admin((req, p) => { foreach (var f in req.Fields) if (int.TryParse(f.Value[0], out var q) && f.Key != "ugid") p.Blocks[f.Key] = p.Blocks.GetValueOrDefault(f.Key) + q; return Reply.Ok(); }));
+            On("player/{target}/gadgets/give", Admin((req, p) => { foreach (var g in req.All("gadget")) if (!p.Gadgets.Contains(g)) p.Gadgets.Add(g); return Reply.Json(GadgetsJson(p)); }));
+            On("player/{target}/gadgets/reset", Admin((req, p) => { p.Gadgets.Clear(); p.GadgetLoadouts.Clear(); return Reply.Json(GadgetsJson(p)); }));
+            On("player/{target}/token", Admin((req, p) => { int t = req.Int("type"); p.Tokens[t] = p.Tokens.GetValueOrDefault(t) + 1; return Reply.Json(TokensJson(p)); }));
+            On("player/{target}/tokens/modify", Admin((req, p) => { int t = req.Int("type"); p.Tokens[t] = p.Tokens.GetValueOrDefault(t) + 1; return Reply.Json(TokensJson(p)); }));
+        }
+
+        Reply PipBuy(PlayerRec me, string priceKey, Func<object> give)
+        {
+            var skuId = Convert.ToInt32(State.Settings.GetValueOrDefault(priceKey) ?? 0);
+            if (!Skus.TryGetValue(skuId, out var sku)) return Reply.Error(400, "sku", "no price set for " + priceKey);
+            var err = Charge(me, sku, -1, 1); if (err != null) return err;
+            return Reply.Json(give());
+        }
+
+        // An admin action on the player named by {target} (or the "ugid" field).
+        Func<Req, Reply> Admin(Func<Req, PlayerRec, Reply> h) => req =>
+        {
+            if (req.Caller?.IsAdmin != true) return Reply.Error(403, "admin", "admins only");
+            var p = Target(req, "target") ?? Target(req, "ugid") ?? req.Caller;
+            return h(req, p);
+        };
+    }
+}

@@ -1,0 +1,109 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Gameplay
+{
+    public class G10_Tests : EngineTest
+    {
+        static VoxelMetadata Meta(VoxelType t, int cost)
+        {
+            var m = ScriptableObject.CreateInstance<VoxelMetadata>();
+            m.voxelType = t; m.cost = cost;
+            VoxelMetadata.all[(int)t] = null;
+            m.RegisterSelf();
+            return m;
+        }
+
+        static GameObject Block(VoxelType t, Transform parent, Vector3 pos)
+        {
+            var go = new GameObject(t.ToString());
+            go.AddComponent<VoxelData>().voxelType = t;
+            go.transform.SetParent(parent, false);
+            go.transform.localPosition = pos;
+            return go;
+        }
+
+        [Fact]
+        public void G10_LevelArchiveSavesCountsCostsAndLoadsBack()
+        {
+            Meta(VoxelType.blockRed, 5); Meta(VoxelType.blockBlue, 3);
+            GameStateManager.gameState = GameState.destruction;
+            ScoreManager.gameMode = GameMode.capture_the_flag;
+            var level = new GameObject("level");
+            Block(VoxelType.blockRed, level.transform, new Vector3(1, 1, 1));
+            Block(VoxelType.blockRed, level.transform, new Vector3(3, 1, -5));
+            Block(VoxelType.blockBlue, level.transform, new Vector3(-7, 3, 9)).transform.rotation = Quaternion.Euler(0, 90, 0);
+            EngineHost.Step(1);
+
+            const string name = "My/Level {1}";
+            Directory.CreateDirectory(FileLocations.levelPath); // the folder made once at start-up
+            string path = FileLocations.LevelNameToFilePath(name);
+            Assert.StartsWith(Application.persistentDataPath, path);
+            var meta = new u.UGWMeta { spanX = 60, height = 40 };
+            Assert.True(GameArchive.SaveArchive(path, new byte[] { 9, 8, 7 }, level, meta));
+            Assert.True(File.Exists(path));
+
+            Assert.Equal(3, GameArchive.CountVoxelsFromFile(name));
+            Assert.Equal(2, GameArchive.CountVoxelTypesFromFile(name, VoxelType.blockRed));
+            Assert.Equal(5 + 5 + 3, GameArchive.ComputeCostFromFile(name));
+            Assert.Equal(0, GameArchive.CountVoxelsFromFile("no such level")); // missing file is logged, counts nothing
+
+            Assert.True(GameArchive.ConvertFromFileArchiveToVoxelsAndImageAndGameMode(name, out var image, out var voxels, out var mode));
+            Assert.Equal(new byte[] { 9, 8, 7 }, image);
+            Assert.Equal(GameMode.capture_the_flag, mode);
+            Assert.Equal(13, GameArchive.ComputeCostFromVoxels(voxels));
+            Assert.False(GameArchive.ConvertFromFileArchiveToVoxelsAndImageAndGameMode("gone", out _, out _, out _));
+
+            var prefabs = new GameObject[VoxelMetadata.all.Length]; // as the PrefabLoader hands them over
+            foreach (var t in new[] { VoxelType.blockRed, VoxelType.blockBlue })
+                (prefabs[(int)t] = EngineHost.CreatePrefab(t.ToString(), typeof(VoxelData))).GetComponent<VoxelData>().voxelType = t;
+            SaveLoadManager.SetBlockPrefabs(prefabs);
+            var (structs, readMeta) = GameArchive.LoadVoxelsFromArchive(voxels, false);
+            Assert.Equal(4, structs.Length); // slot 0 is the unused id
+            Assert.Equal(60, readMeta.spanX); Assert.Equal(40, readMeta.height);
+            Assert.Equal(new Vector3(-7, 3, 9), structs[3].position);
+            Assert.Equal((ushort)VoxelType.blockBlue, structs[3].voxelType);
+            Assert.True(Quaternion.Angle(Quaternion.Euler(0, 90, 0), structs[3].rotation) < 1f);
+            Assert.Equal(4, ConstructionManager.voxelIDCounter);
+
+            Add<CameraWeatherManager>();
+            ConstructionGameStateManager.level = new GameObject("loaded");
+            ScoreManager.gameMode = GameMode.destruction;
+            var loadedMeta = GameArchive.LoadGameDataFromArchive(File.ReadAllBytes(path));
+            Assert.Equal(60, loadedMeta.spanX);
+            Assert.Equal(GameMode.capture_the_flag, ScoreManager.gameMode);
+            var placed = ConstructionGameStateManager.level.GetComponentsInChildren<VoxelData>();
+            Assert.Equal(new long[] { 1, 2, 3 }, System.Array.ConvertAll(placed, v => v.id));
+            Assert.Equal(VoxelType.blockBlue, placed[2].voxelType);
+            Assert.Equal(new Vector3(3, 1, -5), placed[1].transform.localPosition);
+
+            // a newer major version is refused
+            var bad = GameArchive.SaveArchive(new byte[] { 0, 8 });
+            Assert.Throws<GameArchiveVersionException>(() => GameArchive.LoadVoxelsFromArchive(bad, false));
+        }
+
+        [Fact]
+        public void G10_FileNamesEncodeAndGridMathRoundTrips()
+        {
+            foreach (var s in new[] { "plain", "a/b:c*?", "{brace}", "" })
+            {
+                var enc = FileLocations.Encode(s);
+                Assert.Equal(-1, enc.IndexOfAny(Path.GetInvalidFileNameChars()));
+                Assert.Equal(s, FileLocations.Decode(enc));
+            }
+            Assert.Equal("{123x", FileLocations.Encode("{x"));
+
+            var c = new u.int3s(-2048, 4, 1);
+            var v = Grid.ToVoxelC(c);
+            Assert.Equal(0, v.x); Assert.Equal(2, v.y); Assert.Equal(1024, v.z);
+            Assert.Equal(new Vector3(1, 5, 1), Grid.FromVoxelC(new u.int3s(1024, 2, 1024)));
+            Assert.Equal(0.515625f, Grid.RoundToMultipleOf64(0.51f));
+            Grid.voxelOrigin = 1;
+            Assert.Equal(new Vector3(1, 3, -3), Grid.GetWorldPosAlignedToGrid(new Vector3(1.9f, 2.2f, -3.4f)));
+            Assert.True(Grid.IsInBuildBounds(new Vector3(0, 1, 0)));
+            Assert.False(Grid.IsInBuildBounds(new Vector3(0, -1, 0)));
+            Assert.False(Grid.IsInBuildBounds(new Bounds(Vector3.zero, Vector3.one * 1000)));
+        }
+    }
+}

@@ -1,0 +1,44 @@
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+
+namespace Tests
+{
+    /// <summary>
+    /// Base of the job tests: a clean engine world per test, with its own data folder, stepped frame by frame.
+    /// </summary>
+    public abstract class EngineTest : IDisposable
+    {
+        protected EngineTest()
+        {
+            EngineHost.Reset();
+            EngineHost.DataRoot = Path.Combine(Path.GetTempPath(), "sandbox-tests", GetType().Name + "-" + Guid.NewGuid().ToString("N"));
+            EngineHost.PersistentDataPath = null;
+        }
+
+        public virtual void Dispose() => EngineHost.Reset();
+
+        /// <summary>Adds a component on a new active object, as a scene would.</summary>
+        protected static T Add<T>(string name = null) where T : Component => new GameObject(name ?? typeof(T).Name).AddComponent<T>();
+
+        /// <summary>Sets a serialized field (private or public) as the scene or prefab would.</summary>
+        protected static void Set(object target, string field, object value)
+        {
+            var t = target.GetType();
+            FieldInfo f = null;
+            for (; t != null && f == null; t = t.BaseType) f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
+            if (f == null) throw new MissingFieldException(target.GetType().Name, field);
+            f.SetValue(f.IsStatic ? null : target, value);
+        }
+
+        protected static T Get<T>(object target, string field)
+        {
+            var t = target.GetType();
+            FieldInfo f = null;
+            for (; t != null && f == null; t = t.BaseType) f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
+            if (f == null) throw new MissingFieldException(target.GetType().Name, field);
+            return (T)f.GetValue(f.IsStatic ? null : target);
+        }
+    }
+}
