@@ -19,7 +19,7 @@ namespace Example
             if (trace) Application.logMessageReceivedThreaded += (c, st, t) => { if (t != LogType.Log) Console.Error.WriteLine(st); };
             var server = GameServer.Server.Start();
 
-            // The additive scenes SceneLoader loads, with what each holds that the start-up uses.
+            // The additive scenes SceneLoader loads (their objects are not needed yet: the managers sit in the first scene).
             foreach (var name in new[] { "SceneLoader", "BlockLoader", "Login", "BlockDisplay", "AudioManager", "Background", "MountainDay" })
                 EngineHost.RegisterScene(name, () => { });
 
@@ -38,6 +38,7 @@ namespace Example
             {
                 Add<SceneLoader>();
                 Add<u.Server>();
+                Add<u.SocketManager>();
                 Set(Add<AssetBundleDownloadManager>(), "assetBundleMode", AssetBundleMode.NoBundles); // no bundles: art is absent
                 Add<NetworkManager>();
                 Add<LoginManager>();
@@ -45,11 +46,14 @@ namespace Example
                 Add<DataCollectionManager>();
                 Add<Daldatec.Catalog.AvatarItemManager>();
                 var profile = Add<PersonalProfileWidget>(); Fill(profile, profile.transform);
+                var modal = Add<ModalWindow>(); Fill(modal, modal.transform);
                 var market = Add<MarketplaceController>();
                 Set(market, "m_currencyPurchaseModalPrefab", Prefab<CurrencyPurchaseModal>());
                 Set(market, "m_purchaseConfirmModalPrefab", Prefab<PurchaseConfirmModal>());
                 Set(market, "roleplaySetCompletionModalPrefab", Prefab<RoleplaySetCompletionModal>());
                 Set(market, "multiPurchaseSuccessModalPrefab", Prefab<MultiPurchaseSuccessModal>());
+                Set(market, "m_currencyPurchaseModalItemPrefab", Prefab<PurchasableDisplay>());
+                Set(market, "m_purchaseConfirmModalItemPrefab", Prefab<PurchasableDisplay>());
             });
 
             // The player loop at real time (replies come in real time), until the game is in the outpost lobby.
@@ -65,10 +69,6 @@ namespace Example
             EngineHost.Step(2);
             bool ok = InOutpost();
             Console.WriteLine(ok ? "Reached the outpost lobby." : "The start did not reach the outpost lobby.");
-            if (trace)
-                foreach (var t in new[] { typeof(LoginManager), typeof(AssetBundleDownloadManager), typeof(GameStateManager), typeof(NetworkManager) })
-                    foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-                        if (!f.IsLiteral) Console.Error.WriteLine($"{t.Name}.{f.Name} = {f.GetValue(null)}");
             EngineHost.Quit();
             server.Stop();
             return ok ? 0 : 1;
@@ -98,7 +98,7 @@ namespace Example
                 {
                     if (f.GetValue(target) != null && !(f.GetValue(target) is UnityEngine.Object o && o == null)) { if (depth == 0 && f.FieldType.IsClass && !typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType) && f.FieldType.IsSerializable && f.FieldType.Assembly == t.Assembly) Fill(f.GetValue(target), parent, 1); continue; }
                     if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && f.FieldType != typeof(Transform))
-                        f.SetValue(target, new GameObject(f.Name, f.FieldType == typeof(RectTransform) ? new[] { typeof(RectTransform) } : new[] { f.FieldType }) { transform = { parent = parent } }.GetComponent(f.FieldType));
+                        f.SetValue(target, new GameObject(f.Name, f.FieldType == typeof(RectTransform) ? new[] { typeof(RectTransform) } : new[] { typeof(RectTransform), f.FieldType }) { transform = { parent = parent } }.GetComponent(f.FieldType));
                     else if (depth == 0 && f.FieldType.IsClass && f.FieldType.IsSerializable && f.FieldType.Assembly == t.Assembly && f.FieldType.GetConstructor(Type.EmptyTypes) != null)
                     {
                         var v = Activator.CreateInstance(f.FieldType); f.SetValue(target, v); Fill(v, parent, 1);

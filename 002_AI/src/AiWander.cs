@@ -404,7 +404,7 @@ public sealed class AiWander : PlayerOrAi, IPunObservable, IHandInteractable, IP
             all.Add(this);
         }
 
-        maxHp *= hpGain;
+        maxHp = Config.hpBase * hpGain; // nothing else sets a baddie's max HP: a player's base HP, scaled
 
         if(isTraditionalBaddie)
         {

@@ -156,7 +156,11 @@ namespace GameServer
                 return Reply.Ok();
             }));
             On("player/{target}/wearable/{variant}/give", Admin((req, p) => { if (!p.Variants.Contains(req["variant"])) p.Variants.Add(req["variant"]); return Reply.Ok(); }));
-            On("player/{target}/blocks/give", Admin((req, p) => { foreach (var f in req.Fields) if (int.TryParse(f.Value[0], out var q) && f.Key != "ugid") p.Blocks[f.Key] = p.Blocks.GetValueOrDefault(f.Key) + q; return Reply.Ok(); }));
+            On("player/{target}/blocks/give", Admin((req, p) =>
+            {
+                var given = req.Has("blocks") ? JsonConvert.DeserializeObject<Dictionary<string, int>>(req["blocks"]) : req.Fields.Where(f => f.Key != "ugid" && int.TryParse(f.Value[0], out _)).ToDictionary(f => f.Key, f => int.Parse(f.Value[0]));
+                foreach (var b in given) p.Blocks[b.Key] = p.Blocks.GetValueOrDefault(b.Key) + b.Value; return Reply.Ok();
+            }));
             On("player/{target}/gadgets/give", Admin((req, p) => { foreach (var g in req.All("gadget")) if (!p.Gadgets.Contains(g)) p.Gadgets.Add(g); return Reply.Json(GadgetsJson(p)); }));
             On("player/{target}/gadgets/reset", Admin((req, p) => { p.Gadgets.Clear(); p.GadgetLoadouts.Clear(); return Reply.Json(GadgetsJson(p)); }));
             On("player/{target}/token", Admin((req, p) => { int t = req.Int("type"); p.Tokens[t] = p.Tokens.GetValueOrDefault(t) + 1; return Reply.Json(TokensJson(p)); }));

@@ -73,7 +73,7 @@ namespace GameServer
             }));
             On("player/{ugid}/chat/room/{room}/open", Auth((req, me) => Reply.Json(new { room = Room(req["room"], me, DateTime.MinValue) ?? new { id = req["room"], active = new[] { me.Ugid }, priority = false, summary = new object[0], @new = false } })));
 
-            // Guestbooks: one entry per visitor per home; the owner lists them, newest first.
+            // Guestbooks: one entry per visitor per home (a visitor may name the owner by the home alone); the owner lists them, newest first.
             On("player/{owner}/home/{home}/guestbook", req =>
             {
                 if (req.Caller == null) return Unauthorized(req);
@@ -82,7 +82,7 @@ namespace GameServer
                     var entries = State.Guestbook.Where(g => g.Owner.ToString() == req["owner"] && g.HomeMatches(req["home"])).OrderByDescending(g => g.UpdatedAt ?? g.CreatedAt).ToList();
                     return Reply.Json(new { entries = entries.Select(GuestJson).ToArray(), owners = entries.Select(e => e.Visitor).Distinct().Select(v => new { ugid = v, name = State.Name(v), avatar_url = State.Player(v)?.AvatarUrl }).ToArray() });
                 }
-                var owner = Target(req, "owner"); if (owner == null) return Reply.Error(400, "owner", "no such player");
+                var owner = Target(req, "owner") ?? (State.Levels.TryGetValue(req.Int("home"), out var hl) ? State.Player(hl.Owner) : null); if (owner == null) return Reply.Error(400, "owner", "no such player");
                 var emojis = EmojiList(req);
                 if (emojis.Length > 4) return Reply.Error(400, "emoji", "at most 4 emoji");
                 var e = new GuestRec { Id = State.NextId(), Owner = owner.Ugid, Visitor = req.Caller.Ugid, Home = req["home"], Emojis = emojis, Message = req["message"] ?? "", CreatedAt = State.Now() };

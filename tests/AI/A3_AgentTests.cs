@@ -47,7 +47,6 @@ namespace Tests.AI
         [Fact]
         public void A3_NetworkedAgentSpawnsThinksAndDies()
         {
-            Application.logMessageReceived += (c, st, t) => { if (t == LogType.Exception) System.Console.Error.WriteLine("STACK " + st); };
             JoinRoom();
             AIManager.allAis.Clear();
             AIManager.maxAis = 1;

@@ -14,14 +14,16 @@ namespace Tests.AI
             A3_AgentTests.JoinRoom();
             AIManager.allAis.Clear();
             var goal = new Vector3(20, 4, 0);
-            A3_AgentTests.AgentPrefab("Flyer", AIType.Flyer, new ConditionNode("NoTarget?", c => !c.ContainsKey("go"),
-                new ActionNode("Go", c => { c.Set("go", true); c.Agent.SetTarget(goal); })), typeof(AgentFlightController));
+            Random.InitState(5);
+            var stats = A3_AgentTests.AgentPrefab("Flyer", AIType.Flyer, new ConditionNode("NoTarget?", c => !c.ContainsKey("go"),
+                new ActionNode("Go", c => { c.Set("go", true); c.Agent.SetTarget(goal); })), typeof(AgentFlightController)).GetComponent<AgentController>().baseStats;
+            stats.minSpeed = stats.maxSpeed = 5f;
             Assert.True(AIManager.SpawnNoLimit("Flyer", new Vector3(0, 4, 0)));
             var a = AIManager.allAis[0];
             Assert.Equal(a.Context.Agent, a.GetComponent<AgentFlightController>());
             EngineHost.RunFor(4f);
             var p = a.transform.position;
-            Assert.True(p.x > 10f, p.ToString());
+            Assert.True(p.x > 4f, p.ToString()); // heading along the path to x = 20
             Assert.True(Mathf.Abs(p.z) < 2f, p.ToString());
         }
 

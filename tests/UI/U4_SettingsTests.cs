@@ -87,6 +87,12 @@ namespace Tests.UI
             Scene<ModalWindow>().gameObject.SetActive(false);
             var dlg = Scene<DialogBox>();
             var music = Scene<MusicManager>();
+            SingleMonoBehaviour<WidescreenCanvasManager>.instance = null;
+            Scene<WidescreenCanvasManager>();
+            HUDBehaviour<HUDBase>.instance = null;
+            Scene<HUDBase>();
+            SingleWindow<global::UI.Systems.Social.Chat.ChatManager>.instance = null;
+            Add<global::UI.Systems.Social.Chat.ChatManager>().gameObject.SetActive(false);
             var options = Scene<OptionsManager>();
             EngineHost.Step(1); // Start binds the controls
             options.Push();
@@ -103,6 +109,7 @@ namespace Tests.UI
             dlg.ExecuteOnAccept();
             Assert.Equal(0.75f, SettingsManager.soundVolume, 3);
             Assert.False(SettingsManager.camereaInvertX);
+            Assert.Equal((QualitySetting)3, SettingsManager.mobileQualitySettings);
             Assert.Equal(0.5625f, Get<AudioSource>(music, "source").volume, 3);
             options.Pop();
             Assert.False(options.IsOpen);

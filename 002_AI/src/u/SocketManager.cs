@@ -465,6 +465,9 @@ public class SocketManager : SingleMonoBehaviour<SocketManager>
         }
     }
 
+    // The scene's socket object connects at start-up; the connection sends the login token once it exists.
+    void Start() => Startup();
+
     void Update()
     {
         // Count is read outside the lock; only this method dequeues, so it can only grow

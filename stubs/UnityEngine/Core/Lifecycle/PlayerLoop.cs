@@ -101,7 +101,7 @@ namespace UnityEngine
         // Destroys every object and clears registries, scenes, time, in-memory PlayerPrefs and the game's handlers on Application/SceneManager events.
         public static void Reset()
         {
-            hold = 0; phase = 0; held.Clear();
+            hold = 0; phase = 0; held.Clear(); FrameDeltaTime = 1f / 60f;
             foreach (var g in objects.ToArray()) if (g.tr.parentTr == null) try { DestroyNow(g); } catch (Exception) { }
             foreach (var so in scriptables.ToArray()) try { DestroyNow(so); } catch (Exception) { }
             objects.Clear(); scriptables.Clear(); behaviours.Clear(); startQueue.Clear(); destroyQueue.Clear(); resources.Clear();
