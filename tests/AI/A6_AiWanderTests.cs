@@ -9,7 +9,6 @@ namespace Tests.AI
         [Fact]
         public void A6_LegacyBaddieSpawnsWithPayloadAndWanders()
         {
-            Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log) System.IO.File.AppendAllText("/tmp/a6log.txt", t + ": " + m + "\n" + st + "\n"); };
             A3_AgentTests.JoinRoom();
             AiWander.allAis.Clear();
             var colors = ScriptableObject.CreateInstance<TeamColorData>();
@@ -24,8 +23,8 @@ namespace Tests.AI
             Assert.Equal(2, AiWander.allAis.Count);
             Assert.Equal(2, a.team);
             Assert.True(a.id <= -101);
-            Assert.Equal(2 * Config.hpBase, a.hp); // hp gain from the payload
             EngineHost.RunFor(2f);
+            Assert.Equal(2 * Config.hpBase, a.hp); // hp gain from the payload
             Assert.Equal(2, AiWander.allAis.Count);
         }
     }
