@@ -65,7 +65,13 @@ public static class BellaRenGlobalConsts
             {SceneType.Login, GetScenePath("Login")},
             {SceneType.BlockDisplay, GetScenePath("BlockDisplay")},
             {SceneType.AudioManager, GetScenePath("AudioManager")},
-            {SceneType.Background, GetScenePath("Background")}
+            {SceneType.Background, GetScenePath("Background")},
+            {SceneType.GalleriesSmallDay, GetScenePath("GalleriesSmallDay")},
+            {SceneType.GalleriesLargeDay, GetScenePath("GalleriesLargeDay")},
+            {SceneType.MountainDayQ4, GetScenePath("MountainDayQ4")},
+            {SceneType.MesaRace, GetScenePath("MesaRace")},
+            {SceneType.HomeBase, GetScenePath("HomeBase")},
+            {SceneType.HouseInterior_Page, GetScenePath("HouseInterior_Page")}
         };
 
         public static string GetScenePath(string sceneName)
@@ -151,7 +157,7 @@ public static class BellaRenGlobalConsts
         MesaRaceOutpost = 14,
         MountainNightLarge = 15,
         ScreenshotRenders = 16,
-        // Named by callers; the start-up scenes are in ScenesCollection, the others only log an error.
+        // Named by callers: the start-up scenes and the outposts' background scenes, all in ScenesCollection.
         SceneLoader, BlockLoader, Login, BlockDisplay, AudioManager, Background, GalleriesSmallDay,
         GalleriesLargeDay, MountainDayQ4, MesaRace, HomeBase, HouseInterior_Page,
         NONE = None,

@@ -466,13 +466,13 @@ internal sealed class AchievementElement : MonoBehaviour
 
     public void UE_OnFadeClaimContainerComplete()
     {
-        // Applies the records stored during the claim, then re-sorts; claiming is cleared only
-        // afterwards so the redraw is not skipped.
+        // Applies the records stored during the claim, then re-sorts; claiming is cleared first
+        // so the redraw is not skipped.
+        _data.claiming = false;
         PopulateStatuses(_data.achievements);
 
         SingleWindow<PersonalProfileView>.instance.achievementView.SortAchievements();
 
-        _data.claiming = false;
         _components.claimContainer.SetActive(false);
     }
 

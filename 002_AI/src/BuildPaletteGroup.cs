@@ -754,7 +754,7 @@ public class BuildPaletteGroup : MonoBehaviour
             SingleMonoBehaviour<BuildPaletteController>.instance.SelecteCategoryToggles(false, false);
             // This sets the toggle without firing onValueChanged, which would recurse into
             // ShowGroup.
-            Toggle.SetIsOn(true);
+            Toggle.SetIsOn(true, false);
 
             if (VoxelMetaData.voxelType == VoxelType.gizmoGunMount)
             {

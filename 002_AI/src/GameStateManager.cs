@@ -334,6 +334,7 @@ public class GameStateManager : SingleMonoBehaviour<GameStateManager> {
         UpdateStateBasedTimeMonitoring();
         UpdateTimePlaying();
         switch (gameState) {
+            case GameState.preGame:   // the level chosen (SelectLevel), waiting for its room and data
             case GameState.earlyMenus:
                 // Leaving the early menus requires a room, loaded blocks, a clean gizmo cache, and
                 // either a new level or remote level data. Until all of these hold, this branch

@@ -87,6 +87,7 @@ public class GoogleAccountCreation : SingleWindow<GoogleAccountCreation> {
 	public void TryPostName() {
 		displayName = displayName.Trim();
 		if (UGen.IsNullOrEmpty(displayName)) {
+			Lock(false);
 			SingleModalContent<DialogBox>.instance.OpenNotification("Please enter a name");
 			return;
 		}

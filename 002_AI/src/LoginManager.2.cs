@@ -59,6 +59,7 @@ public partial class LoginManager
 
         apn(record);
         RegisterForceFactorLogin();
+        SingleMonoBehaviour<SaveLoadManager>.instance?.LoadLevelsFromServer();   // the browsers' lists, once signed in
         AuthFinished();
     }
 }

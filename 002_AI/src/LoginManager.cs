@@ -961,6 +961,9 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
         int  failCount  = 0;
         bool uuidExists = false;
         WWW www;
+        // The version and maintenance gates and the remote tunables come first; a gate never continues.
+        while (!u.BellaRenFirebase.remoteConfigInitialized) yield return null;
+        yield return CheckClientVersionAndServerMaintenanceAndUpdateRemoteConfigVars();
         // Each pass builds a new request; the loop exits only when the request returns with no
         // error, so the response parse below always reads a successful body.
         while (true)
@@ -1143,6 +1146,7 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
 
 
             PhotonProps.SetAppearance(PhotonNetwork.LocalPlayer, appearance);
+            PhotonNetwork.LocalPlayer.SetUGID(player.ugid);
             PhotonProps.SetPortraitUrl(PhotonNetwork.LocalPlayer, character.avatar_url);
 
 

@@ -245,7 +245,10 @@ internal class LoginCalendar : SingleWindow<LoginCalendar>
 
 	internal bool TryShow()
 	{
-		return false;
+		// Shown once a day has passed since the last claim, until today's reward is claimed.
+		if (!this._allowShow || !this._populated) return false;
+		this.Push();
+		return true;
 	}
 
 	private void OnClaimed(ClaimCalendarRewardResponse claimCalendarRewardResponse)

@@ -87,6 +87,9 @@ public static class ProgressionDataManager
         playerForceFactorResponse = response;
         if (!hadResponse || previous != PlayerLevel || levelUp)
             onLevelChanged?.Invoke(PlayerLevel);
+        // A level reached with a reward sku queues the level-up screen (it shows once nothing clashes).
+        if (levelUp && response.reward_id != null && SingleWindow<LevelUpScreen>.instance != null)
+            SingleWindow<LevelUpScreen>.instance.Queue(response);
     }
 
     #endregion

@@ -36,7 +36,17 @@ public class UIManager : SingleMonoBehaviour<UIManager>
     public static void Refresh() => onRefresh?.Invoke();
 
     /// <summary>The game context (mode, seat, outpost) changed: HUD pieces re-evaluate what they show.</summary>
-    public static void RefreshForContextChange() => Refresh();
+    public static void RefreshForContextChange()
+    {
+        foreach (var hud in FindObjectsOfType<MonoBehaviour>())
+            for (var t = hud.GetType(); t != null; t = t.BaseType)
+                if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(HUDBehaviour<>))
+                {
+                    t.GetMethod("RefreshForContext", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(hud, null);
+                    break;
+                }
+        Refresh();
+    }
 
     public static void SetOrthographic(bool orthographic)
     {

@@ -15,6 +15,8 @@ namespace GameServer
         // Invite-a-friend reward tiers: sku ids (index 0 unused by the game).
         public readonly List<int> InviteRewardSkus = new List<int>();
         public readonly List<JObject> Bundles = new List<JObject>();
+        // Ad-network event ids already rewarded (each counts once).
+        public readonly HashSet<string> AdEvents = new HashSet<string>();
 
         bool Active(Restriction r) => !r.Allowed && (r.EndedAt == null || DateTime.Parse(r.EndedAt, null, System.Globalization.DateTimeStyles.RoundtripKind) > DateTime.UtcNow);
 
@@ -54,6 +56,21 @@ namespace GameServer
                 int part = req.Int("part"), n = req.Int("amount") * (req["method"] == "subtract" || req["method"] == "remove" ? -1 : 1);
                 p.Fragments[part] = Math.Max(0, p.Fragments.GetValueOrDefault(part) + n); return Reply.Json(TokensJson(p));
             }));
+
+            // The ad network's server-to-server callback, forced by an admin: rewards custom_ugid once per event_id over the context socket.
+            Func<Req, Reply> ad = req =>
+            {
+                if (req.Caller?.IsAdmin != true) return Reply.Error(403, "admin", "admins only");
+                var p = int.TryParse(req["custom_ugid"], out var u) ? State.Player(u) : null;
+                if (p == null) return Reply.Error(404, "custom_ugid", "no such player");
+                var kinds = new Dictionary<string, Daldatec.PlayerAdKind> { ["match"] = Daldatec.PlayerAdKind.Match, ["daily"] = Daldatec.PlayerAdKind.DailyLogin, ["quest"] = Daldatec.PlayerAdKind.DailyQuest };
+                if (!kinds.TryGetValue(req["custom_kind"] ?? "", out var kind)) return Reply.Error(400, "custom_kind", "unknown ad kind");
+                if (string.IsNullOrEmpty(req["event_id"]) || !AdEvents.Add(req["event_id"])) return Reply.Error(409, "event_id", "event already rewarded");
+                PushAdReward(p.Ugid, kind);
+                return Reply.Ok();
+            };
+            On("player/{target}/ad", ad);
+            On("admin/player/ad", ad);
 
             On("social/rewards", req => Reply.Json(new { rewards = InviteRewardSkus.Select((sku, tier) => new { tier, sku }).ToArray() }));
 

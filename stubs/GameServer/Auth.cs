@@ -13,7 +13,7 @@ namespace GameServer
     {
         void Routes()
         {
-            AuthRoutes(); SocialRoutes(); LevelRoutes(); EconomyRoutes(); ProgressionRoutes(); AdminRoutes();
+            AuthRoutes(); SocialRoutes(); LevelRoutes(); EconomyRoutes(); ProgressionRoutes(); AdminRoutes(); StartRoutes();
             On("files/{name}", req => State.Files.TryGetValue(req["name"], out var f) ? Reply.Bytes(f) : Reply.Error(400, "file", "no such file"));
         }
 
@@ -64,13 +64,14 @@ namespace GameServer
                 var fb = new Fb(); return fb.Add(null, Model.Character, CharacterFb(fb, me).Value).Reply();
             }));
             On("random/name", req => Reply.Json(new { name = FreeName() }));
-            On("availability/dname", req => { var n = req["dname"]; return Reply.Json(new { allowable = Allowable(n), available = n != null && !Taken(n, req.Caller) }); });
+            // A name that is not allowed or taken is refused in the game's form-error shape (codes INVALID, USED).
+            On("availability/dname", req => { var n = req["dname"]; return !Allowable(n) || Taken(n, req.Caller) ? Reply.Raw(400, JsonConvert.SerializeObject(new { status = 400, errors = new { form = new { dname = new[] { Allowable(n) ? "USED" : "INVALID" } } } })) : Reply.Json(new { allowable = true, available = true }); });
             On("player/{ugid}/rename", Auth((req, me) =>
             {
                 var n = req["dname"] ?? req["name"];
                 if (!Allowable(n)) return Reply.Error(400, "dname", "name not allowed");
                 if (Taken(n, me)) return Reply.Error(409, "dname", "name taken");
-                me.Name = n; me.Renames++; return Reply.Json(new { });
+                me.Name = n; if (me.Renames > 0 && !me.IsAdmin) me.Renames--; return Reply.Json(new { });   // renames: the player's rename credits
             }));
         }
 

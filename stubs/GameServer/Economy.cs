@@ -34,7 +34,7 @@ namespace GameServer
             if (pkg["roleplay"] is JObject rp) foreach (var v in rp.Properties().SelectMany(x => x.Value.Values<string>())) { if (!p.Variants.Contains(v)) p.Variants.Add(v); Y("wearables.variant", v, 1); }
             foreach (var v in pkg["variants"]?.Values<string>() ?? Enumerable.Empty<string>()) { if (!p.Variants.Contains(v)) p.Variants.Add(v); Y("wearables.variant", v, 1); }
             foreach (var g in pkg["gizmos"]?.Values<int>() ?? Enumerable.Empty<int>()) Y("gizmos.gizmo", g.ToString(), 1);
-            foreach (var t in pkg["traits"]?.Values<string>() ?? Enumerable.Empty<string>()) Y("traits.trait", t, 1);
+            foreach (var t in pkg["traits"]?.Values<string>() ?? Enumerable.Empty<string>()) { if (!p.Variants.Contains(t)) p.Variants.Add(t); Y("traits.trait", t, 1); } // trait packages name variants ("12v1")
             return y;
         }
 
@@ -67,9 +67,17 @@ namespace GameServer
             ? BlockCatalog.Select(b => { var o = (JObject)b.DeepClone(); o["quantity"] = me.Blocks.GetValueOrDefault((string)b["id"]); return o; }).ToArray()
             : me.Blocks.Select(b => (object)new { id = b.Key, quantity = b.Value }).ToArray();
 
+        // With a catalog: every gadget, its status from the player's cards (none HIDDEN, some LOCKED, all UNLOCKED) or OWNED.
+        JObject GadgetJson(PlayerRec me, JObject c)
+        {
+            var o = (JObject)c.DeepClone(); string g = (string)c["gadget"]; int cards = me.GadgetCards.GetValueOrDefault(g), req = (int?)c["cards_required"] ?? 0;
+            o["cards"] = cards; o["status"] = me.Gadgets.Contains(g) ? "OWNED" : cards > 0 && cards >= req ? "UNLOCKED" : cards > 0 ? "LOCKED" : "HIDDEN";
+            return o;
+        }
+
         object GadgetsJson(PlayerRec me) => new
         {
-            gadgets = me.Gadgets.Select(g => (object)GadgetCatalog.FirstOrDefault(c => (string)c["gadget"] == g) ?? new { gadget = g }).ToArray(),
+            gadgets = GadgetCatalog.Count > 0 ? GadgetCatalog.Select(c => (object)GadgetJson(me, c)).ToArray() : me.Gadgets.Select(g => (object)new { gadget = g, status = "OWNED" }).ToArray(),
             rarities = new object[0], tiers = new object[0],
         };
 
@@ -89,7 +97,7 @@ namespace GameServer
                 var y = new List<object>();
                 foreach (var s in skus)
                 {
-                    var priceId = s.Value.Type == JTokenType.Object ? (int?)s.Value["id"] ?? -1 : (int?)s.Value ?? -1;
+                    var priceId = s.Value.Type == JTokenType.Object ? (int?)s.Value["price_id"] ?? (int?)s.Value["id"] ?? -1 : (int?)s.Value ?? -1;
                     if (!Skus.TryGetValue(int.Parse(s.Key), out var sku)) { me.Credits = credits; me.Crystals = crystals; return Reply.Error(400, "sku", "no such sku " + s.Key); }
                     var err = Charge(me, sku, priceId, 1);
                     if (err != null) { me.Credits = credits; me.Crystals = crystals; return err; }
@@ -110,7 +118,15 @@ namespace GameServer
             On("blocks", req => Reply.Json(new { blocks = BlockCatalog, groups = BlockGroups, stats = new object[0] }));
             On("player/{ugid}/blocks", Auth((req, me) => Reply.Json(new { blocks = BlocksJson(me), groups = BlockGroups, stats = new object[0] })));
             On("player/{ugid}/gadgets", Auth((req, me) => Reply.Json(GadgetsJson(me))));
-            On("player/{ugid}/gadget/{gadget}/pips/buy", Auth((req, me) => PipBuy(me, "GADGET.PIP.PRICE.SKU", () => { if (!me.Gadgets.Contains(req["gadget"])) me.Gadgets.Add(req["gadget"]); return GadgetsJson(me); })));
+            // Buys the missing crafting cards (pip price x missing cards x card cost) and so the gadget.
+            On("player/{ugid}/gadget/{gadget}/pips/buy", Auth((req, me) =>
+            {
+                var c = GadgetCatalog.FirstOrDefault(x => (string)x["gadget"] == req["gadget"]);
+                if (c == null && GadgetCatalog.Count > 0) return Reply.Error(400, "gadget", "no such gadget");
+                if (me.Gadgets.Contains(req["gadget"])) return Reply.Error(409, "gadget", "already owned");
+                int times = c == null ? 1 : Math.Max(1, ((int?)c["cards_required"] ?? 0) - me.GadgetCards.GetValueOrDefault(req["gadget"])) * Math.Max(1, (int?)c["card_cost"] ?? 1);
+                return PipBuy(me, "GADGET.PIP.PRICE.SKU", () => { me.Gadgets.Add(req["gadget"]); return GadgetsJson(me); }, times);
+            }));
             On("player/{ugid}/block/{block}/pips/buy", Auth((req, me) => PipBuy(me, "BLOCK.PIP.PRICE.SKU", () =>
             {
                 me.Blocks[req["block"]] = me.Blocks.GetValueOrDefault(req["block"]) + 1;
@@ -167,11 +183,11 @@ namespace GameServer
             On("player/{target}/tokens/modify", Admin((req, p) => { int t = req.Int("type"); p.Tokens[t] = p.Tokens.GetValueOrDefault(t) + 1; return Reply.Json(TokensJson(p)); }));
         }
 
-        Reply PipBuy(PlayerRec me, string priceKey, Func<object> give)
+        Reply PipBuy(PlayerRec me, string priceKey, Func<object> give, int times = 1)
         {
             var skuId = Convert.ToInt32(State.Settings.GetValueOrDefault(priceKey) ?? 0);
             if (!Skus.TryGetValue(skuId, out var sku)) return Reply.Error(400, "sku", "no price set for " + priceKey);
-            var err = Charge(me, sku, -1, 1); if (err != null) return err;
+            var err = Charge(me, sku, -1, times); if (err != null) return err;
             return Reply.Json(give());
         }
 

@@ -14,18 +14,20 @@ namespace GameServer
         public readonly List<JObject> MetricDefs = new List<JObject>(), AchievementDefs = new List<JObject>(), RewardDefs = new List<JObject>(),
             QuestDefs = new List<JObject>(), Npcs = new List<JObject>(), OutpostRewards = new List<JObject>(),
             Traits = new List<JObject>(), TraitDyes = new List<JObject>(), TraitGroups = new List<JObject>(), TraitVariants = new List<JObject>();
-        // Interval rewards: name -> (reward ids, hours between claims). Daily calendar: track -> packages to choose from.
+        // Interval rewards: name -> (reward ids, hours between claims). Daily calendar: track id -> days ({skus:[...]}).
         public readonly Dictionary<string, (int[] rewards, double hours)> IntervalRewards = new Dictionary<string, (int[], double)>();
         public readonly Dictionary<string, List<JObject>> CalendarTracks = new Dictionary<string, List<JObject>>();
-        // Cumulative xp needed for level 2, 3, ...
+        // Cumulative xp needed for level 2, 3, ...; the sku each level gives.
         public List<long> XpLevels = new List<long>();
+        public readonly Dictionary<int, int> LevelRewardSkus = new Dictionary<int, int>();
         // Leaderboard metrics where a lower value ranks higher (race times).
         public Func<string, bool> LowerIsBetter = m => m != null && m.IndexOf("time", StringComparison.OrdinalIgnoreCase) >= 0;
 
         class Score { public float Value; public string At; }
         readonly Dictionary<string, Dictionary<int, Score>> weekly = new Dictionary<string, Dictionary<int, Score>>(), best = new Dictionary<string, Dictionary<int, Score>>();
         readonly Dictionary<int, List<(string metric, long count, DateTime at)>> metricLog = new Dictionary<int, List<(string, long, DateTime)>>();
-        readonly Dictionary<int, Dictionary<int, string>> achievementsDone = new Dictionary<int, Dictionary<int, string>>();
+        readonly Dictionary<int, Dictionary<string, string>> achievementsDone = new Dictionary<int, Dictionary<string, string>>();   // "id:tier" -> completed at
+        static string Tier(JObject a) => (int)a["id"] + ":" + ((int?)a["tier"] ?? 0);
         readonly Dictionary<int, Dictionary<string, DateTime>> intervalNext = new Dictionary<int, Dictionary<string, DateTime>>();
 
         public int LevelFor(long xp) => 1 + XpLevels.Count(t => xp >= t);
@@ -38,13 +40,13 @@ namespace GameServer
             me.Metrics[metric] = me.Metrics.GetValueOrDefault(metric) + count;
             if (!metricLog.TryGetValue(me.Ugid, out var l)) metricLog[me.Ugid] = l = new List<(string, long, DateTime)>();
             l.Add((metric, count, DateTime.UtcNow));
-            if (!achievementsDone.TryGetValue(me.Ugid, out var done)) achievementsDone[me.Ugid] = done = new Dictionary<int, string>();
+            if (!achievementsDone.TryGetValue(me.Ugid, out var done)) achievementsDone[me.Ugid] = done = new Dictionary<string, string>();
             foreach (var a in AchievementDefs.Where(a => ((int?)a["metric"])?.ToString() == metric))
             {
                 int id = (int)a["id"];
-                if (!done.ContainsKey(id) && me.Metrics[metric] >= ((int?)a["goal"] ?? 0))
+                if (!done.ContainsKey(Tier(a)) && me.Metrics[metric] >= ((int?)a["goal"] ?? 0))
                 {
-                    done[id] = State.Now();
+                    done[Tier(a)] = State.Now();
                     Send(me.Ugid, 0, Response.AchievementComplete, b => AchievementComplete.CreateAchievementComplete(b, id).Value);
                 }
             }
@@ -54,6 +56,16 @@ namespace GameServer
                     me.QuestCompleted[q] = State.Now();
                     Send(me.Ugid, 0, Response.QuestComplete, null);
                 }
+        }
+
+        // Every generic quest is the player's for the day (a dismissed one stays away until the next day).
+        void AssignDailyQuests(PlayerRec me)
+        {
+            foreach (var d in QuestDefs.Where(d => (string)d["kind"] != "directed"))
+            {
+                int id = (int)d["id"];
+                if (!me.QuestStarted.TryGetValue(id, out var at) || at.Date < DateTime.UtcNow.Date) { me.QuestStarted[id] = DateTime.UtcNow; me.QuestCompleted.Remove(id); me.QuestClaimed.Remove(id); me.QuestDismissed.Remove(id); }
+            }
         }
 
         // Goals of a started quest, counted from when it started.
@@ -98,7 +110,7 @@ namespace GameServer
         object ForceFactor(PlayerRec p)
         {
             int level = LevelFor(p.Xp); long target = level - 1 < XpLevels.Count ? XpLevels[level - 1] : p.Xp;
-            return new { player = new { ugid = p.Ugid, level, target_xp = target, remaining_xp = Math.Max(0, target - p.Xp), play_total_xp = p.Xp, build_total_xp = 0, citizen_total_xp = 0 } };
+            return new { player = new { ugid = p.Ugid, level, target_xp = target, remaining_xp = Math.Max(0, target - p.Xp), play_total_xp = p.Xp, build_total_xp = 0, citizen_total_xp = 0 }, reward_id = LevelRewardSkus.TryGetValue(level, out var sku) ? sku : (int?)null };
         }
 
         // Keeps the player's weekly and best score on a board; true when the weekly board changed.
@@ -148,26 +160,27 @@ namespace GameServer
             });
             On("player/{ugid}/achievements", Auth((req, me) =>
             {
-                var done = achievementsDone.GetValueOrDefault(me.Ugid) ?? new Dictionary<int, string>();
-                return Reply.Json(new { achievements = AchievementDefs.Select(a => { int id = (int)a["id"]; return new { ugid = me.Ugid, achievement = id, tier = (int?)a["tier"] ?? 0, progress = me.Metrics.GetValueOrDefault(((int?)a["metric"])?.ToString() ?? ""), completed_at = done.GetValueOrDefault(id), claimed_at = me.ClaimedAchievements.Contains(id.ToString()) ? done.GetValueOrDefault(id) : null }; }).ToArray() });
+                var done = achievementsDone.GetValueOrDefault(me.Ugid) ?? new Dictionary<string, string>();
+                return Reply.Json(new { achievements = AchievementDefs.OrderBy(a => (int?)a["tier"] ?? 0).Select(a => new { ugid = me.Ugid, achievement = (int)a["id"], tier = (int?)a["tier"] ?? 0, progress = me.Metrics.GetValueOrDefault(((int?)a["metric"])?.ToString() ?? ""), completed_at = done.GetValueOrDefault(Tier(a)), claimed_at = me.ClaimedAchievements.Contains(Tier(a)) ? done.GetValueOrDefault(Tier(a)) : null }).ToArray() });
             }));
             On("player/{ugid}/achievement/{id}/tier/{tier}/claim", Auth((req, me) =>
             {
                 var id = req.Int("id"); var def = AchievementDefs.FirstOrDefault(a => (int?)a["id"] == id && ((int?)a["tier"] ?? 0) == req.Int("tier"))
                     ?? AchievementDefs.FirstOrDefault(a => (int?)a["id"] == id);
-                if (def == null || !(achievementsDone.GetValueOrDefault(me.Ugid)?.ContainsKey(id) ?? false)) return Reply.Error(400, "achievement", "not completed");
-                if (!me.ClaimedAchievements.Add(id.ToString())) return Reply.Error(409, "achievement", "already claimed");
+                if (def == null || !(achievementsDone.GetValueOrDefault(me.Ugid)?.ContainsKey(Tier(def)) ?? false)) return Reply.Error(400, "achievement", "not completed");
+                if (!me.ClaimedAchievements.Add(Tier(def))) return Reply.Error(409, "achievement", "already claimed");
                 return Reply.Json(new { rewards = GiveRewards(me, def["rewards"]?.Values<int>() ?? Enumerable.Empty<int>()) });
             }));
 
             // Quests.
-            On("player/{ugid}/quests", Auth((req, me) => Reply.Json(new
+            On("player/{ugid}/quests", Auth((req, me) => { AssignDailyQuests(me); return Reply.Json(new
             {
                 quest_definitions = QuestDefs.Select(q => { var o = (JObject)q.DeepClone(); o.Remove("goals"); return o; }).ToArray(),
                 goal_definitions = QuestDefs.SelectMany(q => (q["goals"] as JArray ?? new JArray()).Select(g => new { quest = (int)q["id"], metric = (int)g["metric"], content = g["content"], meta = g["meta"] })).ToArray(),
-                quests = me.QuestStarted.Keys.Where(q => !me.QuestDismissed.Contains(q)).Select((q, slot) => new { ugid = me.Ugid, slot, quest = q, created_at = me.QuestStarted[q].ToString("o"), started_at = me.QuestStarted[q].ToString("o"), completed_at = me.QuestCompleted.GetValueOrDefault(q), claimed_at = me.QuestClaimed.GetValueOrDefault(q) }).ToArray(),
-                goals = me.QuestStarted.Keys.SelectMany(q => QuestGoals(me, q).Select(g => new { quest = q, metric = g.metric, goal = g.goal, progress = Math.Min(g.progress, g.goal) })).ToArray(),
-            })));
+                quests = me.QuestStarted.Keys.Where(q => !me.QuestDismissed.Contains(q)).Select((q, slot) => new { ugid = me.Ugid, slot, quest = q, created_at = me.QuestStarted[q].ToString("o"), started_at = me.QuestStarted[q].ToString("o"), completed_at = me.QuestCompleted.GetValueOrDefault(q), claimed_at = me.QuestClaimed.GetValueOrDefault(q) })
+                    .Concat(QuestDefs.Where(d => (string)d["kind"] == "directed" && !me.QuestStarted.ContainsKey((int)d["id"])).Select(d => new { ugid = me.Ugid, slot = -1, quest = (int)d["id"], created_at = (string)null, started_at = (string)null, completed_at = (string)null, claimed_at = (string)null })).ToArray(),
+                goals = me.QuestStarted.Keys.Where(q => !me.QuestDismissed.Contains(q)).SelectMany(q => QuestGoals(me, q).Select(g => new { quest = q, metric = g.metric, goal = g.goal, progress = Math.Min(g.progress, g.goal) })).ToArray(),
+            }); }));
             On("player/{ugid}/quest/{id}/start", Auth((req, me) =>
             {
                 int id = req.Int("id"); if (!QuestDefs.Any(q => (int?)q["id"] == id)) return Reply.Error(400, "quest", "no such quest");
@@ -207,14 +220,16 @@ namespace GameServer
                 next[req["name"]] = DateTime.UtcNow.AddHours(r.hours);
                 GiveRewards(me, r.rewards); return Reply.Ok();
             }));
+            // The calendar: today's entry of the track (by the streak) offers skus; the chosen one is given once a day.
             On("player/{ugid}/daily/rewards/claim", Auth((req, me) =>
             {
                 var today = DateTime.UtcNow.ToString("yyyy-MM-dd");
                 if (me.LastDailyClaim == today) return Reply.Error(409, "daily", "already claimed today");
-                if (!CalendarTracks.TryGetValue(req["track"] ?? "", out var choices) || choices.Count == 0) return Reply.Error(400, "track", "no such track");
-                var pick = choices[Math.Clamp(req.Int("choice"), 0, choices.Count - 1)];
+                if (!CalendarTracks.TryGetValue(req["track"] ?? "", out var days) || days.Count == 0) return Reply.Error(400, "track", "no such track");
+                int choice = req.Int("choice");
+                if (!(days[me.DailyClaims % days.Count]["skus"]?.Values<int>().Contains(choice) ?? false) || !Skus.TryGetValue(choice, out var sku)) return Reply.Error(400, "choice", "not offered today");
                 me.LastDailyClaim = today; me.DailyClaims++;
-                var y = GivePackage(me, pick);
+                var y = GivePackage(me, sku["package"] as JObject ?? new JObject());
                 return Reply.Json(new { purchased = new { records = y.Select(o => JObject.FromObject(o)).Select(o => new { kind = (string)o["kind"], quantity = (int)o["quantity"] }).ToArray() } });
             }));
 

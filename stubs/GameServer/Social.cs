@@ -149,7 +149,7 @@ namespace GameServer
             {
                 if (req.Caller == null || !req.Caller.IsAdmin) return Reply.Error(403, "admin", "admins only");
                 var kind = req["kind"] ?? "";
-                var m = new MailRec { Id = State.NextId(), From = req.Caller.Ugid, Subject = req["subject"], Body = req["data"], Header = req["header"], CreatedAt = State.Now(), Announcement = kind.Contains("announce") };
+                var m = new MailRec { Id = State.NextId(), From = req.Caller.Ugid, Subject = req["subject"], Body = BodyText(req["data"]), Header = req["header"], CreatedAt = State.Now(), Announcement = kind.Contains("announce") };
                 if (!m.Announcement)
                 {
                     var to = int.TryParse(req["to"], out var t) ? State.Player(t) : State.Players.Values.FirstOrDefault(p => p.Name == req["to"]);
@@ -175,12 +175,25 @@ namespace GameServer
             On("player/{ugid}/review", Auth((req, me) => Report(req, "review", false)));
             On("player/{ugid}/review/external", Auth((req, me) => { me.ReviewedExternally = true; return Reply.Ok(); }));
 
-            On("player/{ugid}/email/resend", Auth((req, me) => me.Email == null ? Reply.Error(400, "email", "no email") : Reply.Ok()));
-            On("player/{ugid}/agegate/verify", Auth((req, me) => { me.AgeGate = "verified"; me.Approved = true; return Reply.Json(new { approved = true }); }));
+            On("player/{ugid}/email/resend", Auth((req, me) => me.Email == null && !(me.AgeGate ?? "").StartsWith("parent:") ? Reply.Error(400, "email", "no email") : Reply.Ok()));
+            // 13+ (or a Yahoo address the player vouches for) is approved at once; a child waits for the parent's answer (ParentAnswers).
+            On("player/{ugid}/agegate/verify", Auth((req, me) =>
+            {
+                bool adult = req["adult"] == "true", now = adult || req["yahoo"] == "true";
+                if (!now && string.IsNullOrEmpty(req["email"])) return Reply.Error(400, "email", "parent email needed");
+                me.AgeGate = adult ? "adult" : (now ? "yahoo:" : "parent:") + req["email"]; me.Approved = now ? true : (bool?)null;
+                return Reply.Json(new { adult, email = req["email"], parent_created = !adult, success = true });
+            }));
             On("player/{ugid}/agegate/reject", Auth((req, me) => { me.AgeGate = "rejected"; me.Approved = false; return Reply.Ok(); }));
         }
 
+        // The parent follows (or refuses) the consent link sent to their address.
+        public void ParentAnswers(int ugid, bool consent) { lock (State) State.Player(ugid).Approved = consent; }
+
         public (int messages, int saved, int announce) MailSettings = (50, 20, 10);
+
+        // The letter template renders the posted data: a JSON object gives its "text", plain text stays as sent.
+        static string BodyText(string data) => data != null && data.TrimStart().StartsWith("{") ? (string)JObject.Parse(data)["text"] ?? data : data;
 
         Reply Report(Req req, string kind, bool needsReason = true)
         {

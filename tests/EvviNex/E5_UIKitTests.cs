@@ -135,5 +135,103 @@ namespace Tests.EvviNexLib
             EngineHost.RunFor(0.75f);
             Assert.InRange(bg.anchoredPosition.x, 70f, 80f);
         }
+            [Fact]
+        public void E5_ImagesMeshesTweensAndDynamics()
+        {
+            // UGenImage copies its settings onto the Image; UGenRawImage fits the fitter to the texture's aspect
+            var canvas = Ui<Canvas>("canvas"); ((RectTransform)canvas.transform).sizeDelta = new Vector2(400, 300);
+            var cgCanvas = canvas.gameObject.AddComponent<CanvasGroup>();
+            UGenImage ui = null; UGenRawImage raw = null; UGenUIMesh mesh = null; MeshRenderer inner = null;
+            var tex = new Texture2D(200, 100);
+            EngineHost.Build(() =>
+            {
+                ui = Ui<UGenImage>("img", canvas.transform);
+                Set(ui, "sourceImage", Sprite.Create(tex, new Rect(0, 0, 200, 100), Vector2.zero));
+                Set(ui, "imageType", Image.Type.Filled); Set(ui, "fillAmount", 0.4f); Set(ui, "filledMethod", Image.FillMethod.Radial90);
+                Set(ui, "fillClockwise", false); Set(ui, "preserveAspectRatio", true); Set(ui, "color", Color.red);
+                raw = Ui<UGenRawImage>("raw", canvas.transform);
+                Set(raw, "rawImageTexture", tex);
+                mesh = Ui<UGenUIMesh>("mesh", canvas.transform);
+                Set(mesh, "normalScale", new Vector3(1, 2, 1)); Set(mesh, "useParentCanvasGroupAlpha", true);
+                inner = new GameObject("part").AddComponent<MeshRenderer>(); inner.transform.SetParent(mesh.transform);
+            });
+            var im = ui.GetComponent<Image>();
+            Assert.True(im.preserveAspect && !im.fillClockwise && im.raycastTarget);
+            Assert.Equal((0.4f, Image.FillMethod.Radial90, Color.red), (im.fillAmount, im.fillMethod, im.color));
+            raw.UpdateImageWithAspectRatio();
+            Assert.Equal(tex, raw.RawImage.texture);
+            Assert.Equal((2f, AspectRatioFitter.AspectMode.FitInParent), (raw.AspectRatioFitterHelper.aspectRatio, raw.AspectRatioFitterHelper.aspectMode));
+
+            // UGenUIMesh: scaled to canvas units; the mesh renderers follow the canvas group's visibility
+            Assert.Equal(new Vector3(100, 200, 100), mesh.transform.localScale);
+            cgCanvas.alpha = 0f;
+            Assert.False(mesh.MeshRenderer.enabled || inner.enabled);
+            Assert.Equal(0f, mesh.CanvasGroup.alpha);
+            cgCanvas.alpha = 0.5f;
+            Assert.True(mesh.MeshRenderer.enabled && inner.enabled);
+            ((RectTransform)mesh.transform).sizeDelta = new Vector2(200, 100);
+            mesh.CalculateAndApplyScaling(); // ratios 2 and 3: the smallest fits
+            Assert.Equal(200f, mesh.transform.localScale.x);
+            Set(mesh, "m_FitMode", UGenUIMesh.FitMode.Largest);
+            mesh.CalculateAndApplyScaling();
+            Assert.Equal(300f, mesh.transform.localScale.y);
+
+            // UGenRectTransformTween: grows to 1.5x in a second, then yoyos back
+            var tw = Ui<UGenRectTransformTween>("tween");
+            tw.RectTransform.sizeDelta = new Vector2(200, 100);
+            tw.StartTween();
+            EngineHost.RunFor(1f);
+            Assert.InRange(tw.RectTransform.sizeDelta.x, 290f, 300f);
+            EngineHost.RunFor(1f);
+            Assert.InRange(tw.RectTransform.sizeDelta.y, 100f, 105f);
+
+            // CanvasGroupAnimatable: delay value, then the opacity curve, ending on its last value
+            var cga = Ui<global::UI.Generic.Animatable.CanvasGroupAnimatable>("fader");
+            var fade = new global::UI.Generic.Animatable.CanvasGroupAnimatable.Animation { id = "out", startDelay = 0.5f, duration = 1f };
+            fade.opacity = new() { use = true, scaleOverDuration = AnimationCurve.Linear(0, 1, 1, 0), startDelayValue = 0.25f };
+            Set(cga, "_canvasGroup", cga.gameObject.AddComponent<CanvasGroup>()); Set(cga, "_animations", new[] { fade });
+            var fg = cga.GetComponent<CanvasGroup>();
+            cga.Play("out");
+            Assert.Equal(0.25f, fg.alpha);
+            EngineHost.RunFor(1f);
+            Assert.InRange(fg.alpha, 0.4f, 0.6f);
+            EngineHost.RunFor(1f);
+            Assert.Equal(0f, fg.alpha);
+
+            // RandomTransformDynamics: random position (anchored for UI) and uniform scale on awake and on enable
+            var rtd = typeof(RandomTransformDynamics);
+            object Range(string field, object from, object to)
+            {
+                var v = Activator.CreateInstance(rtd.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).FieldType, true);
+                Set(v, "use", true); Set(v, "from", from); Set(v, "to", to); return v;
+            }
+            RandomTransformDynamics uiDyn = null, worldDyn = null;
+            EngineHost.Build(() =>
+            {
+                uiDyn = Ui<RandomTransformDynamics>("confetti", canvas.transform); worldDyn = Add<RandomTransformDynamics>("rock");
+                foreach (var d in new[] { uiDyn, worldDyn })
+                {
+                    Set(d, "_onEnable", true); Set(d, "_position", Range("_position", new Vector3(10, 10, 0), new Vector3(20, 20, 0)));
+                    Set(d, "_rotation", Activator.CreateInstance(rtd.GetField("_rotation", BindingFlags.NonPublic | BindingFlags.Instance).FieldType, true));
+                    Set(d, "_scale", Range("_scale", 2f, 3f));
+                }
+            });
+            var ap = ((RectTransform)uiDyn.transform).anchoredPosition;
+            Assert.True(ap.x >= 10 && ap.x <= 20 && ap.y >= 10 && worldDyn.transform.position.y >= 10);
+            var sc = worldDyn.transform.localScale;
+            Assert.True(sc.x >= 2 && sc.x <= 3 && sc.x == sc.y && sc.y == sc.z);
+            worldDyn.gameObject.SetActive(false); worldDyn.gameObject.SetActive(true);
+            Assert.NotEqual(sc, worldDyn.transform.localScale);
+
+            // StimuliManager: clears the showcase (and the routine host) and loads the start scene
+            bool loaded = false;
+            EngineHost.RegisterScene("Start", () => loaded = true);
+            var sm = Add<StimuliManager>(); Set(sm, "_sceneName", "Start");
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<EvviNex.TRoutines.Internal.RoutineUnityHost>());
+            StimuliManager.instance.UE_ShowScene();
+            EngineHost.Step(1);
+            Assert.True(loaded && canvas == null && sm == null);
+            Assert.Null(UnityEngine.Object.FindObjectOfType<EvviNex.TRoutines.Internal.RoutineUnityHost>());
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using Photon.Pun;
 using UnityEngine;
 using Xunit;
@@ -78,6 +79,70 @@ namespace Tests.Gameplay
             Assert.False(k.IsNewHighest);
             Assert.Equal(3f, bests["deaths"].Lowest);
             Assert.Equal(0, bests["missing"].Count);
+        }
+
+        [Fact]
+        public void G2_LastTeamStandingWinsTheMatchWithTrophies()
+        {
+            NetworkManager.startMode = StartMode.joinLevel;
+            ScoreManager.gameMode = GameMode.death_match;
+            ScoreManager.hasGameEnded = false;
+            PlayerOrAi.all.Clear(); PlayerCharacter.allPlayers.Clear();
+            var ps = G3_Tests.JoinRoomWith(1);
+            Team.markerVoxels = new[] { new GameObject("m0"), new GameObject("m1") }.Select(g => { g.SetActive(false); return g.AddComponent<TeamMarkerVoxel>(); }).ToArray();
+            Team.teamMarkersDirty = true; Team.GetMarkers();
+            G1_Tests.TeamColors();
+            PlayerCharacter Pc(int actor, byte team)
+            {
+                var go = new GameObject("pc" + actor); go.SetActive(false);
+                var pc = go.AddComponent<PlayerCharacter>();
+                pc.photonView = go.AddComponent<PhotonView>(); pc.photonView.OwnerActorNr = actor;
+                pc.tr = go.transform; pc.team = team; pc.livesLeft = 1;
+                PlayerOrAi.all.Add(pc); PlayerCharacter.allPlayers.Add(pc);
+                return pc;
+            }
+            var me = PlayerCharacter.localInstance = Pc(ps[0].ActorNumber, 0);
+            var foe = Pc(ps[1].ActorNumber, 1);
+            LoginManager.player = new ServerPlayer { name = "Ada", meta = new ServerPlayer.Meta() };
+            var gsm = Add<GameStateManager>(); gsm.enabled = false;
+            var trophies = ScriptableObject.CreateInstance<TrophyDataCollection>(); // each trophy and the modes it is given in
+            Set(trophies, "collection", System.Enum.GetValues<TrophyType>().Select(type =>
+            {
+                var d = ScriptableObject.CreateInstance<TrophyData>(); Set(d, "type", type);
+                Set(d, "gameModesAllowed", type == TrophyType.MostKills ? new System.Collections.Generic.List<GameMode> { GameMode.capture_the_flag } : null);
+                return d;
+            }).ToArray());
+            var data = new GameObject("data"); data.SetActive(false);
+            Set(data.AddComponent<DataCollectionManager>(), "trophyDataCollection", trophies);
+            data.SetActive(true);
+            G1_Tests.Place<StatisticsManager>(); G1_Tests.Place<SaveLoadManager>(); G1_Tests.Place<UIManager>();
+            SaveLoadManager.active = new LevelRef("Arena", 7, "g-match");
+            var post = G1_Tests.Window<PostgameMultiplayer>(2);
+            SingleMonoBehaviour<ScoreManager>.instance = null;
+            var sm = Add<ScoreManager>();
+            GameStateManager.gameState = GameState.destruction;
+            sm.DestructionStarted();
+            me.stats.shotsFired = 4;
+            ScoreManager.RegisterKill(1);
+
+            ScoreManager.CheckVictoryConditions(); // both teams still alive
+            Assert.False(ScoreManager.hasGameEnded);
+            foe.livesLeft = 0;
+            ScoreManager.CheckVictoryConditions();
+            Assert.True(ScoreManager.hasGameEnded && StatisticsManager.wonLastMatch);
+            EngineHost.RunFor(1.5f);
+            Assert.Null(sm.trophyResults); // waiting for the other player's stats
+            PhotonServer.SendRpc(ps[1], foe.photonView, "RpcSyncPlayerGameStats", JsonUtility.ToJson(new PlayerMatchStats { shotsFired = 9 }));
+            EngineHost.Step(2);
+            var t = sm.trophyResults;
+            Assert.Equal((foe.playerId, 9), (t.mostShotsFired.winner, t.mostShotsFired.value));
+            Assert.Equal(new[] { me.playerId, foe.playerId }, t.playerScores.Select(x => x.photonPlayerId));
+            Assert.Equal(1, LoginManager.player.matches);
+            Assert.True(post.IsOpen); // the results, with this mode's trophies
+            var won = Get<SummaryPlayerSession>(post, "_playerSession").trophies;
+            Assert.Contains(won, x => x.type == TrophyType.MostShotsFired && x.playerId == foe.playerId);
+            Assert.DoesNotContain(won, x => x.type == TrophyType.MostKills);
+            ScoreManager.hasGameEnded = false;
         }
     }
 }

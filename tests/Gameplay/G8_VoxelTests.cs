@@ -89,5 +89,44 @@ namespace Tests.Gameplay
             Assert.True(VoxelId.IsGizmoVoxel(gizmo));
             Assert.Null(VoxelId.Get(0));
         }
+            [Fact]
+        public void G8_SpecialBlocksReactToTouch()
+        {
+            var cm = new GameObject("cm"); cm.AddComponent<PhotonView>(); cm.AddComponent<ConstructionManager>();
+            GameStateManager.gameState = GameState.destruction;
+            ScoreManager.gameMode = GameMode.destruction;
+            foreach (var t in new[] { VoxelType.poisonH3x3, VoxelType.invisibleNote + 2, VoxelType.oneWayDoor, VoxelType.lavaFloorLarge }) Meta(t, true, u.VoxelDynamics.mixed);
+            T Placed<T>(VoxelType t, Vector3 pos) where T : VoxelData
+            {
+                var go = new GameObject(t + "(Clone)"); go.SetActive(false);
+                var vd = go.AddComponent<T>(); vd.voxelType = t; go.AddComponent<BoxCollider>().size = Vector3.one * 2;
+                go.transform.position = pos; go.SetActive(true);
+                vd.ModeChanged(GameState.construction); // as GameStateManager tells every block on entering destruction
+                return vd;
+            }
+            Rigidbody Body(string n, int layer, Vector3 pos)
+            {
+                var go = new GameObject(n) { layer = layer }; go.transform.position = pos;
+                go.AddComponent<BoxCollider>(); return go.AddComponent<Rigidbody>();
+            }
+
+            // a player walking onto poison dies
+            var me = new GameObject("me"); me.SetActive(false); me.AddComponent<PhotonView>();
+            var pc = me.AddComponent<PlayerCharacter>(); me.layer = Layer.player; me.AddComponent<BoxCollider>(); me.AddComponent<Rigidbody>();
+            me.transform.position = new Vector3(0, 50, 0); me.SetActive(true);
+            PlayerCharacter.localInstance = pc;
+            Placed<PoisonVoxel>(VoxelType.poisonH3x3, new Vector3(0, 1, 0));
+            var note = Placed<NoteVoxel>(VoxelType.invisibleNote + 2, new Vector3(10, 1, 0));
+            note.gameObject.AddComponent<MeshRenderer>();
+            var door = Placed<OneWayDoorVoxel>(VoxelType.oneWayDoor, new Vector3(20, 1, 0));
+            var blockedDoor = Placed<OneWayDoorVoxel>(VoxelType.oneWayDoor, new Vector3(30, 1, 0)); // a block stands in its exit
+            var lava = Placed<LavaFloorVoxel>(VoxelType.lavaFloorLarge, new Vector3(40, 0, 0));
+            EngineHost.Step(2);
+            pc.hp = 100;
+            me.transform.position = new Vector3(0, 2, 0);
+            EngineHost.Step(2);
+            Assert.True(pc.hp <= 0);
+            PlayerCharacter.localInstance = null;
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
@@ -46,6 +47,37 @@ namespace Tests.Meta
             market.SubmitPurchaseRequest(skuHat, 0, () => done++); // a count of 0 buys one
             Assert.True(Tests.Network.N1_Tests.Wait(() => LoginManager.player?.crystals == 11));
             lock (srv.State) Assert.Contains("g01001", me.Gadgets);
+        }
+
+        [Fact]
+        public void M1_MarketplaceRecordsLoadOnceThePlayerIs()
+        {
+            M6_Tests.ResetCatalog();
+            lock (srv.State)
+            {
+                srv.Skus[5] = JObject.Parse("{id:5,prices:[{id:50,credit:{base_price:30}}],package:{blocks:{ramp:2}}}");
+                srv.Skus[7] = JObject.Parse("{id:7,prices:[{id:70}],package:{crystal:100}}");
+                srv.Dlcs.Add(JObject.Parse("{id:3,sku:7,key:'tier_1_crystal'}"));
+            }
+            HUDBehaviour<HUDFindersFalls>.instance = null; SingleWindow<LoginCalendarWheel>.instance = null;
+            Add<SaveLoadManager>(); M2_Tests.Scene<HUDFindersFalls>(); M2_Tests.Scene<LoginCalendarWheel>(); // the scene's HUD
+            var market = Add<MarketplaceController>();
+            EngineHost.Step(5);
+            Assert.False(market.IsInitialized); // waits for the player record
+            u.Server.GetPlayerRecord(u.Server.RefreshPlayer);
+            Assert.True(Tests.Network.N1_Tests.Wait(() => market.IsInitialized));
+            Assert.Equal(new[] { 5, 7 }, SkuData.IdToSku.Keys.OrderBy(k => k));
+            Assert.Equal(3, SkuData.GetSkuById(7).DlcRecord.id); // the real-money offer joined to its sku
+            Assert.Equal(7, market.GetDlcByKey("tier_1_crystal").sku);
+            Assert.Null(market.GetSkuById(99));
+            // asked again: known skus are updated in place
+            var ramps = SkuData.GetSkuById(5);
+            lock (srv.State) srv.Skus[5]["prices"][0]["credit"]["base_price"] = 25;
+            bool done = false;
+            market.GetMarketplaceRecords(() => done = true);
+            Assert.True(Tests.Network.N1_Tests.Wait(() => done));
+            Assert.Same(ramps, SkuData.GetSkuById(5));
+            Assert.Equal(25, ramps.BasePrice);
         }
     }
 }

@@ -94,5 +94,172 @@ namespace Tests.UI
             tool.UE_Apply();
             Assert.True(Wait(() => { lock (srv.State) return srv.Restrictions.All(x => x.Allowed); }));
         }
+            [Fact]
+        public void U5_ForcedAdsRewardThroughTheContextSocket()
+        {
+            u.ContextServer.globalMessageHandlers.Clear();
+            var kinds = new List<Daldatec.PlayerAdKind>(); bool login = false;
+            u.ContextServer.RegisterGlobalMessageHandler(r =>
+            {
+                if (r.BodyType == Daldatec.Response.PlayerLogin) login = true;
+                if (r.BodyType == Daldatec.Response.PlayerAdReward) lock (kinds) kinds.Add(r.Body<Daldatec.PlayerAd>().Value.Kind);
+            });
+            LoginManager.user.ugid = me.Ugid;
+            Add<u.SocketManager>();
+            Assert.True(Wait(() => login));
+            AdminUtils.ForceCompleteDynamicAd(AdManager.AdKind.daily);
+            AdminUtils.ForceCompleteStaticAd(AdManager.AdKind.match);
+            Assert.True(Wait(() => { lock (kinds) return kinds.Count == 2; }));
+            Assert.Equal(new[] { Daldatec.PlayerAdKind.DailyLogin, Daldatec.PlayerAdKind.Match }, kinds.OrderByDescending(k => k).ToArray());
+            Assert.Equal(2, srv.AdEvents.Count);
+            lock (srv.State) me.IsAdmin = false; // only admins may force an ad
+            AdminUtils.ForceCompleteStaticAd(AdManager.AdKind.quest);
+            Wait(() => false, 1500);
+            Assert.Equal(2, kinds.Count);
+            u.SocketManager.Shutdown(); u.ContextServer.globalMessageHandlers.Clear();
+        }
+            [Fact]
+        public void U5_LogTabMirrorsTheLogWithFiltersSearchAndCap()
+        {
+            SettingsManager.showAdminToolLog = true; LoginManager.isAdmin = false;
+            var go = new GameObject("Log"); go.SetActive(false);
+            var tool = go.AddComponent<Trackmania.Admin.LogAdminTool>();
+            var c = Part(tool, "_components");
+            var list = new GameObject("list").AddComponent<RectTransform>();
+            Set(c, "logContainer", list); Set(c, "logAdminToolLogs", new List<Trackmania.Admin.LogAdminToolLog>());
+            foreach (var n in new[] { "logCountText", "errorCountText", "warningCountText", "stackText" }) Set(c, n, new GameObject(n).AddComponent<TextMeshProUGUI>());
+            foreach (var n in new[] { "showLogObject", "showErrorObject", "showWarningObject" }) Set(c, n, new GameObject(n).AddComponent<RectTransform>());
+            foreach (var n in new[] { "togglePushOnError", "loggingEnabledToggle", "copiedScreen" }) Set(c, n, new GameObject(n));
+            Set(c, "stackScrollRect", new GameObject("s").AddComponent<UnityEngine.UI.ScrollRect>());
+            var row = new GameObject("row").AddComponent<Trackmania.Admin.LogAdminToolLog>();
+            var rc = Part(row, "_components");
+            Set(rc, "text", new GameObject("t").AddComponent<UnityEngine.UI.Text>()); Set(rc, "timeText", new GameObject("tt").AddComponent<UnityEngine.UI.Text>());
+            Set(rc, "icon", new GameObject("i").AddComponent<UnityEngine.UI.Image>()); Set(rc, "background", new GameObject("b").AddComponent<UnityEngine.UI.Image>());
+            var icon = Activator.CreateInstance(typeof(Trackmania.Admin.LogAdminToolLog).GetNestedType("IconByType", BindingFlags.NonPublic), true);
+            var icons = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(icon.GetType())); icons.Add(icon);
+            Set(row, "_iconByType", icons);
+            EngineHost.MakePrefab(row.gameObject);
+            Set(Part(tool, "_prefabs"), "log", row);
+            go.SetActive(true);
+            tool.Initialize();
+
+            Debug.Log("match started"); Debug.LogWarning("slow frame"); Debug.LogError("lost socket");
+            TextMeshProUGUI T(string n) => Get<TextMeshProUGUI>(c, n);
+            Assert.Equal(3, list.childCount);
+            Assert.Equal(("1", "1", "1"), (T("logCountText").text, T("errorCountText").text, T("warningCountText").text));
+            bool Shown(string m) => list.Cast<Transform>().Any(t => t.gameObject.activeSelf && t.GetComponent<Trackmania.Admin.LogAdminToolLog>().data.message == m);
+            Assert.False(Shown("slow frame")); // warnings are filtered out at first
+            tool.UE_SearchString("SOCKET");
+            Assert.True(Shown("lost socket") && !Shown("match started"));
+            tool.UE_SearchString(""); tool.UE_ToggleShowErrors(); tool.UE_ToggleShowWarnings();
+            Assert.True(Shown("slow frame") && Shown("match started") && !Shown("lost socket"));
+            for (int i = 0; i < 40; i++) Debug.Log("tick " + i);
+            Assert.Equal(30, list.childCount); // capped: the oldest row is reused at the top
+            Assert.Equal("tick 39", list.GetChild(0).GetComponent<Trackmania.Admin.LogAdminToolLog>().data.message);
+            tool.UE_Clear();
+            Assert.Equal("0", T("logCountText").text);
+        }
+            [Fact]
+        public void U5_CheatTabAppliesCurrencyToAPlayer()
+        {
+            AdminUtils.instance = null;
+            Add<AdminUtils>();
+            LoginManager.user.ugid = me.Ugid;
+            lock (srv.State) bob.Credits = 100;
+            var go = new GameObject("Cheat"); go.SetActive(false);
+            var tool = go.AddComponent<CheatAdminTool>();
+            var c = Part(tool, "_components");
+            TMP_InputField In(string n) { var f = new GameObject(n).AddComponent<TMP_InputField>(); Set(c, n, f); return f; }
+            var ugid = In("ugidInput"); var credits = In("creditsInput"); var crystals = In("crystalsInput");
+            foreach (var n in new[] { "basicTokenInput", "commonTokenInput", "uncommonTokenInput", "treasureInput", "fFCommonInput", "fFUncommonInput" }) In(n);
+            foreach (var n in new[] { "appliedScreen", "applyJuice", "winMatch", "loseMatch" }) Set(c, n, new GameObject(n));
+            go.SetActive(true);
+            Assert.Equal(me.Ugid.ToString(), ugid.text); // opens on the admin's own id
+            Assert.False(Get<GameObject>(c, "winMatch").activeSelf); // no match running
+
+            ugid.text = bob.Ugid.ToString(); credits.text = "-30"; crystals.text = "4";
+            tool.UE_Apply();
+            Assert.True(Wait(() => { lock (srv.State) return bob.Credits == 70 && bob.Crystals == 13; }));
+            EngineHost.RunFor(1.6f);
+            Assert.True(Get<GameObject>(c, "appliedScreen").activeSelf && !Get<GameObject>(c, "applyJuice").activeSelf);
+            Assert.Equal("", credits.text); // cleared for the next change
+        }
+            [Fact]
+        public void U5_GizmosTabListsChallengeMapsAndAppliesStartupPresets()
+        {
+            lock (srv.State)
+                foreach (var (title, tag, live) in new[] { ("Zig Zag", "race_challenge_easy", true), ("Apex", "race_challenge_hard", true), ("Draft", "race_challenge_easy", false), ("Arena", "ranked", true) })
+                {
+                    var id = srv.State.NextId();
+                    srv.State.Levels[id] = new GameServer.LevelRec { Id = id, Owner = bob.Ugid, Title = title, Tags = { tag }, CreatedAt = GameServer.State.Now(), ActivatedAt = live ? GameServer.State.Now() : null };
+                }
+            LoginManager.user.ugid = me.Ugid; LoginManager.isAdmin = true;
+            u.Gizmo.infiniteHealth = false;
+            // the admin window's start-up preset makes gizmos invulnerable
+            var ago = new GameObject("AdminTool"); ago.SetActive(false);
+            var admin = ago.AddComponent<AdminTool>();
+            var pt = typeof(AdminTool).GetNestedType("StartUpAdminActions", BindingFlags.NonPublic);
+            var preset = Activator.CreateInstance(pt, true);
+            Set(preset, "active", true); Set(preset, "actions", new List<StartupAdminAction> { StartupAdminAction.gizmosInvulnerable });
+            var presets = Array.CreateInstance(pt, 1); presets.SetValue(preset, 0);
+            Set(admin, "_startUpAdminActions", presets);
+            SingleWindow<AdminTool>.instance = null; ago.SetActive(true); ago.SetActive(false);
+
+            var go = new GameObject("Gizmos"); go.SetActive(false);
+            var tool = go.AddComponent<Trackmania.Admin.GizmosAdminTool>();
+            var c = Part(tool, "_components"); Part(tool, "_data");
+            foreach (var n in new[] { "toggleGizmoGas", "toggleGizmoDamage", "toggleGizmoCharge" }) { var t = new GameObject(n); t.SetActive(false); Set(c, n, t); }
+            var list = new GameObject("maps").AddComponent<RectTransform>(); Set(c, "mapContainer", list);
+            var row = EngineHost.CreatePrefab("map", typeof(Trackmania.Admin.GizmoAdminToolChallengeMap));
+            var label = new GameObject("name").AddComponent<TextMeshProUGUI>(); label.transform.SetParent(row.transform);
+            Set(Part(row.GetComponent<Trackmania.Admin.GizmoAdminToolChallengeMap>(), "_components"), "nameText", label);
+            Set(Part(tool, "_prefabs"), "gizmoAdminToolChallengeMap", row.GetComponent<Trackmania.Admin.GizmoAdminToolChallengeMap>());
+            go.SetActive(true);
+            tool.Initialize();
+            Assert.True(u.Gizmo.infiniteHealth && Get<GameObject>(c, "toggleGizmoDamage").activeSelf);
+            Assert.True(Wait(() => list.childCount == 2)); // published race challenges only, by name
+            Assert.Equal(new[] { "Apex", "Zig Zag" }, list.Cast<Transform>().Select(t => t.GetComponentInChildren<TextMeshProUGUI>().text));
+            tool.UE_ToggleDamage(); tool.UE_ToggleGas();
+            Assert.False(u.Gizmo.infiniteHealth || u.Gizmo.allowFuelDrain);
+            tool.UE_ToggleGas();
+            Assert.True(u.Gizmo.allowFuelDrain);
+            LoginManager.isAdmin = false;
+        }
+            [Fact]
+        public void U5_ModerationListsPendingLevelsAndRejectsTheSelected()
+        {
+            int Level(string title, bool live) { lock (srv.State) { var id = srv.State.NextId(); srv.State.Levels[id] = new GameServer.LevelRec { Id = id, Owner = bob.Ugid, Title = title, CreatedAt = GameServer.State.Now(), UpdatedAt = GameServer.State.Now(), ActivatedAt = live ? GameServer.State.Now() : null }; return id; } }
+            var castle = Level("Castle", false); Level("Moat", false); Level("Hill", true);
+            LoginManager.user.ugid = me.Ugid; LoginManager.isAdmin = true;
+            SingleMonoBehaviour<SaveLoadManager>.instance = null; Add<SaveLoadManager>();
+            SingleMonoBehaviour<UIManager>.instance = null; Add<UIManager>();
+            var row = EngineHost.CreatePrefab("row", typeof(RectTransform), typeof(AdminIndexElement));
+            var el = row.GetComponent<AdminIndexElement>();
+            foreach (var f in typeof(AdminIndexElement).GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(f => f.IsDefined(typeof(SerializeField), false)))
+            {
+                var go = new GameObject(f.Name); go.transform.SetParent(row.transform);
+                if (f.FieldType == typeof(GameObject)) f.SetValue(el, go); else if (f.FieldType != typeof(AdminContextMenuController)) f.SetValue(el, go.AddComponent(f.FieldType));
+            }
+            var title = new GameObject("title").AddComponent<TextMeshProUGUI>(); title.transform.SetParent(row.transform); Set(el, "title", title);
+            var go2 = new GameObject("Admin"); go2.SetActive(false);
+            var index = go2.AddComponent<AdminIndexController>();
+            index.gridView = go2.AddComponent<LevelScrollList>(); Set(index.gridView, "elementPrefab", row);
+            index.multiActionModal = new GameObject("multi").AddComponent<LevelAdminActions>();
+            SingleWindow<AdminIndexController>.instance = null; go2.SetActive(true);
+
+            index.FilterPending();
+            Assert.True(Wait(() => index.gridView.MenuItems.Count(m => m.activeSelf) == 2)); // the two pending levels only
+            AdminIndexElement Row(string t) => index.gridView.MenuItems.Select(m => m.GetComponent<AdminIndexElement>()).First(r => r.gameObject.activeSelf && Get<TextMeshProUGUI>(r, "title").text == t);
+            Assert.Equal("Pending New", Get<TextMeshProUGUI>(Row("Castle"), "subStatus").text);
+            Row("Castle").Checkbox.isOn = true;
+            index.OpenMultiActionModal(); // collects the ticked rows
+            Assert.Equal(new[] { "Castle" }, index.SelectedLevelList.Select(l => l.title));
+            index.RejectSelectedLevels();
+            Assert.True(Wait(() => { lock (srv.State) return srv.State.Levels[castle].RejectedAt != null; }));
+            EngineHost.RunFor(2.6f); // then the list is fetched again
+            Assert.True(Wait(() => index.gridView.MenuItems.Count(m => m.activeSelf) == 1));
+            Assert.False(Row("Moat").Checkbox.isOn);
+            LoginManager.isAdmin = false;
+        }
     }
 }

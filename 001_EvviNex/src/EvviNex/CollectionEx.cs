@@ -362,8 +362,8 @@ namespace EvviNex
                 return defaultValue;
             }
 
-            // The predicate is called on each element. A null predicate throws here.
-            return sequence.DefaultIfEmpty(defaultValue).FirstOrDefault(predicate);
+            // The predicate is called on each element that is not null. A null predicate throws here.
+            return sequence.DefaultIfEmpty(defaultValue).FirstOrDefault(x => x != null && predicate(x));
         }
 
         /// <summary>

@@ -463,8 +463,9 @@ public static class BellaRenFirebase
     /// </summary>
     internal static void Send(ChatMessageData message)
     {
-        if (roomChatRef == null) return;
-        var r = roomChatRef.Push();
+        var channel = roomChatRef ?? (databaseInitialized && BellaRenChat.roomChatChannel != null ? chatDb.GetReference("rc/" + BellaRenChat.roomChatChannel) : null);
+        if (channel == null) return;
+        var r = channel.Push();
         message.messageId = r.Key;
         r.SetValueAsync(new Dictionary<string, object>
         {

@@ -261,6 +261,7 @@ namespace u
 						}
 					});
 			RegisterAllFriends();
+			PartyManager.instance.Initialize();
 		}
 
         private static void GetRoomPd(MessagesResponse.Room room, Action<ProfileData> onContinue)
@@ -670,6 +671,7 @@ namespace u
 
         private static void AddFriend(ProfileData profileData)
         {
+            if (!friends.Contains(profileData)) friends.Add(profileData);
         }
 
         private static void RemoveFriend(ProfileData id)

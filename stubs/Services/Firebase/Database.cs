@@ -291,9 +291,11 @@ namespace Firebase.Database
 		public DatabaseReference Child(string pathString) => new DatabaseReference(db, FirebaseDatabase.Join(path, pathString));
 		public DatabaseReference Push() => Child(FirebaseDatabase.PushId());
 
-		public Task SetValueAsync(object value) { db.Write(path, value, false); return Task.CompletedTask; }
-		public Task UpdateChildrenAsync(IDictionary<string, object> update) { db.Update(path, update); return Task.CompletedTask; }
-		public Task RemoveValueAsync() { db.Write(path, null, true); return Task.CompletedTask; }
+		public Task SetValueAsync(object value) { db.Write(path, value, false); return Acked(); }
+		public Task UpdateChildrenAsync(IDictionary<string, object> update) { db.Update(path, update); return Acked(); }
+		public Task RemoveValueAsync() { db.Write(path, null, true); return Acked(); }
+		// As with the SDK, local listeners hear a write before its task completes (the server's acknowledgement).
+		static Task Acked() { var t = new TaskCompletionSource<bool>(); FirebaseMainThread.Post(() => t.SetResult(true)); return t.Task; }
 
 		// The handler sees the current value and decides; the write happens in the same step, so no retry is needed.
 		public Task<DataSnapshot> RunTransaction(Func<MutableData, TransactionResult> transaction)

@@ -33,6 +33,9 @@ namespace UnityEngine
                 p.ValueProvider = new NoNulls(p.ValueProvider, p.PropertyType);
                 return p;
             }
+            // Unity lists only arrays and List<T>: any other serializable class is written as an object, even if enumerable.
+            protected override JsonContract CreateContract(Type t)
+                => t.IsClass && t != typeof(string) && !typeof(IList).IsAssignableFrom(t) && !typeof(IDictionary).IsAssignableFrom(t) && typeof(IEnumerable).IsAssignableFrom(t) ? CreateObjectContract(t) : base.CreateContract(t);
             protected override JsonObjectContract CreateObjectContract(Type t)
             {
                 var c = base.CreateObjectContract(t);
@@ -84,7 +87,7 @@ namespace UnityEngine
         {
             if (string.IsNullOrEmpty(json)) return null;
             if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
-            if (type.IsPrimitive || type == typeof(string) || typeof(IEnumerable).IsAssignableFrom(type)) throw new ArgumentException("JSON must represent an object type.");
+            if (type.IsPrimitive || type == typeof(string) || typeof(IList).IsAssignableFrom(type) || typeof(IDictionary).IsAssignableFrom(type)) throw new ArgumentException("JSON must represent an object type.");
             // Only a JSON object fills fields: other text (e.g. a bare array) gives the type's defaults.
             if (!json.TrimStart().StartsWith("{")) return Activator.CreateInstance(type, true);
             try { return JsonConvert.DeserializeObject(json, type, settings); }

@@ -101,6 +101,8 @@ namespace Trackmania.Admin
 			if( !enabled || _data.initialized )
 				return;
 			_data.initialized = true;
+			Application.logMessageReceived += LogMessage;
+			Application.quitting += Quitting;
 			_components.stackText.text = "Click a log to display its stack trace...";
 			if( !Application.isEditor )
 			{

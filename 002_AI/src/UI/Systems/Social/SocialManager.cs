@@ -105,6 +105,7 @@ namespace UI.Systems.Social
 		public override void Init()
 		{
 			base.Init();
+			FriendManager.instance.Initialize();
 			_components.friendManager.Initialize();
 		}
 

@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+using W = Tests.Network.N1_Tests;
+
+namespace Tests.Meta
+{
+    public class M2_Tests : EngineTest
+    {
+        readonly GameServer.Server srv = GameServer.Server.Start();
+        readonly GameServer.PlayerRec me;
+
+        public M2_Tests()
+        {
+            StatisticsManager.tokenIsClosed = false;
+            lock (srv.State) { me = srv.State.CreatePlayer("Crafter"); me.Crystals = 20; LoginManager.SetToken(srv.State.NewToken(me), true); }
+            LoginManager.user.ugid = me.Ugid; LoginManager.user.activated_at = "2026-01-01";
+            Add<u.Server>();
+        }
+
+        public override void Dispose() { srv.Stop(); M6_Tests.Clean(); ProgressionDataManager.playerForceFactorResponse = null; base.Dispose(); }
+
+        // Wires a scene object's serialized references as the scene file would: child objects and components, empty lists, nested data.
+        internal static T Fill<T>(T target, int depth = 1) where T : class
+        {
+            for (var t = target.GetType(); t != null && t.Assembly != typeof(MonoBehaviour).Assembly; t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    var ft = f.FieldType; object v = null;
+                    if (f.GetValue(target) != null || !(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsInitOnly || Single(ft)) continue; // a scene names its one singleton
+                    GameObject Child() { var g = new GameObject(f.Name, typeof(RectTransform)); if (target is Component c) g.transform.SetParent(c.transform, false); return g; }
+                    if (ft == typeof(GameObject)) v = Child();
+                    else if (typeof(Transform).IsAssignableFrom(ft)) v = Child().transform;
+                    else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && depth >= 0) v = Fill((object)Child().AddComponent(ft), depth - 1);
+                    else if (ft.IsArray) v = Array.CreateInstance(ft.GetElementType(), ft.GetElementType() == typeof(Sprite) ? 1 : 0);
+                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(ft);
+                    else if (ft.IsClass && ft.IsDefined(typeof(SerializableAttribute)) && !typeof(UnityEngine.Object).IsAssignableFrom(ft) && ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                        v = Fill(Activator.CreateInstance(ft, true), depth);
+                    if (v != null) f.SetValue(target, v);
+                }
+            return target;
+        }
+
+        static bool Single(Type t) { for (; t != null; t = t.BaseType) if (t.GetField("instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) != null || t.GetProperty("instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) != null) return true; return false; }
+
+        internal static T Scene<T>(Action<T> setup = null) where T : Component
+        {
+            T c = null;
+            EngineHost.Build(() => { c = Fill(new GameObject(typeof(T).Name, typeof(RectTransform)).AddComponent<T>()); setup?.Invoke(c); });
+            return c;
+        }
+
+        static V Coll<V, E>(params E[] items) where V : ScriptableObject { var c = ScriptableObject.CreateInstance<V>(); Set(c, "collection", items); return Fill(c); }
+
+        static JObject Gadget(string id, int tier, int required, int cost = 1) => JObject.FromObject(new { gadget = id, tier, rarity = 1, cards_required = required, card_cost = cost, revealed_at = 1 });
+
+        static bool On(Component c, string field) => Get<Component>(c, field).gameObject.activeSelf;
+
+        static InventorySlotElement Slot(InventoryGadgetsView v, string id) => Get<List<InventorySlotElement>>(v, "slotElements").Single(s => s.name.EndsWith(id));
+
+        static void ResetInventory()
+        {
+            InventoryManager.GadgetRecordCache = null; InventoryManager.GadgetsInitialized = false; InventoryManager.GizmoRecordCache = null; InventoryManager.GizmoBlocksCache = InventoryManager.GizmoStatsBlocksCache = null;
+            InventoryManager.PlayerLevelToShowGadgetTierDictionary = new Dictionary<int, int>();
+            M6_Tests.SetStatic<InventoryManager>("currentGadgetLoadout", new GadgetRecord[3]);
+            M6_Tests.SetStatic<InventoryManager>("isRenting", false);
+            SingleWindow<InventoryMenuController>.instance = null; SingleMonoBehaviour<DataCollectionManager>.instance = null;
+            WindowManager.stack.Clear(); WindowManager.nonWindowStack.Clear(); SingleWindow<ModalWindow>.instance = null; SingleWindow<LevelUpScreen>.instance = null; SingleMonoBehaviour<GameStateManager>.instance = null;
+            Add<GameStateManager>(); Add<LevelUpScreen>().gameObject.SetActive(false); Add<ModalWindow>().gameObject.SetActive(false);
+            ProgressionDataManager.playerForceFactorResponse = new PlayerForceFactorResponse { player = new PlayerForceFactorResponse.Player { level = 5 } };
+        }
+
+        // The inventory window as the scene holds it: five views, a gadget tier-panel and slot prefab, slot data.
+        static InventoryMenuController Menu()
+        {
+            var items = new[] { "1-1", "1-2", "2-1", "2-2" }.Select(n => { var g = ScriptableObject.CreateInstance<GadgetItemData>(); g.name = "GadgetItemData" + n; g.AutoSetTierAndIndex();
+                g.PrimaryGadgetMeshPrefab = EngineHost.MakePrefab(new GameObject("mesh")); g.ProjectilePrefab = EngineHost.MakePrefab(new GameObject("shot"));
+                g.GadgetScreenShotSettings = new ScreenshotSettings(); g.GadgetMenuSettings = new GadgetMenuSettings(); return g; }).ToArray();
+            var dcm = Add<DataCollectionManager>();
+            Set(dcm, "gadgetItemDataCollection", Coll<GadgetItemDataCollection, GadgetItemData>(items));
+            Set(dcm, "inventorySlotDataCollection", Coll<InventorySlotDataCollection, InventorySlotData>(Enumerable.Range(0, 3).Select(i => ScriptableObject.CreateInstance<InventorySlotData>()).ToArray()));
+            Set(dcm, "inventorySlotColorDataCollection", Coll<InventorySlotColorDataCollection, InventorySlotColorData>());
+            InventorySlotElement slot = null; InventoryGadgetsTierPanel tier = null;
+            EngineHost.Build(() => {
+            slot = new GameObject("slot", typeof(RectTransform)).AddComponent<InventorySlotElement>();
+            foreach (var f in new[] { "hiddenPanel", "revealedPanel", "readyToPurchasePanel" }) Set(slot, f, new GameObject(f, typeof(RectTransform)).transform);
+            Set(slot, "lockedImage", new GameObject("lock").AddComponent<UnityEngine.UI.Image>());
+            foreach (var f in new[] { "hiddenPanel", "revealedPanel", "readyToPurchasePanel", "lockedImage" }) Get<Component>(slot, f).transform.SetParent(slot.transform);
+            EngineHost.MakePrefab(Fill(slot).gameObject);
+            tier = new GameObject("tier", typeof(RectTransform)).AddComponent<InventoryGadgetsTierPanel>();
+            Set(tier, "slotElementParentTransform", tier.transform);
+            EngineHost.MakePrefab(Fill(tier).gameObject); });
+            Scene<SplashScreen>(); // the boot screen is still up
+            var nav = Scene<NavigationPanel>();
+            foreach (var f in Get<object>(nav, "_components").GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(NotificationBang)))
+                f.SetValue(Get<object>(nav, "_components"), Scene<NotificationBang>());
+            return Scene<InventoryMenuController>(m =>
+            {
+                Set(m, "inventorySlotElementPrefab", slot);
+                Set(m, "toggles", Enumerable.Range(0, 5).Select(i => Scene<EvviNex.UGenToggle>()).ToArray());
+                Set(m, "gadgetsView", Scene<InventoryGadgetsView>(v => { Set(v, "gadgetsTierPanelPrefab", tier); Set(v, "tierSprites", new Sprite[1]); }));
+            });
+        }
+
+        [Fact]
+        public void M2_GadgetInventoryLoadoutsAndPipPurchase()
+        {
+            ResetInventory();
+            lock (srv.State)
+            {
+                srv.GadgetCatalog.AddRange(new[] { Gadget("g00000", 0, 0), Gadget("g01001", 1, 1), Gadget("g01002", 1, 1), Gadget("g02001", 2, 5, 2), Gadget("g02002", 2, 5) });
+                me.Gadgets.AddRange(new[] { "g01001", "g01002" }); me.GadgetCards["g02001"] = 2;
+                me.GadgetLoadouts[1] = new List<string>(); // an empty saved loadout
+                srv.State.Settings["GADGET.PIP.PRICE.SKU"] = 9; srv.Skus[9] = JObject.Parse("{id:9,prices:[{id:90,crystal:{base_price:1}}]}");
+            }
+            M6_Tests.ResetCatalog();
+            Add<MarketplaceController>();
+            var menu = Menu();
+            var view = Get<InventoryGadgetsView>(menu, "gadgetsView");
+            // the marketplace records arrived: gadgets are fetched, the view builds a slot per gadget shown
+            InventoryManager.InitializeGadgetsOnStartup();
+            Assert.True(W.Wait(() => Get<List<InventorySlotElement>>(view, "slotElements")?.Count == 4));
+            Assert.Equal(new[] { "g01001", "g01002", "g02001", "g02002" }, InventoryManager.GadgetRecordCache.Select(g => g.friendlyId)); // the null gadget is dropped
+            var locked = Slot(view, "2-1"); var hidden = Slot(view, "2-2");
+            Assert.True(On(locked, "lockedImage") && On(locked, "revealedPanel") && !On(locked, "hiddenPanel"));
+            Assert.True(On(hidden, "hiddenPanel") && !On(hidden, "lockedImage"));
+
+            // the player record names an empty loadout: the default (second gadget, then first) is equipped
+            u.Server.GetPlayerRecord(u.Server.RefreshPlayer);
+            Assert.True(W.Wait(() => InventoryManager.UnfilteredGadgetLoadout[0] != null));
+            Assert.Equal(new[] { "g01002", "g01001" }, InventoryManager.CurrentGadgetLoadout.Select(g => g.friendlyId));
+            // open the inventory on the gadgets tab, swap the two and close: the loadout is saved
+            menu.PushGadgetsView();
+            Assert.True(menu.IsOpen && Get<EvviNex.UGenToggle[]>(menu, "toggles")[0].Toggle.isOn);
+            InventoryManager.UpdateCurrentGadgetLoadout(new[] { InventoryManager.CurrentGadgetLoadout[1], InventoryManager.CurrentGadgetLoadout[0] });
+            menu.Pop();
+            Assert.True(W.Wait(() => { lock (srv.State) return me.GadgetLoadouts[1].Count == 2; }));
+            lock (srv.State) Assert.Equal(new[] { "g01001", "g01002" }, me.GadgetLoadouts[1]);
+
+            // the info card of the half-crafted gadget: buy the 3 missing cards (2 crystals each) with pips
+            SingleWindow<VendingMachineMenu>.instance = null; Scene<VendingMachineMenu>(); // refreshed after a claim
+            var card = Scene<InventoryGadgetInfoMenuController>(c => Get<InventorySlotPurchaseButton>(c, "purchaseToUnlockAndOwnButton").gameObject.AddComponent<ButtonEvent>());
+            var rec = InventoryManager.GetGadgetRecordByFriendlyId("g02001");
+            Assert.Equal(6, rec.CrystalPriceValue);
+            card.Push(rec);
+            Get<InventorySlotPurchaseButton>(card, "purchaseToUnlockAndOwnButton").ButtonEvent.onClick[0].Invoke();
+            Assert.True(W.Wait(() => { lock (srv.State) return me.Gadgets.Contains("g02001"); }));
+            lock (srv.State) Assert.Equal(14, me.Crystals);
+            Assert.True(W.Wait(() => InventoryManager.GetGadgetRecordByFriendlyId("g02001").State == GadgetState.OWNED));
+            Assert.True(W.Wait(() => !On(Slot(view, "2-1"), "lockedImage")));
+        }
+
+        [Fact]
+        public void M2_LoadoutDefaultsRentalsAndRefusals()
+        {
+            ResetInventory();
+            GadgetRecord a = new GadgetRecord { gadget = "g01001" }, b = new GadgetRecord { gadget = "g01002" }, rent = new GadgetRecord { gadget = "g02001" };
+            InventoryManager.GadgetRecordCache = new[] { a, b };
+            Assert.Equal(new[] { b, a }, InventoryManager.CurrentGadgetLoadout); // all slots empty: the defaults fill slots 0 and 1
+            InventoryManager.RentGadget(rent); // a free slot takes the rental, nothing is set aside
+            Assert.Same(rent, InventoryManager.UnfilteredGadgetLoadout[2]);
+            InventoryManager.RestoreCachedGadget();
+            Assert.Equal(new[] { b, a, null }, InventoryManager.UnfilteredGadgetLoadout);
+            // the server refuses a loadout naming a gadget the player does not own
+            LoginManager.player = new ServerPlayer { ugid = me.Ugid };
+            ErrorMap err = null;
+            u.Server.PostUpdateGadgetLoadout(1, new[] { "g01001" }, null, e => err = e);
+            Assert.True(W.Wait(() => err != null));
+            lock (srv.State) Assert.False(me.GadgetLoadouts.ContainsKey(1));
+        }
+    }
+}

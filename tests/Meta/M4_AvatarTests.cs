@@ -1,0 +1,180 @@
+using System.Collections.Generic;
+using System.Linq;
+using Daldatec.Catalog;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+using W = Tests.Network.N1_Tests;
+
+namespace Tests.Meta
+{
+    public class M4_Tests : EngineTest
+    {
+        readonly GameServer.Server srv = GameServer.Server.Start();
+        readonly GameServer.PlayerRec me;
+
+        public M4_Tests()
+        {
+            StatisticsManager.tokenIsClosed = false; LoginManager.isAdmin = false;
+            lock (srv.State) { me = srv.State.CreatePlayer("Stylist"); me.Credits = 50; LoginManager.SetToken(srv.State.NewToken(me), true); }
+            LoginManager.user.ugid = me.Ugid; LoginManager.user.activated_at = "2026-01-01";
+            Add<u.Server>();
+        }
+
+        public override void Dispose() { srv.Stop(); M6_Tests.Clean(); SkuData.AvatarFriendlyIdToSku.Clear(); base.Dispose(); }
+
+        static AvatarItemData Item(int id, DollParts part, AvatarCategory cat)
+        {
+            var d = ScriptableObject.CreateInstance<AvatarItemData>();
+            var mesh = new MeshMaterialPair { mesh = new Mesh { name = "m" + id }, material = new Material(Shader.Find("Lit")) };
+            d.MeshData = new AvatarItemMeshData { MeshMaterialPair = new[] { mesh, mesh } };
+            d.LookupData = new AvatarItemLookupData("item" + id, "", part) { FriendlyId = id, FriendlyIdLookup = id + "v1", AvatarCategories = new[] { cat }, Variants = new[] { new TraitVariant { friendlyId = id + "v1" } } };
+            return d;
+        }
+
+        static DyeItemData Dye(int id, DyeTag tag, float sort)
+        {
+            var d = ScriptableObject.CreateInstance<DyeItemData>(); d.friendlyId = id; d.tags = new[] { tag }; d.sortOrder = new[] { sort, sort };
+            EngineHost.RegisterResource("Data/DyeItems/dye" + id, d);
+            return d;
+        }
+
+        MarketplaceController market; AvatarItemManager aim; CatalogManager catalog; SalonController salon; SkuData hatSku, coatSku;
+        AvatarItemData basic, hat, coat, pants;
+
+        // The avatar scene: server traits and skus, item and dye assets, the item manager, catalog and salon; then the player record loads.
+        void Scene()
+        {
+            SingleMonoBehaviour<CatalogManager>.instance = null; SingleMonoBehaviour<AssetBundleDownloadManager>.instance = null;
+            typeof(DyeItemManager).GetField("m_dyeItemDB", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+            lock (srv.State)
+            {
+                srv.TraitGroups.Add(JObject.Parse("{id:'pirate',content:{en:{title:'Pirate'}},categories:{required:['hat','top'],optional:[]}}"));
+                srv.Traits.AddRange(new[] { "{id:101,group:'pirate',ff_unlock:1,meta:{sort_order:2}}", "{id:102,group:'pirate',ff_unlock:1,meta:{sort_order:1}}", "{id:103,ff_unlock:50,meta:{sort_order:0}}", "{id:100,ff_unlock:1,meta:{}}", "{id:999,meta:{}}" }.Select(JObject.Parse));
+                srv.TraitVariants.Add(JObject.Parse("{id:'102v1',ff_unlock:3,meta:{sort_order:4}}"));
+                srv.Skus[11] = JObject.Parse("{id:11,prices:[{id:110,credit:{base_price:10}}],package:{traits:['101v1']}}");
+                srv.Skus[12] = JObject.Parse("{id:12,prices:[{id:120,credit:{base_price:20}}],package:{traits:['102v1']}}");
+            }
+            M6_Tests.ResetCatalog();
+            market = Add<MarketplaceController>();
+            market.SetOwnedWearables(new WearablesRecord { variants = new string[0], dyes = new int[0] });
+            Add<SaveLoadManager>(); // the game scene is loaded
+            M2_Tests.Scene<AssetBundleDownloadManager>(a => Set(a, "assetBundleMode", AssetBundleMode.NoBundles));
+            var defaults = ScriptableObject.CreateInstance<AvatarDataDefaults>();
+            foreach (var f in typeof(AvatarDataDefaults).GetFields().Where(f => f.FieldType == typeof(int))) f.SetValue(defaults, 100);
+            var bodies = new[] { BodyType.Curvy, BodyType.Straight }.Select(b => { var d = ScriptableObject.CreateInstance<BodyTypeData>(); d.id = (int)b + 1; d.body = b; return d; }).ToArray();
+            defaults.Body = bodies[0];
+            EngineHost.RegisterResource("Data/AvatarDataDefaults", defaults);
+            defaults.SkinColor = Dye(1, DyeTag.skin, 2); Dye(2, DyeTag.skin, 1); defaults.HairDye = Dye(3, DyeTag.hair, 0);
+            var items = new[] { basic = Item(100, DollParts.Torso, AvatarCategory.Top), hat = Item(101, DollParts.Hat, AvatarCategory.Hat), coat = Item(102, DollParts.Torso, AvatarCategory.Top), pants = Item(103, DollParts.Pants, AvatarCategory.Bottom) };
+            aim = M2_Tests.Scene<AvatarItemManager>(a => { Set(a, "avatarItemData", items); a.avatarBodyData = bodies; a.avatarItemDataLookups = items.ToDictionary(i => i.LookupData.FriendlyIdLookup, i => i.LookupData); });
+            M6_Tests.SetStatic<AvatarItemManager>("m_bodyTypeDB", null);
+            catalog = Add<CatalogManager>();
+            salon = M2_Tests.Scene<SalonController>(s => Set(s, "catalogDisplay", null));
+            hatSku = SkuData.Create(M6_Tests.Sku(11, credits: 10, package: new ItemPackageRecord { traits = new[] { "101v1" } }));
+            coatSku = SkuData.Create(M6_Tests.Sku(12, credits: 20, package: new ItemPackageRecord { traits = new[] { "102v1" } }));
+            u.Server.GetPlayerRecord(u.Server.RefreshPlayer);
+            Assert.True(W.Wait(() => aim.IsInitialized)); // traits arrived, the catalog and the salon were refreshed
+        }
+
+        [Fact]
+        public void M4_AvatarCatalogRoleplaySetAndSalon()
+        {
+            Scene();
+            var lk = aim.avatarItemDataLookups;
+            Assert.Equal(new[] { 1, 3, 50 }, new[] { lk["101v1"].UnlockLevel, lk["102v1"].UnlockLevel, lk["103v1"].UnlockLevel }); // the variant's own level wins
+            Assert.Equal(4f, lk["102v1"].SortOrder);
+            var pirate = AvatarItemManager.GetTraitGroupRecord("pirate");
+            Assert.Equal(new[] { "101v1", "102v1" }, pirate.SetItems.Select(i => i.FriendlyIdLookup));
+            Assert.Equal(new[] { AvatarCategory.Hat, AvatarCategory.Top }, pirate.RequiredCategories);
+            Assert.False(pirate.OwnsCompleteSet());
+            // catalog: owned first, then unlock level, price, id; a locked unpriced item above the level cap is hidden
+            Assert.Equal(new[] { 1, 2, 100, 101, 102, 103 }, catalog.GetAllAvatarDataSorted().Select(c => c.id)); // body types first
+            Assert.Equal(new[] { 100, 102 }, catalog.GetValidAvatarItems(AvatarCategory.Top).Select(c => c.id));
+            Assert.Equal(new[] { 2, 1 }, catalog.GetDyeDataByTag(Daldatec.Catalog.Dye.Tag.skin).Select(d => d.id)); // dyes by their sort order
+            Assert.Null(catalog.GetDyeDataByTag("eyes"));
+
+            // the salon: trying on an unowned coat marks the avatar modified and wearing unbought clothes
+            salon.SetItem(DollParts.Torso, coat, false);
+            Assert.True(salon.modified && salon.IsWearingStolenClothing());
+            Assert.Same(coat, salon.GetItemWithMeshData(DollParts.Torso));
+
+            // completing the set buys both pieces at once in credits
+            SkuMultiBuyResponse? bought = null;
+            market.RoleplaySetCompletionRoutineRequest("pirate", new List<SkuData> { hatSku, coatSku }, r => bought = r);
+            Assert.True(W.Wait(() => bought != null && market.IsVariantOwned("102v1")));
+            lock (srv.State) Assert.Equal(new[] { 20L, 2 }, new[] { me.Credits, me.Variants.Count });
+            Assert.True(pirate.OwnsCompleteSet());
+            Assert.False(salon.IsWearingStolenClothing());
+            // short of credits (a repeated sku is sent once): the server refuses, nothing changes
+            lock (srv.State) me.Variants.Clear();
+            market.RoleplaySetCompletionRoutineRequest("pirate", new List<SkuData> { hatSku, coatSku, hatSku });
+            EngineHost.Step(30);
+            lock (srv.State) Assert.Equal(new[] { 20L, 0 }, new[] { me.Credits, me.Variants.Count });
+
+            // the salon saves the outfit into the outfit data; unowned pieces fall back to the defaults
+            AvatarCustomizationController.outfitData = new AvatarOutfitData();
+            salon.SetSkinColor(DyeItemManager.GetItem(2), false); salon.SetHairDye(DyeItemManager.GetItem(3), false);
+            salon.SetBody(AvatarItemManager.GetBodyType(2), false);
+            salon.SetItem(DollParts.Pants, pants, false);
+            salon.SaveConfiguration();
+            var o = AvatarCustomizationController.outfitData;
+            Assert.Equal(new[] { 102, 100 }, new[] { o.itemIDs[(int)DollParts.Torso], o.itemIDs[(int)DollParts.Pants] }); // bought coat kept, locked pants back to the default
+            Assert.Equal(new[] { 2, 3 }, new[] { o.skinColorId, o.hairDyeId });
+        }
+
+        [Fact]
+        public void M4_SalonEditSaveAndExit()
+        {
+            Application.logMessageReceived += (m, st, t) => System.IO.File.AppendAllText("/tmp/m4.log", t + ": " + m + "\n" + (t == LogType.Exception || t == LogType.Error ? string.Join("\n", st.Split((char)10).Take(6)) + "\n" : ""));
+            Scene();
+            HUDBehaviour<HUDFindersFalls>.instance = null; SingleWindow<ModalWindow>.instance = null; SingleModalContent<DialogBox>.instance = null; SingleWindow<OptionsManager>.instance = null;
+            WindowManager.stack.Clear(); WindowManager.nonWindowStack.Clear();
+            // the avatar screen: splash canvas, modal and dialog, lights, paperdoll with two bodies, the editor window
+            var canvas = new GameObject("splashCanvas", typeof(Canvas));
+            var splash = M2_Tests.Scene<SplashScreen>(x => x.transform.SetParent(canvas.transform));
+            M2_Tests.Scene<ModalWindow>().gameObject.SetActive(false); M2_Tests.Scene<OptionsManager>().gameObject.SetActive(false);
+            var dialog = M2_Tests.Scene<DialogBox>();
+            M2_Tests.Scene<UIManager>(); M2_Tests.Scene<LightManager>();
+            PaperdollBody Body(BodyType t) => M2_Tests.Scene<PaperdollBody>(b => { b.bodyType = t; b.gameObject.AddComponent<Animator>(); });
+            PaperdollBody curvy = Body(BodyType.Curvy), straight = Body(BodyType.Straight);
+            M2_Tests.Scene<PaperdollView>(v => { Set(v, "curvyDoll", curvy); Set(v, "straightDoll", straight); });
+            M2_Tests.Scene<PaperdollController>();
+            var editor = M2_Tests.Scene<AvatarCustomizationController>(c => { Get<GameObject>(c, "renderCamera").AddComponent<Camera>(); Set(c, "catalogManager", catalog); });
+            editor.Push();
+            Assert.True(W.Wait(() => !splash.IsVisible)); // shown: the saved outfit is on the doll, the splash faded out
+            Assert.Equal(basic.MeshData.MeshMaterialPair[0].mesh, Get<SkinnedMeshRenderer>(curvy, "torso").sharedMesh);
+            // try on the owned hat, leave and save
+            market.SetOwnedWearables(new WearablesRecord { variants = new[] { "101v1" }, dyes = new int[0] });
+            salon.SetItem(DollParts.Hat, hat, false);
+            Assert.Equal(hat.MeshData.MeshMaterialPair[0].mesh, Get<SkinnedMeshRenderer>(curvy, "hat").sharedMesh);
+            salon.OnExit();
+            Assert.True(dialog.isOpen && editor.savedChanges);
+            dialog.ExecuteOnAccept();
+            Assert.True(W.Wait(() => { lock (srv.State) return me.AvatarKey != null && me.Appearance != null; }));
+            lock (srv.State) Assert.Equal(101, (int)JObject.Parse(me.Appearance)["itemIDs"][(int)DollParts.Hat]);
+            Assert.True(W.Wait(() => !editor.isPushed && !splash.IsVisible)); // window closed after the save
+            Assert.False(salon.modified);
+        }
+
+        [Fact]
+        public void M4_CostumeAndGadgetRentalsLastTenMinutes()
+        {
+            var rentals = Add<RentalManager>();
+            AvatarOutfitData mine = new AvatarOutfitData(), pirate = new AvatarOutfitData();
+            Assert.True(rentals.TryRentRoleplaySet(mine, pirate));
+            Assert.False(rentals.TryRentRoleplaySet(mine, new AvatarOutfitData())); // one costume at a time
+            Assert.Equal(600, (int)System.Math.Round(rentals.GetRoleplaySetRentalTimeLeft()));
+            Assert.Equal("00:00", rentals.GadgetRentalTimeLeft);
+            EngineHost.FrameDeltaTime = 1f;
+            EngineHost.RunFor(240);
+            Assert.True(rentals.TryRentGadget(ScriptableObject.CreateInstance<GadgetItemData>(), ScriptableObject.CreateInstance<GadgetItemData>()));
+            Assert.StartsWith("0", rentals.RoleplaySetRentalTimeLeft); // mm:ss
+            Assert.Equal(new[] { 360, 600 }, new[] { rentals.GetRoleplaySetRentalTimeLeft(), rentals.GetGadgetRentalTimeLeft() }.Select(t => (int)System.Math.Round(t)));
+            EngineHost.RunFor(361);
+            Assert.Equal(0f, rentals.GetRoleplaySetRentalTimeLeft()); // expired: a new costume can be rented
+            Assert.True(rentals.TryRentRoleplaySet(mine, pirate));
+            Assert.Equal(239, (int)System.Math.Round(rentals.GetGadgetRentalTimeLeft()));
+        }
+    }
+}

@@ -1,0 +1,103 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Firebase.Database;
+using Photon.Pun;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Network
+{
+    public class N3_Tests : EngineTest
+    {
+        readonly GameServer.Server srv = GameServer.Server.Start();
+
+        public N3_Tests()
+        {
+            GameServer.PlayerRec me;
+            lock (srv.State) { me = srv.State.CreatePlayer("Ada"); LoginManager.SetToken(srv.State.NewToken(me), true); }
+            LoginManager.user = new UserRecord { ugid = me.Ugid, meta = new UserRecord.Meta() }; LoginManager.player = new ServerPlayer { ugid = me.Ugid, name = "Ada", meta = new ServerPlayer.Meta(), states = new int[0] };
+            NetworkManager.SetStartMode(StartMode.preLobby); NetworkManager.commonsInstance = -1;
+            SingleMonoBehaviour<GameStateManager>.instance = null; SingleMonoBehaviour<SaveLoadManager>.instance = null; SingleMonoBehaviour<CameraManager>.instance = null; SingleWindow<global::UI.Systems.Social.Chat.ChatManager>.instance = null;
+            u.BellaRenFirebase.InitializeFirebase();
+        }
+
+        Photon.Realtime.Player host;
+
+        public override void Dispose()
+        {
+            NetworkManager.StopMatchmaking(); PhotonServer.RemovePlayer(host); PhotonNetwork.Disconnect(); u.BellaRenFirebase.Shutdown();
+            NetworkManager.SetStartMode(StartMode.overmap); GameStateManager.gameState = GameState.earlyMenus; srv.Stop(); base.Dispose(); Forget();
+        }
+
+        // The scene's singletons go with it.
+        internal static void Forget()
+        {
+            SingleWindow<UI.Systems.Social.Chat.ChatManager>.instance = null; SingleWindow<PlayTerminal>.instance = null; PersistantSingletonMonobehaviour<NUXManager>.instance = null;
+            SingleMonoBehaviour<CameraManager>.instance = null; SingleMonoBehaviour<DebrisHandler>.instance = null; SingleMonoBehaviour<SkidMarkManager>.instance = null; SingleMonoBehaviour<UndoStack>.instance = null;
+            SingleMonoBehaviour<SplashScreen>.instance = null; SingleMonoBehaviour<GameStateManager>.instance = null; SingleMonoBehaviour<SaveLoadManager>.instance = null; SingleMonoBehaviour<u.PhotonPool>.instance = null;
+            NetworkManager.instance = null; PhotonNetwork.PrefabPool = null;
+        }
+
+        // Scene objects as their prefabs hold them: each empty component or object field gets a blank child (also in nested parts).
+        internal static void Ui(params Type[] types) { foreach (var t in types) Ui(t, _ => { }); }
+        internal static T Ui<T>(Action<T> before) where T : Component => (T)Ui(typeof(T), c => before((T)c));
+        static Component Ui(Type t, Action<Component> before) { var go = new GameObject(t.Name, typeof(RectTransform)); go.SetActive(false); var c = go.AddComponent(t); Fill(c, go.transform, 0); before(c); go.SetActive(true); return c; }
+
+        static void Fill(object target, Transform parent, int depth)
+        {
+            for (var t = target.GetType(); t != null && t.Assembly.GetName().Name == "Assembly-CSharp"; t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    var v = f.GetValue(target); var ft = f.FieldType;
+                    if (ft.IsValueType && !ft.IsEnum && ft.IsSerializable && ft.Assembly == t.Assembly && depth < 3) { Fill(v, parent, depth + 1); f.SetValue(target, v); continue; }
+                    if (v != null && !(v is UnityEngine.Object o && o == null)) { if (depth < 3 && ft.IsClass && ft.IsSerializable && ft.Assembly == t.Assembly && !(v is UnityEngine.Object)) Fill(v, parent, depth + 1); continue; }
+                    if (ft == typeof(UnityEngine.Events.UnityEvent) || ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>)) f.SetValue(target, Activator.CreateInstance(ft));
+                    else if (ft == typeof(GameObject)) f.SetValue(target, new GameObject(f.Name, typeof(RectTransform)) { transform = { parent = parent } });
+                    else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && ft != typeof(Transform) && depth < 3)
+                    {
+                        var go = new GameObject(f.Name, typeof(RectTransform)) { transform = { parent = parent } }; go.SetActive(false);
+                        var c = ft == typeof(RectTransform) ? go.transform : go.AddComponent(ft); f.SetValue(target, c); Fill(c, go.transform, depth + 1); go.SetActive(true);
+                    }
+                    else if (depth < 3 && ft.IsClass && ft.IsSerializable && ft.Assembly == t.Assembly && ft.GetConstructor(Type.EmptyTypes) != null) { var n = Activator.CreateInstance(ft); f.SetValue(target, n); Fill(n, parent, depth + 1); }
+                }
+        }
+
+        [Fact]
+        public void N3_ConnectChoosesAnOutpostRoom()
+        {
+            var db = FirebaseDatabase.DefaultInstance;   // the outposts' head counts: commons rooms 1, 10, 19 (9 lobbies apart)
+            db.GetReference("op/1").SetValueAsync(12); db.GetReference("op/10").SetValueAsync(3); db.GetReference("op/19").SetValueAsync(7); db.GetReference("op/2").SetValueAsync(9);
+            Ui<GameStateManager>(g => { g.hitEffectMelee = new[] { EngineHost.CreatePrefab("HitEffectMelee", typeof(ParticleSystem)) }; g.constructionObject = Add<ConstructionGameStateManager>().gameObject; g.groundPlaneConstruction.sharedMaterial = new Material((Shader)null); });
+            Directory.CreateDirectory(Application.streamingAssetsPath + "/offline");   // the outpost levels the game ships
+            GameArchive.SaveArchive(FileLocations.LevelPathLobby("lobby1"), new byte[0], new GameObject("level"), new u.UGWMeta { spanX = 60, height = 40 });
+            Add<SaveLoadManager>(); Add<u.Server>(); Ui(typeof(CameraManager), typeof(DebrisHandler), typeof(NUXManager), typeof(PlayTerminal), typeof(SkidMarkManager), typeof(UndoStack));
+            Ui<MatchQueue>(q => Set(Get<object>(q, "_portraits"), "matchedPortraits", new[] { 1, 2, 3, 4 }.Select(i => Add<UnityEngine.UI.Image>()).ToArray())); Ui<global::UI.Systems.Social.Chat.ChatManager>(c => c._emojiDefinitions = new global::UI.Systems.Social.Chat.ChatManager.EmojiDefinition[0]);
+            var pool = new GameObject("Pool"); pool.SetActive(false); var pp = pool.AddComponent<u.PhotonPool>(); pp.prefabs = new(); pp.pooledPrefabs = new(); pool.SetActive(true);
+            Ui<SplashScreen>(x => x.transform.SetParent(new GameObject("Canvas", typeof(Canvas)).transform));
+            Add<LoginManager>().enabled = false;                                  // signed in: its start-up is over
+            Add<NetworkManager>();
+            Assert.True(N1_Tests.Wait(() => PhotonNetwork.InRoom));
+            Assert.Equal(19, NetworkManager.commonsInstance);                 // over the cap: 1; nearest to nine players: 19
+            var room = PhotonNetwork.CurrentRoom;
+            Assert.Equal(("l19", "lobby1", GameMode.count), (room.Name, room.GetDisplayName(), room.GetGameMode()));   // the room packs the level
+            Assert.Equal(9, PhotonNetwork.LocalPlayer.GetTeam(9));          // the team is cleared before joining
+
+            // quick match: two others wait in the queue (one needed more), a host's match room is open
+            int level;
+            lock (srv.State) { var host = srv.State.CreatePlayer("Host"); level = srv.State.NextId(); srv.State.Levels[level] = new GameServer.LevelRec { Id = level, Owner = host.Ugid, Title = "Arena", Kind = "arena", Voxels = srv.State.SaveFile(new byte[] { 1 }, "uga"), CreatedAt = GameServer.State.Now() }; }
+            foreach (var id in new[] { 501, 502 }) db.GetReference("q/q/" + id).SetValueAsync(new System.Collections.Generic.Dictionary<string, object> { ["t"] = u.SmallTime.Now(), ["m"] = 0 });
+            db.GetReference("m/q/3").SetValueAsync(new System.Collections.Generic.Dictionary<string, object> { ["t"] = u.SmallTime.Now(), ["l"] = level, ["p"] = 1 });
+            host = PhotonServer.AddPlayer("Host", PhotonServer.CreateRoom("q3", new Photon.Realtime.RoomOptions { MaxPlayers = 8 }));
+            LoginManager.player.matches = 2; PregameMultiplayer.minPlayersToMatchMake = 4; NetworkManager.maxTimeToMatchMake = 30;
+            NetworkManager.StartMatchmaking(NetworkManager.prefixQuickMatch, false, false);
+            EngineHost.RunFor(3);
+            Assert.True(NetworkManager.isMatchmaking && NetworkManager.isPreLobby);   // three of four: still waiting, registered in the queue
+            Assert.NotNull(db.GetReference("q/q/" + LoginManager.ugid).GetValueAsync().Result.Value);
+            db.GetReference("q/q/503").SetValueAsync(new System.Collections.Generic.Dictionary<string, object> { ["t"] = u.SmallTime.Now(), ["m"] = 0 });
+            Assert.True(N1_Tests.Wait(() => PhotonNetwork.InRoom && PhotonNetwork.CurrentRoom.Name == "q3"));
+            Assert.True(NetworkManager.isTimeTrial && !NetworkManager.isMatchmaking);
+        }
+    }
+}

@@ -1,0 +1,122 @@
+using System;
+using System.IO;
+using System.Linq;
+using Firebase.Analytics;
+using Photon.Pun;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Network
+{
+    public class N5_Tests : EngineTest
+    {
+        readonly GameServer.Server srv = GameServer.Server.Start();
+        readonly GameServer.PlayerRec me;
+
+        public N5_Tests()
+        {
+            lock (srv.State) { me = srv.State.CreatePlayer("Ada"); LoginManager.SetToken(srv.State.NewToken(me), true); }
+            LoginManager.user = new UserRecord { ugid = me.Ugid, meta = new UserRecord.Meta(), created_at = me.CreatedAt };
+            LoginManager.player = new ServerPlayer { ugid = me.Ugid, name = "Ada", meta = new ServerPlayer.Meta(), states = new int[0], matches = 3 };
+            StatisticsManager.isQuitting = StatisticsManager.tokenIsClosed = StatisticsManager.allowQuitting = false;
+            UGen.firebaseDisabled = false; SyncContext.Install(); lock (FirebaseAnalytics.Events) FirebaseAnalytics.Events.Clear();   // as SceneLoader starts up
+            SingleMonoBehaviour<StatisticsManager>.instance = null; SingleMonoBehaviour<ScoreManager>.instance = null; SingleMonoBehaviour<SaveLoadManager>.instance = null;
+            SingleMonoBehaviour<SplashScreen>.instance = null; SingleMonoBehaviour<GameStateManager>.instance = null;
+        }
+
+        public override void Dispose()
+        {
+            PhotonNetwork.Disconnect(); NetworkManager.SetStartMode(StartMode.overmap); GameStateManager.gameState = GameState.earlyMenus;
+            StatisticsManager.isQuitting = StatisticsManager.allowQuitting = false; PlayerCharacter.localInstance = null; srv.Stop(); base.Dispose(); N3_Tests.Forget();
+            SingleMonoBehaviour<StatisticsManager>.instance = null; SingleMonoBehaviour<ScoreManager>.instance = null;
+        }
+
+        static bool Logged(string name) { lock (FirebaseAnalytics.Events) return FirebaseAnalytics.Events.Any(e => e.name == name); }
+
+        [Fact]
+        public void N5_MatchIdSubmitAndSessionEnd()
+        {
+            int level;
+            lock (srv.State) { level = srv.State.NextId(); srv.State.Levels[level] = new GameServer.LevelRec { Id = level, Owner = me.Ugid, Title = "Arena", Kind = "arena", Tags = { "ranked" }, CreatedAt = GameServer.State.Now() }; }
+            SaveLoadManager.levelRecordCache = new[] { new LevelRecord { id = level, title = "Arena", tags = new[] { "ranked" } } };
+            SaveLoadManager.active = new LevelRef("Arena", level, "q7");
+            Add<u.Server>(); Add<SaveLoadManager>(); Add<ScoreManager>(); Add<LoginManager>().enabled = false; N3_Tests.Ui(typeof(NUXManager));
+            ScoreManager.gameMode = GameMode.death_match;
+            Add<GameStateManager>().enabled = false;
+            N4_Tests.At<SplashScreen>(new GameObject("SplashCanvas", typeof(Canvas)).transform, "Splash").enabled = false;
+            var stats = Add<StatisticsManager>();
+            var pc = new GameObject("me"); pc.SetActive(false); PlayerCharacter.localInstance = pc.AddComponent<PlayerCharacter>();   // only read
+            PhotonNetwork.ConnectUsingSettings(); EngineHost.Step();
+            PhotonNetwork.JoinOrCreateRoom("q7", new Photon.Realtime.RoomOptions { CustomRoomProperties = new ExitGames.Client.Photon.Hashtable { ["u"] = level } }, null); EngineHost.Step();
+            NetworkManager.SetStartMode(StartMode.timeTrial); NetworkManager.hasConnectedToMasterAtLeastOnce = true;
+
+            UserMetricsManager.DestructionStart();                     // the host asks for a match id
+            Assert.True(N1_Tests.Wait(() => PhotonNetwork.CurrentRoom.GetMatchId() != null));
+            GameServer.MatchRec match;
+            lock (srv.State) match = srv.State.Matches[PhotonNetwork.CurrentRoom.GetMatchId()];
+            Assert.Equal((me.Ugid, level, true), (match.Host, match.Arena, match.Ranked));
+            Assert.Contains("q7", match.Room);
+
+            EngineHost.RunFor(20);
+            UserMetricsManager.UserCompletedDestruction(UserMetricsManager.LevelResult.won, 0);
+            Assert.True(N1_Tests.Wait(() => { lock (srv.State) return match.EndedAt != null; }));
+            Assert.Equal("battle", match.Kind);
+            Assert.Contains("\"winner\":[0]", match.Summary);
+            Assert.True(stats.destructionTime >= 20 && stats.rankedMatchesPlayed == 1 && stats.rankedMatchesWon == 1 && Logged("MatchEnd"));
+            UserMetricsManager.UserCompletedDestruction(UserMetricsManager.LevelResult.won, 0);   // closed already: counted once
+            Assert.Equal(1, stats.matchesPlayed);
+
+            StatisticsManager.Quit();                                   // flushes, reports the session and closes the token
+            Assert.True(N1_Tests.Wait(() => EngineHost.QuitRequested));
+            Assert.True(Logged("SESSION_END") && Logged(nameof(BellaRenAnalytics.Trigger.ApplicationCloses)) && StatisticsManager.tokenIsClosed);
+            lock (srv.State) Assert.DoesNotContain(me.Ugid, srv.State.Tokens.Values);
+            Assert.True(int.Parse(File.ReadAllText(LoginManager.maxDurationPath)) >= 20);
+        }
+    
+        [Fact]
+        public void N5_IdleEnterAndExitInAMatch()
+        {
+            NetworkManager.SetStartMode(StartMode.preLobby);
+            var pc = new GameObject("me"); pc.SetActive(false); PlayerCharacter.localInstance = pc.AddComponent<PlayerCharacter>();
+            GameStateManager.gameState = GameState.destruction; StatisticsManager.playerIsIdle = false;
+            Add<StatisticsManager>();
+            LoginManager.lastInputTime = Time.time;
+            EngineHost.RunFor(100);
+            Assert.False(Logged("IdleEnter"));
+            EngineHost.RunFor(30);                                      // two minutes without input
+            Assert.True(Logged("IdleEnter") && StatisticsManager.playerIsIdle);
+            LoginManager.lastInputTime = Time.time;
+            EngineHost.RunFor(5);
+            var exit = FirebaseAnalytics.Events.Single(e => e.name == "IdleExit");
+            Assert.False(StatisticsManager.playerIsIdle);
+            Assert.InRange(Convert.ToInt64(exit.parameters[0].Value), 0, 5);   // the idle time at the last check
+            GameStateManager.gameState = GameState.earlyMenus;
+        }
+
+        [Fact]
+        public void N5_AnalyticsQueueOneShotsAndPlayerMerge()
+        {
+            UGen.firebaseDisabled = true; u.BellaRenFirebase.dependenciesChecked = false; BellaRenAnalytics.earlyEvents.Clear();
+            BellaRenAnalytics.Trigger.AuthStart.Dispatch();
+            Assert.Single(BellaRenAnalytics.earlyEvents);                // kept until the dependency check
+            u.BellaRenFirebase.dependenciesChecked = true;
+            BellaRenAnalytics.Trigger.AuthStep0.Dispatch();
+            Assert.Single(BellaRenAnalytics.earlyEvents);                // after it, dropped
+            UGen.firebaseDisabled = false; BellaRenAnalytics.oneShotEvents.Clear();
+            UGen.GALogTutEvent("tut_1"); UGen.GALogTutEvent("tut_1"); BellaRenAnalytics.Trigger.HighFive.Dispatch(3);
+            Assert.Single(FirebaseAnalytics.Events.Where(e => e.name == "tut_1"));
+            Assert.Equal(3L, FirebaseAnalytics.Events.Single(e => e.name == "HighFive").parameters[0].Value);
+
+            // a refreshed record keeps the higher of the local and server counters
+            lock (srv.State) me.Meta = "{\"deaths\":3,\"killPoints\":9,\"states\":[4]}";
+            LoginManager.player.meta.deaths = 5; LoginManager.player.meta.killPoints = 2; LoginManager.player.meta.dirty = true;
+            N4_Tests.Scene();
+            bool done = false;
+            u.Server.GetPlayerRecord(me.Ugid, http => { u.Server.RefreshPlayer(http); done = true; });
+            Assert.True(N1_Tests.Wait(() => done));
+            var m = LoginManager.player.meta;
+            Assert.Equal((5, 9, true), (m.deaths, m.killPoints, m.dirty));
+            Assert.Contains(4, LoginManager.player.states);             // meta states join the player's states
+        }
+    }
+}
