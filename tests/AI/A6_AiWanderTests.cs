@@ -6,17 +6,22 @@ namespace Tests.AI
 {
     public class A6_AiWanderTests : EngineTest
     {
-        [Fact]
-        public void A6_LegacyBaddieSpawnsWithPayloadAndWanders()
+        static void Scene()
         {
             A3_AgentTests.JoinRoom();
-            AiWander.allAis.Clear();
+            AiWander.allAis.Clear(); PlayerCharacter.allPlayers.Clear();
             var colors = ScriptableObject.CreateInstance<TeamColorData>();
             colors.team1 = colors.team2 = colors.team3 = colors.team4 = new TeamColor { primary = Color.red };
             EngineHost.RegisterResource("Data/Templates/TeamColors", colors);
             var prefab = EngineHost.CreatePrefab("Wander", typeof(PhotonView), typeof(Rigidbody), typeof(CapsuleCollider), typeof(Pathfinding.Seeker), typeof(BotAI), typeof(Animator), typeof(AiWander));
             foreach (var n in new[] { "mesh", "InvulnBuffFX" }) new GameObject(n, typeof(SkinnedMeshRenderer)).transform.SetParent(prefab.transform, false);
-            PhotonNetwork.DefaultPool.ResourceCache["Wander"] = prefab;
+            PhotonNetwork.DefaultPool.ResourceCache["Wander"] = PhotonNetwork.DefaultPool.ResourceCache["Creep0"] = prefab;
+        }
+
+        [Fact]
+        public void A6_LegacyBaddieSpawnsWithPayloadAndWanders()
+        {
+            Scene();
             var go = AiWander.Spawn("Wander", new Vector3(0, 1, 0), Quaternion.identity, 2, 3, hpGain: 2f);
             AiWander.Spawn("Wander", new Vector3(5, 1, 0), Quaternion.identity, 1, 4);
             var a = go.GetComponent<AiWander>();
@@ -26,6 +31,41 @@ namespace Tests.AI
             EngineHost.RunFor(2f);
             Assert.Equal(2 * Config.hpBase, a.hp); // hp gain from the payload
             Assert.Equal(2, AiWander.allAis.Count);
+        }
+
+        [Fact]
+        public void A6_BaddieChasesAimsAttacksAndSplits()
+        {
+            Scene();
+            new GameObject("ground", typeof(BoxCollider)).transform.localScale = new Vector3(200, 1, 200);
+            var me = PlayerCharacter.localInstance; // the player it hunts, of another team
+            me.tr = me.transform; me.team = 1; me.hp = 100; me.livesLeft = 1; me.tr.position = new Vector3(0, 1, 12);
+            me.photonView.OwnerActorNr = PhotonNetwork.LocalPlayer.ActorNumber;
+            PlayerCharacter.allPlayers.Add(me); PlayerOrAi.all.Add(me);
+            float skill = PhotonNetwork.LocalPlayer.GetSkill();
+            PhotonNetwork.LocalPlayer.SetSkill(8);
+            var mode = ScoreManager.gameMode; ScoreManager.gameMode = GameMode.death_match; ScoreManager.hasGameEnded = false; BaitGunBullet.bait.Clear();
+            var a = AiWander.Spawn("Wander", new Vector3(0, 1, 0), Quaternion.identity, 2, 3).GetComponent<AiWander>();
+            a.type = AiWander.Type.medium; a.rb.useGravity = false; // no floor here
+            string State() => Get<object>(a, "state").ToString();
+            Assert.True(EngineHost.RunUntil(() => State() == "gotoPlayer", 600));
+            EngineHost.Step(2);
+            Assert.Equal(1, Get<sbyte>(a, "aimAssistOn")); // a skilled player: aim assist on
+            Assert.True(EngineHost.RunUntil(() => State() == "doingAttack", 600), State() + a.transform.position);
+            Assert.True(EngineHost.RunUntil(() => State() == "paused", 120)); // swung, then pauses for 4/skill seconds
+            PhotonNetwork.LocalPlayer.SetSkill(0.25f);
+            Assert.True(EngineHost.RunUntil(() => State() == "gotoPlayer", 600));
+            EngineHost.Step(2);
+            Assert.Equal(-1, Get<sbyte>(a, "aimAssistOn")); // a beginner: aim assist against them
+
+            a.GetComponent<PhotonView>().RPC("RPCAIWanderClearInvulnerable", RpcTarget.All);
+            a.GetComponent<PhotonView>().RPC("RPCAITakeDamage", RpcTarget.All, 500f, 7, 0, 0f, 0f);
+            EngineHost.Step(2);
+            Assert.True(a == null);
+            Assert.Equal(2, AiWander.allAis.Count); // a medium baddie splits in two creeps
+            Assert.All(AiWander.allAis, c => Assert.Equal(2, c.team));
+            PlayerCharacter.allPlayers.Clear(); PlayerOrAi.all.Remove(me); AiWander.allAis.Clear(); PhotonNetwork.LocalPlayer.SetSkill(skill); ScoreManager.gameMode = mode;
+            A3_AgentTests.ClearPopups();
         }
     }
 }

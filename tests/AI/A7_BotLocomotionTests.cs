@@ -21,6 +21,7 @@ namespace Tests.AI
             EngineHost.RunFor(3f);
             Assert.Equal(goal, bot.Target);
             Assert.True(bot.transform.position.z > 3f, bot.transform.position.ToString());
+            AIManager.allAis.Clear();
         }
     }
 }

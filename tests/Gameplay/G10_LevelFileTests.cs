@@ -105,5 +105,51 @@ namespace Tests.Gameplay
             Assert.False(Grid.IsInBuildBounds(new Vector3(0, -1, 0)));
             Assert.False(Grid.IsInBuildBounds(new Bounds(Vector3.zero, Vector3.one * 1000)));
         }
+
+        [Fact]
+        public void G10_DestructionClonesTheLevelAndSyncsVoxelStatus()
+        {
+            Meta(VoxelType.blockRed, 5); Meta(VoxelType.blockBlue, 3);
+            ScoreManager.gameMode = GameMode.destruction;
+            var prefabs = new GameObject[VoxelMetadata.all.Length];
+            foreach (var t in new[] { VoxelType.blockRed, VoxelType.blockBlue })
+                (prefabs[(int)t] = EngineHost.CreatePrefab(t.ToString(), typeof(VoxelData))).GetComponent<VoxelData>().voxelType = t;
+            SaveLoadManager.SetBlockPrefabs(prefabs);
+            var cons = new GameObject("construction");
+            for (int i = 0; i < 10; i++) Block(i == 9 ? VoxelType.blockBlue : VoxelType.blockRed, cons.transform, new Vector3(2 * i, 1, 0));
+            ConstructionGameStateManager.level = cons; // the level being built, unsaved edits included
+            EngineHost.Step(1);
+
+            DestructionGameStateManager.GameStateChanged(GameState.construction, GameState.destruction);
+            var level = DestructionGameStateManager.level;
+            Assert.True(level.activeSelf);
+            Assert.Equal(11, u.VoxelLevel.voxels.Length); // ids double as indices; slot 0 unused
+            Assert.Equal(11, ConstructionManager.voxelIDCounter);
+            Assert.Equal(10, level.GetComponentsInChildren<VoxelData>().Length);
+            Assert.Equal(new Vector3(6, 1, 0), u.VoxelLevel.voxels[4].transform.position);
+            Assert.Equal(VoxelType.blockBlue, u.VoxelLevel.voxels[10].voxelType);
+            Assert.Same(u.VoxelLevel.voxels[4], DestructionGameStateManager.GetVoxelData(4));
+
+            // one bit per voxel, a destroyed block reads 0
+            Assert.Equal(new byte[] { 0xFE, 0x07 }, DestructionGameStateManager.GetVoxelStatuses());
+            u.VoxelLevel.voxels[2].gameObject.SetActive(false);
+            Assert.Equal(new byte[] { 0xFA, 0x07 }, DestructionGameStateManager.GetVoxelStatuses());
+            // a joining client applies the host's statuses; a mask for another level is dropped
+            u.VoxelLevel.voxels[2].gameObject.SetActive(true);
+            DestructionGameStateManager.UpdateVoxelStatusesOnClient(new byte[] { 0xFA, 0x03 });
+            Assert.False(u.VoxelLevel.voxels[2].gameObject.activeSelf);
+            Assert.False(u.VoxelLevel.voxels[10].gameObject.activeSelf);
+            DestructionGameStateManager.UpdateVoxelStatusesOnClient(new byte[] { 0 });
+            Assert.True(u.VoxelLevel.voxels[3].gameObject.activeSelf);
+
+            DestructionGameStateManager.GameStateChanged(GameState.destruction, GameState.lobby);
+            Assert.Same(level, DestructionGameStateManager.level); // lobby shares the clone
+            DestructionGameStateManager.GameStateChanged(GameState.lobby, GameState.construction);
+            Assert.Null(DestructionGameStateManager.level);
+            EngineHost.Step(1);
+            Assert.True(level == null);
+            Assert.True(cons.activeSelf);
+            ConstructionGameStateManager.level = null;
+        }
     }
 }

@@ -69,7 +69,10 @@ namespace Tests.Gameplay
         internal static QuickPalette BuildScene()
         {
             Grid.voxelOrigin = 1;
-            SaveLoadManager.active = null; // a level, not a gizmo
+            SaveLoadManager.active = null; // a level, not a gizmo, outside outposts and matches
+            NetworkManager.startMode = StartMode.overmap; NetworkManager.commonsInstance = -1;
+            ScoreManager.gameMode = GameMode.destruction; ScoreManager.hasGameEnded = false; u.Gizmo.infiniteHealth = false;
+            ((System.Collections.IList)typeof(FloatingText).GetField("_pool", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear(); // texts of an earlier world
             UndoStack.instance?.Clear();
             ConstructionManager.DeselectAll();
             QuickPalette qp = null;
@@ -344,6 +347,7 @@ namespace Tests.Gameplay
                 Assert.True(sub.errorDialog.activeSelf);
 
                 // the build index lists the player's saved levels
+                SaveLoadManager.personalQuirks.Clear(); // none on the server yet
                 var row = EngineHost.CreatePrefab("row", typeof(RectTransform));
                 var title = new GameObject("title", typeof(RectTransform)).AddComponent<TMPro.TextMeshProUGUI>();
                 title.transform.SetParent(row.transform);

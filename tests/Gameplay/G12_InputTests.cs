@@ -33,13 +33,9 @@ namespace Tests.Gameplay
 
         static PointerEventData At(float x, float y) => new PointerEventData(null) { position = new Vector2(x, y) };
 
-        [Fact]
-        public void G12_TouchButtonsReachTheVirtualController()
+        // The on-screen controller, as the HUD holds it.
+        static (CanvasGroup exit, CanvasGroup jump) Pad()
         {
-            var gsm = new GameObject("gsm"); gsm.AddComponent<PhotonView>(); gsm.AddComponent<GameStateManager>();
-            var me = new GameObject("me"); me.AddComponent<PhotonView>();
-            PlayerCharacter.localInstance = me.AddComponent<PlayerCharacter>();
-            PlayerCharacter.localInstance.hp = 100; // alive
             CanvasGroup G(string n) => Add<CanvasGroup>(n);
             var cdGo = new GameObject("dashCooldown"); cdGo.SetActive(false);
             var cd = cdGo.AddComponent<ButtonCooldown>();
@@ -53,6 +49,17 @@ namespace Tests.Gameplay
             Set(ctl.GetComponent<Controller>(), "_components", Nested(typeof(Controller), "Components", ("dropButton", G("drop")), ("exitButton", exit),
                 ("putAwayButton", G("putAway")), ("dashButton", G("dash")), ("jumpButton", jumpGroup), ("meleeButton", G("melee")), ("dashButtonCooldown", cd)));
             ctl.SetActive(true);
+            return (exit, jumpGroup);
+        }
+
+        [Fact]
+        public void G12_TouchButtonsReachTheVirtualController()
+        {
+            var gsm = new GameObject("gsm"); gsm.AddComponent<PhotonView>(); gsm.AddComponent<GameStateManager>();
+            var me = new GameObject("me"); me.AddComponent<PhotonView>();
+            PlayerCharacter.localInstance = me.AddComponent<PlayerCharacter>();
+            PlayerCharacter.localInstance.hp = 100; // alive
+            var (exit, jumpGroup) = Pad();
             var jump = Button(ControllerButtonType.Jump);
             var fire = Button(ControllerButtonType.Fire);
             EngineHost.Step(1);
@@ -132,6 +139,62 @@ namespace Tests.Gameplay
             Assert.Equal(-0.1f, CrossPlatformInputManager.GetAxis("Horizontal"), 3);
             pad.OnPointerUp(At(50, 20));
             Assert.Equal(0f, CrossPlatformInputManager.GetAxis("Horizontal"));
+        }
+
+        [Fact]
+        public void G12_HandGrabsCarriesAndThrowsABlock()
+        {
+            Tests.AI.A3_AgentTests.JoinRoom(); // the VR rig with its right hand, the camera, the local player
+            var pc = PlayerCharacter.localInstance;
+            var hand = NewtonVR.NVRPlayer.Instance.RightHand;
+            pc.tr = pc.transform; pc.rb = pc.gameObject.AddComponent<Rigidbody>(); pc.rb.isKinematic = true; pc.hp = 100; pc.livesLeft = 3;
+            SingleMonoBehaviour<CameraManager>.instance = null; Add<CameraManager>();
+            GameStateManager.gameState = GameState.destruction;
+            ScoreManager.gameMode = GameMode.destruction;
+            var m = ScriptableObject.CreateInstance<VoxelMetadata>(); m.voxelType = VoxelType.blockRed; m.dynamics = u.VoxelDynamics.mixed; m.durability = 10;
+            VoxelMetadata.all[(int)VoxelType.blockRed] = null; m.RegisterSelf();
+            var go = new GameObject("blockRed(Clone)", typeof(BoxCollider), typeof(MeshRenderer));
+            go.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+            var block = go.AddComponent<VoxelData>(); block.voxelType = VoxelType.blockRed;
+            go.transform.position = pc.handPosition;
+            Pad();
+            var pickup = Button(ControllerButtonType.Pickup);
+            EngineHost.Step(2);
+            Assert.False(hand.isHoldingAnything);
+
+            pickup.OnPointerDown(At(5, 5));
+            EngineHost.Step(2);
+            Assert.True(hand.IsHolding(go));
+            var rb = go.GetComponent<Rigidbody>(); // grabbing frees the block
+            Assert.Equal(2f, rb.mass); // carried light
+            void Release() { pickup.OnPointerUp(At(5, 5)); EngineHost.Step(2); pickup.OnPointerDown(At(5, 5)); EngineHost.Step(2); pickup.OnPointerUp(At(5, 5)); EngineHost.Step(2); }
+            Release(); // the grabbing press does not throw; the next press aims and its release lets go
+            Assert.False(hand.isHoldingAnything); // let go near the aim point: snapped onto the grid
+            Assert.Equal(Vector3.zero, rb.velocity);
+            Assert.Equal(1f, Mathf.Abs(go.transform.position.x % 2));
+            Assert.Equal(1f, Mathf.Abs(go.transform.position.z % 2));
+            Assert.NotEqual(2f, rb.mass); // its own mass back
+
+            pc.transform.position = pc.rb.position = new Vector3(20, 0, 0); // far from the aim point
+            go.transform.position = pc.handPosition;
+            pickup.OnPointerDown(At(5, 5));
+            EngineHost.Step(2);
+            Assert.True(hand.IsHolding(go));
+            Release();
+            Assert.False(hand.isHoldingAnything); // thrown ahead
+            Assert.True(rb.velocity.z > 15f);
+            go.transform.position = pc.handPosition;
+            pickup.OnPointerDown(At(5, 5));
+            EngineHost.Step(2);
+            Assert.False(hand.isHoldingAnything); // no regrab for half a second
+            pickup.OnPointerUp(At(5, 5));
+            EngineHost.Step(2);
+            EngineHost.RunFor(0.5f);
+            go.transform.position = pc.handPosition;
+            pickup.OnPointerDown(At(5, 5));
+            EngineHost.Step(2);
+            Assert.True(hand.IsHolding(go));
+            PlayerCharacter.localInstance = null;
         }
     }
 }

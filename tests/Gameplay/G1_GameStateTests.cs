@@ -18,7 +18,7 @@ namespace Tests.Gameplay
                 {
                     var ft = f.FieldType;
                     bool nested = ft.Assembly == typeof(GameStateManager).Assembly && ft.IsDefined(typeof(SerializableAttribute), false) && !ft.IsEnum;
-                    if (f.GetValue(c) is object v && !(v is Object o && o == null)) { if (nested) f.SetValue(c, Fill(v, depth)); continue; }
+                    if (f.GetValue(c) is object v && !(v is UnityEngine.Object o && o == null)) { if (nested) f.SetValue(c, Fill(v, depth)); continue; }
                     if (ft == typeof(GameObject)) f.SetValue(c, new GameObject(f.Name, typeof(RectTransform)));
                     else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && depth > 0)
                     {
@@ -125,13 +125,13 @@ namespace Tests.Gameplay
             ScoreManager.gameMode = GameMode.death_match;
             GameStateManager.gameState = GameState.earlyMenus;
             GameStateManager.isRestarting = false;
-            PlayerCharacter.localInstance = null; LoginManager.player = null;
+            PlayerCharacter.localInstance = null; LoginManager.player = null; LoginManager.character = default; u.BellaRenFirebase.remoteConfigInitialized = false;
             PlayerCharacter.allPlayers.Clear(); PlayerOrAi.all.Clear();
             u.VoxelLevel.voxels = new VoxelData[0];
             PhotonNetwork.ConnectUsingSettings(); EngineHost.Step();
             PhotonNetwork.JoinOrCreateRoom("p7", null, null); EngineHost.Step();
             SaveLoadManager.active = new LevelRef("Arena", 7, "p7");
-            SaveLoadManager.remoteLevelData = null;
+            SaveLoadManager.remoteLevelData = null; SaveLoadManager.gizmoCacheDirty = false;
             var gsm = Scene();
             var nm = Add<NetworkManager>(); nm.enabled = false; // joined already: its own connect loop stays off
             Team.markerVoxels = new TeamMarkerVoxel[0];
@@ -142,7 +142,7 @@ namespace Tests.Gameplay
             Assert.True(GameArchive.SaveArchive(FileLocations.LevelNameToFilePath("Arena"), new byte[0], build, new u.UGWMeta { spanX = 100, height = 60 }));
             UnityEngine.Object.Destroy(build);
             EngineHost.Step(3);
-            Assert.True(GameStateManager.isStateEarlyMenus); // no level data yet
+            Assert.Equal(GameState.earlyMenus, GameStateManager.gameState); // no level data yet
             GameArchive.ConvertFromFileArchiveToVoxelsAndImageAndGameMode("Arena", out _, out var voxels, out _);
             SaveLoadManager.remoteLevelData = voxels; // the level's blocks arrive as the server keeps them
             EngineHost.Step(2);
@@ -165,6 +165,9 @@ namespace Tests.Gameplay
             Assert.True(GameStateManager.isStateEarlyMenus);
             Assert.False(PhotonNetwork.InRoom);
             Assert.Equal(StartMode.overmap, NetworkManager.startMode);
+            Assert.True(GameStateManager.isRestarting); // waiting for remote config before the restart
+            Get<EvviNex.TRoutines.TRoutine>(gsm, "exitToLevelTRoutine").Stop(); // (its restart belongs to the next session, not to other tests)
+            GameStateManager.isRestarting = false;
         }
 
         [Fact]

@@ -25,7 +25,7 @@ namespace Tests.Gameplay
             ScoreManager.gameMode = mode;
             ScoreManager.hasGameEnded = false;
             ScoreManager.teamPoints = default;
-            PlayerOrAi.all.Clear(); PlayerCharacter.allPlayers.Clear();
+            PlayerOrAi.all.Clear(); PlayerCharacter.allPlayers.Clear(); LoginManager.player = null;
             PhotonNetwork.ConnectUsingSettings(); EngineHost.Step();
             PhotonNetwork.JoinOrCreateRoom("y17", null, null); EngineHost.Step();
             var ps = new[] { PhotonNetwork.LocalPlayer }.Concat(Enumerable.Range(1, others).Select(i => PhotonServer.AddPlayer("p" + i))).ToArray();

@@ -68,5 +68,96 @@ namespace Tests.Gameplay
             System.Threading.SpinWait.SpinUntil(() => other != rec, 5000); // the download fails off the main thread
             Assert.Null(other);
         }
+
+        static object Nested(Type owner, string name, params (string f, object v)[] fields)
+        {
+            var o = Activator.CreateInstance(owner.GetNestedType(name, System.Reflection.BindingFlags.NonPublic), true);
+            foreach (var (f, v) in fields) Set(o, f, v);
+            return o;
+        }
+
+        [Fact]
+        public void G5_OutpostRaceCountsGoalsLapsAndRanks()
+        {
+            var p = G3_Tests.JoinRoomWith(1);
+            p[0].SetUGID(42); p[1].SetUGID(7);
+            var user = LoginManager.user;
+            LoginManager.user = new UserRecord { ugid = 42 };
+            GameStateManager.gameState = GameState.destruction;
+            RaceGoalManager.instance = null; RaceDirectionalArrow.instance = null; HUDEdgeEffectManager.instance = null; DeluxeTonemapper.instance = null;
+            var mgr = Add<RaceGoalManager>();
+            Add<RaceDirectionalArrow>(); Add<DeluxeTonemapper>();
+            Set(Add<HUDEdgeEffectManager>(), "_edgeColors", Nested(typeof(HUDEdgeEffectManager), "Colors"));
+            var host = new GameObject("MiniGames"); host.SetActive(false);
+            host.AddComponent<Photon.Pun.PhotonView>();
+            host.AddComponent<MiniGame.QuickMatchRace>().enabled = false; // the scene holds each race game, off until chosen
+            var outpost = host.AddComponent<MiniGame.OutpostRace>(); outpost.enabled = false;
+            host.SetActive(true);
+            var race = Get<MiniGame.RaceComposable>(outpost, "_race");
+            race.TotalLapCount = 2;
+            mgr.Race = race;
+
+            var effect = EngineHost.CreatePrefab("effect");
+            var goals = new RaceGoal[3];
+            for (int i = 0; i < 3; i++)
+            {
+                var go = new GameObject("goal" + i); go.SetActive(false);
+                go.transform.position = new Vector3(10 * (i + 1), 0, 0);
+                var c = go.AddComponent<BoxCollider>(); c.isTrigger = true; c.size = Vector3.one * 2;
+                var g = goals[i] = go.AddComponent<RaceGoal>();
+                var none = new GameObject[0];
+                Set(g, "_components", Nested(typeof(RaceGoal), "Components", ("defaultCosmetics", none), ("defaultTargetCosmetics", none),
+                    ("finishCosmetics", none), ("finishTargetCosmetics", none), ("billboard", go.transform), ("text", new TMPro.TextMeshPro[0])));
+                Set(g, "_data", Nested(typeof(RaceGoal), "Data"));
+                Set(g, "_prefabs", Nested(typeof(RaceGoal), "Prefabs", ("collectEffect", effect), ("finishCollectEffect", effect)));
+                go.SetActive(true);
+            }
+            EngineHost.Step(1); // the goals register in order, hidden
+            Assert.Equal(3, mgr.TotalGoalCount);
+            Assert.Same(goals[2], mgr.FinalGoal);
+            Assert.False(goals[0].gameObject.activeSelf);
+
+            var me = new GameObject("me"); me.SetActive(false); me.layer = Layer.player;
+            var pv = me.AddComponent<Photon.Pun.PhotonView>(); pv.OwnerActorNr = p[0].ActorNumber;
+            var pc = me.AddComponent<PlayerCharacter>(); pc.photonView = pv;
+            me.AddComponent<BoxCollider>(); me.AddComponent<Rigidbody>().isKinematic = true;
+            me.SetActive(true);
+            PlayerCharacter.localInstance = pc;
+            race.GameStart(false);
+            race.RaceStart();
+            Assert.Same(goals[0], mgr.CurrentGoal);
+            Assert.True(goals[1].gameObject.activeSelf && goals[2].gameObject.activeSelf);
+
+            void Drive(int goal) { me.transform.position = goals[goal].transform.position; EngineHost.Step(2); me.transform.position = Vector3.zero; EngineHost.Step(1); }
+            Drive(1); // not the current goal yet
+            Assert.Equal(0, race.CheckpointCount);
+            Drive(0);
+            Assert.Equal(1, race.CheckpointCount);
+            Assert.False(goals[0].gameObject.activeSelf);
+            Assert.Same(goals[1], mgr.CurrentGoal);
+            Assert.Same(goals[0], mgr.PreviousGoal);
+            Drive(1); Drive(2);
+            Assert.Equal(1, race.CompletedLapCount); // a lap: the goals come back for the next one
+            Assert.True(race.IsFinalLap);
+            Assert.Same(goals[0], mgr.CurrentGoal);
+            Assert.True(goals[0].gameObject.activeSelf);
+
+            race.OnReceiveCheckpointRaceTime(7, 6, 1f); // the other racer finished
+            Assert.Equal(1, race.GetRank(7));
+            Assert.Equal(2, race.GetRank(42));
+            Assert.True(race.TryGetFinished(7, out var fin) && fin);
+            Assert.False(race.TryGetRank(99, out _));
+            Drive(0); Drive(1); Drive(2);
+            Assert.False(race.IsRaceInProgress);
+            Assert.Equal(2, race.Rank);
+            Assert.Equal(6, race.CheckpointCount);
+            // a host's score sync: unfinished racers rank by checkpoints before time
+            race.OnSyncScores(new[] { 42, 7 }, new[] { 5f, 1f }, new[] { 4, 2 }, new[] { false, false });
+            Assert.Equal(new[] { 1, 2 }, new[] { race.GetRank(42), race.GetRank(7) });
+            race.GameEnd();
+            Assert.Null(MiniGame.RaceComposable.activeInstance);
+            UnityEngine.Object.DestroyImmediate(host);
+            PlayerCharacter.localInstance = null; LoginManager.user = user;
+        }
     }
 }

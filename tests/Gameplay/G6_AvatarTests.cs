@@ -34,5 +34,37 @@ namespace Tests.Gameplay
             Assert.Null(new AvatarOutfitData(null, null).itemIDs);
             Assert.Equal(Color.white, AvatarOutfitData.GetTorsoTeamColor(new byte[10]));
         }
+            [Fact]
+        public void G6_PlayerTakesHitsLosesShieldAndLives()
+        {
+            Tests.AI.A3_AgentTests.JoinRoom();
+            var mode = ScoreManager.gameMode; ScoreManager.gameMode = GameMode.death_match; GameStateManager.gameStarted = true;
+            Add<LightManager>(); Add<CameraManager>();
+            var points = ScoreManager.playerRespawnPoints; var spawn = new GameObject("respawn"); spawn.transform.position = new Vector3(5, 1, 5);
+            ScoreManager.playerRespawnPoints = new[] { spawn }; // the level's respawn point
+            var go = new GameObject("pc"); go.SetActive(false);
+            var pc = go.AddComponent<PlayerCharacter>(); pc.photonView = go.AddComponent<Photon.Pun.PhotonView>();
+            pc.photonView.OwnerActorNr = Photon.Pun.PhotonNetwork.LocalPlayer.ActorNumber;
+            pc.rb = go.AddComponent<Rigidbody>(); go.AddComponent<SphereCollider>();
+            var bar = new GameObject("bar"); bar.SetActive(false); pc.healthbar = bar.AddComponent<HealthbarBillboard>(); // the bar UIManager would make
+            foreach (var n in new[] { "Avatar_Mesh/Avatar_Animator", "InvulnBuffFX" }) Tests.Gameplay.G1_Tests.Path(go.transform, n);
+            go.transform.Find("Avatar_Mesh/Avatar_Animator").gameObject.AddComponent<Animator>();
+            Set(pc, "atlasedMesh", Tests.Gameplay.G1_Tests.Path(go.transform, "Avatar_Mesh/Body", typeof(SkinnedMeshRenderer)).GetComponent<SkinnedMeshRenderer>()); // as its avatar atlasing leaves it
+            go.SetActive(true);
+            pc.hp = pc.maxHp = 100; pc.livesLeft = 2; pc.hasShield = true;
+            pc.TakeDamage(30, -1, WeaponFamily.none, false);
+            Assert.True(pc.hp == 100 && !pc.hasShield); // the shield takes the first hit
+            EngineHost.RunFor(1f);
+            pc.TakeDamage(30, -1, WeaponFamily.none, false);
+            Assert.Equal(70, pc.hp);
+            pc.TakeDamage(80, -1, WeaponFamily.none, false);
+            Assert.Equal(1, pc.livesLeft); // died: a life gone
+            EngineHost.RunFor(5f);
+            Assert.Equal(100, pc.hp); // respawned whole, at the level's point
+            Assert.Equal((5f, 5f), (pc.tr.position.x, pc.tr.position.z)); // (no floor here: it falls from there)
+            pc.TakeDamage(30, -1, WeaponFamily.none, false);
+            Assert.Equal(100, pc.hp); // invulnerable for a while after respawning
+            ScoreManager.gameMode = mode; GameStateManager.gameStarted = false; ScoreManager.playerRespawnPoints = points; Tests.AI.A3_AgentTests.ClearPopups();
+        }
     }
 }

@@ -1,3 +1,5 @@
+using AI.Components;
+using AI.Core;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -71,6 +73,53 @@ namespace Tests.Gameplay
             w.Reload(); // a reload never lowers the count
             Assert.Equal(25, w.shotsLeft);
             SettingBlock.settings[(int)SettingBlock.Setting.ammoPlus5] = 0;
+        }
+
+        [Fact]
+        public void G7_TurretArtilleryHeatsUpAndItsRocketsHome()
+        {
+            Tests.AI.A3_AgentTests.JoinRoom();
+            AIManager.allAis.Clear();
+            TurretController.allTurrets.Clear();
+            var rocket = EngineHost.CreatePrefab("Rocket", typeof(Photon.Pun.PhotonView), typeof(Rigidbody), typeof(SphereCollider), typeof(Rocket));
+            rocket.GetComponent<Rigidbody>().useGravity = false;
+            rocket.GetComponent<Rocket>().lifeTime = 10;
+            Photon.Pun.PhotonNetwork.DefaultPool.ResourceCache["Rocket"] = rocket;
+            var prefab = EngineHost.CreatePrefab("Turret", typeof(Photon.Pun.PhotonView), typeof(Rigidbody), typeof(SuperArtillery), typeof(TurretController));
+            var barrel = new GameObject("barrel", typeof(MeshRenderer)).transform;
+            barrel.SetParent(prefab.transform, false);
+            var gun = prefab.GetComponent<SuperArtillery>();
+            Set(gun, "pitchTransform", barrel); Set(gun, "bulletPrefab", rocket);
+            gun.shotsPerClip = 20;
+            prefab.GetComponent<Rigidbody>().isKinematic = true;
+            var tc = prefab.GetComponent<TurretController>();
+            tc.baseStats = ScriptableObject.CreateInstance<AIStatsData>(); tc.baseStats.maxHp = 100;
+            tc.behaviorTree = new BehaviorTree("t", null) { Root = new ActionNode("Idle", _ => { }) };
+            Photon.Pun.PhotonNetwork.DefaultPool.ResourceCache["Turret"] = prefab;
+            Assert.True(AIManager.SpawnTurret("Turret", Vector3.zero, Quaternion.identity));
+            Tests.AI.A3_AgentTests.AgentPrefab("Target", AIType.small, new ActionNode("Idle", _ => { })).GetComponent<Rigidbody>().isKinematic = true;
+            Assert.True(AIManager.SpawnNoLimit("Target", new Vector3(3, 0, 30)));
+            var (shooter, target) = (TurretController.allTurrets[0], AIManager.allAis[1]);
+            shooter.team = 1; target.team = 2;
+            EngineHost.Step(2);
+            var art = shooter.GetComponent<SuperArtillery>();
+
+            shooter.DoFire();
+            var rocket1 = Object.FindObjectOfType<Rocket>();
+            Assert.Equal(0.625f, art.heat, 2);
+            EngineHost.RunFor(1f);
+            Assert.True(rocket1.transform.forward.x > 0.01f); // steering toward the target on its right
+            Assert.True(rocket1.transform.position.z > 10f);
+            Assert.Equal(0f, art.heat); // cooled at 1 a second
+
+            int fired = 0;
+            for (int i = 0; i < 8; i++) { if (!art.IsInCooldown()) fired++; shooter.DoFire(); EngineHost.Step(1); }
+            Assert.Equal(7, fired); // 7 x 0.625 heat reaches 4 and locks the gun
+            Assert.True(art.IsInCooldown());
+            EngineHost.RunFor(5f);
+            Assert.False(art.IsInCooldown()); // only once back at 0
+            shooter.DoFire();
+            Assert.Equal(0.625f, art.heat, 2);
         }
     }
 }

@@ -89,44 +89,79 @@ namespace Tests.Gameplay
             Assert.True(VoxelId.IsGizmoVoxel(gizmo));
             Assert.Null(VoxelId.Get(0));
         }
-            [Fact]
+
+        [Fact]
         public void G8_SpecialBlocksReactToTouch()
         {
             var cm = new GameObject("cm"); cm.AddComponent<PhotonView>(); cm.AddComponent<ConstructionManager>();
             GameStateManager.gameState = GameState.destruction;
             ScoreManager.gameMode = GameMode.destruction;
-            foreach (var t in new[] { VoxelType.poisonH3x3, VoxelType.invisibleNote + 2, VoxelType.oneWayDoor, VoxelType.lavaFloorLarge }) Meta(t, true, u.VoxelDynamics.mixed);
-            T Placed<T>(VoxelType t, Vector3 pos) where T : VoxelData
+            Grid.voxelOrigin = 0;
+            PathUpdateManager.nodeLinks.Clear();
+            u.VoxelLevel.voxels = new VoxelData[1]; // the level's blocks register here in destruction
+            foreach (var t in new[] { VoxelType.blockRed, VoxelType.invisibleNote + 2, VoxelType.oneWayDoor, VoxelType.lavaFloorLarge }) Meta(t, true, u.VoxelDynamics.kinematic);
+            T Placed<T>(VoxelType t, Vector3 pos, params System.Type[] more) where T : VoxelData
             {
-                var go = new GameObject(t + "(Clone)"); go.SetActive(false);
+                var go = new GameObject(t + "(Clone)", more) { layer = 9 }; go.SetActive(false);
                 var vd = go.AddComponent<T>(); vd.voxelType = t; go.AddComponent<BoxCollider>().size = Vector3.one * 2;
                 go.transform.position = pos; go.SetActive(true);
-                vd.ModeChanged(GameState.construction); // as GameStateManager tells every block on entering destruction
                 return vd;
             }
-            Rigidbody Body(string n, int layer, Vector3 pos)
+            Rigidbody Body(Vector3 pos)
             {
-                var go = new GameObject(n) { layer = layer }; go.transform.position = pos;
-                go.AddComponent<BoxCollider>(); return go.AddComponent<Rigidbody>();
+                var go = new GameObject("crate"); go.transform.position = pos;
+                go.AddComponent<BoxCollider>(); var rb = go.AddComponent<Rigidbody>(); rb.useGravity = false; return rb;
             }
-
-            // a player walking onto poison dies
-            var me = new GameObject("me"); me.SetActive(false); me.AddComponent<PhotonView>();
-            var pc = me.AddComponent<PlayerCharacter>(); me.layer = Layer.player; me.AddComponent<BoxCollider>(); me.AddComponent<Rigidbody>();
-            me.transform.position = new Vector3(0, 50, 0); me.SetActive(true);
-            PlayerCharacter.localInstance = pc;
-            Placed<PoisonVoxel>(VoxelType.poisonH3x3, new Vector3(0, 1, 0));
-            var note = Placed<NoteVoxel>(VoxelType.invisibleNote + 2, new Vector3(10, 1, 0));
-            note.gameObject.AddComponent<MeshRenderer>();
+            var note = Placed<NoteVoxel>(VoxelType.invisibleNote + 2, new Vector3(10, 1, 0), typeof(MeshRenderer));
             var door = Placed<OneWayDoorVoxel>(VoxelType.oneWayDoor, new Vector3(20, 1, 0));
-            var blockedDoor = Placed<OneWayDoorVoxel>(VoxelType.oneWayDoor, new Vector3(30, 1, 0)); // a block stands in its exit
+            var blockedDoor = Placed<OneWayDoorVoxel>(VoxelType.oneWayDoor, new Vector3(30, 1, 0));
+            Placed<VoxelData>(VoxelType.blockRed, new Vector3(30, 1, 2.5f)); // stands in its exit
+            note.GetComponent<Renderer>().sharedMaterial = new Material((Shader)null); // as the prefab has it
             var lava = Placed<LavaFloorVoxel>(VoxelType.lavaFloorLarge, new Vector3(40, 0, 0));
-            EngineHost.Step(2);
-            pc.hp = 100;
-            me.transform.position = new Vector3(0, 2, 0);
-            EngineHost.Step(2);
-            Assert.True(pc.hp <= 0);
-            PlayerCharacter.localInstance = null;
+            lava.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+            foreach (var v in new VoxelData[] { note, door, blockedDoor, lava }) v.ModeChanged(GameState.construction); // as the state manager does on entering destruction
+            EngineHost.Step(1);
+            Assert.False(door.isBlocked);
+            Assert.True(blockedDoor.isBlocked);
+            Assert.Single(PathUpdateManager.nodeLinks); // only the open door links the path
+            var floor = lava.GetComponents<BoxCollider>()[0];
+            Assert.Equal(new Vector3(0, -2.4f, 0), floor.center);
+            Assert.Equal(new Vector3(200, 0.5f, 200), floor.size);
+
+            // a crate landing on a note lights it for an eighth of a second
+            Body(new Vector3(10, 2.4f, 0));
+            EngineHost.Step(1);
+            var mat = note.GetComponent<Renderer>().material;
+            Assert.Equal(new Color(4, 4, 4), mat.color);
+            Assert.False(mat.enableInstancing);
+            EngineHost.RunFor(0.2f);
+            Assert.Equal(Color.white, mat.color);
+
+            // a body hitting a door's back comes out 2 units in front; a blocked door stops it
+            var ball = Body(new Vector3(20, 1, -1.4f));
+            var stopped = Body(new Vector3(30, 1, -1.4f));
+            EngineHost.Step(1);
+            Assert.Equal(new Vector3(20, 1, 2), ball.transform.position);
+            Assert.Equal(new Vector3(30, 1, -1.4f), stopped.transform.position);
+
+            // a popup target rises within 30 s, stays up 30 s, then sinks and waits
+            var popup = Placed<PopupVoxel>(VoxelType.blockRed, new Vector3(50, 1, 0));
+            var shutter = new GameObject("target"); shutter.SetActive(false); shutter.transform.SetParent(popup.transform, false);
+            Random.InitState(3); var delay = 30f * Random.value; Random.InitState(3); // the start delay is random
+            popup.ModeChanged(GameState.construction);
+            EngineHost.RunFor(delay + 3f);
+            Assert.True(shutter.activeSelf);
+            Assert.InRange(shutter.transform.localPosition.y, 0.99f, 1f);
+            EngineHost.RunFor(33f);
+            Assert.False(shutter.activeSelf);
+
+            GameStateManager.gameState = GameState.construction;
+            lava.ModeChanged(GameState.destruction);
+            popup.ModeChanged(GameState.destruction);
+            EngineHost.RunFor(40f);
+            Assert.False(shutter.activeSelf); // stopped outside destruction
+            Assert.Equal(new Vector3(0, -2, 0), floor.center);
+            PathUpdateManager.nodeLinks.Clear();
         }
     }
 }

@@ -50,7 +50,7 @@ namespace Tests.Meta
         internal static T Scene<T>(Action<T> setup = null) where T : Component
         {
             T c = null;
-            EngineHost.Build(() => { c = Fill(new GameObject(typeof(T).Name, typeof(RectTransform)).AddComponent<T>()); setup?.Invoke(c); });
+            EngineHost.Build(() => { c = Fill(new GameObject(typeof(T).Name, typeof(RectTransform)).AddComponent<T>(), 2); setup?.Invoke(c); });
             return c;
         }
 
@@ -67,7 +67,7 @@ namespace Tests.Meta
             InventoryManager.GadgetRecordCache = null; InventoryManager.GadgetsInitialized = false; InventoryManager.GizmoRecordCache = null; InventoryManager.GizmoBlocksCache = InventoryManager.GizmoStatsBlocksCache = null;
             InventoryManager.PlayerLevelToShowGadgetTierDictionary = new Dictionary<int, int>();
             M6_Tests.SetStatic<InventoryManager>("currentGadgetLoadout", new GadgetRecord[3]);
-            M6_Tests.SetStatic<InventoryManager>("isRenting", false);
+            M6_Tests.SetStatic<InventoryManager>("isRenting", false); InventoryManager.CurrencyRecordCache = null;
             SingleWindow<InventoryMenuController>.instance = null; SingleMonoBehaviour<DataCollectionManager>.instance = null;
             WindowManager.stack.Clear(); WindowManager.nonWindowStack.Clear(); SingleWindow<ModalWindow>.instance = null; SingleWindow<LevelUpScreen>.instance = null; SingleMonoBehaviour<GameStateManager>.instance = null;
             Add<GameStateManager>(); Add<LevelUpScreen>().gameObject.SetActive(false); Add<ModalWindow>().gameObject.SetActive(false);
@@ -84,6 +84,11 @@ namespace Tests.Meta
             Set(dcm, "gadgetItemDataCollection", Coll<GadgetItemDataCollection, GadgetItemData>(items));
             Set(dcm, "inventorySlotDataCollection", Coll<InventorySlotDataCollection, InventorySlotData>(Enumerable.Range(0, 3).Select(i => ScriptableObject.CreateInstance<InventorySlotData>()).ToArray()));
             Set(dcm, "inventorySlotColorDataCollection", Coll<InventorySlotColorDataCollection, InventorySlotColorData>());
+            Set(dcm, "inventoryCurrencyDataCollection", Coll<InventoryCurrencyDataCollection, InventoryCurrencyData>(new[] { InventoryCurrencyType.Crystals, InventoryCurrencyType.Golden }.Select(t =>
+            {
+                var d = ScriptableObject.CreateInstance<InventoryCurrencyData>(); Set(d, "type", t); d.SlotData = ScriptableObject.CreateInstance<InventorySlotData>();
+                d.PrimarySprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero); return d;
+            }).ToArray()));
             InventorySlotElement slot = null; InventoryGadgetsTierPanel tier = null;
             EngineHost.Build(() => {
             slot = new GameObject("slot", typeof(RectTransform)).AddComponent<InventorySlotElement>();
@@ -115,9 +120,12 @@ namespace Tests.Meta
                 srv.GadgetCatalog.AddRange(new[] { Gadget("g00000", 0, 0), Gadget("g01001", 1, 1), Gadget("g01002", 1, 1), Gadget("g02001", 2, 5, 2), Gadget("g02002", 2, 5) });
                 me.Gadgets.AddRange(new[] { "g01001", "g01002" }); me.GadgetCards["g02001"] = 2;
                 me.GadgetLoadouts[1] = new List<string>(); // an empty saved loadout
+                me.Tokens[(int)TokenRecord.Type.treasure] = 2;
+                me.Appearance = Newtonsoft.Json.JsonConvert.SerializeObject(new AvatarOutfitData { itemIDs = new int[11], altIDs = new int[11], primaryDyeIDs = new int[11], teamDyeIDs = new int[11] }); // a saved avatar
                 srv.State.Settings["GADGET.PIP.PRICE.SKU"] = 9; srv.Skus[9] = JObject.Parse("{id:9,prices:[{id:90,crystal:{base_price:1}}]}");
             }
             M6_Tests.ResetCatalog();
+            TokenRecord.all = new[] { new TokenRecord((int)TokenRecord.Type.treasure, 2, 0) }; // loaded at sign-in
             Add<MarketplaceController>();
             var menu = Menu();
             var view = Get<InventoryGadgetsView>(menu, "gadgetsView");
@@ -133,6 +141,10 @@ namespace Tests.Meta
             u.Server.GetPlayerRecord(u.Server.RefreshPlayer);
             Assert.True(W.Wait(() => InventoryManager.UnfilteredGadgetLoadout[0] != null));
             Assert.Equal(new[] { "g01002", "g01001" }, InventoryManager.CurrentGadgetLoadout.Select(g => g.friendlyId));
+            // the refreshed player also fills the currency tab: crystals from the player, tokens from the token records
+            List<InventorySlotElement> Coins() => Get<List<InventorySlotElement>>(Get<InventoryCurrencyView>(menu, "currencyView"), "slotElements");
+            Assert.True(W.Wait(() => Coins()?.Count == 2));
+            Assert.Equal(new[] { 20, 2 }, Coins().Select(e => e.Quantity));
             // open the inventory on the gadgets tab, swap the two and close: the loadout is saved
             menu.PushGadgetsView();
             Assert.True(menu.IsOpen && Get<EvviNex.UGenToggle[]>(menu, "toggles")[0].Toggle.isOn);

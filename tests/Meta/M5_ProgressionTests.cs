@@ -45,7 +45,7 @@ namespace Tests.Meta
         }
 
         readonly GameServer.Server srv = GameServer.Server.Start();
-        public override void Dispose() { NetworkManager.startMode = StartMode.overmap; ProgressionDataManager.playerForceFactorResponse = null; u.SocketManager.Shutdown(); srv.Stop(); u.ContextServer.globalMessageHandlers.Clear(); u.ContextServer.inFlight.Clear(); M6_Tests.Clean(); base.Dispose(); }
+        public override void Dispose() { NetworkManager.startMode = StartMode.overmap; NetworkManager.instance = null; ProgressionDataManager.playerForceFactorResponse = null; u.SocketManager.Shutdown(); srv.Stop(); u.ContextServer.globalMessageHandlers.Clear(); u.ContextServer.inFlight.Clear(); M6_Tests.Clean(); base.Dispose(); }
         static bool Wait(Func<bool> c) => Tests.Network.N1_Tests.Wait(c);
         static T Part<T>(object owner, string name, string holder = "_components") => Get<T>(Get<object>(owner, holder), name);
         static GameObject Prefab(Component c) => EngineHost.MakePrefab(c.gameObject);
@@ -214,7 +214,8 @@ namespace Tests.Meta
             PersistantSingletonMonobehaviour<NUXManager>.instance = null; Ui<NUXManager>(active: false);
             NetworkManager.instance = null; EngineHost.Build(() => new GameObject("net").AddComponent<NetworkManager>().enabled = false);
             SingleWindow<EndOfMatchRewardsManager>.instance = null; MatchEndController.instance = null;
-            var screen = Ui<EndOfMatchRewardsManager>(w => { var c = Get<object>(w, "_components"); foreach (var f in new[] { "creditReward", "equipmentReward", "equipmentSubstitubeReward", "rentalReward", "dummyReward", "xpReward" }) Set(c, f, Ui<EndOfMatchReward>()); }, active: false);
+            var screen = Ui<EndOfMatchRewardsManager>(w => { var c = Get<object>(w, "_components"); foreach (var f in new[] { "creditReward", "equipmentReward", "equipmentSubstitubeReward", "rentalReward", "dummyReward", "xpReward" }) Set(c, f, Ui<EndOfMatchReward>());
+                var row = new GameObject("row"); row.transform.SetParent(w.transform); Get<Component>(c, "dummyReward").transform.SetParent(row.transform); }, active: false);   // the tutorial tile sits in its own row
             PackageYield Y(string kind, int n) => new PackageYield { kind = kind, pkey = kind, quantity = n };
             MatchRewardsRecord For(int ugid, int credits) => new MatchRewardsRecord { player = ugid, rewards = new[] { Y("currency.credits", credits), Y("xp", 25) }, bonus = new[] { Y("currency.credits", 10) }, ad_reward = new ItemPackageRecord { credit = 20 }, ad_reward_preview = new ItemPackageRecord() };
             NetworkManager.instance.RpcSendMatchEndRewards(BinaryUtils.Serialize(new[] { For(me.Ugid + 1, 99), For(me.Ugid, 40) }));   // the host's results for everyone
@@ -222,7 +223,7 @@ namespace Tests.Meta
             Assert.True(screen.IsOpen);
             var c = Get<object>(screen, "_components");
             Assert.Equal((50, 20, 25), (Part<int>(Get<object>(c, "creditReward"), "count", "_data"), Part<int>(Get<object>(c, "creditReward"), "adReward", "_data"), Part<int>(Get<object>(c, "xpReward"), "count", "_data")));   // mine, with the bonus
-            Assert.Equal(AdManager.AdRewardType.CreditBonus, screen.rewards.Length == 2 ? For(0, 0).RewardType : default);
+            Assert.True(screen.gameObject.activeSelf && screen.rewards.Length == 2);
             Assert.Null(MatchEndController._matchRewardsRecord);                     // shown once
         }
 

@@ -18,8 +18,10 @@ namespace Tests.Network
             GameServer.PlayerRec me;
             lock (srv.State) { me = srv.State.CreatePlayer("Ada"); LoginManager.SetToken(srv.State.NewToken(me), true); }
             LoginManager.user = new UserRecord { ugid = me.Ugid, meta = new UserRecord.Meta() }; LoginManager.player = new ServerPlayer { ugid = me.Ugid, name = "Ada", meta = new ServerPlayer.Meta(), states = new int[0] };
+            Forget();
+            WindowManager.stack.Clear(); WindowManager.nonWindowStack.Clear(); SaveLoadManager.prefabs = null; SaveLoadManager.remoteLevelData = null;   // no blocks loaded yet
+            PhotonNetwork.Disconnect(); GameStateManager.gameState = GameState.earlyMenus; NetworkManager.soloPlay = false; ScoreManager.gameMode = GameMode.count;
             NetworkManager.SetStartMode(StartMode.preLobby); NetworkManager.commonsInstance = -1;
-            SingleMonoBehaviour<GameStateManager>.instance = null; SingleMonoBehaviour<SaveLoadManager>.instance = null; SingleMonoBehaviour<CameraManager>.instance = null; SingleWindow<global::UI.Systems.Social.Chat.ChatManager>.instance = null;
             u.BellaRenFirebase.InitializeFirebase();
         }
 
@@ -31,13 +33,13 @@ namespace Tests.Network
             NetworkManager.SetStartMode(StartMode.overmap); GameStateManager.gameState = GameState.earlyMenus; srv.Stop(); base.Dispose(); Forget();
         }
 
-        // The scene's singletons go with it.
+        // The scene's singletons and player lists go with it (other tests' scenes too).
         internal static void Forget()
         {
-            SingleWindow<UI.Systems.Social.Chat.ChatManager>.instance = null; SingleWindow<PlayTerminal>.instance = null; PersistantSingletonMonobehaviour<NUXManager>.instance = null;
+            SingleWindow<global::UI.Systems.Social.Chat.ChatManager>.instance = null; SingleWindow<PlayTerminal>.instance = null; PersistantSingletonMonobehaviour<NUXManager>.instance = null;
             SingleMonoBehaviour<CameraManager>.instance = null; SingleMonoBehaviour<DebrisHandler>.instance = null; SingleMonoBehaviour<SkidMarkManager>.instance = null; SingleMonoBehaviour<UndoStack>.instance = null;
             SingleMonoBehaviour<SplashScreen>.instance = null; SingleMonoBehaviour<GameStateManager>.instance = null; SingleMonoBehaviour<SaveLoadManager>.instance = null; SingleMonoBehaviour<u.PhotonPool>.instance = null;
-            NetworkManager.instance = null; PhotonNetwork.PrefabPool = null;
+            NetworkManager.instance = null; PhotonNetwork.PrefabPool = null; Team.teamChanged = null; PlayerCharacter.allPlayers.Clear(); PlayerCharacter.localInstance = null;
         }
 
         // Scene objects as their prefabs hold them: each empty component or object field gets a blank child (also in nested parts).
@@ -65,7 +67,7 @@ namespace Tests.Network
         }
 
         [Fact]
-        public void N3_ConnectChoosesAnOutpostRoom()
+        public void N3_ConnectOutpostChoiceMatchmakingAndMatchRoom()
         {
             var db = FirebaseDatabase.DefaultInstance;   // the outposts' head counts: commons rooms 1, 10, 19 (9 lobbies apart)
             db.GetReference("op/1").SetValueAsync(12); db.GetReference("op/10").SetValueAsync(3); db.GetReference("op/19").SetValueAsync(7); db.GetReference("op/2").SetValueAsync(9);
@@ -86,7 +88,7 @@ namespace Tests.Network
 
             // quick match: two others wait in the queue (one needed more), a host's match room is open
             int level;
-            lock (srv.State) { var host = srv.State.CreatePlayer("Host"); level = srv.State.NextId(); srv.State.Levels[level] = new GameServer.LevelRec { Id = level, Owner = host.Ugid, Title = "Arena", Kind = "arena", Voxels = srv.State.SaveFile(new byte[] { 1 }, "uga"), CreatedAt = GameServer.State.Now() }; }
+            lock (srv.State) { var owner = srv.State.CreatePlayer("Host"); level = srv.State.NextId(); srv.State.Levels[level] = new GameServer.LevelRec { Id = level, Owner = owner.Ugid, Title = "Arena", Kind = "arena", Voxels = srv.State.SaveFile(new byte[] { 1 }, "uga"), CreatedAt = GameServer.State.Now() }; }
             foreach (var id in new[] { 501, 502 }) db.GetReference("q/q/" + id).SetValueAsync(new System.Collections.Generic.Dictionary<string, object> { ["t"] = u.SmallTime.Now(), ["m"] = 0 });
             db.GetReference("m/q/3").SetValueAsync(new System.Collections.Generic.Dictionary<string, object> { ["t"] = u.SmallTime.Now(), ["l"] = level, ["p"] = 1 });
             host = PhotonServer.AddPlayer("Host", PhotonServer.CreateRoom("q3", new Photon.Realtime.RoomOptions { MaxPlayers = 8 }));

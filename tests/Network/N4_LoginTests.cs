@@ -13,36 +13,26 @@ namespace Tests.Network
     {
         readonly GameServer.Server srv = GameServer.Server.Start();
 
-        public N4_Tests()
-        {
-            LoginManager.token = null; LoginManager.user = default; LoginManager.player = null; LoginManager.isAdmin = false; LoginManager.skillOverride = 0;
-            StatisticsManager.isQuitting = StatisticsManager.tokenIsClosed = StatisticsManager.allowQuitting = false;
-            Google.GoogleSignIn.DeviceAccount = null; Google.GoogleSignIn.SignedIn = false;
-            WindowManager.stack.Clear(); SingleWindow<ModalWindow>.instance = null; SingleWindow<LevelUpScreen>.instance = null;
-            SingleModalContent<DialogBox>.instance = null; SingleMonoBehaviour<GameStateManager>.instance = null; SingleWindow<LoginMenuController>.instance = null; SingleMonoBehaviour<SplashScreen>.instance = null;
-            u.BellaRenFirebase.remoteConfigInitialized = u.BellaRenFirebase.dependenciesChecked = false;   // as at launch
-            NetworkManager.startMode = StartMode.overmap;
-        }
+        public N4_Tests() { Forget(); LoginManager.token = null; LoginManager.user = default; LoginManager.player = null; LoginManager.isAdmin = false; LoginManager.skillOverride = 0; }
 
-        public override void Dispose()
+        public override void Dispose() { srv.Stop(); base.Dispose(); Forget(); }
+
+        static void Forget()
         {
-            StatisticsManager.isQuitting = StatisticsManager.allowQuitting = false; srv.Stop(); base.Dispose(); N3_Tests.Forget();
+            N3_Tests.Forget(); NetworkManager.startMode = StartMode.overmap; Google.GoogleSignIn.DeviceAccount = null; Google.GoogleSignIn.SignedIn = false;
+            StatisticsManager.isQuitting = StatisticsManager.tokenIsClosed = StatisticsManager.allowQuitting = false; SingleMonoBehaviour<StatisticsManager>.instance = null;
             WindowManager.stack.Clear(); SingleWindow<ModalWindow>.instance = null; SingleWindow<LevelUpScreen>.instance = null; SingleModalContent<DialogBox>.instance = null;
-            SingleWindow<LoginMenuController>.instance = null; SingleWindow<GoogleAccountCreation>.instance = null; SingleMonoBehaviour<StatisticsManager>.instance = null;
+            SingleWindow<LoginMenuController>.instance = null; SingleWindow<GoogleAccountCreation>.instance = null;
+            u.BellaRenFirebase.remoteConfigInitialized = u.BellaRenFirebase.dependenciesChecked = false;   // as at launch
         }
 
-        // The scene's dialog: the modal window and a DialogBox with its labels and buttons.
+        // The scene's dialog (in the modal window) and boot screen (its tips off).
         internal static DialogBox Dialog()
         {
             Add<GameStateManager>().hitEffectMelee = new[] { EngineHost.CreatePrefab("HitEffectMelee", typeof(ParticleSystem)) }; Add<LevelUpScreen>().gameObject.SetActive(false);
-            var modal = Add<ModalWindow>();
-            Set(modal, "grayBar", new GameObject("gray")); Set(modal, "bottomBar", At<ModalBottomBar>(modal.transform, "bar")); Set(modal, "closeButton", At<Button>(modal.transform, "close"));
-            modal.gameObject.SetActive(false);
-            var dlg = Add<DialogBox>();
-            foreach (var f in new[] { "messageField", "acceptLabel", "rejectLabel" }) Set(dlg, f, At<TextMeshProUGUI>(dlg.transform, f));
-            foreach (var f in new[] { "acceptButton", "rejectButton" }) Set(dlg, f, At<Button>(dlg.transform, f));
-            At<SplashScreen>(new GameObject("SplashCanvas", typeof(Canvas)).transform, "Splash").enabled = false;   // the boot screen is up (its tips off)
-            return dlg;
+            N3_Tests.Ui<ModalWindow>(_ => { }).gameObject.SetActive(false);
+            At<SplashScreen>(new GameObject("SplashCanvas", typeof(Canvas)).transform, "Splash").enabled = false;
+            return N3_Tests.Ui<DialogBox>(_ => { });
         }
 
         internal static string Text(DialogBox d) => d.isOpen ? Get<TextMeshProUGUI>(d, "messageField").text : null;
@@ -66,9 +56,7 @@ namespace Tests.Network
             d.Body = ScriptableObject.CreateInstance<Daldatec.Catalog.BodyTypeData>();
             d.HairDye = d.SkinColor = ScriptableObject.CreateInstance<Daldatec.Catalog.DyeItemData>();
             EngineHost.RegisterResource("Data/AvatarDataDefaults", d);
-            var go = new GameObject("Profile"); go.SetActive(false);   // the profile widget with its portrait image
-            var w = go.AddComponent<PersonalProfileWidget>(); var parts = Activator.CreateInstance(typeof(PersonalProfileWidget).GetField("_components", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).FieldType, true);
-            Set(parts, "image", new GameObject("Portrait").AddComponent<Image>()); Set(w, "_components", parts); go.SetActive(true);
+            N3_Tests.Ui(typeof(PersonalProfileWidget));                             // with its portrait image
         }
 
         [Fact]

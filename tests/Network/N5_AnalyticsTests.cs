@@ -19,7 +19,8 @@ namespace Tests.Network
             LoginManager.user = new UserRecord { ugid = me.Ugid, meta = new UserRecord.Meta(), created_at = me.CreatedAt };
             LoginManager.player = new ServerPlayer { ugid = me.Ugid, name = "Ada", meta = new ServerPlayer.Meta(), states = new int[0], matches = 3 };
             StatisticsManager.isQuitting = StatisticsManager.tokenIsClosed = StatisticsManager.allowQuitting = false;
-            UGen.firebaseDisabled = false; SyncContext.Install(); lock (FirebaseAnalytics.Events) FirebaseAnalytics.Events.Clear();   // as SceneLoader starts up
+            N3_Tests.Forget();
+            PhotonNetwork.Disconnect(); NetworkManager.soloPlay = false; GameStateManager.gameState = GameState.earlyMenus; UGen.firebaseDisabled = false; SyncContext.Install(); lock (FirebaseAnalytics.Events) FirebaseAnalytics.Events.Clear();   // as SceneLoader starts up
             SingleMonoBehaviour<StatisticsManager>.instance = null; SingleMonoBehaviour<ScoreManager>.instance = null; SingleMonoBehaviour<SaveLoadManager>.instance = null;
             SingleMonoBehaviour<SplashScreen>.instance = null; SingleMonoBehaviour<GameStateManager>.instance = null;
         }
@@ -62,7 +63,7 @@ namespace Tests.Network
             Assert.True(N1_Tests.Wait(() => { lock (srv.State) return match.EndedAt != null; }));
             Assert.Equal("battle", match.Kind);
             Assert.Contains("\"winner\":[0]", match.Summary);
-            Assert.True(stats.destructionTime >= 20 && stats.rankedMatchesPlayed == 1 && stats.rankedMatchesWon == 1 && Logged("MatchEnd"));
+            Assert.True(stats.destructionTime >= 20, "time"); Assert.True(stats.rankedMatchesPlayed == 1 && stats.rankedMatchesWon == 1, "ranked"); Assert.True(Logged("MatchEnd"), "end");
             UserMetricsManager.UserCompletedDestruction(UserMetricsManager.LevelResult.won, 0);   // closed already: counted once
             Assert.Equal(1, stats.matchesPlayed);
 

@@ -15,6 +15,9 @@ namespace Tests
             EngineHost.Reset();
             EngineHost.DataRoot = Path.Combine(Path.GetTempPath(), "sandbox-tests", GetType().Name + "-" + Guid.NewGuid().ToString("N"));
             EngineHost.PersistentDataPath = null;
+            // SyncContext: no main thread installed, no work queued from an earlier test
+            typeof(SyncContext).GetField("mainThreadId", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1);
+            ((System.Collections.Concurrent.ConcurrentQueue<(System.Threading.SendOrPostCallback, object)>)typeof(SyncContext).GetField("queue", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
         }
 
         public virtual void Dispose() => EngineHost.Reset();

@@ -286,5 +286,122 @@ namespace Tests.UI
             Assert.Equal(3f, SettingsManager.persistentStats.killCountBest);
             PlayerOrAi.all.Clear(); Team.markerVoxels = new TeamMarkerVoxel[0];
         }
+    
+        // The movement outpost's time trial (the kiosk's start): the race HUD shows and counts down, the navigation bar hides; ending it swaps them back.
+        [Fact]
+        public void U3_OutpostRaceSwapsRaceHudAndNavigation()
+        {
+            var srv = GameServer.Server.Start();
+            try { OutpostRace(srv); } finally { Leave(srv); }
+        }
+
+        // Back out of the outpost: server, socket and its handlers gone, as the other server tests leave it.
+        static void Leave(GameServer.Server srv)
+        {
+            u.SocketManager.Shutdown(); srv.Stop(); u.ContextServer.globalMessageHandlers.Clear(); u.ContextServer.inFlight.Clear(); Tests.Meta.M6_Tests.Clean();
+            ProgressionDataManager.playerForceFactorResponse = null; PlayerCharacter.localInstance = null; SaveLoadManager.active = null; u.VoxelLevel.voxels = null;
+            NetworkManager.commonsInstance = -1; NetworkManager.startMode = StartMode.overmap; GameStateManager.gameState = GameState.earlyMenus;
+        }
+
+        void OutpostRace(GameServer.Server srv)
+        {
+            Tests.Meta.M5_Tests.SignIn(srv, "Ada");
+            Tests.Meta.M5_Tests.Windows();
+            NetworkManager.startMode = StartMode.preLobby; NetworkManager.commonsInstance = (int)OvermapOutpostType.Movement - 1; ScoreManager.gameMode = GameMode.death_match;
+            PersistantSingletonMonobehaviour<NUXManager>.instance = null; SettingsManager.nUXState = NUXState.Passive;
+            Set(Add<NUXManager>(), "nUXSequence", new System.Collections.Generic.List<NUXTarget>());
+            HUDBehaviour<HUDRace>.instance = null; MiniGame.QuickMatchRace.instance = null; MiniGame.OutpostRace.instance = null; BackyardBrawlMiniGame.instance = null;
+            SingleMonoBehaviour<RaceGoalManager>.instance = null; SingleMonoBehaviour<SaveLoadManager>.instance = null; SaveLoadManager.active = new LevelRef("Gizmo Speedway!", 5); SingleMonoBehaviour<RaceDirectionalArrow>.instance = null; LeaderboardManager.instance = null;
+            LoginManager.settingsRecord.leaderboardRolloverTime = "Monday"; LeaderboardLegends.instance = null; Tests.Meta.M5_Tests.Ui<LeaderboardLegends>();
+            SingleWindow<QuestView>.instance = null; Tests.Meta.M5_Tests.Ui<QuestView>(active: false); // the bar's quest badge asks it
+            var nav = Tests.Social.S6_Tests.Nav();
+            var hud = Tests.Meta.M5_Tests.Ui<HUDRace>(h => { var c = Get<object>(h, "_components"); Set(c, "countDownElements", new System.Collections.Generic.List<GameObject> { new("3"), new("2"), new("1"), new("go") }); });
+            HUDBehaviour<HUDBackyardBrawl>.instance = null; HUDBehaviour<HUDFindersFalls>.instance = null;
+            var brawlHud = Tests.Meta.M5_Tests.Ui<HUDBackyardBrawl>(); var beeHud = Tests.Meta.M2_Tests.Scene<HUDFindersFalls>();
+            var goals = new VoxelData[2]; LeaderboardManager board = null;
+            EngineHost.Build(() =>
+            {
+                new GameObject("quick").AddComponent<MiniGame.QuickMatchRace>().enabled = false;
+                new GameObject("race").AddComponent<MiniGame.OutpostRace>().enabled = false; new GameObject("brawl").AddComponent<BackyardBrawlMiniGame>().enabled = false;
+                new GameObject("save").AddComponent<SaveLoadManager>(); new GameObject("socket").AddComponent<u.SocketManager>();
+                new GameObject("goals").AddComponent<RaceGoalManager>(); Set(new GameObject("arrow").AddComponent<RaceDirectionalArrow>(), "_scaleOverLifetime", AnimationCurve.Linear(0, 1, 1, 1));
+                board = Tests.Meta.M5_Tests.Wire(new GameObject("board").AddComponent<LeaderboardManager>());
+                for (int i = 0; i < 2; i++) { var g = Tests.Meta.M5_Tests.Wire(new GameObject("goal" + i).AddComponent<RaceGoal>()); g.gameObject.SetActive(false); goals[i] = g.gameObject.AddComponent<VoxelData>(); goals[i].voxelType = VoxelType.raceGoal; }
+            });
+            u.VoxelLevel.voxels = goals; board.AwakenInstance(); // the profile view starts it
+            var pc = new GameObject("me"); pc.SetActive(false); var me = PlayerCharacter.localInstance = pc.AddComponent<PlayerCharacter>(); me.tr = pc.transform; me.rb = pc.AddComponent<Rigidbody>();
+            new GameObject("spawn") { tag = "SpawnPoint" }.transform.position = new Vector3(0, 0, 100); Team.markerVoxels = new TeamMarkerVoxel[0];
+            UIManager.RefreshForContextChange(); // arriving at the outpost
+            GameObject Part(Component o, string n) => Get<GameObject>(Get<object>(o, "_components"), n);
+            Assert.True(Part(nav, "container").activeSelf && !Part(hud, "container").activeSelf);
+
+            MiniGame.OutpostRace.instance.enabled = true;
+            MiniGame.OutpostRace.instance.StartOutpostRace();
+            Assert.True(Part(hud, "container").activeSelf && !Part(nav, "container").activeSelf);
+            Assert.True(Part(hud, "checkpointContainer").activeSelf && !Part(hud, "lapContainer").activeSelf && !Part(hud, "racePlaceGrid").activeSelf); // one lap, not a quick match
+            Assert.Equal("0/2", Get<TMPro.TextMeshProUGUI>(Get<object>(hud, "_components"), "checkpointLabel").text);
+            Assert.False(Part(hud, "hudContainer").activeSelf); // hidden during the countdown
+            EngineHost.RunFor(2.5f);
+            Assert.True(Get<System.Collections.Generic.List<GameObject>>(Get<object>(hud, "_components"), "countDownElements")[2].activeSelf);
+            EngineHost.RunFor(4f);
+            Assert.True(Part(hud, "hudContainer").activeSelf && MiniGame.RaceComposable.activeInstance.IsRaceInProgress);
+            Assert.True(Part(hud, "restartRaceButton").activeSelf && !Part(hud, "revertToLastCheckpointButton").activeSelf);
+
+            hud.UE_EndRace(); // the quit button
+            Assert.False(MiniGame.OutpostRace.SessionIsActive);
+            Assert.True(Part(nav, "container").activeSelf && !Part(hud, "container").activeSelf);
+            Assert.InRange(me.tr.position.z, 90, 110); // back at the outpost's spawn
+
+            // each outpost's own HUD: the brawl arena, Finders Falls (its bee goals come from the server); none of them in a match
+            foreach (var (outpost, brawl, bees) in new[] { (OvermapOutpostType.PVP_0, true, false), (OvermapOutpostType.Discovery, false, true), (OvermapOutpostType.Movement, false, false) })
+            {
+                NetworkManager.commonsInstance = (int)outpost - 1;
+                UIManager.RefreshForContextChange();
+                Assert.Equal((brawl, bees, false, true), (Part(brawlHud, "container").activeSelf, Part(beeHud, "container").activeSelf, Part(hud, "container").activeSelf, Part(nav, "container").activeSelf));
+            }
+            Assert.True(Tests.Network.N1_Tests.Wait(() => Get<GetOutpostRewardResponse>(Get<object>(beeHud, "_data"), "prospectRewards") != null));
+            NetworkManager.startMode = StartMode.joinLevel; GameStateManager.gameState = GameState.destruction;
+            UIManager.RefreshForContextChange();
+            Assert.False(Part(nav, "container").activeSelf || Part(brawlHud, "container").activeSelf);
+        }
+    
+        // Finders Falls: the HUD shows in its outpost, counts caught bees and trades full sets of them in at the keeper (goal from the server).
+        [Fact]
+        public void U3_FindersFallsCountsBeesAndTurnsThemIn()
+        {
+            var srv = GameServer.Server.Start();
+            try
+            {
+                var me = Tests.Meta.M5_Tests.SignIn(srv, "Bea"); Tests.Meta.M5_Tests.Windows();
+                lock (srv.State) srv.OutpostRewards.Add(Newtonsoft.Json.Linq.JObject.FromObject(new { outpost = "lobby2", metric = "bees", tier = 1, goal = 3, rewards = new int[0] }));
+                NetworkManager.startMode = StartMode.preLobby; NetworkManager.commonsInstance = (int)OvermapOutpostType.Discovery - 1;
+                SingleMonoBehaviour<SaveLoadManager>.instance = null; SaveLoadManager.active = new LevelRef("lobby2", 0); SingleMonoBehaviour<NPCManager>.instance = null;
+                MiniGame.QuickMatchRace.instance = null; MiniGame.OutpostRace.instance = null; MiniGame.ChallengeRace.instance = null; BackyardBrawlMiniGame.instance = null;
+                SingleWindow<OutpostMiniGamePostMatch>.instance = null; HUDBehaviour<HUDFindersFalls>.instance = null;
+                SingleMonoBehaviour<UIManager>.instance = null; LeaderboardManager.instance = null; LeaderboardLegends.instance = null; LoginManager.settingsRecord.leaderboardRolloverTime = "Monday"; Tests.Meta.M5_Tests.Ui<LeaderboardLegends>();
+                EngineHost.Build(() =>
+                {
+                    new GameObject("save").AddComponent<SaveLoadManager>(); new GameObject("socket").AddComponent<u.SocketManager>();
+                    foreach (var t in new[] { typeof(MiniGame.QuickMatchRace), typeof(MiniGame.OutpostRace), typeof(MiniGame.ChallengeRace), typeof(BackyardBrawlMiniGame) }) ((Behaviour)new GameObject(t.Name).AddComponent(t)).enabled = false;
+                });
+                Tests.Meta.M5_Tests.Ui<NPCManager>(active: false); Tests.Meta.M5_Tests.Ui<UIManager>(); Tests.Meta.M5_Tests.Ui<LeaderboardManager>().AwakenInstance(); var post = Tests.Meta.M5_Tests.Ui<OutpostMiniGamePostMatch>(active: false);
+                var hud = Tests.Meta.M2_Tests.Scene<HUDFindersFalls>();
+                object D() => Get<object>(hud, "_data");
+                UIManager.RefreshForContextChange(); // arriving at Finders Falls
+                Assert.True(Get<GameObject>(Get<object>(hud, "_components"), "container").activeSelf);
+                Assert.True(Tests.Network.N1_Tests.Wait(() => Get<GetOutpostRewardResponse>(D(), "prospectRewards") != null));
+                hud.SyncWithServer(); // the wallet's refresh
+                Assert.True(Tests.Network.N1_Tests.Wait(() => Get<int>(D(), "targetScore") == 3));
+                Assert.True(Tests.Network.N1_Tests.Wait(() => srv.IsConnected(me.Ugid)));
+                for (int i = 0; i < 7; i++) hud.CollectBee(); // the bees caught
+                Assert.Equal("7", Get<TMPro.TextMeshProUGUI>(Get<object>(hud, "_components"), "beeCountLabel").text);
+                Assert.True(hud.hasEnoughScore);
+                hud.UE_TurnInBees(); // two sets of 3 go in, one bee stays
+                Assert.Equal("1", Get<TMPro.TextMeshProUGUI>(Get<object>(hud, "_components"), "beeCountLabel").text);
+                Assert.True(post.gameObject.activeSelf);
+                Assert.True(Tests.Network.N1_Tests.Wait(() => { lock (srv.State) return System.Linq.Enumerable.Count(srv.State.ContextLog, l => l.body == "31:1") == 7; })); // one capture metric a bee
+            }
+            finally { Leave(srv); }
+        }
     }
 }

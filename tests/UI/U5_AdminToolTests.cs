@@ -162,7 +162,7 @@ namespace Tests.UI
             [Fact]
         public void U5_CheatTabAppliesCurrencyToAPlayer()
         {
-            AdminUtils.instance = null;
+            AdminUtils.instance = null; GameStateManager.gameState = GameState.earlyMenus; // no match left by an earlier test
             Add<AdminUtils>();
             LoginManager.user.ugid = me.Ugid;
             lock (srv.State) bob.Credits = 100;
