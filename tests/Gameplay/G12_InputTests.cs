@@ -107,7 +107,7 @@ namespace Tests.Gameplay
         [Fact]
         public void G12_JoystickDragsSetVirtualAxes()
         {
-            PlayerCharacter.localInstance = null;
+            PlayerCharacter.localInstance = null; GameStateManager.gameState = GameState.earlyMenus; // not building
             var stick = Add<Joystick>();
             EngineHost.Step(1);
 

@@ -19,6 +19,10 @@ namespace Tests.Meta
             lock (srv.State) { me = srv.State.CreatePlayer("Stylist"); me.Credits = 50; LoginManager.SetToken(srv.State.NewToken(me), true); }
             LoginManager.user.ugid = me.Ugid; LoginManager.user.activated_at = "2026-01-01";
             Add<u.Server>();
+            var go = new GameObject("Profile"); go.SetActive(false);   // the scene's profile widget with its portrait image
+            var w = go.AddComponent<PersonalProfileWidget>();
+            var parts = System.Activator.CreateInstance(typeof(PersonalProfileWidget).GetField("_components", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).FieldType, true);
+            Set(parts, "image", new GameObject("Portrait").AddComponent<UnityEngine.UI.Image>()); Set(w, "_components", parts); go.SetActive(true);
         }
 
         public override void Dispose() { srv.Stop(); M6_Tests.Clean(); SkuData.AvatarFriendlyIdToSku.Clear(); base.Dispose(); }

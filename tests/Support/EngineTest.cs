@@ -18,6 +18,10 @@ namespace Tests
             // SyncContext: no main thread installed, no work queued from an earlier test
             typeof(SyncContext).GetField("mainThreadId", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1);
             ((System.Collections.Concurrent.ConcurrentQueue<(System.Threading.SendOrPostCallback, object)>)typeof(SyncContext).GetField("queue", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+            // Lists and events that outlive the objects an earlier test's world held
+            ((System.Collections.Generic.List<GameObject>)typeof(FloatingText).GetField("_pool", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+            foreach (var f in new[] { "cache", "pending" }) ((System.Collections.IDictionary)typeof(AvatarPortraitCache).GetField(f, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+            global::AI.Core.AIManager.allAis.Clear(); AiWander.allAis.Clear(); Team.teamChanged = null; ScoreManager.hasGameEnded = false;
         }
 
         public virtual void Dispose() => EngineHost.Reset();

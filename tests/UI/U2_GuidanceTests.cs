@@ -149,7 +149,7 @@ namespace Tests.UI
             colors.team1 = new TeamColor { primary = Color.blue }; colors.team2 = colors.team3 = colors.team4 = new TeamColor { primary = Color.red };
             EngineHost.RegisterResource("Data/Templates/TeamColors", colors);
             GameStateManager.gameState = GameState.earlyMenus; NetworkManager.startMode = StartMode.joinLevel;
-            PlayerCharacter.allPlayers.Clear(); AiWander.allAis.Clear();
+            PlayerCharacter.allPlayers.Clear(); AiWander.allAis.Clear(); Team.markerVoxels = new TeamMarkerVoxel[0]; // no team flags from an earlier level
             var flag = new GameObject("flagSpawn"); flag.transform.position = new Vector3(0, 0, 30);
             ScoreManager.flagSpawners = new[] { flag };
             PlayerCharacter P(string n, float x, byte team)

@@ -22,6 +22,7 @@ namespace Tests.UI
                 bob = srv.State.CreatePlayer("Bob"); bob.Crystals = 9;
                 LoginManager.SetToken(srv.State.NewToken(me), true);
             }
+            LoginManager.user.ugid = me.Ugid;
             Add<u.Server>();
         }
 
