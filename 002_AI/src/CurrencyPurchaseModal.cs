@@ -107,6 +107,7 @@ public class CurrencyPurchaseModal : ModalContent
 		_data.currencyData = currency;
 		_components.titleText.text = "Buy " + currency.label;
 		DisplayNameChange();
+		DisplayReward();
 		DisplayCurrency(currency);
 		if (!AvatarItemManager.PlayerOwnsStarterPack)
 		{
@@ -149,6 +150,23 @@ public class CurrencyPurchaseModal : ModalContent
 		{
 			_components.marketplaceNameChange = MarketplaceNameChange.Create(_prefabs.marketplaceNameChange, _components.content);
 		}
+	}
+
+	/// <summary>
+	/// The free reward tile is made once, on top, when the store has a reward record; each display refreshes its record.
+	/// </summary>
+	private void DisplayReward()
+	{
+		RewardRecord record = SingleMonoBehaviour<MarketplaceController>.instance.dailyRewardRecord;
+		if (record == null || _prefabs.rewardableDisplay == null)
+		{
+			return;
+		}
+		if (_components.rewardableDisplay == null)
+		{
+			_components.rewardableDisplay = RewardableDisplay.Create(_prefabs.rewardableDisplay, _components.content);
+		}
+		_components.rewardableDisplay.SetRecord(record);
 	}
 
 	/// <summary>

@@ -101,6 +101,7 @@ public class LevelScrollList : MonoBehaviour
         };
         u.Server.PostSearchArena(data, response =>
         {
+            SaveLoadManager.levelRecordCache = response.arenas ?? new LevelRecord[0];   // the records approve and the level lookups find
             elements = (response.arenas ?? new LevelRecord[0]).Select(r => new LevelGridElement
             {
                 name = r.title,

@@ -242,6 +242,11 @@ public class MarketplaceController : SingleMonoBehaviour<MarketplaceController>
         skuRecords = response.skus;
         dlcRecords = response.dlcs;
         rewardRecords = response.rewards;
+        // The store's free credit reward (the first record) feeds the currency modal's reward tile.
+        if (_showDailyReward && rewardRecords.IsGreaterThanZero())
+        {
+            SetCreditReward(rewardRecords[0]);
+        }
 
         if (SingleMonoBehaviour<UserAcquisitionManager>.instance)
         {

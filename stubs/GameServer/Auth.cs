@@ -13,7 +13,7 @@ namespace GameServer
     {
         void Routes()
         {
-            AuthRoutes(); SocialRoutes(); LevelRoutes(); EconomyRoutes(); ProgressionRoutes(); AdminRoutes(); StartRoutes();
+            AuthRoutes(); SocialRoutes(); LevelRoutes(); EconomyRoutes(); ProgressionRoutes(); AdminRoutes(); StartRoutes(); TreasureRoutes();
             On("files/{name}", req => State.Files.TryGetValue(req["name"], out var f) ? Reply.Bytes(f) : Reply.Error(400, "file", "no such file"));
         }
 

@@ -17,6 +17,16 @@ namespace GameServer
         public Random Rng = new Random();
         // DLC records (DlcRecord JSON) the store lists; buying one needs a store receipt, which is never paid here.
         public readonly List<JObject> Dlcs = new List<JObject>();
+        // Timed free rewards (RewardRecord JSON: id, sku, frequency.duration in seconds): claimable again once the duration has passed.
+        public readonly List<JObject> Rewards = new List<JObject>();
+        public readonly List<JObject> Specials = new List<JObject>(); // special offers (id, kind, sku), e.g. the rename price
+        readonly Dictionary<(int, int), DateTime> rewardNext = new Dictionary<(int, int), DateTime>();
+
+        JObject RewardJson(PlayerRec me, JObject r)
+        {
+            var o = (JObject)r.DeepClone(); int wait = rewardNext.TryGetValue((me.Ugid, (int)r["id"]), out var t) ? (int)Math.Ceiling((t - DateTime.UtcNow).TotalSeconds) : 0;
+            o["available"] = wait <= 0; o["available_delay"] = Math.Max(0, wait); return o;
+        }
 
         // Adds a package (ItemPackageRecord JSON) to the player; returns the yield records (kind, pkey, quantity).
         public List<object> GivePackage(PlayerRec p, JObject pkg)
@@ -87,7 +97,7 @@ namespace GameServer
         {
             On("skus/{platform}", req => Reply.Json(new { skus = new { records = Skus.Values.ToArray() } }));
             On("sku/{id}", req => Skus.TryGetValue(req.Int("id"), out var s) ? Reply.Json(new { skuRecord = s }) : Reply.Error(400, "sku", "no such sku"));
-            On("items/{platform}", req => Reply.Json(new { skus = Skus.Values.ToArray(), dlcs = Dlcs, rewards = new object[0], special = new object[0] }));
+            On("items/{platform}", req => Reply.Json(new { skus = Skus.Values.ToArray(), dlcs = Dlcs, rewards = Rewards.Select(r => req.Caller == null ? r : RewardJson(req.Caller, r)).ToArray(), special = Specials }));
             On("player/{ugid}/sku/{sku}/buy", Auth((req, me) => BuySku(me, req.Int("sku"), req.Int("price_id", -1), req.Int("count", 1), y => new { purchased = y })));
             On("player/{ugid}/wearables/group/{group}/complete", Auth((req, me) =>
             {
@@ -109,8 +119,10 @@ namespace GameServer
             On("player/{ugid}/dlc/{platform}/{dlc}/buy", req => Reply.Error(402, "receipt", "unpaid: store receipts are not accepted"));
             On("player/{ugid}/reward/{record}/buy", Auth((req, me) =>
             {
-                if (!me.ClaimedRewards.Add("daily:" + req["record"] + ":" + DateTime.UtcNow.ToString("yyyy-MM-dd"))) return Reply.Error(409, "reward", "already claimed today");
-                if (!Skus.TryGetValue(req.Int("record"), out var s)) return Reply.Error(400, "reward", "no such reward");
+                var r = Rewards.FirstOrDefault(x => (int?)x["id"] == req.Int("record"));
+                if (r == null || !Skus.TryGetValue((int?)r["sku"] ?? 0, out var s)) return Reply.Error(400, "reward", "no such reward");
+                if (!(bool)RewardJson(me, r)["available"]) return Reply.Error(409, "reward", "not available yet");
+                rewardNext[(me.Ugid, (int)r["id"])] = DateTime.UtcNow.AddSeconds((int?)r["frequency"]?["duration"] ?? 86400);
                 var y = GivePackage(me, s["package"] as JObject ?? new JObject()).Select(o => JObject.FromObject(o));
                 return Reply.Json(new { purchased = new { records = y.Select(o => new { kind = (string)o["kind"], quantity = (int)o["quantity"] }).ToArray() } });
             }));
@@ -179,7 +191,12 @@ namespace GameServer
             }));
             On("player/{target}/gadgets/give", Admin((req, p) => { foreach (var g in req.All("gadget")) if (!p.Gadgets.Contains(g)) p.Gadgets.Add(g); return Reply.Json(GadgetsJson(p)); }));
             On("player/{target}/gadgets/reset", Admin((req, p) => { p.Gadgets.Clear(); p.GadgetLoadouts.Clear(); return Reply.Json(GadgetsJson(p)); }));
-            On("player/{target}/token", Admin((req, p) => { int t = req.Int("type"); p.Tokens[t] = p.Tokens.GetValueOrDefault(t) + 1; return Reply.Json(TokensJson(p)); }));
+            // The cheat tool sends one field per token type, named by the type id, valued by the count ("4"=3: three basic tokens).
+            On("player/{target}/token", Admin((req, p) =>
+            {
+                foreach (var f in req.Fields) if (int.TryParse(f.Key, out var t) && int.TryParse(f.Value[0], out var n) && n > 0) p.Tokens[t] = p.Tokens.GetValueOrDefault(t) + n;
+                return Reply.Json(TokensJson(p));
+            }));
             On("player/{target}/tokens/modify", Admin((req, p) => { int t = req.Int("type"); p.Tokens[t] = p.Tokens.GetValueOrDefault(t) + 1; return Reply.Json(TokensJson(p)); }));
         }
 

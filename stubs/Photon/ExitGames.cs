@@ -30,8 +30,8 @@ namespace ExitGames.Client.Photon
         internal bool connected;
         public bool ReuseEventInstance { get; set; }
         public int RoundTripTime { get; internal set; }
-        // The server clock in milliseconds (wraps like an int); 0 until connected, as before the clock is synced.
-        public int ServerTimeInMilliSeconds => connected ? Environment.TickCount | 1 : 0;
+        // The server clock in milliseconds (wraps like an int), running with the engine's clock; 0 until connected, as before the clock is synced.
+        public int ServerTimeInMilliSeconds => connected ? (int)(UnityEngine.Time.realtimeSinceStartupAsDouble * 1000) | 1 : 0;
     }
 }
 

@@ -16,6 +16,7 @@ namespace Tests.AI
             var prefab = EngineHost.CreatePrefab("Wander", typeof(PhotonView), typeof(Rigidbody), typeof(CapsuleCollider), typeof(Pathfinding.Seeker), typeof(BotAI), typeof(Animator), typeof(AiWander));
             foreach (var n in new[] { "mesh", "InvulnBuffFX" }) new GameObject(n, typeof(SkinnedMeshRenderer)).transform.SetParent(prefab.transform, false);
             PhotonNetwork.DefaultPool.ResourceCache["Wander"] = PhotonNetwork.DefaultPool.ResourceCache["Creep0"] = prefab;
+            PhotonNetwork.DefaultPool.ResourceCache["BowlingBallAI"] = EngineHost.CreatePrefab("BowlingBallAI", typeof(PhotonView));
         }
 
         [Fact]
@@ -51,6 +52,10 @@ namespace Tests.AI
             Assert.True(EngineHost.RunUntil(() => State() == "gotoPlayer", 600));
             EngineHost.Step(2);
             Assert.Equal(1, Get<sbyte>(a, "aimAssistOn")); // a skilled player: aim assist on
+            PhotonView[] Balls() => System.Array.FindAll(Object.FindObjectsOfType<PhotonView>(), v => v.name.StartsWith("BowlingBallAI"));
+            Assert.True(EngineHost.RunUntil(() => Balls().Length > 0, 600)); // in shooting range, unarmed: it lobs bowling balls
+            Assert.Equal(3, Balls().Length); // a medium baddie throws a fan of three
+            Assert.All(Balls(), b => Assert.True((int)b.InstantiationData[0] == a.id && ((Vector3)b.InstantiationData[1]).z > 5));
             Assert.True(EngineHost.RunUntil(() => State() == "doingAttack", 600), State() + a.transform.position);
             Assert.True(EngineHost.RunUntil(() => State() == "paused", 120)); // swung, then pauses for 4/skill seconds
             PhotonNetwork.LocalPlayer.SetSkill(0.25f);
@@ -65,6 +70,30 @@ namespace Tests.AI
             Assert.Equal(2, AiWander.allAis.Count); // a medium baddie splits in two creeps
             Assert.All(AiWander.allAis, c => Assert.Equal(2, c.team));
             PlayerCharacter.allPlayers.Clear(); PlayerOrAi.all.Remove(me); AiWander.allAis.Clear(); PhotonNetwork.LocalPlayer.SetSkill(skill); ScoreManager.gameMode = mode;
+            A3_AgentTests.ClearPopups();
+        }
+
+        [Fact]
+        public void A6_BaddieEatsBaitThenRaidsTheBase()
+        {
+            Scene();
+            new GameObject("ground", typeof(BoxCollider)).transform.localScale = new Vector3(200, 1, 200);
+            var mode = ScoreManager.gameMode; ScoreManager.gameMode = GameMode.tower_defence; BaitGunBullet.bait.Clear();
+            PhotonNetwork.DefaultPool.ResourceCache["Wander"].GetComponent<BotAI>().endReachedDistance = 1.5f;
+            var bait = EngineHost.CreatePrefab("Bait", typeof(PhotonView), typeof(Rigidbody), typeof(BaitGunBullet));
+            bait.GetComponent<Rigidbody>().isKinematic = true;
+            PhotonNetwork.DefaultPool.ResourceCache["Bait"] = bait;
+            bait = PhotonNetwork.Instantiate("Bait", new Vector3(10, 1.5f, 0), Quaternion.identity, 0, new object[] { 7, Vector3.zero, null });
+            var home = new GameObject("home", typeof(SphereCollider), typeof(Rigidbody)) { tag = "DefenceHome" };
+            home.transform.position = new Vector3(10, 1.5f, 16);
+            var a = AiWander.Spawn("Wander", new Vector3(0, 1, 0), Quaternion.identity, 2, 3).GetComponent<AiWander>();
+            string State() => Get<object>(a, "state") + "/" + Get<object>(a, "walkTarget");
+            Assert.True(EngineHost.RunUntil(() => State() == "walking/bait", 120));
+            Assert.True(EngineHost.RunUntil(() => bait == null, 900), State() + a.transform.position); // walked up to the bait and ate it
+            Assert.Empty(BaitGunBullet.bait);
+            Assert.True(EngineHost.RunUntil(() => State() == "doingAttack/homeBase", 900), State() + a.transform.position); // then to the base
+            Assert.True(EngineHost.RunUntil(() => home.GetComponent<Rigidbody>().velocity.sqrMagnitude > 1, 120)); // and smashes it
+            AiWander.allAis.Clear(); ScoreManager.gameMode = mode;
             A3_AgentTests.ClearPopups();
         }
     }

@@ -7,6 +7,8 @@ namespace Tests.Gameplay
 {
     public class G2_Tests : EngineTest
     {
+        public override void Dispose() { CameraManager.camera = null; base.Dispose(); }
+
         [Fact]
         public void G2_KillsScoreTeamPointsPerMode()
         {
@@ -81,30 +83,34 @@ namespace Tests.Gameplay
             Assert.Equal(0, bests["missing"].Count);
         }
 
-        [Fact]
-        public void G2_LastTeamStandingWinsTheMatchWithTrophies()
+        internal static PlayerCharacter Pc(int actor, byte team)
+        {
+            var go = new GameObject("pc" + actor); go.SetActive(false);
+            var pc = go.AddComponent<PlayerCharacter>();
+            pc.photonView = go.AddComponent<PhotonView>(); pc.photonView.OwnerActorNr = actor;
+            pc.tr = go.transform; pc.team = team; pc.livesLeft = 1;
+            PlayerOrAi.all.Add(pc); PlayerCharacter.allPlayers.Add(pc);
+            return pc;
+        }
+
+        // A match scene in the given mode: one player per team entry (the first is this client, the master), team
+        // markers, the trophy data, the results window and a fresh ScoreManager in the destruction state.
+        internal static (ScoreManager sm, PlayerCharacter[] pcs, Photon.Realtime.Player[] ps, PostgameMultiplayer post) Match(GameMode mode, params byte[] teams)
         {
             NetworkManager.startMode = StartMode.joinLevel;
-            ScoreManager.gameMode = GameMode.death_match;
-            ScoreManager.hasGameEnded = false;
+            Application.logMessageReceived += (m, st, t) => { if (t == LogType.Exception) System.Console.Error.WriteLine("DBGX " + m + "\n" + st); };
+            ScoreManager.gameMode = mode;
+            ScoreManager.teamPoints = default; ScoreManager.pointsScored = 0;
             PlayerOrAi.all.Clear(); PlayerCharacter.allPlayers.Clear();
-            var ps = G3_Tests.JoinRoomWith(1);
-            Team.markerVoxels = new[] { new GameObject("m0"), new GameObject("m1") }.Select(g => { g.SetActive(false); return g.AddComponent<TeamMarkerVoxel>(); }).ToArray();
+            var ps = G3_Tests.JoinRoomWith(teams.Length - 1);
+            Team.markerVoxels = new[] { new GameObject("m0", typeof(BoxCollider)), new GameObject("m1", typeof(BoxCollider)) }.Select(g => { g.SetActive(false); return g.AddComponent<TeamMarkerVoxel>(); }).ToArray();
             Team.teamMarkersDirty = true; Team.GetMarkers();
             G1_Tests.TeamColors();
-            PlayerCharacter Pc(int actor, byte team)
-            {
-                var go = new GameObject("pc" + actor); go.SetActive(false);
-                var pc = go.AddComponent<PlayerCharacter>();
-                pc.photonView = go.AddComponent<PhotonView>(); pc.photonView.OwnerActorNr = actor;
-                pc.tr = go.transform; pc.team = team; pc.livesLeft = 1;
-                PlayerOrAi.all.Add(pc); PlayerCharacter.allPlayers.Add(pc);
-                return pc;
-            }
-            var me = PlayerCharacter.localInstance = Pc(ps[0].ActorNumber, 0);
-            var foe = Pc(ps[1].ActorNumber, 1);
+            var pcs = teams.Select((t, i) => Pc(ps[i].ActorNumber, t)).ToArray();
+            PlayerCharacter.localInstance = pcs[0];
             LoginManager.player = new ServerPlayer { name = "Ada", meta = new ServerPlayer.Meta() };
             var gsm = Add<GameStateManager>(); gsm.enabled = false;
+            gsm.floatingTextPrefab = EngineHost.CreatePrefab("ft", typeof(TMPro.TextMeshPro), typeof(FloatingText));
             var trophies = ScriptableObject.CreateInstance<TrophyDataCollection>(); // each trophy and the modes it is given in
             Set(trophies, "collection", System.Enum.GetValues<TrophyType>().Select(type =>
             {
@@ -115,12 +121,29 @@ namespace Tests.Gameplay
             var data = new GameObject("data"); data.SetActive(false);
             Set(data.AddComponent<DataCollectionManager>(), "trophyDataCollection", trophies);
             data.SetActive(true);
-            G1_Tests.Place<StatisticsManager>(); G1_Tests.Place<SaveLoadManager>(); G1_Tests.Place<UIManager>();
+            G1_Tests.Place<StatisticsManager>(); G1_Tests.Place<SaveLoadManager>();
+            var bar = new GameObject("Healthbar"); bar.SetActive(false); // the name plate over others, with its meter
+            G1_Tests.Path(bar.transform, "Contents/MeterElement/Background", typeof(MeshRenderer));
+            var barPrefab = G1_Tests.Fill(bar.AddComponent<HealthbarBillboard>()); EngineHost.MakePrefab(bar); bar.SetActive(true);
+            G1_Tests.Place<UIManager>(ui => Set(ui, "healthbarPrefab", barPrefab));
+            CameraManager.camera = new GameObject("camera").AddComponent<Camera>();
+            var games = new GameObject("MiniGames", typeof(PhotonView)); games.SetActive(false); // off until a match starts
+            foreach (var t in new[] { typeof(MiniGame.Tag), typeof(MiniGame.Infection) }) ((MonoBehaviour)games.AddComponent(t)).enabled = false;
+            games.SetActive(true);
             SaveLoadManager.active = new LevelRef("Arena", 7, "g-match");
             var post = G1_Tests.Window<PostgameMultiplayer>(2);
             SingleMonoBehaviour<ScoreManager>.instance = null;
             var sm = Add<ScoreManager>();
+            sm.daldatecBallScoreEffects = new GameObject("fx");
             GameStateManager.gameState = GameState.destruction;
+            return (sm, pcs, ps, post);
+        }
+
+        [Fact]
+        public void G2_LastTeamStandingWinsTheMatchWithTrophies()
+        {
+            var (sm, pcs, ps, post) = Match(GameMode.death_match, 0, 1);
+            var (me, foe) = (pcs[0], pcs[1]);
             sm.DestructionStarted();
             me.stats.shotsFired = 4;
             ScoreManager.RegisterKill(1);
@@ -142,6 +165,8 @@ namespace Tests.Gameplay
             var won = Get<SummaryPlayerSession>(post, "_playerSession").trophies;
             Assert.Contains(won, x => x.type == TrophyType.MostShotsFired && x.playerId == foe.playerId);
             Assert.DoesNotContain(won, x => x.type == TrophyType.MostKills);
+            var bests = SettingsManager.persistentStats; // this match folded into the saved personal stats
+            Assert.Equal((4, 4f / 3, 0f), (bests.shotsFiredBest, bests.shotsFiredAverage, bests.KillCountAverage));
             ScoreManager.hasGameEnded = false;
         }
     }

@@ -6,7 +6,7 @@ namespace Tests.Gameplay
 {
     public class G8_Tests : EngineTest
     {
-        static void Meta(VoxelType t, bool indestructible, u.VoxelDynamics dyn)
+        internal static void Meta(VoxelType t, bool indestructible, u.VoxelDynamics dyn)
         {
             var m = ScriptableObject.CreateInstance<VoxelMetadata>();
             m.voxelType = t; m.isIndestructible = indestructible; m.durability = 100; m.dynamics = dyn;

@@ -25,7 +25,7 @@ namespace Tests.Gameplay
         }
 
         // The networked gizmo prefab (with its engine sound sources) and the local player who deploys it.
-        static PlayerCharacter Driver()
+        internal static PlayerCharacter Driver()
         {
             var prefab = EngineHost.CreatePrefab(SaveLoadManager.gizmoPrefabName, typeof(PhotonView), typeof(Rigidbody), typeof(u.Gizmo));
             Fill(prefab.GetComponent<u.Gizmo>(), 0);

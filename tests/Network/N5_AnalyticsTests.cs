@@ -119,5 +119,38 @@ namespace Tests.Network
             Assert.Equal((5, 9, true), (m.deaths, m.killPoints, m.dirty));
             Assert.Contains(4, LoginManager.player.states);             // meta states join the player's states
         }
+
+        // The match's end (ScoreManager's LevelCompleted): the summary the postgame screen shows.
+        [Fact]
+        public void N5_SessionSummaryNamesNemesisTargetAndTrophies()
+        {
+            var ps = Tests.Gameplay.G3_Tests.JoinRoomWith(2); ps[1].NickName = "Bob"; ps[2].NickName = "Cy";
+            PlayerCharacter.allPlayers.Clear();
+            var pcs = ps.Select(p => { var go = new GameObject(p.NickName); go.SetActive(false); var pc = go.AddComponent<PlayerCharacter>(); pc.photonView = go.AddComponent<PhotonView>(); pc.photonView.OwnerActorNr = p.ActorNumber; PlayerCharacter.allPlayers.Add(pc); return pc; }).ToArray();
+            var me = pcs[0]; int bob = ps[1].ActorNumber, cy = ps[2].ActorNumber;
+            foreach (var src in new[] { bob, cy, cy, -1 }) me.deaths.Add(new DeathRecord(src));       // Cy knocked me out most
+            foreach (var (t, kill) in new[] { (bob, true), (bob, true), (cy, true), (cy, false) }) me.hits.Add(new HitRecord(t, kill, false, false, false, WeaponFamily.melee));
+            me.stats.destruction = 40; ScoreManager.pointsScored = 7; ScoreManager.gameMode = GameMode.death_match; NetworkManager.SetStartMode(StartMode.timeTrial);
+            TrophyData Trophy(TrophyType t, string name, params GameMode[] modes)
+            {
+                var d = ScriptableObject.CreateInstance<TrophyData>(); Set(d, "type", t); Set(d, "name", name); Set(d, "alternateTextName", "Alt " + name); Set(d, "gameModesAllowed", modes.Length == 0 ? null : modes.ToList()); return d;
+            }
+            var col = ScriptableObject.CreateInstance<TrophyDataCollection>();
+            Set(col, "collection", Enum.GetValues<TrophyType>().Select(t => t == TrophyType.MostCoinsCollected ? Trophy(t, t + "", GameMode.bowling) : Trophy(t, t + "")).ToArray());
+            SingleMonoBehaviour<DataCollectionManager>.instance = null; Set(Add<DataCollectionManager>(), "trophyDataCollection", col);
+            var sm = Add<ScoreManager>(); var tr = new TrophyResults(); tr.mostKills.Set(ps[0].ActorNumber, 3); tr.gameWinningShot.Set(bob, 12); Set(sm, "trophyResults", tr);
+            var stats = Add<StatisticsManager>();
+
+            var sum = stats.BuildPlayerSessionSummary(me, UserMetricsManager.LevelResult.won, 25);
+            Assert.Equal((3, 4, 4, 40, 7, 25, 1), (sum.kills, sum.deaths, sum.damage.taken, sum.damage.dealt, sum.points, sum.xp, sum.outcome));
+            Assert.Equal(("Cy", "Bob"), (sum.nemesis, sum.favoriteTarget));
+            Assert.Equal(19, sum.trophies.Count);                                                       // all but the coins trophy, not of this mode
+            Assert.Equal(("MostKills", me.playerId, 3), (sum.trophies[0].name, sum.trophies[0].playerId, sum.trophies[0].metric));
+            Assert.Equal(("Alt GameWinningShot", bob), sum.trophies.Where(t => t.type == TrophyType.GameWinningShot).Select(t => (t.name, t.playerId)).Single());   // in a match: its other name
+            me.deaths.Clear(); me.deaths.Add(new DeathRecord(-1)); me.hits.Clear();                       // only the baddies got me, I got nobody
+            sum = stats.BuildPlayerSessionSummary(me, UserMetricsManager.LevelResult.lost);
+            Assert.Equal(("Baddies", "None", 0), (sum.nemesis, sum.favoriteTarget, sum.outcome));
+            PlayerCharacter.allPlayers.Clear(); SingleMonoBehaviour<DataCollectionManager>.instance = null;
+        }
     }
 }

@@ -226,11 +226,40 @@ namespace Tests.UI
             Assert.True(u.Gizmo.allowFuelDrain);
             LoginManager.isAdmin = false;
         }
+        // The search tab: opens on the admin's own profile, then a searched player's details, online status, avatar and maps.
+        [Fact]
+        public void U5_SearchingToolShowsAPlayerAndTheirMaps()
+        {
+            lock (srv.State) foreach (var t in new[] { "Fort", "Dam" }) { var id = srv.State.NextId(); srv.State.Levels[id] = new GameServer.LevelRec { Id = id, Owner = bob.Ugid, Title = t, CreatedAt = GameServer.State.Now(), ActivatedAt = GameServer.State.Now() }; }
+            Tests.Network.N4_Tests.Scene();                   // the catalog: the default outfit for a player without one
+            var row = EngineHost.CreatePrefab("map", typeof(RectTransform), typeof(SearchingAdminUserMap));
+            Set(Part(row.GetComponent<SearchingAdminUserMap>(), "_components"), "nameText", new GameObject("n").AddComponent<TextMeshProUGUI>());
+            var tool = Tests.Network.N3_Tests.Ui<SearchingAdminTool>(t =>
+            {
+                var c = Get<object>(t, "_components"); Set(c, "animator", null);
+                foreach (var n in new[] { "playerAvatar", "playerAvatarFemale" }) new GameObject("rig", typeof(Animator)).transform.SetParent(Get<PlayerAvatar>(c, n).transform);
+                Set(Get<object>(t, "_prefabs"), "searchingAdminUserMap", row.GetComponent<SearchingAdminUserMap>());
+            });
+            var comp = Get<object>(tool, "_components"); var details = Get<TextMeshProUGUI>(comp, "detailsText");
+            Wait(() => details.text.StartsWith("Name: Admin") && details.text.Contains("Maps: 0")); Assert.Equal("x", details.text);
+            Get<TMP_InputField>(comp, "searchInput").text = bob.Ugid.ToString();
+            tool.UE_Search();
+            Assert.True(Wait(() => details.text.Contains("Maps: 2")));
+            Assert.Contains("Name: Bob", details.text); Assert.Contains("Crystals: 9", details.text); Assert.Contains("Online Status: offline", details.text);
+            var maps = Get<List<SearchingAdminUserMap>>(comp, "searchingAdminUserMaps");
+            Assert.Equal(new[] { "Dam", "Fort" }, maps.Select(m => Get<TextMeshProUGUI>(Get<object>(m, "_components"), "nameText").text).OrderBy(x => x));
+            Assert.NotNull(Get<Animator>(comp, "animator"));  // the shown rig's animator, its entry played
+            Get<TMP_InputField>(comp, "searchInput").text = "999999";   // no such player: the list empties, the details stay
+            tool.UE_Search();
+            Wait(() => false, 800);
+            Assert.Empty(maps); Assert.Contains("Name: Bob", details.text);
+        }
+
             [Fact]
         public void U5_ModerationListsPendingLevelsAndRejectsTheSelected()
         {
             int Level(string title, bool live) { lock (srv.State) { var id = srv.State.NextId(); srv.State.Levels[id] = new GameServer.LevelRec { Id = id, Owner = bob.Ugid, Title = title, CreatedAt = GameServer.State.Now(), UpdatedAt = GameServer.State.Now(), ActivatedAt = live ? GameServer.State.Now() : null }; return id; } }
-            var castle = Level("Castle", false); Level("Moat", false); Level("Hill", true);
+            var castle = Level("Castle", false); var moat = Level("Moat", false); Level("Hill", true);
             LoginManager.user.ugid = me.Ugid; LoginManager.isAdmin = true;
             SingleMonoBehaviour<SaveLoadManager>.instance = null; Add<SaveLoadManager>();
             SingleMonoBehaviour<UIManager>.instance = null; Add<UIManager>();
@@ -260,6 +289,11 @@ namespace Tests.UI
             EngineHost.RunFor(2.6f); // then the list is fetched again
             Assert.True(Wait(() => index.gridView.MenuItems.Count(m => m.activeSelf) == 1));
             Assert.False(Row("Moat").Checkbox.isOn);
+            Row("Moat").Checkbox.isOn = true; index.OpenMultiActionModal();
+            index.ApproveSelectedLevels();                    // activated on the server, then the list is fetched again
+            Assert.True(Wait(() => { lock (srv.State) return srv.State.Levels[moat].ActivatedAt != null; }));
+            EngineHost.RunFor(2.6f);
+            Assert.True(Wait(() => !index.gridView.MenuItems.Any(m => m.activeSelf)));
             LoginManager.isAdmin = false;
         }
     }

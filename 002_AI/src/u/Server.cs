@@ -912,7 +912,7 @@ namespace u
             WWWForm form = new WWWForm();
             form.AddField("key", "");
 
-            return SendAsTRoutine<CompletePersonalTreasureHuntKeyResponseAdmin>($"{Server.admin}player/{ugid}/personaltreasurehunt/reset", successHandler, errorHandler);
+            return SendAsTRoutine<CompletePersonalTreasureHuntKeyResponseAdmin>($"player/{ugid}/personaltreasurehunt/reset", successHandler, errorHandler);
         }
         #endregion
 

@@ -1,0 +1,108 @@
+using System.Collections.Generic;
+using Photon.Pun;
+using UnityEngine;
+using Xunit;
+using M5 = Tests.Meta.M5_Tests;
+
+namespace Tests.Gameplay
+{
+    public class G6_InputTests : EngineTest
+    {
+        // The local player as its prefab holds it, joined to a room, with the camera, HUD ammo tray, fire button and nameplates.
+        internal static PlayerCharacter Me()
+        {
+            Tests.AI.A3_AgentTests.JoinRoom();
+            var chat = ScriptableObject.CreateInstance<ChatColorData>();
+            Set(chat, "Colors", new List<global::UI.Systems.Social.Chat.ChatColor> { new() { id = "player" }, new() { id = "stranger" }, new() { id = "friend" }, new() { id = "group" } });
+            chat.InitializeColorMap(); EngineHost.RegisterResource("Data/Templates/ChatColors", chat);
+            var go = new GameObject("pc"); go.SetActive(false);
+            var pc = go.AddComponent<PlayerCharacter>(); pc.photonView = go.AddComponent<PhotonView>();
+            pc.photonView.OwnerActorNr = PhotonNetwork.LocalPlayer.ActorNumber;
+            pc.rb = go.AddComponent<Rigidbody>(); go.AddComponent<SphereCollider>();
+            var bar = new GameObject("bar"); bar.SetActive(false); pc.healthbar = bar.AddComponent<HealthbarBillboard>();
+            G1_Tests.Path(go.transform, "Avatar_Mesh/Avatar_Animator", typeof(Animator));
+            G1_Tests.Path(go.transform, "Avatar_Mesh/Avatar_Animator/GR_CHEST/Jetpack_Offset");
+            G1_Tests.Path(go.transform, "InvulnBuffFX");
+            Set(pc, "atlasedMesh", G1_Tests.Path(go.transform, "Avatar_Mesh/Body", typeof(SkinnedMeshRenderer)).GetComponent<SkinnedMeshRenderer>());
+            Set(pc, "meleeWeapon", G1_Tests.Path(go.transform, "Avatar_Mesh/Avatar_Animator/GR_R_HAND/Bazooka_Offset/MeleeHammerA"));
+            new GameObject("cm", typeof(Camera)).AddComponent<CameraManager>();
+            var gsm = GameStateManager.instance; gsm.blockExplosionPrefabs = gsm.hitEffectZap = new[] { EngineHost.CreatePrefab("boom", typeof(ParticleSystem)) };
+            var plate = EngineHost.CreatePrefab("plate"); G1_Tests.Path(plate.transform, "Contents/MeterElement/Background", typeof(MeshRenderer));
+            M5.Ui<UIManager>(ui => Set(ui, "healthbarPrefab", M5.Wire(plate.AddComponent<HealthbarBillboard>())));
+            M5.Ui<MiniGame.GadgetLoadoutTray>(); M5.Ui<InteractButton>().enabled = false; // (only its fire event is used)
+            go.SetActive(true);
+            PlayerCharacter.localInstance = pc; PlayerCharacter.allPlayers.Clear(); PlayerCharacter.allPlayers.Add(pc);
+            pc.hp = pc.maxHp = 100; pc.livesLeft = 3; pc.team = 1; pc.rb.useGravity = false; // (no floor here)
+            SaveLoadManager.weaponPrefabs = new GameObject[(int)WeaponFamily.none];
+            return pc;
+        }
+
+        // A gun prefab as the PrefabLoader hands it over, firing the given projectile prefab.
+        internal static T Gun<T>(WeaponFamily id, GameObject bullet, int shots = 5) where T : Weapon
+        {
+            var gun = EngineHost.CreatePrefab(id.ToString(), typeof(T));
+            new GameObject("Handle").transform.SetParent(gun.transform, false);
+            var w = gun.GetComponent<T>(); w.shotsPerClip = shots; w.fireForce = 30;
+            Set(w, "bulletPrefab", bullet);
+            if (bullet) PhotonNetwork.DefaultPool.ResourceCache[bullet.name] = bullet;
+            SaveLoadManager.weaponPrefabs[(int)id] = gun;
+            return w;
+        }
+
+        internal static GameObject Projectile<T>(string name, float life) where T : Bullet
+        {
+            var p = EngineHost.CreatePrefab(name, typeof(PhotonView), typeof(Rigidbody), typeof(SphereCollider), typeof(T));
+            p.GetComponent<Rigidbody>().useGravity = false; p.GetComponent<T>().lifeTime = life;
+            return p;
+        }
+
+        // An enemy bot standing still at a point, past its spawn invulnerability.
+        internal static global::AI.AgentController Enemy(Vector3 at)
+        {
+            Tests.AI.A3_AgentTests.AgentPrefab("Enemy", global::AI.Core.AIType.small, new global::AI.Core.ActionNode("Idle", _ => { })).GetComponent<Rigidbody>().isKinematic = true;
+            Assert.True(global::AI.Core.AIManager.SpawnNoLimit("Enemy", at));
+            var ai = global::AI.Core.AIManager.allAis[^1]; ai.team = 2; ai.gameObject.layer = Layer.bot;
+            return ai;
+        }
+
+        internal static void Press(KeyCode key) { Input.SetKey(key, true); EngineHost.Step(1); Input.SetKey(key, false); EngineHost.Step(1); }
+
+        [Fact]
+        public void G6_KeysSwingJumpDashAndFire()
+        {
+            var pc = Me();
+            Application.logMessageReceived += (c, s, t) => { if (t == LogType.Exception) System.Console.WriteLine("ERR " + c + "\n" + s); };
+            var rocket = Projectile<Rocket>("Rocket", 5);
+            Gun<HandHeldWeapon>(WeaponFamily.bazooka, rocket);
+            var enemy = Enemy(new Vector3(0, 0, 2));
+            EngineHost.RunFor(1.1f);
+
+            Press(KeyCode.E); // the hammer
+            EngineHost.RunFor(1f);
+            Assert.Equal(75f, enemy.hp);
+
+            Press(KeyCode.Space);
+            Assert.Equal(7f, pc.rb.velocity.y, 1);
+            pc.rb.velocity = Vector3.zero;
+            Press(KeyCode.LeftShift);
+            Assert.Equal(20f, pc.rb.velocity.z, 1); // dashes ahead
+            pc.rb.velocity = Vector3.zero;
+            Press(KeyCode.LeftShift);
+            Assert.Equal(0f, pc.rb.velocity.z); // once per cooldown
+
+            pc.rb.position = pc.transform.position = Vector3.zero;
+            enemy.rb.position = enemy.transform.position = new Vector3(2, 0, 20);
+            pc.CmdSetWeapon(WeaponFamily.bazooka); // picked up
+            EngineHost.RunFor(1f);
+            Assert.True(pc.hasWeapon);
+            Assert.Equal(5, pc.CurrentWeapon.shotsLeft);
+            Input.SetMouseButton(0, true); EngineHost.Step(1); Input.SetMouseButton(0, false); EngineHost.Step(1); // fires on release
+            Assert.Equal(4, pc.CurrentWeapon.shotsLeft);
+            Assert.Single(Object.FindObjectsOfType<Rocket>());
+            EngineHost.RunFor(1.5f);
+            System.Console.WriteLine("HP " + (enemy ? enemy.hp : -99) + " " + (enemy? enemy.transform.position : Vector3.zero) + " rockets " + Object.FindObjectsOfType<Rocket>().Length);
+            Assert.True(enemy == null); // the rocket, aimed off-centre, reached it: 80 more damage
+            Assert.Empty(Object.FindObjectsOfType<Rocket>());
+        }
+    }
+}
