@@ -230,6 +230,8 @@ namespace GameServer
                 if (!(days[me.DailyClaims % days.Count]["skus"]?.Values<int>().Contains(choice) ?? false) || !Skus.TryGetValue(choice, out var sku)) return Reply.Error(400, "choice", "not offered today");
                 me.LastDailyClaim = today; me.DailyClaims++;
                 var y = GivePackage(me, sku["package"] as JObject ?? new JObject());
+                // The bonus for watching an ad: the day's ad_reward package on top (the game sends watch_ad before the ad plays).
+                if (req["watch_ad"] == "true" && days[(me.DailyClaims - 1) % days.Count]["ad_reward"] is JObject ad) y.AddRange(GivePackage(me, ad));
                 return Reply.Json(new { purchased = new { records = y.Select(o => JObject.FromObject(o)).Select(o => new { kind = (string)o["kind"], quantity = (int)o["quantity"] }).ToArray() } });
             }));
 

@@ -31,7 +31,7 @@ namespace ExitGames.Client.Photon
         public bool ReuseEventInstance { get; set; }
         public int RoundTripTime { get; internal set; }
         // The server clock in milliseconds (wraps like an int), running with the engine's clock; 0 until connected, as before the clock is synced.
-        public int ServerTimeInMilliSeconds => connected ? (int)(UnityEngine.Time.realtimeSinceStartupAsDouble * 1000) | 1 : 0;
+        public int ServerTimeInMilliSeconds => connected ? (int)((double)UnityEngine.Time.realtimeSinceStartup * 1000) | 1 : 0;
     }
 }
 

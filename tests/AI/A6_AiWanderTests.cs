@@ -6,7 +6,7 @@ namespace Tests.AI
 {
     public class A6_AiWanderTests : EngineTest
     {
-        static void Scene()
+        internal static void Scene()
         {
             A3_AgentTests.JoinRoom();
             AiWander.allAis.Clear(); PlayerCharacter.allPlayers.Clear();
@@ -81,14 +81,15 @@ namespace Tests.AI
             var mode = ScoreManager.gameMode; ScoreManager.gameMode = GameMode.tower_defence; BaitGunBullet.bait.Clear();
             PhotonNetwork.DefaultPool.ResourceCache["Wander"].GetComponent<BotAI>().endReachedDistance = 1.5f;
             var bait = EngineHost.CreatePrefab("Bait", typeof(PhotonView), typeof(Rigidbody), typeof(BaitGunBullet));
-            bait.GetComponent<Rigidbody>().isKinematic = true;
+            bait.GetComponent<Rigidbody>().isKinematic = true; Set(bait.GetComponent<BaitGunBullet>(), "lifeTime", 60f);
             PhotonNetwork.DefaultPool.ResourceCache["Bait"] = bait;
             bait = PhotonNetwork.Instantiate("Bait", new Vector3(10, 1.5f, 0), Quaternion.identity, 0, new object[] { 7, Vector3.zero, null });
             var home = new GameObject("home", typeof(SphereCollider), typeof(Rigidbody)) { tag = "DefenceHome" };
-            home.transform.position = new Vector3(10, 1.5f, 16);
+            home.transform.position = new Vector3(10, 1.5f, 16); home.GetComponent<Rigidbody>().useGravity = false;
             var a = AiWander.Spawn("Wander", new Vector3(0, 1, 0), Quaternion.identity, 2, 3).GetComponent<AiWander>();
+            a.rb.useGravity = false; // the ground is for path finding only
             string State() => Get<object>(a, "state") + "/" + Get<object>(a, "walkTarget");
-            Assert.True(EngineHost.RunUntil(() => State() == "walking/bait", 120));
+            Assert.True(EngineHost.RunUntil(() => State() == "walking/bait", 120), State()); // bait draws it first
             Assert.True(EngineHost.RunUntil(() => bait == null, 900), State() + a.transform.position); // walked up to the bait and ate it
             Assert.Empty(BaitGunBullet.bait);
             Assert.True(EngineHost.RunUntil(() => State() == "doingAttack/homeBase", 900), State() + a.transform.position); // then to the base

@@ -1,4 +1,6 @@
 using AI;
+using Photon.Pun;
+using Tests.Gameplay;
 using AI.Core;
 using UnityEngine;
 using Xunit;
@@ -22,6 +24,44 @@ namespace Tests.AI
             Assert.Equal(goal, bot.Target);
             Assert.True(bot.transform.position.z > 3f, bot.transform.position.ToString());
             AIManager.allAis.Clear();
+        }
+
+        [Fact]
+        public void A7_BaddieDeploysAndDrivesAGizmo()
+        {
+            A6_AiWanderTests.Scene();
+            var ground = new GameObject("ground", typeof(BoxCollider)).transform; ground.localScale = new Vector3(200, 1, 200);
+            ground.gameObject.layer = 24; // a floor of blocks: the bot's feet find it
+            var me = PlayerCharacter.localInstance; // the player it drives at
+            me.tr = me.transform; me.team = 1; me.hp = 100; me.livesLeft = 1; me.tr.position = new Vector3(0, 1, 40);
+            me.photonView.OwnerActorNr = PhotonNetwork.LocalPlayer.ActorNumber;
+            PlayerCharacter.allPlayers.Add(me);
+            G9_Tests.GizmoData();
+            G11_Tests.MetaOf(VoxelType.blockRed, 5); G11_Tests.MetaOf(VoxelType.gizmoSteeringWheelL1, 5);
+            var prefabs = new GameObject[VoxelMetadata.all.Length]; // the blocks, as the PrefabLoader hands them over
+            foreach (var t in new[] { VoxelType.blockRed, VoxelType.gizmoSteeringWheelL1 })
+            {
+                var p = prefabs[(int)t] = EngineHost.CreatePrefab(t.ToString(), t == VoxelType.blockRed ? typeof(VoxelData) : typeof(u.SteeringWheel), typeof(BoxCollider));
+                p.GetComponent<VoxelData>().voxelType = t; p.layer = 24;
+            }
+            SaveLoadManager.SetBlockPrefabs(prefabs);
+            var gizmo = EngineHost.CreatePrefab(SaveLoadManager.gizmoPrefabName, typeof(PhotonView), typeof(Rigidbody), typeof(u.Gizmo));
+            G11_Tests.Fill(gizmo.GetComponent<u.Gizmo>(), 0);
+            PhotonNetwork.DefaultPool.ResourceCache[SaveLoadManager.gizmoPrefabName] = gizmo;
+            var built = new GameObject("built"); // the AI's gizmo, as shipped in StreamingAssets: a block under a steering wheel
+            foreach (var (t, y) in new[] { (VoxelType.blockRed, 1), (VoxelType.gizmoSteeringWheelL1, 3) })
+            {
+                var b = Object.Instantiate(prefabs[(int)t]); b.transform.SetParent(built.transform); b.transform.localPosition = new Vector3(0, y, 0);
+            }
+            System.IO.Directory.CreateDirectory(Application.streamingAssetsPath + "/gizmo");
+            System.IO.File.WriteAllBytes(FileLocations.AiGizmoPath(3), GameArchive.SaveArchive(built, null));
+            Object.Destroy(built);
+            SaveLoadManager.cachedAiGizmo[3] = null; LoginManager.user = new UserRecord { ugid = 5 };
+            SingleMonoBehaviour<CameraWeatherManager>.instance = null; Add<SaveLoadManager>(); Add<CameraWeatherManager>();
+
+            var a = AiWander.Spawn("Wander", new Vector3(0, 1, 0), Quaternion.identity, 2, 3).GetComponent<AiWander>();
+            string log = ""; Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log && log.Length < 3000) log += m + st + "\n"; };
+            Assert.True(EngineHost.RunUntil(() => { if (Time.frameCount % 20 == 0) log += a.transform.position + " " + Get<object>(a, "state") + a.rb.velocity + a.agent.Target + "\n"; return a.isDriving; }, 1200), log);
         }
     }
 }

@@ -121,10 +121,10 @@ namespace Tests.Gameplay
             return errs;
         }
 
-        static VoxelData[] Blocks() => ConstructionGameStateManager.level.GetComponentsInChildren<VoxelData>();
+        internal static VoxelData[] Blocks() => ConstructionGameStateManager.level.GetComponentsInChildren<VoxelData>();
 
         // A finger tap (or a hold of some seconds) at the screen centre.
-        static void Tap(float hold = 0f)
+        internal static void Tap(float hold = 0f)
         {
             Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f);
             Input.SetTouches(new Touch()); Input.SetMouseButton(0, true);
@@ -137,7 +137,7 @@ namespace Tests.Gameplay
         }
 
         // Free build camera with taps on the world (the first frame after the palette closed is swallowed).
-        static void TapMode()
+        internal static void TapMode()
         {
             CameraManager.instance.SetFreeCamera(true);
             Add<UnityEngine.EventSystems.EventSystem>();

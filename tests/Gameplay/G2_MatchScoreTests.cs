@@ -121,7 +121,7 @@ namespace Tests.Gameplay
             var data = new GameObject("data"); data.SetActive(false);
             Set(data.AddComponent<DataCollectionManager>(), "trophyDataCollection", trophies);
             data.SetActive(true);
-            G1_Tests.Place<StatisticsManager>(); G1_Tests.Place<SaveLoadManager>();
+            G1_Tests.Place<StatisticsManager>(); G1_Tests.Place<SaveLoadManager>(); Add<u.Server>();
             var bar = new GameObject("Healthbar"); bar.SetActive(false); // the name plate over others, with its meter
             G1_Tests.Path(bar.transform, "Contents/MeterElement/Background", typeof(MeshRenderer));
             var barPrefab = G1_Tests.Fill(bar.AddComponent<HealthbarBillboard>()); EngineHost.MakePrefab(bar); bar.SetActive(true);

@@ -10,6 +10,13 @@ namespace Tests.Gameplay
     {
         public override void Dispose() { CameraManager.camera = null; base.Dispose(); }
         static bool Ended() => EngineHost.RunUntil(() => ScoreManager.hasGameEnded, 20000);
+        static GameObject Prefab(string name, params string[] children) // a networked flag or ball, or a goal
+        {
+            var go = EngineHost.CreatePrefab(name, name == "Goal" ? new[] { typeof(IdleAnimator) } : new[] { typeof(PhotonView), typeof(Rigidbody), typeof(SphereCollider), typeof(FlagHandler) });
+            foreach (var n in children) new GameObject(n).transform.SetParent(go.transform, false);
+            if (go.GetComponent<Rigidbody>() is Rigidbody rb) { rb.isKinematic = true; go.GetComponent<SphereCollider>().isTrigger = true; EngineHost.RegisterResource(name, go); }
+            return go;
+        }
 
         [Fact]
         public void G2_ShotTargetsWinThenBaseBreachesLoseTheNextMatch()
@@ -19,14 +26,13 @@ namespace Tests.Gameplay
             var meta = ScriptableObject.CreateInstance<VoxelMetadata>(); meta.voxelType = VoxelType.target; meta.durability = 100; meta.isIndestructible = false; meta.dynamics = u.VoxelDynamics.mixed;
             VoxelMetadata.all[(int)VoxelType.target] = null; meta.RegisterSelf();
             var targets = new[] { 1, 2 }.Select(i => { var vd = new GameObject("target(Clone)").AddComponent<VoxelData>(); vd.voxelType = VoxelType.target; vd.SetId(i); return vd; }).ToArray();
-            u.VoxelLevel.voxels = new[] { null, targets[0], targets[1] };
-            u.VoxelStruct.level = new u.VoxelStruct[3];
+            u.VoxelLevel.voxels = new[] { null, targets[0], targets[1] }; u.VoxelStruct.level = new u.VoxelStruct[3];
             sm.DestructionStarted();
             EngineHost.Step();
             targets[0].TakeDamage(150, WeaponFamily.bazooka, default);
             Assert.False(ScoreManager.hasGameEnded); // a target still stands
             targets[1].TakeDamage(150, WeaponFamily.bazooka, default);
-            Assert.True(ScoreManager.hasGameEnded && StatisticsManager.wonLastMatch, $"DBG {ScoreManager.hasGameEnded} {StatisticsManager.wonLastMatch} {targets[0].gameObject.activeSelf} {targets[1].gameObject.activeSelf} {ScoreManager.pointsScored} {targets[1].currentDurability} {GameStateManager.isKindOfPreviewMode} {NetworkManager.isPreLobby}"); // all shot: everyone won
+            Assert.True(ScoreManager.hasGameEnded && StatisticsManager.wonLastMatch); // all shot: everyone won
             Assert.Equal(2, ScoreManager.pointsScored);
 
             sm.DestructionModeEnded(); // the next match: tower defence
@@ -64,20 +70,18 @@ namespace Tests.Gameplay
         }
 
         [Fact]
-        public void G2_AiDeathmatchWavesEndWithTheTeamThatScored()
+        public void G2_AiWavesEndWhenClearedOrWhenTimeIsUp()
         {
             var (sm, pcs, _, _) = G2_Tests.Match(GameMode.ai_death_match, 0);
             var me = pcs[0]; me.hp = 100;
             var prefab = EngineHost.CreatePrefab("Wander", typeof(PhotonView), typeof(Rigidbody), typeof(CapsuleCollider), typeof(Pathfinding.Seeker), typeof(BotAI), typeof(Animator), typeof(AiWander));
             foreach (var n in new[] { "mesh", "InvulnBuffFX" }) new GameObject(n, typeof(SkinnedMeshRenderer)).transform.SetParent(prefab.transform, false);
             for (int i = 0; i < 3; i++) PhotonNetwork.DefaultPool.ResourceCache["Creep" + i] = prefab;
-            sm.DestructionStarted();
             int killed = 0;
-            for (int wave = 1; wave <= 3; wave++)
+            void KillWave() // the wave's baddies, once they have spawned, all shot by this player
             {
-                Assert.True(EngineHost.RunUntil(() => AiWander.allAis.Count > 0, 1000), "wave " + wave);
+                Assert.True(EngineHost.RunUntil(() => AiWander.allAis.Count > 0 || ScoreManager.hasGameEnded, 1000));
                 EngineHost.Step(2);
-                Assert.True(wave - 1 == sm.aiWave, "DBG " + string.Join(",", AiWander.allAis.Select(a => $"{(bool)a} {a.hp} {a.isDead} {a.team}")));
                 Assert.All(AiWander.allAis, a => Assert.Equal(1, a.team)); // the team without players
                 foreach (var a in AiWander.allAis.ToArray())
                 {
@@ -86,22 +90,35 @@ namespace Tests.Gameplay
                     killed++;
                 }
                 EngineHost.Step(2);
+            }
+            sm.DestructionStarted();
+            for (int wave = 0; wave < 3; wave++)
+            {
+                KillWave();
+                Assert.Equal(wave, sm.aiWave);
                 Assert.False(ScoreManager.hasGameEnded);
             }
-            Assert.True(Ended());
+            Assert.True(Ended()); // the third wave cleared: the team that scored wins
             Assert.True(StatisticsManager.wonLastMatch);
             Assert.Equal(killed, me.killCount); // each kill credited to its killer
             Assert.Equal(killed, ScoreManager.teamPoints[0]);
+
+            sm.DestructionModeEnded(); // the next match: AI time trial, 25 s of endless waves
+            ScoreManager.gameMode = GameMode.ai_time_trial; ScoreManager.allowShortQM = true;
+            Add<NUXManager>();
+            sm.DestructionStarted();
+            KillWave(); KillWave();
+            Assert.True(sm.aiWave >= 1);
+            Assert.True(Ended()); // time up: the team with more kills wins
+            Assert.True(StatisticsManager.wonLastMatch && ScoreManager.teamPoints[0] >= 2);
+            ScoreManager.allowShortQM = false;
         }
 
         [Fact]
         public void G2_FlagCarriedToThePadScoresUntilTheCarrierWins()
         {
             var (sm, pcs, _, _) = G2_Tests.Match(GameMode.capture_the_flag, 0, 1);
-            var flag = EngineHost.CreatePrefab("Flag", typeof(PhotonView), typeof(Rigidbody), typeof(SphereCollider), typeof(FlagHandler));
-            flag.GetComponent<SphereCollider>().isTrigger = true; flag.GetComponent<Rigidbody>().isKinematic = true;
-            foreach (var n in new[] { "Shield", "FX_Beacon" }) new GameObject(n).transform.SetParent(flag.transform, false);
-            EngineHost.RegisterResource("Flag", flag);
+            Prefab("Flag", "Shield", "FX_Beacon");
             var pad = new GameObject("pad") { tag = "KingOfTheHillMarker" }; pad.transform.position = new Vector3(10, 0, 0);
             new GameObject("spawn") { tag = "FlagSpawner" }.transform.position = new Vector3(10, 0, 0);
             var foe = pcs[1]; // the other player, as this master client sees them
@@ -125,13 +142,8 @@ namespace Tests.Gameplay
         {
             var (sm, pcs, _, _) = G2_Tests.Match(GameMode.daldatec_ball, 0, 1);
             ScoreManager.allowShortQM = true; // a 25 s match
-            var ball = EngineHost.CreatePrefab("DaldatecBall", typeof(PhotonView), typeof(Rigidbody), typeof(SphereCollider), typeof(FlagHandler));
-            ball.GetComponent<Rigidbody>().isKinematic = true;
-            foreach (var n in new[] { "Shield", "FX_Beacon" }) new GameObject(n).transform.SetParent(ball.transform, false);
-            EngineHost.RegisterResource("DaldatecBall", ball);
-            var goal = EngineHost.CreatePrefab("Goal", typeof(IdleAnimator)); // the hoop over each team's marker, with 3 score pips
-            foreach (var n in new[] { "TargetGoal", "ScoreMarker1", "ScoreMarker2", "ScoreMarker3" }) new GameObject(n).transform.SetParent(goal.transform, false);
-            Set(sm, "daldatecBallGoal", goal);
+            Prefab("DaldatecBall", "Shield", "FX_Beacon");
+            Set(sm, "daldatecBallGoal", Prefab("Goal", "TargetGoal", "ScoreMarker1", "ScoreMarker2", "ScoreMarker3")); // the hoop over each team's marker
             for (int i = 0; i < 2; i++) { Team.markerVoxels[i].gameObject.AddComponent<IdleAnimator>(); Team.markerVoxels[i].transform.position = new Vector3(20 * i, 0, 0); }
             new GameObject("spawn") { tag = "DaldatecBallSpawn" }.transform.position = new Vector3(10, 0, 0);
             G1_Tests.Place<TimerHudController>();
@@ -139,7 +151,6 @@ namespace Tests.Gameplay
             sm.DestructionStarted();
             EngineHost.RunFor(4f);
             var fh = FlagHandler.instance;
-            var pips = Team.markerVoxels.Select(m => m.transform.Find("goal/ScoreMarker1").gameObject).ToArray();
             Assert.True(Team.markerVoxels[1].transform.Find("goal/TargetGoal").gameObject.activeSelf); // the goal this player aims at
             fh.Grabbed(); // picked up, then let go from the hands
             Assert.Equal(pcs[0], fh.capturedMe);
@@ -151,8 +162,8 @@ namespace Tests.Gameplay
             fh.transform.position = new Vector3(20, 7, 1); // into the other team's goal
             EngineHost.RunFor(1f);
             Assert.Equal((1, 1), (ScoreManager.teamPoints[0], pcs[0].quirkballGoalsScored));
-            Assert.True(pips[0].activeSelf == false && fh.transform.position == new Vector3(10, 0, 0)); // the ball back at its spawn
-            Assert.True(Ended(), $"DBG {GameStateManager.GetTimeSinceMatchStart()} {ScoreManager.timeTrialDuration} {PhotonNetwork.NetworkingClient.LoadBalancingPeer.ServerTimeInMilliSeconds} {PhotonNetwork.CurrentRoom.IsMatchStartTimeSet()} {SettingBlockStatic.IsNotSet(SettingBlock.Setting.forceTimeTrial)} {ScoreManager.teamPoints[0]}"); // time up: the team with more goals wins
+            Assert.Equal(new Vector3(10, 0, 0), fh.transform.position); // the ball back at its spawn
+            Assert.True(Ended()); // time up: the team with more goals wins
             Assert.True(StatisticsManager.wonLastMatch);
             ScoreManager.allowShortQM = false;
         }

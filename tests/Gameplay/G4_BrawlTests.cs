@@ -41,7 +41,7 @@ namespace Tests.Gameplay
                 SingleMonoBehaviour<GameStateManager>.instance.floatingTextPrefab = EngineHost.CreatePrefab("ft", typeof(TMPro.TextMeshPro), typeof(FloatingText));
                 EngineHost.Build(() => { new GameObject("astar").AddComponent<Pathfinding.AstarPath>(); new GameObject("save").AddComponent<SaveLoadManager>(); new GameObject("socket").AddComponent<u.SocketManager>();
                     var nvr = new GameObject("nvr").AddComponent<NewtonVR.NVRPlayer>(); nvr.RightHand = new GameObject("hand").AddComponent<NewtonVR.NVRHand>(); });
-                M5.Ui<MatchQueue>(); M5.Ui<UIManager>();
+                M5.Ui<MatchQueue>(); M5.Ui<UIManager>(); HUDEdgeEffectManager.instance = null; M5.Ui<HUDEdgeEffectManager>(); DeluxeTonemapper.instance = null; Add<DeluxeTonemapper>();
                 var map = new GameObject("Minimap", typeof(RectTransform)); map.SetActive(false); map.AddComponent<MinimapController>().enabled = false; map.SetActive(true); // the HUD's map, hidden
                 var gun = ScriptableObject.CreateInstance<GadgetItemData>(); gun.WeaponFamilyId = WeaponFamily.bazooka; var gadget = new GadgetRecord { gadget = "g01001", stats = new GadgetStats() }; Set(gadget, "gadgetItemData", gun); // as the catalog resolves it
                 SaveLoadManager.weaponPrefabs = new GameObject[(int)WeaponFamily.none]; G6_InputTests.Gun<HandHeldWeapon>(WeaponFamily.bazooka, G6_InputTests.Projectile<Rocket>("Rocket", 5));
@@ -56,10 +56,10 @@ namespace Tests.Gameplay
                 foreach (var n in new[] { "Avatar_Mesh/Avatar_Animator", "InvulnBuffFX" }) G1_Tests.Path(go.transform, n);
                 go.transform.Find("Avatar_Mesh/Avatar_Animator").gameObject.AddComponent<Animator>();
                 Set(pc, "atlasedMesh", G1_Tests.Path(go.transform, "Avatar_Mesh/Body", typeof(SkinnedMeshRenderer)).GetComponent<SkinnedMeshRenderer>());
-                go.SetActive(true); PlayerCharacter.localInstance = pc; pc.hp = pc.maxHp = 100;
+                go.SetActive(true); PlayerCharacter.localInstance = pc; pc.hp = pc.maxHp = 100; pc.livesLeft = 3;
 
                 var host = new GameObject("MiniGames"); host.SetActive(false); host.AddComponent<PhotonView>();
-                foreach (var t in new[] { typeof(BackyardBrawlMiniGame), typeof(OutpostRace), typeof(ChallengeRace), typeof(QuickMatchRace) }) ((MonoBehaviour)host.AddComponent(t)).enabled = false;
+                foreach (var t in new[] { typeof(BackyardBrawlMiniGame), typeof(OutpostRace), typeof(ChallengeRace), typeof(QuickMatchRace), typeof(Tag), typeof(Infection), typeof(KeepAway), typeof(Rampage) }) ((MonoBehaviour)host.AddComponent(t)).enabled = false;
                 host.SetActive(true); // the scene holds every mode's game, off until its place starts it
                 GameStateManager.gameState = GameState.destruction; GameStateManager.gameStarted = true; // the arrival's countdown done
                 Add<ScoreManager>().DestructionStarted(); // arriving in the arena
@@ -94,7 +94,7 @@ namespace Tests.Gameplay
                 brawl.RegisterAssist(BackyardBrawlTarget.Turret);
                 Assert.Equal(19, hud.GetScore());
 
-                pc.TakeDamage(500, -1, WeaponFamily.none, false); // the player falls: the streak ends, its score posted
+                pc.TakeDamage(500, -1, WeaponFamily.none, false);
                 EngineHost.Step(2);
                 Assert.False(BackyardBrawlMiniGame.SessionIsActive);
                 Assert.True(SingleWindow<OutpostMiniGamePostMatch>.instance.gameObject.activeSelf);

@@ -11,7 +11,7 @@ namespace Tests.Gameplay
         static PlayerCharacter Pc(int actor, Vector3 pos)
         {
             var go = new GameObject("pc" + actor); go.SetActive(false);
-            var pc = go.AddComponent<PlayerCharacter>();
+            var pc = go.AddComponent<PlayerCharacter>(); pc.playerAvatar = go.AddComponent<PlayerAvatar>();
             pc.photonView = go.AddComponent<PhotonView>();
             pc.photonView.OwnerActorNr = actor;
             go.transform.position = pos; pc.tr = go.transform; pc.hp = 10;
@@ -98,6 +98,30 @@ namespace Tests.Gameplay
             Assert.Equal(3, Infection.infected.Count);
             Assert.Equal(2f, first.stats["TagCount"]);
             Assert.True(ScoreManager.hasGameEnded);
+            Assert.Equal(1f, Get<PlayersVar<float>>(HighestPointReached.instance, "height").Get(pcs[1]).v); // the heights climbed, kept through the match
+
+            // the roulette: entering the match, the game state spins a portrait per player; after 6 s the host's pick is infected
+            sm.DestructionModeEnded();
+            foreach (var p in pcs) p.team = 0;
+            sm.DestructionStarted();
+            pcs[1].tr.position = new Vector3(4, 9, 0); EngineHost.Step(2); pcs[1].tr.position = new Vector3(4, 1, 0); // a jump
+            SingleMonoBehaviour<RoulettePicker>.instance = null;
+            var items = Enumerable.Range(0, 4).Select(i => Tests.Meta.M5_Tests.Ui<RoulettePortraitItem>()).ToArray();
+            var picker = Tests.Meta.M5_Tests.Ui<RoulettePicker>(r => Set(r, "portraitList", items));
+            picker.SetPortraitList(); picker.StartRoulette(); // as GameStateManager does when an infection match starts with nobody infected
+            Assert.Equal(new[] { true, true, true, false }, items.Select(i => i.gameObject.activeSelf));
+            float Lit(RoulettePortraitItem i) => Get<CanvasGroup>(i, "portraitHighlight").alpha;
+            EngineHost.RunFor(3f);
+            Assert.False(Infection.HasInfected());
+            Assert.Equal(1f, Get<CanvasGroup>(picker, "portraitGroup").alpha);
+            Assert.Single(items.Take(3), i => Lit(i) > 0); // one lit at a time, spinning
+            EngineHost.RunFor(3.5f);
+            var chosen = Infection.infected.Single();
+            var item = items.Single(i => i.GetPlayer() == chosen);
+            Assert.Equal(Color.red, Get<UnityEngine.UI.Image>(item, "portraitBorder").color);
+            EngineHost.RunFor(3f); // the pick flickers, then the portraits fade
+            Assert.Equal(0f, Get<CanvasGroup>(picker, "portraitGroup").alpha);
+            Assert.Equal(9f, Get<PlayersVar<float>>(HighestPointReached.instance, "height").Get(pcs[1]).v);
 
             // rampage: blocks destroyed score for the hitter's team; the last block ends the match
             sm.DestructionModeEnded();

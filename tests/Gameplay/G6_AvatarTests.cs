@@ -1,4 +1,5 @@
 using System.Linq;
+using Daldatec.Catalog;
 using UnityEngine;
 using Xunit;
 
@@ -65,6 +66,48 @@ namespace Tests.Gameplay
             pc.TakeDamage(30, -1, WeaponFamily.none, false);
             Assert.Equal(100, pc.hp); // invulnerable for a while after respawning
             ScoreManager.gameMode = mode; GameStateManager.gameStarted = false; ScoreManager.playerRespawnPoints = points; Tests.AI.A3_AgentTests.ClearPopups();
+        }
+
+        [Fact]
+        public void G6_AvatarDressesFromItsPackedAppearance()
+        {
+            typeof(DyeItemManager).GetField("m_dyeItemDB", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+            foreach (var (id, c) in new[] { (1, Color.red), (2, Color.green), (3, Color.blue) })
+            {
+                var d = ScriptableObject.CreateInstance<DyeItemData>(); d.friendlyId = id; d.color = c; d.tags = new[] { DyeTag.skin }; d.sortOrder = new[] { 0f, 0f };
+                EngineHost.RegisterResource("Data/DyeItems/dye" + id, d);
+            }
+            var defaults = ScriptableObject.CreateInstance<AvatarDataDefaults>(); // every part's default item is 100
+            foreach (var f in typeof(AvatarDataDefaults).GetFields().Where(f => f.FieldType == typeof(int))) f.SetValue(defaults, 100);
+            EngineHost.RegisterResource("Data/AvatarDataDefaults", defaults);
+            Mesh M(string n) => new Mesh { name = n };
+            AvatarItemData Item(int id, params AlternateMesh[] alts)
+            {
+                var d = ScriptableObject.CreateInstance<AvatarItemData>();
+                MeshMaterialPair P(string n) => new MeshMaterialPair { mesh = M(n + id), material = new Material((Shader)null) };
+                d.MeshData = new AvatarItemMeshData { MeshMaterialPair = new[] { P("f"), P("m") }, AlternateMeshes = alts };
+                d.LookupData = new AvatarItemLookupData("item" + id, "", DollParts.Hat) { FriendlyId = id, FriendlyIdLookup = id + "v1" };
+                return d;
+            }
+            var items = new[] { Item(100), Item(101, new AlternateMesh { isNullMesh = true }, new AlternateMesh { altMaleMesh = M("short101") }) };
+            Tests.Meta.M2_Tests.Scene<AvatarItemManager>(a => { Set(a, "avatarItemData", items); a.avatarItemDataLookups = items.ToDictionary(i => i.LookupData.FriendlyIdLookup, i => i.LookupData); });
+
+            var ids = Enumerable.Repeat(100, 11).ToArray(); ids[(int)DollParts.Hat] = ids[(int)DollParts.Hair] = 101; ids[(int)DollParts.Feet] = 999; // an item not in the catalog
+            var alts = new int[11]; alts[(int)DollParts.Hat] = 2; alts[(int)DollParts.Hair] = 1; // the hat hidden, the hair under a cap
+            var primary = Enumerable.Repeat(2, 11).ToArray(); var team = Enumerable.Repeat(3, 11).ToArray();
+            var avatar = Add<PlayerAvatar>();
+            avatar.meshes = Enumerable.Range(0, 11).Select(i => new GameObject("part" + i).AddComponent<SkinnedMeshRenderer>()).ToList();
+            avatar.meshes[(int)DollParts.Hat].sharedMesh = M("old");
+            Application.logMessageReceived += (c, s, t) => System.Console.WriteLine("LOG " + t + " " + c + "\n" + s);
+            avatar.UpdateAvatar(7, AvatarOutfitData.PackData(new AvatarOutfitData(1, ids, alts, primary, team, 1, 3)), "portrait-url");
+            EngineHost.Step(2);
+            Assert.Equal("portrait-url", avatar.CharacterPortraitURL);
+            Assert.Equal("m100", avatar.meshes[(int)DollParts.Torso].sharedMesh.name); // the male body's mesh
+            Assert.Equal("m100", avatar.meshes[(int)DollParts.Feet].sharedMesh.name); // the part's default instead
+            Assert.Null(avatar.meshes[(int)DollParts.Hat].sharedMesh); // concealed by its null alternate
+            Assert.Equal("short101", avatar.meshes[(int)DollParts.Hair].sharedMesh.name);
+            var mat = avatar.meshes[(int)DollParts.Torso].material;
+            Assert.Equal((Color.green, Color.blue, Color.red), (mat.GetColor(MaterialProp.PrimaryDye), mat.GetColor(MaterialProp.TeamColor), mat.GetColor(MaterialProp.SkinColor)));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Daldatec.DataOld;
 using Photon.Pun;
 using UnityEngine;
 using Xunit;
@@ -12,6 +13,7 @@ namespace Tests.Gameplay
         internal static PlayerCharacter Me()
         {
             Tests.AI.A3_AgentTests.JoinRoom();
+            Application.logMessageReceived += (c, s, t) => { if (t == LogType.Exception || t == LogType.Error) System.Console.WriteLine("ERR " + c + "\n" + s); };
             var chat = ScriptableObject.CreateInstance<ChatColorData>();
             Set(chat, "Colors", new List<global::UI.Systems.Social.Chat.ChatColor> { new() { id = "player" }, new() { id = "stranger" }, new() { id = "friend" }, new() { id = "group" } });
             chat.InitializeColorMap(); EngineHost.RegisterResource("Data/Templates/ChatColors", chat);
@@ -34,6 +36,11 @@ namespace Tests.Gameplay
             PlayerCharacter.localInstance = pc; PlayerCharacter.allPlayers.Clear(); PlayerCharacter.allPlayers.Add(pc);
             pc.hp = pc.maxHp = 100; pc.livesLeft = 3; pc.team = 1; pc.rb.useGravity = false; // (no floor here)
             SaveLoadManager.weaponPrefabs = new GameObject[(int)WeaponFamily.none];
+            LoginManager.player = new ServerPlayer { meta = new ServerPlayer.Meta(), states = new int[0] };
+            var potato = ScriptableObject.CreateInstance<GadgetItemData>(); // the default gadget, whose hit effect a hammer blow shows
+            potato.WeaponFamilyId = WeaponFamily.potatoGun; potato.Tier = 1; potato.IndexInTier = 2; potato.CollisionEffectPrefab = gsm.hitEffectZap[0];
+            var rec = new GadgetRecord { gadget = "g01002" }; Set(rec, "gadgetItemData", potato);
+            InventoryManager.GadgetRecordCache = new[] { rec };
             return pc;
         }
 
@@ -57,9 +64,10 @@ namespace Tests.Gameplay
         }
 
         // An enemy bot standing still at a point, past its spawn invulnerability.
-        internal static global::AI.AgentController Enemy(Vector3 at)
+        internal static global::AI.AgentController Enemy(Vector3 at, float hp = 100)
         {
-            Tests.AI.A3_AgentTests.AgentPrefab("Enemy", global::AI.Core.AIType.small, new global::AI.Core.ActionNode("Idle", _ => { })).GetComponent<Rigidbody>().isKinematic = true;
+            var prefab = Tests.AI.A3_AgentTests.AgentPrefab("Enemy", global::AI.Core.AIType.small, new global::AI.Core.ActionNode("Idle", _ => { }));
+            prefab.GetComponent<Rigidbody>().isKinematic = true; prefab.GetComponent<global::AI.AgentController>().baseStats.maxHp = hp;
             Assert.True(global::AI.Core.AIManager.SpawnNoLimit("Enemy", at));
             var ai = global::AI.Core.AIManager.allAis[^1]; ai.team = 2; ai.gameObject.layer = Layer.bot;
             return ai;
@@ -71,7 +79,6 @@ namespace Tests.Gameplay
         public void G6_KeysSwingJumpDashAndFire()
         {
             var pc = Me();
-            Application.logMessageReceived += (c, s, t) => { if (t == LogType.Exception) System.Console.WriteLine("ERR " + c + "\n" + s); };
             var rocket = Projectile<Rocket>("Rocket", 5);
             Gun<HandHeldWeapon>(WeaponFamily.bazooka, rocket);
             var enemy = Enemy(new Vector3(0, 0, 2));
@@ -100,9 +107,47 @@ namespace Tests.Gameplay
             Assert.Equal(4, pc.CurrentWeapon.shotsLeft);
             Assert.Single(Object.FindObjectsOfType<Rocket>());
             EngineHost.RunFor(1.5f);
-            System.Console.WriteLine("HP " + (enemy ? enemy.hp : -99) + " " + (enemy? enemy.transform.position : Vector3.zero) + " rockets " + Object.FindObjectsOfType<Rocket>().Length);
             Assert.True(enemy == null); // the rocket, aimed off-centre, reached it: 80 more damage
             Assert.Empty(Object.FindObjectsOfType<Rocket>());
+            Assert.Equal(1, pc.stats.combos[1]); // a lone kill
+        }
+
+        [Fact]
+        public void G6_OneSwingKillsThreeForACombo()
+        {
+            var pc = Me();
+            var bots = new[] { Enemy(new Vector3(-1, 0, 2), 20), Enemy(new Vector3(0, 0, 2), 20), Enemy(new Vector3(1, 0, 2), 20), Enemy(new Vector3(0, 0, -3), 20) };
+            EngineHost.RunFor(1.1f);
+            Press(KeyCode.E);
+            EngineHost.RunFor(1f);
+            Assert.Equal(new[] { true, true, true, false }, System.Array.ConvertAll(bots, b => b == null)); // the one behind is spared
+            Assert.Equal(3, pc.hits.Count);
+            Assert.Equal(1, pc.stats.combos[3]);
+        }
+
+        [Fact]
+        public void G6_PickupsGiveBuffs()
+        {
+            var pc = Me(); Add<LightManager>();
+            Buff Pickup(BuffType t, float x)
+            {
+                var go = new GameObject(t + "Buff", typeof(SphereCollider)) { layer = Layer.buff }; go.transform.position = new Vector3(x, 0, 0);
+                var b = go.AddComponent<Buff>(); b.type = t; return b;
+            }
+            var got = new[] { Pickup(BuffType.shield, 0), Pickup(BuffType.bfg, 0.2f), Pickup(BuffType.extraLife, -0.2f) };
+            var reload = Pickup(BuffType.reload, 0.1f);
+            EngineHost.Step(2);
+            Assert.True(pc.hasShield && pc.hasBfg);
+            Assert.Equal((4, 1.5f), (pc.livesLeft, pc.GetBfgDamageMultiplyer()));
+            Assert.All(got, b => Assert.True(b == null)); // taken
+            Assert.True(reload != null); // nothing to reload: left lying
+            var second = Pickup(BuffType.shield, 0);
+            EngineHost.Step(2);
+            Assert.True(second != null); // one shield at a time
+            EngineHost.RunFor(21f);
+            Assert.False(pc.hasBfg); // worn off
+            EngineHost.RunFor(9f);
+            Assert.True(reload == null); // an untaken pickup lasts 30 s
         }
     }
 }

@@ -29,7 +29,7 @@ namespace Tests.Gameplay
             Assert.True(Wait(() => first != null));
             u.Server.TryPostClaimTreasureHuntKey(hunt.hunts[1].key, null, e => again = e);
             u.Server.TryPostClaimTreasureHuntKey("nokey", null, e => unknown = e);
-            u.Server.TryPostClaimPersonalTreasureHuntKey(personal.hunts[0].key, 1, null, e => outOfStep = e); // none claimed yet
+            u.Server.TryPostClaimPersonalTreasureHuntKey(personal.hunts[0].key, 2, null, e => outOfStep = e); // not two claimed
             u.Server.TryPostClaimPersonalTreasureHuntKey(personal.hunts[0].key, 0, r => second = r);
             Assert.True(Wait(() => again != null && unknown != null && outOfStep != null && second != null));
             Assert.Equal(ClaimTreasureHuntKeyResponse.TreasureHuntRewardType.credits, first.reward.GetReward());

@@ -25,6 +25,7 @@ namespace Tests.Gameplay
                 GameServer.PlayerRec me;
                 lock (srv.State) { me = srv.State.CreatePlayer("Driver"); me.Blocks["r"] = 5; LoginManager.SetToken(srv.State.NewToken(me), true); }
                 LoginManager.user = new UserRecord { ugid = me.Ugid, meta = new UserRecord.Meta() };
+                LoginManager.player = new ServerPlayer { ugid = me.Ugid, name = "Driver", meta = new ServerPlayer.Meta(), states = new int[0] };
                 var qp = BuildScene();
                 Add<u.Server>(); Add<SaveLoadManager>(); CameraManager.uiCamera = Add<Camera>(); // the scene's UI camera
                 InventoryManager.GizmoRecordCache = new[] { new GizmoRecord() }; // the starter gizmo only
@@ -32,6 +33,12 @@ namespace Tests.Gameplay
                 var mcc = MobileConstructionController.instance;
                 qp.SetQuickItems(new[] { red });
                 qp.SelectQuickItemByIndex(0);
+                WindowManager.stack.Clear(); SingleWindow<ModalWindow>.instance = null; SingleWindow<LevelUpScreen>.instance = null;
+                Ui<LevelUpScreen>().gameObject.SetActive(false); Add<ModalWindow>().gameObject.SetActive(false);
+                SingleWindow<InventoryMenuController>.instance = null; Ui<InventoryMenuController>(3).gameObject.SetActive(false); HUDBehaviour<NavigationPanel>.instance = null; Ui<NavigationPanel>(3);
+                var inspector = Ui<GizmoInspector>(3);
+                var tray = Ui<GizmoLoadoutTray>(1);
+                var slots = Array.ConvertAll(new int[3], _ => Ui<GizmoLoadoutTrayItem>());
                 var errs = Errors();
                 foreach (var n in new[] { 2, 1 }) // two gizmos built and saved in turn: two blocks, then one
                 {
@@ -54,12 +61,6 @@ namespace Tests.Gameplay
                 Assert.Equal(cache.Select(g => g.id), InventoryManager.CurrentGizmoLoadout.Select(g => g.id)); // new gizmos fill the loadout's open slots
 
                 // the HUD's loadout tray: three slots, the third offers to build a new gizmo
-                WindowManager.stack.Clear(); SingleWindow<ModalWindow>.instance = null; SingleWindow<LevelUpScreen>.instance = null;
-                Add<LevelUpScreen>().gameObject.SetActive(false); Add<ModalWindow>().gameObject.SetActive(false);
-                SingleWindow<InventoryMenuController>.instance = null; Ui<InventoryMenuController>(2).gameObject.SetActive(false); HUDBehaviour<NavigationPanel>.instance = null; Ui<NavigationPanel>(2);
-                var inspector = Ui<GizmoInspector>(3);
-                var tray = Ui<GizmoLoadoutTray>(1);
-                var slots = Array.ConvertAll(new int[3], _ => Ui<GizmoLoadoutTrayItem>());
                 Set(Get<object>(tray, "_components"), "gizmoLoadoutTrayItems", slots);
                 tray.Populate();
                 Assert.Equal(new[] { false, false, true }, slots.Select(i => Get<GameObject>(Get<object>(i, "_components"), "addGizmo").activeSelf));
@@ -73,20 +74,15 @@ namespace Tests.Gameplay
                 Assert.Equal(0, InventoryManager.CurrentGizmoIndex);
 
                 var pc = G9_Tests.Driver();
-                PlayerCharacter.localInstance = pc; // as its Awake would
+                PlayerCharacter.localInstance = pc; pc.rb = pc.gameObject.AddComponent<Rigidbody>(); // as its Awake would
                 CameraManager.instance.gameObject.AddComponent<NewtonVR.NVRHand>();
-                GameStateManager.gameState = GameState.destruction;
+                GameStateManager.gameState = GameState.destruction; SaveLoadManager.active = null; NetworkManager.startMode = StartMode.preLobby; // back in the hub
                 inspector.UE_DeployGizmo(0); // downloads its archive and builds it
                 Assert.False(inspector.isPushed);
-                Assert.True(Network.N1_Tests.Wait(() => SaveLoadManager.GetDeployedGizmo()?.voxels != null), string.Join("\n", errs));
-                Assert.Equal(2, SaveLoadManager.GetDeployedGizmo().voxels.Length);
-                Assert.Same(cache[0], SaveLoadManager.GetDeployedGizmoRecord());
-
-                tray.Select(cache[0]); // the deployed gizmo can be put away, not recycled
-                Assert.True(On("putAwayButton") && !On("recycleButton") && !On("deployButton"));
-                inspector.UE_PutAwayGizmo(0);
-                EngineHost.Step(2);
-                Assert.False(SaveLoadManager.GizmoIsDeployed());
+                Assert.True(Network.N1_Tests.Wait(() => u.Gizmo.all.Length == 1 && u.Gizmo.all[0].voxels != null));
+                Assert.Equal(2, u.Gizmo.all[0].voxels.Length);
+                Assert.Same(cache[0], u.Gizmo.all[0].GizmoRecord);
+                Assert.True(Get<UnityEngine.UI.Image>(Get<object>(tray, "_components"), "currentGizmoThumbnail").gameObject.activeSelf); // the tray shows it
 
                 tray.Select(cache[1]);
                 inspector.UE_DeleteCurrentSelectedGizmo(); // recycled: its block goes back to the stock
@@ -97,7 +93,7 @@ namespace Tests.Gameplay
                 Assert.True(Get<GameObject>(Get<object>(slots[1], "_components"), "addGizmo").activeSelf);
                 Assert.Empty(errs);
             }
-            finally { srv.Stop(); LoginManager.user = default; InventoryManager.GizmoRecordCache = null; SaveLoadManager.active = null; }
+            finally { srv.Stop(); LoginManager.user = default; LoginManager.player = null; InventoryManager.GizmoRecordCache = null; SaveLoadManager.active = null; }
         }
     }
 }

@@ -33,7 +33,6 @@ namespace Tests.Meta
         [Fact]
         public void M1_CurrencyModalRewardTileConfirmModalAndDlcOffer()
         {
-            Application.logMessageReceived += (m, s, t) => { if (t == LogType.Exception) Console.WriteLine("EXC " + m + "\n" + s); };
             M6_Tests.ResetCatalog(); MarketplaceController.Credits.label = "Credits";
             lock (srv.State)
             {
@@ -66,12 +65,11 @@ namespace Tests.Meta
             });
             u.Server.GetPlayerRecord(u.Server.RefreshPlayer);
             Assert.True(W.Wait(() => market.IsInitialized && LoginManager.player != null));
-            Console.WriteLine("DBG " + (market.currencyPurchaseModal == null) + " " + (Get<CurrencyPurchaseModal>(market, "m_currencyPurchaseModalPrefab") == null) + " " + (market.roleplaySetModal == null) + " " + Get<bool>(market, "_showDailyReward"));
             Assert.True(market.dailyRewardRecord.available && offer.gameObject.activeSelf); // the free reward is ready, the DLC is not owned
             var iap = Add<InAppPurchaseManager>(); EngineHost.Step(3);
 
             // the credits modal: the reward tile on top, one credit pack for crystals, the DLC offer moved in
-            try { market.OpenCurrencyPurchase(); } catch (Exception e) { Console.WriteLine("DBGX " + e); throw; }
+            market.OpenCurrencyPurchase();
             var modal = market.currencyPurchaseModal; var parts = Get<object>(modal, "_components");
             Assert.True(market.IsCurrencyModalOpen);
             Assert.Equal("Buy Credits", Get<TMPro.TextMeshProUGUI>(parts, "titleText").text);
@@ -108,9 +106,11 @@ namespace Tests.Meta
             iap.OnPurchaseFailed(Get<IStoreController>(iap, "controller").products.WithID(InAppPurchaseManager.tier1CrystalKey), PurchaseFailureReason.UserCancelled);
             Assert.Equal(-1, MarketplaceController.cachedDLCItem);
             lock (srv.State) Assert.Equal(7, me.Crystals);
-            // owned on the server (bought on another device): the refreshed player record hides the offer
+            // owned on the server (bought on another device): once the player record and the store's records reload, the offer hides
             lock (srv.State) me.Dlcs.Add(3);
             u.Server.GetPlayerRecord(u.Server.RefreshPlayer);
+            Assert.True(W.Wait(() => market.dlc_owned?.Length == 1));
+            market.GetMarketplaceRecords(null);
             Assert.True(W.Wait(() => !offer.gameObject.activeSelf));
         }
     }

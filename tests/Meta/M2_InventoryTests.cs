@@ -167,6 +167,23 @@ namespace Tests.Meta
         }
 
         [Fact]
+        public void M2_AdminGrantedTokensReachTheWallet()
+        {
+            lock (srv.State) { me.IsAdmin = true; me.Tokens[4] = 1; }
+            MarketplaceController.instance = null; Add<MarketplaceController>(); SingleWindow<VendingMachineMenu>.instance = null; var wallet = M5_Tests.Ui<VendingMachineMenu>(active: false);
+            var tool = M5_Tests.Ui<CheatAdminTool>();
+            var c = Get<object>(tool, "_components");
+            void In(string field, string text) => Get<TMPro.TMP_InputField>(c, field).text = text;
+            In("basicTokenInput", "3"); In("commonTokenInput", "2"); In("treasureInput", "0"); // a zero count sends nothing
+            tool.UE_Apply();
+            Assert.True(W.Wait(() => { lock (srv.State) return me.Tokens.GetValueOrDefault(4) == 4 && me.Tokens.GetValueOrDefault(1) == 2; }));
+            lock (srv.State) Assert.False(me.Tokens.ContainsKey(5));
+            TokenRecord.all = null;
+            wallet.Refresh(); // the wallet asks for the tokens again
+            Assert.True(W.Wait(() => TokenRecord.CountFromType(4) == 4 && TokenRecord.CountFromType(1) == 2));
+        }
+
+        [Fact]
         public void M2_LoadoutDefaultsRentalsAndRefusals()
         {
             ResetInventory();

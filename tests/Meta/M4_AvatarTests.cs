@@ -123,8 +123,10 @@ namespace Tests.Meta
             Assert.Equal(new[] { 2, 3 }, new[] { o.skinColorId, o.hairDyeId });
         }
 
-        [Fact]
-        public void M4_SalonEditSaveAndExit()
+        AvatarCustomizationController editor; DialogBox dialog; SplashScreen splash; PaperdollBody curvy;
+
+        // The avatar editor scene on top of Scene(), opened.
+        void Screen()
         {
             Scene();
             HUDBehaviour<HUDFindersFalls>.instance = null; SingleWindow<ModalWindow>.instance = null; SingleModalContent<DialogBox>.instance = null; SingleWindow<OptionsManager>.instance = null;
@@ -132,17 +134,23 @@ namespace Tests.Meta
             Add<GameStateManager>(); Add<LevelUpScreen>().gameObject.SetActive(false);
             // the avatar screen: splash canvas, modal and dialog, lights, paperdoll with two bodies, the editor window
             var canvas = new GameObject("splashCanvas", typeof(Canvas));
-            var splash = M2_Tests.Scene<SplashScreen>(x => x.transform.SetParent(canvas.transform));
+            splash = M2_Tests.Scene<SplashScreen>(x => x.transform.SetParent(canvas.transform));
             M2_Tests.Scene<ModalWindow>(m => Set(m, "bottomBar", M2_Tests.Scene<ModalBottomBar>())).gameObject.SetActive(false); M2_Tests.Scene<OptionsManager>().gameObject.SetActive(false);
-            var dialog = M2_Tests.Scene<DialogBox>();
+            dialog = M2_Tests.Scene<DialogBox>();
             M2_Tests.Scene<UIManager>(); M2_Tests.Scene<LightManager>(); M2_Tests.Scene<PersonalProfileWidget>();
             PaperdollBody Body(BodyType t) => M2_Tests.Scene<PaperdollBody>(b => { b.bodyType = t; b.gameObject.AddComponent<Animator>(); });
-            PaperdollBody curvy = Body(BodyType.Curvy), straight = Body(BodyType.Straight);
+            curvy = Body(BodyType.Curvy); var straight = Body(BodyType.Straight);
             M2_Tests.Scene<PaperdollView>(v => { Set(v, "curvyDoll", curvy); Set(v, "straightDoll", straight); });
             M2_Tests.Scene<PaperdollController>();
-            var editor = M2_Tests.Scene<AvatarCustomizationController>(c => { Get<GameObject>(c, "renderCamera").AddComponent<Camera>(); Set(c, "catalogManager", catalog); });
+            editor = M2_Tests.Scene<AvatarCustomizationController>(c => { Get<GameObject>(c, "renderCamera").AddComponent<Camera>(); Set(c, "catalogManager", catalog); });
             editor.Push();
             Assert.True(W.Wait(() => !splash.IsVisible)); // shown: the saved outfit is on the doll, the splash faded out
+        }
+
+        [Fact]
+        public void M4_SalonEditSaveAndExit()
+        {
+            Screen();
             Assert.Equal(basic.MeshData.MeshMaterialPair[0].mesh, Get<SkinnedMeshRenderer>(curvy, "torso").sharedMesh);
             // try on the owned hat, leave and save
             market.SetOwnedWearables(new WearablesRecord { variants = new[] { "101v1" }, dyes = new int[0] });
@@ -155,6 +163,36 @@ namespace Tests.Meta
             lock (srv.State) Assert.Equal(101, (int)JObject.Parse(me.Appearance)["itemIDs"][(int)DollParts.Hat]);
             Assert.True(W.Wait(() => !editor.isPushed && !splash.IsVisible)); // window closed after the save
             Assert.False(salon.modified);
+        }
+
+        [Fact]
+        public void M4_SalonOtherExits()
+        {
+            Screen();
+            SingleModalContent<AvatarDialogBox>.instance = null; var warning = M2_Tests.Scene<AvatarDialogBox>();
+            // nothing changed: no prompt, the outfit is saved on the way out
+            salon.OnExit();
+            Assert.False(dialog.isOpen || warning.isOpen);
+            Assert.True(W.Wait(() => { lock (srv.State) return me.AvatarKey != null && !editor.isPushed; }));
+            lock (srv.State) me.AvatarKey = null;
+            editor.Push();
+            Assert.True(W.Wait(() => !splash.IsVisible));
+            var page = ScriptableObject.CreateInstance<CatalogPageData>(); Set(page, "m_category", AvatarCategory.Hat);
+            foreach (var t in Object.FindObjectsOfType<SalonNavToggle>()) Set(t, "pageData", page); // the scene's tabs show their pages
+            var tab = M2_Tests.Scene<SalonNavToggle>(t => { Set(t, "partCategory", DollParts.Hat); Set(t, "pageData", page); });
+            tab.UpdateCatalogAndBangs(); // the hat tab is opened
+            Assert.True(W.Wait(() => salon.CurrentNavToggle == tab));
+            // wearing an unbought hat: a warning instead of the save prompt; "Go Back" stays, "Don't Save" leaves without saving
+            salon.SetItem(DollParts.Hat, hat, false);
+            salon.OnExit();
+            Assert.True(warning.isOpen && !dialog.isOpen);
+            warning.ExecuteOnAccept();
+            Assert.True(editor.isPushed && !warning.isOpen);
+            salon.OnExit();
+            warning.ExecuteOnReject();
+            Assert.True(W.Wait(() => !editor.isPushed && !splash.IsVisible));
+            Assert.False(editor.savedChanges);
+            lock (srv.State) Assert.Null(me.AvatarKey);
         }
 
         [Fact]

@@ -208,7 +208,7 @@ namespace Tests.UI
             LoginManager.player = new ServerPlayer { matches = 2, states = new int[0] }; LoginManager.isAdmin = false; LoginManager.user.created_at = "2026-01-02T00:00:00Z";
             ProgressionDataManager.playerForceFactorResponse = null; // level 1
             var nux = MakeNux(); Set(nux, "nUXSequence", new List<NUXTarget>());
-            CameraManager.camera = new GameObject("cam").AddComponent<Camera>();
+            SingleMonoBehaviour<CameraManager>.instance = null; new GameObject("cam", typeof(Camera)).AddComponent<CameraManager>(); Add<UnityEngine.EventSystems.EventSystem>();
             GameObject Prefab(string n, params Type[] types) => EngineHost.CreatePrefab(n, types);
             var mesh = Prefab("Node", typeof(MeshRenderer), typeof(SphereCollider));
             mesh.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
@@ -221,7 +221,7 @@ namespace Tests.UI
             var om = root.AddComponent<OvermapManager>();
             var map = new GameObject("Map"); map.transform.SetParent(root.transform); map.SetActive(false);
             var view = map.AddComponent<OvermapView>();
-            new GameObject("Rig").AddComponent<OvermapCamera>().transform.SetParent(root.transform);
+            var rig = new GameObject("Rig").AddComponent<OvermapCamera>(); rig.transform.SetParent(root.transform); rig.transform.SetPositionAndRotation(rig.startPosition = new Vector3(0, 10, 0), Quaternion.Euler(90, 0, 0));   // above the map, looking down
             Set(om, "parentGameObject", map);
             OvermapNode Node(OvermapOutpostType outpost, float x)
             {
@@ -231,6 +231,7 @@ namespace Tests.UI
                 return n;
             }
             var race = Node(OvermapOutpostType.Movement, -2); var finders = Node(OvermapOutpostType.Discovery, 2);
+            var picked = new GameObject("picked"); picked.SetActive(false); var onHit = new UnityEngine.Events.UnityEvent(); onHit.AddPersistentListener(picked, "SetActive", UnityEngine.Events.PersistentListenerMode.Bool, true); Set(race, "onRaycastHitColliderEvent", onHit);
             Set(view, "overmapNodes", new[] { race, finders }); Set(view, "overmapNodesParent", map);
             root.SetActive(true);
             view.InstantiateAllOvermapNodePrefabs(); // at start-up, while hidden
@@ -253,7 +254,20 @@ namespace Tests.UI
             om.Show(false); // reopened after levelling up: the race outpost is open
             Assert.True(race.IsUnlocked && race.enabled && !race.NodeLockedObject.activeSelf && !race.NodePopupMessageObject.gameObject.activeSelf);
             Assert.False(finders.IsUnlocked);
-            om.SetCurrentOvermapNodeSelected(race);
+            void Tap(OvermapNode n, float drag = 0)                     // a finger down and up on the node's marker (a drag moves the map instead)
+            {
+                Vector2 at = CameraManager.camera.WorldToScreenPoint(n.OvermapRaycastObject.transform.position);
+                Input.SetTouches(new Touch { fingerId = 0, position = at }); global::Lean.Touch.LeanTouch.FingerDown(0, at); Input.mousePosition = at; Input.SetMouseButton(0, true); EngineHost.Step(1);
+                Input.mousePosition = at + new Vector2(drag, 0); EngineHost.Step(1); Input.SetMouseButton(0, false); EngineHost.Step(1);
+                global::Lean.Touch.LeanTouch.FingerUp(0); Input.SetTouches(); EngineHost.Step(1);
+            }
+            Tap(finders);                                              // locked: its popup
+            Assert.True(finders.NodePopupMessageObject.gameObject.activeSelf && om.OvermapCamera.CurrentOvermapNodeSelected == null);
+            Tap(race, 80);                                             // dragged: no pick
+            Assert.Null(om.OvermapCamera.CurrentOvermapNodeSelected);
+            Tap(race);
+            Assert.Same(race, om.OvermapCamera.CurrentOvermapNodeSelected);
+            Assert.True(picked.activeSelf && !race.enabled);            // the node's own hit event ran
             Assert.Equal(1f, race.OvermapNodeSelector.CanvasGroup.alpha);
             om.SetCurrentOvermapNodeSelected(finders);
             Assert.Equal((0f, race), (race.OvermapNodeSelector.CanvasGroup.alpha, om.OvermapCamera.PreviousOvermapNodeSelected));

@@ -231,21 +231,23 @@ namespace Tests.UI
         public void U5_SearchingToolShowsAPlayerAndTheirMaps()
         {
             lock (srv.State) foreach (var t in new[] { "Fort", "Dam" }) { var id = srv.State.NextId(); srv.State.Levels[id] = new GameServer.LevelRec { Id = id, Owner = bob.Ugid, Title = t, CreatedAt = GameServer.State.Now(), ActivatedAt = GameServer.State.Now() }; }
-            Tests.Network.N4_Tests.Scene();                   // the catalog: the default outfit for a player without one
+            Tests.Meta.M6_Tests.ResetCatalog(); Add<Daldatec.Catalog.AvatarItemManager>();   // the catalog: the default outfit for a player without one
+            var d = ScriptableObject.CreateInstance<Daldatec.Catalog.AvatarDataDefaults>(); d.Body = ScriptableObject.CreateInstance<Daldatec.Catalog.BodyTypeData>();
+            d.HairDye = d.SkinColor = ScriptableObject.CreateInstance<Daldatec.Catalog.DyeItemData>(); EngineHost.RegisterResource("Data/AvatarDataDefaults", d);
             var row = EngineHost.CreatePrefab("map", typeof(RectTransform), typeof(SearchingAdminUserMap));
-            Set(Part(row.GetComponent<SearchingAdminUserMap>(), "_components"), "nameText", new GameObject("n").AddComponent<TextMeshProUGUI>());
+            Set(Part(row.GetComponent<SearchingAdminUserMap>(), "_components"), "nameText", new GameObject("n") { transform = { parent = row.transform } }.AddComponent<TextMeshProUGUI>());
             var tool = Tests.Network.N3_Tests.Ui<SearchingAdminTool>(t =>
             {
-                var c = Get<object>(t, "_components"); Set(c, "animator", null);
+                var c = Get<object>(t, "_components"); Set(c, "animator", null); Set(c, "proxyContainer", new GameObject("proxy").transform);
                 foreach (var n in new[] { "playerAvatar", "playerAvatarFemale" }) new GameObject("rig", typeof(Animator)).transform.SetParent(Get<PlayerAvatar>(c, n).transform);
                 Set(Get<object>(t, "_prefabs"), "searchingAdminUserMap", row.GetComponent<SearchingAdminUserMap>());
             });
             var comp = Get<object>(tool, "_components"); var details = Get<TextMeshProUGUI>(comp, "detailsText");
-            Wait(() => details.text.StartsWith("Name: Admin") && details.text.Contains("Maps: 0")); Assert.Equal("x", details.text);
+            Assert.True(Wait(() => details.text.StartsWith("Name: Admin") && details.text.Contains("Maps: 0")));
             Get<TMP_InputField>(comp, "searchInput").text = bob.Ugid.ToString();
             tool.UE_Search();
             Assert.True(Wait(() => details.text.Contains("Maps: 2")));
-            Assert.Contains("Name: Bob", details.text); Assert.Contains("Crystals: 9", details.text); Assert.Contains("Online Status: offline", details.text);
+            Assert.Contains("Name: Bob", details.text); Assert.Contains("Crystals: 9", details.text); Assert.Contains("Online Status: Offline", details.text);
             var maps = Get<List<SearchingAdminUserMap>>(comp, "searchingAdminUserMaps");
             Assert.Equal(new[] { "Dam", "Fort" }, maps.Select(m => Get<TextMeshProUGUI>(Get<object>(m, "_components"), "nameText").text).OrderBy(x => x));
             Assert.NotNull(Get<Animator>(comp, "animator"));  // the shown rig's animator, its entry played

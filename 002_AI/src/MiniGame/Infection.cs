@@ -106,7 +106,12 @@ namespace MiniGame
          infected.Add( pc );
          pc.SetInfectionMaterial( true );
          
-         if ( sourcePlayerId != -1 )
+         // An infection with no source (the roulette's pick) is announced too, with a null source.
+         if ( sourcePlayerId == -1 )
+         {
+            onInfected?.Invoke( null, pc );
+         }
+         else
          {
             PlayerOrAi source = PlayerOrAi.GetFromPlayerId( sourcePlayerId );
             

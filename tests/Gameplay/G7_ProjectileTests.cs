@@ -1,0 +1,128 @@
+using Photon.Pun;
+using UnityEngine;
+using Xunit;
+using G6 = Tests.Gameplay.G6_InputTests;
+
+namespace Tests.Gameplay
+{
+    public class G7_ProjectileTests : EngineTest
+    {
+        static void Click() { Input.SetMouseButton(0, true); EngineHost.Step(1); Input.SetMouseButton(0, false); EngineHost.Step(1); }
+
+        static PlayerCharacter Armed(WeaponFamily id)
+        {
+            var pc = PlayerCharacter.localInstance;
+            pc.CmdSetWeapon(id); // picked up
+            EngineHost.RunFor(1f); // past its time between shots
+            Assert.Equal(id, pc.CurrentWeapon.weaponId.id);
+            return pc;
+        }
+
+        [Fact]
+        public void G7_ZapGunChainsToBotsNearItsHit()
+        {
+            G6.Me();
+            var zap = G6.Gun<ZapGun>(WeaponFamily.stunGun, null);
+            zap.gameObject.AddComponent<LineRenderer>();
+            zap.damage = 30; zap.chainRange = 3; zap.chainDamageGain = 0.5f; zap.gadgetItemData = ScriptableObject.CreateInstance<GadgetItemData>();
+            var bots = new[] { G6.Enemy(new Vector3(0, 0, 10)), G6.Enemy(new Vector3(2, 0, 10)), G6.Enemy(new Vector3(0, 0, 16)) };
+            var pc = Armed(WeaponFamily.stunGun);
+            Click();
+            Assert.Equal(new[] { 70f, 85f, 100f }, System.Array.ConvertAll(bots, b => b.hp)); // the hit, a chained neighbour at half, one out of reach
+            Assert.Equal(4, pc.CurrentWeapon.shotsLeft);
+        }
+
+        [Fact]
+        public void G7_GrenadeBlowsUpWhenItsFuseEnds()
+        {
+            G6.Me();
+            var grenade = G6.Projectile<Grenade>("Grenade", 1f);
+            G6.Gun<GrenadeThrower>(WeaponFamily.grenade, grenade);
+            var near = G6.Enemy(new Vector3(0, 0, 12)); var far = G6.Enemy(new Vector3(0, 0, 30));
+            var pc = Armed(WeaponFamily.grenade);
+            pc.CurrentWeapon.fireForce = 10; pc.CurrentWeapon.aimAssist = 0; // thrown straight, not lobbed at the bot
+            Click();
+            EngineHost.RunFor(0.5f);
+            Assert.NotNull(Object.FindObjectOfType<Grenade>());
+            EngineHost.RunFor(0.7f);
+            Assert.Null(Object.FindObjectOfType<Grenade>());
+            Assert.Equal((20f, 100f, 100f), (near.hp, far.hp, pc.hp)); // blown up 10 ahead: only the bot in reach
+        }
+
+        [Fact]
+        public void G7_RomanCandleHomesOnABotAside()
+        {
+            G6.Me();
+            var candle = G6.Projectile<RomanCandle>("RomanCandle", 5f);
+            G6.Gun<HandHeldWeapon>(WeaponFamily.romanCandle, candle);
+            var bot = G6.Enemy(new Vector3(12, 0, 20));
+            var pc = Armed(WeaponFamily.romanCandle);
+            pc.CurrentWeapon.aimAssist = 0;
+            Click();
+            var c = Object.FindObjectOfType<RomanCandle>().transform;
+            EngineHost.RunFor(0.5f);
+            Assert.True(c.position.x > 2f && c.forward.x > 0.3f); // fired straight ahead, it turned toward the bot
+        }
+
+        [Fact]
+        public void G7_BoomerangComesBackWithItsRound()
+        {
+            var me = G6.Me();
+            var boomerang = G6.Projectile<Boomerang>("Boomerang", 3f);
+            boomerang.GetComponent<Boomerang>().weaponId = WeaponFamily.boomerang;
+            G6.Gun<HandHeldWeapon>(WeaponFamily.potatoGun, boomerang);
+            var wall = new GameObject("wall", typeof(BoxCollider)); wall.transform.position = new Vector3(0, 0, 15); wall.transform.localScale = new Vector3(10, 10, 1);
+            me.gameObject.AddComponent<CapsuleCollider>(); // the body that catches it (its sphere ignores its own shots)
+            var pc = Armed(WeaponFamily.potatoGun);
+            Click();
+            Assert.Equal(4, pc.CurrentWeapon.shotsLeft);
+            var b = Object.FindObjectOfType<Boomerang>();
+            EngineHost.RunFor(0.5f);
+            Assert.True(b.rb.velocity.z < -20f); // hit the wall head-on: on its way back
+            EngineHost.RunFor(0.5f);
+            Assert.True(b == null); // caught
+            Assert.Equal(5, pc.CurrentWeapon.shotsLeft); // and its round refunded
+        }
+
+        [Fact]
+        public void G7_GrapplingHookPullsThePlayer()
+        {
+            G6.Me();
+            var hook = G6.Projectile<GrapplingHook>("GrapplingHook", 20f);
+            GameStateManager.instance.lineMaterialGrapplingHook = new Material((Shader)null);
+            var gun = G6.Gun<GrapplingHookGun>(WeaponFamily.grapplingHook, hook);
+            gun.gameObject.AddComponent<AudioSource>();
+            var wall = new GameObject("wall", typeof(BoxCollider)); wall.transform.position = new Vector3(0, 1.6f, 15); wall.transform.localScale = new Vector3(10, 10, 1);
+            var pc = Armed(WeaponFamily.grapplingHook);
+            pc.rb.useGravity = true; // (the rope takes gravity off)
+            Click();
+            var h = Object.FindObjectOfType<GrapplingHook>();
+            EngineHost.RunFor(1f);
+            Assert.True(h.IsStuck);
+            Assert.True(pc.rb.velocity.z > 5f); // reeled in
+            EngineHost.RunFor(2f);
+            Assert.True(h == null); // let go near the wall
+            Assert.True(pc.transform.position.z > 10f); // (this physics has no solid response: it sails on)
+        }
+
+        [Fact]
+        public void G7_JetpackLiftsItsWearer()
+        {
+            var pc = G6.Me();
+            pc.rb.useGravity = true;
+            var jp = EngineHost.CreatePrefab("Jetpack", typeof(Jetpack));
+            SaveLoadManager.weaponPrefabs[(int)WeaponFamily.jetpack] = jp;
+            pc.CmdSetJetpack(true);
+            EngineHost.Step(2);
+            Assert.True(pc.hasJetpack);
+            Input.SetKey(KeyCode.Space, true); EngineHost.Step(1); // a jump
+            pc.currentJetpack.FireStart(); // as the held key does once airborne (the ground probe that tells so is not in the code)
+            EngineHost.RunFor(1f);
+            Assert.Equal(6f, pc.rb.velocity.y, 0); // held at a steady climb
+            Input.SetKey(KeyCode.Space, false); EngineHost.Step(1);
+            Assert.False(pc.currentJetpack.isOn); // let go: off
+            EngineHost.RunFor(1f);
+            Assert.True(pc.rb.velocity.y < -3f);
+        }
+    }
+}
