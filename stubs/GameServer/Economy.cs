@@ -74,7 +74,12 @@ namespace GameServer
         }
 
         object BlocksJson(PlayerRec me) => BlockCatalog.Count > 0
-            ? BlockCatalog.Select(b => { var o = (JObject)b.DeepClone(); o["quantity"] = me.Blocks.GetValueOrDefault((string)b["id"]); return o; }).ToArray()
+            ? BlockCatalog.Select(b =>
+            {
+                var o = (JObject)b.DeepClone(); string id = (string)b["id"]; o["quantity"] = me.Blocks.GetValueOrDefault(id);
+                if ((int?)b["cards_required"] > 0) { o["cards"] = me.BlockCards.GetValueOrDefault(id); o["available"] = me.Blocks.GetValueOrDefault(id); } // a part crafted from cards is owned only once held
+                return o;
+            }).ToArray()
             : me.Blocks.Select(b => (object)new { id = b.Key, quantity = b.Value }).ToArray();
 
         // With a catalog: every gadget, its status from the player's cards (none HIDDEN, some LOCKED, all UNLOCKED) or OWNED.
@@ -139,11 +144,20 @@ namespace GameServer
                 int times = c == null ? 1 : Math.Max(1, ((int?)c["cards_required"] ?? 0) - me.GadgetCards.GetValueOrDefault(req["gadget"])) * Math.Max(1, (int?)c["card_cost"] ?? 1);
                 return PipBuy(me, "GADGET.PIP.PRICE.SKU", () => { me.Gadgets.Add(req["gadget"]); return GadgetsJson(me); }, times);
             }));
-            On("player/{ugid}/block/{block}/pips/buy", Auth((req, me) => PipBuy(me, "BLOCK.PIP.PRICE.SKU", () =>
+            // With a catalog entry: buys the part's missing cards (pip price x missing cards x card cost) and so one of the part.
+            On("player/{ugid}/block/{block}/pips/buy", Auth((req, me) =>
             {
-                me.Blocks[req["block"]] = me.Blocks.GetValueOrDefault(req["block"]) + 1;
-                return new { yield = new[] { new { kind = "blocks.block", pkey = req["block"], quantity = 1 } } };
-            })));
+                string id = req["block"]; var c = BlockCatalog.FirstOrDefault(x => (string)x["id"] == id); int required = (int?)c?["cards_required"] ?? 0;
+                if (c == null && BlockCatalog.Count > 0) return Reply.Error(400, "block", "no such block");
+                if (c != null && (required <= me.BlockCards.GetValueOrDefault(id) || me.Blocks.GetValueOrDefault(id) > 0)) return Reply.Error(409, "block", "no pips left to buy");
+                int times = c == null ? 1 : (required - me.BlockCards.GetValueOrDefault(id)) * Math.Max(1, (int?)c["card_cost"] ?? 1);
+                return PipBuy(me, "BLOCK.PIP.PRICE.SKU", () =>
+                {
+                    if (c != null) me.BlockCards[id] = required;
+                    me.Blocks[id] = me.Blocks.GetValueOrDefault(id) + 1;
+                    return new { yield = new[] { new { kind = "blocks.block", pkey = id, quantity = 1 } } };
+                }, times);
+            }));
 
             On("player/{ugid}/loadout/{id}/update", Auth((req, me) =>
             {

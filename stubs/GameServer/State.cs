@@ -20,7 +20,7 @@ namespace GameServer
         public Dictionary<int, List<string>> GadgetLoadouts = new Dictionary<int, List<string>>(), GizmoLoadouts = new Dictionary<int, List<string>>();
         public List<int> Dlcs = new List<int>(), Dyes = new List<int>();
         public List<string> Emojis = new List<string>(), Emotes = new List<string>(), Variants = new List<string>(), Gadgets = new List<string>();
-        public Dictionary<string, int> Blocks = new Dictionary<string, int>(), GadgetCards = new Dictionary<string, int>();
+        public Dictionary<string, int> Blocks = new Dictionary<string, int>(), GadgetCards = new Dictionary<string, int>(), BlockCards = new Dictionary<string, int>();
         public Dictionary<int, int> Tokens = new Dictionary<int, int>();
         public Dictionary<int, int> Fragments = new Dictionary<int, int>();
         public List<int> SkusOwned = new List<int>();

@@ -37,6 +37,8 @@ namespace Tests.AI
             me.photonView.OwnerActorNr = PhotonNetwork.LocalPlayer.ActorNumber;
             PlayerCharacter.allPlayers.Add(me);
             G9_Tests.GizmoData();
+            var col = ScriptableObject.CreateInstance<VoxelMetadataCollection>(); Set(col, "voxelMetadataCollection", new VoxelMetadata[0]);
+            Tests.Meta.M6_Tests.SetStatic<VoxelMetadataCollection>("m_instance", col); Tests.Meta.M6_Tests.SetStatic<VoxelMetadataCollection>("m_voxelDataDB", null);
             G11_Tests.MetaOf(VoxelType.blockRed, 5); G11_Tests.MetaOf(VoxelType.gizmoSteeringWheelL1, 5);
             var prefabs = new GameObject[VoxelMetadata.all.Length]; // the blocks, as the PrefabLoader hands them over
             foreach (var t in new[] { VoxelType.blockRed, VoxelType.gizmoSteeringWheelL1 })
@@ -46,7 +48,7 @@ namespace Tests.AI
             }
             SaveLoadManager.SetBlockPrefabs(prefabs);
             var gizmo = EngineHost.CreatePrefab(SaveLoadManager.gizmoPrefabName, typeof(PhotonView), typeof(Rigidbody), typeof(u.Gizmo));
-            G11_Tests.Fill(gizmo.GetComponent<u.Gizmo>(), 0);
+            G11_Tests.Fill(gizmo.GetComponent<u.Gizmo>(), 0); gizmo.tag = u.Gizmo.goTag;
             PhotonNetwork.DefaultPool.ResourceCache[SaveLoadManager.gizmoPrefabName] = gizmo;
             var built = new GameObject("built"); // the AI's gizmo, as shipped in StreamingAssets: a block under a steering wheel
             foreach (var (t, y) in new[] { (VoxelType.blockRed, 1), (VoxelType.gizmoSteeringWheelL1, 3) })
@@ -60,8 +62,18 @@ namespace Tests.AI
             SingleMonoBehaviour<CameraWeatherManager>.instance = null; Add<SaveLoadManager>(); Add<CameraWeatherManager>();
 
             var a = AiWander.Spawn("Wander", new Vector3(0, 1, 0), Quaternion.identity, 2, 3).GetComponent<AiWander>();
-            string log = ""; Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log && log.Length < 3000) log += m + st + "\n"; };
-            Assert.True(EngineHost.RunUntil(() => { if (Time.frameCount % 20 == 0) log += a.transform.position + " " + Get<object>(a, "state") + a.rb.velocity + a.agent.Target + "\n"; return a.isDriving; }, 1200), log);
+            Assert.True(EngineHost.RunUntil(() => a.isDriving, 1200)); // it walked, its gizmo meter was full: it deploys its gizmo and takes the wheel
+            var g = a.GetGizmo();
+            Assert.Same(a, g.controller);
+            Assert.IsType<u.SteeringWheel>(a.gizmoSeat);
+            Assert.Equal(17.25f, g.topSpeed, 3); // an AI driver gets the tuned stats
+            EngineHost.Step(3);
+            var v = a.rb.velocity;
+            EngineHost.Step(10);
+            Assert.Equal(v, a.rb.velocity); // its legs are idle now...
+            Assert.True(g.inputThrottle != 0 && Mathf.Abs(g.inputThrottle) <= 1 && Mathf.Abs(g.inputTurn) <= 1); // ...it works the gizmo's throttle and wheel
+            Tests.Meta.M6_Tests.SetStatic<VoxelMetadataCollection>("m_instance", null); Tests.Meta.M6_Tests.SetStatic<VoxelMetadataCollection>("m_voxelDataDB", null);
+            LoginManager.user = default; PlayerCharacter.allPlayers.Clear(); AiWander.allAis.Clear(); SaveLoadManager.cachedAiGizmo[3] = null;
         }
     }
 }

@@ -73,7 +73,7 @@ namespace Tests.Gameplay
                 Assert.True(Network.N1_Tests.Wait(() => none));
                 Assert.Null(SaveLoadManager.GetPersonalDaldatecByOwner(other.Ugid));
             }
-            finally { srv.Stop(); LoginManager.user = default; SaveLoadManager.active = null; u.BellaRenFirebase.storage = null; NetworkManager.startMode = StartMode.none; SaveLoadManager.personalQuirks.Clear(); }
+            finally { srv.Stop(); LoginManager.user = default; SaveLoadManager.active = null; u.BellaRenFirebase.storage = null; NetworkManager.startMode = StartMode.overmap; SaveLoadManager.personalQuirks.Clear(); }
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -149,6 +150,57 @@ namespace Tests.Gameplay
             EngineHost.Step(1);
             Assert.True(level == null);
             Assert.True(cons.activeSelf);
+            ConstructionGameStateManager.level = null;
+        }
+
+        // A 2-unit cube: six faces of four vertices, normals outward.
+        static Mesh Cube()
+        {
+            var v = new System.Collections.Generic.List<Vector3>(); var n = new System.Collections.Generic.List<Vector3>(); var t = new System.Collections.Generic.List<int>();
+            foreach (var d in new[] { Vector3.right, Vector3.left, Vector3.up, Vector3.down, Vector3.forward, Vector3.back })
+            {
+                Vector3 a = new Vector3(d.y, d.z, d.x), b = Vector3.Cross(d, a);
+                int k = v.Count;
+                foreach (var (x, y) in new[] { (-1, -1), (1, -1), (1, 1), (-1, 1) }) { v.Add(d + a * x + b * y); n.Add(d); }
+                t.AddRange(new[] { k, k + 1, k + 2, k, k + 2, k + 3 });
+            }
+            var m = new Mesh { name = "cube", vertices = v.ToArray(), normals = n.ToArray(), uv = new Vector2[24] };
+            m.triangles = t.ToArray();
+            return m;
+        }
+
+        [Fact]
+        public void G10_DestructionMergesARowOfOccluderBlocksIntoOneMesh()
+        {
+            var meta = Meta(VoxelType.blockRed, 5); meta.isOccluder = true; meta.maxDrawDistance = 100;
+            Meta(VoxelType.blockBlue, 3);
+            ScoreManager.gameMode = GameMode.destruction;
+            var prefabs = new GameObject[VoxelMetadata.all.Length];
+            foreach (var t in new[] { VoxelType.blockRed, VoxelType.blockBlue })
+            {
+                var p = prefabs[(int)t] = EngineHost.CreatePrefab(t.ToString(), typeof(VoxelData), typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider));
+                p.GetComponent<VoxelData>().voxelType = t;
+                if (t == VoxelType.blockRed) p.GetComponent<MeshFilter>().sharedMesh = Cube();
+            }
+            SaveLoadManager.SetBlockPrefabs(prefabs);
+            var cons = new GameObject("construction");
+            for (int i = 0; i < 5; i++) Block(VoxelType.blockRed, cons.transform, new Vector3(2 * i, 1, 0)); // a wall, touching faces
+            Block(VoxelType.blockRed, cons.transform, new Vector3(40, 1, 0)); // too far away for the same batch: split off
+            Block(VoxelType.blockBlue, cons.transform, new Vector3(0, 3, 0)); // no mesh: left as it is
+            ConstructionGameStateManager.level = cons;
+            EngineHost.Step(1);
+
+            DestructionGameStateManager.GameStateChanged(GameState.construction, GameState.destruction);
+            var level = DestructionGameStateManager.level;
+            var renderers = level.GetComponentsInChildren<MeshFilter>().Where(f => f.sharedMesh != null).ToArray();
+            var merged = Assert.Single(renderers, f => f.sharedMesh.name == "Combined cube").sharedMesh;
+            Assert.Equal((5 * 6 - 2 * 4) * 6, merged.triangles.Length); // five cubes, the eight faces they share dropped
+            Assert.Equal((5 * 6 - 2 * 4) * 4, merged.vertexCount);
+            Assert.Equal(10, merged.bounds.size.x, 3); // all five in the first block's frame
+            Assert.Contains(renderers, f => f.sharedMesh.name == "cube" && f.transform.position.x == 40);
+            Assert.NotEmpty(u.LodManager.fadeoutStatic); // faded out by distance as one batch
+            Assert.NotNull(u.VoxelLevel.voxels[7]); // the blue block keeps its own object
+            DestructionGameStateManager.GameStateChanged(GameState.destruction, GameState.construction);
             ConstructionGameStateManager.level = null;
         }
     }

@@ -18,6 +18,7 @@ namespace Tests.Gameplay
             Prefabs(VoxelType.blockRed, VoxelType.blockBlue);
             var qp = BuildScene();
             var mcc = MobileConstructionController.instance;
+            Get<Component>(BuildPaletteController.instance, "blockExtraTextLabel").transform.SetParent(BuildPaletteController.instance.transform); // its row in the prefab
             var errs = Errors();
             qp.SetQuickItems(new[] { red });
             qp.SelectQuickItemByIndex(0);

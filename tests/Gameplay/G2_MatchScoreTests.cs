@@ -98,11 +98,12 @@ namespace Tests.Gameplay
         internal static (ScoreManager sm, PlayerCharacter[] pcs, Photon.Realtime.Player[] ps, PostgameMultiplayer post) Match(GameMode mode, params byte[] teams)
         {
             NetworkManager.startMode = StartMode.joinLevel;
-            Application.logMessageReceived += (m, st, t) => { if (t == LogType.Exception) System.Console.Error.WriteLine("DBGX " + m + "\n" + st); };
             ScoreManager.gameMode = mode;
             ScoreManager.teamPoints = default; ScoreManager.pointsScored = 0;
             PlayerOrAi.all.Clear(); PlayerCharacter.allPlayers.Clear();
-            var ps = G3_Tests.JoinRoomWith(teams.Length - 1);
+            PhotonNetwork.ConnectUsingSettings(); EngineHost.Step();
+            PhotonNetwork.JoinOrCreateRoom("m7", null, null); EngineHost.Step(); // a match room: prefix and instance number
+            var ps = new[] { PhotonNetwork.LocalPlayer }.Concat(teams.Skip(1).Select((_, i) => PhotonServer.AddPlayer("p" + i))).ToArray(); EngineHost.Step();
             Team.markerVoxels = new[] { new GameObject("m0", typeof(BoxCollider)), new GameObject("m1", typeof(BoxCollider)) }.Select(g => { g.SetActive(false); return g.AddComponent<TeamMarkerVoxel>(); }).ToArray();
             Team.teamMarkersDirty = true; Team.GetMarkers();
             G1_Tests.TeamColors();
@@ -130,7 +131,7 @@ namespace Tests.Gameplay
             var games = new GameObject("MiniGames", typeof(PhotonView)); games.SetActive(false); // off until a match starts
             foreach (var t in new[] { typeof(MiniGame.Tag), typeof(MiniGame.Infection) }) ((MonoBehaviour)games.AddComponent(t)).enabled = false;
             games.SetActive(true);
-            SaveLoadManager.active = new LevelRef("Arena", 7, "g-match");
+            SaveLoadManager.active = new LevelRef("Arena", 7, "m7");
             var post = G1_Tests.Window<PostgameMultiplayer>(2);
             SingleMonoBehaviour<ScoreManager>.instance = null;
             var sm = Add<ScoreManager>();

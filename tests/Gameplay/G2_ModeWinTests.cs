@@ -148,24 +148,31 @@ namespace Tests.Gameplay
             new GameObject("spawn") { tag = "DaldatecBallSpawn" }.transform.position = new Vector3(10, 0, 0);
             G1_Tests.Place<TimerHudController>();
             G1_Tests.Place<NewtonVR.NVRPlayer>(vr => { vr.LeftHand = new GameObject("l").AddComponent<NewtonVR.NVRHand>(); vr.RightHand = new GameObject("r").AddComponent<NewtonVR.NVRHand>(); });
+            void Throw(float x) { var b = FlagHandler.instance; b.Grabbed(); EngineHost.Step(); b.transform.position = new Vector3(x, 7, 1); EngineHost.RunFor(1f); } // picked up, let go over a goal
             sm.DestructionStarted();
             EngineHost.RunFor(4f);
             var fh = FlagHandler.instance;
             Assert.True(Team.markerVoxels[1].transform.Find("goal/TargetGoal").gameObject.activeSelf); // the goal this player aims at
-            fh.Grabbed(); // picked up, then let go from the hands
+            fh.Grabbed();
             Assert.Equal(pcs[0], fh.capturedMe);
             EngineHost.Step();
-            Assert.True(fh.capturedMe == null && fh.lastCapturer == pcs[0]);
-            fh.transform.position = new Vector3(0, 7, 1); // into its own goal: nothing
-            EngineHost.RunFor(1f);
+            Assert.True(fh.capturedMe == null && fh.lastCapturer == pcs[0]); // no longer in the hands: released
+            Throw(0); // into its own goal: nothing
             Assert.Equal(0, ScoreManager.teamPoints[0]);
-            fh.transform.position = new Vector3(20, 7, 1); // into the other team's goal
-            EngineHost.RunFor(1f);
+            Throw(20); // into the other team's goal
             Assert.Equal((1, 1), (ScoreManager.teamPoints[0], pcs[0].quirkballGoalsScored));
             Assert.Equal(new Vector3(10, 0, 0), fh.transform.position); // the ball back at its spawn
             Assert.True(Ended()); // time up: the team with more goals wins
             Assert.True(StatisticsManager.wonLastMatch);
             ScoreManager.allowShortQM = false;
+
+            sm.DestructionModeEnded(); // the next match, on a level whose setting block ends it at the third goal
+            SettingBlock.settings[(int)SettingBlock.Setting.forceTimeTrial] = 1;
+            sm.DestructionStarted();
+            EngineHost.RunFor(4f);
+            for (int goal = 0; goal < 3; goal++) { Assert.False(ScoreManager.hasGameEnded); Throw(20); EngineHost.RunFor(5f); }
+            Assert.True(ScoreManager.hasGameEnded && StatisticsManager.wonLastMatch && ScoreManager.teamPoints[0] == 3);
+            SettingBlock.settings[(int)SettingBlock.Setting.forceTimeTrial] = 0;
         }
 
         [Fact]

@@ -52,13 +52,24 @@ namespace Tests.Gameplay
             return (pc, goals.Select(v => v.GetComponent<RaceGoal>()).Reverse().ToArray());
         }
 
+        static KioskBlock Kiosk(VoxelType t) { var k = new GameObject("kiosk"); k.SetActive(false); var b = k.AddComponent<KioskBlock>(); b.voxelType = t; return b; }
+
+        // The player's car, as its build leaves it, with the player at the wheel.
+        static u.Gizmo Car(PlayerCharacter pc, byte[] bytes)
+        {
+            var car = new GameObject("car") { tag = u.Gizmo.goTag }; car.SetActive(false);
+            var gizmo = car.AddComponent<u.Gizmo>(); gizmo.cachedGizmoBytes = bytes; gizmo.hp = gizmo.maxHp = 100; gizmo.rb = car.AddComponent<Rigidbody>();
+            var seat = new GameObject("seat"); seat.SetActive(false); seat.transform.SetParent(car.transform); pc.gizmoSeat = seat.AddComponent<u.GizmoSeat>();
+            return gizmo;
+        }
+
         static void Drive(PlayerCharacter pc, RaceGoal g) { pc.transform.position = g.transform.position; EngineHost.Step(2); pc.transform.position = Vector3.zero; EngineHost.Step(1); }
 
         static void Leave(GameServer.Server srv)
         {
             u.SocketManager.Shutdown(); srv.Stop(); u.ContextServer.globalMessageHandlers.Clear(); u.ContextServer.inFlight.Clear(); Tests.Meta.M6_Tests.Clean();
             PlayerCharacter.localInstance = null; SaveLoadManager.active = null; u.VoxelLevel.voxels = null; LoginManager.isAdmin = false;
-            NetworkManager.startMode = StartMode.overmap; GameStateManager.gameState = GameState.earlyMenus; GameStateManager.isRestarting = false; RaceComposable.activeInstance = null;
+            NetworkManager.startMode = StartMode.overmap; ScoreManager.gameMode = GameMode.death_match; GameStateManager.gameState = GameState.earlyMenus; GameStateManager.isRestarting = false; RaceComposable.activeInstance = null;
         }
 
         // A race challenge: the selector lists the tagged tracks, the chosen track's board (empty: the mystery ghost), then the race
@@ -69,7 +80,6 @@ namespace Tests.Gameplay
             var srv = GameServer.Server.Start();
             try
             {
-                Application.logMessageReceivedThreaded += (m, st, t) => System.IO.File.AppendAllText("/tmp/g45.log", t + ": " + m + "\n" + (t == LogType.Exception ? st + "\n" : ""));
                 var me = M5.SignIn(srv, "Rae");
                 lock (srv.State) foreach (var (title, tag) in new[] { ("Q Track", "race_challenge_easy"), ("Loop", "other"), ("Crazy 8s", "race_challenge_hard") })
                     { int id = srv.State.NextId(); srv.State.Levels[id] = new GameServer.LevelRec { Id = id, Owner = me.Ugid, Title = title, Tags = { tag }, CreatedAt = GameServer.State.Now(), ActivatedAt = GameServer.State.Now() }; }
@@ -91,7 +101,7 @@ namespace Tests.Gameplay
                 var maps = new[] { "race_challenge_easy", "race_challenge_medium", "race_challenge_hard" }.Select(t => M5.Ui<RaceChallengeSelectorMapItem>(m => Set(Get<object>(m, "_data"), "expectedTag", t))).ToList();
                 var ghostPrefab = EngineHost.MakePrefab(M5.Ui<RaceChallengeSelectorGhostItem>().gameObject).GetComponent<RaceChallengeSelectorGhostItem>();
                 var sel = M5.Ui<RaceChallengeSelector>(s => { Set(Get<object>(s, "_components"), "raceChallengeSelectorMapItems", maps); Set(Get<object>(s, "_prefabs"), "raceChallengeSelectorGhostItem", ghostPrefab); }, active: false);
-                sel.Push(); // the challenge kiosk
+                Kiosk(VoxelType.raceChallengeKiosk).Triggered(); // the challenge kiosk opens the selector
                 Assert.True(Wait(() => Get<string>(Get<object>(maps[2], "_data"), "name") == "Crazy 8s"));
                 Assert.Equal(("Q Track", null), (Get<string>(Get<object>(maps[0], "_data"), "name"), Get<string>(Get<object>(maps[1], "_data"), "name"))); // untagged tracks stay out
                 Assert.False(Part<GameObject>(sel, "challengerTab").activeSelf);
@@ -121,9 +131,7 @@ namespace Tests.Gameplay
                 Assert.False(RaceComposable.HasActiveRace);
                 EngineHost.RunFor(6.5f);
                 Assert.True(RaceComposable.HasActiveRace);
-                var car = new GameObject("car") { tag = u.Gizmo.goTag }; car.SetActive(false); // the player's car, as its build leaves it
-                var gizmo = car.AddComponent<u.Gizmo>(); gizmo.cachedGizmoBytes = carBytes;
-                var seat = new GameObject("seat"); seat.SetActive(false); seat.transform.SetParent(car.transform); pc.gizmoSeat = seat.AddComponent<u.GizmoSeat>();
+                Car(pc, carBytes);
                 for (int lap = 0; lap < 3; lap++) foreach (var g in goals) { EngineHost.RunFor(0.6f); Drive(pc, g); }
                 var race = RaceComposable.activeInstance;
                 Assert.Equal((3, 6, 1f), (race.CompletedLapCount, race.CheckpointCount, race.Rank));
@@ -139,6 +147,86 @@ namespace Tests.Gameplay
                 pc.gizmoSeat = null;
             }
             finally { Leave(srv); }
+        }
+
+        // A quick match: the match's start counts down into the race, peers' checkpoint times rank the racers, and the last one
+        // home after three laps ends the match for everyone.
+        [Fact]
+        public void G5_QuickMatchRaceCountsDownRanksAndEnds()
+        {
+            var srv = GameServer.Server.Start();
+            try
+            {
+                var me = M5.SignIn(srv, "Quinn");
+                NetworkManager.startMode = StartMode.race; ScoreManager.gameMode = GameMode.race;
+                var (pc, goals) = Scene(2);
+                SaveLoadManager.active = new LevelRef("Gizmo Speedway!", 0); RaceCrossGoalManager.instance = null; M5.Ui<RaceCrossGoalManager>();
+                foreach (var g in goals) g.gameObject.SetActive(true);
+                EngineHost.Step(); // the level's goals register in order, hidden
+                var other = PhotonServer.AddPlayer("Vic"); other.SetUGID(7); EngineHost.Step();
+                Add<ScoreManager>().DestructionStarted();
+                Assert.True(QuickMatchRace.isActive);
+                MiniGame.MiniGame.StaticPlayerJoinedInProgress(other, 0); // as the NetworkManager hands on a peer joining the match
+                var race = RaceComposable.activeInstance;
+                Assert.Equal(2, race.PlayerCount);
+                QuickMatchRace.instance.RaceStart(); // the match's own countdown has run
+                EngineHost.RunFor(3f);
+                Assert.False(race.IsRaceInProgress);
+                EngineHost.RunFor(3.5f);
+                Assert.True(race.IsRaceInProgress);
+                Drive(pc, goals[1]); // not the current goal
+                Assert.Equal(0, race.CheckpointCount);
+                Drive(pc, goals[0]); Drive(pc, goals[1]);
+                Assert.Equal((1, 1), (race.CompletedLapCount, race.GetRank(me.Ugid)));
+                QuickMatchRace.instance.photonView.RPC("RPC_QuickMatchCheckpointRaceTime", RpcTarget.All, 7, 6, 0.1f); // the peer finishes first
+                Assert.Equal((2, 1), (race.GetRank(me.Ugid), race.GetRank(7)));
+                Assert.False(ScoreManager.hasGameEnded);
+                for (int lap = 0; lap < 2; lap++) foreach (var g in goals) Drive(pc, g);
+                Assert.False(race.IsRaceInProgress);
+                Assert.Equal(2f, race.Rank);
+                Assert.True(ScoreManager.hasGameEnded); // the last racer home ends it
+                Assert.Equal(race.EndTime, pc.stats.GetValue("QUickMatchRace.{0}.FastestTime", "Gizmo Speedway!"));
+                Assert.Equal(2f, pc.stats.GetValue("QUickMatchRace.{0}.BestRank", "Gizmo Speedway!"));
+            }
+            finally { Leave(srv); ScoreManager.IsActiveMatch = false; ScoreManager.hasGameEnded = false; }
+        }
+
+        // The movement outpost's time trial from its kiosk: to the start line, count down, one lap; the time goes to the board
+        // and the results show, then the player is back at the outpost's spawn.
+        [Fact]
+        public void G5_OutpostTimeTrialFromKioskToResults()
+        {
+            var srv = GameServer.Server.Start();
+            try
+            {
+                var me = M5.SignIn(srv, "Otto");
+                NetworkManager.startMode = StartMode.preLobby; NetworkManager.commonsInstance = (int)OvermapOutpostType.Movement - 1;
+                var (pc, goals) = Scene(2);
+                SaveLoadManager.active = new LevelRef("Gizmo Speedway!", 5);
+                var start = new GameObject("start").AddComponent<VoxelData>(); start.voxelType = VoxelType.raceMiniGameStart; start.transform.position = new Vector3(0, 0, -10);
+                u.VoxelLevel.voxels = u.VoxelLevel.voxels.Append(start).ToArray();
+                new GameObject("spawn") { tag = "SpawnPoint" }.transform.position = new Vector3(0, 0, 100); Team.markerVoxels = new TeamMarkerVoxel[0];
+                Add<ScoreManager>().DestructionStarted(); // arriving at the outpost
+                Assert.True(OutpostRace.isActive && !OutpostRace.SessionIsActive);
+                Car(pc, null); // already driving the loadout's car, so the kiosk deploys no other
+                InventoryManager.GizmoRecordCache = new[] { new GizmoRecord() }; Tests.Meta.M6_Tests.SetStatic<InventoryManager>("currentGizmoLoadout", new GizmoRecord[3]);
+                Kiosk(VoxelType.raceMiniGameKiosk).Triggered();
+                Assert.True(OutpostRace.SessionIsActive);
+                Assert.Equal(new Vector3(0, 2, -10), pc.transform.position); // at the start line
+                EngineHost.RunFor(6.5f);
+                var race = RaceComposable.activeInstance;
+                Assert.True(race.IsRaceInProgress);
+                pc.gizmoSeat = null;
+                foreach (var g in goals) Drive(pc, g);
+                Assert.False(race.IsRaceInProgress);
+                Assert.True(OutpostRace.SessionIsActive); // the results wait half a second
+                EngineHost.RunFor(0.6f);
+                Assert.False(OutpostRace.SessionIsActive);
+                Assert.True(SingleWindow<OutpostMiniGamePostMatch>.instance.gameObject.activeSelf);
+                Assert.InRange(pc.transform.position.z, 90, 110); // back at the outpost's spawn
+                Assert.True(Wait(() => { lock (srv.State) return srv.State.ContextLog.Any(l => l.ugid == me.Ugid && l.kind == "leaderboard" && l.body.StartsWith("gizmo_speedway_or/totalracetime=")); }));
+            }
+            finally { Leave(srv); NetworkManager.commonsInstance = -1; InventoryManager.GizmoRecordCache = null; Tests.Meta.M6_Tests.SetStatic<InventoryManager>("currentGizmoLoadout", new GizmoRecord[3]); }
         }
     }
 }

@@ -90,6 +90,7 @@ namespace Tests.Gameplay
                 return d;
             }
             var items = new[] { Item(100), Item(101, new AlternateMesh { isNullMesh = true }, new AlternateMesh { altMaleMesh = M("short101") }) };
+            SingleMonoBehaviour<AssetBundleDownloadManager>.instance = null; Tests.Meta.M2_Tests.Scene<AssetBundleDownloadManager>(a => Set(a, "assetBundleMode", AssetBundleMode.NoBundles));
             Tests.Meta.M2_Tests.Scene<AvatarItemManager>(a => { Set(a, "avatarItemData", items); a.avatarItemDataLookups = items.ToDictionary(i => i.LookupData.FriendlyIdLookup, i => i.LookupData); });
 
             var ids = Enumerable.Repeat(100, 11).ToArray(); ids[(int)DollParts.Hat] = ids[(int)DollParts.Hair] = 101; ids[(int)DollParts.Feet] = 999; // an item not in the catalog
@@ -98,7 +99,6 @@ namespace Tests.Gameplay
             var avatar = Add<PlayerAvatar>();
             avatar.meshes = Enumerable.Range(0, 11).Select(i => new GameObject("part" + i).AddComponent<SkinnedMeshRenderer>()).ToList();
             avatar.meshes[(int)DollParts.Hat].sharedMesh = M("old");
-            Application.logMessageReceived += (c, s, t) => System.Console.WriteLine("LOG " + t + " " + c + "\n" + s);
             avatar.UpdateAvatar(7, AvatarOutfitData.PackData(new AvatarOutfitData(1, ids, alts, primary, team, 1, 3)), "portrait-url");
             EngineHost.Step(2);
             Assert.Equal("portrait-url", avatar.CharacterPortraitURL);

@@ -12,8 +12,7 @@ namespace Tests.Gameplay
         // The local player as its prefab holds it, joined to a room, with the camera, HUD ammo tray, fire button and nameplates.
         internal static PlayerCharacter Me()
         {
-            Tests.AI.A3_AgentTests.JoinRoom();
-            Application.logMessageReceived += (c, s, t) => { if (t == LogType.Exception || t == LogType.Error) System.Console.WriteLine("ERR " + c + "\n" + s); };
+            Tests.AI.A3_AgentTests.JoinRoom(); NewtonVR.NVRPlayer.throwEndTime = 0; // no throw from an earlier scene
             var chat = ScriptableObject.CreateInstance<ChatColorData>();
             Set(chat, "Colors", new List<global::UI.Systems.Social.Chat.ChatColor> { new() { id = "player" }, new() { id = "stranger" }, new() { id = "friend" }, new() { id = "group" } });
             chat.InitializeColorMap(); EngineHost.RegisterResource("Data/Templates/ChatColors", chat);
@@ -27,7 +26,7 @@ namespace Tests.Gameplay
             G1_Tests.Path(go.transform, "InvulnBuffFX");
             Set(pc, "atlasedMesh", G1_Tests.Path(go.transform, "Avatar_Mesh/Body", typeof(SkinnedMeshRenderer)).GetComponent<SkinnedMeshRenderer>());
             Set(pc, "meleeWeapon", G1_Tests.Path(go.transform, "Avatar_Mesh/Avatar_Animator/GR_R_HAND/Bazooka_Offset/MeleeHammerA"));
-            new GameObject("cm", typeof(Camera)).AddComponent<CameraManager>();
+            new GameObject("cm", typeof(Camera)).AddComponent<CameraManager>(); G1_Tests.TeamColors();
             var gsm = GameStateManager.instance; gsm.blockExplosionPrefabs = gsm.hitEffectZap = new[] { EngineHost.CreatePrefab("boom", typeof(ParticleSystem)) };
             var plate = EngineHost.CreatePrefab("plate"); G1_Tests.Path(plate.transform, "Contents/MeterElement/Background", typeof(MeshRenderer));
             M5.Ui<UIManager>(ui => Set(ui, "healthbarPrefab", M5.Wire(plate.AddComponent<HealthbarBillboard>())));
@@ -43,6 +42,15 @@ namespace Tests.Gameplay
             InventoryManager.GadgetRecordCache = new[] { rec };
             return pc;
         }
+
+        // What Me() set up for the match, put back for the tests after.
+        internal static void Forget()
+        {
+            PlayerCharacter.localInstance = null; PlayerCharacter.allPlayers.Clear(); PlayerOrAi.all.Clear(); LoginManager.player = null;
+            InventoryManager.GadgetRecordCache = null; SaveLoadManager.weaponPrefabs = null; GameStateManager.gameStarted = false;
+        }
+
+        public override void Dispose() { Forget(); base.Dispose(); }
 
         // A gun prefab as the PrefabLoader hands it over, firing the given projectile prefab.
         internal static T Gun<T>(WeaponFamily id, GameObject bullet, int shots = 5) where T : Weapon
@@ -117,9 +125,12 @@ namespace Tests.Gameplay
         {
             var pc = Me();
             var bots = new[] { Enemy(new Vector3(-1, 0, 2), 20), Enemy(new Vector3(0, 0, 2), 20), Enemy(new Vector3(1, 0, 2), 20), Enemy(new Vector3(0, 0, -3), 20) };
+            var pellet = Projectile<Bullet>("Pellet", 10); pellet.layer = Layer.bullet; PhotonNetwork.DefaultPool.ResourceCache["Pellet"] = pellet;
             EngineHost.RunFor(1.1f);
+            var shot = PhotonNetwork.Instantiate("Pellet", new Vector3(0, 1, 3.5f), Quaternion.identity, 0, new object[] { bots[1].playerId, new Vector3(0, 0, -1), null }).GetComponent<Bullet>(); // a bot's slow shot
             Press(KeyCode.E);
             EngineHost.RunFor(1f);
+            Assert.Equal((1f, pc.playerId), (shot.rb.velocity.z, shot.ownerId)); // batted back: now the player's
             Assert.Equal(new[] { true, true, true, false }, System.Array.ConvertAll(bots, b => b == null)); // the one behind is spared
             Assert.Equal(3, pc.hits.Count);
             Assert.Equal(1, pc.stats.combos[3]);

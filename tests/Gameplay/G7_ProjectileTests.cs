@@ -7,6 +7,8 @@ namespace Tests.Gameplay
 {
     public class G7_ProjectileTests : EngineTest
     {
+        public override void Dispose() { G6.Forget(); base.Dispose(); }
+
         static void Click() { Input.SetMouseButton(0, true); EngineHost.Step(1); Input.SetMouseButton(0, false); EngineHost.Step(1); }
 
         static PlayerCharacter Armed(WeaponFamily id)
@@ -25,11 +27,14 @@ namespace Tests.Gameplay
             var zap = G6.Gun<ZapGun>(WeaponFamily.stunGun, null);
             zap.gameObject.AddComponent<LineRenderer>();
             zap.damage = 30; zap.chainRange = 3; zap.chainDamageGain = 0.5f; zap.gadgetItemData = ScriptableObject.CreateInstance<GadgetItemData>();
-            var bots = new[] { G6.Enemy(new Vector3(0, 0, 10)), G6.Enemy(new Vector3(2, 0, 10)), G6.Enemy(new Vector3(0, 0, 16)) };
+            var bots = new[] { G6.Enemy(new Vector3(1.5f, 0, 10)), G6.Enemy(new Vector3(3.5f, 0, 10)), G6.Enemy(new Vector3(0, 0, 16)) }; // the first off the line of fire
             var pc = Armed(WeaponFamily.stunGun);
             Click();
-            Assert.Equal(new[] { 70f, 85f, 100f }, System.Array.ConvertAll(bots, b => b.hp)); // the hit, a chained neighbour at half, one out of reach
+            Assert.Equal(new[] { 70f, 85f, 100f }, System.Array.ConvertAll(bots, b => b.hp)); // aim assist found the first; a chained neighbour at half; one out of reach
             Assert.Equal(4, pc.CurrentWeapon.shotsLeft);
+            pc.CurrentWeapon.shotsLeft = 0; EngineHost.RunFor(1f);
+            Click();
+            Assert.Equal(70f, bots[0].hp); // empty: only a click
         }
 
         [Fact]
@@ -123,6 +128,57 @@ namespace Tests.Gameplay
             Assert.False(pc.currentJetpack.isOn); // let go: off
             EngineHost.RunFor(1f);
             Assert.True(pc.rb.velocity.y < -3f);
+        }
+
+        [Fact]
+        public void G7_WhirlerTopRollsToThePlayerAndBlowsUp()
+        {
+            var pc = G6.Me();
+            var top = EngineHost.CreatePrefab("WhirlerExplodingTop", typeof(PhotonView), typeof(Rigidbody), typeof(SphereCollider), typeof(Pathfinding.Seeker), typeof(MeshRenderer), typeof(ExplodingTop));
+            top.GetComponent<MeshRenderer>().material = new Material((Shader)null); top.tag = "Top";
+            PhotonNetwork.DefaultPool.ResourceCache[top.name] = top;
+            var whirler = G6.Enemy(new Vector3(0, 0, 16));
+            Add<LightManager>(); Tests.Meta.M5_Tests.Ui<HUDEdgeEffectManager>(); Tests.Meta.M5_Tests.Ui<DeluxeTonemapper>(); GameStateManager.gameStarted = true; // a match under way
+            var gravity = Physics.gravity; Physics.gravity = Vector3.zero; // (no floor in this physics: it rolls level)
+            try
+            {
+                whirler.ShootTopAt(pc); // thrown by the boss's attack
+                var t = Object.FindObjectOfType<ExplodingTop>().transform;
+                EngineHost.RunFor(1f);
+                Assert.True(t.position.z < 17.5f); // rolling toward where the player stood
+                for (int i = 0; i < 14 && t; i++) EngineHost.RunFor(1f); // seeks the spot, then a 3 s fuse
+                Assert.True(t == null);
+                Assert.Equal((80f, 100f), (pc.hp, whirler.hp)); // blown up near the player: the boss out of reach
+            }
+            finally { Physics.gravity = gravity; }
+        }
+
+        [Fact]
+        public void G7_CatapultLaunchesTheBlockBehindIt()
+        {
+            var pc = G6.Me();
+            Tests.Meta.M6_Tests.ResetCatalog(); GameStateManager.gameState = GameState.destruction; // in play
+            var cm = new GameObject("cm"); cm.AddComponent<PhotonView>(); cm.AddComponent<ConstructionManager>();
+            foreach (var t in new[] { VoxelType.catapult, VoxelType.blockRed }) G8_Tests.Meta(t, false, u.VoxelDynamics.mixed);
+            u.VoxelLevel.voxels = new VoxelData[1];
+            var stand = G8_SpecialBlockTests.Placed<CatapultVoxel>(VoxelType.catapult, new Vector3(0, 0, 3), 1); // the catapult standing in the level
+            var block = G8_SpecialBlockTests.Placed<VoxelData>(VoxelType.blockRed, new Vector3(1, 0, 1), 2);
+            var far = G8_SpecialBlockTests.Placed<VoxelData>(VoxelType.blockRed, new Vector3(0, 0, -8), 3);
+            var cat = G6.Gun<Catapult>(WeaponFamily.catapult, null);
+            G1_Tests.Path(cat.transform, "CatapultA/CR_SPOON");
+            pc.CmdSetWeapon(WeaponFamily.catapult, 1); // taken from the stand
+            EngineHost.RunFor(1f);
+            Assert.False(stand.gameObject.activeSelf);
+            Input.SetMouseButton(0, true); EngineHost.Step(2);
+            var w = (Catapult)pc.CurrentWeapon;
+            Assert.Equal(block.gameObject, w.ammo); // the nearer block behind
+            Assert.False(block.GetComponent<Collider>().enabled); // held on the spoon
+            Input.SetMouseButton(0, false); EngineHost.Step(2);
+            Assert.Null(w.ammo);
+            Assert.True(block.rb.velocity.z > 25f); // launched ahead
+            Assert.True(block.GetComponent<Collider>().enabled);
+            Assert.Null(far.rb); // out of its reach: left in place
+            GameStateManager.gameState = GameState.earlyMenus;
         }
     }
 }

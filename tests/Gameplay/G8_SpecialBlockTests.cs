@@ -39,6 +39,7 @@ namespace Tests.Gameplay
             GameStateManager.gameState = GameState.destruction; GameStateManager.gameStarted = true;
             ScoreManager.gameMode = GameMode.death_match;
             u.VoxelLevel.voxels = new VoxelData[1];
+            Team.markerVoxels = new TeamMarkerVoxel[0]; Team.teamMarkersDirty = true; // no team flags from an earlier level
             Add<DynamiteDestructionQueue>(); Add<LightManager>(); new GameObject("cam", typeof(Camera), typeof(CameraManager)); // the scene's
         }
 
@@ -192,7 +193,184 @@ namespace Tests.Gameplay
             Assert.InRange(balloon.rb.velocity.y, 3.6f, 4.01f); // nears 4 whatever its mass
             EngineHost.RunFor(4f);
             Assert.False(balloon.gameObject.activeSelf);
+
+            // a hedge broken in play regrows in two stages, then is whole and solid again
+            G8_Tests.Meta(VoxelType.respawning, false, u.VoxelDynamics.kinematic);
+            var hedge = Placed<VoxelData>(VoxelType.respawning, new Vector3(80, 0, -30), 6); hedge.gameObject.AddComponent<MeshRenderer>();
+            foreach (var n in new[] { "RespawnFX", "MeshS1", "MeshS2" }) G1_Tests.Path(hedge.transform, n).gameObject.SetActive(false);
+            EngineHost.Step(1);
+            hedge.TakeDamage(500, WeaponFamily.bazooka, hedge.transform.position);
+            Assert.True(hedge.gameObject.activeSelf && !hedge.GetComponent<MeshRenderer>().enabled && !hedge.GetComponent<Collider>().enabled);
+            EngineHost.RunFor(12.5f);
+            Assert.True(hedge.transform.Find("MeshS1").gameObject.activeSelf);
+            EngineHost.RunFor(20f);
+            Assert.True(hedge.GetComponent<MeshRenderer>().enabled && hedge.GetComponent<Collider>().enabled && !hedge.transform.Find("MeshS2").gameObject.activeSelf);
+            Assert.Equal(100, hedge.currentDurability);
             ScoreManager.gameMode = GameMode.destruction; GameStateManager.gameStarted = false; PickupVoxel.all.Clear();
+        }
+
+        [Fact]
+        public void G8_SettingTeamSpawnFlowerAndKioskBlocks()
+        {
+            World();
+            System.Array.Clear(SettingBlock.settings); Team.markerVoxels = new TeamMarkerVoxel[0]; CapsuleFlowerBlock.instances = new CapsuleFlowerBlock[0];
+            foreach (var t in new[] { VoxelType.disableMelee, VoxelType.settingSingleJump, VoxelType.teamMarker, VoxelType.spawn, VoxelType.capsuleFlower, VoxelType.ffNPCBee, VoxelType.tinkeringKiosk })
+                G8_Tests.Meta(t, true, u.VoxelDynamics.kinematic);
+            // setting blocks count while they live; one set to hide does so in play
+            var melee = new[] { Placed<SettingBlock>(VoxelType.disableMelee, new Vector3(0, 0, 0)), Placed<SettingBlock>(VoxelType.disableMelee, new Vector3(3, 0, 0)) };
+            var go = new GameObject("singleJump"); go.SetActive(false); go.AddComponent<MeshRenderer>(); go.AddComponent<BoxCollider>();
+            var jump = go.AddComponent<SettingBlock>(); jump.voxelType = VoxelType.settingSingleJump; Set(jump, "hideOnPlay", true); go.SetActive(true);
+            Assert.Equal(2, SettingBlock.Setting.disableMelee.Get());
+            Assert.True(SettingBlock.Setting.singleJump.IsSet() && SettingBlock.Setting.disableDash.IsNotSet());
+            Assert.False(go.GetComponent<MeshRenderer>().enabled || go.GetComponent<BoxCollider>().enabled);
+            melee[0].gameObject.SetActive(false);
+            Assert.Equal(1, SettingBlock.Setting.disableMelee.Get());
+
+            // team markers list themselves and take their team's colour; the beacon shows in play
+            var colors = ScriptableObject.CreateInstance<TeamColorData>();
+            colors.team1 = new TeamColor { primary = Color.blue }; colors.team2 = colors.team3 = colors.team4 = new TeamColor { primary = Color.red };
+            EngineHost.RegisterResource("Data/Templates/TeamColors", colors); typeof(ColorManager).GetField("teamColorData", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(null, null);
+            TeamMarkerVoxel Marker(float x)
+            {
+                var m = new GameObject("teamMarker"); m.SetActive(false); m.transform.position = new Vector3(x, 0, 20);
+                G1_Tests.Path(m.transform, "Spin/TeamColor/Flag", typeof(MeshRenderer)).GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null); G1_Tests.Path(m.transform, "Spin/TeamColor/FX_Beacon/glow", typeof(MeshRenderer));
+                m.AddComponent<BoxCollider>(); var v = m.AddComponent<TeamMarkerVoxel>(); v.voxelType = VoxelType.teamMarker; m.SetActive(true); return v;
+            }
+            var red = Marker(0); var blue = Marker(10);
+            EngineHost.Step(1);
+            Assert.Equal(new[] { red, blue }, Team.GetMarkerVoxels());
+            Color Flag(TeamMarkerVoxel m) => m.transform.Find("Spin/TeamColor/Flag").GetComponent<MeshRenderer>().material.color;
+            Assert.Equal((Color.blue, Color.red), (Flag(red), Flag(blue)));
+            blue.ModeChanged(GameState.construction);
+            Assert.True(blue.transform.Find("Spin/TeamColor/FX_Beacon").gameObject.activeSelf);
+            red.gameObject.SetActive(false);
+            TeamMarkerVoxel.UpdateAllTeamMarkerColors();
+            Assert.Equal(Color.blue, Flag(blue)); // the one left is now the first team's
+
+            // a baddie spawner hides and, on the master client, sends out a baddie every 6 to 11 s
+            Tests.AI.A3_AgentTests.AgentPrefab("Baddie_1", global::AI.Core.AIType.small, new global::AI.Core.ActionNode("Idle", c => { }));
+            global::AI.Core.AIManager.maxAis = 8;
+            var sp = new GameObject("spawn") { tag = "BaddieSpawner" }; sp.SetActive(false); sp.AddComponent<BoxCollider>();
+            new GameObject("mesh").transform.SetParent(sp.transform, false);
+            var spawner = sp.AddComponent<SpawnVoxel>(); spawner.voxelType = VoxelType.spawn; spawner.prefabs = new[] { EngineHost.CreatePrefab("Baddie_1") }; sp.SetActive(true);
+            spawner.ModeChanged(GameState.construction);
+            Assert.False(sp.transform.GetChild(0).gameObject.activeSelf || sp.GetComponent<Collider>().enabled);
+            EngineHost.RunFor(5.5f);
+            Assert.Empty(global::AI.Core.AIManager.allAis);
+            EngineHost.RunFor(17f);
+            Assert.InRange(global::AI.Core.AIManager.allAis.Count, 2, 3);
+
+            // capsule flowers hide in play until bloomed; a touch picks one, once
+            var fl = new GameObject("capsuleFlower"); fl.SetActive(false);
+            new GameObject("IdleFX", typeof(ParticleSystem)).transform.SetParent(fl.transform, false);
+            fl.transform.position = new Vector3(0, 0, -20); // behind the camera: no burst drawn
+            fl.AddComponent<BoxCollider>(); var flower = fl.AddComponent<CapsuleFlowerBlock>(); flower.voxelType = VoxelType.capsuleFlower; fl.SetActive(true);
+            flower.ModeChanged(GameState.construction);
+            Assert.Equal(new[] { flower }, CapsuleFlowerBlock.instances);
+            Assert.False(fl.activeSelf);
+            fl.SetActive(true); // bloomed
+            flower.TryToClaimTreasureHuntKey();
+            Assert.False(fl.activeSelf);
+
+            // a kiosk asks before leaving the quick-play queue
+            var dialog = Tests.Network.N4_Tests.Dialog();
+            var kiosk = Placed<KioskBlock>(VoxelType.ffNPCBee, new Vector3(0, 0, -30));
+            NetworkManager.matchMakingPool = 'q';
+            Assert.Null(kiosk.Grabbed());
+            Assert.Contains("Quick Play queue", Tests.Network.N4_Tests.Text(dialog));
+            dialog.ExecuteOnAccept();
+            Assert.False(NetworkManager.isMatchmaking);
+            var tinker = Placed<KioskBlock>(VoxelType.tinkeringKiosk, new Vector3(0, 0, -40));
+            Assert.False(tinker.gameObject.activeSelf); // this terminal is retired
+            System.Array.Clear(SettingBlock.settings); Team.markerVoxels = new TeamMarkerVoxel[0]; Team.teamMarkersDirty = true; CapsuleFlowerBlock.instances = new CapsuleFlowerBlock[0];
+            ScoreManager.gameMode = GameMode.destruction; GameStateManager.gameStarted = false; WindowManager.stack.Clear(); SingleModalContent<DialogBox>.instance = null;
+        }
+
+        [Fact]
+        public void G8_OutpostAndCommonsPortalsShowWhereTheyLead()
+        {
+            World();
+            void Static(System.Type t, string f, object v) => t.GetField(f, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(null, v);
+            var outposts = ScriptableObject.CreateInstance<OutpostDataCollection>();
+            OutpostData D(OvermapOutpostType t, string n) { var d = ScriptableObject.CreateInstance<OutpostData>(); Set(d, "type", t); Set(d, "name", n); return d; }
+            Set(outposts, "collection", new[] { D(OvermapOutpostType.PVP_1, "Backyard"), D(OvermapOutpostType.Commons, "Commons"), D(OvermapOutpostType.Discovery, "Finders"), D(OvermapOutpostType.Movement, "Speedway") });
+            Static(typeof(u.BellaRenChat), "commonsDataNames", null);
+            SingleMonoBehaviour<DataCollectionManager>.instance = null; Set(Add<DataCollectionManager>(), "outpostDataCollection", outposts);
+            var thumbs = new[] { new Texture2D(2, 2), new Texture2D(2, 2), new Texture2D(2, 2), new Texture2D(2, 2) };
+            var slm = new GameObject("slm"); slm.SetActive(false); SingleMonoBehaviour<SaveLoadManager>.instance = slm.AddComponent<SaveLoadManager>(); SingleMonoBehaviour<SaveLoadManager>.instance.commonsThumbnails = thumbs;
+            var locked = Tests.Meta.M5_Tests.Ui<OutpostPortalLocked>(active: false);
+            NetworkManager.commonsInstance = UGen.LobbyId(OvermapOutpostType.Commons); // standing in the commons
+            LoginManager.player = new ServerPlayer { matches = 0 }; ProgressionDataManager.playerForceFactorResponse = null; // level 1, no match yet
+            OutpostPortalBlock.instances = new OutpostPortalBlock[0]; CommonsPortalBlock.instances = new CommonsPortalBlock[0];
+            G8_Tests.Meta(VoxelType.blockRed, true, u.VoxelDynamics.kinematic);
+            T Portal<T>(float x, params string[] parts) where T : VoxelData
+            {
+                var go = new GameObject(typeof(T).Name); go.SetActive(false); go.transform.position = new Vector3(x, 0, 30);
+                foreach (var n in parts) G1_Tests.Path(go.transform, n, n == "ThumbBG" ? typeof(MeshRenderer) : typeof(TMPro.TextMeshPro));
+                go.AddComponent<BoxCollider>(); var v = go.AddComponent<T>(); v.voxelType = VoxelType.blockRed; go.SetActive(true); return v;
+            }
+            var ops = Enumerable.Range(0, 3).Select(i => Portal<OutpostPortalBlock>(i * 5, "Label")).ToArray();
+            var gates = ops.Select(o => { var g = new GameObject("locked"); g.transform.SetParent(o.transform, false); Set(o, "unlockedParentTransform", g.transform); Set(o, "outpostPortalTexts", new[] { o.transform.Find("Label").GetComponent<TMPro.TextMeshPro>() }); return g; }).ToArray();
+            foreach (var o in ops) o.ModeChanged(GameState.construction);
+            EngineHost.Step(2);
+            Assert.Equal(new[] { "Backyard", "Finders", "Speedway" }, ops.Select(o => o.transform.Find("Label").GetComponent<TMPro.TextMeshPro>().text)); // lobby 1 is skipped
+            Assert.All(gates, g => Assert.True(g.activeSelf)); // all locked at level 1
+            Assert.Same(ops[2], OutpostPortalBlock.GetByType(OvermapOutpostType.Movement));
+            Assert.Null(ops[2].Grabbed());
+            Assert.Equal("TO UNLOCK \nGIZMO SPEEDWAY", Get<TMPro.TextMeshProUGUI>(Get<object>(locked, "_components"), "unlockText").text);
+            ProgressionDataManager.playerForceFactorResponse = new PlayerForceFactorResponse { player = new PlayerForceFactorResponse.Player { level = 4 } };
+            OutpostPortalBlock.RefreshAllLockStatus();
+            Assert.Equal(new[] { true, true, false }, gates.Select(g => g.activeSelf)); // the speedway opens at level 3
+
+            // the commons portal stays hidden until the first match is played, then names its instance
+            var cp = Portal<CommonsPortalBlock>(30, "Label", "ThumbBG");
+            cp.ModeChanged(GameState.construction);
+            Assert.False(cp.gameObject.activeSelf);
+            LoginManager.player.matches = 1;
+            cp.ModeChanged(GameState.construction);
+            Assert.True(cp.gameObject.activeSelf);
+            Assert.Equal("Backyard", cp.transform.Find("Label").GetComponent<TMPro.TextMeshPro>().text);
+            Assert.Same(thumbs[0], cp.transform.Find("ThumbBG").GetComponent<MeshRenderer>().material.mainTexture);
+            OutpostPortalBlock.instances = new OutpostPortalBlock[0]; CommonsPortalBlock.instances = new CommonsPortalBlock[0]; NetworkManager.commonsInstance = -1;
+            LoginManager.player = null; ProgressionDataManager.playerForceFactorResponse = null; SingleMonoBehaviour<SaveLoadManager>.instance = null; WindowManager.stack.Clear();
+            ScoreManager.gameMode = GameMode.destruction; GameStateManager.gameStarted = false;
+        }
+
+        [Fact]
+        public void G8_QuickPlayPortalWaitsForTheTestDrive()
+        {
+            World();
+            var mode = NetworkManager.startMode; NetworkManager.startMode = StartMode.preLobby;
+            NetworkManager.commonsInstance = UGen.LobbyId(OvermapOutpostType.Toybox); // in the first outpost a new player sees
+            PersistantSingletonMonobehaviour<NUXManager>.instance = null;
+            var nux = Add<NUXManager>(); // the tutorial, at its first step
+            Set(nux, "nUXSequence", new System.Collections.Generic.List<NUXTarget> { NUXTarget.GizmoTestDriveAssociation, NUXTarget.PlayAssociation });
+            Set(nux, "startingTarget", NUXTarget.GizmoTestDriveAssociation);
+            var anim = Add<MaterialAnimator>(); Set(anim, "_data", System.Activator.CreateInstance(typeof(MaterialAnimator).GetField("_data", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).FieldType, true));
+            Set(nux, "_testDriveMaterialAnimator", anim);
+            nux.Enter();
+            var locked = Tests.Meta.M5_Tests.Ui<PlayTerminalLocked>(active: false);
+            var me = PlayerCharacter.localInstance; me.gameObject.SetActive(true);
+            G8_Tests.Meta(VoxelType.blockRed, true, u.VoxelDynamics.kinematic);
+            var go = new GameObject("quickPlay"); go.SetActive(false); go.transform.position = new Vector3(0, 0, 50);
+            go.AddComponent<SphereCollider>().isTrigger = true; go.GetComponent<SphereCollider>().enabled = false;
+            var portal = go.AddComponent<QuickPlayPortalBlock>(); portal.voxelType = VoxelType.blockRed;
+            Set(portal, "_animator", go.AddComponent<Animator>());
+            var parts = System.Activator.CreateInstance(typeof(QuickPlayPortalBlock).GetField("_components", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).FieldType, true);
+            Set(parts, "titleLabel", new GameObject("title").AddComponent<TMPro.TextMeshPro>());
+            foreach (var n in new[] { "battleIconContainer", "aiBattleIconContainer", "raceIconContainer" }) Set(parts, n, new GameObject(n));
+            Set(portal, "_components", parts);
+            go.SetActive(true);
+            Assert.Equal("BATTLE", Get<TMPro.TextMeshPro>(parts, "titleLabel").text);
+            Assert.True(Get<GameObject>(parts, "aiBattleIconContainer").activeSelf && !Get<GameObject>(parts, "battleIconContainer").activeSelf);
+            Assert.False(go.GetComponent<SphereCollider>().enabled); // play is locked
+            Assert.False(go.GetComponent<Animator>().GetBool("unlocked"));
+            EngineHost.Step(4);
+            Assert.Equal(new Vector3(12, 0, 30), me.transform.position); // placed beside it, facing the test drive
+            Assert.Null(portal.Grabbed());
+            Assert.Equal("To Unlock Play", Get<TMPro.TextMeshProUGUI>(Get<object>(locked, "_components"), "taskHeaderText").text);
+            NetworkManager.commonsInstance = -1; NetworkManager.startMode = mode; PersistantSingletonMonobehaviour<NUXManager>.instance = null; WindowManager.stack.Clear();
+            ScoreManager.gameMode = GameMode.destruction; GameStateManager.gameStarted = false;
         }
     }
 }

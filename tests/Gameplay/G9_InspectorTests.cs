@@ -10,6 +10,25 @@ namespace Tests.Gameplay
     {
         public override void Dispose() { Meta.M6_Tests.Clean(); base.Dispose(); }
 
+        // The hub's windows and HUD around the gizmo inspector, as the scene holds them.
+        static GizmoInspector Hud()
+        {
+            WindowManager.stack.Clear(); SingleWindow<ModalWindow>.instance = null; SingleWindow<LevelUpScreen>.instance = null; SingleWindow<InventoryMenuController>.instance = null;
+            HUDBehaviour<NavigationPanel>.instance = null; SingleMonoBehaviour<HUDTutorial>.instance = null; SingleWindow<NPCDialogueView>.instance = null;
+            Ui<LevelUpScreen>().gameObject.SetActive(false); Add<ModalWindow>().gameObject.SetActive(false); Ui<InventoryMenuController>(3).gameObject.SetActive(false);
+            Ui<NavigationPanel>(3); Ui<HUDTutorial>(1); Ui<NPCDialogueView>(2).gameObject.SetActive(false);
+            return Ui<GizmoInspector>(3);
+        }
+
+        // The local player in the hub, out of construction.
+        static void LocalPlayer()
+        {
+            var pc = G9_Tests.Driver();
+            PlayerCharacter.localInstance = pc; pc.rb = pc.gameObject.AddComponent<Rigidbody>(); // as its Awake would
+            CameraManager.instance.gameObject.AddComponent<NewtonVR.NVRHand>();
+            GameStateManager.gameState = GameState.destruction; SaveLoadManager.active = null; NetworkManager.startMode = StartMode.preLobby;
+        }
+
         [Fact]
         public void G9_SubmittedGizmosShowInTheTrayAndInspectorWhichDeploysAndRecycles()
         {
@@ -33,10 +52,7 @@ namespace Tests.Gameplay
                 var mcc = MobileConstructionController.instance;
                 qp.SetQuickItems(new[] { red });
                 qp.SelectQuickItemByIndex(0);
-                WindowManager.stack.Clear(); SingleWindow<ModalWindow>.instance = null; SingleWindow<LevelUpScreen>.instance = null;
-                Ui<LevelUpScreen>().gameObject.SetActive(false); Add<ModalWindow>().gameObject.SetActive(false);
-                SingleWindow<InventoryMenuController>.instance = null; Ui<InventoryMenuController>(3).gameObject.SetActive(false); HUDBehaviour<NavigationPanel>.instance = null; Ui<NavigationPanel>(3);
-                var inspector = Ui<GizmoInspector>(3);
+                var inspector = Hud();
                 var tray = Ui<GizmoLoadoutTray>(1);
                 var slots = Array.ConvertAll(new int[3], _ => Ui<GizmoLoadoutTrayItem>());
                 var errs = Errors();
@@ -73,10 +89,7 @@ namespace Tests.Gameplay
                 inspector.UE_Left(); // slides to the first
                 Assert.Equal(0, InventoryManager.CurrentGizmoIndex);
 
-                var pc = G9_Tests.Driver();
-                PlayerCharacter.localInstance = pc; pc.rb = pc.gameObject.AddComponent<Rigidbody>(); // as its Awake would
-                CameraManager.instance.gameObject.AddComponent<NewtonVR.NVRHand>();
-                GameStateManager.gameState = GameState.destruction; SaveLoadManager.active = null; NetworkManager.startMode = StartMode.preLobby; // back in the hub
+                LocalPlayer(); // back in the hub
                 inspector.UE_DeployGizmo(0); // downloads its archive and builds it
                 Assert.False(inspector.isPushed);
                 Assert.True(Network.N1_Tests.Wait(() => u.Gizmo.all.Length == 1 && u.Gizmo.all[0].voxels != null));
@@ -93,7 +106,70 @@ namespace Tests.Gameplay
                 Assert.True(Get<GameObject>(Get<object>(slots[1], "_components"), "addGizmo").activeSelf);
                 Assert.Empty(errs);
             }
-            finally { srv.Stop(); LoginManager.user = default; LoginManager.player = null; InventoryManager.GizmoRecordCache = null; SaveLoadManager.active = null; }
+            finally { srv.Stop(); LoginManager.user = default; LoginManager.player = null; InventoryManager.GizmoRecordCache = null; SaveLoadManager.active = null; NetworkManager.startMode = StartMode.overmap; }
+        }
+
+        [Fact]
+        public void G9_DemoBlockShowsItsGizmoLetsItBeTestDrivenThenOpensTheInspector()
+        {
+            var srv = GameServer.Server.Start();
+            try
+            {
+                MetaOf(VoxelType.blockRed, 5).gizmoDurability = 40; MetaOf(VoxelType.gizmoDemo, 0);
+                Prefabs(VoxelType.blockRed);
+                G9_Tests.GizmoData();
+                Meta.M6_Tests.ResetCatalog();
+                var racer = new GameObject("racer");
+                for (int i = 0; i < 3; i++) new GameObject("b", typeof(VoxelData)).transform.SetParent(racer.transform);
+                foreach (var v in racer.GetComponentsInChildren<VoxelData>()) v.voxelType = VoxelType.blockRed;
+                lock (srv.State) srv.State.Gizmos[77] = new GameServer.GizmoRec { Id = 77, Sort = 1, Title = "Racer", Data = srv.State.SaveFile(GameArchive.SaveArchive(racer, null), "uga") };
+                UnityEngine.Object.DestroyImmediate(racer);
+                LoginManager.user = new UserRecord { ugid = 5, meta = new UserRecord.Meta() };
+                BuildScene();
+                Add<u.Server>(); Add<SaveLoadManager>();
+                InventoryManager.DemoGizmoRecordCache = null; InventoryManager.GizmoRecordCache = new[] { new GizmoRecord() }; // owns the starter only
+                SaveLoadManager.instance.LoadDemoGizmosFromServer(null);
+                // the marketplace sells it as SKU 40 for 300 credits
+                var market = new GameObject("market"); market.SetActive(false);
+                MarketplaceController.instance = market.AddComponent<MarketplaceController>();
+                var sku = Meta.M6_Tests.Sku(40, credits: 300, package: new ItemPackageRecord { gizmos = new[] { 77 } });
+                sku.content = new ContentMatrix<SkuContent> { en = new SkuContent { title = "Racer Kit" } };
+                SkuData.Create(sku); MarketplaceController.instance.skuRecords = new[] { sku }; MarketplaceController.instance.IsInitialized = true;
+                var inspector = Hud(); Ui<GizmoLoadoutTray>(1);
+                LocalPlayer();
+
+                // the pedestal as the level holds it: a stand for the model (with its tutorial marker) and two signs
+                var go = new GameObject("pedestal"); go.SetActive(false);
+                var block = Fill(go.AddComponent<GizmoDemoBlock>(), 0); block.voxelType = VoxelType.gizmoDemo;
+                var stand = Get<Transform>(block, "gizmoDemoParent");
+                stand.SetParent(go.transform);
+                Fill(new GameObject("nux").AddComponent<NUXElement>()).transform.SetParent(stand);
+                go.SetActive(true);
+                var errs = Errors();
+                block.ModeChanged(GameState.construction);
+                Assert.True(Network.N1_Tests.Wait(() => stand.GetComponentsInChildren<VoxelData>().Length == 3));
+                Assert.Equal("Racer Kit", Get<TMPro.TextMeshPro>(block, "demoBlockFrontSign").text);
+                Assert.Equal(0.5f, stand.localScale.x);
+                Assert.All(stand.GetComponentsInChildren<Collider>(), c => Assert.False(c.enabled)); // only the pedestal's box is touched
+                Assert.Equal(new Vector3(5.1f, 5.1f, 5.1f), go.GetComponent<BoxCollider>().size);
+
+                PlayerPrefs.DeleteKey("hasUsedGizmoDemoKey"); SettingsManager.nUXState = NUXState.Passive; PlayerPrefs.SetInt("tutDialogueKeyExitTestDriveAssociation", 1); // the tutorial is behind them
+                var glow = Ui<MaterialAnimator>(); Set(Get<object>(glow, "_data"), "material", new Material((Shader)null)); Set(Get<object>(glow, "_data"), "colorProperty", "_Color");
+                Set(NUXManager.instance, "_testDriveMaterialAnimator", glow); Set(NUXManager.instance, "nUXSequence", new System.Collections.Generic.List<NUXTarget> { NUXTarget.MovementAssociation });
+                block.Triggered(); // first use: a test drive, in front of the pedestal
+                Assert.True(Network.N1_Tests.Wait(() => u.Gizmo.all.Length == 1 && u.Gizmo.all[0].voxels != null));
+                Assert.Equal(3, u.Gizmo.all[0].voxels.Length);
+                Assert.True(u.Gizmo.all[0].GizmoRecord.IsDemoGizmo);
+                Assert.False(inspector.isPushed);
+                block.Triggered(); // later uses open the inspector on the offer
+                Assert.True(inspector.isPushed);
+                var ic = Get<object>(inspector, "_components");
+                Assert.Equal("Racer Kit", Get<TMPro.TextMeshProUGUI>(ic, "purchasableNameLabel").text);
+                Assert.EndsWith("300", Get<TMPro.TextMeshProUGUI>(ic, "purchaseButtonText").text);
+                Assert.True(Get<GameObject>(ic, "purchaseButton").activeSelf && !Get<GameObject>(ic, "deployButton").activeSelf && !Get<GameObject>(ic, "editButton").activeSelf);
+                Assert.Empty(errs);
+            }
+            finally { srv.Stop(); LoginManager.user = default; InventoryManager.DemoGizmoRecordCache = InventoryManager.GizmoRecordCache = null; MarketplaceController.instance = null; NetworkManager.startMode = StartMode.overmap; }
         }
     }
 }

@@ -30,6 +30,31 @@ namespace Tests.Meta
             return c;
         }
 
+        // The store scene: window plumbing, HUD, wallet and the marketplace with its modal prefabs; edit sets more before it wakes.
+        internal static MarketplaceController Store(Action<MarketplaceController> edit = null)
+        {
+            WindowManager.stack.Clear(); WindowManager.nonWindowStack.Clear(); SingleWindow<ModalWindow>.instance = null; SingleMonoBehaviour<GameStateManager>.instance = null; SingleWindow<LevelUpScreen>.instance = null;
+            HUDBehaviour<HUDFindersFalls>.instance = null; SingleWindow<LoginCalendarWheel>.instance = null; SingleWindow<VendingMachineMenu>.instance = null; MarketplaceController.instance = null;
+            SingleMonoBehaviour<StatisticsManager>.instance = null; Add<StatisticsManager>(); Add<GameStateManager>(); Add<LevelUpScreen>().gameObject.SetActive(false); Add<SaveLoadManager>();
+            M2_Tests.Scene<ModalWindow>(m => Set(m, "bottomBar", M2_Tests.Scene<ModalBottomBar>())).gameObject.SetActive(false);
+            M2_Tests.Scene<HUDFindersFalls>(); M2_Tests.Scene<LoginCalendarWheel>(); M5_Tests.Ui<VendingMachineMenu>(active: false);
+            var tile = Asset<RewardableDisplay>(r => Set(r, "_quantitySuffix", " Credits"));
+            var item = Asset<PurchasableDisplay>();
+            QuickPalette.instance = null; M2_Tests.Scene<QuickPalette>(); // closing a store modal updates the build palette
+            MarketplaceController market = null;
+            EngineHost.Build(() =>
+            {
+                market = new GameObject("market", typeof(RectTransform)).AddComponent<MarketplaceController>();
+                Set(market, "m_currencyPurchaseModalPrefab", Asset<CurrencyPurchaseModal>(c => { Set(Get<object>(c, "_prefabs"), "rewardableDisplay", tile); Set(Get<object>(c, "_prefabs"), "marketplaceNameChange", Asset<MarketplaceNameChange>()); }));
+                Set(market, "m_purchaseConfirmModalItemPrefab", item); Set(market, "m_currencyPurchaseModalItemPrefab", item);
+                Set(market, "m_purchaseConfirmModalPrefab", Asset<PurchaseConfirmModal>());
+                Set(market, "roleplaySetCompletionModalPrefab", Asset<RoleplaySetCompletionModal>()); Set(market, "multiPurchaseSuccessModalPrefab", Asset<MultiPurchaseSuccessModal>());
+                edit?.Invoke(market);
+                M2_Tests.Fill(market, 0);
+            });
+            return market;
+        }
+
         [Fact]
         public void M1_CurrencyModalRewardTileConfirmModalAndDlcOffer()
         {
@@ -42,27 +67,9 @@ namespace Tests.Meta
                 srv.Skus[8] = JObject.Parse("{id:8,prices:[],package:{credit:50}}"); srv.Rewards.Add(JObject.Parse("{id:4,sku:8,frequency:{duration:3600}}"));
                 srv.Skus[9] = JObject.Parse("{id:9,prices:[{id:90,crystal:{base_price:20}}],package:{}}"); srv.Specials.Add(JObject.Parse("{id:1,kind:'rename',sku:9}"));
             }
-            // the store scene: windows, HUD, wallet, the marketplace with its modal prefabs and a DLC offer with its confirm window
-            WindowManager.stack.Clear(); WindowManager.nonWindowStack.Clear(); SingleWindow<ModalWindow>.instance = null; SingleMonoBehaviour<GameStateManager>.instance = null; SingleWindow<LevelUpScreen>.instance = null;
-            HUDBehaviour<HUDFindersFalls>.instance = null; SingleWindow<LoginCalendarWheel>.instance = null; SingleWindow<VendingMachineMenu>.instance = null; MarketplaceController.instance = null;
-            SingleMonoBehaviour<StatisticsManager>.instance = null; Add<StatisticsManager>(); Add<GameStateManager>(); Add<LevelUpScreen>().gameObject.SetActive(false); Add<SaveLoadManager>();
-            M2_Tests.Scene<ModalWindow>(m => Set(m, "bottomBar", M2_Tests.Scene<ModalBottomBar>())).gameObject.SetActive(false);
-            M2_Tests.Scene<HUDFindersFalls>(); M2_Tests.Scene<LoginCalendarWheel>(); M5_Tests.Ui<VendingMachineMenu>(active: false);
             var window = M2_Tests.Scene<DlcPurchaseWindow>(); window.gameObject.SetActive(false);
             var offer = M2_Tests.Scene<MarketplaceDLCPurchasable>(o => { Set(o, "_dlcKey", "tier_1_crystal"); Set(o, "_window", window); });
-            var tile = Asset<RewardableDisplay>(r => Set(r, "_quantitySuffix", " Credits"));
-            var item = Asset<PurchasableDisplay>(d => Set(d, "blockPreviewParent", null));
-            MarketplaceController market = null;
-            EngineHost.Build(() =>
-            {
-                market = new GameObject("market", typeof(RectTransform)).AddComponent<MarketplaceController>();
-                Set(market, "_showDailyReward", true); Set(market, "dlcPurchasables", new[] { offer });
-                Set(market, "m_currencyPurchaseModalPrefab", Asset<CurrencyPurchaseModal>(c => { Set(Get<object>(c, "_prefabs"), "rewardableDisplay", tile); Set(Get<object>(c, "_prefabs"), "marketplaceNameChange", Asset<MarketplaceNameChange>()); }));
-                Set(market, "m_purchaseConfirmModalItemPrefab", item); Set(market, "m_currencyPurchaseModalItemPrefab", item);
-                Set(market, "m_purchaseConfirmModalPrefab", Asset<PurchaseConfirmModal>());
-                Set(market, "roleplaySetCompletionModalPrefab", Asset<RoleplaySetCompletionModal>()); Set(market, "multiPurchaseSuccessModalPrefab", Asset<MultiPurchaseSuccessModal>());
-                M2_Tests.Fill(market, 0);
-            });
+            var market = Store(m => { Set(m, "_showDailyReward", true); Set(m, "dlcPurchasables", new[] { offer }); });
             u.Server.GetPlayerRecord(u.Server.RefreshPlayer);
             Assert.True(W.Wait(() => market.IsInitialized && LoginManager.player != null));
             Assert.True(market.dailyRewardRecord.available && offer.gameObject.activeSelf); // the free reward is ready, the DLC is not owned

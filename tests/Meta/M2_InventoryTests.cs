@@ -167,6 +167,50 @@ namespace Tests.Meta
         }
 
         [Fact]
+        public void M2_PartCardCompletesItsPipsWithCrystals()
+        {
+            Tests.Gameplay.G9_Tests.GizmoData(); var gizmoData = SingleMonoBehaviour<DataCollectionManager>.instance.GizmoData; // a stat block for the red block
+            ResetInventory(); M5_Tests.Ui<PersonalProfileWidget>();
+            var red = M6_Tests.Block("red", VoxelType.blockRed, 1, 0); red.VoxelCategories = new List<VoxelCategories>(); M6_Tests.ResetCatalog(red);
+            var shape = EngineHost.MakePrefab(new GameObject("redBlock")); shape.AddComponent<VoxelData>().voxelType = VoxelType.blockRed; var shapes = new GameObject[(int)VoxelType.blockRed + 1]; shapes[(int)VoxelType.blockRed] = shape;
+            M6_Tests.SetStatic<SaveLoadManager>("prefabs", shapes);
+            lock (srv.State)
+            {
+                me.Appearance = Newtonsoft.Json.JsonConvert.SerializeObject(new AvatarOutfitData { itemIDs = new int[11], altIDs = new int[11], primaryDyeIDs = new int[11], teamDyeIDs = new int[11] });
+                srv.BlockCatalog.Add(JObject.Parse("{id:'red',group:'parts',ff_unlock:1,cards_required:5,card_cost:2,content:{en:{title:'Red part',desc:'Sturdy'}}}")); me.BlockCards["red"] = 2;
+                srv.State.Settings["BLOCK.PIP.PRICE.SKU"] = 9; srv.Skus[9] = JObject.Parse("{id:9,prices:[{id:90,crystal:{base_price:1}}]}");
+                srv.Skus[12] = JObject.Parse("{id:12,prices:[{id:120,credit:{base_price:50}}],package:{blocks:{red:1}},content:{en:{title:'Red part'}}}");
+            }
+            var market = M1_StoreTests.Store();
+            var menu = Menu(); var dcm = SingleMonoBehaviour<DataCollectionManager>.instance;
+            Set(dcm, "gizmoDataCollection", gizmoData); var parts = (VoxelMetadataCollection)typeof(VoxelMetadataCollection).GetField("m_instance", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            parts.blockGroupData = new BlockGroup[0]; Set(dcm, "voxelMetadataCollection", parts);
+            Set(dcm, "inventorySlotColorDataCollection", Coll<InventorySlotColorDataCollection, InventorySlotColorData>(ScriptableObject.CreateInstance<InventorySlotColorData>())); // the common rarity's colours
+            SingleMonoBehaviour<DataCollectionManager>.instance.InventorySlotColorData.GetData(0).InnerGradient = new Gradient();
+            M2_Tests.Scene<UIManager>();
+            Config.starterGizmoBlocks = "{}"; Daldatec.Catalog.Voxels.IsInitialized = false;
+            u.Server.GetPlayerRecord(u.Server.RefreshPlayer);
+            Assert.True(W.Wait(() => market.IsInitialized && SkuData.BlockIdToSku.ContainsKey("red")));
+            Daldatec.Catalog.Voxels.OnStartup(); // the part catalog and the player's cards
+            Assert.True(W.Wait(() => red.cards_required == 5 && red.cards == 2));
+            Assert.Equal((GizmoStatsBlockState.UNLOCKED, 6), (red.GizmoStatsBlockState, red.CrystalPriceValue));
+            menu.PushGadgetsView();
+            var card = Scene<InventoryGizmoStatsBlocksInfoMenuController>(c =>
+            {
+                foreach (var b in new[] { "purchaseToUnlockAndOwnButton", "purchaseToOwnButton", "buyMoreGizmoStatsBlocksButton" }) Get<InventorySlotPurchaseButton>(c, b).gameObject.AddComponent<ButtonEvent>();
+                var bar = Get<GraphicFillSlider>(Get<InventoryGizmoStatElement>(c, "inventoryGizmoStatElementPrefab"), "gizmoStatSlider"); // a stat row's bar and its two images
+                foreach (var g in new[] { "foregroundGraphic", "backgroundGraphic" }) { var i = new GameObject(g).AddComponent<UnityEngine.UI.Image>(); i.transform.SetParent(bar.transform); Set(bar, g, i); }
+            });
+            card.Push(red);
+            Get<InventorySlotPurchaseButton>(card, "purchaseToUnlockAndOwnButton").ButtonEvent.onClick[0].Invoke(); // the completion offer opens
+            Assert.True(market.IsPurchaseConfirmModalOpen);
+            Get<PurchasableDisplay>(SingleWindow<ModalWindow>.instance.ActiveModalContent, "display").ConfirmPurchase();
+            Assert.True(W.Wait(() => { lock (srv.State) return me.Crystals == 14 && me.Blocks.GetValueOrDefault("red") == 1; }));
+            Assert.True(W.Wait(() => red.owned && red.cards == 5 && red.GizmoStatsBlockState == GizmoStatsBlockState.OWNED));
+            lock (srv.State) Assert.Equal((14, 1), ((int)me.Crystals, me.Blocks["red"])); // the card's follow-up pip request is refused: no pips left
+        }
+
+        [Fact]
         public void M2_AdminGrantedTokensReachTheWallet()
         {
             lock (srv.State) { me.IsAdmin = true; me.Tokens[4] = 1; }

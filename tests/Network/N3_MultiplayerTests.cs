@@ -101,5 +101,33 @@ namespace Tests.Network
             Assert.True(N1_Tests.Wait(() => PhotonNetwork.InRoom && PhotonNetwork.CurrentRoom.Name == "q3"));
             Assert.True(NetworkManager.isTimeTrial && !NetworkManager.isMatchmaking);
         }
+
+        // A player joins a match in play: the host counts the late joiner, gives it a team, updates the room's head count and answers its sync request.
+        [Fact]
+        public void N3_LateJoinerIsCountedTeamedAndSynced()
+        {
+            PhotonNetwork.ConnectUsingSettings(); EngineHost.Step(); PhotonNetwork.JoinOrCreateRoom("q4", new Photon.Realtime.RoomOptions { MaxPlayers = 8 }, null); EngineHost.Step();
+            NetworkManager.SetStartMode(StartMode.timeTrial); GameStateManager.gameState = GameState.destruction; ScoreManager.gameMode = GameMode.death_match;   // the match runs
+            Team.markerVoxels = new[] { 0, 40 }.Select(x => { var f = new GameObject("flag") { transform = { position = new Vector3(x, 0, 0) } }; f.SetActive(false); return f.AddComponent<TeamMarkerVoxel>(); }).ToArray(); Team.teamMarkersDirty = true;
+            PhotonNetwork.LocalPlayer.SetTeam(0); StatisticsManager.playersJoinedInProgress = StatisticsManager.playersLeftInProgress = 0; StatisticsManager.peakPlayerCount = 1;
+            Ui<GameStateManager>(g => { g.hitEffectMelee = new[] { EngineHost.CreatePrefab("HitEffectMelee", typeof(ParticleSystem)) }; g.constructionObject = Add<ConstructionGameStateManager>().gameObject; g.groundPlaneConstruction.sharedMaterial = new Material((Shader)null); });
+            GameStateManager.gameState = GameState.destruction;
+            var nm = Add<NetworkManager>(); nm.enabled = false;                  // in the room already: its own connect loop stays off
+            int Count() => Convert.ToInt32(FirebaseDatabase.DefaultInstance.GetReference("m/q/4/p").GetValueAsync().Result.Value ?? 0);
+
+            host = PhotonServer.AddPlayer("Late");
+            EngineHost.Step(2);
+            Assert.Equal((1, 2), (StatisticsManager.playersJoinedInProgress, StatisticsManager.peakPlayerCount));
+            Assert.True(host.IsInitialized());
+            Assert.Equal(1, host.GetTeam(9));                                     // the other team than mine
+            Assert.Equal(2, Count());
+            PhotonServer.SendRpc(host, nm.photonView, "RpcHostJoinedDestruction");   // the late joiner asks for the match so far
+            EngineHost.RunFor(1.5f);
+            Assert.True(GameStateManager.isStateDestruction && !ScoreManager.hasGameEnded);
+
+            PhotonServer.RemovePlayer(host); EngineHost.Step(2);
+            Assert.Equal((1, 1), (StatisticsManager.playersLeftInProgress, Count()));
+            Team.markerVoxels = new TeamMarkerVoxel[0];
+        }
     }
 }

@@ -175,6 +175,17 @@ namespace Tests.Network
             screen.UE_GetRandomName();
             Assert.True(N1_Tests.Wait(() => field.text != "x!" && group.interactable));
             lock (srv.State) Assert.DoesNotContain(srv.State.Players.Values, p => p.Name == field.text);
+
+            // a free name: saved, the account activated, the tutorial entered and the map loaded
+            N3_Tests.Ui(typeof(CameraManager)); N3_Tests.Ui<global::UI.Systems.Social.Chat.ChatManager>(c => c._emojiDefinitions = new global::UI.Systems.Social.Chat.ChatManager.EmojiDefinition[0]);
+            N3_Tests.Ui<NUXManager>(n => Set(n, "nUXSequence", new System.Collections.Generic.List<NUXTarget>())); var options = N3_Tests.Ui<OptionsManager>(_ => { });
+            OvermapManager.IsStartup = true; GameStateManager.isRestarting = false; var free = field.text;
+            screen.UE_Submit();
+            Assert.True(N1_Tests.Wait(() => GameStateManager.isRestarting));
+            lock (srv.State) Assert.Equal(free, me.Name);
+            Assert.Equal((free, "1", StartMode.overmap, false), (Photon.Pun.PhotonNetwork.NickName, LoginManager.user.activated_at, NetworkManager.startMode, OvermapManager.IsStartup));
+            Assert.Equal("Username: " + free, Get<TextMeshProUGUI>(Get<object>(options, "_components"), "usernameText").text);
+            Get<EvviNex.TRoutines.TRoutine>(SingleMonoBehaviour<GameStateManager>.instance, "exitToLevelTRoutine").Stop(); GameStateManager.isRestarting = false;
         }
 
         // A form row: group / error slot (with Alert) / input row (input, border, icon).

@@ -261,6 +261,7 @@ namespace Tests.UI
                 Input.mousePosition = at + new Vector2(drag, 0); EngineHost.Step(1); Input.SetMouseButton(0, false); EngineHost.Step(1);
                 global::Lean.Touch.LeanTouch.FingerUp(0); Input.SetTouches(); EngineHost.Step(1);
             }
+            Set(om, "inputEnabled", true);                             // as the start-up sequence leaves it (its banner and galleries are not in this scene)
             Tap(finders);                                              // locked: its popup
             Assert.True(finders.NodePopupMessageObject.gameObject.activeSelf && om.OvermapCamera.CurrentOvermapNodeSelected == null);
             Tap(race, 80);                                             // dragged: no pick
