@@ -14,7 +14,7 @@ namespace Tests.AI
             A3_AgentTests.JoinRoom();
             AIManager.allAis.Clear(); PlayerCharacter.allPlayers.Clear(); PlayerOrAi.all.Clear();
             HUDBehaviour<HUDBackyardBrawl>.instance = null;
-            var hud = Tests.Meta.M5_Tests.Ui<HUDBackyardBrawl>(h => h.enabled = false); // the outpost HUD, told of the big baddie
+            Tests.Meta.M5_Tests.Ui<HUDBackyardBrawl>(h => h.enabled = false); // the outpost HUD, told of the big baddie
             var ground = new GameObject("ground", typeof(BoxCollider)).transform; ground.localScale = new Vector3(100, 1, 100); ground.position = new Vector3(0, -1, 0);
             ground.gameObject.layer = 24; // a floor of blocks
             var boss = A3_AgentTests.AgentPrefab("PoopBotBoss_0", AIType.Boss, new BossBehaviorTree().Create()).GetComponent<AgentController>();
@@ -28,18 +28,18 @@ namespace Tests.AI
             var pc = pal.AddComponent<PlayerCharacter>(); pc.photonView = pal.AddComponent<Photon.Pun.PhotonView>(); pc.photonView.OwnerActorNr = me.photonView.OwnerActorNr;
             pc.tr = pal.transform; pc.rb = pal.AddComponent<Rigidbody>(); pc.hp = pc.maxHp = 200; pc.livesLeft = 1; pc.team = 1; pc.tr.position = new Vector3(0, 0, 28);
             PlayerOrAi.all.Add(pc);
-            var state = GameStateManager.gameState; GameStateManager.gameState = GameState.destruction; // in a match
+            var (state, started) = (GameStateManager.gameState, GameStateManager.gameStarted);
+            (GameStateManager.gameState, GameStateManager.gameStarted) = (GameState.destruction, true); // in a match
             Assert.True(AIManager.SpawnNoLimit("PoopBotBoss_0", new Vector3(0, 0.5f, 0)));
             var b = AIManager.allAis[0];
-            string log = ""; Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log && log.Length < 3000) log += m + st + "\n"; };
-            Assert.True(EngineHost.RunUntil(() => b.Context.ContainsKey("chargeAttackData"), 300), log + string.Join(",", Get<System.Collections.Generic.Dictionary<string, object>>(b.Context, "blackboard").Keys)); // spotted: winds up its charge
+            Assert.True(EngineHost.RunUntil(() => b.Context.ContainsKey("chargeAttackData"), 300)); // spotted the player: winds up its charge
             Assert.True(EngineHost.RunUntil(() => b.rb.isKinematic, 300)); // charging
             Assert.True(EngineHost.RunUntil(() => pc.hp < 200, 600)); // ran 20 past its target, then slammed
             Assert.True(b.tr.position.z > 25);
             Assert.Equal(150, pc.hp); // the slam hits within ten units...
             Assert.Equal(200, me.hp); // ...not the player it charged at, left behind
             Assert.False(b.rb.isKinematic);
-            PlayerCharacter.allPlayers.Clear(); PlayerOrAi.all.Clear(); AIManager.allAis.Clear(); HUDBehaviour<HUDBackyardBrawl>.instance = null; GameStateManager.gameState = state;
+            PlayerCharacter.allPlayers.Clear(); PlayerOrAi.all.Clear(); AIManager.allAis.Clear(); HUDBehaviour<HUDBackyardBrawl>.instance = null; (GameStateManager.gameState, GameStateManager.gameStarted) = (state, started);
             A3_AgentTests.ClearPopups();
         }
     }

@@ -74,6 +74,7 @@ namespace Tests.AI
             Assert.True(g.inputThrottle != 0 && Mathf.Abs(g.inputThrottle) <= 1 && Mathf.Abs(g.inputTurn) <= 1); // ...it works the gizmo's throttle and wheel
             Tests.Meta.M6_Tests.SetStatic<VoxelMetadataCollection>("m_instance", null); Tests.Meta.M6_Tests.SetStatic<VoxelMetadataCollection>("m_voxelDataDB", null);
             LoginManager.user = default; PlayerCharacter.allPlayers.Clear(); AiWander.allAis.Clear(); SaveLoadManager.cachedAiGizmo[3] = null;
+            SingleMonoBehaviour<SaveLoadManager>.instance = null; SingleMonoBehaviour<CameraWeatherManager>.instance = null;
         }
     }
 }

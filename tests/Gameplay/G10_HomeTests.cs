@@ -29,7 +29,7 @@ namespace Tests.Gameplay
         public void G10_HomesAreMadeFromTheTemplateSavedAndListedThroughTheServer()
         {
             MetaOf(VoxelType.blockRed, 5);
-            var srv = GameServer.Server.Start();
+            var srv = GameServer.Server.Start(); var storage = u.BellaRenFirebase.storage;
             try
             {
                 GameServer.PlayerRec me, other;
@@ -73,7 +73,7 @@ namespace Tests.Gameplay
                 Assert.True(Network.N1_Tests.Wait(() => none));
                 Assert.Null(SaveLoadManager.GetPersonalDaldatecByOwner(other.Ugid));
             }
-            finally { srv.Stop(); LoginManager.user = default; SaveLoadManager.active = null; u.BellaRenFirebase.storage = null; NetworkManager.startMode = StartMode.overmap; SaveLoadManager.personalQuirks.Clear(); }
+            finally { srv.Stop(); LoginManager.user = default; SaveLoadManager.active = null; u.BellaRenFirebase.storage = storage; NetworkManager.startMode = StartMode.overmap; SaveLoadManager.personalQuirks.Clear(); }
         }
     }
 }

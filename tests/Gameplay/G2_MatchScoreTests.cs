@@ -7,7 +7,11 @@ namespace Tests.Gameplay
 {
     public class G2_Tests : EngineTest
     {
-        public override void Dispose() { CameraManager.camera = null; base.Dispose(); }
+        public override void Dispose() // the default mode and settings back for later tests
+        {
+            CameraManager.camera = null; ScoreManager.gameMode = GameMode.destruction; ScoreManager.allowShortQM = false;
+            base.Dispose();
+        }
 
         [Fact]
         public void G2_KillsScoreTeamPointsPerMode()

@@ -8,7 +8,11 @@ namespace Tests.Gameplay
     // How each mode's own loop or trigger reaches its winner: targets, tower defence, king of the hill, AI waves, flags, ball.
     public class G2_ModeWinTests : EngineTest
     {
-        public override void Dispose() { CameraManager.camera = null; base.Dispose(); }
+        public override void Dispose() // the default mode and settings back for later tests
+        {
+            CameraManager.camera = null; ScoreManager.gameMode = GameMode.destruction; ScoreManager.allowShortQM = false; SettingBlock.settings[(int)SettingBlock.Setting.forceTimeTrial] = 0;
+            base.Dispose();
+        }
         static bool Ended() => EngineHost.RunUntil(() => ScoreManager.hasGameEnded, 20000);
         static GameObject Prefab(string name, params string[] children) // a networked flag or ball, or a goal
         {
@@ -111,7 +115,6 @@ namespace Tests.Gameplay
             Assert.True(sm.aiWave >= 1);
             Assert.True(Ended()); // time up: the team with more kills wins
             Assert.True(StatisticsManager.wonLastMatch && ScoreManager.teamPoints[0] >= 2);
-            ScoreManager.allowShortQM = false;
         }
 
         [Fact]
@@ -172,7 +175,6 @@ namespace Tests.Gameplay
             EngineHost.RunFor(4f);
             for (int goal = 0; goal < 3; goal++) { Assert.False(ScoreManager.hasGameEnded); Throw(20); EngineHost.RunFor(5f); }
             Assert.True(ScoreManager.hasGameEnded && StatisticsManager.wonLastMatch && ScoreManager.teamPoints[0] == 3);
-            SettingBlock.settings[(int)SettingBlock.Setting.forceTimeTrial] = 0;
         }
 
         [Fact]

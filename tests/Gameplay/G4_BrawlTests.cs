@@ -19,7 +19,6 @@ namespace Tests.Gameplay
             var srv = GameServer.Server.Start();
             try
             {
-                Application.logMessageReceivedThreaded += (m, st, t) => System.IO.File.AppendAllText("/tmp/g45.log", t + ": " + m + "\n" + (t == LogType.Exception ? st + "\n" : ""));
                 M5.SignIn(srv, "Bo"); M5.Windows(); SingleMonoBehaviour<GameStateManager>.instance.enabled = false;
                 lock (srv.State) foreach (var (tier, goal) in new[] { (1, 4), (2, 6) })
                     srv.OutpostRewards.Add(JObject.FromObject(new { outpost = "backyard", metric = "kills", tier, goal, rewards = new int[0] }));
@@ -35,7 +34,7 @@ namespace Tests.Gameplay
                 var hud = M5.Ui<HUDBackyardBrawl>(); Set(Get<object>(hud, "_components"), "outpostMiniGameKillFeedItems", Enumerable.Range(0, 3).Select(i => M5.Ui<OutpostMiniGameKillFeedItem>(active: false)).ToList()); M5.Ui<GadgetLoadoutTray>(); M5.Ui<OutpostMiniGamePostMatch>(active: false); M5.Ui<DialogBox>(active: false);
                 M5.Ui<LeaderboardManager>().AwakenInstance();
                 Set(Add<NUXManager>(), "nUXSequence", new System.Collections.Generic.List<NUXTarget>());
-                CameraManager.uiCamera = Add<Camera>(); CameraManager.camera = Add<Camera>(); Add<CameraManager>(); Add<LightManager>();
+                CameraManager.uiCamera = Add<Camera>(); CameraManager.camera = Add<Camera>(); Add<CameraManager>().gameObject.AddComponent<NewtonVR.NVRHand>(); Add<LightManager>();
                 Add<BossSpawnMarker>().transform.position = new Vector3(30, 0, 30);
                 var sphere = new GameObject("safe"); sphere.SetActive(false); var sc = sphere.AddComponent<SphereCollider>(); sc.isTrigger = true; sc.radius = 10; sphere.AddComponent<OneWaySphere>(); sphere.SetActive(true);
                 SingleMonoBehaviour<GameStateManager>.instance.floatingTextPrefab = EngineHost.CreatePrefab("ft", typeof(TMPro.TextMeshPro), typeof(FloatingText));
@@ -98,6 +97,11 @@ namespace Tests.Gameplay
                 EngineHost.Step(2);
                 Assert.False(BackyardBrawlMiniGame.SessionIsActive);
                 Assert.True(SingleWindow<OutpostMiniGamePostMatch>.instance.gameObject.activeSelf);
+                var post = SingleWindow<OutpostMiniGamePostMatch>.instance;
+                post.UE_Continue(); EngineHost.RunFor(1.1f); // the chests earned open
+                post.UE_Continue(); // back to the arena: respawned in the safe zone, the HUD ready for a new streak
+                Assert.Equal((0, 100f), (hud.GetScore(), pc.hp));
+                Assert.True(pc.transform.position.magnitude < 8);
 
                 // the arena's tier follows the player's level
                 Assert.Equal(0, pc.GetBackyardBrawlOutpostTier());

@@ -33,23 +33,21 @@ namespace Tests.Gameplay
                 new GameObject("save").AddComponent<SaveLoadManager>(); new GameObject("socket").AddComponent<u.SocketManager>();
                 new GameObject("goals").AddComponent<RaceGoalManager>(); var nvr = new GameObject("nvr").AddComponent<NewtonVR.NVRPlayer>(); nvr.RightHand = new GameObject("hand").AddComponent<NewtonVR.NVRHand>(); Set(new GameObject("arrow").AddComponent<RaceDirectionalArrow>(), "_scaleOverLifetime", AnimationCurve.Linear(0, 1, 1, 1));
                 M5.Wire(new GameObject("board").AddComponent<LeaderboardManager>()).AwakenInstance();
-                for (int i = 0; i < goalCount; i++) // the track's goal blocks, in build order
+                for (int i = 0; i < goalCount; i++) // the track's goal blocks
                 {
-                    var g = M5.Wire(new GameObject("goal" + i).AddComponent<RaceGoal>()); g.gameObject.SetActive(false);
-                    g.transform.position = new Vector3(20 * (i + 1), 0, 0);
+                    var g = M5.Wire(new GameObject("goal" + i).AddComponent<RaceGoal>()); g.gameObject.SetActive(false); g.transform.position = new Vector3(20 * (i + 1), 0, 0);
                     var c = g.gameObject.AddComponent<BoxCollider>(); c.isTrigger = true; c.size = Vector3.one * 2;
-                    goals[i] = g.gameObject.AddComponent<VoxelData>(); goals[i].voxelType = VoxelType.raceGoal; goals[i].id = 10 - i;
+                    goals[i] = g.gameObject.AddComponent<VoxelData>(); goals[i].voxelType = VoxelType.raceGoal; goals[i].id = i + 1;
                 }
             });
-            u.VoxelLevel.voxels = goals.Reverse().ToArray();
-            var me = new GameObject("me"); me.SetActive(false); me.layer = Layer.player;
-            var pv = me.AddComponent<PhotonView>(); pv.OwnerActorNr = PhotonNetwork.LocalPlayer.ActorNumber;
+            u.VoxelLevel.voxels = goals;
+            var me = new GameObject("me"); me.SetActive(false); me.layer = Layer.player; var pv = me.AddComponent<PhotonView>(); pv.OwnerActorNr = PhotonNetwork.LocalPlayer.ActorNumber;
             foreach (var n in new[] { "Avatar_Mesh/Avatar_Animator", "InvulnBuffFX" }) G1_Tests.Path(me.transform, n);
             me.transform.Find("Avatar_Mesh/Avatar_Animator").gameObject.AddComponent<Animator>();
             var pc = me.AddComponent<PlayerCharacter>(); pc.photonView = pv; pc.rb = me.AddComponent<Rigidbody>(); pc.rb.isKinematic = true; me.AddComponent<BoxCollider>();
             me.SetActive(true); PlayerCharacter.localInstance = pc; PhotonNetwork.LocalPlayer.SetUGID(LoginManager.ugid);
             GameStateManager.gameState = GameState.destruction;
-            return (pc, goals.Select(v => v.GetComponent<RaceGoal>()).Reverse().ToArray());
+            return (pc, goals.Select(v => v.GetComponent<RaceGoal>()).ToArray());
         }
 
         static KioskBlock Kiosk(VoxelType t) { var k = new GameObject("kiosk"); k.SetActive(false); var b = k.AddComponent<KioskBlock>(); b.voxelType = t; return b; }
@@ -86,8 +84,7 @@ namespace Tests.Gameplay
                 u.BellaRenFirebase.storage = Firebase.Storage.FirebaseStorage.DefaultInstance;
                 var (pc, goals) = Scene(2);
                 LoginManager.isAdmin = true; // an admin's recorded default ghost for the track
-                var meta = ScriptableObject.CreateInstance<VoxelMetadata>(); meta.voxelType = VoxelType.blockRed; meta.VoxelCategories = new List<VoxelCategories>();
-                VoxelMetadata.all[(int)VoxelType.blockRed] = null; meta.RegisterSelf();
+                var meta = ScriptableObject.CreateInstance<VoxelMetadata>(); meta.voxelType = VoxelType.blockRed; meta.VoxelCategories = new List<VoxelCategories>(); VoxelMetadata.all[(int)VoxelType.blockRed] = null; meta.RegisterSelf();
                 var prefabs = new GameObject[VoxelMetadata.all.Length];
                 (prefabs[(int)VoxelType.blockRed] = EngineHost.CreatePrefab("block", typeof(VoxelData))).GetComponent<VoxelData>().voxelType = VoxelType.blockRed;
                 SaveLoadManager.SetBlockPrefabs(prefabs);
@@ -145,6 +142,9 @@ namespace Tests.Gameplay
                 Assert.Equal(race.EndTime, mine.RaceTime);
                 Assert.True(mine.Samples.Count >= 6); // a sample each half second
                 pc.gizmoSeat = null;
+                maps[0].UE_Select(); // the track again: the player's own best is offered now
+                Assert.True(Wait(() => { SyncContext.Update(); return Part<GameObject>(sel, "personalBestChallengeContainer").activeSelf; }));
+                Assert.Equal(LeaderboardManager.scoreFormatterHHMMSS(race.EndTime), Part<TMPro.TextMeshProUGUI>(sel, "personalBestRaceTimeLabel").text);
             }
             finally { Leave(srv); }
         }

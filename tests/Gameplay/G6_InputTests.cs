@@ -17,13 +17,11 @@ namespace Tests.Gameplay
             Set(chat, "Colors", new List<global::UI.Systems.Social.Chat.ChatColor> { new() { id = "player" }, new() { id = "stranger" }, new() { id = "friend" }, new() { id = "group" } });
             chat.InitializeColorMap(); EngineHost.RegisterResource("Data/Templates/ChatColors", chat);
             var go = new GameObject("pc"); go.SetActive(false);
-            var pc = go.AddComponent<PlayerCharacter>(); pc.photonView = go.AddComponent<PhotonView>();
-            pc.photonView.OwnerActorNr = PhotonNetwork.LocalPlayer.ActorNumber;
+            var pc = go.AddComponent<PlayerCharacter>(); pc.photonView = go.AddComponent<PhotonView>(); pc.photonView.OwnerActorNr = PhotonNetwork.LocalPlayer.ActorNumber;
             pc.rb = go.AddComponent<Rigidbody>(); go.AddComponent<SphereCollider>();
             var bar = new GameObject("bar"); bar.SetActive(false); pc.healthbar = bar.AddComponent<HealthbarBillboard>();
-            G1_Tests.Path(go.transform, "Avatar_Mesh/Avatar_Animator", typeof(Animator));
-            G1_Tests.Path(go.transform, "Avatar_Mesh/Avatar_Animator/GR_CHEST/Jetpack_Offset");
-            G1_Tests.Path(go.transform, "InvulnBuffFX");
+            foreach (var n in new[] { "Avatar_Mesh/Avatar_Animator/GR_CHEST/Jetpack_Offset", "InvulnBuffFX" }) G1_Tests.Path(go.transform, n);
+            go.transform.Find("Avatar_Mesh/Avatar_Animator").gameObject.AddComponent<Animator>();
             Set(pc, "atlasedMesh", G1_Tests.Path(go.transform, "Avatar_Mesh/Body", typeof(SkinnedMeshRenderer)).GetComponent<SkinnedMeshRenderer>());
             Set(pc, "meleeWeapon", G1_Tests.Path(go.transform, "Avatar_Mesh/Avatar_Animator/GR_R_HAND/Bazooka_Offset/MeleeHammerA"));
             new GameObject("cm", typeof(Camera)).AddComponent<CameraManager>(); G1_Tests.TeamColors();
@@ -125,6 +123,10 @@ namespace Tests.Gameplay
         {
             var pc = Me();
             var bots = new[] { Enemy(new Vector3(-1, 0, 2), 20), Enemy(new Vector3(0, 0, 2), 20), Enemy(new Vector3(1, 0, 2), 20), Enemy(new Vector3(0, 0, -3), 20) };
+            var entry = EngineHost.CreatePrefab("entry", typeof(RectTransform), typeof(CanvasGroup));
+            var parts = Get<object>(M5.Wire(entry.AddComponent<KillFeedElement>()), "_components");
+            foreach (var side in new[] { "leftBackground", "rightBackground" }) Set(parts, side, new GameObject(side).AddComponent<UnityEngine.UI.Image>());
+            var feed = M5.Ui<KillFeed>(k => Set(k, "killEntryPrefab", entry.GetComponent<KillFeedElement>())); // the HUD's kill feed
             var pellet = Projectile<Bullet>("Pellet", 10); pellet.layer = Layer.bullet; PhotonNetwork.DefaultPool.ResourceCache["Pellet"] = pellet;
             EngineHost.RunFor(1.1f);
             var shot = PhotonNetwork.Instantiate("Pellet", new Vector3(0, 1, 3.5f), Quaternion.identity, 0, new object[] { bots[1].playerId, new Vector3(0, 0, -1), null }).GetComponent<Bullet>(); // a bot's slow shot
@@ -134,6 +136,7 @@ namespace Tests.Gameplay
             Assert.Equal(new[] { true, true, true, false }, System.Array.ConvertAll(bots, b => b == null)); // the one behind is spared
             Assert.Equal(3, pc.hits.Count);
             Assert.Equal(1, pc.stats.combos[3]);
+            Assert.Equal(3, Get<List<KillFeedElement>>(feed, "feedList").Count);
         }
 
         [Fact]

@@ -11,14 +11,17 @@ namespace Tests.Gameplay
 
         static void Click() { Input.SetMouseButton(0, true); EngineHost.Step(1); Input.SetMouseButton(0, false); EngineHost.Step(1); }
 
-        static PlayerCharacter Armed(WeaponFamily id)
+        // The local player picks the gun up and waits out its time between shots.
+        static PlayerCharacter Armed(WeaponFamily id, long stand = 0)
         {
             var pc = PlayerCharacter.localInstance;
-            pc.CmdSetWeapon(id); // picked up
-            EngineHost.RunFor(1f); // past its time between shots
+            pc.CmdSetWeapon(id, stand);
+            EngineHost.RunFor(1f);
             Assert.Equal(id, pc.CurrentWeapon.weaponId.id);
             return pc;
         }
+
+        static void Wall(float y) { var w = new GameObject("wall", typeof(BoxCollider)); w.transform.position = new Vector3(0, y, 15); w.transform.localScale = new Vector3(10, 10, 1); }
 
         [Fact]
         public void G7_ZapGunChainsToBotsNearItsHit()
@@ -38,11 +41,11 @@ namespace Tests.Gameplay
         }
 
         [Fact]
-        public void G7_GrenadeBlowsUpWhenItsFuseEnds()
+        public void G7_GrenadeBlowsUpAndRomanCandleHomes()
         {
             G6.Me();
-            var grenade = G6.Projectile<Grenade>("Grenade", 1f);
-            G6.Gun<GrenadeThrower>(WeaponFamily.grenade, grenade);
+            G6.Gun<GrenadeThrower>(WeaponFamily.grenade, G6.Projectile<Grenade>("Grenade", 1f));
+            G6.Gun<HandHeldWeapon>(WeaponFamily.romanCandle, G6.Projectile<RomanCandle>("RomanCandle", 5f));
             var near = G6.Enemy(new Vector3(0, 0, 12)); var far = G6.Enemy(new Vector3(0, 0, 30));
             var pc = Armed(WeaponFamily.grenade);
             pc.CurrentWeapon.fireForce = 10; pc.CurrentWeapon.aimAssist = 0; // thrown straight, not lobbed at the bot
@@ -52,59 +55,47 @@ namespace Tests.Gameplay
             EngineHost.RunFor(0.7f);
             Assert.Null(Object.FindObjectOfType<Grenade>());
             Assert.Equal((20f, 100f, 100f), (near.hp, far.hp, pc.hp)); // blown up 10 ahead: only the bot in reach
-        }
 
-        [Fact]
-        public void G7_RomanCandleHomesOnABotAside()
-        {
-            G6.Me();
-            var candle = G6.Projectile<RomanCandle>("RomanCandle", 5f);
-            G6.Gun<HandHeldWeapon>(WeaponFamily.romanCandle, candle);
-            var bot = G6.Enemy(new Vector3(12, 0, 20));
-            var pc = Armed(WeaponFamily.romanCandle);
-            pc.CurrentWeapon.aimAssist = 0;
+            far.rb.position = far.transform.position = new Vector3(12, 0, 20);
+            Armed(WeaponFamily.romanCandle).CurrentWeapon.aimAssist = 0;
             Click();
             var c = Object.FindObjectOfType<RomanCandle>().transform;
             EngineHost.RunFor(0.5f);
-            Assert.True(c.position.x > 2f && c.forward.x > 0.3f); // fired straight ahead, it turned toward the bot
+            Assert.True(c.position.x > 2f && c.forward.x > 0.3f); // fired straight ahead, it turned toward the bot aside
         }
 
         [Fact]
         public void G7_BoomerangComesBackWithItsRound()
         {
-            var me = G6.Me();
             var boomerang = G6.Projectile<Boomerang>("Boomerang", 3f);
             boomerang.GetComponent<Boomerang>().weaponId = WeaponFamily.boomerang;
+            G6.Me().gameObject.AddComponent<CapsuleCollider>(); // the body that catches it (its sphere ignores its own shots)
             G6.Gun<HandHeldWeapon>(WeaponFamily.potatoGun, boomerang);
-            var wall = new GameObject("wall", typeof(BoxCollider)); wall.transform.position = new Vector3(0, 0, 15); wall.transform.localScale = new Vector3(10, 10, 1);
-            me.gameObject.AddComponent<CapsuleCollider>(); // the body that catches it (its sphere ignores its own shots)
+            Wall(0);
             var pc = Armed(WeaponFamily.potatoGun);
             Click();
-            Assert.Equal(4, pc.CurrentWeapon.shotsLeft);
             var b = Object.FindObjectOfType<Boomerang>();
+            Assert.Equal(4, pc.CurrentWeapon.shotsLeft);
             EngineHost.RunFor(0.5f);
             Assert.True(b.rb.velocity.z < -20f); // hit the wall head-on: on its way back
             EngineHost.RunFor(0.5f);
-            Assert.True(b == null); // caught
-            Assert.Equal(5, pc.CurrentWeapon.shotsLeft); // and its round refunded
+            Assert.True(b == null); // caught, and its round refunded
+            Assert.Equal(5, pc.CurrentWeapon.shotsLeft);
         }
 
         [Fact]
         public void G7_GrapplingHookPullsThePlayer()
         {
             G6.Me();
-            var hook = G6.Projectile<GrapplingHook>("GrapplingHook", 20f);
             GameStateManager.instance.lineMaterialGrapplingHook = new Material((Shader)null);
-            var gun = G6.Gun<GrapplingHookGun>(WeaponFamily.grapplingHook, hook);
-            gun.gameObject.AddComponent<AudioSource>();
-            var wall = new GameObject("wall", typeof(BoxCollider)); wall.transform.position = new Vector3(0, 1.6f, 15); wall.transform.localScale = new Vector3(10, 10, 1);
+            G6.Gun<GrapplingHookGun>(WeaponFamily.grapplingHook, G6.Projectile<GrapplingHook>("GrapplingHook", 20f)).gameObject.AddComponent<AudioSource>();
+            Wall(1.6f);
             var pc = Armed(WeaponFamily.grapplingHook);
             pc.rb.useGravity = true; // (the rope takes gravity off)
             Click();
             var h = Object.FindObjectOfType<GrapplingHook>();
             EngineHost.RunFor(1f);
-            Assert.True(h.IsStuck);
-            Assert.True(pc.rb.velocity.z > 5f); // reeled in
+            Assert.True(h.IsStuck && pc.rb.velocity.z > 5f); // stuck in the wall, reeling in
             EngineHost.RunFor(2f);
             Assert.True(h == null); // let go near the wall
             Assert.True(pc.transform.position.z > 10f); // (this physics has no solid response: it sails on)
@@ -115,8 +106,7 @@ namespace Tests.Gameplay
         {
             var pc = G6.Me();
             pc.rb.useGravity = true;
-            var jp = EngineHost.CreatePrefab("Jetpack", typeof(Jetpack));
-            SaveLoadManager.weaponPrefabs[(int)WeaponFamily.jetpack] = jp;
+            SaveLoadManager.weaponPrefabs[(int)WeaponFamily.jetpack] = EngineHost.CreatePrefab("Jetpack", typeof(Jetpack));
             pc.CmdSetJetpack(true);
             EngineHost.Step(2);
             Assert.True(pc.hasJetpack);
@@ -156,7 +146,7 @@ namespace Tests.Gameplay
         [Fact]
         public void G7_CatapultLaunchesTheBlockBehindIt()
         {
-            var pc = G6.Me();
+            G6.Me();
             Tests.Meta.M6_Tests.ResetCatalog(); GameStateManager.gameState = GameState.destruction; // in play
             var cm = new GameObject("cm"); cm.AddComponent<PhotonView>(); cm.AddComponent<ConstructionManager>();
             foreach (var t in new[] { VoxelType.catapult, VoxelType.blockRed }) G8_Tests.Meta(t, false, u.VoxelDynamics.mixed);
@@ -164,19 +154,15 @@ namespace Tests.Gameplay
             var stand = G8_SpecialBlockTests.Placed<CatapultVoxel>(VoxelType.catapult, new Vector3(0, 0, 3), 1); // the catapult standing in the level
             var block = G8_SpecialBlockTests.Placed<VoxelData>(VoxelType.blockRed, new Vector3(1, 0, 1), 2);
             var far = G8_SpecialBlockTests.Placed<VoxelData>(VoxelType.blockRed, new Vector3(0, 0, -8), 3);
-            var cat = G6.Gun<Catapult>(WeaponFamily.catapult, null);
-            G1_Tests.Path(cat.transform, "CatapultA/CR_SPOON");
-            pc.CmdSetWeapon(WeaponFamily.catapult, 1); // taken from the stand
-            EngineHost.RunFor(1f);
+            G1_Tests.Path(G6.Gun<Catapult>(WeaponFamily.catapult, null).transform, "CatapultA/CR_SPOON");
+            var w = (Catapult)Armed(WeaponFamily.catapult, 1).CurrentWeapon; // taken from the stand
             Assert.False(stand.gameObject.activeSelf);
             Input.SetMouseButton(0, true); EngineHost.Step(2);
-            var w = (Catapult)pc.CurrentWeapon;
-            Assert.Equal(block.gameObject, w.ammo); // the nearer block behind
-            Assert.False(block.GetComponent<Collider>().enabled); // held on the spoon
+            Assert.Equal(block.gameObject, w.ammo); // the block behind, held on the spoon
+            Assert.False(block.GetComponent<Collider>().enabled);
             Input.SetMouseButton(0, false); EngineHost.Step(2);
             Assert.Null(w.ammo);
-            Assert.True(block.rb.velocity.z > 25f); // launched ahead
-            Assert.True(block.GetComponent<Collider>().enabled);
+            Assert.True(block.rb.velocity.z > 25f && block.GetComponent<Collider>().enabled); // launched ahead
             Assert.Null(far.rb); // out of its reach: left in place
             GameStateManager.gameState = GameState.earlyMenus;
         }

@@ -41,13 +41,29 @@ namespace Tests.Gameplay
             u.VoxelLevel.voxels = new VoxelData[1];
             Team.markerVoxels = new TeamMarkerVoxel[0]; Team.teamMarkersDirty = true; // no team flags from an earlier level
             Add<DynamiteDestructionQueue>(); Add<LightManager>(); new GameObject("cam", typeof(Camera), typeof(CameraManager)); // the scene's
+            foreach (var t in new[] { VoxelType.poisonH3x3, VoxelType.shocker, VoxelType.dynamite, VoxelType.blockRed, VoxelType.portal, VoxelType.movingPlatform, VoxelType.loot, VoxelType.jetpack,
+                VoxelType.magnet, VoxelType.floater, VoxelType.respawning, VoxelType.disableMelee, VoxelType.settingSingleJump, VoxelType.teamMarker, VoxelType.spawn, VoxelType.capsuleFlower, VoxelType.ffNPCBee, VoxelType.tinkeringKiosk })
+                G8_Tests.Meta(t, false, u.VoxelDynamics.kinematic);
+            System.Array.Clear(SettingBlock.settings); CapsuleFlowerBlock.instances = new CapsuleFlowerBlock[0]; OutpostPortalBlock.instances = new OutpostPortalBlock[0]; CommonsPortalBlock.instances = new CommonsPortalBlock[0];
+            Grid.voxelOrigin = 0; PathUpdateManager.nodeLinks.Clear(); PickupVoxel.all.Clear();
+            ConstructionManager.firstPlacedPortal = null; ConstructionManager.firstPlacedMovingPlatform = null; ConstructionManager.placeholderBlock = null;
         }
+
+        public override void Dispose()
+        {
+            System.Array.Clear(SettingBlock.settings); Team.markerVoxels = new TeamMarkerVoxel[0]; Team.teamMarkersDirty = true; PathUpdateManager.nodeLinks.Clear(); PickupVoxel.all.Clear();
+            ScoreManager.gameMode = GameMode.destruction; GameStateManager.gameStarted = false; Tests.AI.A3_AgentTests.ClearPopups(); NetworkManager.commonsInstance = -1;
+            LoginManager.player = null; ProgressionDataManager.playerForceFactorResponse = null; SingleMonoBehaviour<SaveLoadManager>.instance = null; PersistantSingletonMonobehaviour<NUXManager>.instance = null;
+            WindowManager.stack.Clear(); SingleModalContent<DialogBox>.instance = null; ConstructionManager.firstPlacedMovingPlatform = null;
+            base.Dispose();
+        }
+
+        static object New(System.Type owner, string field) => System.Activator.CreateInstance(owner.GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).FieldType, true);
 
         [Fact]
         public void G8_HazardBlocksHurtWhatTouchesThem()
         {
             World();
-            foreach (var t in new[] { VoxelType.poisonH3x3, VoxelType.shocker, VoxelType.dynamite, VoxelType.blockRed }) G8_Tests.Meta(t, false, u.VoxelDynamics.kinematic);
             var poison = Placed<PoisonVoxel>(VoxelType.poisonH3x3, new Vector3(0, 0, 0), 1);
             var pc = Player(new Vector3(0, 1.3f, 0)); // standing on it
             EngineHost.Step(2);
@@ -76,17 +92,13 @@ namespace Tests.Gameplay
             Assert.Empty(SingleMonoBehaviour<DynamiteDestructionQueue>.instance.explosionQueue);
             Assert.False(dyn.gameObject.activeSelf);
             Assert.Equal(50, crate.currentDurability);
-            ScoreManager.gameMode = GameMode.destruction; GameStateManager.gameStarted = false; Tests.AI.A3_AgentTests.ClearPopups();
         }
 
         [Fact]
         public void G8_PairedPortalsAndPlatformsLinkOnPlacement()
         {
             World();
-            Grid.voxelOrigin = 0; PathUpdateManager.nodeLinks.Clear();
-            ConstructionManager.firstPlacedPortal = null; ConstructionManager.firstPlacedMovingPlatform = null; ConstructionManager.placeholderBlock = null;
             GameStateManager.gameState = GameState.construction;
-            foreach (var t in new[] { VoxelType.portal, VoxelType.movingPlatform }) G8_Tests.Meta(t, true, u.VoxelDynamics.kinematic);
             var root = new GameObject("level").transform;
             T Built<T>(VoxelType t, Vector3 pos, long id) where T : VoxelData
             {
@@ -122,8 +134,6 @@ namespace Tests.Gameplay
             var rb = go.AddComponent<Rigidbody>(); rb.velocity = new Vector3(0, -10, 0);
             EngineHost.Step(10);
             Assert.InRange(rb.position.x, 29f, 31f);
-            PathUpdateManager.nodeLinks.Clear(); ConstructionManager.firstPlacedMovingPlatform = null;
-            ScoreManager.gameMode = GameMode.destruction; GameStateManager.gameStarted = false;
         }
 
         [Fact]
@@ -131,8 +141,6 @@ namespace Tests.Gameplay
         {
             World();
             Add<RandomLootGroupManager>();
-            foreach (var t in new[] { VoxelType.loot, VoxelType.jetpack, VoxelType.magnet, VoxelType.blockRed }) G8_Tests.Meta(t, false, u.VoxelDynamics.kinematic);
-            G8_Tests.Meta(VoxelType.floater, false, u.VoxelDynamics.kinematic);
             // a chest as its prefab has it: an animated lid and an open effect
             var chestGo = new GameObject("loot(Clone)") { layer = Layer.dynamicCube }; chestGo.SetActive(false);
             new GameObject("lid", typeof(Animator)).transform.SetParent(chestGo.transform, false);
@@ -195,7 +203,6 @@ namespace Tests.Gameplay
             Assert.False(balloon.gameObject.activeSelf);
 
             // a hedge broken in play regrows in two stages, then is whole and solid again
-            G8_Tests.Meta(VoxelType.respawning, false, u.VoxelDynamics.kinematic);
             var hedge = Placed<VoxelData>(VoxelType.respawning, new Vector3(80, 0, -30), 6); hedge.gameObject.AddComponent<MeshRenderer>();
             foreach (var n in new[] { "RespawnFX", "MeshS1", "MeshS2" }) G1_Tests.Path(hedge.transform, n).gameObject.SetActive(false);
             EngineHost.Step(1);
@@ -206,16 +213,12 @@ namespace Tests.Gameplay
             EngineHost.RunFor(20f);
             Assert.True(hedge.GetComponent<MeshRenderer>().enabled && hedge.GetComponent<Collider>().enabled && !hedge.transform.Find("MeshS2").gameObject.activeSelf);
             Assert.Equal(100, hedge.currentDurability);
-            ScoreManager.gameMode = GameMode.destruction; GameStateManager.gameStarted = false; PickupVoxel.all.Clear();
         }
 
         [Fact]
         public void G8_SettingTeamSpawnFlowerAndKioskBlocks()
         {
             World();
-            System.Array.Clear(SettingBlock.settings); Team.markerVoxels = new TeamMarkerVoxel[0]; CapsuleFlowerBlock.instances = new CapsuleFlowerBlock[0];
-            foreach (var t in new[] { VoxelType.disableMelee, VoxelType.settingSingleJump, VoxelType.teamMarker, VoxelType.spawn, VoxelType.capsuleFlower, VoxelType.ffNPCBee, VoxelType.tinkeringKiosk })
-                G8_Tests.Meta(t, true, u.VoxelDynamics.kinematic);
             // setting blocks count while they live; one set to hide does so in play
             var melee = new[] { Placed<SettingBlock>(VoxelType.disableMelee, new Vector3(0, 0, 0)), Placed<SettingBlock>(VoxelType.disableMelee, new Vector3(3, 0, 0)) };
             var go = new GameObject("singleJump"); go.SetActive(false); go.AddComponent<MeshRenderer>(); go.AddComponent<BoxCollider>();
@@ -282,8 +285,6 @@ namespace Tests.Gameplay
             Assert.False(NetworkManager.isMatchmaking);
             var tinker = Placed<KioskBlock>(VoxelType.tinkeringKiosk, new Vector3(0, 0, -40));
             Assert.False(tinker.gameObject.activeSelf); // this terminal is retired
-            System.Array.Clear(SettingBlock.settings); Team.markerVoxels = new TeamMarkerVoxel[0]; Team.teamMarkersDirty = true; CapsuleFlowerBlock.instances = new CapsuleFlowerBlock[0];
-            ScoreManager.gameMode = GameMode.destruction; GameStateManager.gameStarted = false; WindowManager.stack.Clear(); SingleModalContent<DialogBox>.instance = null;
         }
 
         [Fact]
@@ -301,8 +302,6 @@ namespace Tests.Gameplay
             var locked = Tests.Meta.M5_Tests.Ui<OutpostPortalLocked>(active: false);
             NetworkManager.commonsInstance = UGen.LobbyId(OvermapOutpostType.Commons); // standing in the commons
             LoginManager.player = new ServerPlayer { matches = 0 }; ProgressionDataManager.playerForceFactorResponse = null; // level 1, no match yet
-            OutpostPortalBlock.instances = new OutpostPortalBlock[0]; CommonsPortalBlock.instances = new CommonsPortalBlock[0];
-            G8_Tests.Meta(VoxelType.blockRed, true, u.VoxelDynamics.kinematic);
             T Portal<T>(float x, params string[] parts) where T : VoxelData
             {
                 var go = new GameObject(typeof(T).Name); go.SetActive(false); go.transform.position = new Vector3(x, 0, 30);
@@ -331,9 +330,6 @@ namespace Tests.Gameplay
             Assert.True(cp.gameObject.activeSelf);
             Assert.Equal("Backyard", cp.transform.Find("Label").GetComponent<TMPro.TextMeshPro>().text);
             Assert.Same(thumbs[0], cp.transform.Find("ThumbBG").GetComponent<MeshRenderer>().material.mainTexture);
-            OutpostPortalBlock.instances = new OutpostPortalBlock[0]; CommonsPortalBlock.instances = new CommonsPortalBlock[0]; NetworkManager.commonsInstance = -1;
-            LoginManager.player = null; ProgressionDataManager.playerForceFactorResponse = null; SingleMonoBehaviour<SaveLoadManager>.instance = null; WindowManager.stack.Clear();
-            ScoreManager.gameMode = GameMode.destruction; GameStateManager.gameStarted = false;
         }
 
         [Fact]
@@ -346,17 +342,16 @@ namespace Tests.Gameplay
             var nux = Add<NUXManager>(); // the tutorial, at its first step
             Set(nux, "nUXSequence", new System.Collections.Generic.List<NUXTarget> { NUXTarget.GizmoTestDriveAssociation, NUXTarget.PlayAssociation });
             Set(nux, "startingTarget", NUXTarget.GizmoTestDriveAssociation);
-            var anim = Add<MaterialAnimator>(); Set(anim, "_data", System.Activator.CreateInstance(typeof(MaterialAnimator).GetField("_data", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).FieldType, true));
+            var anim = Add<MaterialAnimator>(); Set(anim, "_data", New(typeof(MaterialAnimator), "_data"));
             Set(nux, "_testDriveMaterialAnimator", anim);
             nux.Enter();
             var locked = Tests.Meta.M5_Tests.Ui<PlayTerminalLocked>(active: false);
             var me = PlayerCharacter.localInstance; me.gameObject.SetActive(true);
-            G8_Tests.Meta(VoxelType.blockRed, true, u.VoxelDynamics.kinematic);
             var go = new GameObject("quickPlay"); go.SetActive(false); go.transform.position = new Vector3(0, 0, 50);
             go.AddComponent<SphereCollider>().isTrigger = true; go.GetComponent<SphereCollider>().enabled = false;
             var portal = go.AddComponent<QuickPlayPortalBlock>(); portal.voxelType = VoxelType.blockRed;
             Set(portal, "_animator", go.AddComponent<Animator>());
-            var parts = System.Activator.CreateInstance(typeof(QuickPlayPortalBlock).GetField("_components", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).FieldType, true);
+            var parts = New(typeof(QuickPlayPortalBlock), "_components");
             Set(parts, "titleLabel", new GameObject("title").AddComponent<TMPro.TextMeshPro>());
             foreach (var n in new[] { "battleIconContainer", "aiBattleIconContainer", "raceIconContainer" }) Set(parts, n, new GameObject(n));
             Set(portal, "_components", parts);
@@ -369,8 +364,7 @@ namespace Tests.Gameplay
             Assert.Equal(new Vector3(12, 0, 30), me.transform.position); // placed beside it, facing the test drive
             Assert.Null(portal.Grabbed());
             Assert.Equal("To Unlock Play", Get<TMPro.TextMeshProUGUI>(Get<object>(locked, "_components"), "taskHeaderText").text);
-            NetworkManager.commonsInstance = -1; NetworkManager.startMode = mode; PersistantSingletonMonobehaviour<NUXManager>.instance = null; WindowManager.stack.Clear();
-            ScoreManager.gameMode = GameMode.destruction; GameStateManager.gameStarted = false;
+            NetworkManager.startMode = mode;
         }
     }
 }

@@ -106,7 +106,7 @@ namespace Tests.Gameplay
                 Assert.True(Get<GameObject>(Get<object>(slots[1], "_components"), "addGizmo").activeSelf);
                 Assert.Empty(errs);
             }
-            finally { srv.Stop(); LoginManager.user = default; LoginManager.player = null; InventoryManager.GizmoRecordCache = null; SaveLoadManager.active = null; NetworkManager.startMode = StartMode.overmap; }
+            finally { srv.Stop(); LoginManager.user = default; LoginManager.player = null; InventoryManager.GizmoRecordCache = null; SaveLoadManager.active = null; NetworkManager.startMode = StartMode.overmap; CameraManager.uiCamera = null; }
         }
 
         [Fact]

@@ -347,6 +347,15 @@ namespace Tests.UI
             Assert.True(Part(hud, "hudContainer").activeSelf && MiniGame.RaceComposable.activeInstance.IsRaceInProgress);
             Assert.True(Part(hud, "restartRaceButton").activeSelf && !Part(hud, "revertToLastCheckpointButton").activeSelf);
 
+            var gz = new GameObject("gizmo"); gz.SetActive(false); var grb = gz.AddComponent<Rigidbody>(); Set(u.Gizmo.localInstance = gz.AddComponent<u.Gizmo>(), "rb", grb); grb.velocity = Vector3.one;
+            var start = new GameObject("start"); start.SetActive(false); start.transform.position = new Vector3(10, 0, 20); var sv = start.AddComponent<VoxelData>(); sv.voxelType = VoxelType.raceMiniGameStart;
+            u.VoxelLevel.voxels = new[] { goals[0], goals[1], sv };
+            var started = MiniGame.RaceComposable.activeInstance.StartTime; EngineHost.RunFor(1);
+            hud.UE_ResetRace(); // the restart button: back on the start square, stopped, the clock from zero
+            Assert.Equal((new Vector3(10, 2, 20), Vector3.zero), (me.tr.position, grb.velocity));
+            Assert.True(MiniGame.RaceComposable.activeInstance.IsRaceInProgress && MiniGame.RaceComposable.activeInstance.StartTime > started);
+            u.Gizmo.localInstance = null;
+
             hud.UE_EndRace(); // the quit button
             Assert.False(MiniGame.OutpostRace.SessionIsActive);
             Assert.True(Part(nav, "container").activeSelf && !Part(hud, "container").activeSelf);
@@ -360,6 +369,7 @@ namespace Tests.UI
                 Assert.Equal((brawl, bees, false, true), (Part(brawlHud, "container").activeSelf, Part(beeHud, "container").activeSelf, Part(hud, "container").activeSelf, Part(nav, "container").activeSelf));
             }
             Assert.True(Tests.Network.N1_Tests.Wait(() => Get<GetOutpostRewardResponse>(Get<object>(beeHud, "_data"), "prospectRewards") != null));
+
             NetworkManager.startMode = StartMode.joinLevel; GameStateManager.gameState = GameState.destruction;
             UIManager.RefreshForContextChange();
             Assert.False(Part(nav, "container").activeSelf || Part(brawlHud, "container").activeSelf);

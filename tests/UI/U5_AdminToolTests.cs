@@ -296,7 +296,7 @@ namespace Tests.UI
             Assert.True(Wait(() => { lock (srv.State) return srv.State.Levels[moat].ActivatedAt != null; }));
             EngineHost.RunFor(2.6f);
             Assert.True(Wait(() => !index.gridView.MenuItems.Any(m => m.activeSelf)));
-            LoginManager.isAdmin = false;
+            LoginManager.isAdmin = false; SaveLoadManager.levelRecordCache = new LevelRecord[0];
         }
     }
 }
