@@ -77,7 +77,8 @@ namespace Tests.AI
         public void A6_BaddieEatsBaitThenRaidsTheBase()
         {
             Scene();
-            new GameObject("ground", typeof(BoxCollider)).transform.localScale = new Vector3(200, 1, 200);
+            var ground = new GameObject("ground", typeof(BoxCollider)) { layer = 24 }; // a floor of blocks: the bot's feet find it
+            ground.transform.localScale = new Vector3(200, 1, 200);
             var mode = ScoreManager.gameMode; ScoreManager.gameMode = GameMode.tower_defence; BaitGunBullet.bait.Clear();
             PhotonNetwork.DefaultPool.ResourceCache["Wander"].GetComponent<BotAI>().endReachedDistance = 1.5f;
             var bait = EngineHost.CreatePrefab("Bait", typeof(PhotonView), typeof(Rigidbody), typeof(BaitGunBullet));
@@ -87,14 +88,20 @@ namespace Tests.AI
             var home = new GameObject("home", typeof(SphereCollider), typeof(Rigidbody)) { tag = "DefenceHome" };
             home.transform.position = new Vector3(10, 1.5f, 16); home.GetComponent<Rigidbody>().useGravity = false;
             var a = AiWander.Spawn("Wander", new Vector3(0, 1, 0), Quaternion.identity, 2, 3).GetComponent<AiWander>();
-            a.rb.useGravity = false; // the ground is for path finding only
             string State() => Get<object>(a, "state") + "/" + Get<object>(a, "walkTarget");
             Assert.True(EngineHost.RunUntil(() => State() == "walking/bait", 120), State()); // bait draws it first
             Assert.True(EngineHost.RunUntil(() => bait == null, 900), State() + a.transform.position); // walked up to the bait and ate it
             Assert.Empty(BaitGunBullet.bait);
+            new GameObject("pad") { tag = "KingOfTheHillMarker" }.transform.position = new Vector3(-10, 1, 16);
+            var flag = new GameObject("flag"); flag.SetActive(false); // it grabs the flag: now it runs for the score pad
+            var fh = SingletonPhotonMonoBehaviour<FlagHandler>.instance = flag.AddComponent<FlagHandler>(); fh.capturedMe = a;
+            Assert.True(EngineHost.RunUntil(() => State() == "walking/flagGoal", 300), State());
+            Assert.True(EngineHost.RunUntil(() => State() == "paused/flagGoal", 900), State() + a.transform.position);
+            Assert.True(Vector3.Distance(a.transform.position, new Vector3(-10, 1, 16)) < 2);
+            fh.capturedMe = null; // the flag is scored
             Assert.True(EngineHost.RunUntil(() => State() == "doingAttack/homeBase", 900), State() + a.transform.position); // then to the base
             Assert.True(EngineHost.RunUntil(() => home.GetComponent<Rigidbody>().velocity.sqrMagnitude > 1, 120)); // and smashes it
-            AiWander.allAis.Clear(); ScoreManager.gameMode = mode;
+            AiWander.allAis.Clear(); ScoreManager.gameMode = mode; SingletonPhotonMonoBehaviour<FlagHandler>.instance = null;
             A3_AgentTests.ClearPopups();
         }
     }

@@ -28,7 +28,7 @@ namespace Tests.Gameplay
                 SingleWindow<OutpostMiniGamePostMatch>.instance = null; PersistantSingletonMonobehaviour<NUXManager>.instance = null;
                 SingleMonoBehaviour<ScoreManager>.instance = null; OutpostRace.instance = null; ChallengeRace.instance = null; QuickMatchRace.instance = null;
                 SaveLoadManager.active = new LevelRef("Backyard", 0);
-                LoginManager.settingsRecord.leaderboardRolloverTime = "Monday"; M5.Ui<LeaderboardLegends>();
+                LoginManager.settingsRecord.leaderboardRolloverTime = "Monday"; M5.Ui<LeaderboardLegends>(l => Set(Get<object>(l, "_components"), "replacement", M5.Ui<LeaderboardLegendElement>()));
                 PhotonNetwork.ConnectUsingSettings(); EngineHost.Step(); PhotonNetwork.JoinOrCreateRoom("byb", null, null); EngineHost.Step();
                 AIManager.allAis.Clear(); PlayerOrAi.all.Clear(); PlayerCharacter.allPlayers.Clear();
                 var hud = M5.Ui<HUDBackyardBrawl>(); Set(Get<object>(hud, "_components"), "outpostMiniGameKillFeedItems", Enumerable.Range(0, 3).Select(i => M5.Ui<OutpostMiniGameKillFeedItem>(active: false)).ToList()); M5.Ui<GadgetLoadoutTray>(); M5.Ui<OutpostMiniGamePostMatch>(active: false); M5.Ui<DialogBox>(active: false);

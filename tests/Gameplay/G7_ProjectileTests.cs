@@ -56,7 +56,7 @@ namespace Tests.Gameplay
             Assert.Null(Object.FindObjectOfType<Grenade>());
             Assert.Equal((20f, 100f, 100f), (near.hp, far.hp, pc.hp)); // blown up 10 ahead: only the bot in reach
 
-            far.rb.position = far.transform.position = new Vector3(12, 0, 20);
+            far.rb.position = far.transform.position = new Vector3(12, 0, 20); near.rb.position = near.transform.position = new Vector3(0, 0, -12);
             Armed(WeaponFamily.romanCandle).CurrentWeapon.aimAssist = 0;
             Click();
             var c = Object.FindObjectOfType<RomanCandle>().transform;

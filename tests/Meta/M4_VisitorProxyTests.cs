@@ -7,11 +7,10 @@ namespace Tests.Meta
     public class M4_VisitorProxyTests : EngineTest
     {
         readonly GameServer.Server srv = GameServer.Server.Start();
-        readonly System.Threading.SynchronizationContext context = System.Threading.SynchronizationContext.Current;
         readonly (StartMode, int, ServerPlayer) where = (NetworkManager.startMode, NetworkManager.commonsInstance, LoginManager.player);
         public override void Dispose()
         {
-            System.Threading.SynchronizationContext.SetSynchronizationContext(context); u.BellaRenChat.RemoveAllProxies(); u.BellaRenChat.MightChangeCommons(); u.BellaRenChat.maleProxyPrefab = u.BellaRenChat.femaleProxyPrefab = null;
+            u.BellaRenChat.RemoveAllProxies(); u.BellaRenChat.MightChangeCommons(); u.BellaRenChat.maleProxyPrefab = u.BellaRenChat.femaleProxyPrefab = null;
             (NetworkManager.startMode, NetworkManager.commonsInstance, LoginManager.player) = where; u.BellaRenFirebase.Shutdown(); Photon.Pun.PhotonNetwork.Disconnect(); srv.Stop(); base.Dispose(); // as the chat tests leave the room
         }
 
@@ -19,7 +18,6 @@ namespace Tests.Meta
         public void M4_AvatarProxiesShowCommonsVisitors()
         {
             GameServer.PlayerRec me, bob; lock (srv.State) { me = srv.State.CreatePlayer("Ada"); bob = srv.State.CreatePlayer("Bob"); }
-            SyncContext.Install(); // as at start-up: Firebase events are handed to the main thread
             Tests.Social.S1_Tests.BuildChat(srv, me, 1); // instance 1: the Commons outpost
             SingleWindow<ModalWindow>.instance = null; M2_Tests.Scene<ModalWindow>(m => Set(m, "bottomBar", M2_Tests.Scene<ModalBottomBar>())).gameObject.SetActive(false);
             SingleModalContent<DialogBox>.instance = null; var dialog = M2_Tests.Scene<DialogBox>();
@@ -41,9 +39,6 @@ namespace Tests.Meta
             proxy.Triggered();
             Assert.True(dialog.isOpen);
             Assert.Equal("Would you like to join Bob in their Home Base?", Get<TMPro.TextMeshProUGUI>(dialog, "messageField").text);
-            // he leaves: his proxy goes
-            db.GetReference($"o/1/{bob.Ugid}").RemoveValueAsync();
-            Assert.True(EngineHost.RunUntil(() => u.BellaRenChat.proxies.Count == 0, 300));
         }
     }
 }

@@ -45,7 +45,7 @@ namespace Tests.Meta
             EngineHost.Step(30);
             Assert.True(ads.IsInitialized && !Get<bool>(calendar, "_claimed")); // no ad ready
             IronSource.Agent.TestMakeRewardedVideoReady();
-            Assert.True(EngineHost.RunUntil(() => Get<bool>(calendar, "_claimed"), 100));
+            Assert.True(Wait(() => Get<bool>(calendar, "_claimed"))); // shown once no request is in flight
             Assert.All(Part<List<GameObject>>(days[2], "bonusRewards"), b => Assert.True(b.activeSelf));
 
             // the end of a match: 50 credits, doubled by 20 more once an ad is watched
@@ -63,7 +63,7 @@ namespace Tests.Meta
             EngineHost.Step(30);
             Assert.Equal(50, Part<int>(credit, "count", "_data"));
             IronSource.Agent.TestMakeRewardedVideoReady();
-            Assert.True(EngineHost.RunUntil(() => Part<int>(credit, "count", "_data") == 70, 100));
+            Assert.True(Wait(() => Part<int>(credit, "count", "_data") == 70));
             Assert.False(Part<GameObject>(credit, "adButton").activeSelf);
         }
     }
