@@ -74,7 +74,7 @@ namespace Tests.AI
         }
 
         [Fact]
-        public void A6_BaddieEatsBaitThenRaidsTheBase()
+        public void A6_BaddieWalksToBaitScorePadAndBase()
         {
             Scene();
             var ground = new GameObject("ground", typeof(BoxCollider)) { layer = 24 }; // a floor of blocks: the bot's feet find it
