@@ -3371,6 +3371,30 @@ public sealed class PlayerCharacter : PlayerOrAi, IPunObservable, IHandInteracta
             CameraManager.UpdateObliqueFrustrum();
     }
 
+    // The owner's physics step: a ray down finds what the feet stand on; the foot spring holds them on it
+    // (gravity cancelled), else the player is in flight.
+    void FixedUpdate()
+    {
+        if (tr == null || !hasAuthority || isInGizmo) return;
+        var pos = rb.position;
+        bool grounded = Physics.Raycast(pos + Vector3.up * 0.5f, Vector3.down, out var hit, 0.75f,
+            Layer.constructionLayersMask | Layer.buffMask) && !IsFootSpringDisabled();
+        groundVelocity = Vector3.zero;
+        if (grounded)
+        {
+            ProcessLastStandingOn(hit.collider.gameObject);
+            if (hit.rigidbody) groundVelocity = hit.rigidbody.velocity;
+            var v = rb.velocity;
+            if (v.y <= groundVelocity.y)
+            {
+                v.y = groundVelocity.y + (hit.point.y - pos.y) * heightKd;
+                rb.velocity = v;
+                if (rb.useGravity) rb.AddForce(-Physics.gravity, ForceMode.Acceleration);
+            }
+        }
+        SetInFlight(!grounded, grounded ? 1 : 0);
+    }
+
     void Update()
     {
         if (tr == null) return;

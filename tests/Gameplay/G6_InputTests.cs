@@ -94,8 +94,10 @@ namespace Tests.Gameplay
             EngineHost.RunFor(1f);
             Assert.Equal(75f, enemy.hp);
 
+            var floor = G6_GroundTests.Block(0); EngineHost.Step(3); // a jump needs ground under the feet
             Press(KeyCode.Space);
             Assert.Equal(7f, pc.rb.velocity.y, 1);
+            Object.Destroy(floor);
             pc.rb.velocity = Vector3.zero;
             Press(KeyCode.LeftShift);
             Assert.Equal(20f, pc.rb.velocity.z, 1); // dashes ahead

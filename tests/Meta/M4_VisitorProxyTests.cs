@@ -11,7 +11,8 @@ namespace Tests.Meta
         public override void Dispose()
         {
             u.BellaRenChat.RemoveAllProxies(); u.BellaRenChat.MightChangeCommons(); u.BellaRenChat.maleProxyPrefab = u.BellaRenChat.femaleProxyPrefab = null;
-            (NetworkManager.startMode, NetworkManager.commonsInstance, LoginManager.player) = where; u.BellaRenFirebase.Shutdown(); Photon.Pun.PhotonNetwork.Disconnect(); srv.Stop(); base.Dispose(); // as the chat tests leave the room
+            (NetworkManager.startMode, NetworkManager.commonsInstance, LoginManager.player) = where; u.BellaRenFirebase.Shutdown(); Photon.Pun.PhotonNetwork.Disconnect(); // as the chat tests leave the room
+            u.SocialServer.isInitialized = false; u.SocketManager.Shutdown(); u.ContextServer.globalMessageHandlers.Clear(); u.ContextServer.inFlight.Clear(); srv.Stop(); base.Dispose();
         }
 
         [Fact]

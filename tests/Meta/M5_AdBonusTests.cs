@@ -11,7 +11,7 @@ namespace Tests.Meta
     public class M5_AdBonusTests : EngineTest
     {
         readonly GameServer.Server srv = GameServer.Server.Start();
-        public override void Dispose() { NetworkManager.instance = null; srv.Stop(); M6_Tests.Clean(); base.Dispose(); }
+        public override void Dispose() { NetworkManager.instance = null; u.SocketManager.Shutdown(); u.ContextServer.globalMessageHandlers.Clear(); u.ContextServer.inFlight.Clear(); srv.Stop(); M6_Tests.Clean(); base.Dispose(); }
         static bool Wait(System.Func<bool> c) => Tests.Network.N1_Tests.Wait(c);
         static T Part<T>(object owner, string name, string holder = "_components") => Get<T>(Get<object>(owner, holder), name);
 

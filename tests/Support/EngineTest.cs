@@ -16,6 +16,7 @@ namespace Tests
             EngineHost.DataRoot = Path.Combine(Path.GetTempPath(), "sandbox-tests", GetType().Name + "-" + Guid.NewGuid().ToString("N"));
             EngineHost.PersistentDataPath = null;
             // SyncContext: no main thread installed, no work queued from an earlier test
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             typeof(SyncContext).GetField("mainThreadId", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1);
             ((System.Collections.Concurrent.ConcurrentQueue<(System.Threading.SendOrPostCallback, object)>)typeof(SyncContext).GetField("queue", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
             // Lists and events that outlive the objects an earlier test's world held

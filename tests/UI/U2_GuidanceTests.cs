@@ -208,7 +208,7 @@ namespace Tests.UI
             LoginManager.player = new ServerPlayer { matches = 2, states = new int[0] }; LoginManager.isAdmin = false; LoginManager.user.created_at = "2026-01-02T00:00:00Z";
             ProgressionDataManager.playerForceFactorResponse = null; // level 1
             var nux = MakeNux(); Set(nux, "nUXSequence", new List<NUXTarget>());
-            SingleMonoBehaviour<CameraManager>.instance = null; new GameObject("cam", typeof(Camera)).AddComponent<CameraManager>(); Add<UnityEngine.EventSystems.EventSystem>();
+            SingleMonoBehaviour<CameraManager>.instance = null; new GameObject("cam", typeof(Camera)).AddComponent<CameraManager>(); var es = Add<UnityEngine.EventSystems.EventSystem>();
             GameObject Prefab(string n, params Type[] types) => EngineHost.CreatePrefab(n, types);
             var mesh = Prefab("Node", typeof(MeshRenderer), typeof(SphereCollider));
             mesh.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
@@ -274,7 +274,7 @@ namespace Tests.UI
             Assert.Equal((0f, race), (race.OvermapNodeSelector.CanvasGroup.alpha, om.OvermapCamera.PreviousOvermapNodeSelected));
             om.Hide();
             Assert.False(OvermapManager.IsOverMapVisible || CameraManager.camera.orthographic);
-            ProgressionDataManager.playerForceFactorResponse = null;
+            ProgressionDataManager.playerForceFactorResponse = null; es.enabled = false; SingleMonoBehaviour<CameraManager>.instance = null;
         }
     }
 }
