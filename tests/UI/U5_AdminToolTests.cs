@@ -292,9 +292,8 @@ namespace Tests.UI
             Assert.True(Wait(() => index.gridView.MenuItems.Count(m => m.activeSelf) == 1));
             Assert.False(Row("Moat").Checkbox.isOn);
             Row("Moat").Checkbox.isOn = true; index.OpenMultiActionModal();
-            index.ApproveSelectedLevels();                    // activated on the server, then the list is fetched again
-            Assert.True(Wait(() => { lock (srv.State) return srv.State.Levels[moat].ActivatedAt != null; }));
-            EngineHost.RunFor(2.6f);
+            index.ApproveSelectedLevels(); EngineHost.Step(2); // activated on the server, then (2.5 s on) the list is fetched again
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => { lock (srv.State) return srv.State.Levels[moat].ActivatedAt != null; }, 8000));
             Assert.True(Wait(() => !index.gridView.MenuItems.Any(m => m.activeSelf)));
             LoginManager.isAdmin = false; SaveLoadManager.levelRecordCache = new LevelRecord[0];
         }
