@@ -22,10 +22,15 @@ namespace Tests
             // Lists and events that outlive the objects an earlier test's world held
             ((System.Collections.Generic.List<GameObject>)typeof(FloatingText).GetField("_pool", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
             foreach (var f in new[] { "cache", "pending" }) ((System.Collections.IDictionary)typeof(AvatarPortraitCache).GetField(f, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+            // The game runs one socket thread at a time: one left by an earlier test ends before this test may start another
+            if (SocketThreads() > 0) { u.SocketManager.Shutdown(); for (var end = DateTime.UtcNow.AddSeconds(30); SocketThreads() > 0 && DateTime.UtcNow < end;) System.Threading.Thread.Sleep(50); }
             global::AI.Core.AIManager.allAis.Clear(); AiWander.allAis.Clear(); Team.teamChanged = null; ScoreManager.hasGameEnded = false;
         }
 
         public virtual void Dispose() => EngineHost.Reset();
+
+        static int SocketThreads() => !Directory.Exists("/proc/self/task") ? 0 : System.Linq.Enumerable.Count(Directory.GetDirectories("/proc/self/task"),
+            t => { try { return File.ReadAllText(t + "/comm").StartsWith("DaldatecSocket"); } catch (IOException) { return false; } });
 
         /// <summary>Adds a component on a new active object, as a scene would.</summary>
         protected static T Add<T>(string name = null) where T : Component => new GameObject(name ?? typeof(T).Name).AddComponent<T>();
