@@ -43,7 +43,11 @@ namespace GameServer
             foreach (var e in pkg["emojis"]?.Values<string>() ?? Enumerable.Empty<string>()) { if (!p.Emojis.Contains(e)) p.Emojis.Add(e); Y("emojis.emoji", e, 1); }
             if (pkg["roleplay"] is JObject rp) foreach (var v in rp.Properties().SelectMany(x => x.Value.Values<string>())) { if (!p.Variants.Contains(v)) p.Variants.Add(v); Y("wearables.variant", v, 1); }
             foreach (var v in pkg["variants"]?.Values<string>() ?? Enumerable.Empty<string>()) { if (!p.Variants.Contains(v)) p.Variants.Add(v); Y("wearables.variant", v, 1); }
-            foreach (var g in pkg["gizmos"]?.Values<int>() ?? Enumerable.Empty<int>()) Y("gizmos.gizmo", g.ToString(), 1);
+            foreach (var g in pkg["gizmos"]?.Values<int>() ?? Enumerable.Empty<int>()) // a sold (demo) gizmo: the player gets an own copy
+            {
+                if (State.Gizmos.TryGetValue(g, out var d)) { var n = new GizmoRec { Id = State.NextId(), Owner = p.Ugid, Title = d.Title, Meta = d.Meta, Data = d.Data, Image = d.Image, CreatedAt = State.Now(), UpdatedAt = State.Now(), BlockCounts = new Dictionary<string, int>(d.BlockCounts) }; State.Gizmos[n.Id] = n; }
+                Y("gizmos.gizmo", g.ToString(), 1);
+            }
             foreach (var t in pkg["traits"]?.Values<string>() ?? Enumerable.Empty<string>()) { if (!p.Variants.Contains(t)) p.Variants.Add(t); Y("traits.trait", t, 1); } // trait packages name variants ("12v1")
             return y;
         }

@@ -11,7 +11,7 @@ namespace Tests.Gameplay
         public override void Dispose() { Meta.M6_Tests.Clean(); base.Dispose(); }
 
         // The hub's windows and HUD around the gizmo inspector, as the scene holds them.
-        static GizmoInspector Hud()
+        internal static GizmoInspector Hud()
         {
             WindowManager.stack.Clear(); SingleWindow<ModalWindow>.instance = null; SingleWindow<LevelUpScreen>.instance = null; SingleWindow<InventoryMenuController>.instance = null;
             HUDBehaviour<NavigationPanel>.instance = null; SingleMonoBehaviour<HUDTutorial>.instance = null; SingleWindow<NPCDialogueView>.instance = null;
