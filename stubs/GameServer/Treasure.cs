@@ -7,8 +7,8 @@ namespace GameServer
 {
     public partial class Server
     {
-        // Each hunt lasts HuntPeriod and hides one key in each of HuntCommons commons instances; tests may change both.
-        public TimeSpan HuntPeriod = TimeSpan.FromHours(1); public int HuntCommons = 3;
+        // Each hunt lasts HuntPeriod and hides one key in each of HuntCommons commons instances.
+        static readonly TimeSpan HuntPeriod = TimeSpan.FromHours(1); const int HuntCommons = 3;
         readonly Dictionary<long, string[]> huntKeys = new Dictionary<long, string[]>();              // hunt index -> its keys
         readonly Dictionary<int, List<string>> huntClaims = new Dictionary<int, List<string>>();      // ugid -> keys claimed, in order
         readonly Dictionary<int, List<string>> personalHunts = new Dictionary<int, List<string>>();   // ugid -> personal keys
