@@ -77,9 +77,9 @@ public class LevelScrollList : MonoBehaviour
             }
         }
         catch (DirectoryNotFoundException) { }
-        foreach (var record in SaveLoadManager.personalQuirks)
+        foreach (var record in SaveLoadManager.levelRecordCache ?? new LevelRecord[0]) // the player's own arenas (homes are not levels)
         {
-            if (record == null || string.IsNullOrEmpty(record.title)) continue;
+            if (record == null || string.IsNullOrEmpty(record.title) || record.owner != LoginManager.ugid) continue;
             var e = Get(record.title);
             if (record.isActivated) e.activated = record;
             else e.unactivated = record;

@@ -1409,7 +1409,7 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
             UGen.GALogScreen("Gizmo", UGen.ScreenOperation.transition);
             NetworkManager.menuToLevelIsConstruction = true;
             var levelID = NetworkManager.MenuToGizmoRef;
-            failed = UGen.IsNull(levelID) || !SaveLoadManager.instance.SelectGizmo(new LevelRef(levelID));
+            failed = UGen.IsNull(levelID) || !SaveLoadManager.instance.SelectGizmo(new LevelRef(levelID, null, true, true));
         }
         else if (!NetworkManager.isPersonalDaldatec)
         {

@@ -1039,6 +1039,7 @@ public class ScoreManager : SingleMonoBehaviour<ScoreManager>
 
         bool isTimedMatch = false;
         playerRespawnPoints = GameObject.FindGameObjectsWithTag("PlayerRespawn");
+        if (isDungeon) spawners = GetBaddieSpawners().Select(g => g.GetComponent<SpawnVoxel>()).ToList(); // the dungeon is cleared when all are destroyed
 
         if (!GameStateManager.isKindOfPreviewMode)
         {

@@ -5,7 +5,7 @@ using EvviNex;
 using UnityEngine;
 
 [System.Serializable]
-public class TokenRecord
+public partial class TokenRecord
 {
     public static TokenRecord[] startupCache;
     public static TokenRecord[] previousAll;

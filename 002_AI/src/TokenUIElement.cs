@@ -24,8 +24,8 @@ public class TokenUIElement : UIBehaviour
             if (fullImage == null)
             {
                 // Returns the first Image in the object itself or its children, so child order
-                // decides which Image this is.
-                fullImage = GetComponentInChildren<UnityEngine.UI.Image>();
+                // decides which Image this is; found while hidden, as TokensView hides slots first.
+                fullImage = GetComponentInChildren<UnityEngine.UI.Image>(true);
             }
             return fullImage;
         }

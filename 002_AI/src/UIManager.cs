@@ -33,19 +33,29 @@ public class UIManager : SingleMonoBehaviour<UIManager>
         if (_uiCamera != null) uiCamera = _uiCamera;
     }
 
-    public static void Refresh() => onRefresh?.Invoke();
+    /// <summary>Menus, seats or race progress changed: every HUD piece refreshes, then the listeners.</summary>
+    public static void Refresh()
+    {
+        ForEachHud("Refresh");
+        onRefresh?.Invoke();
+    }
 
     /// <summary>The game context (mode, seat, outpost) changed: HUD pieces re-evaluate what they show.</summary>
     public static void RefreshForContextChange()
+    {
+        ForEachHud("RefreshForContext");
+        Refresh();
+    }
+
+    static void ForEachHud(string method)
     {
         foreach (var hud in FindObjectsOfType<MonoBehaviour>())
             for (var t = hud.GetType(); t != null; t = t.BaseType)
                 if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(HUDBehaviour<>))
                 {
-                    t.GetMethod("RefreshForContext", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(hud, null);
+                    t.GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(hud, null);
                     break;
                 }
-        Refresh();
     }
 
     public static void SetOrthographic(bool orthographic)

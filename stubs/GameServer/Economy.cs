@@ -81,7 +81,8 @@ namespace GameServer
             ? BlockCatalog.Select(b =>
             {
                 var o = (JObject)b.DeepClone(); string id = (string)b["id"]; o["quantity"] = me.Blocks.GetValueOrDefault(id);
-                if ((int?)b["cards_required"] > 0) { o["cards"] = me.BlockCards.GetValueOrDefault(id); o["available"] = me.Blocks.GetValueOrDefault(id); } // a part crafted from cards is owned only once held
+                if ((int?)b["cards_required"] > 0) o["cards"] = me.BlockCards.GetValueOrDefault(id);
+                if ((int?)b["cards_required"] > 0 || Skus.Values.Any(s => s["package"]?["blocks"]?[id] != null)) o["available"] = me.Blocks.GetValueOrDefault(id); // a part crafted from cards or sold by the piece: only as many as held
                 return o;
             }).ToArray()
             : me.Blocks.Select(b => (object)new { id = b.Key, quantity = b.Value }).ToArray();

@@ -48,7 +48,8 @@ namespace GameServer
             {
                 var status = req["status"] ?? "published";
                 if (status != "published" && req.Caller?.IsAdmin != true) status = "published";
-                IEnumerable<LevelRec> q = State.Levels.Values.Where(Live).Where(l => status == "published" ? Published(l) : status == "pending" ? l.ActivatedAt == null && l.RejectedAt == null : status == "rejected" ? l.RejectedAt != null : true);
+                // The published list also holds the caller's own pending arenas (the game finds its submissions there).
+                IEnumerable<LevelRec> q = State.Levels.Values.Where(Live).Where(l => status == "published" ? Published(l) || (l.Owner == req.Caller?.Ugid && !l.IsHome && l.RejectedAt == null) : status == "pending" ? l.ActivatedAt == null && l.RejectedAt == null : status == "rejected" ? l.RejectedAt != null : true);
                 var tags = req.All("tag").Where(t => !string.IsNullOrEmpty(t)).ToList();
                 if (tags.Count > 0) q = q.Where(l => tags.Any(t => l.Tags.Contains(t, StringComparer.OrdinalIgnoreCase)));
                 var s = req["search_string"];

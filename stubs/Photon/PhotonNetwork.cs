@@ -49,7 +49,7 @@ namespace Photon.Pun
         // A fresh client and server for a new run of the engine (EngineHost.Reset).
         static void ResetAll()
         {
-            pending.Clear(); targets.Clear(); views.Clear(); lastSubId.Clear(); instantiated.Clear(); PhotonServer.rooms.Clear();
+            pending.Clear(); targets.Clear(); views.Clear(); lastSubId.Clear(); instantiated.Clear(); PhotonServer.rooms.Clear(); PhotonServer.Sent.Clear();
             CurrentRoom = null; NetworkClientState = ClientState.PeerCreated; wasConnected = false; PrefabPool = null; AuthValues = null;
             LocalPlayer = new Player(string.Empty, -1, true);
             NetworkingClient.LoadBalancingPeer.connected = false;
@@ -344,7 +344,7 @@ namespace Photon.Pun
             var info = new PhotonMessageInfo(LocalPlayer, view);
             if (player != null)
             {
-                if (player.IsLocal) view.ExecuteRpc(methodName, parameters, info);
+                if (player.IsLocal) view.ExecuteRpc(methodName, parameters, info); else PhotonServer.Relay(player, methodName, parameters);
                 return;
             }
             switch (target)
@@ -354,7 +354,7 @@ namespace Photon.Pun
                     view.ExecuteRpc(methodName, parameters, info);
                     break;
                 case RpcTarget.MasterClient:
-                    if (IsMasterClient) view.ExecuteRpc(methodName, parameters, info);
+                    if (IsMasterClient) view.ExecuteRpc(methodName, parameters, info); else PhotonServer.Relay(MasterClient, methodName, parameters);
                     break;
                 case RpcTarget.AllViaServer:
                 case RpcTarget.AllBufferedViaServer:
@@ -380,6 +380,9 @@ namespace Photon.Pun
     public static class PhotonServer
     {
         internal static readonly Dictionary<string, Room> rooms = new Dictionary<string, Room>();
+        // RPCs this client sent to one other player (a named one or the remote master): what that player's client receives.
+        public static readonly List<(Player to, string method, object[] args)> Sent = new List<(Player, string, object[])>();
+        internal static void Relay(Player to, string method, object[] args) { if (to != null) Sent.Add((to, method, args)); }
 
         public static IReadOnlyCollection<Room> Rooms => rooms.Values;
 

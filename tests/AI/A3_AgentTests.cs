@@ -88,7 +88,7 @@ namespace Tests.AI
             var (camC, camZ) = (CameraManager.cameraC, CameraManager.cameraZ);
             CameraManager.cameraC = default; CameraManager.cameraZ = new Unity.Mathematics.float3(0, 0, 1);
             AIManager.allAis.Clear(); AIManager.maxAis = 20; PlayerCharacter.allPlayers.Clear(); PlayerOrAi.all.Clear();
-            PhotonNetwork.DefaultPool.ResourceCache["BowlingBallAI"] = EngineHost.CreatePrefab("BowlingBallAI", typeof(PhotonView));
+            foreach (var n in new[] { "BowlingBallAI", "WhirlerExplodingTop" }) PhotonNetwork.DefaultPool.ResourceCache[n] = EngineHost.CreatePrefab(n, typeof(PhotonView));
             var victims = new List<AgentController>();
             float t0 = Time.time;
             Node Attack(Node n) => new SequenceNode("Attack", new ActionNode("Target", c => c.Set<PlayerOrAi>("targetPlayer",
@@ -97,8 +97,9 @@ namespace Tests.AI
             AgentPrefab("Victim", AIType.small, new ActionNode("Idle", c => { }));
             AgentPrefab("Meleer", AIType.small, Attack(new MeleeAttack("Melee"))).GetComponent<AgentController>().baseStats.maxAttackRange = 4;
             AgentPrefab("Shooter", AIType.small, Attack(new ProjectileAttack("Shoot")));
-            Set(AgentPrefab("Sporer", AIType.small, Attack(new SporeAttack("Spore"))).GetComponent<AgentController>(), "sporeEffect", EngineHost.CreatePrefab("spores"));
+            Set(AgentPrefab("Sporer", AIType.small, Attack(new SporeAttack("Spore"))).GetComponent<AgentController>(), "sporeEffect", EngineHost.CreatePrefab("spores", typeof(ParticleSystem), typeof(u.PooledEffect)));
             AgentPrefab("Whirler", AIType.small, Attack(new WhirlAttack("Whirl")));
+            AgentPrefab("Topper", AIType.Whirler, Attack(new WhirlProjectileAttack("Top")));
             AgentPrefab("Charger", AIType.medium, Attack(new ChargeAttack("Charge")));
             var coin = new GameObject("coin"); coin.SetActive(false);
             AgentPrefab("Digger", AIType.small, new SelectorNode("Dig", new ConditionNode("Early?", c => Time.time < t0 + 2, new Burrow("Burrow")), new Unburrow("Unburrow"))).AddComponent<LootTable>().drops[coin] = 1;
@@ -108,7 +109,8 @@ namespace Tests.AI
             var whirler = Spawn("Whirler", new Vector3(120, 1, 5));
             var digger = Spawn("Digger", new Vector3(0, 1, 60));
             var charger = Spawn("Charger", new Vector3(200, 1, -8));
-            foreach (var x in new[] { 0, 40, 80, 120, 200 }) victims.Add(Spawn("Victim", new Vector3(x, 1, x == 0 ? -20 : 0)));
+            Spawn("Topper", new Vector3(160, 1, 8));
+            foreach (var x in new[] { 0, 40, 80, 120, 160, 200 }) victims.Add(Spawn("Victim", new Vector3(x, 1, x == 0 ? -20 : 0)));
             victims.ForEach(v => v.rb.isKinematic = true); melee.rb.isKinematic = true; // they stand still
             var me = PlayerCharacter.localInstance; // a player in the whirl's reach
             me.tr = me.transform; me.rb = me.gameObject.AddComponent<Rigidbody>(); me.hp = 100; me.livesLeft = 1;
@@ -118,7 +120,10 @@ namespace Tests.AI
             EngineHost.RunFor(1.5f);
             Assert.Equal(100, victims[0].hp); // the first blast came while it was still invulnerable
             Assert.Single(Object.FindObjectsOfType<PhotonView>(), v => v.name.StartsWith("BowlingBallAI")); // one shot, then its cooldown
+            Assert.Single(Object.FindObjectsOfType<PhotonView>(), v => v.name.StartsWith("WhirlerExplodingTop")); // one top thrown, then its cooldown
             Assert.True(sporer.IsSporeAttackActive);
+            var spores = sporer.tr.Find("spores(Clone)"); // its spore cloud, on it
+            Assert.True(spores.gameObject.activeSelf);
             Assert.True(Get<bool>(whirler, "whirlAttackInProgress")); // whirling...
             Assert.True(whirler.hp > 50 && me.rb.velocity.z > 0); // ...drains and pulls the player in
             digger.GetComponent<PhotonView>().RPC("RPCAITakeDamage", RpcTarget.All, 30f, 7, 0, 0f, 0f);
@@ -131,6 +136,7 @@ namespace Tests.AI
             EngineHost.RunFor(8f);
             Assert.False(charger.rb.isKinematic); // pushed, slammed, back to physics
             Assert.False(Get<bool>(whirler, "whirlAttackInProgress")); // the whirl is over
+            Assert.True(spores.parent == null && !spores.gameObject.activeSelf && sporer.tr.Find("spores(Clone)")); // the cloud ended after 5 s; a new attack made another
 
             // the local player finishes the digger: its loot drops and the kill scores
             var player = LoginManager.player;

@@ -297,6 +297,7 @@ namespace Tests.Gameplay
             LoginManager.user = new UserRecord { ugid = 5, meta = new UserRecord.Meta { FirstTimeUserExperience = new[] { "TUT2" } } };
             var reminder = Get<CanvasGroup>(MobileConstructionController.instance, "saveReminder");
             reminder.alpha = 0;
+            EngineHost.FrameDeltaTime = 0.1f; // long waits: coarse frames
             ConstructionGameStateManager.instance.GameStateChanged(GameState.earlyMenus, GameState.construction);
             EngineHost.RunFor(295f);
             Assert.Equal(0f, reminder.alpha);
@@ -304,6 +305,14 @@ namespace Tests.Gameplay
             Assert.Equal(0.85f, reminder.alpha, 2);
             EngineHost.RunFor(8f); // shown ten seconds, then slides out
             Assert.Equal(0f, reminder.alpha);
+            Add<SaveLoadManager>().recentlySaved = true; // saved meanwhile: the next one waits five minutes more
+            EngineHost.RunFor(292f);
+            Assert.Equal(0f, reminder.alpha);
+            foreach (var shown in new[] { 0.85f, 0.85f, 0f }) // two more, then no fourth
+            {
+                EngineHost.RunFor(300f);
+                Assert.Equal(shown, reminder.alpha, 2);
+            }
             LoginManager.user = default;
         }
 

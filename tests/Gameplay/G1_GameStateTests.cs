@@ -75,7 +75,7 @@ namespace Tests.Gameplay
             EngineHost.RegisterResource("Data/Templates/TeamColors", colors);
         }
 
-        static GameStateManager Scene()
+        internal static GameStateManager Scene()
         {
             Tests.Meta.M6_Tests.ResetCatalog();
             VoxelMetadata.all[(int)VoxelType.teamMarker] = null;
@@ -168,6 +168,34 @@ namespace Tests.Gameplay
             Assert.True(GameStateManager.isRestarting); // waiting for remote config before the restart
             Get<EvviNex.TRoutines.TRoutine>(gsm, "exitToLevelTRoutine").Stop(); // (its restart belongs to the next session, not to other tests)
             GameStateManager.isRestarting = false;
+        }
+
+        // Leaving a match for another start mode: the room is left behind the splash screen, the next mode recorded,
+        // and a second exit while the first runs is ignored.
+        [Theory]
+        [InlineData("ExitToTimeTrial", StartMode.timeTrial)]
+        [InlineData("ExitToPlayground", StartMode.playground)]
+        [InlineData("ExitToRace", StartMode.race)]
+        [InlineData("ExitToSettingsMenu", StartMode.avatarCustomization)]
+        public void G1_MatchExitsToOtherStartModes(string exit, StartMode next)
+        {
+            NetworkManager.startMode = StartMode.joinLevel; GameStateManager.isRestarting = false; u.BellaRenFirebase.remoteConfigInitialized = false;
+            PhotonNetwork.ConnectUsingSettings(); EngineHost.Step();
+            PhotonNetwork.JoinOrCreateRoom("m8", null, null); EngineHost.Step();
+            var gsm = Scene();
+            var nm = Add<NetworkManager>(); nm.enabled = false;
+            SingleWindow<PlayTerminal>.instance = null; Window<PlayTerminal>(); Place<MatchQueue>(); PersistantSingletonMonobehaviour<NUXManager>.instance = null; Place<NUXManager>();
+            LoginManager.user = new UserRecord { ugid = 5, meta = new UserRecord.Meta() };
+            SaveLoadManager.active = new LevelRef("Arena", 8, "m8"); gsm.SetGameState(GameState.destruction); // in a match
+            typeof(GameStateManager).GetMethod(exit).Invoke(gsm, null);
+            gsm.ExitToOvermap(); // already on the way out: ignored
+            Assert.True(SingleMonoBehaviour<SplashScreen>.instance.transform.parent.gameObject.activeSelf);
+            EngineHost.Step(5);
+            Assert.Equal((next, GameState.earlyMenus, false), (NetworkManager.startMode, GameStateManager.gameState, PhotonNetwork.InRoom));
+            Assert.True(GameStateManager.isRestarting); // waiting for remote config before the restart
+            Assert.Equal(next != StartMode.avatarCustomization, LoginManager.user.meta.QuickmatchNewUserExperienceCompleted()); // a quick match counts as the first-time step
+            Get<EvviNex.TRoutines.TRoutine>(gsm, "exitToLevelTRoutine").Stop();
+            GameStateManager.isRestarting = false; NetworkManager.startMode = StartMode.overmap;
         }
 
         [Fact]

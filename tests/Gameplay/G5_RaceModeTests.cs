@@ -14,7 +14,7 @@ namespace Tests.Gameplay
         static T Part<T>(object o, string name, string holder = "_components") => Get<T>(Get<object>(o, holder), name);
 
         // The scene a race plays in: the race games, goals, HUD and windows, and the local player at the start line.
-        static (PlayerCharacter, RaceGoal[]) Scene(int goalCount)
+        internal static (PlayerCharacter, RaceGoal[]) Scene(int goalCount)
         {
             M5.Windows(); SingleMonoBehaviour<GameStateManager>.instance.enabled = false;
             OutpostRace.instance = null; ChallengeRace.instance = null; QuickMatchRace.instance = null; BackyardBrawlMiniGame.instance = null;
@@ -50,10 +50,10 @@ namespace Tests.Gameplay
             return (pc, goals.Select(v => v.GetComponent<RaceGoal>()).ToArray());
         }
 
-        static KioskBlock Kiosk(VoxelType t) { var k = new GameObject("kiosk"); k.SetActive(false); var b = k.AddComponent<KioskBlock>(); b.voxelType = t; return b; }
+        internal static KioskBlock Kiosk(VoxelType t) { var k = new GameObject("kiosk"); k.SetActive(false); var b = k.AddComponent<KioskBlock>(); b.voxelType = t; return b; }
 
         // The player's car, as its build leaves it, with the player at the wheel.
-        static u.Gizmo Car(PlayerCharacter pc, byte[] bytes)
+        internal static u.Gizmo Car(PlayerCharacter pc, byte[] bytes)
         {
             var car = new GameObject("car") { tag = u.Gizmo.goTag }; car.SetActive(false);
             var gizmo = car.AddComponent<u.Gizmo>(); gizmo.cachedGizmoBytes = bytes; gizmo.hp = gizmo.maxHp = 100; gizmo.rb = car.AddComponent<Rigidbody>();
@@ -61,9 +61,9 @@ namespace Tests.Gameplay
             return gizmo;
         }
 
-        static void Drive(PlayerCharacter pc, RaceGoal g) { pc.transform.position = g.transform.position; EngineHost.Step(2); pc.transform.position = Vector3.zero; EngineHost.Step(1); }
+        internal static void Drive(PlayerCharacter pc, RaceGoal g) { pc.transform.position = g.transform.position; EngineHost.Step(2); pc.transform.position = Vector3.zero; EngineHost.Step(1); }
 
-        static void Leave(GameServer.Server srv)
+        internal static void Leave(GameServer.Server srv)
         {
             u.SocketManager.Shutdown(); srv.Stop(); u.ContextServer.globalMessageHandlers.Clear(); u.ContextServer.inFlight.Clear(); Tests.Meta.M6_Tests.Clean();
             PlayerCharacter.localInstance = null; SaveLoadManager.active = null; u.VoxelLevel.voxels = null; LoginManager.isAdmin = false;

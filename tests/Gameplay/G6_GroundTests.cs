@@ -46,5 +46,21 @@ namespace Tests.Gameplay
             EngineHost.RunFor(0.5f);
             Assert.Equal(0f, pc.rb.position.y, 1); // landed on it
         }
+
+        [Fact]
+        public void G6_OnIceTheStickSetsTheStride()
+        {
+            var pc = G6_InputTests.Me(); pc.rb.useGravity = true;
+            G8_Tests.Meta(VoxelType.ice, true, u.VoxelDynamics.kinematic);
+            var ice = Block(0); ice.SetActive(false); ice.AddComponent<VoxelData>().voxelType = VoxelType.ice; ice.SetActive(true);
+            var anim = pc.transform.Find("Avatar_Mesh/Avatar_Animator").GetComponent<Animator>();
+            UnityStandardAssets.CrossPlatformInput.CrossPlatformInputManager.SetAxis("Horizontal", 0.5f); // the joystick pushed right
+            EngineHost.RunFor(0.5f);
+            Assert.Same(ice, Get<GameObject>(pc, "lastStandingOn"));
+            Assert.Equal((4f, 4f), (anim.GetFloat("MoveX"), anim.GetFloat("Speed"))); // stick times the 8 units/s walking speed
+            UnityStandardAssets.CrossPlatformInput.CrossPlatformInputManager.SetAxis("Horizontal", 0f);
+            EngineHost.Step(2);
+            Assert.Equal(0f, anim.GetFloat("MoveX"), 2); // stick released: the body's own (still) velocity
+        }
     }
 }

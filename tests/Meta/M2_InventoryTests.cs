@@ -86,7 +86,7 @@ namespace Tests.Meta
             Set(dcm, "inventorySlotColorDataCollection", Coll<InventorySlotColorDataCollection, InventorySlotColorData>());
             Set(dcm, "inventoryCurrencyDataCollection", Coll<InventoryCurrencyDataCollection, InventoryCurrencyData>(new[] { InventoryCurrencyType.Crystals, InventoryCurrencyType.Golden }.Select(t =>
             {
-                var d = ScriptableObject.CreateInstance<InventoryCurrencyData>(); Set(d, "type", t); d.SlotData = ScriptableObject.CreateInstance<InventorySlotData>();
+                var d = ScriptableObject.CreateInstance<InventoryCurrencyData>(); Set(d, "type", t); d.SlotData = ScriptableObject.CreateInstance<InventorySlotData>(); d.SlotColorData = ScriptableObject.CreateInstance<InventorySlotColorData>();
                 d.PrimarySprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero); return d;
             }).ToArray()));
             InventorySlotElement slot = null; InventoryGadgetsTierPanel tier = null;
@@ -145,6 +145,18 @@ namespace Tests.Meta
             List<InventorySlotElement> Coins() => Get<List<InventorySlotElement>>(Get<InventoryCurrencyView>(menu, "currencyView"), "slotElements");
             Assert.True(W.Wait(() => Coins()?.Count == 2));
             Assert.Equal(new[] { 20, 2 }, Coins().Select(e => e.Quantity));
+            // the token's info button opens the token panel; before the tutorial ends the way to the vending machine shows a notice instead
+            var tokens = ScriptableObject.CreateInstance<TokenDataCollection>(); var gold = ScriptableObject.CreateInstance<TokenData>(); Set(gold, "type", TokenRecord.Type.treasure); Set(tokens, "collection", new[] { gold });
+            Set(SingleMonoBehaviour<DataCollectionManager>.instance, "tokenDataCollection", tokens);
+            PersistantSingletonMonobehaviour<NUXManager>.instance = null; Set(Add<NUXManager>(), "nUXSequence", new List<NUXTarget>());
+            SingleWindow<MiniGame.GenericNotificationManager>.instance = null; var notice = Scene<MiniGame.GenericNotificationManager>();
+            var wallet = Get<InventoryCurrencyView>(menu, "currencyView"); var info = Get<InventoryInfoElement>(wallet, "infoElement");
+            Set(info, "slotData", ScriptableObject.CreateInstance<InventorySlotData>()); Set(info, "slotColorData", ScriptableObject.CreateInstance<InventorySlotColorData>()); Fill(Get<Component>(info, "slotBackground"), 0); // the panel's card art
+            Get<ButtonEvent>(Coins()[1], "infoButton").onClick[0].Invoke();
+            Assert.Equal(("Golden", "2"), (Get<TMPro.TextMeshProUGUI>(info, "headerText").text, Get<TMPro.TextMeshProUGUI>(info, "bodyText").text));
+            menu.transform.SetParent(new GameObject("tier2", typeof(RectTransform)).transform); // the inventory's canvas tier
+            wallet.UE_GoToVendingMachine();
+            Assert.StartsWith("Keep playing to unlock", Get<TMPro.TextMeshProUGUI>(Get<object>(notice, "_components"), "topText").text);
             // open the inventory on the gadgets tab, swap the two and close: the loadout is saved
             menu.PushGadgetsView();
             Assert.True(menu.IsOpen && Get<EvviNex.UGenToggle[]>(menu, "toggles")[0].Toggle.isOn);
@@ -166,8 +178,8 @@ namespace Tests.Meta
             Assert.True(W.Wait(() => !On(Slot(view, "2-1"), "lockedImage")));
         }
 
-        [Fact]
-        public void M2_PartCardCompletesItsPipsWithCrystals()
+        // The part info card over the inventory, the store and the catalog: one red part (block record json), its skus and the player's cards.
+        (MarketplaceController, InventoryGizmoStatsBlocksInfoMenuController, VoxelMetadata) PartCard(string blockJson, Action edit)
         {
             Tests.Gameplay.G9_Tests.GizmoData(); var gizmoData = SingleMonoBehaviour<DataCollectionManager>.instance.GizmoData; // a stat block for the red block
             ResetInventory(); M5_Tests.Ui<PersonalProfileWidget>();
@@ -177,8 +189,7 @@ namespace Tests.Meta
             lock (srv.State)
             {
                 me.Appearance = Newtonsoft.Json.JsonConvert.SerializeObject(new AvatarOutfitData { itemIDs = new int[11], altIDs = new int[11], primaryDyeIDs = new int[11], teamDyeIDs = new int[11] });
-                srv.BlockCatalog.Add(JObject.Parse("{id:'red',group:'parts',ff_unlock:1,cards_required:5,card_cost:2,content:{en:{title:'Red part',desc:'Sturdy'}}}")); me.BlockCards["red"] = 2;
-                srv.State.Settings["BLOCK.PIP.PRICE.SKU"] = 9; srv.Skus[9] = JObject.Parse("{id:9,prices:[{id:90,crystal:{base_price:1}}]}");
+                srv.BlockCatalog.Add(JObject.Parse(blockJson)); edit();
                 srv.Skus[12] = JObject.Parse("{id:12,prices:[{id:120,credit:{base_price:50}}],package:{blocks:{red:1}},content:{en:{title:'Red part'}}}");
             }
             var market = M1_StoreTests.Store();
@@ -192,8 +203,7 @@ namespace Tests.Meta
             u.Server.GetPlayerRecord(u.Server.RefreshPlayer);
             Assert.True(W.Wait(() => market.IsInitialized && SkuData.BlockIdToSku.ContainsKey("red")));
             Daldatec.Catalog.Voxels.OnStartup(); // the part catalog and the player's cards
-            Assert.True(W.Wait(() => red.cards_required == 5 && red.cards == 2));
-            Assert.Equal((GizmoStatsBlockState.UNLOCKED, 6), (red.GizmoStatsBlockState, red.CrystalPriceValue));
+            Assert.True(W.Wait(() => red.GizmoStatsDescription != null && red.cards_required == ((int?)JObject.Parse(blockJson)["cards_required"] ?? 0) && red.cards == me.BlockCards.GetValueOrDefault("red") && LoginManager.player.credits == me.Credits));
             menu.PushGadgetsView();
             var card = Scene<InventoryGizmoStatsBlocksInfoMenuController>(c =>
             {
@@ -201,6 +211,19 @@ namespace Tests.Meta
                 var bar = Get<GraphicFillSlider>(Get<InventoryGizmoStatElement>(c, "inventoryGizmoStatElementPrefab"), "gizmoStatSlider"); // a stat row's bar and its two images
                 foreach (var g in new[] { "foregroundGraphic", "backgroundGraphic" }) { var i = new GameObject(g).AddComponent<UnityEngine.UI.Image>(); i.transform.SetParent(bar.transform); Set(bar, g, i); }
             });
+            return (market, card, red);
+        }
+
+        static void Click(Component card, string button) => Get<InventorySlotPurchaseButton>(card, button).ButtonEvent.onClick[0].Invoke();
+
+        [Fact]
+        public void M2_PartCardCompletesItsPipsWithCrystals()
+        {
+            var (market, card, red) = PartCard("{id:'red',group:'parts',ff_unlock:1,cards_required:5,card_cost:2,content:{en:{title:'Red part',desc:'Sturdy'}}}", () =>
+            {
+                me.BlockCards["red"] = 2; srv.State.Settings["BLOCK.PIP.PRICE.SKU"] = 9; srv.Skus[9] = JObject.Parse("{id:9,prices:[{id:90,crystal:{base_price:1}}]}");
+            });
+            Assert.Equal((GizmoStatsBlockState.UNLOCKED, 6), (red.GizmoStatsBlockState, red.CrystalPriceValue));
             card.Push(red);
             Get<InventorySlotPurchaseButton>(card, "purchaseToUnlockAndOwnButton").ButtonEvent.onClick[0].Invoke(); // the completion offer opens
             Assert.True(market.IsPurchaseConfirmModalOpen);
@@ -208,6 +231,70 @@ namespace Tests.Meta
             Assert.True(W.Wait(() => { lock (srv.State) return me.Crystals == 14 && me.Blocks.GetValueOrDefault("red") == 1; }));
             Assert.True(W.Wait(() => red.owned && red.cards == 5 && red.GizmoStatsBlockState == GizmoStatsBlockState.OWNED));
             lock (srv.State) Assert.Equal((14, 1), ((int)me.Crystals, me.Blocks["red"])); // the card's follow-up pip request is refused: no pips left
+        }
+
+        [Fact]
+        public void M2_PartCardBuysWithCreditsThenBuysMore()
+        {
+            var (market, card, red) = PartCard("{id:'red',group:'parts',ff_unlock:1,content:{en:{title:'Red part',desc:'Sturdy'}}}", () => { me.Credits = 120; srv.Specials.Add(JObject.Parse("{id:1,kind:'rename',sku:12}")); });
+            TMPro.TextMeshProUGUI held = Get<TMPro.TextMeshProUGUI>(card, "gizmoStatsBuyMoreBackpackText");
+            card.Push(red);
+            Assert.Equal((GizmoStatsBlockState.UNLOCKED, "x0"), (red.GizmoStatsBlockState, held.text));
+            Click(card, "purchaseToOwnButton"); // its credits price (a hidden button in this state): enough credits buy at once, no confirm modal
+            Assert.True(W.Wait(() => red.owned && held.text == "x1"));
+            lock (srv.State) Assert.Equal((70L, 1), (me.Credits, me.Blocks["red"]));
+            Assert.True(Get<Component>(card, "gizmoStatsBlocksBuyMorePanel").gameObject.activeSelf); // owned: buy more is offered
+            Click(card, "purchaseToOwnButton"); // owned parts are not sold again through this button
+            Click(card, "buyMoreGizmoStatsBlocksButton");
+            Assert.True(market.IsPurchaseConfirmModalOpen);
+            Get<PurchasableDisplay>(SingleWindow<ModalWindow>.instance.ActiveModalContent, "display").ConfirmPurchase();
+            Assert.True(W.Wait(() => held.text == "x2"));
+            lock (srv.State) Assert.Equal((20L, 2), (me.Credits, me.Blocks["red"]));
+            SingleWindow<ModalWindow>.instance.Pop();
+            Click(card, "buyMoreGizmoStatsBlocksButton"); // 20 credits left: the credit store opens instead
+            Assert.True(market.IsCurrencyModalOpen && !market.IsPurchaseConfirmModalOpen);
+        }
+
+        [Fact]
+        public void M2_EndOfMatchGadgetRentalTakesALoadoutSlot()
+        {
+            ResetInventory();
+            lock (srv.State)
+            {
+                srv.GadgetCatalog.AddRange(new[] { Gadget("g00000", 0, 0), Gadget("g01001", 1, 1), Gadget("g01002", 1, 1), Gadget("g02001", 2, 5) }); me.Gadgets.AddRange(new[] { "g01001", "g01002" }); me.GadgetLoadouts[1] = new List<string>();
+                me.States.Add((int)PlayerState.CompletedNUX); me.Appearance = Newtonsoft.Json.JsonConvert.SerializeObject(new AvatarOutfitData { itemIDs = new int[11], altIDs = new int[11], primaryDyeIDs = new int[11], teamDyeIDs = new int[11] });
+            }
+            M6_Tests.ResetCatalog(); TokenRecord.all = new TokenRecord[0]; Add<MarketplaceController>();
+            var menu = Menu();
+            InventoryManager.InitializeGadgetsOnStartup();
+            Assert.True(W.Wait(() => InventoryManager.GadgetRecordCache?.Length == 3));
+            u.Server.GetPlayerRecord(u.Server.RefreshPlayer);
+            Assert.True(W.Wait(() => InventoryManager.UnfilteredGadgetLoadout[0] != null));
+            var mine = InventoryManager.UnfilteredGadgetLoadout.ToArray();
+            // the match ends: the host's rewards offer the third gadget for ten minutes, for an ad
+            PersistantSingletonMonobehaviour<NUXManager>.instance = null; M5_Tests.Ui<NUXManager>(active: false); SingleWindow<VendingMachineMenu>.instance = null; M5_Tests.Ui<VendingMachineMenu>(active: false);
+            NetworkManager.instance = null; EngineHost.Build(() => new GameObject("net").AddComponent<NetworkManager>().enabled = false);
+            SingleWindow<EndOfMatchRewardsManager>.instance = null; MatchEndController.instance = null;
+            var screen = M5_Tests.Ui<EndOfMatchRewardsManager>(w => { var c = Get<object>(w, "_components"); foreach (var f in new[] { "creditReward", "equipmentReward", "equipmentSubstitubeReward", "rentalReward", "dummyReward", "xpReward" }) Set(c, f, M5_Tests.Ui<EndOfMatchReward>());
+                var row = new GameObject("row"); row.transform.SetParent(w.transform); Get<Component>(c, "dummyReward").transform.SetParent(row.transform); }, active: false);
+            var credits = new PackageYield { kind = "currency.credits", pkey = "credits", quantity = 40 };
+            NetworkManager.instance.RpcSendMatchEndRewards(BinaryUtils.Serialize(new[] { new MatchRewardsRecord { player = me.Ugid, rewards = new[] { credits }, bonus = new[] { credits }, ad_reward = new ItemPackageRecord(), ad_reward_preview = new ItemPackageRecord { gadgets = new[] { "g02001" } } } }));
+            QualityManager.memory = QualityManager.Memory.high; LoginManager.wwwsInFlight = 0; SingleMonoBehaviour<AdManager>.instance = null; var ads = Add<AdManager>();
+            M5_Tests.Ui<MatchEndController>().UE_Display();
+            var rental = Get<EndOfMatchReward>(Get<object>(screen, "_components"), "rentalReward");
+            Assert.True(rental.gameObject.activeSelf && Get<GameObject>(Get<object>(rental, "_components"), "adButton").activeSelf);
+            SingleWindow<InventoryGadgetInfoMenuController>.instance = null; var card = Scene<InventoryGadgetInfoMenuController>(c => Get<InventorySlotPurchaseButton>(c, "purchaseToUnlockAndOwnButton").gameObject.AddComponent<ButtonEvent>());
+            card.gameObject.SetActive(false);
+            screen.UE_RentalClaim();
+            EngineHost.Step(30);
+            Assert.False(card.isPushed); // no ad ready yet
+            IronSource.Agent.TestMakeRewardedVideoReady();
+            Assert.True(W.Wait(() => card.isPushed)); // the ad played: the gadget's card offers it
+            Get<UnityEngine.UI.Button>(card, "rentalButton").onClick.Invoke(); // equip
+            Assert.True(ads.RentalActive && !card.isPushed);
+            Assert.Equal("g02001", InventoryManager.UnfilteredGadgetLoadout[2].friendlyId); // into the free third slot
+            ads.StopRentalTimer(); // over: the slot is free again
+            Assert.Equal(mine, InventoryManager.UnfilteredGadgetLoadout);
         }
 
         [Fact]

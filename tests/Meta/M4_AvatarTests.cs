@@ -49,11 +49,11 @@ namespace Tests.Meta
         // The avatar scene: server traits and skus, item and dye assets, the item manager, catalog and salon; then the player record loads.
         void Scene()
         {
-            SingleMonoBehaviour<CatalogManager>.instance = null; SingleMonoBehaviour<AssetBundleDownloadManager>.instance = null;
+            SingleMonoBehaviour<CatalogManager>.instance = null; SingleMonoBehaviour<AssetBundleDownloadManager>.instance = null; PlayerCharacter.localInstance = null; // no player walks here
             typeof(DyeItemManager).GetField("m_dyeItemDB", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
             lock (srv.State)
             {
-                srv.TraitGroups.Add(JObject.Parse("{id:'pirate',content:{en:{title:'Pirate'}},categories:{required:['hat','top'],optional:[]}}"));
+                srv.TraitGroups.Add(JObject.Parse("{id:'pirate',content:{en:{title:'Pirate'}},discount:{credit:'1',crystal:'1'},categories:{required:['hat','top'],optional:[]}}"));
                 srv.Traits.AddRange(new[] { "{id:101,group:'pirate',ff_unlock:1,meta:{sort_order:2}}", "{id:102,group:'pirate',ff_unlock:1,meta:{sort_order:1}}", "{id:103,ff_unlock:50,meta:{sort_order:0}}", "{id:100,ff_unlock:1,meta:{}}", "{id:999,meta:{}}" }.Select(JObject.Parse));
                 srv.TraitVariants.Add(JObject.Parse("{id:'102v1',ff_unlock:3,meta:{sort_order:4}}"));
                 srv.Skus[11] = JObject.Parse("{id:11,prices:[{id:110,credit:{base_price:10}}],package:{traits:['101v1']}}");
@@ -123,13 +123,46 @@ namespace Tests.Meta
             Assert.Equal(new[] { 2, 3 }, new[] { o.skinColorId, o.hairDyeId });
         }
 
+        [Fact]
+        public void M4_RoleplaySetModalBuysTheMissingPieces()
+        {
+            Scene();
+            // the data assets: category icons and the credit currency's art
+            var sets = ScriptableObject.CreateInstance<RoleplaySetDataCollection>();
+            Set(sets, "avatarCategoryDataCollection", new[] { AvatarCategory.Hat, AvatarCategory.Top }.Select(c => new AvatarCategoryData { Category = c }).ToArray());
+            var coins = ScriptableObject.CreateInstance<InventoryCurrencyDataCollection>(); var credit = ScriptableObject.CreateInstance<InventoryCurrencyData>(); Set(credit, "type", InventoryCurrencyType.Credits); Set(coins, "collection", new[] { credit });
+            SingleMonoBehaviour<DataCollectionManager>.instance = null; var dcm = Add<DataCollectionManager>(); Set(dcm, "roleplaySetDataCollection", sets); Set(dcm, "inventoryCurrencyDataCollection", coins);
+            // the set modal prefab: a row per required category, an option (a toggle) per piece
+            RoleplaySetCompletionModal modal = null;
+            EngineHost.Build(() =>
+            {
+                var opt = M2_Tests.Fill(new GameObject("option", typeof(RectTransform)).AddComponent<RoleplaySetCompletionOption>()); opt.gameObject.AddComponent<UnityEngine.UI.Toggle>(); EngineHost.MakePrefab(opt.gameObject);
+                var row = M2_Tests.Fill(new GameObject("row", typeof(RectTransform)).AddComponent<RoleplaySetCompletionCategory>()); Set(row, "setCompletionOptionPrefab", opt.gameObject); EngineHost.MakePrefab(row.gameObject);
+                modal = M2_Tests.Fill(new GameObject("setModal", typeof(RectTransform)).AddComponent<RoleplaySetCompletionModal>()); Set(modal, "setCompleteCatPrefab", row); EngineHost.MakePrefab(modal.gameObject);
+            });
+            var store = M1_StoreTests.Store(m => Set(m, "roleplaySetCompletionModalPrefab", modal));
+            store.SetOwnedWearables(new WearablesRecord { variants = new[] { "101v1" }, dyes = new int[0] }); // the hat is owned already
+            store.OpenRoleplaySetModal(AvatarItemManager.GetTraitGroupRecord("pirate")); // the set's "complete" button
+            Assert.True(store.IsRoleplaySetModal);
+            var options = Object.FindObjectsOfType<RoleplaySetCompletionOption>().Where(o => o.ItemData.HasValue).OrderBy(o => o.ItemData.Value.id).ToArray();
+            var bar = SingleMonoBehaviour<ModalBottomBar>.instance; var confirm = Get<UnityEngine.UI.Button>(bar, "confirmPurchaseButton");
+            Assert.Equal((2, false, false), (options.Length, options[1].Toggle.interactable == false, confirm.interactable)); // the coat still missing: no purchase yet
+            Assert.False(options[0].Toggle.interactable); // owned: crossed out
+            options[1].Toggle.isOn = true; options[1].UE_SetToggle(true);
+            Assert.True(confirm.interactable);
+            Assert.Equal(("20", "20", "0%"), (Get<TMPro.TextMeshProUGUI>(bar, "selectedCost").text, Get<TMPro.TextMeshProUGUI>(bar, "totalCostLabel").text, Get<TMPro.TextMeshProUGUI>(bar, "discountLabel").text));
+            bar.UE_ConfirmPurchase();
+            Assert.True(W.Wait(() => store.IsVariantOwned("102v1")));
+            lock (srv.State) Assert.Equal((30L, "102v1"), (me.Credits, string.Join(",", me.Variants)));
+        }
+
         AvatarCustomizationController editor; DialogBox dialog; SplashScreen splash; PaperdollBody curvy;
 
         // The avatar editor scene on top of Scene(), opened.
         void Screen()
         {
             Scene();
-            HUDBehaviour<HUDFindersFalls>.instance = null; SingleWindow<ModalWindow>.instance = null; SingleModalContent<DialogBox>.instance = null; SingleWindow<OptionsManager>.instance = null;
+            HUDBehaviour<HUDFindersFalls>.instance = null; SingleWindow<PersonalProfileView>.instance = null; SingleWindow<ModalWindow>.instance = null; SingleModalContent<DialogBox>.instance = null; SingleWindow<OptionsManager>.instance = null;
             WindowManager.stack.Clear(); WindowManager.nonWindowStack.Clear(); SingleMonoBehaviour<GameStateManager>.instance = null; SingleWindow<LevelUpScreen>.instance = null;
             Add<GameStateManager>(); Add<LevelUpScreen>().gameObject.SetActive(false);
             // the avatar screen: splash canvas, modal and dialog, lights, paperdoll with two bodies, the editor window
@@ -138,7 +171,7 @@ namespace Tests.Meta
             M2_Tests.Scene<ModalWindow>(m => Set(m, "bottomBar", M2_Tests.Scene<ModalBottomBar>())).gameObject.SetActive(false); M2_Tests.Scene<OptionsManager>().gameObject.SetActive(false);
             dialog = M2_Tests.Scene<DialogBox>();
             M2_Tests.Scene<UIManager>(); M2_Tests.Scene<LightManager>(); M2_Tests.Scene<PersonalProfileWidget>();
-            PaperdollBody Body(BodyType t) => M2_Tests.Scene<PaperdollBody>(b => { b.bodyType = t; b.gameObject.AddComponent<Animator>(); });
+            PaperdollBody Body(BodyType t) => M2_Tests.Scene<PaperdollBody>(b => { b.bodyType = t; b.gameObject.AddComponent<Animator>(); Get<GameObject>(b, "stunnedEffect").SetActive(false); });
             curvy = Body(BodyType.Curvy); var straight = Body(BodyType.Straight);
             M2_Tests.Scene<PaperdollView>(v => { Set(v, "curvyDoll", curvy); Set(v, "straightDoll", straight); });
             M2_Tests.Scene<PaperdollController>();
@@ -193,6 +226,56 @@ namespace Tests.Meta
             Assert.True(W.Wait(() => !editor.isPushed && !splash.IsVisible));
             Assert.False(editor.savedChanges);
             lock (srv.State) Assert.Null(me.AvatarKey);
+        }
+
+        [Fact]
+        public void M4_SalonNewPlayerExitSavesAndOpensSignUp()
+        {
+            Screen();
+            Add<LoginManager>().enabled = false; // signed in: its start-up is over
+            SingleWindow<GoogleAccountCreation>.instance = null; var signUp = M2_Tests.Scene<GoogleAccountCreation>(); signUp.gameObject.SetActive(false);
+            LoginManager.user.activated_at = null; // a new player, not yet registered
+            market.SetOwnedWearables(new WearablesRecord { variants = new[] { "101v1" }, dyes = new int[0] });
+            salon.SetItem(DollParts.Hat, hat, false);
+            salon.OnExit(); // changed, yet no prompt: the outfit is saved and the registration form follows
+            Assert.False(dialog.isOpen);
+            Assert.True(W.Wait(() => !editor.isPushed && signUp.gameObject.activeSelf && !splash.IsVisible));
+            lock (srv.State) Assert.Equal(101, (int)JObject.Parse(me.Appearance)["itemIDs"][(int)DollParts.Hat]);
+        }
+
+        [Fact]
+        public void M4_PaperdollSwitchesBodyAndSpinsItselfDizzy()
+        {
+            Screen();
+            var view = SingleMonoBehaviour<PaperdollView>.instance;
+            salon.SetBody(AvatarItemManager.GetBodyType((int)BodyType.Straight + 1), false); // the body tab
+            Assert.True(view.IsStraightDoll && !curvy.gameObject.activeSelf && salon.modified);
+            Assert.Equal(LoginManager.PlayerSex.male, SettingsManager.gender);
+            var doll = Get<RectTransform>(view, "paperdoll"); var turned = doll.rotation;
+            UnityStandardAssets.CrossPlatformInput.CrossPlatformInputManager.SetAxis("AvatarRotateX", 2f); // spun hard with the stick
+            try { EngineHost.Step(10); Assert.NotEqual(turned, doll.rotation); Assert.False(Get<GameObject>(view.currentPaperdoll, "stunnedEffect").activeSelf);
+                  EngineHost.Step(10); Assert.True(Get<GameObject>(view.currentPaperdoll, "stunnedEffect").activeSelf); } // past 16 fast frames the doll is dizzy
+            finally { UnityStandardAssets.CrossPlatformInput.CrossPlatformInputManager.SetAxis("AvatarRotateX", 0f); }
+        }
+
+        [Fact]
+        public void M4_OutfitRentedForAnAdComesOffAfterTenMinutes()
+        {
+            lock (srv.State) me.Appearance = Newtonsoft.Json.JsonConvert.SerializeObject(new AvatarOutfitData { itemIDs = new int[11], altIDs = new int[11], primaryDyeIDs = new int[11], teamDyeIDs = new int[11], hairDyeId = 3, skinColorId = 2, bodyType = 2 });
+            Scene();
+            Photon.Pun.PhotonNetwork.ConnectUsingSettings(); EngineHost.Step(); Photon.Pun.PhotonNetwork.JoinOrCreateRoom("c2", null, null); EngineHost.Step(); // in a room: others see the outfit
+            QualityManager.memory = QualityManager.Memory.high; SingleMonoBehaviour<AdManager>.instance = null; var ads = Add<AdManager>();
+            try
+            {
+                ads.TryStartRentalTimer(AdManager.AdRewardType.RoleplayRental, new EndOfMatchReward.Data { rentalOutfit = new[] { hat, coat } }); // the ad was watched
+                Assert.True(ads.RentalActive && salon.HasCachedOutfit);
+                Assert.Equal((101, 102, BodyType.Straight), (salon.GetItem(DollParts.Hat).FriendlyId, salon.GetItem(DollParts.Torso).FriendlyId, salon.GetBody().body));
+                EngineHost.Step(2); Assert.Equal(LoginManager.appearance, PhotonProps.GetAppearance(Photon.Pun.PhotonNetwork.LocalPlayer));
+                EngineHost.FrameDeltaTime = 1f; EngineHost.RunFor(601);
+                Assert.False(ads.RentalActive || salon.HasCachedOutfit); // returned: the own outfit is back on
+                Assert.Equal(100, salon.GetItem(DollParts.Torso).FriendlyId);
+            }
+            finally { Photon.Pun.PhotonNetwork.Disconnect(); }
         }
 
         [Fact]

@@ -18,6 +18,7 @@ namespace Tests.Meta
         [Fact]
         public void M4_AvatarProxiesShowCommonsVisitors()
         {
+            SyncContext.Install(); // as the boot scene's loader does on the main thread
             GameServer.PlayerRec me, bob; lock (srv.State) { me = srv.State.CreatePlayer("Ada"); bob = srv.State.CreatePlayer("Bob"); }
             Tests.Social.S1_Tests.BuildChat(srv, me, 1); // instance 1: the Commons outpost
             SingleWindow<ModalWindow>.instance = null; M2_Tests.Scene<ModalWindow>(m => Set(m, "bottomBar", M2_Tests.Scene<ModalBottomBar>())).gameObject.SetActive(false);
@@ -40,6 +41,9 @@ namespace Tests.Meta
             proxy.Triggered();
             Assert.True(dialog.isOpen);
             Assert.Equal("Would you like to join Bob in their Home Base?", Get<TMPro.TextMeshProUGUI>(dialog, "messageField").text);
+            // he leaves the commons: his entry goes and so does his proxy
+            db.GetReference($"o/1/{bob.Ugid}").RemoveValueAsync();
+            Assert.True(EngineHost.RunUntil(() => u.BellaRenChat.proxies.Count == 0 && !proxy, 60));
         }
     }
 }

@@ -132,8 +132,15 @@ namespace Tests.Meta
             Assert.True(bowl.transform.GetSiblingIndex() < build.transform.GetSiblingIndex());   // claimable first
             Assert.True(Part<GameObject>(bowl, "claimButton").activeSelf && !Part<GameObject>(build, "claimButton").activeSelf);
             Assert.True(Part<GameObject>(quests, "inactiveMasterQuestContainer").activeSelf);
-            bowl.UE_Claim();                                                         // 120 xp: level 2, whose reward waits for the window to close
-            Assert.True(Part<QuestClaimView>(quests, "questClaimView").gameObject.activeSelf);
+            QualityManager.memory = QualityManager.Memory.high; LoginManager.wwwsInFlight = 0; SingleMonoBehaviour<AdManager>.instance = null; Add<AdManager>(); // ads are allowed here
+            lock (srv.State) credits = me.Crystals;
+            bowl.UE_BonusClaim();                                                    // claimed with the ad bonus: 120 xp (level 2, whose reward waits for the window to close) and 5 crystals
+            Assert.True(Wait(() => { lock (srv.State) return me.Crystals == credits + 5; }));
+            EngineHost.Step(30);
+            int[] Shown() => Part<int[]>(Part<QuestClaimView>(quests, "questClaimView"), "counts", "_data");
+            Assert.True(Shown() == null && !Part<GameObject>(bowl, "bonusClaimButton").activeSelf); // no ad ready: the ceremony waits
+            IronSource.Agent.TestMakeRewardedVideoReady();
+            Assert.True(Wait(() => Shown()?.SequenceEqual(new[] { 5 }) == true)); // the ad played: the bonus is presented
             Assert.True(Wait(() => ProgressionDataManager.PlayerLevel == 2 && Get<bool>(Get<object>(levelUp, "_data"), "queued")));
             build.UE_Dismiss();
             quests.StartMasterQuest();

@@ -45,6 +45,21 @@ namespace Tests.Network
             Assert.True(err.ContainsKey("endpoint"));
         }
 
+        // Not found with no handler to tell (JSON and FlatBuffers requests): tried four times 2 s apart, then the player is told.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void N1_NotFoundIsRetriedThenReportedToThePlayer(bool fb)
+        {
+            var dialog = N4_Tests.Dialog(); float start = Time.time; bool ok = false;
+            if (fb) u.Server.Get("no/such/endpoint", _ => ok = true, null, u.ServerFlags.player);
+            else u.Server.Send<RandomUsernameResponse>("no/such/endpoint", _ => ok = true);
+            Assert.True(Wait(() => N4_Tests.Text(dialog) != null, 20000));
+            Assert.InRange(Time.time - start, 6f, 7.5f);                // three waits before the fourth and last try
+            Assert.StartsWith("Lost connection", N4_Tests.Text(dialog));
+            Assert.False(ok);
+        }
+
         [Fact]
         public void N1_NoReplyRetriesWithoutHandlerButReportsWithOne()
         {

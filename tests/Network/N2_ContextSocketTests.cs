@@ -32,5 +32,22 @@ namespace Tests.Network
             Assert.Contains("message", Log()); Assert.Contains("metric", Log());
             Assert.DoesNotContain(Response.Basic, pushed);             // tagged replies never reach the global handlers
         }
+
+        // Nothing listens yet: the socket waits 2 s after the first failed connect, then finds the server and pings.
+        [Fact]
+        public void N2_SocketBacksOffUntilTheServerIsUp()
+        {
+            GameServer.PlayerRec me; lock (srv.State) LoginManager.SetToken(srv.State.NewToken(me = srv.State.CreatePlayer()), true);
+            ContextServer.globalMessageHandlers.Clear(); ContextServer.inFlight.Clear();
+            bool greeted = false; ContextServer.RegisterGlobalMessageHandler(r => greeted |= r.BodyType == Response.PlayerLogin);
+            int live = Server.contextPort; var gone = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0); gone.Start();
+            Server.contextPort = ((System.Net.IPEndPoint)gone.LocalEndpoint).Port; gone.Stop();   // a port nobody listens on
+            var start = System.DateTime.UtcNow;
+            Add<SocketManager>(); UnityEngine.EngineHost.Step();               // its Start opens the socket
+            System.Threading.Thread.Sleep(500); Server.contextPort = live;   // the server is up
+            Assert.True(N1_Tests.Wait(() => greeted, 10000));
+            Assert.InRange((System.DateTime.UtcNow - start).TotalSeconds, 2, 6);
+            Assert.True(N1_Tests.Wait(() => { lock (srv.State) return srv.State.ContextLog.Any(l => l.ugid == me.Ugid && l.kind == "Ping"); }));   // then the first ping
+        }
     }
 }

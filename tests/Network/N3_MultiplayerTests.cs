@@ -17,12 +17,12 @@ namespace Tests.Network
         {
             GameServer.PlayerRec me;
             lock (srv.State) { me = srv.State.CreatePlayer("Ada"); LoginManager.SetToken(srv.State.NewToken(me), true); }
-            LoginManager.user = new UserRecord { ugid = me.Ugid, meta = new UserRecord.Meta() }; LoginManager.player = new ServerPlayer { ugid = me.Ugid, name = "Ada", meta = new ServerPlayer.Meta(), states = new int[0] };
+            LoginManager.user = new UserRecord { ugid = me.Ugid, meta = new UserRecord.Meta() }; LoginManager.player = new ServerPlayer { ugid = me.Ugid, name = "Ada", meta = new ServerPlayer.Meta(), states = new int[0] }; PhotonNetwork.LocalPlayer.SetUGID(me.Ugid);   // as the sign-in does
             Forget();
             WindowManager.stack.Clear(); WindowManager.nonWindowStack.Clear(); SaveLoadManager.prefabs = null; SaveLoadManager.remoteLevelData = null;   // no blocks loaded yet
-            PhotonNetwork.Disconnect(); GameStateManager.gameState = GameState.earlyMenus; NetworkManager.soloPlay = false; ScoreManager.gameMode = GameMode.count;
+            PhotonNetwork.Disconnect(); GameStateManager.gameState = GameState.earlyMenus; GameStateManager.isRestarting = false; NetworkManager.soloPlay = false; ScoreManager.gameMode = GameMode.count;
             NetworkManager.SetStartMode(StartMode.preLobby); NetworkManager.commonsInstance = -1;
-            u.BellaRenFirebase.InitializeFirebase();
+            UGen.firebaseDisabled = false; u.BellaRenFirebase.InitializeFirebase();
         }
 
         Photon.Realtime.Player host;
@@ -66,11 +66,9 @@ namespace Tests.Network
                 }
         }
 
-        [Fact]
-        public void N3_ConnectOutpostChoiceMatchmakingAndMatchRoom()
+        // The outpost scene as the game starts it, signed in: the NetworkManager connects and joins an outpost room.
+        void Outpost()
         {
-            var db = FirebaseDatabase.DefaultInstance;   // the outposts' head counts: commons rooms 1, 10, 19 (9 lobbies apart)
-            db.GetReference("op/1").SetValueAsync(12); db.GetReference("op/10").SetValueAsync(3); db.GetReference("op/19").SetValueAsync(7); db.GetReference("op/2").SetValueAsync(9);
             Ui<GameStateManager>(g => { g.hitEffectMelee = new[] { EngineHost.CreatePrefab("HitEffectMelee", typeof(ParticleSystem)) }; g.constructionObject = Add<ConstructionGameStateManager>().gameObject; g.groundPlaneConstruction.sharedMaterial = new Material((Shader)null); });
             Directory.CreateDirectory(Application.streamingAssetsPath + "/offline");   // the outpost levels the game ships
             GameArchive.SaveArchive(FileLocations.LevelPathLobby("lobby1"), new byte[0], new GameObject("level"), new u.UGWMeta { spanX = 60, height = 40 });
@@ -81,6 +79,14 @@ namespace Tests.Network
             Add<LoginManager>().enabled = false;                                  // signed in: its start-up is over
             Add<NetworkManager>();
             Assert.True(N1_Tests.Wait(() => PhotonNetwork.InRoom));
+        }
+
+        [Fact]
+        public void N3_ConnectOutpostChoiceMatchmakingAndMatchRoom()
+        {
+            var db = FirebaseDatabase.DefaultInstance;   // the outposts' head counts: commons rooms 1, 10, 19 (9 lobbies apart)
+            db.GetReference("op/1").SetValueAsync(12); db.GetReference("op/10").SetValueAsync(3); db.GetReference("op/19").SetValueAsync(7); db.GetReference("op/2").SetValueAsync(9);
+            Outpost();
             Assert.Equal(19, NetworkManager.commonsInstance);                 // over the cap: 1; nearest to nine players: 19
             var room = PhotonNetwork.CurrentRoom;
             Assert.Equal(("l19", "lobby1", GameMode.count), (room.Name, room.GetDisplayName(), room.GetGameMode()));   // the room packs the level
@@ -102,6 +108,27 @@ namespace Tests.Network
             Assert.True(NetworkManager.isTimeTrial && !NetworkManager.isMatchmaking);
         }
 
+        // Nobody else queues: when the wait runs out the player hosts a match room on a ranked level (a newcomer's: the beginner map).
+        [Fact]
+        public void N3_NoOneQueuedSoTheMatchIsHostedOnARankedLevel()
+        {
+            Outpost();
+            int beginner = 0;
+            lock (srv.State)
+                foreach (var (title, tag) in new[] { ("Arena", "ranked"), ("No Man's Land", "ranked"), ("Races", "race") })
+                {
+                    int id = srv.State.NextId(); if (title == "No Man's Land") beginner = id;
+                    srv.State.Levels[id] = new GameServer.LevelRec { Id = id, Owner = LoginManager.ugid, Title = title, Kind = "arena", Tags = { tag }, Voxels = srv.State.SaveFile(new byte[] { 1 }, "uga"), CreatedAt = GameServer.State.Now(), ActivatedAt = GameServer.State.Now() };
+                }
+            LoginManager.player.matches = 2; PregameMultiplayer.minPlayersToMatchMake = 4; NetworkManager.maxTimeToMatchMake = 3;
+            NetworkManager.StartMatchmaking(NetworkManager.prefixQuickMatch, false, false);
+            Assert.True(N1_Tests.Wait(() => PhotonNetwork.InRoom && PhotonNetwork.CurrentRoom.Name == "q0", 15000));
+            var match = (System.Collections.Generic.IDictionary<string, object>)FirebaseDatabase.DefaultInstance.GetReference("m/q/0").GetValueAsync().Result.Value;
+            Assert.True(PhotonNetwork.IsMasterClient && NetworkManager.isTimeTrial);
+            Assert.Equal((beginner, 1L), (Convert.ToInt32(match["l"]), Convert.ToInt64(match["p"])));      // the room is announced with its level and one player
+            Assert.Equal(beginner, PhotonNetwork.CurrentRoom.GetLevelId());
+        }
+
         // A player joins a match in play: the host counts the late joiner, gives it a team, updates the room's head count and answers its sync request.
         [Fact]
         public void N3_LateJoinerIsCountedTeamedAndSynced()
@@ -112,7 +139,9 @@ namespace Tests.Network
             PhotonNetwork.LocalPlayer.SetTeam(0); StatisticsManager.playersJoinedInProgress = StatisticsManager.playersLeftInProgress = 0; StatisticsManager.peakPlayerCount = 1;
             Ui<GameStateManager>(g => { g.hitEffectMelee = new[] { EngineHost.CreatePrefab("HitEffectMelee", typeof(ParticleSystem)) }; g.constructionObject = Add<ConstructionGameStateManager>().gameObject; g.groundPlaneConstruction.sharedMaterial = new Material((Shader)null); });
             GameStateManager.gameState = GameState.destruction;
-            var nm = Add<NetworkManager>(); nm.enabled = false;                  // in the room already: its own connect loop stays off
+            var go = new GameObject("NetworkManager"); go.SetActive(false); go.AddComponent<PhotonView>().ViewID = 1; var nm = go.AddComponent<NetworkManager>(); nm.enabled = false; go.SetActive(true);   // in the room already: its own connect loop stays off
+            var mine = new GameObject("me"); mine.SetActive(false); var pc = mine.AddComponent<PlayerCharacter>(); pc.photonView = mine.AddComponent<PhotonView>(); pc.photonView.OwnerActorNr = PhotonNetwork.LocalPlayer.ActorNumber;
+            pc.hits.Add(new HitRecord(-100, true, false, false, false, WeaponFamily.melee)); PlayerCharacter.allPlayers.Add(pc);   // my hits so far
             int Count() => Convert.ToInt32(FirebaseDatabase.DefaultInstance.GetReference("m/q/4/p").GetValueAsync().Result.Value ?? 0);
 
             host = PhotonServer.AddPlayer("Late");
@@ -124,6 +153,7 @@ namespace Tests.Network
             PhotonServer.SendRpc(host, nm.photonView, "RpcHostJoinedDestruction");   // the late joiner asks for the match so far
             EngineHost.RunFor(1.5f);
             Assert.True(GameStateManager.isStateDestruction && !ScoreManager.hasGameEnded);
+            Assert.Contains(PhotonServer.Sent, s => s.to == host && s.method == "RpcSetPlayerKills" && ((int[])s.args[0])[0] == -100);   // my hits, to the late joiner only
 
             PhotonServer.RemovePlayer(host); EngineHost.Step(2);
             Assert.Equal((1, 1), (StatisticsManager.playersLeftInProgress, Count()));

@@ -120,14 +120,14 @@ namespace Tests.Network
             Assert.Contains(4, LoginManager.player.states);             // meta states join the player's states
         }
 
-        // The match's end (ScoreManager's LevelCompleted): the summary the postgame screen shows.
+        // The match's end: the winner's Finished reaches every client, each sends its stats, the postgame screen shows the summary.
         [Fact]
-        public void N5_SessionSummaryNamesNemesisTargetAndTrophies()
+        public void N5_MatchEndBuildsTheSessionSummary()
         {
             var ps = Tests.Gameplay.G3_Tests.JoinRoomWith(2); ps[1].NickName = "Bob"; ps[2].NickName = "Cy";
             PlayerCharacter.allPlayers.Clear();
-            var pcs = ps.Select(p => { var go = new GameObject(p.NickName); go.SetActive(false); var pc = go.AddComponent<PlayerCharacter>(); pc.photonView = go.AddComponent<PhotonView>(); pc.photonView.OwnerActorNr = p.ActorNumber; PlayerCharacter.allPlayers.Add(pc); return pc; }).ToArray();
-            var me = pcs[0]; int bob = ps[1].ActorNumber, cy = ps[2].ActorNumber;
+            var pcs = ps.Select(p => { var go = new GameObject(p.NickName); go.SetActive(false); var pc = go.AddComponent<PlayerCharacter>(); pc.photonView = go.AddComponent<PhotonView>(); pc.photonView.OwnerActorNr = p.ActorNumber; pc.team = (byte)(p.IsLocal ? 0 : 1); PlayerCharacter.allPlayers.Add(pc); return pc; }).ToArray();
+            var me = PlayerCharacter.localInstance = pcs[0]; int bob = ps[1].ActorNumber, cy = ps[2].ActorNumber;
             foreach (var src in new[] { bob, cy, cy, -1 }) me.deaths.Add(new DeathRecord(src));       // Cy knocked me out most
             foreach (var (t, kill) in new[] { (bob, true), (bob, true), (cy, true), (cy, false) }) me.hits.Add(new HitRecord(t, kill, false, false, false, WeaponFamily.melee));
             me.stats.destruction = 40; ScoreManager.pointsScored = 7; ScoreManager.gameMode = GameMode.death_match; NetworkManager.SetStartMode(StartMode.timeTrial);
@@ -138,19 +138,25 @@ namespace Tests.Network
             var col = ScriptableObject.CreateInstance<TrophyDataCollection>();
             Set(col, "collection", Enum.GetValues<TrophyType>().Select(t => t == TrophyType.MostCoinsCollected ? Trophy(t, t + "", GameMode.bowling) : Trophy(t, t + "")).ToArray());
             SingleMonoBehaviour<DataCollectionManager>.instance = null; Set(Add<DataCollectionManager>(), "trophyDataCollection", col);
-            var sm = Add<ScoreManager>(); var tr = new TrophyResults(); tr.mostKills.Set(ps[0].ActorNumber, 3); tr.gameWinningShot.Set(bob, 12); Set(sm, "trophyResults", tr);
-            var stats = Add<StatisticsManager>();
+            SaveLoadManager.active = new LevelRef("Arena", 0, "g-match"); Add<u.Server>(); Add<SaveLoadManager>(); Add<GameStateManager>().enabled = false; Add<LoginManager>().enabled = false;
+            Add<ScoreManager>(); var stats = Add<StatisticsManager>(); var post = Tests.Gameplay.G1_Tests.Window<PostgameMultiplayer>(2); Tests.Gameplay.G1_Tests.TeamColors();
+            SingleMonoBehaviour<UIManager>.instance = null; Add<UIManager>(); GameStateManager.gameState = GameState.destruction;   // the match runs, two teams at their flags
+            Team.markerVoxels = new[] { 0, 40 }.Select(x => { var f = new GameObject("flag") { transform = { position = new Vector3(x, 0, 0) } }; f.SetActive(false); return f.AddComponent<TeamMarkerVoxel>(); }).ToArray(); Team.teamMarkersDirty = true;
 
-            var sum = stats.BuildPlayerSessionSummary(me, UserMetricsManager.LevelResult.won, 25);
-            Assert.Equal((3, 4, 4, 40, 7, 25, 1), (sum.kills, sum.deaths, sum.damage.taken, sum.damage.dealt, sum.points, sum.xp, sum.outcome));
-            Assert.Equal(("Cy", "Bob"), (sum.nemesis, sum.favoriteTarget));
-            Assert.Equal(19, sum.trophies.Count);                                                       // all but the coins trophy, not of this mode
+            me.CmdFinished(FinishedSelection.teamWon);                                                 // my team won
+            foreach (var i in new[] { 1, 2 }) PhotonServer.SendRpc(ps[i], pcs[i].photonView, PlayerCharacter.Fn.RpcSyncPlayerGameStats, "{\"destruction\":" + i * 10 + ",\"energyCollected\":" + i + "}");   // the others' stats
+            EngineHost.RunFor(2);
+            var sum = Get<SummaryPlayerSession>(post, "_playerSession");
+            Assert.True(post.IsOpen && ScoreManager.hasGameEnded && StatisticsManager.wonLastMatch);
+            Assert.Equal((3, 4, 4, 40, 7, 1), (sum.kills, sum.deaths, sum.damage.taken, sum.damage.dealt, sum.points, sum.outcome));
+            Assert.Equal(("Cy", "Bob", 4), (sum.nemesis, sum.favoriteTarget, LoginManager.player.matches));
             Assert.Equal(("MostKills", me.playerId, 3), (sum.trophies[0].name, sum.trophies[0].playerId, sum.trophies[0].metric));
-            Assert.Equal(("Alt GameWinningShot", bob), sum.trophies.Where(t => t.type == TrophyType.GameWinningShot).Select(t => (t.name, t.playerId)).Single());   // in a match: its other name
+            Assert.Equal(me.playerId, sum.trophies.Single(t => t.type == TrophyType.MostPoints).playerId);   // 40 blocks against 10 and 20
+            Assert.DoesNotContain(sum.trophies, t => t.type == TrophyType.MostCoinsCollected);             // not of this mode
             me.deaths.Clear(); me.deaths.Add(new DeathRecord(-1)); me.hits.Clear();                       // only the baddies got me, I got nobody
             sum = stats.BuildPlayerSessionSummary(me, UserMetricsManager.LevelResult.lost);
             Assert.Equal(("Baddies", "None", 0), (sum.nemesis, sum.favoriteTarget, sum.outcome));
-            PlayerCharacter.allPlayers.Clear(); SingleMonoBehaviour<DataCollectionManager>.instance = null;
+            PlayerCharacter.allPlayers.Clear(); SingleMonoBehaviour<DataCollectionManager>.instance = null; Team.markerVoxels = new TeamMarkerVoxel[0];
         }
     }
 }

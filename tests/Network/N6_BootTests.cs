@@ -16,7 +16,7 @@ namespace Tests.Network
         {
             foreach (var n in System.Enum.GetNames(typeof(BellaRenGlobalConsts.SceneType))) EngineHost.RegisterScene(n, () => scenes.Add(n));
             GameStateManager.gameState = GameState.earlyMenus;
-            SaveLoadManager.backgroundScene = BellaRenGlobalConsts.SceneType.NONE;
+            SaveLoadManager.backgroundScene = BellaRenGlobalConsts.SceneType.NONE; typeof(SaveLoadManager).GetField("sceneLoadOperation", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);   // no scene swap under way (an earlier run's never ends)
             SaveLoadManager.SetBlockPrefabs(null);
             PrefabLoader.onPrefabsLoaded = null;
             AssetBundleDownloadManager.ResetDownloadingState();

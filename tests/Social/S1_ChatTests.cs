@@ -160,6 +160,10 @@ namespace Tests.Social
             Assert.Equal("earlier", Text(Messages(cm).OrderBy(m => m.transform.GetSiblingIndex()).First()));
             var yo = Messages(cm).Single(m => Text(m) == "yo");
             Assert.True(W(() => Get<TextMeshProUGUI>(Parts(yo), "usernameOutput").text == "Bob"));
+            SingleWindow<PeerProfileView>.instance = null; var peer = Tests.Meta.M2_Tests.Scene<PeerProfileView>(); peer.gameObject.SetActive(false);
+            yo.UE_Select(); // tapping the line opens the sender's profile
+            Assert.True(W(() => peer.isPushed && Get<TextMeshProUGUI>(Get<object>(peer.profileView, "_components"), "nameLabel").text == "Bob"));
+            peer.Pop();
             yo.Block();
             Assert.False(yo.gameObject.activeSelf);
             Assert.True(pm.BlockListContains(bob.Ugid));

@@ -49,20 +49,25 @@ namespace Tests.Social
             var btn = Go("ReasonButton").AddComponent<Button>();
             Set(rm, "_prefabs", New(T, "Prefabs", ("reasonButton", btn), ("reasonPrefabText", btn.gameObject.AddComponent<TextMeshProUGUI>())));
             var FT = "Listings.FieldType";
-            var nameIn = Input(); var descIn = Input();
+            var nameIn = Input(); var descIn = Input(); var mapIn = Input();
             var fields = Arr(T, "Listings.Field",
                 New(T, "Listings.Field", ("type", Enum(T, FT, "PlayerName")), ("required", true), ("listObject", Go()), ("inputs", Arr(T, "Listings.Field.Input",
                     New(T, "Listings.Field.Input", ("autoFillType", Enum(T, "Listings.Field.AutoFillType", "PlayerName")), ("input", nameIn))))),
                 New(T, "Listings.Field", ("type", Enum(T, FT, "Description")), ("required", true), ("listObject", Go()), ("inputs", Arr(T, "Listings.Field.Input",
-                    New(T, "Listings.Field.Input", ("comments", true), ("input", descIn))))));
+                    New(T, "Listings.Field.Input", ("comments", true), ("input", descIn))))),
+                New(T, "Listings.Field", ("type", Enum(T, FT, "MapName")), ("required", true), ("listObject", Go()), ("inputs", Arr(T, "Listings.Field.Input",
+                    New(T, "Listings.Field.Input", ("autoFillType", Enum(T, "Listings.Field.AutoFillType", "MapName")), ("input", mapIn))))));
             var ftList = typeof(List<>).MakeGenericType(Nested(T, FT));
             object Fields(params string[] f) { var l = (System.Collections.IList)Activator.CreateInstance(ftList); foreach (var x in f) l.Add(Enum(T, FT, x)); return l; }
             var cheat = New(T, "Listings.Category.Reason", ("name", "Cheating"), ("includeCommonsChatLog", true), ("fields", Fields("PlayerName", "Description")));
             var crash = New(T, "Listings.Category.Reason", ("name", "Crash"), ("fields", Fields("Description")));
+            var rude = New(T, "Listings.Category.Reason", ("name", "Offensive"), ("fields", Fields("MapName", "Description")));
             var cats = Arr(T, "Listings.Category",
                 New(T, "Listings.Category", ("id", "player"), ("selection", Go()), ("autoSelectionType", Enum(T, "Listings.Category.AutoSelectionType", "Player")),
                     ("reportEndpointType", Enum(T, "ReportEndpointType", "Player")), ("reasons", Arr(T, "Listings.Category.Reason", cheat))),
-                New(T, "Listings.Category", ("id", "bug"), ("selection", Go()), ("reportEndpointType", Enum(T, "ReportEndpointType", "Bug")), ("reasons", Arr(T, "Listings.Category.Reason", crash))));
+                New(T, "Listings.Category", ("id", "bug"), ("selection", Go()), ("reportEndpointType", Enum(T, "ReportEndpointType", "Bug")), ("reasons", Arr(T, "Listings.Category.Reason", crash))),
+                New(T, "Listings.Category", ("id", "map"), ("selection", Go()), ("autoSelectionType", Enum(T, "Listings.Category.AutoSelectionType", "Map")),
+                    ("reportEndpointType", Enum(T, "ReportEndpointType", "Arena")), ("reasons", Arr(T, "Listings.Category.Reason", rude))));
             Set(rm, "_listings", New(T, "Listings", ("fields", fields), ("categories", cats)));
             go.SetActive(true);
             EngineHost.Step(1);
@@ -95,10 +100,18 @@ namespace Tests.Social
             Assert.Equal("bug", r.Kind);
             Assert.Contains("Device Info", r.Fields["meta"]);
             Assert.False(r.Fields.ContainsKey("ugid"));
+            // Map report: the map's name is filled and locked, the arena endpoint gets its id
+            rm.Pop(); rm.ReportMap(77, "Castle");
+            Get<GameObject>(rude, "buttonInstance").GetComponent<Button>().onClick.Invoke();
+            Assert.True(mapIn.readOnly && !nameIn.readOnly && mapIn.text == "Castle");
+            descIn.text = "rude words"; rm.UE_Submit();
+            Assert.True(N1Wait(() => { lock (srv.State) return srv.State.Reports.Count == 3; }));
+            lock (srv.State) r = srv.State.Reports[2];
+            Assert.Equal(("arena", "77", "Castle", "Offensive"), (r.Kind, r.Fields["id"], r.Fields["name"], r.Fields["reason"]));
             LoginManager.SetToken("nobody", true);
             rm.UE_Submit();
             Assert.True(N1Wait(() => !rm.IsOpen && !sending.activeSelf));
-            lock (srv.State) Assert.Equal(2, srv.State.Reports.Count);
+            lock (srv.State) Assert.Equal(3, srv.State.Reports.Count);
         }
 
         static bool N1Wait(Func<bool> c) => Tests.Network.N1_Tests.Wait(c);

@@ -257,11 +257,11 @@ namespace Tests.UI
             Assert.Empty(maps); Assert.Contains("Name: Bob", details.text);
         }
 
-            [Fact]
-        public void U5_ModerationListsPendingLevelsAndRejectsTheSelected()
+        int Level(string title, bool live, int owner) { lock (srv.State) { var id = srv.State.NextId(); srv.State.Levels[id] = new GameServer.LevelRec { Id = id, Owner = owner, Title = title, CreatedAt = GameServer.State.Now(), UpdatedAt = GameServer.State.Now(), ActivatedAt = live ? GameServer.State.Now() : null }; return id; } }
+
+        // The admin index as the scene has it: a row prefab with its parts, the grid, the multi-action modal.
+        AdminIndexController Index()
         {
-            int Level(string title, bool live) { lock (srv.State) { var id = srv.State.NextId(); srv.State.Levels[id] = new GameServer.LevelRec { Id = id, Owner = bob.Ugid, Title = title, CreatedAt = GameServer.State.Now(), UpdatedAt = GameServer.State.Now(), ActivatedAt = live ? GameServer.State.Now() : null }; return id; } }
-            var castle = Level("Castle", false); var moat = Level("Moat", false); Level("Hill", true);
             LoginManager.user.ugid = me.Ugid; LoginManager.isAdmin = true;
             SingleMonoBehaviour<SaveLoadManager>.instance = null; Add<SaveLoadManager>();
             SingleMonoBehaviour<UIManager>.instance = null; Add<UIManager>();
@@ -278,6 +278,14 @@ namespace Tests.UI
             index.gridView = go2.AddComponent<LevelScrollList>(); Set(index.gridView, "elementPrefab", row);
             index.multiActionModal = new GameObject("multi").AddComponent<LevelAdminActions>();
             SingleWindow<AdminIndexController>.instance = null; go2.SetActive(true);
+            return index;
+        }
+
+            [Fact]
+        public void U5_ModerationListsPendingLevelsAndRejectsTheSelected()
+        {
+            var castle = Level("Castle", false, bob.Ugid); var moat = Level("Moat", false, bob.Ugid); Level("Hill", true, bob.Ugid);
+            var index = Index();
 
             index.FilterPending();
             Assert.True(Wait(() => index.gridView.MenuItems.Count(m => m.activeSelf) == 2)); // the two pending levels only
@@ -295,6 +303,34 @@ namespace Tests.UI
             index.ApproveSelectedLevels(); EngineHost.Step(2); // activated on the server, then (2.5 s on) the list is fetched again
             Assert.True(System.Threading.SpinWait.SpinUntil(() => { lock (srv.State) return srv.State.Levels[moat].ActivatedAt != null; }, 8000));
             Assert.True(Wait(() => !index.gridView.MenuItems.Any(m => m.activeSelf)));
+            LoginManager.isAdmin = false; SaveLoadManager.levelRecordCache = new LevelRecord[0];
+        }
+
+        // One row's own approve: its context menu opens the action modal (the index locked behind it); accepting publishes that level only.
+        [Fact]
+        public void U5_RowApproveDialogPublishesThatLevel()
+        {
+            var tower = Level("Tower", false, bob.Ugid); var gate = Level("Gate", false, bob.Ugid);
+            var index = Index(); var group = index.gameObject.AddComponent<CanvasGroup>();
+            var modal = index.actionModal = Tests.Gameplay.G1_Tests.Place<AdminActionModal>(); modal.gameObject.SetActive(false);
+            index.FilterPending();
+            Assert.True(Wait(() => index.gridView.MenuItems.Count(m => m.activeSelf) == 2));
+            AdminIndexElement Row(string t) => index.gridView.MenuItems.Select(m => m.GetComponent<AdminIndexElement>()).First(r => r.gameObject.activeSelf && Get<TextMeshProUGUI>(r, "title").text == t);
+            TextMeshProUGUI Header() => Get<TextMeshProUGUI>(modal, "header");
+
+            Row("Gate").OpenApproveQuickmatchDialog(); // the quick-match variant, then cancelled: nothing changes
+            Assert.True(modal.gameObject.activeSelf && !group.interactable && Get<GameObject>(modal, "quickmatchGroup").activeSelf);
+            Assert.Equal("Approve this DALDATEC for Quickmatch!", Header().text);
+            modal.Close();
+            Assert.True(group.interactable && !modal.gameObject.activeSelf);
+
+            Row("Tower").OpenApproveGeneralDialog();
+            Assert.Equal(("Approve this DALDATEC", "Approve"), (Header().text, Get<TextMeshProUGUI>(modal, "acceptButtonLabel").text));
+            Assert.False(Get<GameObject>(modal, "quickmatchGroup").activeSelf || Get<GameObject>(modal, "rejectGroup").activeSelf);
+            Get<UnityEngine.UI.Button>(modal, "acceptButton").onClick.Invoke();
+            Assert.True(group.interactable && !modal.gameObject.activeSelf);
+            Assert.True(Wait(() => { lock (srv.State) return srv.State.Levels[tower].ActivatedAt != null; }));
+            lock (srv.State) Assert.Null(srv.State.Levels[gate].ActivatedAt);
             LoginManager.isAdmin = false; SaveLoadManager.levelRecordCache = new LevelRecord[0];
         }
     }

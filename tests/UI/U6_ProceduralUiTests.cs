@@ -36,6 +36,8 @@ namespace Tests.UI
             var grad = text.gameObject.AddComponent<UITextGradient>();
             grad.m_color1 = Color.red;
             grad.m_color2 = Color.blue;
+            var skew = Ui<SkewedImage>(canvas.transform); // a parallelogram: the left edge leans by 10
+            skew.UpdateSkewValues(new Vector4(10, 0, 0, 0));
             EngineHost.Step(2);
 
             var fm = MeshOf(filled);
@@ -50,6 +52,7 @@ namespace Tests.UI
             Assert.Equal(6 * 3, pm.triangles.Length); // six pie slices around the centre
             Assert.Contains(Vector3.zero, pm.vertices);
             Assert.All(pm.vertices, v => Assert.True(v.magnitude <= 50.01f));
+            Assert.Equal(new[] { new Vector3(-110, -50), new Vector3(-90, 50), new Vector3(100, 50), new Vector3(100, -50) }, MeshOf(skew).vertices);
             var colors = MeshOf(text).colors;
             Assert.Contains(colors, c => c.r > 0.9f && c.b < 0.1f);
             Assert.Contains(colors, c => c.b > 0.9f && c.r < 0.1f);

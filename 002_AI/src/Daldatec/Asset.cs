@@ -16,26 +16,6 @@ public struct Asset : IFlatbufferObject
   public ulong Id { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetUlong(o + __p.bb_pos) : (ulong)0; } }
   public string Kind { get { int o = __p.__offset(6); return o != 0 ? __p.__string(o + __p.bb_pos) : null; } }
   public string Url { get { int o = __p.__offset(8); return o != 0 ? __p.__string(o + __p.bb_pos) : null; } }
-
-  public static Offset<Asset> CreateAsset(FlatBufferBuilder builder,
-      ulong id = 0,
-      StringOffset kindOffset = default(StringOffset),
-      StringOffset urlOffset = default(StringOffset)) {
-    builder.StartObject(3);
-    Asset.AddId(builder, id);
-    Asset.AddUrl(builder, urlOffset);
-    Asset.AddKind(builder, kindOffset);
-    return Asset.EndAsset(builder);
-  }
-
-  public static void StartAsset(FlatBufferBuilder builder) { builder.StartObject(3); }
-  public static void AddId(FlatBufferBuilder builder, ulong id) { builder.AddUlong(0, id, 0); }
-  public static void AddKind(FlatBufferBuilder builder, StringOffset kindOffset) { builder.AddOffset(1, kindOffset.Value, 0); }
-  public static void AddUrl(FlatBufferBuilder builder, StringOffset urlOffset) { builder.AddOffset(2, urlOffset.Value, 0); }
-  public static Offset<Asset> EndAsset(FlatBufferBuilder builder) {
-    int o = builder.EndObject();
-    return new Offset<Asset>(o);
-  }
 };
 
 

@@ -103,6 +103,7 @@ namespace UnityEngine
             }
             EngineHost.UpdateActivation(go);
             if (go.hierActive) EngineHost.Message(go, "OnTransformParentChanged", null);
+            foreach (var t in new[] { old, p }) if (t != null && t.go.hierActive) EngineHost.Message(t.go, "OnTransformChildrenChanged", null);
         }
         public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null, true); }
         [Obsolete] public Transform FindChild(string n) => Find(n);

@@ -1,0 +1,51 @@
+using Photon.Pun;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Gameplay
+{
+    public class G8_LavaTests : EngineTest
+    {
+        public override void Dispose() { G6_InputTests.Forget(); PhotonNetwork.PrefabPool = null; SingleMonoBehaviour<u.PhotonPool>.instance = null; GameStateManager.gameState = GameState.earlyMenus; base.Dispose(); }
+
+        [Fact]
+        public void G8_LavaSetsPlayersAndBlocksOnFire()
+        {
+            Tests.AI.A3_AgentTests.JoinRoom();
+            var cm = new GameObject("cm"); cm.AddComponent<PhotonView>(); cm.AddComponent<ConstructionManager>();
+            GameStateManager.gameState = GameState.destruction; GameStateManager.gameStarted = true; Add<LightManager>(); u.VoxelLevel.voxels = new VoxelData[1];
+            G8_Tests.Meta(VoxelType.blockRed, false, u.VoxelDynamics.dynamic);
+            var pool = new GameObject("Pool"); pool.SetActive(false); var pp = pool.AddComponent<u.PhotonPool>(); // the game's pool keeps the fire effect's name
+            pp.prefabs = new(); pp.pooledPrefabs = new() { EngineHost.CreatePrefab("FX_BlockFire", typeof(PhotonView), typeof(ParticleSystem)) }; SingleMonoBehaviour<u.PhotonPool>.instance = null; pool.SetActive(true);
+            var lava = new GameObject("lava"); lava.AddComponent<BoxCollider>().isTrigger = true; lava.GetComponent<BoxCollider>().size = new Vector3(10, 2, 10);
+            var burn = lava.AddComponent<LavaDamage>();
+            Assert.False(burn.enabled); // idle until something falls in
+
+            // a loose crate dropped in burns at 20 per second and keeps burning 3 s after it is pulled out
+            var crate = G8_SpecialBlockTests.Placed<VoxelData>(VoxelType.blockRed, new Vector3(30, 0, 0), 1);
+            var rb = crate.gameObject.AddComponent<Rigidbody>(); rb.useGravity = false; rb.isKinematic = true;
+            rb.position = crate.transform.position = new Vector3(2, 0, 0);
+            EngineHost.RunFor(1f);
+            Assert.True(burn.enabled);
+            Assert.NotNull(crate.transform.Find("FX_BlockFire"));
+            Assert.InRange(crate.currentDurability, 78f, 81f);
+            rb.position = crate.transform.position = new Vector3(30, 0, 0);
+            EngineHost.RunFor(4f);
+            var left = crate.currentDurability; Assert.InRange(left, 18f, 30f);
+            Assert.Null(crate.transform.Find("FX_BlockFire")); // put out
+            EngineHost.RunFor(1f);
+            Assert.Equal(left, crate.currentDurability);
+
+            // a player walking in catches fire (one hit a second), and burns out 3 s after leaving
+            var pc = G8_SpecialBlockTests.Player(new Vector3(-2, 0, 0));
+            var flames = G1_Tests.Path(pc.transform, "OnFireFX");
+            EngineHost.RunFor(1.1f);
+            Assert.True(flames.activeSelf);
+            Assert.Equal(80, pc.hp);
+            pc.rb.position = new Vector3(-30, 0, 0);
+            EngineHost.RunFor(5f);
+            Assert.False(flames.activeSelf);
+            Assert.InRange(pc.hp, 20, 40);
+        }
+    }
+}
