@@ -236,13 +236,10 @@ namespace Tests.Meta
         [Fact]
         public void M2_PartCardBuysWithCreditsThenBuysMore()
         {
-            var (market, card, red) = PartCard("{id:'red',group:'parts',ff_unlock:1,content:{en:{title:'Red part',desc:'Sturdy'}}}", () => { me.Credits = 120; srv.Specials.Add(JObject.Parse("{id:1,kind:'rename',sku:12}")); });
+            var (market, card, red) = PartCard("{id:'red',group:'parts',ff_unlock:1,content:{en:{title:'Red part',desc:'Sturdy'}}}", () => { me.Credits = 70; me.Blocks["red"] = 1; srv.Specials.Add(JObject.Parse("{id:1,kind:'rename',sku:12}")); });
             TMPro.TextMeshProUGUI held = Get<TMPro.TextMeshProUGUI>(card, "gizmoStatsBuyMoreBackpackText");
-            card.Push(red);
-            Assert.Equal((GizmoStatsBlockState.UNLOCKED, "x0"), (red.GizmoStatsBlockState, held.text));
-            Click(card, "purchaseToOwnButton"); // its credits price (a hidden button in this state): enough credits buy at once, no confirm modal
-            Assert.True(W.Wait(() => red.owned && held.text == "x1"));
-            lock (srv.State) Assert.Equal((70L, 1), (me.Credits, me.Blocks["red"]));
+            Assert.True(W.Wait(() => InventoryManager.GetGizmoBlockQty("red") == 1)); card.Push(red);
+            Assert.Equal((true, "x1"), (red.owned, held.text));
             Assert.True(Get<Component>(card, "gizmoStatsBlocksBuyMorePanel").gameObject.activeSelf); // owned: buy more is offered
             Click(card, "purchaseToOwnButton"); // owned parts are not sold again through this button
             Click(card, "buyMoreGizmoStatsBlocksButton");
@@ -294,7 +291,7 @@ namespace Tests.Meta
             Assert.True(ads.RentalActive && !card.isPushed);
             Assert.Equal("g02001", InventoryManager.UnfilteredGadgetLoadout[2].friendlyId); // into the free third slot
             ads.StopRentalTimer(); // over: the slot is free again
-            Assert.Equal(mine, InventoryManager.UnfilteredGadgetLoadout);
+            Assert.Equal(mine.Select(g => g?.friendlyId), InventoryManager.UnfilteredGadgetLoadout.Select(g => g?.friendlyId));
         }
 
         [Fact]

@@ -333,5 +333,23 @@ namespace Tests.UI
             lock (srv.State) Assert.Null(srv.State.Levels[gate].ActivatedAt);
             LoginManager.isAdmin = false; SaveLoadManager.levelRecordCache = new LevelRecord[0];
         }
+
+        // Approving an update to a level already live (same title and owner): the update's blocks go into the live level, the pending copy is deleted.
+        [Fact]
+        public void U5_ApprovingAnUpdateMergesItIntoTheLiveLevel()
+        {
+            var live = Level("Tower", true, bob.Ugid); var update = Level("Tower", false, bob.Ugid);
+            lock (srv.State) { srv.State.Levels[update].Voxels = srv.State.SaveFile(new byte[] { 7, 7 }, "uga"); srv.State.Levels[update].Image = srv.State.SaveFile(new byte[] { 1 }, "png"); }
+            var index = Index(); index.gameObject.AddComponent<CanvasGroup>();
+            var modal = index.actionModal = Tests.Gameplay.G1_Tests.Place<AdminActionModal>(); modal.gameObject.SetActive(false);
+            index.FilterAllQuirks(); // the live level and its pending update
+            Assert.True(Wait(() => index.gridView.MenuItems.Count(m => m.activeSelf) == 2));
+            var row = index.gridView.MenuItems.Select(m => m.GetComponent<AdminIndexElement>()).Single(r => r.gameObject.activeSelf && Get<TextMeshProUGUI>(r, "subStatus").text.StartsWith("Pending"));
+            row.OpenApproveGeneralDialog();
+            Get<UnityEngine.UI.Button>(modal, "acceptButton").onClick.Invoke();
+            Assert.True(Wait(() => { lock (srv.State) return srv.State.Levels[update].DeletedAt != null; }));
+            lock (srv.State) Assert.Equal(new byte[] { 7, 7 }, srv.State.Files[srv.State.Levels[live].Voxels]);
+            LoginManager.isAdmin = false; SaveLoadManager.levelRecordCache = new LevelRecord[0];
+        }
     }
 }
