@@ -118,11 +118,7 @@ namespace Tests.Gameplay
 
                 // the build index lists my level (file and pending record) and deletes both
                 SingleWindow<BuildIndexController>.instance = null;
-                var row = EngineHost.CreatePrefab("row", typeof(RectTransform));
-                var title = new GameObject("title", typeof(RectTransform)).AddComponent<TMPro.TextMeshProUGUI>();
-                title.transform.SetParent(row.transform);
-                var el = row.AddComponent<BuildIndexElement>();
-                Set(el, "title", title); Set(el, "subStatusElements", new GameObject[0]);
+                var row = G11_Tests.IndexRow();
                 var go = new GameObject("index", typeof(RectTransform));
                 go.SetActive(false);
                 var index = G1_Tests.Fill(go.AddComponent<BuildIndexController>()); // its modals hidden

@@ -11,6 +11,17 @@ namespace Tests.Gameplay
 {
     public class G11_Tests : EngineTest
     {
+        // a build index row prefab, with its title, as the scene holds it
+        internal static GameObject IndexRow()
+        {
+            var row = EngineHost.CreatePrefab("row", typeof(RectTransform));
+            var title = new GameObject("title", typeof(RectTransform)).AddComponent<TMPro.TextMeshProUGUI>();
+            title.transform.SetParent(row.transform);
+            var el = row.AddComponent<BuildIndexElement>();
+            Set(el, "title", title); Set(el, "subStatusElements", new GameObject[0]);
+            return row;
+        }
+
         // Wires a prefab's empty serialized references with plain objects and components; arrays are empty, never null.
         internal static T Fill<T>(T target, int depth = 1)
         {
@@ -357,11 +368,7 @@ namespace Tests.Gameplay
 
                 // the build index lists the player's saved levels
                 SaveLoadManager.personalQuirks.Clear(); // none on the server yet
-                var row = EngineHost.CreatePrefab("row", typeof(RectTransform));
-                var title = new GameObject("title", typeof(RectTransform)).AddComponent<TMPro.TextMeshProUGUI>();
-                title.transform.SetParent(row.transform);
-                var el = row.AddComponent<BuildIndexElement>();
-                Set(el, "title", title); Set(el, "subStatusElements", new GameObject[0]);
+                var row = IndexRow();
                 var go = new GameObject("index", typeof(RectTransform));
                 go.SetActive(false);
                 var index = Fill(go.AddComponent<BuildIndexController>(), 0);
