@@ -118,7 +118,12 @@ public class ForceFactorCategory : MonoBehaviour
         {
             foreach (PlayerMetricsResponse.Metric metric in metrics)
             {
-                
+                // A definition shows the player's metric of the same name; one row per definition.
+                if (metric.definition?.name == metricDefinition.name)
+                {
+                    filteredMetrics.Add(metric);
+                    break;
+                }
             }
         }
         
@@ -158,6 +163,9 @@ public class ForceFactorCategory : MonoBehaviour
     {
         ForceFactorMetric forceFactorMetric = Instantiate(_prefabs.forceFactorMetric.gameObject, container, false).GetComponent<ForceFactorMetric>();
         _components.forceFactorMetrics.Add(forceFactorMetric);
+        MetricDefinition definition = _metricDefinitions.Find(d => d.name == metric.definition.name);
+        forceFactorMetric.Populate(metric, _data.forceFactorCategoryViewType, definition.type,
+            string.IsNullOrEmpty(definition.nameOverride) ? metric.definition.content?.en?.title : definition.nameOverride, GetDenominator(definition.denominator));
     }
     
     /// <summary>

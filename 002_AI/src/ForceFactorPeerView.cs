@@ -181,6 +181,9 @@ public class ForceFactorPeerView : SingleWindow<ForceFactorPeerView>
     
     private void PopulateMetrics(PlayerMetricsResponse playerMetricsResponse)
     {
+        _components.playCategory.Populate(playerMetricsResponse.metrics);
+        _components.buildCategory.Populate(playerMetricsResponse.metrics);
+        _components.citizenCategory.Populate(playerMetricsResponse.metrics);
         CorrectLayoutRecursive((RectTransform)transform);
     }
 

@@ -437,9 +437,9 @@ public class GameStateManager : SingleMonoBehaviour<GameStateManager> {
                             false);
                     }
                     else if (NetworkManager.isMatch) {
-                        // The host forces the match to start once the pregame window is gone, or
-                        // once 60 seconds have passed since the map loaded, whichever comes first.
-                        if (!SingleWindow<PregameMultiplayer>.instance.isActiveAndEnabled ||
+                        // The host forces the match to start once the pregame window (or the
+                        // playground/race one) is gone, or once 60 seconds have passed since the map loaded.
+                        if (!SingleWindow<PregameMultiplayer>.instance.isActiveAndEnabled && !(SingleWindow<PlaygroundFlowStart>.instance != null && SingleWindow<PlaygroundFlowStart>.instance.isActiveAndEnabled) ||
                             Time.realtimeSinceStartup >
                             localMapStartTime + 60f) // Wait at least a minute before trying to force start.
                         {

@@ -31,7 +31,7 @@ public class LobbyMenuController : SingleWindow<LobbyMenuController>
     {
         string matchType = " - Instance " + PhotonProps.GetInstance(PhotonNetwork.CurrentRoom);
         string levelName = SaveLoadManager.active.nameWithoutInst;
-        string owner =  PlayerCharacter.localInstance.GetName();
+        string owner =  PlayerCharacter.localInstance?.GetName(); // the lobby opens before the avatar is made
 
         LevelRecord local = SaveLoadManager.instance.GetActiveLevelRecord();
         if(local != null)

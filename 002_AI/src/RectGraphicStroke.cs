@@ -57,9 +57,9 @@ public class RectGraphicStroke : UIProceduralGraphic
 		Rect rect = rectTransform.rect;
 		// Bounds are relative to the pivot. For example, width 100 with pivot.x 0.5 gives -50..50,
 		// and with pivot.x 0 gives 0..100.
-		float x1 = -rect.width + rect.width * rectTransform.pivot.x; // Min X
+		float x1 = -rect.width * rectTransform.pivot.x; // Min X
 		float x2 = rect.width - rect.width * rectTransform.pivot.x; // Max X
-		float y1 = -rect.height + rect.height * rectTransform.pivot.y; // Min Y
+		float y1 = -rect.height * rectTransform.pivot.y; // Min Y
 		float y2 = rect.height - rect.height * rectTransform.pivot.y; // Max Y
 
 		// Bottom

@@ -21,9 +21,8 @@ public class WindowParentToggle : MonoBehaviour
 
     void CheckOpenWindows()
     {
-        // Without the true argument only active children are found, so inactive ones count as
-        // closed.
-        var children = windowParent.GetComponentsInChildren<Window>();
+        // Inactive children are included, so a window pushed while the parent is hidden reopens it.
+        var children = windowParent.GetComponentsInChildren<Window>(true);
 
         bool isOpen = false;
 

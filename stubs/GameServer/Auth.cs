@@ -95,7 +95,32 @@ namespace GameServer
         {
             var fb = new Fb();
             fb.Str("token", State.NewToken(p)).Str("user", UserJson(p)).Str("settings", JsonConvert.SerializeObject(State.Settings));
-            return PlayerRecord(fb, p).Reply();
+            return SessionTables(PlayerRecord(fb, p), p).Reply();
+        }
+
+        // The sign-in's token counts (PlayerTokens) and daily calendar week of each track (DailyTracks), read by LoginManager.apn.
+        Fb SessionTables(Fb fb, PlayerRec p)
+        {
+            var b = fb.B;
+            int Vec(int[] a) { b.StartVector(4, a.Length, 4); for (int i = a.Length - 1; i >= 0; i--) b.AddOffset(a[i]); return b.EndVector().Value; }
+            int Root(int vec) { b.StartObject(1); b.AddOffset(0, vec, 0); return b.EndObject(); }
+            var toks = p.Tokens.Where(t => t.Value > 0 || p.Fragments.ContainsKey(t.Key)).OrderBy(t => t.Key)
+                .Select(t => { b.StartObject(3); b.AddLong(0, t.Key, 0); b.AddLong(1, t.Value, 0); b.AddLong(2, p.Fragments.GetValueOrDefault(t.Key), 0); return b.EndObject(); }).ToArray();
+            fb.Add(null, Model.PlayerTokens, Root(Vec(toks)));
+            // Today's entry is days[claims % count] (as the claim route offers); once claimed today, the week still shows that day.
+            var today = DateTime.UtcNow.ToString("yyyy-MM-dd"); int d = p.LastDailyClaim == today ? p.DailyClaims - 1 : p.DailyClaims;
+            int since = p.LastDailyClaim == null ? 1 : (DateTime.UtcNow.Date - DateTime.Parse(p.LastDailyClaim)).Days;
+            var tracks = CalendarTracks.Where(t => t.Value.Count > 0).OrderBy(t => t.Key).Select(t =>
+            {
+                var week = Enumerable.Range(d - d % 7, 7).Select(i => t.Value[i % t.Value.Count]["skus"]?.Values<int>().ToArray() ?? new int[0]).ToArray();
+                var rewards = b.CreateString(JsonConvert.SerializeObject(new { list = week }));
+                var ad = b.CreateString(t.Value[d % t.Value.Count]["ad_reward"]?.ToString(Formatting.None) ?? "{}");
+                var pos = Int.CreateInt(b, d % 7 + 1).Value; var days = Int.CreateInt(b, since).Value;
+                b.StartObject(6); b.AddUlong(0, ulong.TryParse(t.Key, out var id) ? id : 0, 0); b.AddOffset(1, rewards.Value, 0);
+                b.AddOffset(3, pos, 0); b.AddOffset(4, days, 0); b.AddOffset(5, ad.Value, 0); return b.EndObject();
+            }).ToArray();
+            if (tracks.Length > 0) fb.Add(null, Model.DailyTracks, Root(Vec(tracks)));
+            return fb;
         }
 
         string UserJson(PlayerRec p) => JsonConvert.SerializeObject(new { ugid = p.Ugid, created_at = p.CreatedAt, activated_at = p.ActivatedAt, email = p.Email, is_admin = p.IsAdmin, meta = JToken.Parse(p.UserMeta ?? "{}") });

@@ -18,7 +18,7 @@ namespace GameServer
             teams = l.Teams == null ? null : JToken.Parse(l.Teams), key = l.Id.ToString(),
             image = l.Image == null ? null : FileUrl(l.Image), voxels = l.Voxels == null ? null : FileUrl(l.Voxels),
             coop = l.Coop, @private = l.Private, feature = l.Feature, tags = l.Tags,
-            rating = new { rating = l.Ratings.Count == 0 ? 0 : (int)Math.Round(l.Ratings.Values.Average()), total = l.Ratings.Count, user = viewer != null && l.Ratings.TryGetValue(viewer.Ugid, out var r) ? r : 0 },
+            rating = new { rating = l.Ratings.Values.Sum(), total = l.Ratings.Count, user = viewer != null && l.Ratings.TryGetValue(viewer.Ugid, out var r) ? r : 0 },
         };
 
         object Owners(IEnumerable<LevelRec> ls) => ls.Select(l => l.Owner).Distinct().Select(o => new { ugid = o, name = State.Name(o) }).ToArray();

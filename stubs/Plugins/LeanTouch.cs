@@ -44,7 +44,8 @@ namespace Lean.Touch
     public class LeanTouch : MonoBehaviour
     {
         public static List<LeanFinger> Fingers = new List<LeanFinger>();
-        static LeanTouch() => EngineHost.Resetting += () => Fingers.Clear();
+        static readonly List<(LeanFinger finger, float at)> lifted = new List<(LeanFinger, float)>(); // recent taps: a quick re-touch counts on
+        static LeanTouch() => EngineHost.Resetting += () => { Fingers.Clear(); lifted.Clear(); };
         public static float TapThreshold = 0.2f, SwipeThreshold = 50f;
         public static event Action<LeanFinger> OnFingerDown, OnFingerUp, OnFingerTap;
         public static event Action<List<LeanFinger>> OnGesture;
@@ -59,7 +60,7 @@ namespace Lean.Touch
         public static LeanFinger FingerDown(int index, Vector2 screenPosition, bool overGui = false)
         {
             var f = Fingers.Find(x => x.Index == index);
-            if (f == null) Fingers.Add(f = new LeanFinger { Index = index });
+            if (f == null) Fingers.Add(f = new LeanFinger { Index = index, TapCount = lifted.Find(x => x.finger.Index == index && Time.time - x.at <= TapThreshold).finger?.TapCount ?? 0 });
             f.Set = true; f.LastSet = false; f.Age = 0f; f.Tap = false; f.IsOverGui = f.StartedOverGui = overGui;
             f.StartScreenPosition = f.LastScreenPosition = f.ScreenPosition = screenPosition;
             OnFingerDown?.Invoke(f);
@@ -81,7 +82,7 @@ namespace Lean.Touch
             f.Tap = f.Age <= TapThreshold && Vector2.Distance(f.StartScreenPosition, f.ScreenPosition) < SwipeThreshold;
             OnFingerUp?.Invoke(f);
             if (f.Tap) { f.TapCount++; OnFingerTap?.Invoke(f); }
-            Fingers.Remove(f);
+            Fingers.Remove(f); lifted.RemoveAll(x => x.finger.Index == index); if (f.Tap) lifted.Add((f, Time.time));
         }
 
         void Update()

@@ -211,6 +211,27 @@ namespace Tests.Gameplay
         }
 
         // A palette prefab: a toggle and the given components, their toggle references on it.
+        // The build palette as the scene wires it: one palette of one group, and the quick bar's defaults.
+        internal static BlockGroup Palette(List<BuildToolItemMetadata> blocks, params BuildToolItemMetadata[] quick)
+        {
+            var group = ScriptableObject.CreateInstance<BlockGroup>();
+            group.label = "Bricks"; group.metadataList = blocks;
+            var palette = ScriptableObject.CreateInstance<BlockPalette>();
+            palette.title = palette.category = "Basics"; palette.blockGroupList = new List<BlockGroup> { group };
+            var collection = ScriptableObject.CreateInstance<BlockPaletteCollection>();
+            collection.buildPalettes = new[] { palette };
+            collection.defaultQuickPalette = ScriptableObject.CreateInstance<BlockDefaultPalette>();
+            collection.defaultQuickPalette.metadataList = quick.ToList();
+            var bpc = BuildPaletteController.instance;
+            Get<Component>(bpc, "blockExtraTextLabel").transform.SetParent(bpc.transform); // its row in the prefab
+            Set(bpc, "paletteCollection", collection);
+            Set(bpc, "categoryTabPrefab", PalettePrefab<BuildCategoryTab>());
+            var groupPrefab = PalettePrefab<BuildPaletteGroup>(typeof(ToggleGroup), typeof(BuildPaletteItem));
+            Set(groupPrefab, "groupItemPrefab", PalettePrefab<BuildPaletteSubGroup>(typeof(BuildPaletteItem)));
+            Set(bpc, "paletteGroupPrefab", groupPrefab);
+            return group;
+        }
+
         static T PalettePrefab<T>(params Type[] types) where T : Component
         {
             var p = EngineHost.CreatePrefab(typeof(T).Name, typeof(RectTransform), typeof(Toggle), typeof(NewAlertElement));
@@ -232,21 +253,8 @@ namespace Tests.Gameplay
             G9_Tests.GizmoData();
             var qp = BuildScene();
             BuildPaletteGroup.CurrentGroup = null;
-            var group = ScriptableObject.CreateInstance<BlockGroup>();
-            group.label = "Bricks"; group.metadataList = new List<BuildToolItemMetadata> { red, blue };
-            var palette = ScriptableObject.CreateInstance<BlockPalette>();
-            palette.title = palette.category = "Basics"; palette.blockGroupList = new List<BlockGroup> { group };
-            var collection = ScriptableObject.CreateInstance<BlockPaletteCollection>();
-            collection.buildPalettes = new[] { palette };
-            collection.defaultQuickPalette = ScriptableObject.CreateInstance<BlockDefaultPalette>();
-            collection.defaultQuickPalette.metadataList = new List<BuildToolItemMetadata> { blue, red, blue, red };
+            var group = Palette(new List<BuildToolItemMetadata> { red, blue }, blue, red, blue, red);
             var bpc = BuildPaletteController.instance;
-            Get<Component>(bpc, "blockExtraTextLabel").transform.SetParent(bpc.transform); // its row in the prefab
-            Set(bpc, "paletteCollection", collection);
-            Set(bpc, "categoryTabPrefab", PalettePrefab<BuildCategoryTab>());
-            var groupPrefab = PalettePrefab<BuildPaletteGroup>(typeof(ToggleGroup), typeof(BuildPaletteItem));
-            Set(groupPrefab, "groupItemPrefab", PalettePrefab<BuildPaletteSubGroup>(typeof(BuildPaletteItem)));
-            Set(bpc, "paletteGroupPrefab", groupPrefab);
             var errs = Errors();
             bpc.InitPalettes();
             EngineHost.Step(2);

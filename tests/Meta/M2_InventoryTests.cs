@@ -79,7 +79,7 @@ namespace Tests.Meta
         {
             var items = new[] { "1-1", "1-2", "2-1", "2-2" }.Select(n => { var g = ScriptableObject.CreateInstance<GadgetItemData>(); g.name = "GadgetItemData" + n; g.AutoSetTierAndIndex();
                 g.PrimaryGadgetMeshPrefab = EngineHost.MakePrefab(new GameObject("mesh")); g.ProjectilePrefab = EngineHost.MakePrefab(new GameObject("shot"));
-                g.GadgetScreenShotSettings = new ScreenshotSettings(); g.GadgetMenuSettings = new GadgetMenuSettings(); return g; }).ToArray();
+                g.GadgetScreenShotSettings = new ScreenshotSettings(); g.GadgetMenuSettings = new GadgetMenuSettings(); g.GadgetSprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero); g.GadgetSprite.name = n; return g; }).ToArray();
             var dcm = Add<DataCollectionManager>();
             Set(dcm, "gadgetItemDataCollection", Coll<GadgetItemDataCollection, GadgetItemData>(items));
             Set(dcm, "inventorySlotDataCollection", Coll<InventorySlotDataCollection, InventorySlotData>(Enumerable.Range(0, 3).Select(i => ScriptableObject.CreateInstance<InventorySlotData>()).ToArray()));
@@ -95,6 +95,9 @@ namespace Tests.Meta
             foreach (var f in new[] { "hiddenPanel", "revealedPanel", "readyToPurchasePanel" }) Set(slot, f, new GameObject(f, typeof(RectTransform)).transform);
             Set(slot, "lockedImage", new GameObject("lock").AddComponent<UnityEngine.UI.Image>());
             foreach (var f in new[] { "hiddenPanel", "revealedPanel", "readyToPurchasePanel", "lockedImage" }) Get<Component>(slot, f).transform.SetParent(slot.transform);
+            var drag = new GameObject("drag", typeof(RectTransform)).AddComponent<InventoryDraggableElement>(); drag.slotElementSource = slot; drag.transform.SetParent(slot.transform); // the slot's drag handle
+            var pips = new GameObject("pips", typeof(RectTransform)).AddComponent<InventorySlotPipView>(); pips.transform.SetParent(slot.transform); Set(slot, "pipView", pips); // five card pips
+            for (var i = 0; i < 5; i++) Fill(new GameObject("pip", typeof(RectTransform)).AddComponent<InventorySlotPipElement>()).transform.SetParent(pips.transform);
             EngineHost.MakePrefab(Fill(slot).gameObject);
             tier = new GameObject("tier", typeof(RectTransform)).AddComponent<InventoryGadgetsTierPanel>();
             Set(tier, "slotElementParentTransform", tier.transform);
@@ -107,7 +110,10 @@ namespace Tests.Meta
             {
                 Set(m, "inventorySlotElementPrefab", slot);
                 Set(m, "toggles", Enumerable.Range(0, 5).Select(i => Scene<EvviNex.UGenToggle>()).ToArray());
-                Set(m, "gadgetsView", Scene<InventoryGadgetsView>(v => { Set(v, "gadgetsTierPanelPrefab", tier); Set(v, "tierSprites", new Sprite[1]); }));
+                Set(m, "gadgetsView", Scene<InventoryGadgetsView>(v => { Set(v, "gadgetsTierPanelPrefab", tier); Set(v, "tierSprites", new Sprite[1]);
+                    for (var i = 0; i < 3; i++) { var e = new GameObject("loadout" + i, typeof(RectTransform)).AddComponent<InventoryLoadoutElement>(); Set(e, "categoryType", InventoryType.Gadgets);
+                        Set(e, "slotData", ScriptableObject.CreateInstance<InventorySlotData>()); Set(e, "slotColorData", ScriptableObject.CreateInstance<InventorySlotColorData>()); Fill(e); e.transform.SetParent(Get<CanvasGroup>(v, "loadoutView").transform, false); } }));
+                Get<EvviNex.UGenToggle[]>(m, "toggles")[0].Toggle.onValueChanged.AddListener(on => { if (on) Get<InventoryGadgetsView>(m, "gadgetsView").UE_Show(); }); // the gadgets tab
             });
         }
 
@@ -119,7 +125,7 @@ namespace Tests.Meta
             {
                 srv.GadgetCatalog.AddRange(new[] { Gadget("g00000", 0, 0), Gadget("g01001", 1, 1), Gadget("g01002", 1, 1), Gadget("g02001", 2, 5, 2), Gadget("g02002", 2, 5) });
                 me.Gadgets.AddRange(new[] { "g01001", "g01002" }); me.GadgetCards["g02001"] = 2;
-                me.GadgetLoadouts[1] = new List<string>(); // an empty saved loadout
+                me.GadgetLoadouts[0] = new List<string>(); // no loadout made yet
                 me.Tokens[(int)TokenRecord.Type.treasure] = 2;
                 me.Appearance = Newtonsoft.Json.JsonConvert.SerializeObject(new AvatarOutfitData { itemIDs = new int[11], altIDs = new int[11], primaryDyeIDs = new int[11], teamDyeIDs = new int[11] }); // a saved avatar
                 srv.State.Settings["GADGET.PIP.PRICE.SKU"] = 9; srv.Skus[9] = JObject.Parse("{id:9,prices:[{id:90,crystal:{base_price:1}}]}");
@@ -136,11 +142,13 @@ namespace Tests.Meta
             var locked = Slot(view, "2-1"); var hidden = Slot(view, "2-2");
             Assert.True(On(locked, "lockedImage") && On(locked, "revealedPanel") && !On(locked, "hiddenPanel"));
             Assert.True(On(hidden, "hiddenPanel") && !On(hidden, "lockedImage"));
+            Assert.Equal("FFEEE", string.Concat(locked.GetComponentsInChildren<InventorySlotPipElement>().Select(p => On(p, "filledPip") ? 'F' : 'E'))); // 2 of 5 cards
 
-            // the player record names an empty loadout: the default (second gadget, then first) is equipped
+            // no loadout made yet: the default (second gadget, then first) is equipped and saved as loadout 1
             u.Server.GetPlayerRecord(u.Server.RefreshPlayer);
             Assert.True(W.Wait(() => InventoryManager.UnfilteredGadgetLoadout[0] != null));
             Assert.Equal(new[] { "g01002", "g01001" }, InventoryManager.CurrentGadgetLoadout.Select(g => g.friendlyId));
+            lock (srv.State) Assert.Equal(new[] { "g01002", "g01001" }, me.GadgetLoadouts[1]);
             // the refreshed player also fills the currency tab: crystals from the player, tokens from the token records
             List<InventorySlotElement> Coins() => Get<List<InventorySlotElement>>(Get<InventoryCurrencyView>(menu, "currencyView"), "slotElements");
             Assert.True(W.Wait(() => Coins()?.Count == 2));
@@ -160,10 +168,21 @@ namespace Tests.Meta
             // open the inventory on the gadgets tab, swap the two and close: the loadout is saved
             menu.PushGadgetsView();
             Assert.True(menu.IsOpen && Get<EvviNex.UGenToggle[]>(menu, "toggles")[0].Toggle.isOn);
-            InventoryManager.UpdateCurrentGadgetLoadout(new[] { InventoryManager.CurrentGadgetLoadout[1], InventoryManager.CurrentGadgetLoadout[0] });
+            // the loadout slots show the equipped gadgets; tap slot 0, then the gadget worn in slot 1: the two swap
+            var slots = Get<CanvasGroup>(view, "loadoutView").GetComponentsInChildren<InventoryLoadoutElement>();
+            string Shown(int i) => slots[i].PrimaryCardImage.sprite?.name;
+            Assert.Equal(("1-2", "1-1", null), (Shown(0), Shown(1), Shown(2)));
+            SingleMonoBehaviour<AdManager>.instance = null; Add<AdManager>(); // no rental running
+            slots[0].UE_OnButtonClicked();
+            Assert.True(slots[0].IsTapToSelect && !slots[1].IsTapToSelect);
+            Get<ButtonEvent>(Slot(view, "1-1"), "infoButton").onClick[0].Invoke();
+            Assert.Equal(new[] { "g01001", "g01002" }, InventoryManager.CurrentGadgetLoadout.Select(g => g.friendlyId));
+            Assert.Equal(("1-1", "1-2", false), (Shown(0), Shown(1), slots[0].IsTapToSelect));
+            // with nothing selected a tap opens the gadget's card instead; a locked gadget never fills a slot
+            slots[2].UE_OnButtonClicked(); Get<ButtonEvent>(Slot(view, "2-1"), "infoButton").onClick[0].Invoke();
+            Assert.True(InventoryManager.UnfilteredGadgetLoadout[2] == null && !slots[2].IsTapToSelect);
             menu.Pop();
-            Assert.True(W.Wait(() => { lock (srv.State) return me.GadgetLoadouts[1].Count == 2; }));
-            lock (srv.State) Assert.Equal(new[] { "g01001", "g01002" }, me.GadgetLoadouts[1]);
+            Assert.True(W.Wait(() => { lock (srv.State) return me.GadgetLoadouts[1].SequenceEqual(new[] { "g01001", "g01002" }); }));
 
             // the info card of the half-crafted gadget: buy the 3 missing cards (2 crystals each) with pips
             SingleWindow<VendingMachineMenu>.instance = null; Scene<VendingMachineMenu>(); // refreshed after a claim

@@ -25,7 +25,7 @@ namespace Tests.Meta
             Set(parts, "image", new GameObject("Portrait").AddComponent<UnityEngine.UI.Image>()); Set(w, "_components", parts); go.SetActive(true);
         }
 
-        public override void Dispose() { srv.Stop(); M6_Tests.Clean(); SkuData.AvatarFriendlyIdToSku.Clear(); base.Dispose(); }
+        public override void Dispose() { srv.Stop(); M6_Tests.Clean(); SkuData.AvatarFriendlyIdToSku.Clear(); typeof(ProgressionDataManager).GetField("onLevelChanged", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null); base.Dispose(); } // the salon's level handler
 
         static AvatarItemData Item(int id, DollParts part, AvatarCategory cat)
         {
@@ -99,13 +99,18 @@ namespace Tests.Meta
             salon.SetItem(DollParts.Torso, coat, false);
             Assert.True(salon.modified && salon.IsWearingStolenClothing());
 
-            // completing the set buys both pieces at once in credits
+            // completing the set buys both pieces at once in credits; the wallet's credit counter follows, a drop raises no "increased" cue
+            var wallet = M5_Tests.Ui<WalletItemDisplay>(w => w.currency = MarketplaceController.Credits); EngineHost.Step(1);
+            var up = false; Get<UnityEngine.Events.UnityEvent>(Get<object>(wallet, "_events"), "onValueIncreased").AddListener(() => up = true);
+            TMPro.TextMeshProUGUI Shown() => Get<TMPro.TextMeshProUGUI>(Get<object>(wallet, "_components"), "countText");
+            Assert.True(W.Wait(() => Shown().text == "50")); // the signed-in player's credits
             SkuMultiBuyResponse? bought = null;
             market.RoleplaySetCompletionRoutineRequest("pirate", new List<SkuData> { hatSku, coatSku }, r => bought = r);
             Assert.True(W.Wait(() => bought != null && market.IsVariantOwned("102v1")));
             lock (srv.State) Assert.Equal(new[] { 20L, 2 }, new[] { me.Credits, me.Variants.Count });
             Assert.True(pirate.OwnsCompleteSet());
             Assert.False(salon.IsWearingStolenClothing());
+            Assert.True(W.Wait(() => Shown().text == "20") && !up);
             // short of credits (a repeated sku is sent once): the server refuses, nothing changes
             lock (srv.State) me.Variants.Clear();
             market.RoleplaySetCompletionRoutineRequest("pirate", new List<SkuData> { hatSku, coatSku, hatSku });
@@ -154,6 +159,36 @@ namespace Tests.Meta
             bar.UE_ConfirmPurchase();
             Assert.True(W.Wait(() => store.IsVariantOwned("102v1")));
             lock (srv.State) Assert.Equal((30L, "102v1"), (me.Credits, string.Join(",", me.Variants)));
+        }
+
+        // The salon's roleplay tab: a row per shown set, markers for its required pieces, lit as they are worn; the complete button while one is missing.
+        [Fact]
+        public void M4_RoleplaySetListShowsProgressPerSet()
+        {
+            lock (srv.State) srv.TraitGroups.Add(JObject.Parse("{id:'ninja',content:{en:{title:'Ninja'}},categories:{required:['hat'],optional:[]}}"));
+            Scene();
+            var sets = ScriptableObject.CreateInstance<RoleplaySetDataCollection>();
+            Set(sets, "roleplaySetCollection", new[] { new RoleplaySetData { GroupId = "pirate" }, new RoleplaySetData { GroupId = "ninja", Hide = true } });
+            SingleMonoBehaviour<DataCollectionManager>.instance = null; Set(Add<DataCollectionManager>(), "roleplaySetDataCollection", sets);
+            RoleplaySetListItem row = null; RoleplaySetListView list = null; SingleMonoBehaviour<RoleplaySetListView>.instance = null;
+            EngineHost.Build(() =>
+            {
+                row = M2_Tests.Fill(new GameObject("row", typeof(RectTransform), typeof(UnityEngine.UI.Toggle)).AddComponent<RoleplaySetListItem>());
+                Set(row, "progressItems", new[] { AvatarCategory.Hat, AvatarCategory.Top, AvatarCategory.RoleplaySets }.Select(c => { var m = M2_Tests.Fill(new GameObject(c.ToString(), typeof(RectTransform)).AddComponent<RoleplaySetProgressItem>()); Set(m, "avatarCategory", c); m.transform.SetParent(row.transform); return m; }).ToArray());
+                row.Toggle.onValueChanged.AddPersistentListener(row, "UE_ShowRoleplaySetItems"); EngineHost.MakePrefab(row.gameObject);
+                list = new GameObject("sets", typeof(RectTransform), typeof(UnityEngine.UI.ToggleGroup)).AddComponent<RoleplaySetListView>(); Set(list, "listItemPrefab", row); M2_Tests.Fill(list);
+                var tile = new GameObject("tile", typeof(RectTransform)).AddComponent<CatalogItemDisplay>(); Set(tile, "buyButtonBackground", M2_Tests.Fill(tile).gameObject.AddComponent<UnityEngine.UI.Image>()); salon.catalogItemPrefab = EngineHost.MakePrefab(tile.gameObject);
+            });
+            Set(salon, "catalogDisplay", M2_Tests.Scene<CatalogDisplay>(d => Set(d, "toggleGroups", Enumerable.Range(0, 11).Select(i => new GameObject().AddComponent<UnityEngine.UI.ToggleGroup>()).ToArray())));
+            EngineHost.RegisterResource("Data/Templates/Colors", new TextAsset("[{colors:[{id:'lighterGray'},{id:'darkPurple'}]}]")); typeof(ColorManager).GetField("m_colorMap", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null); // the tiles' palette
+            var page = ScriptableObject.CreateInstance<CatalogPageData>(); Set(page, "m_section", CatalogSection.roleplay);
+            salon.OpenCatalogDisplay(page); // the roleplay tab
+            var rows = list.GetComponentsInChildren<RoleplaySetListItem>(); var marks = rows[0].GetComponentsInChildren<RoleplaySetProgressItem>(true);
+            Assert.Equal(new[] { "pirate" }, rows.Select(r => r.TraitGroupRecord.id)); // the hidden set has no row
+            Assert.Equal(new[] { true, true, false }, marks.Select(m => m.gameObject.activeSelf)); // hat and top required, no optional piece
+            Assert.True(list.CurrentTraitGroup.id == "pirate" && Get<UnityEngine.UI.Button>(list, "roleplaySetCompletionButton").gameObject.activeSelf);
+            EngineHost.Step(1); salon.SetItem(DollParts.Hat, AvatarItemManager.GetItemWithMeshData(101), false); // trying on the pirate hat lights its marker
+            Assert.Equal(new[] { true, false }, marks.Take(2).Select(m => m.State));
         }
 
         AvatarCustomizationController editor; DialogBox dialog; SplashScreen splash; PaperdollBody curvy;

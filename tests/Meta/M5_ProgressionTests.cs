@@ -170,9 +170,17 @@ namespace Tests.Meta
             Assert.Equal(("0hr 0min", "100"), (Part<TextMeshProUGUI>(wheel, "countdownToNextReward").text, Part<TextMeshProUGUI>(wheel, "rewardLabel").text));   // both parts combined
             Assert.All(Part<List<TextMeshProUGUI>>(wheel, "labels").Skip(1), l => Assert.Contains(l.text, new[] { "5", "10" }));   // decoys on the other slots
             long credits; lock (srv.State) credits = me.Credits;
-            wheel.Push();                                                            // opening claims it
+            // the HUD's daily-reward button: shown in the commons while the wheel is available, it opens the wheel, and opening claims it
+            NetworkManager.startMode = StartMode.preLobby; PersistantSingletonMonobehaviour<NUXManager>.instance = null; Ui<NUXManager>(active: false);
+            SingleWindow<AvatarCustomizationController>.instance = null; Ui<AvatarCustomizationController>(active: false); SingleMonoBehaviour<NetworkConnectivityView>.instance = null; Ui<NetworkConnectivityView>(active: false);
+            SingleWindow<global::UI.Systems.Social.Chat.ChatManager>.instance = null; Ui<global::UI.Systems.Social.Chat.ChatManager>(active: false);
+            HUDBehaviour<HUDPassiveRewardables>.instance = null; var daily = Ui<HUDPassiveRewardables>(); var button = Part<GameObject>(daily, "container");
+            UIManager.Refresh(); Assert.True(button.activeSelf);
+            daily.UE_ShowCalendar();
+            UIManager.Refresh(); Assert.False(button.activeSelf);                  // a window is open
             Assert.True(Wait(() => Part<TextMeshProUGUI>(wheel, "countdownToNextReward").text == "23hr 59min"));
             Assert.False(wheel.available);
+            wheel.Pop(); UIManager.Refresh(); Assert.False(button.activeSelf);     // claimed: no button until the next reward
             lock (srv.State) Assert.Equal(credits + 100, me.Credits);
             wheel.UE_Claim(); wheel.Push();                                          // a second claim the same day is refused
             Tests.Network.N1_Tests.Wait(() => false, 400);
@@ -223,15 +231,26 @@ namespace Tests.Meta
             SingleWindow<EndOfMatchRewardsManager>.instance = null; MatchEndController.instance = null;
             var screen = Ui<EndOfMatchRewardsManager>(w => { var c = Get<object>(w, "_components"); foreach (var f in new[] { "creditReward", "equipmentReward", "equipmentSubstitubeReward", "rentalReward", "dummyReward", "xpReward" }) Set(c, f, Ui<EndOfMatchReward>());
                 var row = new GameObject("row"); row.transform.SetParent(w.transform); Get<Component>(c, "dummyReward").transform.SetParent(row.transform); }, active: false);   // the tutorial tile sits in its own row
-            PackageYield Y(string kind, int n) => new PackageYield { kind = kind, pkey = kind, quantity = n };
-            MatchRewardsRecord For(int ugid, int credits) => new MatchRewardsRecord { player = ugid, rewards = new[] { Y("currency.credits", credits), Y("xp", 25) }, bonus = new[] { Y("currency.credits", 10) }, ad_reward = new ItemPackageRecord { credit = 20 }, ad_reward_preview = new ItemPackageRecord() };
+            // a gadget's pieces (1 of 3 held, 1 won): each reached one shows after the last one's animation; the gadget is not complete yet
+            var piece = Ui<EndOfMatchRewardProgressElement>(p => { Set(Get<object>(p, "_components"), "rarityColoredGraphic", p.gameObject.AddComponent<UnityEngine.UI.Image>()); Get<UnityEngine.Events.UnityEvent>(Get<object>(p, "_events"), "onShow").AddPersistentListener(p, "UE_ShowComplete"); }); Prefab(piece);
+            bool done = false, unlocked = false;
+            var gear = Ui<EndOfMatchReward>(r => { Set(Get<object>(r, "_prefabs"), "unlockProgressElement", piece); Set(Get<object>(r, "_components"), "borderGraphic", r.gameObject.AddComponent<UnityEngine.UI.Image>()); var ev = Get<object>(r, "_events");
+                Get<UnityEngine.Events.UnityEvent>(ev, "onStartIntro").AddPersistentListener(r, "UE_IntroComplete"); Get<UnityEngine.Events.UnityEvent>(ev, "onProgressComplete").AddListener(() => done = true); Get<UnityEngine.Events.UnityEvent>(ev, "onRewardAvailable").AddListener(() => unlocked = true); });
+            Set(Get<object>(screen, "_components"), "equipmentReward", gear);
+            InventoryManager.GadgetRecordCache = new[] { new GadgetRecord { gadget = "g01001", cards = 1, cards_required = 3 } };
+            var colors = ScriptableObject.CreateInstance<InventorySlotColorDataCollection>(); Set(colors, "collection", new[] { ScriptableObject.CreateInstance<InventorySlotColorData>() });
+            var gadgets = ScriptableObject.CreateInstance<GadgetItemDataCollection>(); Set(gadgets, "collection", new GadgetItemData[0]);
+            SingleMonoBehaviour<DataCollectionManager>.instance = null; var dcm = Add<DataCollectionManager>(); Set(dcm, "inventorySlotColorDataCollection", colors); Set(dcm, "gadgetItemDataCollection", gadgets);
+            PackageYield Y(string kind, int n, string key = null) => new PackageYield { kind = kind, pkey = key ?? kind, quantity = n };
+            MatchRewardsRecord For(int ugid, int credits) => new MatchRewardsRecord { player = ugid, rewards = new[] { Y("currency.credits", credits), Y("xp", 25), Y("gadgets.pip", 1, "g01001") }, bonus = new[] { Y("currency.credits", 10) }, ad_reward = new ItemPackageRecord { credit = 20 }, ad_reward_preview = new ItemPackageRecord() };
             NetworkManager.instance.RpcSendMatchEndRewards(BinaryUtils.Serialize(new[] { For(me.Ugid + 1, 99), For(me.Ugid, 40) }));   // the host's results for everyone
             Ui<MatchEndController>().UE_Display();
             Assert.True(screen.IsOpen);
             var c = Get<object>(screen, "_components");
             Assert.Equal((50, 20, 25), (Part<int>(Get<object>(c, "creditReward"), "count", "_data"), Part<int>(Get<object>(c, "creditReward"), "adReward", "_data"), Part<int>(Get<object>(c, "xpReward"), "count", "_data")));   // mine, with the bonus
-            Assert.True(screen.gameObject.activeSelf && screen.rewards.Length == 2);
+            Assert.True(screen.gameObject.activeSelf && screen.rewards.Length == 3);
             Assert.Null(MatchEndController._matchRewardsRecord);                     // shown once
+            Assert.Equal((3, true, false), (Get<List<EndOfMatchRewardProgressElement>>(Get<object>(gear, "_components"), "progressElements").Count, done, unlocked));
         }
 
         // A scene object with its prefab wiring; edit sets more fields before Awake; an inactive one has run Awake (singletons registered).

@@ -144,6 +144,10 @@ namespace Tests.Social
             var chat = cm.GetGeneralChat();
             Assert.True(chat.gameObject.activeSelf);
             Assert.True(W(() => Messages(cm).Any(m => Text(m) == "Ada has entered Commons!")));   // the welcome notice, through the room channel
+            var who = Go("who", chat.gameObject); var roster = who.AddComponent<ChatAllPlayersList>(); var row = C<ChatAllPlayersListItem>(who); row.Text = Tx(row.gameObject);
+            Put(roster, "Components", ("listItemTemplate", row), ("windowTitle", Tx(who)), ("windowSubtitle", Tx(who)), ("content", Go("rows", who).transform)); var parts = Parts(chat); Set(parts, "allPlayersList", roster); Set(chat, "_components", parts);
+            chat.UE_ShowPlayerListWindow();   // the room's other players by name, not me
+            Assert.Equal(new[] { "Bob", "Cid" }, Get<System.Collections.Generic.List<ChatAllPlayersListItem>>(roster, "_listItems").Where(i => i.gameObject.activeSelf).Select(i => i.Text.text));
 
             // Typed text: emoji become sprites, other rich text is stripped; the room channel and the server log get it.
             var input = Get<TMP_InputField>(Parts(chat), "messageInputField");

@@ -169,6 +169,32 @@ namespace Tests.Social
             pi.UE_CancelRequest();
             Assert.True(W(() => { lock (srv.State) return !dee.RequestsIn.Contains(ada.Ugid); }));
 
+            // Her force factor: level and xp, and a row per defined metric she has (lifetime, then today); closing goes back to her profile.
+            var a11 = "[1,2,3,4,5,6,7,8,9,10,11]";
+            lock (srv.State) { srv.XpLevels.Add(100); dee.Xp = 40; dee.Metrics["101"] = 3; dee.Metrics["100"] = 90; dee.Appearance = $"{{\"bodyType\":1,\"itemIDs\":{a11},\"altIDs\":{a11},\"primaryDyeIDs\":{a11},\"teamDyeIDs\":{a11}}}"; }
+            ProgressionDataManager.getPlayerMetricsDefinitionsResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<GetPlayerMetricsDefinitionsResponse>("{definitions:[{id:100,name:'Time'},{id:101,name:'Strikes',content:{en:{title:'Strikes'}}}]}"); // loaded at sign-in
+            Tests.Meta.M6_Tests.ResetCatalog(); Add<Daldatec.Catalog.AvatarItemManager>();
+            T Ui<T>(Action<T> f = null) where T : Component => Tests.Network.N3_Tests.Ui<T>(f ?? (_ => { }));
+            var row = Ui<ForceFactorMetric>(); EngineHost.MakePrefab(row.gameObject);
+            ForceFactorCategory Cat(params ForceFactorCategory.MetricDefinition[] defs) => Ui<ForceFactorCategory>(c => { Set(Get<object>(c, "_prefabs"), "forceFactorMetric", row); Set(c, "_metricDefinitions", defs.ToList());
+                foreach (var f in new[] { "filterLifetimeImage", "filterWeekImage", "filterDaytimeImage" }) Set(Parts(c), f, C<Image>(c.gameObject)); });
+            var play = Cat(new("Strikes"), new("Time") { type = ForceFactorMetricDisplayType.Time, nameOverride = "Time played" }, new("Maps"));
+            SingleWindow<ForceFactorPeerView>.instance = null;
+            var ff = Ui<ForceFactorPeerView>(v => { var c = Parts(v); Set(c, "playCategory", play); Set(c, "buildCategory", Cat()); Set(c, "citizenCategory", Cat()); Set(c, "graphic", C<Image>(v.gameObject));
+                Get<ScrollRect>(c, "scrollRect").content = Go("content", v.gameObject).GetComponent<RectTransform>(); Set(Get<object>(v, "_dynamics"), "colorOverScrollFade", new Gradient());
+                foreach (var n in new[] { "playerAvatar", "playerAvatarFemale" }) new GameObject("rig", typeof(Animator)).transform.SetParent(Get<PlayerAvatar>(c, n).transform); });
+            pi.UE_ViewForceFactor();
+            var rows = Get<List<ForceFactorMetric>>(Parts(play), "forceFactorMetrics");
+            string Text(object o, string f) => Get<TextMeshProUGUI>(Parts(o), f).text;
+            (string, string)[] Rows() => rows.Select(r => (Text(r, "descriptionText"), Text(r, "countText"))).ToArray();
+            Assert.True(W(() => Text(ff, "playerNameText") == "Dee" && rows.Count == 2 && Text(ff, "levelText") == "Level 1"));
+            Assert.Equal("40/100 XP", Text(ff, "levelProgressText"));
+            Assert.Equal(new[] { ("Strikes", "3"), ("Time played", "1h 30m") }, Rows());
+            play.UE_SwitchViewTypeDaily();
+            Assert.Equal(new[] { ("Strikes", "0"), ("Time played", "0h 0m") }, Rows());
+            ff.Pop();
+            Assert.True(pi.IsOpen && !ff.IsOpen);
+
             // Requests switched off in the settings: a new one is not listed.
             SettingsManager.allowFriendRequests = false;
             lock (srv.State) { bob.RequestsOut.Add(ada.Ugid); ada.RequestsIn.Add(bob.Ugid); }

@@ -50,7 +50,9 @@ namespace Tests.Social
             var brawl = Banner("backyard", "kills", OvermapOutpostType.PVP_0);
             var slots = Enumerable.Range(0, 3).Select(_ => M5.Ui<LeaderboardLegendElement>(e => { var d = Get<object>(e, "_data"); Set(d, "firstPlaceEmblem", first); Set(d, "secondPlaceEmblem", second); Set(d, "lowPlacementEmblem", low); })).ToList();
             M5.Ui<LeaderboardLegends>(l => Set(Get<object>(l, "_components"), "legends", slots));
-            var board = M5.Ui<LeaderboardManager>(m => Set(Get<object>(m, "_components"), "profileBanners", new List<LeaderboardProfileElement> { speedway, brawl }));
+            var top = Enumerable.Range(0, 4).Select(_ => M5.Ui<LeaderboardInspectorElement>()).ToArray();
+            var insp = M5.Ui<LeaderboardInspector>(i => Set(Get<object>(i, "_components"), "topTenLeaderboardInspectorElements", top));
+            var board = M5.Ui<LeaderboardManager>(m => { Set(Get<object>(m, "_components"), "profileBanners", new List<LeaderboardProfileElement> { speedway, brawl }); Set(Get<object>(m, "_components"), "leaderboardInspector", insp); });
             EngineHost.Build(() => { new GameObject("save").AddComponent<SaveLoadManager>(); new GameObject("socket").AddComponent<u.SocketManager>(); });
             board.AwakenInstance();                                                  // the profile view starts it
             Assert.True(Wait(() => Part<TextMeshProUGUI>(board, "leaderboardResetCounterLabel").text?.Length > 0));
@@ -70,6 +72,9 @@ namespace Tests.Social
             Assert.True(Wait(() => Part<TextMeshProUGUI>(slots[1], "nameLabel").text == "Ada" && Part<TextMeshProUGUI>(speedway, "placeLabel").text == "2"));
             Assert.Equal((second, "01:15:50", "Your Best: 01:15:50"), (Part<Image>(speedway, "bannerImage").sprite, Part<TextMeshProUGUI>(speedway, "currentLabel").text, Part<TextMeshProUGUI>(speedway, "yourBestLabel").text));
             Assert.True(Part<GameObject>(speedway, "personalBestContainer").activeSelf);
+            speedway.UE_Click(); // the banner opens the week's leaders, in order; rows past them hidden
+            Assert.True(Wait(() => Part<TextMeshProUGUI>(top[1], "nameLabel").text == "Ada"));
+            Assert.Equal(("GIZMO SPEEDWAY OR LEADERS", "1 2 3", false), (Part<TextMeshProUGUI>(insp, "outpostNameLabel").text, string.Join(" ", top.Take(3).Select(r => Part<TextMeshProUGUI>(r, "positionLabel").text)), top[3].gameObject.activeSelf));
             Assert.Equal((2, 75.5f), (board.GetCurrentPosition("gizmo_speedway_or", "totalracetime"), board.GetAllTimeBestScore("gizmo_speedway_or", "totalracetime")));
             Assert.Equal((low, "Cy"), (Part<Image>(slots[2], "placeImage").sprite, Part<TextMeshProUGUI>(slots[2], "nameLabel").text));
             Assert.True(Wait(() => OutpostMinigameSelfiePrompt.instance.gameObject.activeSelf));   // no portrait of mine yet

@@ -1994,6 +1994,69 @@ namespace u
 			inputThrottle = 0;
 		}
 
+		// The owner's physics step. Load turns gravity off for a floater, so it pulls here (times downForceGain).
+		// Each wheel probes the ground below it and its shock springs the body up. On the ground the throttle drives
+		// along forward (harder when braking against motion, drag caps it near topSpeed, released it rolls to a stop;
+		// a shift up idles it for the clutch), the turn input yaws, side slip is damped and the body leans to the
+		// ground; in the air fans push, wings lift, the inputs pitch and yaw, drag slows it; balloons float it.
+		// Each rider sits at its seat's mount point.
+		void FixedUpdate()
+		{
+			if (isDestroyed || tr == null || voxels == null) return;
+			foreach (var s in seats)
+				if (s.sitter && s.sitter.hasAuthority) { s.sitter.rb.position = s.GetMountPoint(); s.sitter.rb.velocity = rb.velocity; }
+			if (!hasAuthority) return;
+			var q = (quaternion)tr.rotation;
+			float3 up = Quat.Y(q), fwd = Quat.Z(q), right = Quat.X(q), v = rb.velocity, w = rb.angularVelocity, n = 0;
+			float ks = UGen.CritDampingKs(shockKd) * shockKsGain, vF = math.dot(v, fwd), wUp = math.dot(w, up), dt = Time.fixedDeltaTime;
+			if (!rb.useGravity) rb.AddForce(Physics.gravity * downForceGain, ForceMode.Acceleration);
+			supportWheelContactCount = totalWheelContactCount = 0;
+			foreach (var wI in wheels)
+			{
+				float3 p = tr.TransformPoint(wI.localPosition);
+				wI.contact = default; wI.isValidSupport = false; wI.force = 0;
+				if (!Physics.Raycast(p + up * wheelYBias, -up, out var hit, maxContactD, wheelProbeMask)) continue;
+				wI.otherCld = hit.collider;
+				wI.contact = new Contact { contactPoint = hit.point, normal = hit.normal, d = hit.distance, weight = 1, slideTraction = 1, thrustTraction = 1, isValid = true };
+				totalWheelContactCount++;
+				if (!(wI.isValidSupport = hit.normal.y >= 0.5f || wI.isSticky)) continue;
+				supportWheelContactCount++; n += (float3)hit.normal;
+				wI.force = math.max(0, ks * (restD - hit.distance) - shockKd * math.dot(rb.GetPointVelocity(p), up)) / wheels.Length;
+				rb.AddForce(up * wI.force, ForceMode.Acceleration);
+			}
+			isFlying = supportWheelContactCount == 0;
+			groundTopology = Quat.LookRotationYZ(isFlying ? math.up() : math.normalize(n), fwd);
+			if (nitrousCounter > 0) nitrousCounter--;
+			clutchTimer = math.max(0, clutchTimer - dt);
+			var thr = nitrousCounter > 0 ? nitrousThrottle * uMath.SignOr1(inputThrottle) : clutchTimer > 0 ? 0 : inputThrottle;
+			var g = (sbyte)math.min(gearCount - 1, (int)(math.abs(vF) / speedPerGear));
+			if (g > gear && !isFlying) clutchTimer = clutchTimerMax;
+			gear = g; engineRPM = math.min(maxEngineRPM, math.abs(vF) / speedPerGear - g);
+			if (!isFlying && !isTractionDisabled)
+			{
+				var grip = (float)supportWheelContactCount / wheels.Length;
+				var acc = thr == 0 ? -uMath.ClampMag(vF / dt, autoDragGain)
+					: thr * throttleGain * (thr * vF < brakeThresh ? engineGainBrake : 1) - vF * DrivingDrag(topSpeed, throttleGain);
+				rb.AddForce((fwd * acc - right * math.dot(v, right) * slideKd) * grip, ForceMode.Acceleration);
+				var yaw = up * (getAdjInputTurn(inputTurn) * uMath.ClampMag(vF * 0.25f, 1) - wUp) * wheelCDamping * turnCenterGain;
+				var nG = Quat.Y(groundTopology);
+				if (math.dot(up, nG) >= math.cos(math.radians(stabilizerAngle)))
+					yaw += math.cross(up, nG) * UGen.CritDampingKs(stabilizerDamping) * stabilizerGain - (w - up * wUp) * stabilizerDamping;
+				rb.AddTorque(yaw * grip, ForceMode.Acceleration);
+			}
+			else if (isFlying)
+			{
+				if (hasWings) rb.AddForce(-up * math.dot(v, up) * wingKdY, ForceMode.Acceleration);
+				rb.AddForce(-v * (thr != 0 ? flightDrag : flightDragNoThottle), ForceMode.Acceleration);
+				var aim = new float3(getAdjInputPitch(inputPitch) * pitchCenterGain, getAdjInputTurn(inputTurn) * turnCenterGain, -right.y * stabilizerGain);
+				rb.AddTorque(Quat.Dot(q, wingKdAng * (aim - Quat.TDot(q, w))), ForceMode.Acceleration);
+			}
+			if (hasFans && (supportWheelContactCount < wheels.Length || !hasWheels))
+				rb.AddForce(fwd * thr * fanGain, ForceMode.Acceleration);
+			foreach (var b in balloons)
+				rb.AddForce(-(float3)Physics.gravity * (downForceGain * balloonKsGain) - v * (balloonKd * balloonMGain), ForceMode.Acceleration);
+		}
+
 		private void Update()
 		{
 			if (isDestroyed) return;
