@@ -44,5 +44,33 @@ namespace Tests.Gameplay
             MiniGame.Rampage.onBlockDestroyed = null; ScoreManager.scoreOrLivesChanged = null; // the HUD goes with the scene
             ScoreManager.gameMode = GameMode.death_match; GameStateManager.gameState = GameState.earlyMenus; u.VoxelLevel.voxels = null; PhotonNetwork.Disconnect();
         }
+
+        // The scoreboard button opens the team overlay: a column a team (ours first), a row a player with its lives
+        // and our own row framed; a respawn refreshes the rows.
+        [Fact]
+        public void G3_TeamOverlayListsTeamsAndLives()
+        {
+            var (_, pcs, _, _) = G2_Tests.Match(GameMode.death_match, 1, 0, 0);
+            foreach (var p in pcs) { p.livesLeft = 3; p.animator = p.gameObject.AddComponent<Animator>(); }
+            var row = Tests.UI.U3_LobbyTests.Prefab<OverlayFlagElement>(); Set(row, "genderIcons", new Sprite[2]);
+            var frame = new GameObject("frame"); frame.transform.SetParent(row.transform); Set(row, "currentPlayerFrame", new[] { frame });
+            var list = new GameObject("Flags", typeof(RectTransform)).transform;
+            var flags = Enumerable.Range(0, 2).Select(i => G1_Tests.Place<OverlayFlag>(x => { Set(x, "teamID", i); x.gameObject.AddComponent<UnityEngine.UI.LayoutElement>(); }, list)).ToList();
+            SingleMonoBehaviour<TeamOverlay>.instance = null;
+            var overlay = G1_Tests.Place<TeamOverlay>(o => { Set(o, "overlayElementPrefab", row.gameObject); Set(o, "overlayFlags", flags); });
+            EngineHost.Step();
+            Assert.False(Get<GameObject>(overlay, "overlayParent").activeSelf);
+            overlay.ToggleOverlay(); // the scoreboard button
+            Assert.True(Get<GameObject>(overlay, "overlayParent").activeSelf);
+            OverlayFlagElement[] Rows(int t) => flags[t].GetComponentsInChildren<OverlayFlagElement>(true);
+            string Lives(PlayerOrAi p) => Get<TextMeshProUGUI>(Rows(p.team).Single(r => r.player == p), "livesLabel").text;
+            Assert.Same(flags[1].transform, list.GetChild(0)); // our team's column first
+            Assert.Equal((1, 2), (Rows(1).Length, Rows(0).Length));
+            Assert.Equal((true, false), (Get<GameObject[]>(Rows(1)[0], "currentPlayerFrame")[0].activeSelf, Get<GameObject[]>(Rows(0)[0], "currentPlayerFrame")[0].activeSelf));
+            pcs[1].livesLeft = 2; // a foe lost a life and comes back
+            pcs[1].photonView.RPC("RpcPlayerRespawned", RpcTarget.All, Vector3.zero);
+            Assert.Equal(("2", "3"), (Lives(pcs[1]), Lives(pcs[2])));
+            ScoreManager.scoreOrLivesChanged = null; PhotonNetwork.Disconnect();
+        }
     }
 }

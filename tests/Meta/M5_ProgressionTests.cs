@@ -170,10 +170,9 @@ namespace Tests.Meta
             Assert.Equal(("0hr 0min", "100"), (Part<TextMeshProUGUI>(wheel, "countdownToNextReward").text, Part<TextMeshProUGUI>(wheel, "rewardLabel").text));   // both parts combined
             Assert.All(Part<List<TextMeshProUGUI>>(wheel, "labels").Skip(1), l => Assert.Contains(l.text, new[] { "5", "10" }));   // decoys on the other slots
             long credits; lock (srv.State) credits = me.Credits;
-            // the HUD's daily-reward button: shown in the commons while the wheel is available, it opens the wheel, and opening claims it
-            NetworkManager.startMode = StartMode.preLobby; PersistantSingletonMonobehaviour<NUXManager>.instance = null; Ui<NUXManager>(active: false);
-            SingleWindow<AvatarCustomizationController>.instance = null; Ui<AvatarCustomizationController>(active: false); SingleMonoBehaviour<NetworkConnectivityView>.instance = null; Ui<NetworkConnectivityView>(active: false);
-            SingleWindow<global::UI.Systems.Social.Chat.ChatManager>.instance = null; Ui<global::UI.Systems.Social.Chat.ChatManager>(active: false);
+            // the HUD's daily-reward button: shown in the commons while the wheel is available; it opens the wheel, opening claims it
+            NetworkManager.startMode = StartMode.preLobby; PersistantSingletonMonobehaviour<NUXManager>.instance = null; SingleWindow<AvatarCustomizationController>.instance = null; SingleMonoBehaviour<NetworkConnectivityView>.instance = null; SingleWindow<global::UI.Systems.Social.Chat.ChatManager>.instance = null;
+            Ui<NUXManager>(active: false); Ui<AvatarCustomizationController>(active: false); Ui<NetworkConnectivityView>(active: false); Ui<global::UI.Systems.Social.Chat.ChatManager>(active: false);
             HUDBehaviour<HUDPassiveRewardables>.instance = null; var daily = Ui<HUDPassiveRewardables>(); var button = Part<GameObject>(daily, "container");
             UIManager.Refresh(); Assert.True(button.activeSelf);
             daily.UE_ShowCalendar();
@@ -231,16 +230,17 @@ namespace Tests.Meta
             SingleWindow<EndOfMatchRewardsManager>.instance = null; MatchEndController.instance = null;
             var screen = Ui<EndOfMatchRewardsManager>(w => { var c = Get<object>(w, "_components"); foreach (var f in new[] { "creditReward", "equipmentReward", "equipmentSubstitubeReward", "rentalReward", "dummyReward", "xpReward" }) Set(c, f, Ui<EndOfMatchReward>());
                 var row = new GameObject("row"); row.transform.SetParent(w.transform); Get<Component>(c, "dummyReward").transform.SetParent(row.transform); }, active: false);   // the tutorial tile sits in its own row
-            // a gadget's pieces (1 of 3 held, 1 won): each reached one shows after the last one's animation; the gadget is not complete yet
-            var piece = Ui<EndOfMatchRewardProgressElement>(p => { Set(Get<object>(p, "_components"), "rarityColoredGraphic", p.gameObject.AddComponent<UnityEngine.UI.Image>()); Get<UnityEngine.Events.UnityEvent>(Get<object>(p, "_events"), "onShow").AddPersistentListener(p, "UE_ShowComplete"); }); Prefab(piece);
+            // a gadget's pieces (1 of 3 held, 1 won): each reached one shows when the one before ends its animation; not complete yet
+            UnityEngine.Events.UnityEvent Ev(Component o, string e) => Get<UnityEngine.Events.UnityEvent>(Get<object>(o, "_events"), e);
+            var piece = Ui<EndOfMatchRewardProgressElement>(p => { Set(Get<object>(p, "_components"), "rarityColoredGraphic", p.gameObject.AddComponent<UnityEngine.UI.Image>()); Ev(p, "onShow").AddPersistentListener(p, "UE_ShowComplete"); }); Prefab(piece);
             bool done = false, unlocked = false;
-            var gear = Ui<EndOfMatchReward>(r => { Set(Get<object>(r, "_prefabs"), "unlockProgressElement", piece); Set(Get<object>(r, "_components"), "borderGraphic", r.gameObject.AddComponent<UnityEngine.UI.Image>()); var ev = Get<object>(r, "_events");
-                Get<UnityEngine.Events.UnityEvent>(ev, "onStartIntro").AddPersistentListener(r, "UE_IntroComplete"); Get<UnityEngine.Events.UnityEvent>(ev, "onProgressComplete").AddListener(() => done = true); Get<UnityEngine.Events.UnityEvent>(ev, "onRewardAvailable").AddListener(() => unlocked = true); });
+            var gear = Ui<EndOfMatchReward>(r => { Set(Get<object>(r, "_prefabs"), "unlockProgressElement", piece); Set(Get<object>(r, "_components"), "borderGraphic", r.gameObject.AddComponent<UnityEngine.UI.Image>());
+                Ev(r, "onStartIntro").AddPersistentListener(r, "UE_IntroComplete"); Ev(r, "onProgressComplete").AddListener(() => done = true); Ev(r, "onRewardAvailable").AddListener(() => unlocked = true); });
             Set(Get<object>(screen, "_components"), "equipmentReward", gear);
             InventoryManager.GadgetRecordCache = new[] { new GadgetRecord { gadget = "g01001", cards = 1, cards_required = 3 } };
-            var colors = ScriptableObject.CreateInstance<InventorySlotColorDataCollection>(); Set(colors, "collection", new[] { ScriptableObject.CreateInstance<InventorySlotColorData>() });
-            var gadgets = ScriptableObject.CreateInstance<GadgetItemDataCollection>(); Set(gadgets, "collection", new GadgetItemData[0]);
-            SingleMonoBehaviour<DataCollectionManager>.instance = null; var dcm = Add<DataCollectionManager>(); Set(dcm, "inventorySlotColorDataCollection", colors); Set(dcm, "gadgetItemDataCollection", gadgets);
+            T Coll<T>(object items) where T : ScriptableObject { var c = ScriptableObject.CreateInstance<T>(); Set(c, "collection", items); return c; }
+            SingleMonoBehaviour<DataCollectionManager>.instance = null; var dcm = Add<DataCollectionManager>();
+            Set(dcm, "inventorySlotColorDataCollection", Coll<InventorySlotColorDataCollection>(new[] { ScriptableObject.CreateInstance<InventorySlotColorData>() })); Set(dcm, "gadgetItemDataCollection", Coll<GadgetItemDataCollection>(new GadgetItemData[0]));
             PackageYield Y(string kind, int n, string key = null) => new PackageYield { kind = kind, pkey = key ?? kind, quantity = n };
             MatchRewardsRecord For(int ugid, int credits) => new MatchRewardsRecord { player = ugid, rewards = new[] { Y("currency.credits", credits), Y("xp", 25), Y("gadgets.pip", 1, "g01001") }, bonus = new[] { Y("currency.credits", 10) }, ad_reward = new ItemPackageRecord { credit = 20 }, ad_reward_preview = new ItemPackageRecord() };
             NetworkManager.instance.RpcSendMatchEndRewards(BinaryUtils.Serialize(new[] { For(me.Ugid + 1, 99), For(me.Ugid, 40) }));   // the host's results for everyone

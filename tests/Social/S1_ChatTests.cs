@@ -165,8 +165,14 @@ namespace Tests.Social
             var yo = Messages(cm).Single(m => Text(m) == "yo");
             Assert.True(W(() => Get<TextMeshProUGUI>(Parts(yo), "usernameOutput").text == "Bob"));
             SingleWindow<PeerProfileView>.instance = null; var peer = Tests.Meta.M2_Tests.Scene<PeerProfileView>(); peer.gameObject.SetActive(false);
+            lock (srv.State) { bob.Metrics["100"] = 90; bob.Metrics["101"] = 7; }   // his stats: a viewable one with its display data, a hidden one
+            ProgressionDataManager.getPlayerMetricsDefinitionsResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<GetPlayerMetricsDefinitionsResponse>("{definitions:[{id:100,name:'Time',content:{en:{title:'Played'}},meta:{viewable:true}},{id:101,name:'X',meta:{}}]}");
+            var statData = ScriptableObject.CreateInstance<ProfileStatData>(); Set(statData, "_metricDataAssociation", new[] { new ProfileStatData.MetricDataAssociation { metric = "Time", profileStatDisplayType = ProfileStatDisplayType.Time } });
+            Set(Get<object>(peer.profileView, "_data"), "profileStatData", statData); SingleMonoBehaviour<UIManager>.instance = null; Add<UIManager>();
             yo.UE_Select(); // tapping the line opens the sender's profile
             Assert.True(W(() => peer.isPushed && Get<TextMeshProUGUI>(Get<object>(peer.profileView, "_components"), "nameLabel").text == "Bob"));
+            var stats = Get<System.Collections.Generic.List<ProfileStat>>(Parts(peer.profileView), "profileStats");
+            Assert.True(W(() => stats.Count == 1) && (Get<TextMeshProUGUI>(Parts(stats[0]), "nameLabel").text, Get<TextMeshProUGUI>(Parts(stats[0]), "valueLabel").text) == ("Played", "1h 30m"));
             peer.Pop();
             yo.Block();
             Assert.False(yo.gameObject.activeSelf);

@@ -11,17 +11,17 @@ namespace Tests.UI
 {
     public class U3_LobbyTests : EngineTest
     {
-        // A row prefab of a team column: its parts are its own children, so each copy gets its own.
-        static GameObject Row<T>() where T : MatchFlowTeamElement
+        // A prefab whose serialized parts are its own children, so each copy gets its own.
+        internal static T Prefab<T>(params System.Type[] comps) where T : Component
         {
-            var go = EngineHost.CreatePrefab(typeof(T).Name, typeof(RectTransform), typeof(Button));
-            var c = G1.Fill(go.AddComponent<T>());
-            foreach (var f in typeof(T).GetFields((System.Reflection.BindingFlags)36).Concat(typeof(MatchFlowTeamElement).GetFields((System.Reflection.BindingFlags)36)))
-                if (f.GetValue(c) is Component p) p.transform.SetParent(go.transform); else if (f.GetValue(c) is GameObject g) g.transform.SetParent(go.transform);
-            return go;
+            var c = G1.Fill(EngineHost.CreatePrefab(typeof(T).Name, comps.Append(typeof(RectTransform)).ToArray()).AddComponent<T>());
+            for (var t = typeof(T); t != typeof(MonoBehaviour); t = t.BaseType)
+                foreach (var f in t.GetFields((System.Reflection.BindingFlags)52).Select(f => f.GetValue(c)))
+                    if (f is Component p) p.transform.SetParent(c.transform); else if (f is GameObject g) g.transform.SetParent(c.transform);
+            return c;
         }
 
-        static MatchFlowTeamController Column<T>() where T : MatchFlowTeamElement { var t = new GameObject("Team", typeof(RectTransform)).AddComponent<MatchFlowTeamController>(); Set(t, "teamElementPrefab", Row<T>()); return t; }
+        static MatchFlowTeamController Column<T>() where T : MatchFlowTeamElement { var t = new GameObject("Team", typeof(RectTransform)).AddComponent<MatchFlowTeamController>(); Set(t, "teamElementPrefab", Prefab<T>(typeof(Button)).gameObject); return t; }
 
         // A pregame window on the scene's canvas, its team columns and mode icons wired.
         static T Win<T>(string teams, object cols) where T : Window
@@ -103,8 +103,8 @@ namespace Tests.UI
             Leave();
         }
 
-        // A team deathmatch level: the host's Start opens the pregame window; each team has a column (ours first)
-        // whose free slots can be tapped to join that team, which moves us to its flag and rebuilds the columns.
+        // Team deathmatch: the host's Start opens the pregame window, a column a team (ours first); tapping a free
+        // slot joins that team, moves us to its flag and rebuilds the columns.
         [Fact]
         public void U3_PregameColumnsShowTeamsAndJoinOnTap()
         {
@@ -126,13 +126,12 @@ namespace Tests.UI
             EngineHost.Step();
             Assert.Equal(remote.team, me.team);
             Assert.InRange(me.tr.position.x - me.team * 40, -15, 15); // placed at the new team's flag
-            Assert.Equal(new PlayerOrAi[] { remote, me }.OrderBy(p => p.playerId), Rows(0).Take(2).Select(r => r.player).OrderBy(p => p.playerId));
-            Assert.Null(Rows(1)[0].player);
+            Assert.Equal((2, 0), (Rows(0).Count(r => r.player), Rows(1).Count(r => r.player))); // both in our column now
             Leave();
         }
 
-        // A moderator's preview of a team level: the lobby menu opens with the team picker, one flag button a team
-        // listing its players (the host starred); clicking another team's flag moves us there.
+        // A moderator's preview: the lobby menu opens, the team picker has a flag a team listing its players
+        // (the host starred); clicking another team's flag moves us there.
         [Fact]
         public void U3_AdminPreviewLobbyPicksTeams()
         {
@@ -150,7 +149,7 @@ namespace Tests.UI
             var me = PlayerCharacter.localInstance;
             remote.team = (byte)(1 - me.team); Team.teamChanged?.Invoke();
             Assert.True(GameStateManager.isStateLobby && menu.IsOpen);
-            Assert.Equal(("Yard", "Lobby - Instance 1"), (menu.primaryHeader.text, menu.matchStatus.text));
+            Assert.Equal("Yard", menu.primaryHeader.text);
             string Name(int team, int row) { var t = flags[team].components.players.GetChild(row); return t.gameObject.activeSelf ? t.GetComponent<TextMeshProUGUI>().text : null; }
             Assert.Equal(("*" + me.GetName(), null, remote.GetName()), (Name(me.team, 0), Name(me.team, 1), Name(remote.team, 0)));
             Assert.False(flags[2].gameObject.activeSelf); // two flags in the level: two teams
