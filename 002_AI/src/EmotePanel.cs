@@ -179,9 +179,9 @@ internal sealed class EmotePanel : HUDBehaviour<EmotePanel>
 
 	private void PopulateRecent()
 	{
-		// An empty or never-saved list is seeded with the defaults, so the recents strip is never
-		// empty on first run.
-		if (UGen.IsNullOrEmpty(SettingsManager.recentEmotes))
+		// An empty saved list is seeded with the defaults, so the recents strip is never empty on
+		// first run.
+		if (SettingsManager.recentEmotes.Length == 0)
 		{
 			SettingsManager.recentEmotes = _data.defaultRecentStrings;
 		}

@@ -20,7 +20,7 @@ public static class PlayerPrefsX
             var stored = JsonConvert.DeserializeObject<string[]>(PlayerPrefs.GetString(key));
             if (stored != null) return stored;
         }
-        return defaultValue ?? (defaultSize > 0 ? new string[defaultSize] : null);
+        return defaultValue ?? new string[defaultSize];
     }
 
     public static void SetStringArray(string key, string[] value)

@@ -210,7 +210,6 @@ namespace Tests.Gameplay
             Assert.Empty(errs);
         }
 
-        // A palette prefab: a toggle and the given components, their toggle references on it.
         // The build palette as the scene wires it: one palette of one group, and the quick bar's defaults.
         internal static BlockGroup Palette(List<BuildToolItemMetadata> blocks, params BuildToolItemMetadata[] quick)
         {
@@ -232,6 +231,7 @@ namespace Tests.Gameplay
             return group;
         }
 
+        // A palette prefab: a toggle and the given components, their toggle references on it.
         static T PalettePrefab<T>(params Type[] types) where T : Component
         {
             var p = EngineHost.CreatePrefab(typeof(T).Name, typeof(RectTransform), typeof(Toggle), typeof(NewAlertElement));

@@ -20,7 +20,7 @@ namespace Tests.Social
     {
         readonly GameServer.Server srv = GameServer.Server.Start();
         readonly (StartMode, int, ServerPlayer) where = (NetworkManager.startMode, NetworkManager.commonsInstance, LoginManager.player);
-        public override void Dispose() { (NetworkManager.startMode, NetworkManager.commonsInstance, LoginManager.player) = where; LoginManager.isAdmin = false; u.BellaRenFirebase.Shutdown(); PN.Disconnect(); srv.Stop(); base.Dispose(); }   // leaving the room ends the chat subscriptions
+        public override void Dispose() { (NetworkManager.startMode, NetworkManager.commonsInstance, LoginManager.player) = where; LoginManager.isAdmin = false; ProgressionDataManager.getPlayerMetricsDefinitionsResponse = null; u.BellaRenFirebase.Shutdown(); PN.Disconnect(); srv.Stop(); base.Dispose(); }   // leaving the room ends the chat subscriptions
 
         internal static GameObject Go(string n = "go", GameObject parent = null) { var g = new GameObject(n, typeof(RectTransform)); if (parent) g.transform.SetParent(parent.transform, false); return g; }
         internal static T C<T>(GameObject parent, string n = null) where T : Component => Go(n ?? typeof(T).Name, parent).AddComponent<T>();

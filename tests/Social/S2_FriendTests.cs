@@ -20,7 +20,7 @@ namespace Tests.Social
     {
         readonly GameServer.Server srv = GameServer.Server.Start();
         readonly (StartMode, int, ServerPlayer) where = (NetworkManager.startMode, NetworkManager.commonsInstance, LoginManager.player);
-        public override void Dispose() { (NetworkManager.startMode, NetworkManager.commonsInstance, LoginManager.player) = where; LoginManager.isAdmin = false; Fresh(FriendManager.instance); /* drop this test's view handlers */ u.BellaRenFirebase.Shutdown(); Photon.Pun.PhotonNetwork.Disconnect(); srv.Stop(); base.Dispose(); }
+        public override void Dispose() { (NetworkManager.startMode, NetworkManager.commonsInstance, LoginManager.player) = where; LoginManager.isAdmin = false; ProgressionDataManager.getPlayerMetricsDefinitionsResponse = null; Fresh(FriendManager.instance); /* drop this test's view handlers */ u.BellaRenFirebase.Shutdown(); Photon.Pun.PhotonNetwork.Disconnect(); srv.Stop(); base.Dispose(); }
 
         // A manager singleton outlives scenes: its lists and listeners start empty for each test.
         internal static void Fresh(object manager)

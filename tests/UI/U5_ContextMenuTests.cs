@@ -82,13 +82,13 @@ namespace Tests.UI
             Input.mousePosition = new Vector3(-500, -500); Input.SetMouseButton(1, true); EngineHost.Step(1); Input.SetMouseButton(1, false);
             Assert.False(menu.gameObject.activeSelf); // a click outside closes it
 
-            Row("Arena").RemoveFromRanked(); // the menu's button: the tag leaves the live level, the list is fetched again
+            Row("Arena").AdminContextMenu(); Row("Arena").RemoveFromRanked(); // the menu's button: the tag leaves the live level, the list is fetched again
             Assert.True(Wait(() => { lock (srv.State) return srv.State.Levels[arena].Tags.SequenceEqual(new[] { "pc" }); }));
             Assert.True(Wait(() => index.gridView.MenuItems.Any(m => m.activeSelf && m.GetComponent<AdminIndexElement>().LevelRecord is { isRanked: false, title: "Arena" })));
             Row("Arena").AdminContextMenu();
             Assert.Contains("addToRanked", Shown(Row("Arena")));
 
-            Row("Castle").UE_RejectSelectedLevel();
+            Row("Castle").AdminContextMenu(); Row("Castle").UE_RejectSelectedLevel(); // reject, from its menu
             Assert.True(Wait(() => { lock (srv.State) return srv.State.Levels[castle].RejectedAt != null; }));
         }
 
