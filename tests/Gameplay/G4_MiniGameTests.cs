@@ -8,6 +8,13 @@ namespace Tests.Gameplay
 {
     public class G4_Tests : EngineTest
     {
+        public override void Dispose() // what Match() set, back to the game's start values
+        {
+            ScoreManager.gameMode = GameMode.destruction; ScoreManager.teamPoints = default; NetworkManager.startMode = StartMode.overmap; GameStateManager.gameState = GameState.earlyMenus;
+            PlayerCharacter.localInstance = null; PlayerOrAi.all.Clear(); PlayerCharacter.allPlayers.Clear(); Tag.itChanged = null;
+            base.Dispose();
+        }
+
         static PlayerCharacter Pc(int actor, Vector3 pos)
         {
             var go = new GameObject("pc" + actor); go.SetActive(false);

@@ -36,8 +36,8 @@ namespace Tests.Gameplay
             LoginManager.player = new ServerPlayer { meta = new ServerPlayer.Meta(), states = new int[0] };
             var potato = ScriptableObject.CreateInstance<GadgetItemData>(); // the default gadget, whose hit effect a hammer blow shows
             potato.WeaponFamilyId = WeaponFamily.potatoGun; potato.Tier = 1; potato.IndexInTier = 2; potato.CollisionEffectPrefab = gsm.hitEffectZap[0];
-            var rec = new GadgetRecord { gadget = "g01002" }; Set(rec, "gadgetItemData", potato);
-            InventoryManager.GadgetRecordCache = new[] { rec };
+            var rec = new GadgetRecord { gadget = "g01002", stats = new GadgetStats() }; Set(rec, "gadgetItemData", potato); // with the stats the server sends
+            InventoryManager.GadgetRecordCache = new[] { rec }; Tests.Meta.M6_Tests.SetStatic<InventoryManager>("currentGadgetLoadout", new GadgetRecord[3]); // an empty loadout takes the cached gadget
             return pc;
         }
 
@@ -164,6 +164,9 @@ namespace Tests.Gameplay
             Assert.False(pc.hasBfg); // worn off
             EngineHost.RunFor(9f);
             Assert.True(reload == null); // an untaken pickup lasts 30 s
+            Gun<HandHeldWeapon>(WeaponFamily.potatoGun, null); pc.CmdSetWeapon(WeaponFamily.potatoGun); EngineHost.RunFor(1f);
+            pc.rb.position = pc.transform.position = Vector3.zero; pc.rb.velocity = Vector3.zero; pc.CurrentWeapon.shotsLeft = 1; reload = Pickup(BuffType.reload, 0.1f); EngineHost.Step(2);
+            Assert.Equal((true, 5), (reload == null, pc.CurrentWeapon.shotsLeft)); // holding a gun: taken, the clip refilled
         }
     }
 }

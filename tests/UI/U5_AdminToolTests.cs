@@ -267,16 +267,17 @@ namespace Tests.UI
             SingleMonoBehaviour<UIManager>.instance = null; Add<UIManager>();
             var row = EngineHost.CreatePrefab("row", typeof(RectTransform), typeof(AdminIndexElement));
             var el = row.GetComponent<AdminIndexElement>();
-            foreach (var f in typeof(AdminIndexElement).GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(f => f.IsDefined(typeof(SerializeField), false)))
+            foreach (var f in new[] { typeof(AdminIndexElement), typeof(IndexElement) }.SelectMany(t => t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)).Where(f => f.IsDefined(typeof(SerializeField), false)))
             {
                 var go = new GameObject(f.Name); go.transform.SetParent(row.transform);
                 if (f.FieldType == typeof(GameObject)) f.SetValue(el, go); else if (f.FieldType != typeof(AdminContextMenuController)) f.SetValue(el, go.AddComponent(f.FieldType));
             }
-            var title = new GameObject("title").AddComponent<TextMeshProUGUI>(); title.transform.SetParent(row.transform); Set(el, "title", title);
+            Set(Get<DaldatecRatingController>(el, "daldatecRating"), "ratingStars", new UnityEngine.UI.Button[0]); // the stars, left out here
             var go2 = new GameObject("Admin"); go2.SetActive(false);
             var index = go2.AddComponent<AdminIndexController>();
             index.gridView = go2.AddComponent<LevelScrollList>(); Set(index.gridView, "elementPrefab", row);
             index.multiActionModal = new GameObject("multi").AddComponent<LevelAdminActions>();
+            index.hiddenGameModes = new[] { new GameObject("rampageFilter") }; // the filter buttons only admins see
             SingleWindow<AdminIndexController>.instance = null; go2.SetActive(true);
             return index;
         }
@@ -286,7 +287,7 @@ namespace Tests.UI
         {
             var castle = Level("Castle", false, bob.Ugid); var moat = Level("Moat", false, bob.Ugid); Level("Hill", true, bob.Ugid);
             var index = Index();
-
+            Assert.True(Wait(() => index.gridView.MenuItems.Count(m => m.activeSelf) == 3) && index.hiddenGameModes[0].activeSelf); // opened: all levels, the admin's filters shown
             index.FilterPending();
             Assert.True(Wait(() => index.gridView.MenuItems.Count(m => m.activeSelf) == 2)); // the two pending levels only
             AdminIndexElement Row(string t) => index.gridView.MenuItems.Select(m => m.GetComponent<AdminIndexElement>()).First(r => r.gameObject.activeSelf && Get<TextMeshProUGUI>(r, "title").text == t);
