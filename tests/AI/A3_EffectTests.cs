@@ -11,6 +11,24 @@ namespace Tests.AI
     {
         public override void Dispose() { G6.Forget(); AIManager.allAis.Clear(); A3_AgentTests.ClearPopups(); base.Dispose(); }
 
+        // A baddie's melee blast hurts the players of another team in its reach, never the baddie or its team mates.
+        [Fact]
+        public void A3_MeleeBlastSparesItsTeam()
+        {
+            var me = G6.Me(); // team 1
+            Add<LightManager>(); Tests.Meta.M5_Tests.Ui<HUDEdgeEffectManager>(); Tests.Meta.M5_Tests.Ui<DeluxeTonemapper>(); GameStateManager.gameStarted = true; // a match under way
+            var mode = ScoreManager.gameMode; ScoreManager.gameMode = GameMode.time_trial; // teams
+            A3_AgentTests.AgentPrefab("Meleer", AIType.small, new SequenceNode("Attack",
+                new ActionNode("Target", c => c.Set<PlayerOrAi>("targetPlayer", me)), new MeleeAttack("Melee"))).GetComponent<AgentController>().baseStats.maxAttackRange = 4;
+            Assert.True(AIManager.SpawnNoLimit("Meleer", new Vector3(0, 0, 3)));
+            var meleer = AIManager.allAis[^1]; meleer.rb.isKinematic = true; meleer.team = 2;
+            var (mate, far) = (G6.Enemy(new Vector3(2, 0, 3)), G6.Enemy(new Vector3(0, 0, 12))); far.team = 1; // a team mate beside it; a foe out of reach
+            me.rb.isKinematic = true;
+            EngineHost.RunFor(3f); // a swing at once, another after 2.5 s, past their spawn shield
+            Assert.Equal((90f, 100f, 100f, 100f), (me.hp, meleer.hp, mate.hp, far.hp));
+            ScoreManager.gameMode = mode;
+        }
+
         // A whirling agent drains the players in its reach: a life-force line to each, hidden while one is away, gone with the whirl.
         [Fact]
         public void A3_WhirlSucksLifeAlongALineToThePlayer()

@@ -56,8 +56,10 @@ namespace Tests.AI
             Assert.True(EngineHost.RunUntil(() => Balls().Length > 0, 600)); // in shooting range, unarmed: it lobs bowling balls
             Assert.Equal(3, Balls().Length); // a medium baddie throws a fan of three
             Assert.All(Balls(), b => Assert.True((int)b.InstantiationData[0] == a.id && ((Vector3)b.InstantiationData[1]).z > 5));
+            float hp = a.hp;
             Assert.True(EngineHost.RunUntil(() => State() == "doingAttack", 600), State() + a.transform.position);
             Assert.True(EngineHost.RunUntil(() => State() == "paused", 120)); // swung, then pauses for 4/skill seconds
+            Assert.Equal(hp, a.hp); // its own blast spared it
             PhotonNetwork.LocalPlayer.SetSkill(0.25f);
             Assert.True(EngineHost.RunUntil(() => State() == "gotoPlayer", 600));
             EngineHost.Step(2);

@@ -64,6 +64,38 @@ namespace Tests.Gameplay
             Assert.True(c.position.x > 2f && c.forward.x > 0.3f); // fired straight ahead, it turned toward the bot aside
         }
 
+        // A rocket's blast burns and drains the foes in its reach, never the shooter's side; in free-for-all only the shooter is spared.
+        [Fact]
+        public void G7_RocketBlastBurnsFoesAndSparesItsSide()
+        {
+            var pc = G6.Me();
+            Add<LightManager>(); Tests.Meta.M5_Tests.Ui<HUDEdgeEffectManager>(); Tests.Meta.M5_Tests.Ui<DeluxeTonemapper>(); GameStateManager.gameStarted = true; GameStateManager.gameState = GameState.destruction; // a match under way
+            var rocket = G6.Projectile<Rocket>("Rocket", 5f).GetComponent<Rocket>();
+            rocket.fireDamagePerSecond = 4; rocket.effectDuration = 4; rocket.hpSteal = 0.25f; // a fire, hp-steal rocket's stats
+            G6.Gun<HandHeldWeapon>(WeaponFamily.bazooka, rocket.gameObject);
+            var mode = ScoreManager.gameMode; ScoreManager.gameMode = GameMode.time_trial; // teams
+            var foe = G6.Enemy(new Vector3(0, 0, 8)); var mate = G6.Enemy(new Vector3(2, 0, 8)); mate.team = pc.team;
+            G1_Tests.Path(foe.transform, "OnFireFX");
+            Armed(WeaponFamily.bazooka).CurrentWeapon.aimAssist = 0;
+            pc.hp = 50;
+            Click();
+            EngineHost.RunFor(0.5f);
+            Assert.Equal((20f, 100f), (foe.hp, mate.hp)); // blown up on the foe: its team mate untouched
+            EngineHost.RunFor(4f);
+            Assert.Equal((4f, 70f), (foe.hp, pc.hp)); // burnt 4 a second over the 4 s; the shooter given 80 x 0.25 back
+
+            ScoreManager.gameMode = GameMode.death_match; rocket.hpSteal = 0; // free-for-all
+            var go = new GameObject("other", typeof(SphereCollider)); go.SetActive(false); go.transform.position = new Vector3(2, 0, 0);
+            var other = go.AddComponent<PlayerCharacter>(); other.photonView = go.AddComponent<PhotonView>(); other.photonView.OwnerActorNr = 9; // another player (of the same team number), run here
+            other.rb = go.AddComponent<Rigidbody>(); other.rb.isKinematic = true; other.enabled = false; go.SetActive(true); other.hp = 100; other.livesLeft = 1; other.team = pc.team;
+            PlayerCharacter.allPlayers.Add(other);
+            var wall = new GameObject("wall", typeof(BoxCollider)).transform; wall.position = new Vector3(0, 0, 3); wall.localScale = new Vector3(10, 10, 1); // just ahead: the shooter in the blast too
+            Click();
+            EngineHost.RunFor(0.5f);
+            Assert.Equal((20f, 70f), (other.hp, pc.hp)); // both in the blast: only the shooter spared
+            GameStateManager.gameState = GameState.earlyMenus; ScoreManager.gameMode = mode;
+        }
+
         [Fact]
         public void G7_BoomerangComesBackWithItsRound()
         {
