@@ -104,6 +104,11 @@ namespace Tests.AI
             EngineHost.RunFor(2f);
             Assert.Equal((4, false), (g.supportWheelContactCount, g.isFlying)); // its shocks hold it up; no driver, no drift
             Assert.True(Mathf.Abs(g.rb.velocity.y) < 0.05f && new Vector2(g.transform.position.x - 3, g.transform.position.z).magnitude < 0.01f, g.transform.position.ToString());
+            g.inputThrottle = 1; sbyte top = 0; // full throttle from rest: it climbs the gears, each shift coasting through the clutch
+            for (var i = 0; i < 480; i++) { EngineHost.Step(1); Assert.True(g.gear >= top, $"{i}: gear {g.gear} after {top}"); top = g.gear; } // 8 s
+            Assert.True(top >= 2 && Mathf.Abs(g.rb.velocity.magnitude / g.topSpeed - 1) < 0.15f, g.rb.velocity.magnitude + " of " + g.topSpeed);
+            g.inputThrottle = 0; EngineHost.RunFor(4f); // released, it rolls to a stop
+            Assert.True(g.rb.velocity.magnitude < 0.05f, g.rb.velocity.ToString());
             float Slowed(float throttle)
             {
                 g.rb.velocity = g.transform.forward * 8; g.inputThrottle = throttle; g.gear = 3; // in top gear: no shift, no clutch

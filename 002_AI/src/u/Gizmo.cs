@@ -2035,7 +2035,7 @@ namespace u
 			if (!isFlying && !isTractionDisabled)
 			{
 				var grip = (float)supportWheelContactCount / wheels.Length;
-				var acc = thr == 0 ? -uMath.ClampMag(vF / dt, autoDragGain)
+				var acc = thr == 0 && inputThrottle != 0 ? 0 : thr == 0 ? -uMath.ClampMag(vF / dt, autoDragGain)
 					: thr * throttleGain * (thr * vF < brakeThresh ? engineGainBrake : 1) - vF * DrivingDrag(topSpeed, throttleGain);
 				rb.AddForce((fwd * acc - right * math.dot(v, right) * slideKd) * grip, ForceMode.Acceleration);
 				var yaw = up * (getAdjInputTurn(inputTurn) * uMath.ClampMag(vF * 0.25f, 1) - wUp) * wheelCDamping * turnCenterGain;
