@@ -32,6 +32,18 @@ namespace Tests.EvviNexLib
             Assert.Equal(new[] { "p", "a" }, log);
             Assert.True(done && !a.Exists());
 
+            // a wait of no time still gives up the frame: PerSecond(0) acts once a frame until stopped, a yielded 0 resumes next frame
+            log.Clear();
+            int calls = 0;
+            TRoutine per = default;
+            per = TRoutine.Start(TRoutine.PerSecond(() => { if (++calls == 3) per.Stop(); }, 0f));
+            TRoutine.Start(Count(log, "zero", 0f));
+            EngineHost.Step(1);
+            Assert.True(calls == 1 && log.Count == 0);
+            EngineHost.Step(3);
+            Assert.True(calls == 3 && !per.Exists());
+            Assert.Equal(new[] { "zero" }, log);
+
             // frames, condition, combine and race
             log.Clear();
             bool go = false;

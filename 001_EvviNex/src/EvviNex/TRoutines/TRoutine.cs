@@ -140,11 +140,11 @@ namespace EvviNex.TRoutines
 
         public static IEnumerator WaitSeconds(float seconds)
         {
-            while (seconds > WaitEpsilon)
+            do
             {
                 yield return null;
                 seconds -= RoutineUnityHost.DeltaTime;
-            }
+            } while (seconds > WaitEpsilon);
         }
 
         /// <summary>Seconds of unscaled time.</summary>
