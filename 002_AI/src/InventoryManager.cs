@@ -937,6 +937,7 @@ public class InventoryManager
 
     public static void InitializeGadgetsOnStartup()
     {
+        u.Server.GetPipsSku(LoginManager.settingsRecord.gadgetPipPriceSku, UpdateGadgetCrystalPips, error => UpdateGadgetCrystalPips(null));
         SingleWindow<InventoryMenuController>.instance?.GetPlayersGadgets(InitializeGadgets);
     }
 

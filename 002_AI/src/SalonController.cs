@@ -289,7 +289,7 @@ public class SalonController : SingleMonoBehaviourAuto<SalonController>
         SetSkinColor(dye, false);
 
         // set body type to what the rented character has from their saved data
-        var body = AvatarItemManager.GetBodyType(Mathf.Clamp(LoginManager.character.appearance.bodyType, 1, 2));
+        var body = AvatarItemManager.GetBodyType(Mathf.Clamp(LoginManager.character.appearance.bodyType + 1, 1, 2));
         SetBody(body, false);
         
         // save to player props 

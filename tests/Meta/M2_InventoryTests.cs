@@ -22,7 +22,7 @@ namespace Tests.Meta
             Add<u.Server>();
         }
 
-        public override void Dispose() { srv.Stop(); M6_Tests.Clean(); ProgressionDataManager.playerForceFactorResponse = null; base.Dispose(); }
+        public override void Dispose() { srv.Stop(); M6_Tests.Clean(); ProgressionDataManager.playerForceFactorResponse = null; GadgetRecord.GadgetPipPrice = -1; base.Dispose(); }
 
         // Wires a scene object's serialized references as the scene file would: child objects and components, empty lists, nested data.
         internal static T Fill<T>(T target, int depth = 1) where T : class
@@ -128,7 +128,8 @@ namespace Tests.Meta
                 me.GadgetLoadouts[0] = new List<string>(); // no loadout made yet
                 me.Tokens[(int)TokenRecord.Type.treasure] = 2;
                 me.Appearance = Newtonsoft.Json.JsonConvert.SerializeObject(new AvatarOutfitData { itemIDs = new int[11], altIDs = new int[11], primaryDyeIDs = new int[11], teamDyeIDs = new int[11] }); // a saved avatar
-                srv.State.Settings["GADGET.PIP.PRICE.SKU"] = 9; srv.Skus[9] = JObject.Parse("{id:9,prices:[{id:90,crystal:{base_price:1}}]}");
+                srv.State.Settings["GADGET.PIP.PRICE.SKU"] = 9; srv.Skus[9] = JObject.Parse("{id:9,prices:[{id:90,crystal:{base_price:2,discounted_price:2}}]}"); // a pip costs 2 crystals
+                LoginManager.settingsRecord = Newtonsoft.Json.JsonConvert.DeserializeObject<SettingsRecord>(Newtonsoft.Json.JsonConvert.SerializeObject(srv.State.Settings)); // handed out at sign-in
             }
             M6_Tests.ResetCatalog();
             TokenRecord.all = new[] { new TokenRecord((int)TokenRecord.Type.treasure, 2, 0) }; // loaded at sign-in
@@ -184,15 +185,15 @@ namespace Tests.Meta
             menu.Pop();
             Assert.True(W.Wait(() => { lock (srv.State) return me.GadgetLoadouts[1].SequenceEqual(new[] { "g01001", "g01002" }); }));
 
-            // the info card of the half-crafted gadget: buy the 3 missing cards (2 crystals each) with pips
+            // the info card of the half-crafted gadget: buy the 3 missing cards (2 pips each) with crystals; the card's price is what the server charges
             SingleWindow<VendingMachineMenu>.instance = null; Scene<VendingMachineMenu>(); // refreshed after a claim
             var card = Scene<InventoryGadgetInfoMenuController>(c => Get<InventorySlotPurchaseButton>(c, "purchaseToUnlockAndOwnButton").gameObject.AddComponent<ButtonEvent>());
             var rec = InventoryManager.GetGadgetRecordByFriendlyId("g02001");
-            Assert.Equal(6, rec.CrystalPriceValue);
+            Assert.Equal(12, rec.CrystalPriceValue);
             card.Push(rec);
             Get<InventorySlotPurchaseButton>(card, "purchaseToUnlockAndOwnButton").ButtonEvent.onClick[0].Invoke();
             Assert.True(W.Wait(() => { lock (srv.State) return me.Gadgets.Contains("g02001"); }));
-            lock (srv.State) Assert.Equal(14, me.Crystals);
+            lock (srv.State) Assert.Equal(20 - 12, me.Crystals);
             Assert.True(W.Wait(() => InventoryManager.GetGadgetRecordByFriendlyId("g02001").State == GadgetState.OWNED));
             Assert.True(W.Wait(() => !On(Slot(view, "2-1"), "lockedImage")));
         }

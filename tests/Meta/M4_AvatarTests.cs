@@ -296,7 +296,7 @@ namespace Tests.Meta
         [Fact]
         public void M4_OutfitRentedForAnAdComesOffAfterTenMinutes()
         {
-            lock (srv.State) me.Appearance = Newtonsoft.Json.JsonConvert.SerializeObject(new AvatarOutfitData { itemIDs = new int[11], altIDs = new int[11], primaryDyeIDs = new int[11], teamDyeIDs = new int[11], hairDyeId = 3, skinColorId = 2, bodyType = 2 });
+            lock (srv.State) me.Appearance = Newtonsoft.Json.JsonConvert.SerializeObject(new AvatarOutfitData { itemIDs = new int[11], altIDs = new int[11], primaryDyeIDs = new int[11], teamDyeIDs = new int[11], hairDyeId = 3, skinColorId = 2, bodyType = (int)BodyType.Straight }); // saved zero-based
             Scene();
             Photon.Pun.PhotonNetwork.ConnectUsingSettings(); EngineHost.Step(); Photon.Pun.PhotonNetwork.JoinOrCreateRoom("c2", null, null); EngineHost.Step(); // in a room: others see the outfit
             QualityManager.memory = QualityManager.Memory.high; SingleMonoBehaviour<AdManager>.instance = null; var ads = Add<AdManager>();
