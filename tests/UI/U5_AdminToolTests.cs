@@ -68,6 +68,7 @@ namespace Tests.UI
             var ugid = Input(); var duration = Input(); var reason = Input();
             Set(c, "ugidInput", ugid); Set(c, "durationInput", duration); Set(c, "reasonInput", reason);
             foreach (var n in new[] { "durationObject", "reasonObject", "banTypeDropDown", "successScreen", "sendJuice", "deselectBanType" }) Set(c, n, new GameObject(n));
+            Get<GameObject>(c, "successScreen").SetActive(false); // shown once a reply is in
             Set(c, "banTypeText", new GameObject("t").AddComponent<TextMeshProUGUI>());
             Set(c, "usersInInstance", new GameObject("u").AddComponent<TextMeshProUGUI>());
             Set(d, "suspendText", "Suspend"); Set(d, "unbanText", "Unban");
@@ -88,8 +89,7 @@ namespace Tests.UI
             Assert.False(r.Allowed);
             Assert.Equal("griefing", r.Note);
             Assert.InRange((DateTime.Parse(r.EndedAt).ToUniversalTime() - DateTime.UtcNow).TotalHours, 47, 49);
-            EngineHost.RunFor(3f);
-            Assert.True(Get<GameObject>(c, "successScreen").activeSelf);
+            Assert.True(Wait(() => Get<GameObject>(c, "successScreen").activeSelf)); // the reply, then 2.5 s of spinner: applying again is let through
 
             tool.UE_SwitchBanTypeToUnban();
             tool.UE_Apply();

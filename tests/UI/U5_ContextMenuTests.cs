@@ -92,7 +92,7 @@ namespace Tests.UI
             Assert.True(Wait(() => { lock (srv.State) return srv.State.Levels[castle].RejectedAt != null; }));
         }
 
-        // The action modal's other dialogs: feature, remove from quick match (only the tags it has, accept needs one ticked), reject, delete.
+        // The action modal's other dialogs: delete, feature, remove from quick match (only the tags it has, accept needs one ticked), reject.
         [Fact]
         public void U5_ActionModalFeaturesUnlistsRejectsAndDeletes()
         {
@@ -101,6 +101,11 @@ namespace Tests.UI
             var modal = index.actionModal; var group = index.GetComponent<CanvasGroup>();
             T M<T>(string f) => Get<T>(modal, f);
             void Accept() { M<UnityEngine.UI.Button>("acceptButton").onClick.Invoke(); Assert.True(group.interactable && !modal.gameObject.activeSelf); }
+
+            Row("Moat").OpenDeleteDialog(); // first, while the records delete looks up are the listed ones (each accept below fetches them again)
+            Assert.Equal("Delete", M<TextMeshProUGUI>("acceptButtonLabel").text);
+            Accept();
+            Assert.True(Wait(() => { lock (srv.State) return srv.State.Levels[moat].DeletedAt != null; }));
 
             Row("Arena").OpenAddToFeaturedDialog();
             Assert.Equal("Feature this DALDATEC", M<TextMeshProUGUI>("header").text);
@@ -119,10 +124,7 @@ namespace Tests.UI
             Row("Castle").OpenRejectDialog();
             Assert.True(M<GameObject>("rejectGroup").activeSelf);
             Accept();
-            Row("Moat").OpenDeleteDialog();
-            Assert.Equal("Delete", M<TextMeshProUGUI>("acceptButtonLabel").text);
-            Accept();
-            Assert.True(Wait(() => { lock (srv.State) return srv.State.Levels[castle].RejectedAt != null && srv.State.Levels[moat].DeletedAt != null; }));
+            Assert.True(Wait(() => { lock (srv.State) return srv.State.Levels[castle].RejectedAt != null; }));
         }
     }
 }
