@@ -363,7 +363,7 @@ public class MailboxAdminTool : SingleMonoBehaviour<MailboxAdminTool> {
         // The file lives under persistentDataPath, so it persists across app restarts.
         string path = Application.persistentDataPath+"/past_messages.json";
         string json = JsonConvert.SerializeObject(_pastMessages.ToArray());
-        byte[] fileBytes = Encoding.ASCII.GetBytes(json);
+        byte[] fileBytes = Encoding.UTF8.GetBytes(json);
         File.WriteAllBytes(path, fileBytes);
     }
     /// <summary>
@@ -381,7 +381,7 @@ public class MailboxAdminTool : SingleMonoBehaviour<MailboxAdminTool> {
         string path = Application.persistentDataPath + "/past_messages.json";
         if (File.Exists(path) == false) return;
         byte[] fileBytes = File.ReadAllBytes(path);
-        string json = Encoding.ASCII.GetString(fileBytes);
+        string json = Encoding.UTF8.GetString(fileBytes);
         if (json == string.Empty) return;
 
         _pastMessages = new List<PastMessage>((PastMessage[])JsonConvert.DeserializeObject(json, typeof(PastMessage[])));

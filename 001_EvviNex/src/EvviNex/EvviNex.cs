@@ -1046,7 +1046,7 @@ namespace EvviNex
             
             // JSONUtility only decodes ASCII / UTF8, so encode with it.
             // Newtonsoft does the same, this is just faster/more optimal for unity
-            return Encoding.ASCII.GetBytes(jsonString);
+            return Encoding.UTF8.GetBytes(jsonString);
         }
 
         /// <summary>
@@ -1060,7 +1060,7 @@ namespace EvviNex
             string jsonString = JsonHelper.ToJson(toSerialize, true);
             // JSONUtility only decodes ASCII / UTF8, so encode with it.
             // Newtonsoft does the same, this is just faster/more optimal for unity
-            return Encoding.ASCII.GetBytes(jsonString);
+            return Encoding.UTF8.GetBytes(jsonString);
         }
 
         /// <summary>
@@ -1073,7 +1073,7 @@ namespace EvviNex
         {
             // JSONUtility only decodes ASCII / UTF8, so encode with it.
             // Newtonsoft does the same, this is just faster/more optimal for unity
-            return JsonUtility.FromJson<T>(System.Text.Encoding.ASCII.GetString(byteArray));
+            return JsonUtility.FromJson<T>(System.Text.Encoding.UTF8.GetString(byteArray));
         }
 
         /// <summary>
@@ -1086,7 +1086,7 @@ namespace EvviNex
         {
             // JSONUtility only decodes ASCII / UTF8, so encode with it.
             // Newtonsoft does the same, this is just faster/more optimal for unity
-            return JsonHelper.FromJson<T>(System.Text.Encoding.ASCII.GetString(byteArray));
+            return JsonHelper.FromJson<T>(System.Text.Encoding.UTF8.GetString(byteArray));
         }
         #endregion JSON Serialization/Deserialization
         
