@@ -330,8 +330,8 @@ namespace EvviNex
         /// Setting localPosition and then anchoredPosition to the same value leaves
         /// anchoredPosition as the final value. localPosition z is reset to 0 on every call.
         /// </summary>
-        public static void SetPosX(this RectTransform rectTransform, float posX) { rectTransform.localPosition = new Vector2(posX, rectTransform.localPosition.y); rectTransform.anchoredPosition = rectTransform.localPosition; }
-        public static void SetPosY(this RectTransform rectTransform, float posY) { rectTransform.localPosition = new Vector2(rectTransform.localPosition.x, posY); rectTransform.anchoredPosition = rectTransform.localPosition; }
+        public static void SetPosX(this RectTransform rectTransform, float posX) { rectTransform.localPosition = new Vector2(posX, rectTransform.localPosition.y); rectTransform.anchoredPosition = new Vector2(posX, rectTransform.anchoredPosition.y); }
+        public static void SetPosY(this RectTransform rectTransform, float posY) { rectTransform.localPosition = new Vector2(rectTransform.localPosition.x, posY); rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x, posY); }
         public static void SetPosXY(this RectTransform rectTransform, float posX, float posY) { rectTransform.localPosition = new Vector2(posX, posY); rectTransform.anchoredPosition = rectTransform.localPosition; }
         public static void SetPosXY(this RectTransform rectTransform, Vector2 posXY) { rectTransform.localPosition = posXY; rectTransform.anchoredPosition = posXY; }
 
