@@ -21,7 +21,7 @@ namespace EvviNex.UI
     
     /// <summary>
     /// The RectTransform is sized in pixels and then scaled down so that the canvas measures
-    /// worldCanvasSizeInMeters on each axis.
+    /// worldCanvasSizeInMeters wide and keeps its aspect ratio.
     /// </summary>
     public class BellaRenWorldSpaceCanvas : BellaRenCanvas
     {
@@ -75,11 +75,11 @@ namespace EvviNex.UI
             // Set the scale of the RectTransform object to the world-canvas size divided by the targetResolution.
             // This is how we get the proper aspect ratio using width and height for our world canvas.
             float size = worldCanvasSizeInMeters / newResolution.x;
-            // Each axis is scaled on its own, for example 1 m over 1920 by 1080 gives a scale of
-            // about 0.00052 by 0.00093, so the canvas ends up 1 m square in world space whatever
+            // Both axes use the width's scale factor, for example 1 m over 1920 by 1080 gives a
+            // scale of about 0.00052, so the canvas is 1 m wide in world space and keeps
             // the pixel aspect ratio.
             float size2 = worldCanvasSizeInMeters / newResolution.y;
-            var localScale = new Vector3(size, size2, 1);
+            var localScale = new Vector3(size, size, 1);
             RectTransform.SetLocalScale(localScale);
         }
         #endregion
