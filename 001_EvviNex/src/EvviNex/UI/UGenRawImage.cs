@@ -46,8 +46,7 @@ namespace EvviNex.UI
 
         #region Textures/AspectRatio Setter Methods
         /// <summary>
-        /// Writes the new texture to the RawImage, but the fitter is then updated from the
-        /// serialized field, which also overwrites that texture.
+        /// Writes the new texture to the RawImage, then updates the fitter from that texture.
         /// </summary>
         private void UpdateRawImageTexture(Texture newTexture)
         {
@@ -60,7 +59,9 @@ namespace EvviNex.UI
         /// </summary>
         public void UpdateImageWithAspectRatio()
         {
-            // The serialized texture always wins over anything set on the RawImage directly.
+            // A texture set on the RawImage directly is kept and stored in the serialized field.
+            if (RawImage.texture != null)
+                rawImageTexture = RawImage.texture;
             RawImage.texture = rawImageTexture;
             if (rawImageTexture != null)
             {
