@@ -176,12 +176,12 @@ namespace Tests.EvviNexLib
             mesh.CalculateAndApplyScaling();
             Assert.Equal(300f, mesh.transform.localScale.y);
 
-            // UGenRectTransformTween: grows to 1.5x in a second, then yoyos back
+            // UGenRectTransformTween: grows to its set size in a second, then yoyos back
             var tw = Ui<UGenRectTransformTween>("tween");
-            tw.RectTransform.sizeDelta = new Vector2(200, 100);
+            tw.RectTransform.sizeDelta = new Vector2(200, 100); Set(tw, "sizeToTweenTo", new Vector2(400, 150));
             tw.StartTween();
             EngineHost.RunFor(1f);
-            Assert.InRange(tw.RectTransform.sizeDelta.x, 290f, 300f);
+            Assert.InRange(tw.RectTransform.sizeDelta.x, 390f, 400f);
             EngineHost.RunFor(1f);
             Assert.InRange(tw.RectTransform.sizeDelta.y, 100f, 105f);
 

@@ -66,15 +66,12 @@ namespace EvviNex.UI
         public void StartTween()
         {
             Vector2 startingSizeDelta = RectTransform.sizeDelta;
-            // The target is always 1.5 times the current size, so sizeToTweenTo is not used; a
-            // 200x100 rect tweens to 300x150.
-            Vector2 tweenToSizeDelta = RectTransform.sizeDelta * 1.5f;
-            // Duration is fixed at one second here, so animationTimeInSeconds has no effect on
-            // this tween.
-            rectTransformTween = TweenShortcuts.SizeDeltaTo(RectTransform, tweenToSizeDelta, 1, Axis.Both).Ease(animationCurve);
-            // Called without arguments, so the loop count stays -1 and mirroring stays false
-            // whatever the inspector fields hold.
-            SetTweenLoopMode(ref rectTransformTween);
+            // The target is the configured sizeToTweenTo.
+            Vector2 tweenToSizeDelta = sizeToTweenTo;
+            // Duration comes from animationTimeInSeconds.
+            rectTransformTween = TweenShortcuts.SizeDeltaTo(RectTransform, tweenToSizeDelta, animationTimeInSeconds, Axis.Both).Ease(animationCurve);
+            // Passes the loop count and mirroring set in the inspector.
+            SetTweenLoopMode(ref rectTransformTween, numberOfLoops, isMirrored);
             // Restart replaces any running size tween, so pressing the button again starts from
             // the size reached so far.
             rectTransformTweenTRoutine = rectTransformTweenTRoutine.Restart(rectTransformTween);
