@@ -67,13 +67,14 @@ public class KochavaManager : SingleMonoBehaviour<KochavaManager>
             selectedAppGuid = appGuids.Where(g => g.Region == AppStoreRegion.PH).FirstElement(null);
         }
 
-        // The editor GUID is kept as the fallback whenever the selected entry's Android GUID is
-        // empty.
+        // The editor GUID is kept as the fallback whenever the selected entry's GUID for this
+        // platform is empty.
         var appGUID = appGUID_UnityEditor;
+        var platformGUID = selectedAppGuid == null ? "" : Application.platform == RuntimePlatform.IPhonePlayer ? selectedAppGuid.appGUID_iOS : selectedAppGuid.appGUID_Android;
 
-        if (selectedAppGuid.appGUID_Android.Length > 0)
+        if (!string.IsNullOrEmpty(platformGUID))
         {
-            appGUID = selectedAppGuid.appGUID_Android;
+            appGUID = platformGUID;
         }
 
         // All settings are applied before Initialize, which starts tracking with them.
