@@ -19,7 +19,10 @@ namespace UI.Generic.Animatable
             // are all this Animation type.
             var animationAsAnimation = (Animation)animation;
 
-            CanvasHider.SetAlpha(_canvasGroup, animationAsAnimation.opacity.startDelayValue);
+            if (animationAsAnimation.opacity.use)
+            {
+                CanvasHider.SetAlpha(_canvasGroup, animationAsAnimation.opacity.startDelayValue);
+            }
         }
 
         protected override void Animate(AnimatableAnimation animation, float scale)
@@ -52,6 +55,7 @@ namespace UI.Generic.Animatable
                 /// <summary>
                 /// Alpha applied while the start delay is pending.
                 /// </summary>
+                [SerializeField]
                 internal float startDelayValue;
             }
         }
