@@ -365,7 +365,7 @@ namespace u
 			for (int i = 0; i < size; i++) {
 				// Uses the stored item's IEquatable Equals, while LastIndexOf uses
 				// EqualityComparer<T>.Default.
-				if (_items[i].Equals(item)) return i;
+				if (_items[i] == null ? item == null : _items[i].Equals(item)) return i;
 			}
 			return -1;
 		}
