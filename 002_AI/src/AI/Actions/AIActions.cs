@@ -301,9 +301,9 @@ namespace AI.Actions
             for (int i = 0, num = players.Count; i < num; i++)
             {
                 PlayerOrAi player = players[i];
-                // Damage is sent only for players whose view is owned locally and who are on
-                // another team. Because SlamTime is reset to -1 first, this runs once per slam.
-                if (!player.photonView.IsMine || player.isGhostOrDead || Team.IsSameTeam(context.Source.team, player.team))
+                // Damage is sent to the view owner of each living player on another team.
+                // Because SlamTime is reset to -1 first, this runs once per slam.
+                if (player.isGhostOrDead || Team.IsSameTeam(context.Source.team, player.team))
                 {
                     continue;
                 }
@@ -367,9 +367,9 @@ namespace AI.Actions
         {
             Vector3 boomForce = Vector3.zero;
             int attackerID = context.Source.playerId; 
-            // boomForce is zero, so the force points from the boss's centre of mass toward the
-            // world origin, tilted upward by a quarter of its length, then scaled to 36.
-            Vector3 force = boomForce - context.Source.rb.worldCenterOfMass;
+            // The force points from the boss's centre of mass toward the gizmo, tilted upward by
+            // a quarter of its length, then scaled to 36.
+            Vector3 force = gizmo.transform.position - context.Source.rb.worldCenterOfMass;
             force.y += force.magnitude * 0.25f;
             force.Normalize();
             force *= 36f;
@@ -1122,7 +1122,7 @@ namespace AI.Actions
                         continue;
                     }
 
-                    float toPlayerAngle = math.acos(dirDot);
+                    float toPlayerAngle = math.degrees(math.acos(dirDot));
                     if (toPlayerAngle > (viewConeAngle * 0.5f))
                     {
                         continue;
