@@ -18,6 +18,7 @@ namespace AI.Components
         private Vector3 integral;
         private Vector3 integralMin;
         private Vector3 integralMax;
+        private bool boundsSet;
 
 
         /// <summary>
@@ -49,6 +50,7 @@ namespace AI.Components
             // elsewhere in this class.
             integralMin = outputMin.DivideBy(Ki);
             integralMax = outputMax.DivideBy(Ki);
+            boundsSet = true;
         }
 
         // current = measured process value 
@@ -64,8 +66,13 @@ namespace AI.Components
             // Ki is applied while accumulating, so changing Ki later does not rescale what has
             // already built up.
             integral = integral + error.Scaled(Ki) * dt;
+            if (boundsSet)
+                integral = Vector3.Max(outputMin, Vector3.Min(outputMax, integral));
             
-            return error.Scaled(Kp) + integral - derivative.Scaled(Kd);
+            var output = error.Scaled(Kp) + integral - derivative.Scaled(Kd);
+            if (boundsSet)
+                output = Vector3.Max(outputMin, Vector3.Min(outputMax, output));
+            return output;
         }
     }
 }
