@@ -87,7 +87,10 @@ namespace AI.Core {
             // this order.
             object[] data = { (byte)teamNum, nameId, id };
             GameObject aiInstance = PhotonNetwork.Instantiate(prefabName, position, Quaternion.identity, 0, data);
-            // The instance is used before any null check. The spawn callback only fires once the
+            if (aiInstance == null) {
+                return false;
+            }
+            // The instance is null-checked before use. The spawn callback only fires once the
             // AgentController component is confirmed.
             AgentController controller = aiInstance.GetComponent<AgentController>();
             if (controller == null) {
