@@ -86,6 +86,7 @@ public class AccumulatorCounter : EvviNex.UI.BellaRenUIBaseBehaviour
 			yield return TRoutine.WaitSeconds(1);
 			waitPeriodCounter--;
 		}
+		animationState = AnimationState.FadeOut;
 	}
 
 	private void ResetWaitCounter()
