@@ -99,14 +99,12 @@ internal sealed class AchievementView : MonoBehaviour
     
     internal void PopulateKindProgress(GetPlayerAchievementRecordResponse getPlayerAchievementRecordResponse)
     {
-        // The denominator is the count of all definitions, not the count of one kind. With 30
-        // definitions and 6 play completions the play bar reads 20%, even if play has only 10
-        // definitions.
-        var achievementCount = (float)ProgressionDataManager.GetAchievementDefinitionCount();
+        // The denominator is the count of definitions of the same kind. With 10 play definitions
+        // and 6 play completions the play bar reads 60%.
         var (playCompletions, buildCompletions, citizenCompletions) = ProgressionDataManager.GetKindCompletions(getPlayerAchievementRecordResponse.achievements);
-        var playRatio = playCompletions / achievementCount;
-        var buildRatio = buildCompletions / achievementCount;
-        var citizenRatio = citizenCompletions / achievementCount;
+        var playRatio = playCompletions / GetKindDefinitionCount("play");
+        var buildRatio = buildCompletions / GetKindDefinitionCount("build");
+        var citizenRatio = citizenCompletions / GetKindDefinitionCount("citizen");
         
         // RoundToInt uses banker's rounding, so 12.5% shows as 12%.
         _components.playProgressLabel.text = $"{Mathf.RoundToInt(100 * playRatio)}%";
@@ -116,6 +114,13 @@ internal sealed class AchievementView : MonoBehaviour
         _components.playFillImage.fillAmount = playRatio;
         _components.buildFillImage.fillAmount = buildRatio;
         _components.citizenFillImage.fillAmount = citizenRatio;
+    }
+
+    private float GetKindDefinitionCount(string kind)
+    {
+        // Hidden definitions count too, as their completions do.
+        var count = ProgressionDataManager.getPlayerAchievementDefinitionsResponse?.definitions?.Count(d => d.kind == kind) ?? 0;
+        return Mathf.Max(1, count);
     }
 
     internal void SortAchievements()

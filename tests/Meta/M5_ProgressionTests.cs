@@ -112,7 +112,7 @@ namespace Tests.Meta
             ProgressionDataManager.SyncAggregateMetricWithServer(ProgressionMetric.BowlingStrikesPerformed, 3);   // 3 strikes: tier 1 done, the server tells
             Assert.True(Wait(() => elements[0].isComplete && elements[2].progress == 1));
             Assert.Equal(new[] { elements[2], elements[0], elements[1] }, elements.OrderBy(e => e.transform.GetSiblingIndex()));   // per kind: play (ongoing, claimable), then build
-            Assert.Equal("25%", Part<TextMeshProUGUI>(achievements, "playProgressLabel").text);   // 1 of 4 definitions
+            Assert.Equal("33%", Part<TextMeshProUGUI>(achievements, "playProgressLabel").text);   // 1 of 3 play definitions
             Assert.True(Part<GameObject>(elements[0], "claimContainer").activeSelf);
 
             long credits; lock (srv.State) credits = me.Credits;
