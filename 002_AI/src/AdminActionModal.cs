@@ -68,12 +68,14 @@ public class AdminActionModal : MonoBehaviour
             commentField.text = approveForQuickmatchBody;
 
             ToggleQuickmatchOptions(true);
+            foreach (var option in quickMatchOptions) option.gameObject.SetActive(true);
 
             // RemoveAllListeners runs first so handlers from an earlier open don't also fire.
             // Listeners run in the order added: the action first, then SendEmail with whatever
             // text is in the comment field at click time.
             acceptButton.onClick.RemoveAllListeners();
             acceptButton.onClick.AddListener(ApproveForQuickmatch);
+            acceptButton.onClick.AddListener(ApproveForGeneral);
             acceptButton.onClick.AddListener(() => { SendEmail(approveForQuickmatchSubject, commentField.text); });
         }
         else
@@ -483,7 +485,7 @@ public class AdminActionModal : MonoBehaviour
     /// <summary>
     /// While the quickmatch group is shown, accept is enabled only if at least one visible, enabled
     /// toggle is on. For example, with only the "quickmatch" toggle shown, unticking it disables
-    /// accept. Outside quickmatch mode, Update doesn't touch the button's interactable state.
+    /// accept. Outside quickmatch mode, Update keeps the button interactable.
     /// </summary>
     private void Update()
     {
@@ -498,6 +500,10 @@ public class AdminActionModal : MonoBehaviour
                     count++;
             }
             acceptButton.interactable = count > 0;
+        }
+        else
+        {
+            acceptButton.interactable = true;
         }
     }
 
