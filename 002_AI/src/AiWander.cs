@@ -1358,7 +1358,7 @@ public sealed class AiWander : PlayerOrAi, IPunObservable, IHandInteractable, IP
         if(isAssist)
         {
             MiniGameS<BackyardBrawlMiniGame>.instance?.RegisterAssist(BackyardBrawlTarget.Baddie);
-        }else if(PlayerCharacter.localInstance.playerId == hitByPlayerId)
+        }else if(PlayerCharacter.localInstance && PlayerCharacter.localInstance.playerId == hitByPlayerId)
         {
             MiniGameS<BackyardBrawlMiniGame>.instance?.RegisterKill(BackyardBrawlTarget.Baddie);
         }
@@ -1671,6 +1671,7 @@ public sealed class AiWander : PlayerOrAi, IPunObservable, IHandInteractable, IP
             {
                 onFireEndTime = 0;
                 fireCoroutineRunning = false;
+                this.photonView.RPC(nameof(ShowOnFireEffect), RpcTarget.All, false, false);
                 yield break;
             }
 

@@ -1008,7 +1008,7 @@ namespace AI
 
 			if (isAssist)
 				MiniGameS<BackyardBrawlMiniGame>.instance?.RegisterAssist(egg);
-			else if (PlayerCharacter.localInstance.playerId == hitByPlayerId)
+			else if (PlayerCharacter.localInstance && PlayerCharacter.localInstance.playerId == hitByPlayerId)
 				MiniGameS<BackyardBrawlMiniGame>.instance?.RegisterKill(egg);
 
 			if (GameStateManager.IsPvPOutpost && PhotonNetwork.IsMasterClient)

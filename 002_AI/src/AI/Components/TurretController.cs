@@ -219,7 +219,7 @@ namespace AI.Components
             
             if (isAssist)
                 BackyardBrawlMiniGame.instance?.RegisterAssist(target);
-            else if (PlayerCharacter.localInstance.playerId == hitByPlayerId)
+            else if (PlayerCharacter.localInstance && PlayerCharacter.localInstance.playerId == hitByPlayerId)
                 BackyardBrawlMiniGame.instance?.RegisterKill(target);
 
             // The boss spawn attempt runs on the master client only, so it happens once per death.
