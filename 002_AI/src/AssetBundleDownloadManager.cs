@@ -262,13 +262,13 @@ public class AssetBundleDownloadManager : SingleMonoBehaviour<AssetBundleDownloa
                     b != null && !b.asset.IsNullOrEmpty() && b.meta.bundle_type.IsEqualToOneOfThese(filterByTypeArray))
                     .OrderBy(y => y.meta.bundle_type != AssetBundleType.DefaultAvatarItems)
                     .ThenBy(y => y.meta.bundle_type != sortFilterForNormalBundles)
-                    .ToList();
+                    .ToList() ?? new List<AssetsBundleUrlResponse.AssetBundleUrl>();
 
             FilterBasedOnVersion(ref tempAssetUrls);
             FilterBasedOnAssetBundleMode(ref tempAssetUrls);
 
-            // FindIndex assumes tempAssetUrls is not null, so the response must have carried a
-            // bundle list and the mode must not be NoBundles. Because of the sort, the default
+            // FindIndex assumes tempAssetUrls is not null, so the mode must not be
+            // NoBundles. Because of the sort, the default
             // avatar bundle, if present, is at index 0.
             int defaultAvatarItemIndex = tempAssetUrls.FindIndex(0, f => f.meta.bundle_type == AssetBundleType.DefaultAvatarItems);
             if (defaultAvatarItemIndex > -1)
