@@ -295,8 +295,8 @@ public class AtlasAvatarTextures : MonoBehaviour
                 Vector2 uv = uvList[j];
                 // uv % 1 wraps tiled coordinates into 0..1 before mapping them into the part's
                 // rect, e.g. u=0.5 for part 2 becomes x=0.125.
-                uv.x = Mathf.Lerp(atlas[i].xMin, atlas[i].xMax, uv.x % 1);
-                uv.y = Mathf.Lerp(atlas[i].yMin, atlas[i].yMax, uv.y % 1);
+                uv.x = Mathf.Lerp(atlas[i].xMin, atlas[i].xMax, uv.x == 1f ? 1f : uv.x % 1);
+                uv.y = Mathf.Lerp(atlas[i].yMin, atlas[i].yMax, uv.y == 1f ? 1f : uv.y % 1);
                 uvs[vertOffset + j] = uv;
             }
 
