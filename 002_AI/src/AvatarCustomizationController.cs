@@ -71,6 +71,8 @@ public class AvatarCustomizationController : SingleWindow<AvatarCustomizationCon
     [SerializeField]
     private bool _testAvatarImage;
     private bool renderingTest;
+    private Texture2D testPortraitTex;
+    private Sprite testPortraitSprite;
     private SalonNavToggle[] salonNavToggles;
     private static AvatarOutfitDataSO[] presets;
     internal static byte[][] presetsByteData;
@@ -146,9 +148,8 @@ public class AvatarCustomizationController : SingleWindow<AvatarCustomizationCon
         }
         OutfitUpdated();
 
-        // As written, this condition can only be true while AvatarItemManager.instance is null,
-        // and then its last term dereferences null. In practice the loop does not wait.
-        while (!CatalogManager.IsInitialized && SalonController.instance == null && Daldatec.Catalog.AvatarItemManager.instance == null && Daldatec.Catalog.AvatarItemManager.instance.IsInitialized)
+        // Waits until the catalog, the salon controller and the avatar item manager are all ready.
+        while (!CatalogManager.IsInitialized || SalonController.instance == null || Daldatec.Catalog.AvatarItemManager.instance == null || !Daldatec.Catalog.AvatarItemManager.instance.IsInitialized)
         {
             yield return null;
             yield return null;
@@ -346,6 +347,11 @@ public class AvatarCustomizationController : SingleWindow<AvatarCustomizationCon
         {
             _adminTestImages[i].sprite = cachedLocalCharacterPortrait;
         }
+        Destroy(portrait);
+        if (testPortraitSprite != null) Destroy(testPortraitSprite);
+        if (testPortraitTex != null) Destroy(testPortraitTex);
+        testPortraitSprite = cachedLocalCharacterPortrait;
+        testPortraitTex = portraitTex;
 
         StatisticsManager.changedAvatarOutfit = SalonController.instance.modifiedOrAppliedPreset;
         SalonController.instance.modified = false;
