@@ -106,15 +106,17 @@ public class AvatarDialogBox : SingleModalContent<AvatarDialogBox>
   public void ExecuteOnAccept()
   {
     Pop();
-    acceptBehavior?.Invoke();
+    var action = acceptBehavior;
     acceptBehavior = null;
+    action?.Invoke();
   }
 
   public void ExecuteOnReject()
   {
     Pop();
-    rejectBehavior?.Invoke();
+    var action = rejectBehavior;
     rejectBehavior = null;
+    action?.Invoke();
   }
 
   void OnOpen()
