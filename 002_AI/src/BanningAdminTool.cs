@@ -490,8 +490,8 @@ public class BanningAdminTool : MonoBehaviour
 	/// </summary>
 	private void GetAllPlayersInInstance()
 	{
-		// Keyed by ugid, so a ugid present both as a chat proxy and as a player character makes
-		// Add throw.
+		// Keyed by ugid, so a ugid present both as a chat proxy and as a player character is
+		// listed once.
 		Dictionary<int, string> nameDictionary = new Dictionary<int, string>();
 
 		foreach (AvatarProxy avatarProxy in u.BellaRenChat.proxies)
@@ -507,7 +507,7 @@ public class BanningAdminTool : MonoBehaviour
 			// way.
 			if (ugid != LoginManager.user.ugid)
 			{
-				nameDictionary.Add(ugid, playerCharacter.GetName());
+				nameDictionary[ugid] = playerCharacter.GetName();
 			}
 		}
 
