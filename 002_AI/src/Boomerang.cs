@@ -193,7 +193,7 @@ public class Boomerang : Bullet
             if (spawner)
             {
                 var gizmo = spawner.GetGizmo();
-                if (hitGo == spawner.gameObject || gizmo == GizoStaticHelper.GetGizmo(hitGo))
+                if (hitGo == spawner.gameObject || (gizmo && gizmo == GizoStaticHelper.GetGizmo(hitGo)))
                 {
                     // The refund goes to the hand-held weapon with the fewest shots left. The
                     // first one found wins ties.
