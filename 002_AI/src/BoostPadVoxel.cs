@@ -21,9 +21,9 @@ public class BoostPadVoxel : VoxelData
             Debug.LogError("No player rigidbody!");
             return;
         }
-        // Multiplies velocity per axis by the inverse mask; with acting (0,1,0) the mask is
-        // (1,0,1), so vertical velocity is zeroed and horizontal kept before the impulse.
-        playerRB.velocity = Vector3.Scale(playerRB.velocity, inverseActingForceDir);
+        // Multiplies velocity per pad-local axis by the inverse mask; with acting (0,1,0) the mask is
+        // (1,0,1), so local vertical velocity is zeroed and local horizontal kept before the impulse.
+        playerRB.velocity = transform.rotation * Vector3.Scale(Quaternion.Inverse(transform.rotation) * playerRB.velocity, inverseActingForceDir);
         
         Vector3 actingForce = transform.rotation * actingForceDir;
         // Normalized, so the serialized vector only sets direction and actingSpeed sets magnitude.
@@ -47,9 +47,9 @@ public class BoostPadVoxel : VoxelData
 
     private void OnEnable()
     {
-        // Gives 1 minus each component; this is a clean per-axis mask only for unit axis
+        // Gives 1 minus each component (its magnitude for the acting mask); this is a clean per-axis mask only for unit axis
         // directions such as (0,1,0).
-        inverseActingForceDir = new Vector3(1-actingForceDir.x, 1-actingForceDir.y, 1-actingForceDir.z);
+        inverseActingForceDir = new Vector3(1-Mathf.Abs(actingForceDir.x), 1-Mathf.Abs(actingForceDir.y), 1-Mathf.Abs(actingForceDir.z));
         inverseSelfForceDir = new Vector3(1-selfForceDir.x, 1-selfForceDir.y, 1-selfForceDir.z);
     }
 }
