@@ -4,7 +4,6 @@ public class BuildModeInstructionController : SingleMonoBehaviour<BuildModeInstr
 {
     private void OnEnable()
     {
-        Hide();
         // Animate only loops while the object is active, so hiding it ends the pulse at the next
         // step of the sequence.
         Animate();
