@@ -43,7 +43,7 @@ public class BuildPaletteCategory
     {
         for (int i = 0; i < paletteGroupList.Count; i++)
         {
-            paletteGroupList[i].Toggle.SetIsOn(false, triggerEvent);
+            paletteGroupList[i].Toggle.SetIsOn(state, triggerEvent);
         }
     }
 
