@@ -30,7 +30,7 @@ public class BuildTopBar : SingleMonoBehaviour<BuildTopBar>
     /// Looked up on every access rather than cached, so it follows whatever toggle is currently
     /// under buildPlayToggle.
     /// </summary>
-    private BuildModeToggle buildToggle { get { return buildPlayToggle.GetComponentInChildren<BuildModeToggle>(); } }
+    private BuildModeToggle buildToggle { get { return buildPlayToggle.GetComponentInChildren<BuildModeToggle>(true); } }
 
     public void ToggleBuildToggle(bool show) {
         if (show) {
@@ -149,9 +149,12 @@ public class BuildTopBar : SingleMonoBehaviour<BuildTopBar>
             SingleMonoBehaviour<GameStateManager>.instance.SetGamestateFromPreviewToBuildWrapper();
         }
         UGen.GALogEvent("SmartBlockUsed", GizmoRecord.GetBlockCount());
-        // Only non-empty gizmo levels play the assembly; nothing here exits in other cases.
+        // Only non-empty gizmo levels play the assembly and an empty gizmo runs the save routine
+        // directly; nothing here exits for other levels.
         if (ConstructionManager.GetAllActiveVoxelCount() > 0 && SaveLoadManager.isLevelGizmo) {
             SingleMonoBehaviour<GizmoAssemblyManager>.instance.PlayAssembly();
+        } else if (SaveLoadManager.isLevelGizmo) {
+            StartCoroutine(SaveGizmoRoutine());
         }
     }
 
