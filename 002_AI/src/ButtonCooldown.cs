@@ -46,6 +46,7 @@ public class ButtonCooldown : MonoBehaviour {
 
     _onCoolingStartDown.Invoke();
     FadeOut(buttonIcon, 0.15f);
+    LeanTween.cancel(spinMeter.gameObject);
     UGen.SetAlpha(spinMeter, _alpha);
     spinMeter.fillAmount = 0;
     cooldownRoutine = StartCoroutine(CooldownRoutine(t));
@@ -88,6 +89,7 @@ public class ButtonCooldown : MonoBehaviour {
     
     _onCooledDown.Invoke();
     cooling = false;
+    LeanTween.cancel(buttonIcon.gameObject);
     UGen.SetAlpha(buttonIcon, 1);
     FadeOut(spinMeter);
   }
