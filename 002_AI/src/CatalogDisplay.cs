@@ -376,7 +376,7 @@ public class CatalogDisplay : MonoBehaviour
 					}
 					else
 					{
-						display = CatalogItemDisplay.Create(roleplaySetItemGroup.transform, this, null);
+						display = CatalogItemDisplay.Create(roleplaySetItemGroup.transform, this, toggleGroups[toggleIndex]);
 						roleplaySetItems.Add(display);
 					}
 
