@@ -124,9 +124,8 @@ public class CatalogManager : SingleMonoBehaviour<CatalogManager>
         List<CatalogItemData> itemsCopy = new List<CatalogItemData>(AllAvatarData);
         int traitId = AvatarItemManager.GetTraitIdByVariantId(friendlyId);
 
-        // First throws if no item has the trait id, so this never returns null despite the
-        // nullable return type.
-        return itemsCopy.First(item => item.id == traitId);
+        // Returns null if no item has the trait id.
+        return itemsCopy.Cast<CatalogItemData?>().FirstOrDefault(item => item.Value.id == traitId);
     }
 
     /// <summary>
@@ -423,7 +422,7 @@ public class CatalogManager : SingleMonoBehaviour<CatalogManager>
 
     /// <summary>
     /// Only allAvatarData is reset. The category lookups keep earlier entries, and an existing id
-    /// keeps its old value because the Equals result is discarded.
+    /// has its value replaced with the new data.
     /// </summary>
     public void UpdateAvatarData(List<CatalogItemData> requestData)
     {
@@ -442,7 +441,7 @@ public class CatalogManager : SingleMonoBehaviour<CatalogManager>
                 }
                 else
                 {
-                    keyedData[data.id].Equals(data);
+                    keyedData[data.id] = data;
                 }
 
                 allAvatarData.Add(data);
