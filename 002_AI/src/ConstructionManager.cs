@@ -133,7 +133,7 @@ public class ConstructionManager : SingletonPhotonMonoBehaviour<ConstructionMana
 
 	static void RemoveBlocksFromQueue(int blockCost, int totalCost) {
 		int costMax = GetMaxBlockCost();
-		while (totalCost > costMax) {
+		while (totalCost > costMax && buildingQueue.Count > 0) {
 			long deleteId = buildingQueue.ElementAt(0);
 			VoxelData qVoxel = GameStateManager.GetVoxelData(deleteId);
 			totalCost -= qVoxel.GetMeta().cost;
@@ -618,6 +618,7 @@ public class ConstructionManager : SingletonPhotonMonoBehaviour<ConstructionMana
 		if (selectedBlockList.Count<1) {
 			return false;
 		} else if(selectedBlockList.Count==1) {
+			selectedVoxelType = selectedBlockList[0].GetVoxelType();
 			return true;
         }
 		selectedVoxelType = selectedBlockList[0].GetVoxelType();
