@@ -59,6 +59,8 @@ sealed class ControllerButton : MonoBehaviour, IPointerDownHandler, IPointerUpHa
 
     private void OnDisable() {
         _data.down = false;
+        _data.holding = false;
+        _data.heldDuration = 0f;
     }
 
     internal void SetAltStatus(bool value) {
