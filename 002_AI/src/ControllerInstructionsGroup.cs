@@ -17,7 +17,7 @@ public class ControllerInstructionsGroup : MonoBehaviour
 
     [Range(0f, 1f)] public float minAlphaOverride;
 
-    float colorAlpha;
+    float colorAlpha = -1f;
 
     /// <summary>
     /// Width of the fade band; if outer equals inner this is zero, but the fade branch is then
