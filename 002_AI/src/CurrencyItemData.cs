@@ -41,7 +41,7 @@ public class CurrencyItemData : ScriptableObject
     private static void InstantiateRecords()
     {
         m_currencyToItems = new Dictionary<CurrencyData, List<CurrencyItemData>>();
-        currencyItems = Resources.LoadAll(dataPath, typeof(CurrencyItemData)) as CurrencyItemData[];
+        currencyItems = Resources.LoadAll<CurrencyItemData>(dataPath);
 
         foreach (CurrencyItemData item in currencyItems)
         {
