@@ -34,7 +34,7 @@ public struct OutpostGameReward : IFlatbufferObject
   public ulong Rewards(int j) { int o = __p.__offset(18); return o != 0 ? __p.bb.GetUlong(__p.__vector(o) + j * 8) : (ulong)0; }
   public int RewardsLength { get { int o = __p.__offset(18); return o != 0 ? __p.__vector_len(o) : 0; } }
 #if ENABLE_SPAN_T
-  public Span<ulong> GetRewardsBytes() { return __p.__vector_as_span(18); }
+  public Span<ulong> GetRewardsBytes() { return global::System.Runtime.InteropServices.MemoryMarshal.Cast<byte, ulong>(__p.__vector_as_span(18)); }
 #else
   public ArraySegment<byte>? GetRewardsBytes() { return __p.__vector_as_arraysegment(18); }
 #endif
