@@ -17,7 +17,7 @@ public struct OwnedDLCs : IFlatbufferObject
   public ulong List(int j) { int o = __p.__offset(4); return o != 0 ? __p.bb.GetUlong(__p.__vector(o) + j * 8) : (ulong)0; }
   public int ListLength { get { int o = __p.__offset(4); return o != 0 ? __p.__vector_len(o) : 0; } }
 #if ENABLE_SPAN_T
-  public Span<ulong> GetListBytes() { return __p.__vector_as_span(4); }
+  public Span<ulong> GetListBytes() { return global::System.Runtime.InteropServices.MemoryMarshal.Cast<byte, ulong>(__p.__vector_as_span(4)); }
 #else
   public ArraySegment<byte>? GetListBytes() { return __p.__vector_as_arraysegment(4); }
 #endif
