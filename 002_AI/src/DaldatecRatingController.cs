@@ -37,8 +37,9 @@ public class DaldatecRatingController : MonoBehaviour
 			var vote = i + 1;
 			if (this.isInteractable)
 			{
-				// Listeners are added on every call and never removed, and SubmitVote calls this
-				// method again, so each vote adds another listener per star.
+				// Earlier listeners are cleared first, since SubmitVote calls this method again
+				// after each vote.
+				this.ratingStars[i].GetComponent<Button>().onClick.RemoveAllListeners();
 				this.ratingStars[i].GetComponent<Button>().onClick.AddListener(delegate {
 					// All stars stay disabled until the request finishes and onFinish turns them
 					// back on.
