@@ -24,8 +24,11 @@ public class DashCooldownMarker : MonoBehaviour
 
     void LateUpdate()
     {
-        if (gameObject.activeSelf != RecordingTools.showHud)
-            gameObject.SetActive(RecordingTools.showHud);
+        if (!RecordingTools.showHud)
+        {
+            components.canvas.gameObject.SetActive(false);
+            return;
+        }
 
         PlayerCharacter localPlayer = PlayerCharacter.localInstance;
         // When there is no local player or the cooldown is over, the gauge is hidden and every
