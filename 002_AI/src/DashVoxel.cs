@@ -7,6 +7,7 @@ public class DashVoxel : VoxelData
 	const float kd = 12f;
 	const float rGain = 0.5f;
 	[SerializeField] public bool isRamp;
+	private bool isEntering;
 
 	private void ApplyForce(Collision collision)
 	{
@@ -35,13 +36,18 @@ public class DashVoxel : VoxelData
 		// force is zero.
 		rb.AddForceAtPosition((speed * dashDir - relativeVelocity) * kd, globalPosition, ForceMode.Acceleration);
 		
-		MasterAudio.PlaySound3DAtVector3AndForget("dash", globalPosition);
+		if (isEntering)
+		{
+			MasterAudio.PlaySound3DAtVector3AndForget("dash", globalPosition);
+		}
 	}
 
 	public override void OnCollisionEnter(Collision collision)
 	{
 		base.OnCollisionEnter(collision);
+		isEntering = true;
 		ApplyForce(collision);
+		isEntering = false;
 	}
 
 	/// <summary>
