@@ -23,6 +23,7 @@ public class DialogBox : SingleModalContent<DialogBox>
   bool isError;
   private Action acceptBehavior;
   private Action rejectBehavior;
+  private Action cancelBehavior;
   private Canvas canvas;
   int errorRetryCount = 0;
 
@@ -126,11 +127,16 @@ public class DialogBox : SingleModalContent<DialogBox>
     NetworkConnectivityView.EndProblem();
     LayoutRebuilder.ForceRebuildLayoutImmediate(GetComponent<RectTransform>());
 
-    // Removes first so reopening with the same callback does not add it twice.
+    // Removes the previous cancel callback first so listeners from earlier opens do not remain.
+    if ( cancelBehavior != null )
+    {
+      SingleWindow<ModalWindow>.instance?.closeButton.onClick.RemoveListener ( cancelBehavior.Invoke );
+      cancelBehavior = null;
+    }
     if ( onCancel != null )
     {
-      SingleWindow<ModalWindow>.instance?.closeButton.onClick.RemoveListener ( onCancel.Invoke );
       SingleWindow<ModalWindow>.instance?.closeButton.onClick.AddListener    ( onCancel.Invoke );
+      cancelBehavior = onCancel;
     }
   }
 
