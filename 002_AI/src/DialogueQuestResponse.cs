@@ -157,14 +157,19 @@ public class DialogueSequence
         sequence.id = metaSequence.id;
 
         // Slides are placed by their 1-based order. An order of 1 goes to index 0, and an order
-        // above the slide count throws.
+        // outside the slide count is skipped.
         sequence.slides = new Slide[metaSequence.slides.Length];
         foreach (var metaSlide in metaSequence.slides)
         {
             // Text always comes from the English content, matched by slide id. If no content slide
-            // matches, Array.Find returns null.
+            // matches, Array.Find returns null and the slide is skipped.
             var contentSlide = Array.Find(dialogueContent.en.slides, p => p.id == metaSlide.slide);
-            sequence.slides[metaSlide.order - 1] = new Slide(metaSlide, contentSlide);
+            int slideIndex = metaSlide.order - 1;
+            if (contentSlide == null || slideIndex < 0 || slideIndex >= sequence.slides.Length)
+            {
+                continue;
+            }
+            sequence.slides[slideIndex] = new Slide(metaSlide, contentSlide);
         }
 
         // Compacts the array: gaps left by duplicate or skipped order values are logged and
@@ -319,7 +324,7 @@ public class GetPlayerQuestsResponse
 
         var questDefinition = this.GetQuestDefinitionByQuest(quest);
         // Only the first meta sequence becomes the quest's dialogue.
-        if (questDefinition.meta != null && questDefinition.meta.sequences != null)
+        if (questDefinition.meta != null && questDefinition.meta.sequences != null && questDefinition.meta.sequences.Length > 0)
         {
         simpleQuest.dialogueSequence = DialogueSequence.GetSimpleSequence(questDefinition.meta.sequences[0], questDefinition.meta, questDefinition.content);
         }
