@@ -98,14 +98,14 @@ public class DistanceRangeTracker : MonoBehaviour
             UpdateDegreesToRotate(trackerGameObjectsPosition, trackedGameObjectsPosition);
 
             // Expects descending thresholds. With {30, 20, 10} and 15 m, the index ends at 2 via i
-            // = 0 and breaks at i = 1 because 15 is not under 10.
+            // = 1 and breaks there because 15 is not under 10.
             currentDistanceIndex = 0;
             for (var i = 0; i < distanceRangesInMetersLength - 1; i++)
             {
                 if (distanceBetweenTrackedObjects <= distanceRangesInMeters[i])
                 {
-                    currentDistanceIndex = distanceRangesInMetersLength - 1 - i;
-                    if (distanceBetweenTrackedObjects < distanceRangesInMeters[i + 1])
+                    currentDistanceIndex = i + 1;
+                    if (distanceBetweenTrackedObjects >= distanceRangesInMeters[i + 1])
                         break;
                 }
             }
