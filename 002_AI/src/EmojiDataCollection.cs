@@ -110,7 +110,7 @@ public class EmojiDataCollection : UGenBaseDataCollectionObject<EmojiData, Emote
     {
         EmoteData data = GetEmoteCollection().Where(d => GetDataPredicate(d, typeId)).FirstElement();
         // The fallback default is cast to EmoteData, which yields null if it is not one.
-        return data != null ? data : (EmoteData)GetDefaultObject(typeId);
+        return data != null ? data : GetDefaultObject(typeId) as EmoteData;
     }
 
     public EmojiData GetEmoteData(Emote type)
