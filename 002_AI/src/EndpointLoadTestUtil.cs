@@ -89,7 +89,9 @@ public class EndPointLoadTestUtil : SingleMonoBehaviour<EndPointLoadTestUtil>
             output = "```" + output + "```";
         }
 
+#if UNITY_ANDROID && !UNITY_EDITOR
         new AndroidJavaClass("jp.ne.donuts.uniclipboard.Clipboard").CallStatic("setText", output);
+#endif
 
         GUIUtility.systemCopyBuffer = output;
 

@@ -303,9 +303,11 @@ namespace Trackmania.Admin
 			if( _components.stackText.text == string.Empty )
 				return;
 			string message = _components.stackText.text;
-			// Copies both through the Android clipboard plugin and Unity's system copy buffer.
+			// Copies through the Android clipboard plugin on Android, and always through Unity's system copy buffer.
+#if UNITY_ANDROID && !UNITY_EDITOR
 			AndroidJavaClass clipboard = new AndroidJavaClass( "jp.ne.donuts.uniclipboard.Clipboard" );
 			clipboard.CallStatic( "setText", message );
+#endif
 			GUIUtility.systemCopyBuffer = message;
 			_components.copiedScreen.SetActive( true );
 		}

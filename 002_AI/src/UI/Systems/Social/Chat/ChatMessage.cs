@@ -177,7 +177,9 @@ namespace UI.Systems.Social.Chat
         internal void Copy()
         {
             // Implementing copying of text for Android
+#if UNITY_ANDROID && !UNITY_EDITOR
             new AndroidJavaClass("jp.ne.donuts.uniclipboard.Clipboard").CallStatic("setText", new object[] { chatMessageData.text });
+#endif
 
             // Implementing copying of text for other platforms
             GUIUtility.systemCopyBuffer = chatMessageData.text;
