@@ -70,10 +70,16 @@ public class EnvironmentRestriction : SingleMonoBehaviour<EnvironmentRestriction
 
 	private void OnEnable()
 	{
+		Application.logMessageReceived += LogMessage;
 		// Deactivating here when the settings toggle is off still lets SetEnvironment run once for
 		// this enable.
 		base.gameObject.SetActive(SettingsManager.toggleEnvLabel);
 		SetEnvironment();
+	}
+
+	private void OnDisable()
+	{
+		Application.logMessageReceived -= LogMessage;
 	}
 
 	private void Update()
