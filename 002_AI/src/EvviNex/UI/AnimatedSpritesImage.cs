@@ -329,7 +329,7 @@ namespace EvviNex.UI
         private void SetFramePosition(int index) {
             var anchoredPos = this.Image.rectTransform.anchoredPosition;
 
-            if(!overrideFramePositions) {
+            if(!overrideFramePositions && imageFrames.IsGreaterThanZero()) {
                 anchoredPos = imageFrames[index].Position;
             }
 
@@ -343,7 +343,7 @@ namespace EvviNex.UI
         private void SetFrameSize(int index) {
             var sizeDelta = this.Image.rectTransform.GetWidthAndHeight();
 
-            if(!overrideFrameSizes) {
+            if(!overrideFrameSizes && imageFrames.IsGreaterThanZero()) {
                 sizeDelta = imageFrames[index].WidthAndHeight;
             }
 
@@ -415,10 +415,12 @@ namespace EvviNex.UI
                 SetOverrideColorValues();
             }
 
-            if (useGradientColors) {
+            if (useGradientColors && imageFrames.IsGreaterThanZero()) {
                 if (gradientLerp.IsNullOrEmpty() || gradientLerp.Length != imageFrames.Length) {
                     gradientLerp = new Color[imageFrames.Length];
-                    gradientLerp.ForEach((Color c) => c = Color.white);
+                    for (int i = 0; i < gradientLerp.Length; i++) {
+                        gradientLerp[i] = Color.white;
+                    }
                 }
 
                 // previousFrameColors is a snapshot of gradientColors. Any entry that differs from
@@ -445,7 +447,9 @@ namespace EvviNex.UI
             this.Image.color = color;
             // The frame keeps its own color, not the override or gradient color that was
             // displayed.
-            imageFrames[index].Color = newColor;
+            if (imageFrames.IsGreaterThanZero()) {
+                imageFrames[index].Color = newColor;
+            }
         }
     }
 
