@@ -87,8 +87,8 @@ public class ExplodingTop : PhotonMonoBehaviour, IPunObservable, IPunInstantiate
 
         target = PlayerOrAi.GetFromPlayerId(targetPlayerId, false);
 
-        // Only the authority destroys a bomb with no target; other clients go on, and the next
-        // line then needs target to be non-null.
+        // Only the authority destroys a bomb with no target; other clients go on without an aim
+        // point.
         if (hasAuthority && target == null)
         {
             HandleError();
@@ -105,14 +105,17 @@ public class ExplodingTop : PhotonMonoBehaviour, IPunObservable, IPunInstantiate
         startTime = Time.time;
         timeoutTime = startTime + MaxLifetime;
 
-        var targetPos = target.tr.position;
-        var targetVelocity = target.rb.velocity;
-        // Only a quarter of the target's vertical velocity is used for the aim point.
-        targetVelocity.y *= MaxPulseRate;
-        // Predicts where the target will be: 20 units away at speed 3 gives 20 / 1.2 = about 16.7
-        // velocity seconds ahead.
-        var predictDist = (targetPos - tr.position).magnitude / (speed * 0.4f);
-        targetEndPoint = targetPos + (predictDist * targetVelocity);
+        if (target != null)
+        {
+            var targetPos = target.tr.position;
+            var targetVelocity = target.rb.velocity;
+            // Only a quarter of the target's vertical velocity is used for the aim point.
+            targetVelocity.y *= MaxPulseRate;
+            // Predicts where the target will be: 20 units away at speed 3 gives 20 / 1.2 = about 16.7
+            // velocity seconds ahead.
+            var predictDist = (targetPos - tr.position).magnitude / (speed * 0.4f);
+            targetEndPoint = targetPos + (predictDist * targetVelocity);
+        }
 
         if (hasAuthority)
         {
