@@ -328,6 +328,7 @@ sealed class FindersFallsBee : MonoBehaviour
 
   void UpdateReturnToPlayAreaCheck()
   {
+    if (_data.state == State.Collecting) { return; }
     if (Time.time < _data.nextCheckBoundsTime) { return; }
 
     if (!Grid.GetCollisionBounds().Contains(transform.position))
