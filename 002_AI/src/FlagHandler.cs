@@ -103,6 +103,10 @@ public class FlagHandler : SingletonPhotonMonoBehaviour<FlagHandler>, IHandInter
 		{
 			return false;
 		}
+		if (Time.time < validPickupTime)
+		{
+			return false;
+		}
 		return true;
 	}
 
