@@ -74,10 +74,10 @@ public class ForceFactorMetric : MonoBehaviour
                 _components.countText.text = count.ToString();
                 break;
             case ForceFactorMetricDisplayType.Time:
-                // Treats count as minutes. TimeSpan.Hours drops whole days, so 1500 minutes shows
-                // as "1h 0m", not "25h 0m".
+                // Treats count as minutes. Total hours include whole days, so 1500 minutes shows
+                // as "25h 0m".
                 TimeSpan timeSpan = TimeSpan.FromMinutes(count);
-                _components.countText.text = string.Format("{0}h {1}m", timeSpan.Hours, timeSpan.Minutes);
+                _components.countText.text = string.Format("{0}h {1}m", (int)timeSpan.TotalHours, timeSpan.Minutes);
                 break;
             case ForceFactorMetricDisplayType.Fraction:
                 _components.countText.text = string.Format("{0}/{1}", count, _data.denominator);
