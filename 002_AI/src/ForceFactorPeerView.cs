@@ -84,6 +84,7 @@ public class ForceFactorPeerView : SingleWindow<ForceFactorPeerView>
     public override void Push(bool isModal = false)
     {
         base.Push(isModal);
+        _playerForceFactorResponse = null;
         ResetCategorySpinUp();
         UE_CloseFilterLists();
         _components.proxyContainer.SetActive(true);
