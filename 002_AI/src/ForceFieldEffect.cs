@@ -50,6 +50,10 @@ public class ForceFieldEffect : MonoBehaviour
         Quaternion rotation = Quaternion.LookRotation( Vector3.Cross( new Vector3( 1, 1, 1 ), normal ), normal );
 
         GameObject effect;
+        while ( effects.Count > 0 && effects.Peek() == null )
+        {
+            effects.Pop();
+        }
         if ( effects.Count > 0 )
         {
             effect = effects.Pop();
