@@ -308,9 +308,8 @@ public class GadgetItemData : SerializedScriptableObject
 				}
 
 				float y = GadgetScreenShotSettings.Rotation.y;
-				// This reads transform.parent, so calling it with no parent throws a null
-				// reference after the object has been instantiated.
-				newGameObject.transform.parent.SetLocalEulerAngleY(-90f);
+				// Only the copy is rotated, so the caller's parent keeps its orientation.
+				newGameObject.transform.SetLocalEulerAngleY(-90f);
 				newGameObject.SetActive(true);
 			}
 			else
