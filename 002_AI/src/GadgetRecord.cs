@@ -303,7 +303,7 @@ public class GadgetStats
                 { 
                     // burstCount 0 gives a rate of 0. With burstCount 2, burstGap 0.25 and
                     // reloadTime 1: 2 × 2 × 1 × 5 = 20.
-                    returnStat = (int)Mathf.Round((burstCount * (1f / burstGap / 2)) * (1f / reloadTime) * 5);
+                    returnStat = burstCount == 0 ? 0 : (int)Mathf.Round((burstCount * (1f / burstGap / 2)) * (1f / reloadTime) * 5);
                 }
                 
                 break;
