@@ -284,7 +284,7 @@ public static class GameArchive
 			{
 				writer.Write((short)u.FloatN.RoundToInt(t.localPosition[dim]));
 			}
-			if (version >= packedQuaternionVersion) writer.Write((byte)u.Quat.PackLossy(t.rotation));
+			if (version >= packedQuaternionVersion) writer.Write((byte)u.Quat.PackLossy(t.localRotation));
 			else
 			{
 				var eulerAngles = voxelData.transform.localRotation.eulerAngles;
@@ -611,7 +611,7 @@ public static class GameArchive
 
 		try
 		{
-			if (File.Exists(filePath)) File.Delete(filePath);
+			string tempPath = filePath + ".tmp";
 	
 			byte[] gameDataBytes = null;
 	
@@ -622,13 +622,16 @@ public static class GameArchive
 				gameDataBytes = stream.ToArray();
 			}
 
-			using (FileStream outputStream = File.Open(filePath, FileMode.Create))
+			using (FileStream outputStream = File.Open(tempPath, FileMode.Create))
 			using (GZipStream zipStream = new GZipStream(outputStream, CompressionMode.Compress))
 			{
 				WritePrefix(zipStream, meta);
 				Compress(zipStream, previewData);
 				Compress(zipStream, gameDataBytes);
 			}
+
+			if (File.Exists(filePath)) File.Delete(filePath);
+			File.Move(tempPath, filePath);
 
 			success = true;
 		}
@@ -646,7 +649,7 @@ public static class GameArchive
 
 		try
 		{
-			if (File.Exists(filePath)) File.Delete(filePath);
+			string tempPath = filePath + ".tmp";
 
 			byte[] gameDataBytes = null;
 
@@ -657,11 +660,14 @@ public static class GameArchive
 				gameDataBytes = stream.ToArray();
 			}
 
-			using (FileStream outputStream = File.Open(filePath, FileMode.Create))
+			using (FileStream outputStream = File.Open(tempPath, FileMode.Create))
 			using (GZipStream zipStream = new GZipStream(outputStream, CompressionMode.Compress))
 			{
 				Compress(zipStream, gameDataBytes);
 			}
+
+			if (File.Exists(filePath)) File.Delete(filePath);
+			File.Move(tempPath, filePath);
 
 			success = true;
 		}
