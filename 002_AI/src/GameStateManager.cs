@@ -208,7 +208,7 @@ public class GameStateManager : SingleMonoBehaviour<GameStateManager> {
         }
     }
 
-    public static bool isBuildOutpostBuilding = IsBuildOutpost && !isBuildPlaying;
+    public static bool isBuildOutpostBuilding => IsBuildOutpost && !isBuildPlaying;
     public static bool isGizmoBuild { get {
             return isStateConstruction && SaveLoadManager.isLevelGizmo;
         }
