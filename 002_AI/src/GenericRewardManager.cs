@@ -45,6 +45,10 @@ internal sealed class GenericRewardManager : SingleWindow<GenericRewardManager>
     {
         internal string rewardText;
         internal Action action;
+        internal string bottomText;
+        internal string buttonText;
+        internal bool hideExit;
+        internal bool hideTitle;
     }
 
     private Queue<QueueData> _queue = new Queue<QueueData>();
@@ -73,16 +77,14 @@ internal sealed class GenericRewardManager : SingleWindow<GenericRewardManager>
         if (GenericNotificationManager.IsActive)
             SingleWindow<GenericNotificationManager>.instance.Hide();
 
-        _components.titleText.gameObject.SetActive(!hideTitle);
-        _components.exitButton.SetActive(!hideExit);
-
-        _components.buttonText.text  = buttonText;
-        _components.bottomText.text = bottomString;
-
         _queue.Enqueue(new QueueData()
         {
             rewardText = rewardString,
-            action = showMeAction
+            action = showMeAction,
+            bottomText = bottomString,
+            buttonText = buttonText,
+            hideExit = hideExit,
+            hideTitle = hideTitle
         });
 
         // The reward stays queued outside the outpost or behind another window, to be shown later
@@ -108,6 +110,10 @@ internal sealed class GenericRewardManager : SingleWindow<GenericRewardManager>
         _data.lastShowString = data.rewardText;
 
         _components.rewardText.text = data.rewardText;
+        _components.titleText.gameObject.SetActive(!data.hideTitle);
+        _components.exitButton.SetActive(!data.hideExit);
+        _components.buttonText.text  = data.buttonText;
+        _components.bottomText.text = data.bottomText;
         Push(false);
         // The "show me" button appears only on the last queued reward, so its action cannot skip
         // pending ones.
