@@ -225,15 +225,15 @@ public class GizmoAssemblyManager : SingleMonoBehaviour<GizmoAssemblyManager>
         SaveLoadManager.CollectGizmoBuildMetrics();
 
         ConstructionGameStateManager.level.GetComponent<AssemblePartsEffect>().Skip();
-        // The null-conditional on this Stop does not cover the unguarded Stop further down, so a
-        // level without Animation still throws there.
+        // Both Stop calls use the null-conditional, so a level without Animation is skipped here
+        // and further down.
         ConstructionGameStateManager.level.GetComponent<Animation>()?.Stop();
 
         PlayerCharacter.localInstance.GetComponent<Collider>().enabled = true;
         PlayerCharacter.localInstance.GetComponent<Rigidbody>().isKinematic = false;
         PlayerCharacter.localInstance.transform.localScale = new Vector3(1f, 1f, 1f);
 
-        ConstructionGameStateManager.level.GetComponent<Animation>().Stop();
+        ConstructionGameStateManager.level.GetComponent<Animation>()?.Stop();
 
         // The assembly animation moves the level root, so its transform is reset to identity for
         // normal building.
