@@ -56,7 +56,7 @@ public class GizmoDemoBlock : VoxelData
 	public override void ModeChanged( GameState priorState )
 	{
 		base.ModeChanged( priorState );
-		if ( GameStateManager.isStateDestruction )
+		if ( GameStateManager.isStateDestruction && !instances.Contains( this ) )
 		{
 			// The demo index is the registration order plus idOffset. On the commons outpost, the
 			// third block registered (length 2) gets index 2 + 6 = 8.
