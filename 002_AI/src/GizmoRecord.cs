@@ -103,6 +103,7 @@ public class GizmoRecord : LevelRecord
             if (vmd == null)
             {
                 Debug.LogError("vmd is null...");
+                continue;
             }
             if (item.Key == null)
             {
@@ -138,6 +139,7 @@ public class GizmoRecord : LevelRecord
             if (vmd == null)
             {
                 Debug.LogError("vmd is null...");
+                continue;
             }
             if (item.Key == null)
             {
