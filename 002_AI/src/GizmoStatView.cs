@@ -122,9 +122,9 @@ internal sealed class GizmoStatView : MonoBehaviour
 
         UnityWebRequest www = UnityWebRequest.Get(gizmoRecord.voxels);
         yield return www.SendWebRequest();
-        // Only network errors stop the load here. Other failures fall through and pass the
+        // Network errors and HTTP error statuses stop the load here. Other responses pass the
         // downloaded bytes on.
-        if (www.isNetworkError )
+        if (www.isNetworkError || www.isHttpError)
         {
             yield break;
         }
