@@ -112,12 +112,12 @@ public class GraphicFillSlider : UIBehaviour
 
     public void UpdateCompleteColor( Color completeColor )
     {
-        this.UpdateColors(false, foregroundGraphic.color, completeColor, backgroundGraphic.color );
+        this.UpdateColors(false, fillIncompleteForegroundColor, completeColor, backgroundGraphic.color );
     }
 
     public void UpdateBackgroundColor( Color backgroundColor )
     {
-        this.UpdateColors(false, foregroundGraphic.color, fillCompleteForegroundColor, backgroundColor );
+        this.UpdateColors(false, fillIncompleteForegroundColor, fillCompleteForegroundColor, backgroundColor );
     }
 
     public void SetValue( float sliderValue )
