@@ -31,6 +31,7 @@ internal sealed class GroupWidget : HUDBehaviour<GroupWidget>
     [SerializeField] private Data _data;
 
     private bool _activeInContext;
+    private readonly System.Collections.Generic.List<PartyManagerRequestArgs> _pendingRequests = new System.Collections.Generic.List<PartyManagerRequestArgs>();
 
     internal GroupMemberInspector groupMemberInspector { get { return _components.groupMemberInspector; } }
 
@@ -161,6 +162,7 @@ internal sealed class GroupWidget : HUDBehaviour<GroupWidget>
     }
     internal void ShowInvite(PartyManagerRequestArgs args)
     {
+        _pendingRequests.Add(args);
         // Incoming invites are only shown when the local player has no party.
         if (PartyManager.instance.PartyExists) { return; }
         _data.request = args;
@@ -172,9 +174,15 @@ internal sealed class GroupWidget : HUDBehaviour<GroupWidget>
     {
         // The stored request is cleared only when no incoming requests remain, so the view button
         // keeps working while any request is left.
+        _pendingRequests.RemoveAll(r => object.Equals(r.profileData.ugid, args.profileData.ugid));
         if (PartyManager.instance.IncomingRequestCount == 0)
         {
             _data.request = null;
+            _pendingRequests.Clear();
+        }
+        else if (_data.request != null && object.Equals(_data.request.profileData.ugid, args.profileData.ugid))
+        {
+            _data.request = _pendingRequests.Count > 0 ? _pendingRequests[_pendingRequests.Count - 1] : null;
         }
 
         _components.addContainer.SetActive(!PartyManager.instance.PartyExists && PartyManager.instance.IncomingRequestCount == 0);
