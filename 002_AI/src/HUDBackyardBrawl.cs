@@ -202,6 +202,9 @@ internal sealed class HUDBackyardBrawl : HUDBehaviour<HUDBackyardBrawl>
 		// A tier goal of zero or less would make this loop never end.
 		while (_data.goalScore >= _data.targetScore)
 		{
+			// Any score above the goal is carried into the next tier.
+			_data.goalScore -= _data.targetScore;
+
 			// Post-increment passes the tier just reached, then advances to the next one.
 			UnlockReward(_data.goal++);
 
@@ -212,8 +215,6 @@ internal sealed class HUDBackyardBrawl : HUDBehaviour<HUDBackyardBrawl>
 				_data.goal = 0;
 			}
 
-			// Any score above the goal is dropped rather than carried into the next tier.
-			_data.goalScore = 0;
 			_data.displayedGoal++;
 
 			DisplayProgressData();
