@@ -141,7 +141,8 @@ public class HexTooltip : Graphic
         vh.AddTriangle( 7, 8, 15 );
         vh.AddTriangle( 7, 8, 0 );
 
-        mesh = new Mesh();
+        if( mesh == null )
+            mesh = new Mesh();
         vh.FillMesh( mesh );
 
         canvasRenderer.SetMesh( mesh );
