@@ -147,6 +147,8 @@ public class HitFeedElement : MonoBehaviour
       hitAnim = null;
     }
 
+    LeanTween.cancel(canvasGroup.gameObject);
+
     CanvasHider.SetAlpha0(canvasGroup);
   }
 
