@@ -204,6 +204,7 @@ public class InteractButton : SingleMonoBehaviour<InteractButton>
 
 		CanvasHider.SetAlpha(_components.crossOut, canvasGroup == _components.crossOut ? alpha : 0.0f);
         CanvasHider.SetAlpha(_components.playerButton, canvasGroup == _components.playerButton ? alpha : 0.0f);
+        CanvasHider.SetAlpha(_components.customButton, canvasGroup == _components.customButton ? alpha : 0.0f);
     }
 
     private void SetPassive()
