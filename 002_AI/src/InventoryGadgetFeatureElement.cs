@@ -10,6 +10,7 @@ public class InventoryGadgetFeatureElement : UIBehaviour
 {
   [SerializeField, AssetsOnly] private Image gadgetFeatureIconPrefab;
   private Image instantiatedGadgetFeatureIcon;
+  private bool buttonListenerAdded;
   [SerializeField] private Image          gadgetFeatureIcon;
   [SerializeField] private TextMeshProUGUI gadgetFeatureText;
   [SerializeField] private Sprite         defaultSprite;
@@ -31,10 +32,10 @@ public class InventoryGadgetFeatureElement : UIBehaviour
     gadgetFeatureIcon.color = Color.white;
     if (gadgetFeatureIcon.sprite == null) gameObject.SetActive(false);
     
-    // Each call adds another listener, so repeated updates make one tap flip the panel more than
-    // once.
-    if (buttonEvent != null)
+    // The listener is added only once, so repeated updates keep one tap flipping the panel once.
+    if (buttonEvent != null && !buttonListenerAdded)
     {
+      buttonListenerAdded = true;
       buttonEvent.AddListener(() =>
       {
         SingleWindow<InventoryGadgetInfoMenuController>.instance?.UE_FlipGadgetFeaturesAndStatsPanel();
