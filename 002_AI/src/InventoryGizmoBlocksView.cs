@@ -377,8 +377,10 @@ public class InventoryGizmoBlocksView : InventoryBaseView<VoxelMetadata> {
             if (gizmoBlocksInfoElement != null) {
                 gizmoBlocksInfoElement.SlotColorDataUpdatesText = false;
                 gizmoBlocksInfoElement.UpdateAllSlotData(data, colorData);
-                // gb is not null-checked here, so an out-of-range index throws at this line.
-                gizmoBlocksInfoElement.UpdateText(gb.label, gb.quantity.ToString());
+                // gb is null for an out-of-range index, so the text is only updated for a found block.
+                if (gb != null) {
+                    gizmoBlocksInfoElement.UpdateText(gb.label, gb.quantity.ToString());
+                }
                 gizmoBlocksInfoElement.UpdateTextColor(Color.white, Color.white);
             }
 
