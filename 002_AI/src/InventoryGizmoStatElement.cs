@@ -38,7 +38,7 @@ public class InventoryGizmoStatElement : UIBehaviour {
 
         if (gizmoStatSlider != null) {
             gizmoStatSlider.Slider.maxValue = statMaxValue;
-            gizmoStatSlider.Slider.value = statMaxValue;
+            gizmoStatSlider.Slider.value = statValue;
         }
 
         // A zero or negative max greys out the header, the value and the slider at 55% alpha.
@@ -69,6 +69,9 @@ public class InventoryGizmoStatElement : UIBehaviour {
         // An empty label hides the whole element after it is set up.
         if (label.IsNullOrEmpty()) {
             this.gameObject.SetActive(false);
+        }
+        else {
+            this.gameObject.SetActive(true);
         }
     }
 
