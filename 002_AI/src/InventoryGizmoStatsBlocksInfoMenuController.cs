@@ -104,7 +104,7 @@ public class InventoryGizmoStatsBlocksInfoMenuController : SingleWindow<Inventor
         currentGizmoStatsBlocksRecord = gizmoStatsBlocksRecord;
         ProcessViewBasedOnGizmoStatsBlocksRecord( gizmoStatsBlocksRecord, onPurchase: onPurchase,onFailure: onFailure);
         
-        base.Push();
+        Push();
 
         // Reward views hide the buy-more button. Pop turns it back on, so the next record opened
         // starts with it visible.
