@@ -40,7 +40,7 @@ public class InventoryGizmoLoadoutData : InventoryLoadoutData<int>
     {
         var convertedRecords = new GizmoRecord[3];
 
-        convertedRecords = record.objects
+        convertedRecords = (record.objects ?? Enumerable.Empty<string>())
             .Select(item => 
             {
                 var convertedInt = -1;
