@@ -224,6 +224,7 @@ public class InventoryLoadoutElement : InventoryBaseElement
             // Set by ResetElementForTapToSelectToggles inside Refresh from this slot's loadout
             // record; it is null for an empty gadget slot.
             var record = CurrentGadgetData.Item2;
+            if (record == null) return;
             UpdatePrimarySprite(record.GadgetSprite);
             UpdatePrimaryImage(record.GadgetSprite);
             ResizePrimaryImage(primaryImageSize);
