@@ -332,8 +332,8 @@ public class InventoryManager
             if (records[0].loadout < 1)
             {
                 // This reads slots 0 and 1 of the loadout. After the server branch above, the
-                // loadout may hold fewer than two records, so both slots must be present here.
-                string[] ids = new string[] { loadout[0].friendlyId, loadout[1].friendlyId };
+                // loadout may hold fewer than two records, so only the slots present are sent.
+                string[] ids = loadout.Take(2).Where(item => item != null).Select(item => item.friendlyId).ToArray();
                 // The callback runs while this routine is suspended. On success it replaces the
                 // local loadout and id before UpdateCurrentGadgetLoadout runs. On error the
                 // default loadout is still applied.
@@ -400,7 +400,7 @@ public class InventoryManager
             if (records[0].loadout < 1)
             {
                 // Only slot 0 is sent when a new server loadout is created.
-                int[] ids = new int[] { loadout[0].id };
+                int[] ids = loadout.Take(1).Where(item => item != null).Select(item => item.id).ToArray();
                 yield return u.Server.PostUpdateGizmoLoadout(currentGizmoLoadoutId, ids, lr =>
                 {
                     Debug.LogError("PostCreateGIzmoLoadout returned with Success");
