@@ -150,8 +150,8 @@ public struct ItemPackageRecord
 
     /// <summary>
     /// Builds one icon per kind of content with the number to show. Tokens of the same type share
-    /// an icon and add up. Gadgets and traits use Add, so two entries with the same sprite would
-    /// throw; for gadgets this is caught and logged as missing.
+    /// an icon and add up, as do traits sharing an icon. Gadgets use Add, so two entries with the
+    /// same sprite would throw; this is caught and logged as missing.
     /// </summary>
     internal Dictionary<Sprite, int> GetIconsAndCounts()
     {
@@ -220,7 +220,14 @@ public struct ItemPackageRecord
                     DollParts cat = Daldatec.Catalog.Avatar.CategoryToPart(recordLookup.PrimaryCategory);
                     icon = SingleMonoBehaviour<MarketplaceController>.instance.marketplaceItemData.GetAvatarItemCategoryIcon(cat);
                 }
-                spriteAndCountList.Add(icon, 1);
+                if (spriteAndCountList.ContainsKey(icon))
+                {
+                    spriteAndCountList[icon]++;
+                }
+                else
+                {
+                    spriteAndCountList.Add(icon, 1);
+                }
             }
         }
 
