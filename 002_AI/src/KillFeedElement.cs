@@ -94,6 +94,9 @@ public class KillFeedElement : MonoBehaviour
 
 		PlayerOrAi infectorPlayer = PlayerOrAi.GetFromPlayerId(infectorID);
 		PlayerOrAi infectedPlayer = PlayerOrAi.GetFromPlayerId(infectedID);
+		if( infectorPlayer == null || infectedPlayer == null ) {
+			return;
+		}
 
 		// The action icon sides are the reverse of a kill, and both backgrounds end in the
 		// infected colour whatever the team colours set.
@@ -184,7 +187,7 @@ public class KillFeedElement : MonoBehaviour
 		// An id of -3 stands for lava: the name and lava sprite replace the player, so the player
 		// may be null here.
 		bool damagedByLava = (id == -3);
-		string playerName = damagedByLava ? "Lava" : player.GetName();
+		string playerName = damagedByLava ? "Lava" : (player != null ? player.GetName() : string.Empty);
 		text.text = playerName;
 
 		if( damagedByLava ) {
