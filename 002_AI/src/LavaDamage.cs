@@ -95,6 +95,7 @@ public class LavaDamage : MonoBehaviour
 				break;
 			case EntityType.Voxel:
 				// A voxel is tracked once, and fire effects start only on that first tracking.
+				timeTillExtinguish.Remove( other.gameObject );
 				if ( TrackEntity( entityInfo ) )
 				{
 					StartFireFX( other.gameObject );
