@@ -37,10 +37,10 @@ public class LevelInfoPanel : MonoBehaviour {
             }
             // A missing sprite is tinted with emptyColor, which is clear by default, so no blank
             // white box appears.
-            if (gameTypeIcon.sprite == null) {
+            if (gameTypeIcon != null && gameTypeIcon.sprite == null) {
                 gameTypeIcon.color = emptyColor;
             }
-            else {
+            else if (gameTypeIcon != null) {
                 gameTypeIcon.color = UnityEngine.Color.white;
             }
 
