@@ -68,7 +68,7 @@ public class LevelRecord
 
 	public bool HasTag(string tag) { if (tags == null) return false; foreach (var t in tags) if (t == tag) return true; return false; }
     /// <summary>
-    /// Levels without ratings get 2.0. Otherwise the result is total divided by rating.
+    /// Levels without ratings get 2.0. Otherwise the result is rating divided by total.
     /// </summary>
     internal float GetRating()
     {
@@ -78,7 +78,7 @@ public class LevelRecord
             // default for no rating.
             return 2.0f;
         }
-        return (float)rating.total / (float)rating.rating;
+        return (float)rating.rating / (float)rating.total;
     }
     /// <summary>
     /// Adding 2 keeps the weight positive, even for levels without ratings.
