@@ -17,9 +17,9 @@ public class LifeForceSuckerEffect : MonoBehaviour {
     }
 
     private void Update() {
-        // Uses "is null", which bypasses Unity's destroyed-object check, so a destroyed Sucker or
-        // Target is not caught here.
-        if (Sucker is null || Target is null) {
+        // Uses "== null", which includes Unity's destroyed-object check, so a destroyed Sucker or
+        // Target is caught here.
+        if (Sucker == null || Target == null) {
             return;
         }
 
