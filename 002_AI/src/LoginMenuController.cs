@@ -31,9 +31,15 @@ public class LoginMenuController : SingleWindow<LoginMenuController>
     {
         using (AndroidJavaClass intentClass = new AndroidJavaClass("android.content.Intent"))
         {
-            using (AndroidJavaObject app = new AndroidJavaObject("android.content.Intent", intentClass.GetStatic<System.Object>("ACTION_VIEW"), System.Uri.EscapeUriString(marketUri)))
+            using (AndroidJavaClass uriClass = new AndroidJavaClass("android.net.Uri"))
+            using (AndroidJavaObject uri = uriClass.CallStatic<AndroidJavaObject>("parse", System.Uri.EscapeUriString(marketUri)))
+            using (AndroidJavaObject app = new AndroidJavaObject("android.content.Intent", intentClass.GetStatic<string>("ACTION_VIEW"), uri))
             {
-                intentClass.Call("startActivity", app);
+                using (AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+                using (AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
+                {
+                    activity.Call("startActivity", app);
+                }
             }
         }
     }
