@@ -32,7 +32,7 @@ public class LootVoxelData : VoxelData {
         SingleMonoBehaviour<RandomLootGroupManager>.instance.Register(this);
         // Detaching keeps the open effect in world space; it has no parent afterward, so OnDestroy
         // must destroy it explicitly.
-        openFx.transform.SetParent(null, true);
+        if (openFx != null) openFx.transform.SetParent(null, true);
     }
 
     void OnDestroy() {
