@@ -28,7 +28,7 @@ internal class MailboxLetterViewAttachment : MonoBehaviour {
 				Sprite icon = null;
 				// Only the first avatar item lookup supplies the icon. After it, the marketplace
 				// icon by name is tried, then the default sprite.
-				if (attachments[i].package.AvatarItemLookups != null) {
+				if (attachments[i].package.AvatarItemLookups != null && attachments[i].package.AvatarItemLookups.Length > 0) {
 					var lookup = attachments[i].package.AvatarItemLookups[0];
 					if (lookup.DefaultVariant != null) {
 						icon = lookup.DefaultVariant.rasterIcon;
