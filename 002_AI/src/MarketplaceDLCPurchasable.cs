@@ -11,7 +11,7 @@ using UnityEngine.Events;
 public class MarketplaceDLCPurchasable : MonoBehaviour
 {
 	/// <summary>
-	/// Every instance ever awoken stays listed for RefreshAll; nothing here removes destroyed ones.
+	/// Every awoken instance stays listed for RefreshAll until it is destroyed.
 	/// </summary>
 	private static System.Collections.Generic.List<MarketplaceDLCPurchasable> _awokenObjects = new System.Collections.Generic.List<MarketplaceDLCPurchasable>();
 
@@ -72,6 +72,11 @@ public class MarketplaceDLCPurchasable : MonoBehaviour
 	private void Awake()
 	{
 		_awokenObjects.Add(this);
+	}
+
+	private void OnDestroy()
+	{
+		_awokenObjects.Remove(this);
 	}
 
 	private void OnEnable()
@@ -176,7 +181,10 @@ public class MarketplaceDLCPurchasable : MonoBehaviour
 
 	private void OnTransaction()
 	{
-		_window.Pop();
+		if (_window != null)
+		{
+			_window.Pop();
+		}
 		// Caching the id here makes refreshes treat the DLC as owned before the server list
 		// updates.
 		MarketplaceController.cachedDLCItem = SingleMonoBehaviour<MarketplaceController>.instance.GetDlcByKey(platformDlcKey).id;
