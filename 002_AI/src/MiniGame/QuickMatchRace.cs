@@ -84,6 +84,8 @@ namespace MiniGame
         internal override void PlayerLeft(Photon.Realtime.Player newPlayer)
         {
             base.PlayerLeft(newPlayer);
+
+            UnregisterPeer(newPlayer);
         }
 
         void RegisterPeer(Photon.Realtime.Player photonPlayer)
