@@ -249,6 +249,13 @@ namespace MiniGame
 
             if (_isGameInProgress)
             {
+                for (int i = 0; i < _ghosts.Count; ++i)
+                {
+                    UnityEngine.Object.Destroy(_ghosts[i].gameObject);
+                }
+
+                _ghosts.Clear();
+
                 LoadGhosts();
             }
         }
