@@ -74,6 +74,7 @@ internal class LoginCalendarItem : MonoBehaviour
  			index = 0;
 			foreach(var kvp in bonusIconsAndCounts)
 			{
+				var matched = false;
 				foreach(var loginCalendarItemReward in this._components.baseRewards)
 				{
 					// A bonus reward of the same sprite adds to the matching base count instead of
@@ -81,8 +82,10 @@ internal class LoginCalendarItem : MonoBehaviour
 					if(loginCalendarItemReward.sprite == kvp.Key)
 					{
 						loginCalendarItemReward.PopulateBonus(kvp.Value);
+						matched = true;
 					}
-					else
+				}
+					if (!matched)
 					{
 						// Non-matching bonus rewards are created hidden and shown only by
 						// BonusClaimed.
@@ -106,7 +109,6 @@ internal class LoginCalendarItem : MonoBehaviour
 						}
 						index++;
 					}
-				}
 			}
 
 		}
@@ -174,6 +176,7 @@ internal class LoginCalendarItemReward : MonoBehaviour
 	internal void Populate(string text, Sprite sprite)
 	{
 		this._data.baseText = text;
+		this._data.bonusText = text;
 		this._data.sprite = sprite;
 		this._components.labelText.text = text;
 		this._components.image.sprite = sprite;
