@@ -71,15 +71,16 @@ public class MobileCapsuleRewardElement : MonoBehaviour
     }
 
     /// <summary>
-    /// The tweens are started without waiting on each other, so the lift, both rotations and the
-    /// face swap all begin in the same frame. The coroutine ends after 0.15 seconds, before the 0.2
-    /// second rotations finish.
+    /// The card lifts, then turns to 90 degrees, then swaps faces, then turns to 180 degrees while
+    /// it returns. The coroutine ends 0.15 seconds after the last tweens start, before they finish.
     /// </summary>
     IEnumerator CardFlipCoroutine()
     {
         LeanTween.moveLocalZ(gameObject, targetZ, liftTime); //moves forward
+        yield return new WaitForSeconds(liftTime);
 
         LeanTween.rotateLocal(gameObject, new Vector3(0, 90, 0), flipTime);
+        yield return new WaitForSeconds(flipTime);
 
         //show the card front
         CanvasHider.Deactivate(cardBack);
@@ -92,7 +93,7 @@ public class MobileCapsuleRewardElement : MonoBehaviour
         // shown.
         cardFrontIcons[rewardIndex].SetActive(true);
 
-        // This second rotation to 180 starts at once and replaces the 90 degree one in practice.
+        // This second rotation to 180 starts once the card is edge-on at 90 degrees.
         LeanTween.rotateLocal(gameObject, new Vector3(0, 180, 0), flipTime);
 
         LeanTween.moveLocalZ(gameObject, originZ, liftTime);
