@@ -131,7 +131,9 @@ public class MobileConstructionController : SingleMonoBehaviour<MobileConstructi
         // otherwise; this must follow the buildActions.SetActive call.
         float flightControlsTargetPos = buildActions.activeSelf ? 0.0f : fpControlsInPos;
 
-        UGen.SetX(flightControls.transform.position, flightControlsTargetPos);
+        var flightControlsPos = flightControls.transform.position;
+        flightControlsPos.x = flightControlsTargetPos;
+        flightControls.transform.position = flightControlsPos;
     }
 
     public void ToggleControls(bool show)
