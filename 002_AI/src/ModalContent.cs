@@ -27,12 +27,13 @@ public class ModalContent : MonoBehaviour
 
     private void Awake()
     {
-        // Captured in Awake, before any push reparents it, so Return restores the layout parent.
-        originalParent = transform.parent;
+        // Captured before any push reparents it, so Return restores the layout parent.
+        if (originalParent == null) originalParent = transform.parent;
     }
 
     public virtual void Push(bool hideTopBar = true, bool clearStack = false)
     {
+        if (originalParent == null) originalParent = transform.parent;
         SingleWindow<ModalWindow>.instance.Push(this, hideTopBar, clearStack);
         // Every push through here hides the bottom bar; purchase screens must show it again after
         // pushing.
