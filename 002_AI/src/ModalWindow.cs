@@ -166,14 +166,14 @@ public class ModalWindow : SingleWindow<ModalWindow>
             ShowDismissButton();
         }
 
-        // Background and close button are only ever turned on here; ShowDismissButton above
-        // already turned the close button on whatever the setting.
+        // Background is only ever turned on here; the close button shown by ShowDismissButton
+        // above is then set to follow the setting.
         if (content.Properties.IncludeBackground && background != null)
         {
             background.gameObject.SetActive(content.Properties.IncludeBackground);
         }
 
-        if (content.Properties.IncludeCloseButton && closeButton != null)
+        if (closeButton != null)
         {
             closeButton.gameObject.SetActive(content.Properties.IncludeCloseButton);
         }
