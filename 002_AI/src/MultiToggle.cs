@@ -58,6 +58,9 @@ public class MultiToggle : MonoBehaviour, IPointerClickHandler
 	/// </summary>
 	public void SetIndex(int index)
 	{
+		if (toggleEventSprites.Count == 0)
+			return;
+
 		toggleIndex = Mathf.Clamp(index, 0, toggleEventSprites.Count - 1);
 
 		if (toggleIndex >= toggleEventSprites.Count)
