@@ -87,7 +87,7 @@ internal sealed class NPCManager : SingleMonoBehaviour<NPCManager>
 	{
 		base.Awake();
 		// Character definitions are requested only once the player is logged in and the scene is
-		// loaded. Until the response arrives, every lookup below fails.
+		// loaded. Until the response arrives, characters have no active dialogue.
 		_data.waitOnLoaded = TRoutine.WaitThenExecute(LoginManager.IsLoggedInAndIsSceneLoaded, SyncWithServer);
 	}
 
@@ -136,6 +136,10 @@ internal sealed class NPCManager : SingleMonoBehaviour<NPCManager>
 
 	internal void SpeakWith(NPCVoxel nPCVoxel)
 	{
+		if (_data.getNpcDefinitionsResponse == null)
+		{
+			return;
+		}
 		(DialogueSequence, bool) nPCActiveSequence = GetNPCActiveSequence(nPCVoxel.nPCCharacter, isStatusCheck: false);
 		DialogueSequence item = nPCActiveSequence.Item1;
 		bool item2 = nPCActiveSequence.Item2;
@@ -250,6 +254,10 @@ internal sealed class NPCManager : SingleMonoBehaviour<NPCManager>
 
 	private (DialogueSequence sequence, bool quest) GetNPCActiveSequence(NPCCharacter nPCCharacter, bool isStatusCheck)
 	{
+		if (_data.getNpcDefinitionsResponse == null)
+		{
+			return (DialogueSequence: null, quest: false);
+		}
 		GetNpcDefinitionsResponse.NPC nPC = Array.Find(_data.getNpcDefinitionsResponse.npcs, (GetNpcDefinitionsResponse.NPC p) => p.id == (int)(nPCCharacter + 1));
 		DialogueMeta.Sequence[] sequences = nPC.meta.sequences;
 		foreach (DialogueMeta.Sequence sequence in sequences)
@@ -336,6 +344,7 @@ internal sealed class NPCManager : SingleMonoBehaviour<NPCManager>
 		u.Server.Send("npcs", delegate(GetNpcDefinitionsResponse data)
 		{
 			_data.getNpcDefinitionsResponse = data;
+			RefreshIndicators();
 		}, delegate
 		{
 		}, isBlocking: false);
