@@ -38,6 +38,8 @@ public class NetworkConnectivityView : SingleMonoBehaviour<NetworkConnectivityVi
     protected void OnEnable()
     {
         // Both panels are hidden whenever the view is enabled; only LoopSpinner shows them.
+        // Disabling the view stops any running loop, so none is running at this point.
+        coroutineActive = false;
         EnableNetworkConnectivityCanvas(false);
         EnableNetworkConnectivitySpinnerPanel(false);
     }
