@@ -2059,7 +2059,10 @@ public sealed class NetworkManager : PhotonMonoBehaviour, IConnectionCallbacks, 
                     {
                         string[] gadgets = r.ad_reward_preview.gadgets;
                         if (gadgets == null)
+                        {
                             Debug.LogError("!!!! !!!! Preview gadgets string is null!");
+                            break;
+                        }
 
                         if (gadgets[0] == null)
                             Debug.LogError("2222 2222 First gadget is null!");
