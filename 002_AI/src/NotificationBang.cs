@@ -53,9 +53,9 @@ public class NotificationBang : MonoBehaviour
             // With clamping on, counts above 9 are shown as "9+".
             _components.countText.text = _clampCount && count > 9 ? CLAMPED_COUNT_STRING : $"{count}";
         }
-        // A count of 0 marks the count as shown only when _hideIfCountZero is set; negative counts
+        // A count of 0 marks the count as shown only when _hideIfCountZero is unset; negative counts
         // never do.
-        _showCount = count > 0 || (count == 0 && _hideIfCountZero);
+        _showCount = count > 0 || (count == 0 && !_hideIfCountZero);
         ShowCountObjects(_showCount);
         ShowAlertObjects(false);
     }
