@@ -80,7 +80,16 @@ public class NotificationManager : SingleMonoBehaviour<NotificationManager>
         notificationAnimFinished = true;
         // The popup and bobber are reset inside the callback, only after the flight ends, so the
         // next run starts from zero.
-        notificationBobber.MoveToAndScaleOut(ConstructionGameStateManager.GetFirstVoxelData(kioskData).transform, ()=>{
+        var voxelData = ConstructionGameStateManager.GetFirstVoxelData(kioskData);
+        if (voxelData == null)
+        {
+            blockingBackground.SetActive(false);
+            notificationBobber.canvasGroup.SetAlpha0();
+            LeanTween.moveY(popupTrans, 0, 0);
+            LeanTween.moveY(bobberTrans, 0, 0);
+            yield break;
+        }
+        notificationBobber.MoveToAndScaleOut(voxelData.transform, ()=>{
             AddNotification(NotificationType.FTUE, kioskData, offset);
             blockingBackground.SetActive(false);
             notificationBobber.canvasGroup.SetAlpha0();
