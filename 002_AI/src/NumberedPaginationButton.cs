@@ -20,11 +20,11 @@ public class NumberedPaginationButton : PaginationButton {
 
 
     /// <summary>
-    /// Rewrites the label from its current text, so activating twice nests underline tags around
+    /// Rewrites the label from its current text with any existing underline tags removed around
     /// the number.
     /// </summary>
     public override void SetActive(bool isActive) {
-        var str = label.text;
+        var str = label.text.Replace("<u>", "").Replace("</u>", "");
         if (isActive) {
             label.color = ColorManager.colorMap["cyan"];
             label.SetText($"<u>{str}</u>");
