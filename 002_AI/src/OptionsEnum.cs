@@ -15,6 +15,7 @@ public class OptionsEnum : MonoBehaviour {
         }
 
         internal List<OptionsEnumValue> optionsEnumValues = new List<OptionsEnumValue>();
+        internal List<int>              optionsEnumIndexes = new List<int>();
     }
 
     [Serializable] class Prefabs {
@@ -71,6 +72,7 @@ public class OptionsEnum : MonoBehaviour {
         lrite.Populate(name, value, this);
 
         _components.optionsEnumValues.Add(lrite);
+        _components.optionsEnumIndexes.Add(value);
     }
 
     /// <summary>
@@ -83,9 +85,9 @@ public class OptionsEnum : MonoBehaviour {
 		}
 
         for (int i = 0; i < _components.optionsEnumValues.Count; i++) {
-            // This matches by list position against the enum index, so it lines up only when no
-            // earlier names were ignored.
-            _components.optionsEnumValues[i].Selected(i == value);
+            // This matches the enum index stored for each list entry, so ignored names do not
+            // shift the selection.
+            _components.optionsEnumValues[i].Selected(_components.optionsEnumIndexes[i] == value);
         }
 
         if(_value != -1){
