@@ -16,12 +16,13 @@ public class OptionsValue : MonoBehaviour
     Components _components;
 
     /// <summary>
-    /// Adds a listener on every call, and Restore calls this, so each restore adds one more
-    /// listener and later changes fire the callback more than once.
+    /// Replaces any earlier listener on every call, so Restore can call this repeatedly and
+    /// later changes fire the callback once.
     /// </summary>
     internal void Populate(float value)
     {
         _components.slider.value = value;
+        _components.slider.onValueChanged.RemoveListener(OnSliderValueChanged);
         _components.slider.onValueChanged.AddListener(OnSliderValueChanged);
         _components.text.text = GetText(value);
     }
