@@ -72,7 +72,8 @@ internal sealed class OutpostMiniGameEndOfWeekElement : MonoBehaviour {
       Daldatec.PackageYield? package = leaderboardReward.Rewards.Value.Records(i);
       // The item kind is stored as bytes, and this string is used as the key for the marketplace
       // icon lookup.
-      string kind = Encoding.Default.GetString(package.Value.Kind.Value.GetValueBytes().Value.Array);
+      ArraySegment<byte> kindBytes = package.Value.Kind.Value.GetValueBytes().Value;
+      string kind = Encoding.Default.GetString(kindBytes.Array, kindBytes.Offset, kindBytes.Count);
       Sprite itemIcon = SingleMonoBehaviour<MarketplaceController>.instance.marketplaceItemData.GetItemIcon(kind);
       // The first record fills slot A and every later record writes slot B, so with three or more
       // records only the last one stays in slot B.
