@@ -156,7 +156,7 @@ sealed class OutpostMiniGamePostMatch : SingleWindow<OutpostMiniGamePostMatch>
 		// && binds tighter than ||. The first clause keeps an existing higher-is-better best. The
 		// second keeps a lower-is-better best for speedway. Example: with speedway off, best 120
 		// and score 100 gives "ALL TIME BEST: 120". A best of 0 always takes the "NEW" branch.
-		if (allTimeBestScore > 0.0f && !isSpeedway && allTimeBestScore >= score || isSpeedway && allTimeBestScore <= score)
+		if (allTimeBestScore > 0.0f && (!isSpeedway && allTimeBestScore >= score || isSpeedway && allTimeBestScore <= score))
 		{
 			_components.allTimeBestLabel.text = "ALL TIME BEST: " + SingleMonoBehaviour<LeaderboardManager>.instance.scoreFormater(allTimeBestScore);
 		}
@@ -262,7 +262,7 @@ sealed class OutpostMiniGamePostMatch : SingleWindow<OutpostMiniGamePostMatch>
 
 		var metaData = new WWWForm();
 
-		metaData.AddField("score", value.ToString());
+		metaData.AddField("score", value.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
 		u.Server.Send<ClaimOutpostRewardResponse>
 		(
@@ -401,10 +401,11 @@ sealed class OutpostMiniGamePostMatch : SingleWindow<OutpostMiniGamePostMatch>
 		if (packageYield.kind == "gadgets.pip" || packageYield.kind == "gadgets.credits" || !packageYield.pkey.IsNullOrEmpty())
 		{
 			GadgetRecord gadgetRecord = InventoryManager.GetGadgetRecordByFriendlyId(packageYield.pkey);
-			// Only the error is logged. gadgetRecord is still dereferenced below.
+			// The error is logged and no element is created for this reward.
 			if (gadgetRecord == null)
 			{
 				Debug.LogError("NO gadget data, pkey: " + packageYield.pkey);
+				return null;
 			}
 
 			var endOfMatchReward = Instantiate(_prefabs.progressElement.gameObject, _components.rewardContainer, false).GetComponent<EndOfMatchReward>();
