@@ -110,10 +110,7 @@ public class OverlayFlag : MonoBehaviour
 
 	public void UpdateTeamPoints()
 	{
-		if (gameMode == GameMode.capture_the_flag || gameMode == GameMode.ai_capture_the_flag || gameMode == GameMode.daldatec_ball)
-		{
-			// Other modes leave the points text unchanged.
-			ctfTeamPoints.SetText(Team.GetKillsForDeathMatch((byte)teamID).ToString());
-		}
+		// teamPoints holds the flag points, goals or kills that the mode scores.
+		ctfTeamPoints.SetText(Team.GetKillsForDeathMatch((byte)teamID).ToString());
 	}
 }
