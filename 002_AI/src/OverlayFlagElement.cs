@@ -63,6 +63,8 @@ public class OverlayFlagElement : MonoBehaviour
 
 	private PlayerOrAi playerData;
 
+	private Material portraitMaterial;
+
 	public int CoinCount { get; set; }
 
 	public int ScoreCount { get; set; }
@@ -196,10 +198,15 @@ public class OverlayFlagElement : MonoBehaviour
 
 	private void UpdatePortrait()
 	{
+		if (portraitMaterial == null)
+		{
+			portraitMaterial = new Material(playerPortrait.material);
+			playerPortrait.material = portraitMaterial;
+		}
 		if (playerData.isGhostOrDead)
 		{
 			// _EffectAmount 1 applies the portrait's dead or ghost effect, 0 clears it; this sets
-			// the material's shared value.
+			// the value on this element's own material copy.
 			playerPortrait.material.SetFloat("_EffectAmount", 1f);
 		}
 		else
@@ -208,5 +215,13 @@ public class OverlayFlagElement : MonoBehaviour
 		}
 		// Crossbones only for ghosts, though dead players are also greyed.
 		crossbonesParent.SetActive(playerData.isGhost);
+	}
+
+	private void OnDestroy()
+	{
+		if (portraitMaterial != null)
+		{
+			Destroy(portraitMaterial);
+		}
 	}
 }
