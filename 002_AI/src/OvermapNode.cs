@@ -785,13 +785,13 @@ public class OvermapNode : MonoBehaviour
 
         NodePopupMessageObject.EnablePopupMessage(enabled, IsPrimaryPopupMessage);
 
-        // Commons outposts pick their body text from the current NUX target; this reads
-        // NUXManager.instance without a null check.
+        // Commons outposts pick their body text from the current NUX target; a missing
+        // NUXManager.instance counts as no target.
         if (NodeType == OvermapNodeType.Commons && OutpostType == OvermapOutpostType.Commons)
         {
             NodePopupMessageObject.PrimaryBodyText.lineSpacing = -8f;
             // Test-drive wins over build, and the default is the battle prompt.
-            bool testDrive = PersistantSingletonMonobehaviour<NUXManager>.instance.target == NUXTarget.GizmoTestDriveAssociation;
+            bool testDrive = PersistantSingletonMonobehaviour<NUXManager>.instance != null && PersistantSingletonMonobehaviour<NUXManager>.instance.target == NUXTarget.GizmoTestDriveAssociation;
             NodePopupMessageObject.PrimaryBodyMessage = testDrive ? "Test-Drive\nA Gizmo" : IsWaitingForgizmoBuild() ? "Build A\nGizmo" : "Play\nBattle";
         }
         else if (OutpostType == OvermapOutpostType.Discovery)
