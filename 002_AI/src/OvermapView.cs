@@ -803,6 +803,7 @@ public class OvermapView : SingleMonoBehaviour<OvermapView>
         Lines = new List<OvermapLineNodes>();
         OvermapLineNodes lineNode = new OvermapLineNodes();
         int counter = 0;
+        int connectedCount = OvermapCommonsNodes.Count(n => n != null && n.IsConnectedToOtherNodes);
         OvermapCommonsNodes.ForEach(node => {
             if(node != null && node.IsConnectedToOtherNodes)
             {
@@ -860,8 +861,8 @@ public class OvermapView : SingleMonoBehaviour<OvermapView>
                 }
 
                 // The counter only advances for non-null connected nodes. The ring closes when
-                // that count reaches the number of plain commons nodes minus one.
-                if(counter == overmapCommonsNodes.Length - 1 && nodeLineRenderer != null)
+                // that count reaches the number of connected commons nodes minus one.
+                if(counter == connectedCount - 1 && nodeLineRenderer != null)
                 {
                     if(firstNode.NodeLineWorldPositions.IsGreaterThanZero())
                     {                        
