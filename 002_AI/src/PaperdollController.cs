@@ -261,8 +261,11 @@ public class PaperdollController : SingleMonoBehaviour<PaperdollController>
         //For keyboard/controller
         float hRot = CrossPlatformInputManager.GetAxis("AvatarRotateX");
         
-        rotationDir.x = hRot > 0 ? -1 : 1; // Because of freaking camera view matrix
-        dragAmt.x = Mathf.Abs(hRot)*1000;
+        if (hRot != 0)
+        {
+            rotationDir.x = hRot > 0 ? -1 : 1; // Because of freaking camera view matrix
+            dragAmt.x = Mathf.Abs(hRot)*1000;
+        }
         
         if (Input.GetMouseButtonUp(0))
         {
