@@ -32,8 +32,8 @@ internal sealed class PersonalProfileView : SingleWindow<PersonalProfileView>
             return;
         }
         
-        // The playerMetric argument is not passed on. Only the player id and the count are sent.
-        u.ContextServer.SendRequest(builder => PlayerMetric.CreatePlayerMetric(builder, (uint)LoginManager.ugid, 0, count));
+        // The player id, the metric kind and the count are sent.
+        u.ContextServer.SendRequest(builder => PlayerMetric.CreatePlayerMetric(builder, (uint)LoginManager.ugid, (int)playerMetric, count));
     }
 
     public void InitializeOnStartup()
