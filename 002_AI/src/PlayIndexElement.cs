@@ -13,6 +13,7 @@ public class PlayIndexElement : IndexElement
     [SerializeField] ButtonEvent infoButton;
 
     private LevelGridElement levelGridElement;
+    private bool buttonListenersAdded;
 
     /// <summary>
     /// Hides every sibling's info panel first, so only this element's panel stays visible.
@@ -26,10 +27,13 @@ public class PlayIndexElement : IndexElement
             this.levelGridElement, thumbnail, onSubmit, onClose);
 
         this.EnablePlayInfoPanel(true);
-        // Adds listeners on every Submit without removing old ones, so repeated taps stack
-        // handlers.
-        playButton.AddListener(onSubmit);
-        infoButton.AddListener(() => { SingleWindow<GalleryMenuController>.instance.OpenLevelInfoPanel(); });
+        // Adds listeners once; the play listener always runs the current onSubmit.
+        if (!buttonListenersAdded)
+        {
+            buttonListenersAdded = true;
+            playButton.AddListener(() => { onSubmit?.Invoke(); });
+            infoButton.AddListener(() => { SingleWindow<GalleryMenuController>.instance.OpenLevelInfoPanel(); });
+        }
     }
 
     public void EnablePlayInfoPanel(bool enabled)
