@@ -1370,7 +1370,7 @@ public sealed class PlayerCharacter : PlayerOrAi, IPunObservable, IHandInteracta
         else
             LoginManager.lastInputTime = Time.time;
 
-        livesLeft = PhotonProps.GetLives(PhotonNetwork.LocalPlayer);
+        livesLeft = PhotonProps.GetLives(GetPhotonPlayer());
         UpdatePlayerText();
         healthbar.SetSource(this);
         healthbar.Refresh();
