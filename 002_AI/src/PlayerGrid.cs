@@ -42,6 +42,10 @@ internal sealed class PlayerGrid : MonoBehaviour
 		if (!(PlayerCharacter.localInstance == null) && !NetworkManager.isPreLobby && !GameStateManager.isStateConstruction)
 		{
 			_playerTeamGridElementMap.Clear();
+			for (int i = 0; i < _playerElements.Length; i++)
+			{
+				_playerElements[i].Clear();
+			}
 			if (Team.isFreeForAll)
 			{
 				PopulateAsFFA();
@@ -59,12 +63,11 @@ internal sealed class PlayerGrid : MonoBehaviour
 	{
 		byte uiTeam = PlayerCharacter.localInstance.uiTeam;
 		List<PlayerOrAi>[] teamLists = Team.GetTeamLists();
+		int num = 0;
 		for (byte b = 0; b < Team.Count; b++)
 		{
 			List<PlayerOrAi> list = teamLists[b];
-			int num = 0;
-			// Takes only the first player of each team, always into slot 0, so later teams
-			// overwrite that slot.
+			// Takes only the first player of each team, each into the next slot.
 			for (int i = 0; i < 1; i++)
 			{
 				PlayerOrAi playerOrAi = list[i];
@@ -123,9 +126,8 @@ internal sealed class PlayerGrid : MonoBehaviour
 			{
 				PlayerOrAi playerOrAi = list2[i];
 				PlayerGridItem playerGridItem = _playerElements[num3];
-				// Compares position b with the team byte, which need not match after the local
-				// team moved to position 0.
-				if (b == team)
+				// The local team was moved to position 0.
+				if (b == 0)
 				{
 					_playerTeamGridElementMap.Add(playerOrAi, playerGridItem);
 				}
