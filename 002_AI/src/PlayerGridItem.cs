@@ -80,8 +80,12 @@ internal sealed class PlayerGridItem : MonoBehaviour
 		{
 			return;
 		}
-		// Subscribes only when the player changes; the earlier player's handlers stay attached.
+		// Subscribes only when the player changes; the earlier player's infection handler is detached first.
 		bool num = _player == player;
+		if (!num && _player != null)
+		{
+			_player.onInfected -= OnInfected;
+		}
 		_player = player;
 		if (!num)
 		{
