@@ -481,7 +481,7 @@ public abstract partial class PlayerOrAi : PhotonMonoBehaviour {
             ScoreManager.RegisterKill(team);
 
         if ( IsLocalPlayer() ) {
-            if ( !IsBeingDominatedBySource(hitByPlayerId) && IsBeingDominatedBySource(hitByPlayerId) )
+            if ( !dominatedBy.Contains(hitByPlayerId) && IsBeingDominatedBySource(hitByPlayerId) )
                 dominatedBy.Add(hitByPlayerId);
             if ( IsDominatingTarget(hitByPlayerId) )
                 isDominating.Remove(hitByPlayerId);
@@ -560,6 +560,8 @@ public abstract partial class PlayerOrAi : PhotonMonoBehaviour {
                 winningTeam = PlayerCharacter.localInstance.team;
                 break;
             case FinishedSelection.iWon:
+                winningTeam = team;
+                break;
             case FinishedSelection.iLost:
                 winningTeam = 255;
                 break;
@@ -1294,10 +1296,10 @@ public abstract partial class PlayerOrAi : PhotonMonoBehaviour {
         if ( wasKill && IsLocalPlayer() ) {
             LoginManager.player.AddPoint( IsPlayerIdPlayer(targetId) ? (targetIsGizmo ? ServerPlayer.KillType.playerControlledGizmo : ServerPlayer.KillType.player) : ServerPlayer.KillType.AI);
             var player = (PlayerCharacter)this;
-            var addSuccess = player.isDominating.Add(targetId);
-            if ( !addSuccess && player.IsDominatingTarget(targetId) )
+            var addSuccess = !player.isDominating.Contains(targetId) && player.IsDominatingTarget(targetId);
+            if ( addSuccess )
                 isDominating.Add(targetId);
-            player.AddToHitFeed(targetId, weapon, addSuccess);
+            player.AddToHitFeed(targetId, weapon, !addSuccess);
         }
     }
 
@@ -1314,10 +1316,10 @@ public abstract partial class PlayerOrAi : PhotonMonoBehaviour {
                 if ( IsLocalPlayer() ) {
                     LoginManager.player.AddPoint(IsPlayerIdPlayer(targetId) ? (targetIsGizmo ? ServerPlayer.KillType.playerControlledGizmo : ServerPlayer.KillType.player) : ServerPlayer.KillType.AI);
                     var player = (PlayerCharacter)this;
-                    var addSuccess = player.isDominating.Add(targetId);
-                    if ( !addSuccess && player.IsDominatingTarget(targetId) )
+                    var addSuccess = !player.isDominating.Contains(targetId) && player.IsDominatingTarget(targetId);
+                    if ( addSuccess )
                         isDominating.Add(targetId);
-                    player.AddToHitFeed(targetId, hit.weapon, addSuccess);
+                    player.AddToHitFeed(targetId, hit.weapon, !addSuccess);
                 }
                 break;
             }
