@@ -89,7 +89,7 @@ public class PortalVoxelData : VoxelData
 
         if ( playerCharacter && playerCharacter.hasAuthority )
         {
-            playerCharacter.hasTeleportedSinceLastSerialized = false;
+            playerCharacter.hasTeleportedSinceLastSerialized = true;
 
             GameObject go = NVRPlayer.Instance.RightHand.heldGo;
             if ( go != null )
