@@ -16,6 +16,7 @@ internal sealed class ProfileStatData : ScriptableObject
 
     //---------------------------------------------------------------------------
 
+    [SerializeField]
     private SortOrder[] _sortOrder;
 
     [Serializable]
