@@ -581,8 +581,8 @@ internal sealed class ProfileView : MonoBehaviour
             bool showInviteToPartyOption = !isInFriendsParty && (!PartyManager.instance.PartyExists
                                                                  || (PartyManager.instance.PartyExists && PartyManager.instance.LeaderUgid == LoginManager.ugid && !PartyManager.instance.HasMember(_data.profileData.ugid) && !PartyManager.instance.IsFull));
             
-            // For a friend who is not away, not in a race and not in the lab, no branch below
-            // changes the buttons.
+            // For a friend who is not away, not in a race and not in the lab, the buttons fall
+            // back to the friend defaults after the branches below.
             if (isFriend)
             {
 	            // While you are away, a friend is shown with join enabled only when they are
@@ -631,6 +631,8 @@ internal sealed class ProfileView : MonoBehaviour
 			        SetButtonActiveStates(false,true,true,false,false,false,showInviteToPartyOption);
 		            return;
 	            }
+
+	            SetButtonActiveStates(false,true,true,isOnline && isInFriendsGame,isOnline && isInFriendsOutpost,false,showInviteToPartyOption);
             }
             else
             {
