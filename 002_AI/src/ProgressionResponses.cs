@@ -140,7 +140,7 @@ public class PurchaseYieldRecord
     public string kind;
     public string pkey;
     
-    private int _quantity;
+    private int _quantity = 1;
     /// <summary>
     /// A missing quantity counts as 1, so Qty is 1 rather than 0 when the server omits it.
     /// </summary>
