@@ -63,7 +63,7 @@ public class QuickPalette : SingleMonoBehaviour<QuickPalette>
             }
 
             if( quickItems[i] == null || metaList[i] == null) continue;
-            if(( VoxelMetadata) metaList[i] == null )
+            if(( metaList[i] as VoxelMetadata ) == null )
             {
                 Debug.LogError( "Build tool item is invalid; <" + metaList[i].label + ">" );
                 continue;
