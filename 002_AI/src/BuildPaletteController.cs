@@ -610,7 +610,7 @@ public class BuildPaletteController : SingleMonoBehaviour<BuildPaletteController
 
         blockQtyLabel.SetText($"x{remainingCount}");
 
-        Color qtyColor = remainingCount == 0 ? _inventoryEmptyColor : _inventoryColor;
+        Color qtyColor = remainingCount <= 0 ? _inventoryEmptyColor : _inventoryColor;
         this.blockQuantityGraphic.color = qtyColor;
         this.blockQtyLabel.color = qtyColor;
 
@@ -627,7 +627,7 @@ public class BuildPaletteController : SingleMonoBehaviour<BuildPaletteController
         int usedBlocks = ConstructionManager.GetVoxelCount(_meta.VoxelCategories);
         int remainingBlocks = _meta.maxQty - usedBlocks;
 
-        bool noneLeft = (_meta.maxQty > 0 || _meta.IsGizmoBlock) && remainingBlocks == 0;
+        bool noneLeft = (_meta.maxQty > 0 || _meta.IsGizmoBlock) && remainingBlocks <= 0;
         this.blockExtraTextLabel.color = noneLeft ? _inventoryEmptyColor : _inventoryColor;
     }
 

@@ -97,10 +97,10 @@ public class QuickPaletteItem : MonoBehaviour
         int quantityLeft = itemMeta.quantity - currentSceneQty;
         int categoryLeft = itemMeta.maxQty - dbQty;
 
-        // Only an exact zero counts as used up; a negative remainder still shows as available.
-        bool hideCountNumber = quantityLeft == 0 || categoryLeft == 0;
+        // A remainder of zero or less counts as used up.
+        bool hideCountNumber = quantityLeft <= 0 || categoryLeft <= 0;
         bool showMaxLimit = itemMeta.maxQty > 0 || itemMeta.IsGizmoBlock;
-        bool isOverCategoryMax = showMaxLimit && ( categoryLeft == 0 );
+        bool isOverCategoryMax = showMaxLimit && ( categoryLeft <= 0 );
 
         countLabel.text = string.Format( "{0}", quantityLeft);
         countLabel.gameObject.SetActive( showMaxLimit && !isOverCategoryMax );
