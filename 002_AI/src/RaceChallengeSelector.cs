@@ -406,6 +406,7 @@ internal sealed class RaceChallengeSelector : SingleWindow<RaceChallengeSelector
         SyncContext.RunOnUnityThread(() =>
         {
             _components.personalBestChallengeContainer.SetActive(archive != null);
+            _data.bestRaceTime = default;
             if (archive != null)
             {
                 _data.bestRaceTime = archive.RaceTime;
@@ -427,7 +428,7 @@ internal sealed class RaceChallengeSelector : SingleWindow<RaceChallengeSelector
 
         GameStateManager.instance.LoadRaceChallengeLevelFromCommons(new LevelId(_data.mapName, _data.mapId));
 
-        // bestRaceTime keeps the value from an earlier track if the current one has no personal
+        // bestRaceTime is left at its default value if the current track has no personal
         // best.
         MiniGame.ChallengeRace.instance.SetBestRaceTime(_data.bestRaceTime);
         MiniGame.ChallengeRace.instance.SetGhosts(new List<int>() { _data.ghostUgid });
