@@ -53,6 +53,8 @@ public class RaceGoalManager : SingleMonoBehaviour<RaceGoalManager>
     {
         raceGoal.gameObject.SetActive(false);
         _raceGoals.Remove(raceGoal);
+        if (FinalGoal == raceGoal)
+            FinalGoal = _raceGoals.Count > 0 ? _raceGoals[_raceGoals.Count - 1] : null;
     }
 
     internal void ResetForNextLap()
