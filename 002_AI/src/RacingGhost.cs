@@ -30,6 +30,7 @@ public class RacingGhost : MonoBehaviour
         // it.
         _raceStartTime = raceStartTime;
         _isRaceInProgress = true;
+        _isPlaybackComplete = false;
         _ghostRecordIndex = 0;
         // Clearing both samples makes the next Update reseed from the first recorded sample.
         _sample0 = null;
