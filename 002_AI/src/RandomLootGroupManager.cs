@@ -73,8 +73,12 @@ internal sealed class RandomLootGroupManager : SingleMonoBehaviour<RandomLootGro
     private void RandomizeInitial(RandomLootGroupManager.GroupData groupData)
     {
 
-        // If there are no more blocks than activeCount, all of them become active.
-        if (groupData.inactive.Count <= groupData.activeCount)
+        int slots = groupData.activeCount - groupData.active.Count;
+        if (slots <= 0)
+            return;
+
+        // If there are no more blocks than free active slots, all of them become active.
+        if (groupData.inactive.Count <= slots)
         {
             for (int i = 0; i < groupData.inactive.Count; i++)
             {
@@ -87,8 +91,8 @@ internal sealed class RandomLootGroupManager : SingleMonoBehaviour<RandomLootGro
         else
         {
             List<int> list = new List<int>();
-            // Distinct random indices are drawn until activeCount of them are chosen; this ends
-            // because inactive holds more than activeCount here.
+            // Distinct random indices are drawn until all free slots are filled; this ends
+            // because inactive holds more blocks than free slots here.
             do
             {
                 int num = UnityEngine.Random.Range(0, groupData.inactive.Count);
@@ -97,7 +101,7 @@ internal sealed class RandomLootGroupManager : SingleMonoBehaviour<RandomLootGro
                     list.Add(num);
                 }
             }
-            while (list.Count < groupData.activeCount);
+            while (list.Count < slots);
 
             for (int j = 0; j < list.Count; j++)
             {
