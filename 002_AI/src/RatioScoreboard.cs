@@ -86,11 +86,30 @@ internal sealed class RatioScoreboard : EvviNex.UI.BellaRenUIBaseBehaviour
 
 	private void ScoreChangedBinding()
 	{
+		if (DetachIfDestroyed())
+		{
+			return;
+		}
 		SetScores();
+	}
+
+	private bool DetachIfDestroyed()
+	{
+		if (this != null)
+		{
+			return false;
+		}
+		MiniGame.Rampage.onBlockDestroyed -= BlockDistructionBinding;
+		ScoreManager.scoreOrLivesChanged -= ScoreChangedBinding;
+		return true;
 	}
 
 	private void BlockDistructionBinding(PlayerOrAi playerCharacter)
 	{
+		if (DetachIfDestroyed())
+		{
+			return;
+		}
 		SetScores();
 		// Clamped at zero so the text never shows negative blocks.
 		int blocksLeft = Mathf.Max(MiniGame.Rampage.totalDestroyableBlocks - MiniGame.Rampage.blocksDestroyed, 0);
