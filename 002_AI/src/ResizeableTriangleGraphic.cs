@@ -116,10 +116,9 @@ public class ResizeableTriangleGraphic : UIProceduralGraphic
 			vh.AddVert(uiVertex);
 		}
 		
-		// Indices 0-2 are the canvas-scaled copies, so the drawn size follows scaleFactor. For
-		// example, scaleFactor 2 and width 100 put the base corners at ±100. With no Canvas, all
-		// three points sit at the origin.
-		vh.AddTriangle(0, 1, 2);
+		// Indices 3-5 are the unscaled copies, so the triangle fills the rect whatever the
+		// scaleFactor, and also when there is no Canvas.
+		vh.AddTriangle(3, 4, 5);
 		
 		vh.FillMesh(mesh);
 		
