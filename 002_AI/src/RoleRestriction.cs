@@ -13,8 +13,9 @@ public class RoleRestriction : MonoBehaviour
         // The object keeps its current active state until login and scene loading are done.
         if(!LoginManager.isLoggedInAndIsSceneLoaded)
             return;
-        // Only the admin flag is checked, and the employee field is not read.
-        bool visible = LoginManager.isAdmin && admin;
+        // Employees are admins here (LoginManager.HasRole), so an admin sees objects flagged for
+        // admin or for employee, and no one else sees them.
+        bool visible = LoginManager.isAdmin && (admin || employee);
         gameObject.SetActive(visible);
     }
 }
