@@ -36,7 +36,7 @@ public class RoleplaySetCompletionModal : ModalContent
     /// </summary>
     public override void Push(bool hideTopBar = true, bool clearStack = false)
     {
-        base.Push(isOpen, clearStack);
+        base.Push(hideTopBar, clearStack);
         Populate();
         RefreshSetCompletion();
         SingleWindow<ModalWindow>.instance.ToggleBottomBar(true);
