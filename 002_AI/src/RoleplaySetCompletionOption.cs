@@ -98,7 +98,7 @@ public class RoleplaySetCompletionOption : MonoBehaviour
     public void Init(RoleplaySetCompletionCategory setCategory, RoleplaySetCompletionModal completionModal, CatalogItemData catalogData)
     {
         itemData = catalogData;
-        priceId = skuData.PriceId; // -1 if NOT priced
+        priceId = skuData?.PriceId ?? -1; // -1 if NOT priced
 
         CanvasHider.SetAlpha(itemCanvasGroup, 1);
         CanvasHider.SetAlpha(priceCanvasGroup, 1);
