@@ -165,9 +165,9 @@ public class RoleplaySetListView : SingleMonoBehaviour<RoleplaySetListView>
                 continue;
             }
 
-            // First throws when no set data has this group id, so the null check below only
-            // catches a null entry in the data array.
-            var roleplaySet = roleplaySetDataList.First(f => f.GroupId.Equals(groupRecord.id));
+            // FirstOrDefault returns null when no set data has this group id, so the null check
+            // below skips that group.
+            var roleplaySet = roleplaySetDataList.FirstOrDefault(f => f.GroupId.Equals(groupRecord.id));
             if (roleplaySet == null)
             {
                 Debug.LogError($"No roleplay set for id <{groupRecord.id}>!");
