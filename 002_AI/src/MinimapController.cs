@@ -438,6 +438,7 @@ public class MinimapController : SingleMonoBehaviourAuto<MinimapController>
 
     private void OnDisable()
     {
+        Team.teamChanged -= UpdateSymbols;
         CleanMapSymbols();
     }
 

@@ -36,6 +36,11 @@ internal sealed class PlayerGrid : MonoBehaviour
 		OnTeamChanged();
 	}
 
+	private void OnDisable()
+	{
+		Team.teamChanged -= OnTeamChanged;
+	}
+
 	private void OnTeamChanged()
 	{
 		// Only repopulates in a match with a local player; not in pre-lobby or construction.

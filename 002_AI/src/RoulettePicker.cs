@@ -325,7 +325,7 @@ public class RoulettePicker : SingleMonoBehaviour<RoulettePicker>
     }
     
     /// <summary>
-    /// Unsubscribing first keeps repeated enables from adding duplicate handlers. No OnDisable
+    /// Unsubscribing first keeps repeated enables from adding duplicate handlers. OnDisable
     /// removes them.
     /// </summary>
     private void OnEnable() {
@@ -334,5 +334,10 @@ public class RoulettePicker : SingleMonoBehaviour<RoulettePicker>
         
         Team.teamChanged -= SetPortraitList;
         Team.teamChanged += SetPortraitList;
+    }
+
+    private void OnDisable() {
+        MiniGame.Infection.onInfected -= OnInfection;
+        Team.teamChanged -= SetPortraitList;
     }
 }

@@ -90,6 +90,11 @@ namespace UI.Systems.Social.Chat
             }
         }
 
+        void OnDisable()
+        {
+            Team.teamChanged -= Stylize;
+        }
+
         private void Stylize()
         {
             if (!_data.isSocial)
