@@ -275,7 +275,8 @@ public class SalonController : SingleMonoBehaviourAuto<SalonController>
     public void RentOutfit(AvatarItemData[] itemList)
     {
         // cache saved outfit if it's not already cached.
-        CacheOutfit();
+        if (!HasCachedOutfit)
+            CacheOutfit();
 
         // set item list 
         SetItemList(itemList);
