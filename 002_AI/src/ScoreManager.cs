@@ -1626,11 +1626,15 @@ public class ScoreManager : SingleMonoBehaviour<ScoreManager>
 
                         if (winningTeam != winningTeamNone)
                         {
-                            // First throws if no player is on the winning team; the check after it
-                            // only guards against a destroyed object.
-                            winningPlayerOrAi = PlayerCharacter.allPlayers.First(u => u.team == winningTeam);
+                            // A player on the winning team is preferred, then any AI on it. With
+                            // nobody of that team left in the room, no one present won.
+                            winningPlayerOrAi = PlayerCharacter.allPlayers.FirstOrDefault(u => u.team == winningTeam);
+                            if (!winningPlayerOrAi)
+                                winningPlayerOrAi = PlayerOrAi.all.Find(u => u.team == winningTeam);
                             if (winningPlayerOrAi)
                                 break;
+                            PlayerCharacter.localInstance?.CmdFinished(FinishedSelection.everyoneLost);
+                            yield break;
                         }
                     }
                 }
