@@ -14,6 +14,11 @@ internal sealed class ScoreboardController : SingleMonoBehaviour<ScoreboardContr
         DisplayTeamScore();
     }
 
+    private void OnDisable() {
+        ScoreManager.scoreOrLivesChanged -= DisplayTeamScore;
+        MiniGame.Rampage.onBlockDestroyed -= DisplayPlayerScore;
+    }
+
     private void BindEvents() {
         // Unbind first to avoid duplicate subscriptions.
         ScoreManager.scoreOrLivesChanged -= DisplayTeamScore;
