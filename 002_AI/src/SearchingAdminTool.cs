@@ -68,6 +68,9 @@ public class SearchingAdminTool : MonoBehaviour
             GetMaps(ugid);
         }, (errorMap) =>
         {
+            _components.detailsText.text = string.Empty;
+            _components.playerAvatar.gameObject.SetActive(false);
+            _components.playerAvatarFemale.gameObject.SetActive(false);
         }, false);
     }
     private void GetMaps(int ugid)

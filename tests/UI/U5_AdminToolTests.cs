@@ -251,10 +251,10 @@ namespace Tests.UI
             var maps = Get<List<SearchingAdminUserMap>>(comp, "searchingAdminUserMaps");
             Assert.Equal(new[] { "Dam", "Fort" }, maps.Select(m => Get<TextMeshProUGUI>(Get<object>(m, "_components"), "nameText").text).OrderBy(x => x));
             Assert.NotNull(Get<Animator>(comp, "animator"));  // the shown rig's animator, its entry played
-            Get<TMP_InputField>(comp, "searchInput").text = "999999";   // no such player: the list empties, the details stay
+            Get<TMP_InputField>(comp, "searchInput").text = "999999";   // no such player: the list and the details empty
             tool.UE_Search();
             Wait(() => false, 800);
-            Assert.Empty(maps); Assert.Contains("Name: Bob", details.text);
+            Assert.Empty(maps); Assert.Equal("", details.text);
         }
 
         int Level(string title, bool live, int owner) { lock (srv.State) { var id = srv.State.NextId(); srv.State.Levels[id] = new GameServer.LevelRec { Id = id, Owner = owner, Title = title, CreatedAt = GameServer.State.Now(), UpdatedAt = GameServer.State.Now(), ActivatedAt = live ? GameServer.State.Now() : null }; return id; } }
