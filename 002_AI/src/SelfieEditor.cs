@@ -298,7 +298,7 @@ class SelfieEditor : SingleWindow<SelfieEditor>
                                                     Debug.LogError( $"1 ROBIN SELFIE: path: {path}" );
 
                                                     storedPath = path;
-#if UNITY_ANDROID
+#if UNITY_ANDROID || UNITY_IOS
                                                     if ( share )
                                                     {
                                                         EvviNex.TRoutines.TRoutine.Start( NetworkManager.PreparePhotonForExtendedPause( () =>
