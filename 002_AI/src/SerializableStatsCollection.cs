@@ -7,6 +7,7 @@ using UnityEngine;
 /// A string-keyed map that Unity can serialize, stored as two parallel lists because Unity does not
 /// serialize dictionaries.
 /// </summary>
+[Serializable]
 class SerializableStatsCollection<T> : ISerializationCallbackReceiver, IEnumerable<KeyValuePair<string, T>>
 {
     [NonSerialized]
