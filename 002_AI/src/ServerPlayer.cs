@@ -111,9 +111,8 @@ public class ServerPlayer
         wins = (int)p.Wins;
         losses = (int)p.Losses;
         draws = (int)p.Draws;
-        // Meta.FromJson returns null for a null or empty string, and the merge below then throws
-        // on meta.
-        meta = Meta.FromJson(p.Meta);
+        // Meta.FromJson returns null for a null or empty string, so an empty Meta is used instead.
+        meta = Meta.FromJson(p.Meta) ?? new Meta();
 
         // Only update certain game stats from the server when needed.
         if (priorPlayer != null && priorPlayer.meta != null)
