@@ -183,32 +183,32 @@ public class SettingsManager : SingleMonoBehaviour<SettingsManager>
     }
     public static bool hasPlayedRace
     {
-        get => PlayerPrefs.GetInt(nameof(hasPlayedRace), 1) == 0;
+        get => PlayerPrefs.GetInt(nameof(hasPlayedRace), 0) == 1;
         set => PlayerPrefs.SetInt(nameof(hasPlayedRace), value ? 1 : 0);
     }
     public static bool acceptedGameInvite
     {
-        get => PlayerPrefs.GetInt("acceptedInstallInvite", 1) == 0;
+        get => PlayerPrefs.GetInt("acceptedInstallInvite", 0) == 1;
         set => PlayerPrefs.SetInt("acceptedInstallInvite", value ? 1 : 0);
     }
     public static bool hasEnteredForceFactor
     {
-        get => PlayerPrefs.GetInt(nameof(hasEnteredForceFactor), 1) == 0;
+        get => PlayerPrefs.GetInt(nameof(hasEnteredForceFactor), 0) == 1;
         set => PlayerPrefs.SetInt(nameof(hasEnteredForceFactor), value ? 1 : 0);
     }
     public static bool hasSharedSelfie
     {
-        get => PlayerPrefs.GetInt(nameof(hasSharedSelfie), 1) == 0;
+        get => PlayerPrefs.GetInt(nameof(hasSharedSelfie), 0) == 1;
         set => PlayerPrefs.SetInt(nameof(hasSharedSelfie), value ? 1 : 0);
     }
     public static bool hasEnteredFriends
     {
-        get => PlayerPrefs.GetInt(nameof(hasEnteredFriends), 1) == 0;
+        get => PlayerPrefs.GetInt(nameof(hasEnteredFriends), 0) == 1;
         set => PlayerPrefs.SetInt(nameof(hasEnteredFriends), value ? 1 : 0);
     }
     public static bool hasInviteeAccepted
     {
-        get => PlayerPrefs.GetInt("hasInviteeAccepted", 1) == 0;
+        get => PlayerPrefs.GetInt("hasInviteeAccepted", 0) == 1;
         set => PlayerPrefs.SetInt("hasInviteeAccepted", value ? 1 : 0);
     }
     public static bool checkedActivityLog
@@ -218,7 +218,7 @@ public class SettingsManager : SingleMonoBehaviour<SettingsManager>
     }
     public static bool hasEnteredMailbox
     {
-        get => PlayerPrefs.GetInt(nameof(hasEnteredMailbox), 1) == 0;
+        get => PlayerPrefs.GetInt(nameof(hasEnteredMailbox), 0) == 1;
         set => PlayerPrefs.SetInt(nameof(hasEnteredMailbox), value ? 1 : 0);
     }
     public static int mailboxEnterTimes
