@@ -1,3 +1,4 @@
+using System.Globalization;
 using Newtonsoft.Json;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;
@@ -40,8 +41,8 @@ public class SimpleCurrencyRecord
     }
     
     /// <summary>
-    /// A null or unparsable string falls back to 1. float.TryParse uses the current culture, so
-    /// "0,75" may parse differently on some devices.
+    /// A null or unparsable string falls back to 1. Parsing uses the invariant culture, so the
+    /// stored multiplier is read with a dot as the decimal separator on every device.
     /// </summary>
     [JsonIgnore]
     public float CreditDiscount
@@ -52,7 +53,7 @@ public class SimpleCurrencyRecord
                 return 1;
             
             float result = 1;
-            if (float.TryParse(credit, out result))
+            if (float.TryParse(credit, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result))
                 return result;
             return 1;
         }
@@ -68,7 +69,7 @@ public class SimpleCurrencyRecord
                 return 1;
             }
             float result = 1;
-            if (float.TryParse(crystal, out result))
+            if (float.TryParse(crystal, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result))
                 return result;
             return 1;
         }
