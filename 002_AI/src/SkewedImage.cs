@@ -121,11 +121,13 @@ public class SkewedImage : Image
                 // the change.
                 var colorKeys = childMultiGradient.EffectGradient.colorKeys;
                 var alphaKeys = childMultiGradient.EffectGradient.alphaKeys;
-                // alphaKeys is indexed by the colorKeys count, so the gradient needs at least as
-                // many alpha keys as colour keys.
+                // Each key array is walked by its own length, since the counts may differ.
                 for (var index = 0; index < colorKeys.Length; index++)
                 {
                     colorKeys[index].color.a = color.a;
+                }
+                for (var index = 0; index < alphaKeys.Length; index++)
+                {
                     alphaKeys[index].alpha = color.a;
                 }
                 childMultiGradient.EffectGradient.SetKeys(colorKeys, alphaKeys);
