@@ -121,12 +121,12 @@ public class StatisticsManager : SingleMonoBehaviour<StatisticsManager> {
             int nmKills = nemesisKills.Max((u) => u.Value);
             int nmId = nemesisKills.First((u) => u.Value == nmKills).Key;
 
-            // Non-negative ids are Photon player ids and -1 is reported as "Baddies"; any other
-            // negative source id falls through to "None".
+            // Non-negative ids are Photon player ids; -1 and AI ids of -100 and below are reported
+            // as "Baddies", and any other negative source id falls through to "None".
             if (nmId >= 0) {
                 summary.nemesis = PlayerOrAi.GetNameFromPhotonPlayerId(nmId);
             }
-            else if (nmId == -1) {
+            else if (nmId == -1 || nmId <= -100) {
                 summary.nemesis = "Baddies";
             }
             else {
@@ -149,13 +149,16 @@ public class StatisticsManager : SingleMonoBehaviour<StatisticsManager> {
             int ftKills = favoriteTarget.Max((u) => u.Value);
             int ftId = favoriteTarget.First((u) => u.Value == ftKills).Key;
 
-            // A target id below -1 matches neither branch and leaves favoriteTarget unassigned,
-            // unlike the nemesis logic which writes "None".
+            // Target ids of -1 and of -100 and below are reported as "Baddies"; any other negative
+            // id falls through to "None", like the nemesis logic.
             if (ftId >= 0) {
                 summary.favoriteTarget = PlayerOrAi.GetNameFromPhotonPlayerId(ftId);
             }
-            else if (ftId == -1) {
+            else if (ftId == -1 || ftId <= -100) {
                 summary.favoriteTarget = "Baddies";
+            }
+            else {
+                summary.favoriteTarget = "None";
             }
 		} else {
 			summary.favoriteTarget = "None";
@@ -194,9 +197,9 @@ public class StatisticsManager : SingleMonoBehaviour<StatisticsManager> {
 	public static PlayerCharacter GetTrophyWinner(TrophyType type, SummaryPlayerSession summary) {
 		int winner = -1;
 		switch(type) {
-		// Only MVP is looked up; every other type keeps winner at -1. Find returns null when no
-		// MVP record exists, which throws on .playerId.
-		case TrophyType.MVP: winner = summary.trophies.Find(x => x.type == type).playerId; break;
+		// Only MVP is looked up; every other type keeps winner at -1. When no MVP record exists
+		// the winner also stays at -1.
+		case TrophyType.MVP: winner = summary.trophies.Find(x => x.type == type)?.playerId ?? -1; break;
 		}
 		return PlayerCharacter.GetPlayerFromPhotonPlayerId(winner);
 	}
