@@ -720,6 +720,7 @@ public static class Team
             else if (teamMarkers.Length == 2 && NetworkManager.isMatch && GameStateManager.isStateLobby)
             {
                 ChooseTeamForAllPlayers();
+                return;
             }
             else
             {
@@ -767,8 +768,8 @@ public static class Team
                 }
             }
         }
-        // In the match-lobby branch, ChooseTeamForAllPlayers has already set this player's team;
-        // this line then sets it to 0.
+        // The match-lobby branch returns before this line, as ChooseTeamForAllPlayers has already
+        // set this player's team.
         PhotonProps.SetTeam(player, team);
     }
 }
