@@ -54,7 +54,7 @@ public class TeamHudFlag : MonoBehaviour
     /// Does nothing while the banner is hidden; SetTeam refreshes icons directly regardless.
     /// </summary>
     protected virtual void OnScoreChanged() {
-        if (isActive) {
+        if (isActive && teamMembers != null) {
             UpdatePlayerIcons();
         }
     }
