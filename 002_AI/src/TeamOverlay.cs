@@ -173,6 +173,12 @@ public class TeamOverlay : SingleMonoBehaviour<TeamOverlay>
 	{
 		// Events that arrive while the overlay is inactive are ignored. OnEnable rebuilds the
 		// overlay instead.
+		if ((Object)this == (Object)null)
+		{
+			Team.teamChanged -= OnTeamChanged;
+			ScoreManager.scoreOrLivesChanged -= OnTeamChanged;
+			return;
+		}
 		if (base.gameObject.activeInHierarchy)
 		{
 			UpdateOverlay();
@@ -248,8 +254,8 @@ public class TeamOverlay : SingleMonoBehaviour<TeamOverlay>
 
 	private void CreatePlayers()
 	{
-		// Clearing first keeps Add from throwing on duplicate keys. Only teamElements is cleared,
-		// so inactiveElements keeps its entries.
+		// Clearing first keeps Add from throwing on duplicate keys. Both teamElements and
+		// inactiveElements are cleared.
 		CleanPlayers();
 		for (int i = 0; i < PlayerOrAi.all.Count; i++)
 		{
@@ -264,6 +270,11 @@ public class TeamOverlay : SingleMonoBehaviour<TeamOverlay>
 			Object.Destroy(teamElement.Value.gameObject);
 		}
 		teamElements.Clear();
+		foreach (KeyValuePair<PlayerOrAi, OverlayFlagElement> inactiveElement in inactiveElements)
+		{
+			Object.Destroy(inactiveElement.Value.gameObject);
+		}
+		inactiveElements.Clear();
 	}
 
 	private void CreateNewPlayer(PlayerOrAi playerData)
