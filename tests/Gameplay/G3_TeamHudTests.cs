@@ -39,6 +39,10 @@ namespace Tests.Gameplay
             Assert.Equal(("1", "2 BLOCKS LEFT"), (Text(c, "team1ScoreText"), Text(c, "blocksLeftCountText")));
             ScoreManager.AddTeamPoints(1, 3); ScoreManager.scoreOrLivesChanged(); // their team's points arrive
             Assert.Equal(("3", 0.25f), (Text(c, "team2ScoreText"), Get<GraphicFillSlider>(c, "slider").Slider.value));
+            EngineHost.RunFor(2.75f); // into its fade-out, another of ours brings it back
+            MiniGame.Rampage.BlockDestroyed(pcs[0]);
+            EngineHost.RunFor(1);
+            Assert.Equal(1f, fade.alpha);
             EngineHost.RunFor(3.5f); // a 3 s wait, then it fades
             Assert.Equal(0f, fade.alpha);
             MiniGame.Rampage.onBlockDestroyed = null; ScoreManager.scoreOrLivesChanged = null; // the HUD goes with the scene
