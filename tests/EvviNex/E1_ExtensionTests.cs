@@ -41,6 +41,7 @@ namespace Tests.EvviNexLib
             var back = JsonHelper.FromJson<Item>(json);
             Assert.Equal(new[] { 1, 2 }, Array.ConvertAll(back, i => i.id));
             Assert.Equal("b", JsonEx.FromJson<Item>(JsonEx.ToJson(back[1], false), false).name);
+            Assert.Equal("Zoë", new[] { new Item { name = "Zoë" } }.SerializeToByteArray().DeserializeArrayFromByteArray<Item>()[0].name);
             // Unity-object extensions
             var root = new GameObject("root");
             var kid = new GameObject("kid"); kid.transform.SetParent(root.transform);
