@@ -59,6 +59,10 @@ namespace Tests.EvviNexLib
             rt.anchoredPosition = Vector2.zero;
             saved.SetRectTransfomWithData(rt);
             Assert.Equal(new Vector2(10, 20), rt.anchoredPosition);
+            rt.sizeDelta = new Vector2(100, 100); var box = RectTransformEx.CreateNewRectTransformGameObject("box", rt);
+            box.anchorMin = box.anchorMax = new Vector2(0, 1); box.anchoredPosition = new Vector2(10, -20); // top-left anchored
+            box.SetPosX(5); // the anchored Y stays
+            Assert.Equal(new Vector2(5, -20), box.anchoredPosition);
         }
     }
 }
