@@ -45,6 +45,9 @@ namespace Tests.EvviNexLib
             Application.identifier = "com.bellaren.playquirkNA";
             k.Startup(); // NA entry has no Android GUID: the editor GUID stays
             Assert.Equal("editor", Kochava.Tracker.Config.AppGuid);
+            EngineHost.Platform = RuntimePlatform.IPhonePlayer; k.appGuids[1].appGUID_iOS = "na-ios";
+            k.Startup(); // an iOS build tracks under the iOS GUID
+            Assert.Equal("na-ios", Kochava.Tracker.Config.AppGuid);
 
             k.UE_Cleanup();
             EngineHost.RunFor(9f);
