@@ -197,6 +197,9 @@ namespace Tests.EvviNexLib
             Assert.InRange(fg.alpha, 0.4f, 0.6f);
             EngineHost.RunFor(1f);
             Assert.Equal(0f, fg.alpha);
+            fade.opacity.use = false; fg.alpha = 1f;
+            cga.Play("out"); // opacity off: the delay leaves the group shown
+            Assert.Equal(1f, fg.alpha);
 
             // RandomTransformDynamics: random position (anchored for UI) and uniform scale on awake and on enable
             var rtd = typeof(RandomTransformDynamics);
