@@ -52,6 +52,7 @@ namespace Tests.AI
         [Fact]
         public void A3_NetworkedAgentSpawnsThinksAndDies()
         {
+            Assert.False(AIManager.SpawnNoLimit("NoBaddie", Vector3.zero)); // nothing instantiated: no agent
             JoinRoom();
             AIManager.allAis.Clear();
             AIManager.maxAis = 1;
