@@ -48,12 +48,16 @@ namespace Tests.AI
             var pc = pal.AddComponent<PlayerCharacter>(); pc.photonView = pal.AddComponent<Photon.Pun.PhotonView>(); pc.photonView.OwnerActorNr = me.photonView.OwnerActorNr;
             pc.tr = pal.transform; pc.rb = pal.AddComponent<Rigidbody>(); pc.hp = pc.maxHp = 200; pc.livesLeft = 1; pc.team = 1; pc.tr.position = new Vector3(0, 0, 28);
             PlayerOrAi.all.Add(pc);
+            var them = new GameObject("them"); them.SetActive(false); // and a remote player beside it
+            var rc = them.AddComponent<PlayerCharacter>(); rc.photonView = them.AddComponent<Photon.Pun.PhotonView>(); rc.photonView.OwnerActorNr = Photon.Pun.PhotonServer.AddPlayer("them").ActorNumber;
+            rc.tr = them.transform; rc.hp = rc.maxHp = 200; rc.livesLeft = 1; rc.team = 1; rc.tr.position = new Vector3(2, 0, 28); PlayerOrAi.all.Add(rc);
             Assert.True(EngineHost.RunUntil(() => b.Context.ContainsKey("chargeAttackData"), 300)); // spotted the player: winds up its charge
             Assert.True(EngineHost.RunUntil(() => b.rb.isKinematic, 300)); // charging
             Assert.True(EngineHost.RunUntil(() => pc.hp < 200, 600)); // ran 20 past its target, then slammed
             Assert.True(b.tr.position.z > 25);
             Assert.Equal(150, pc.hp); // the slam hits within ten units...
             Assert.Equal(200, me.hp); // ...not the player it charged at, left behind
+            Assert.Contains(Photon.Pun.PhotonServer.Sent, s => s.to == rc.photonView.Owner && s.method == "RpcBossSlamDamage"); // the remote one's client is told
             Assert.False(b.rb.isKinematic);
             Leave();
         }
