@@ -126,5 +126,19 @@ namespace Tests.UI
             Accept();
             Assert.True(Wait(() => { lock (srv.State) return srv.State.Levels[castle].RejectedAt != null; }));
         }
+
+        // Approving for quick match after a remove dialog hid a toggle: both toggles are offered again, and the level is published too.
+        [Fact]
+        public void U5_ApproveForQuickmatchOffersBothTogglesAndPublishes()
+        {
+            Level("Arena", true, "quickmatch"); var keep = Level("Keep", false);
+            Open(2);
+            var modal = index.actionModal; var opts = Get<UnityEngine.UI.Toggle[]>(modal, "quickMatchOptions");
+            Row("Arena").OpenRemoveFromQuickmatchDialog(); modal.Close();
+            Row("Keep").OpenApproveQuickmatchDialog();
+            Assert.True(opts[1].gameObject.activeSelf);
+            opts[1].isOn = true; Get<UnityEngine.UI.Button>(modal, "acceptButton").onClick.Invoke();
+            Assert.True(Wait(() => { lock (srv.State) return srv.State.Levels[keep].ActivatedAt != null && srv.State.Levels[keep].Tags.Contains("quickmatchai"); }));
+        }
     }
 }
