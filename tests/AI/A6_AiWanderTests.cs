@@ -32,6 +32,11 @@ namespace Tests.AI
             EngineHost.RunFor(2f);
             Assert.Equal(2 * Config.hpBase, a.hp); // hp gain from the payload
             Assert.Equal(2, AiWander.allAis.Count);
+            PlayerCharacter.localInstance = null; // a client whose player has not spawned: the baddie still dies
+            a.GetComponent<PhotonView>().RPC("RPCAIWanderClearInvulnerable", RpcTarget.All);
+            a.GetComponent<PhotonView>().RPC("RPCAITakeDamage", RpcTarget.All, 500f, 7, 0, 0f, 0f);
+            EngineHost.Step(2);
+            Assert.True(a == null);
         }
 
         [Fact]
