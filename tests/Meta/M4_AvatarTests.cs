@@ -93,6 +93,7 @@ namespace Tests.Meta
             // catalog: owned first, then unlock level, price, id; a locked unpriced item above the level cap is hidden
             Assert.Equal(new[] { 1, 2, 100, 101, 102, 103 }, catalog.GetAllAvatarDataSorted().Select(c => c.id)); // body types first
             Assert.Equal(new[] { 100, 102 }, catalog.GetValidAvatarItems(AvatarCategory.Top).Select(c => c.id));
+            Assert.Null(catalog.GetValidAvatarItem("gadget7")); // a bought item that is no avatar item
             Assert.Equal(new[] { 2, 1 }, catalog.GetDyeDataByTag(Daldatec.Catalog.Dye.Tag.skin).Select(d => d.id)); // dyes by their sort order
 
             // the salon: trying on an unowned coat marks the avatar modified and wearing unbought clothes
