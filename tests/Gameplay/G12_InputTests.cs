@@ -76,6 +76,8 @@ namespace Tests.Gameplay
             jump.OnPointerUp(At(10, 10));
             EngineHost.Step(1);
             Assert.True(Controller.GetButtonUp(ControllerButtonType.Jump));
+            var cd = UnityEngine.Object.FindObjectOfType<ButtonCooldown>(); cd.StartCooldown(0.1f); EngineHost.RunFor(0.5f);
+            Assert.Equal(1f, Get<Image>(cd, "buttonIcon").color.a); // a short cooldown ends with its icon shown
 
             fire.DownOneFrame(); // a press for exactly one frame
             EngineHost.Step(1);
