@@ -192,6 +192,7 @@ namespace Tests.Social
             Assert.Equal(new[] { ("Strikes", "3"), ("Time played", "1h 30m") }, Rows());
             play.UE_SwitchViewTypeDaily();
             Assert.Equal(new[] { ("Strikes", "0"), ("Time played", "0h 0m") }, Rows());
+            rows[1].IncreaseData(1500); Assert.Equal("26h 30m", Text(rows[1], "countText")); // lifetime 90 + 1500 minutes: the day counts in the hours
             ff.Pop();
             Assert.True(pi.IsOpen && !ff.IsOpen);
 
