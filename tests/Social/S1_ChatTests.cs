@@ -163,6 +163,7 @@ namespace Tests.Social
             Assert.True(W(() => Messages(cm).Length == 4));
             Assert.Equal("earlier", Text(Messages(cm).OrderBy(m => m.transform.GetSiblingIndex()).First()));
             var yo = Messages(cm).Single(m => Text(m) == "yo");
+            yo.Copy(); Assert.Equal("yo", GUIUtility.systemCopyBuffer); // copying a line, off Android
             Assert.True(W(() => Get<TextMeshProUGUI>(Parts(yo), "usernameOutput").text == "Bob"));
             SingleWindow<PeerProfileView>.instance = null; var peer = Tests.Meta.M2_Tests.Scene<PeerProfileView>(); peer.gameObject.SetActive(false);
             lock (srv.State) { bob.Metrics["100"] = 90; bob.Metrics["101"] = 7; }   // his stats: a viewable one with its display data, a hidden one
