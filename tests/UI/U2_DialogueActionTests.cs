@@ -47,6 +47,8 @@ namespace Tests.UI
             view.UE_InvokeAction(); // the action button: closes, then runs the queued action
             Assert.True(!view.IsOpen && locked.IsOpen); // no quest started: the locked notice
             Assert.Equal("To Unlock Quests", Get<TMPro.TextMeshProUGUI>(Get<object>(locked, "_components"), "taskHeaderText").text);
+            var bad = Newtonsoft.Json.JsonConvert.DeserializeObject<DialogueMeta.Sequence>("{id:'x',slides:[{order:1,slide:'a'},{order:4,slide:'b'},{order:2,slide:'zz'}]}");
+            Assert.Equal(new[] { "Look" }, Array.ConvertAll(DialogueSequence.GetSimpleSequence(bad, npc.meta, npc.content).slides, s => s.text)); // an order past the count, an unknown slide: left out
         }
     }
 }
