@@ -158,6 +158,7 @@ namespace Tests.Gameplay
             Assert.True(Team.markerVoxels[1].transform.Find("goal/TargetGoal").gameObject.activeSelf); // the goal this player aims at
             fh.Grabbed();
             Assert.Equal(pcs[0], fh.capturedMe);
+            Assert.False(fh.CanInteract(false, null)); // just caught: no other hand takes it for 3 s
             EngineHost.Step();
             Assert.True(fh.capturedMe == null && fh.lastCapturer == pcs[0]); // no longer in the hands: released
             Throw(0); // into its own goal: nothing
