@@ -49,6 +49,8 @@ namespace Tests.Gameplay
             Assert.Equal(2, GameArchive.CountVoxelTypesFromFile(name, VoxelType.blockRed));
             Assert.Equal(5 + 5 + 3, GameArchive.ComputeCostFromFile(name));
             Assert.Equal(0, GameArchive.CountVoxelsFromFile("no such level")); // missing file is logged, counts nothing
+            Assert.False(GameArchive.SaveArchive(path, null, level, meta)); // a save that fails (no thumbnail) keeps the last one
+            Assert.Equal(3, GameArchive.CountVoxelsFromFile(name));
 
             Assert.True(GameArchive.ConvertFromFileArchiveToVoxelsAndImageAndGameMode(name, out var image, out var voxels, out var mode));
             Assert.Equal(new byte[] { 9, 8, 7 }, image);
