@@ -41,6 +41,7 @@ namespace Tests.Gameplay
                 G9_Tests.GizmoData();
                 Meta.M6_Tests.ResetCatalog(red);
                 Set(DataCollectionManager.instance, "voxelMetadataCollection", VoxelMetadataCollection.instance);
+                Assert.False(new GizmoRecord { blocks = new System.Collections.Generic.Dictionary<string, int> { ["gone"] = 1 } }.CanAddToLoadout(out _)); // a part the catalog lacks: not deployable, no crash
                 GameServer.PlayerRec me;
                 lock (srv.State) { me = srv.State.CreatePlayer("Driver"); me.Blocks["r"] = 5; LoginManager.SetToken(srv.State.NewToken(me), true); }
                 LoginManager.user = new UserRecord { ugid = me.Ugid, meta = new UserRecord.Meta() };
