@@ -92,6 +92,7 @@ namespace Tests.Gameplay
                 Assert.Equal(18, hud.GetScore()); // a boss is worth 8, and does not count towards the next one
                 brawl.RegisterAssist(BackyardBrawlTarget.Turret);
                 Assert.Equal(19, hud.GetScore());
+                Assert.Equal((3, 5), (hud.GetGoal(), Get<int>(Get<object>(hud, "_data"), "goalScore"))); // the boss's 8 filled the tier of 4 and carried 4 on
 
                 pc.TakeDamage(500, -1, WeaponFamily.none, false);
                 EngineHost.Step(2);
