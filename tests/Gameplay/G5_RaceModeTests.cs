@@ -169,6 +169,8 @@ namespace Tests.Gameplay
                 MiniGame.MiniGame.StaticPlayerJoinedInProgress(other, 0); // as the NetworkManager hands on a peer joining the match
                 var race = RaceComposable.activeInstance;
                 Assert.Equal(2, race.PlayerCount);
+                MiniGame.MiniGame.StaticPlayerLeft(other); Assert.Equal(1, race.PlayerCount); // a peer leaving drops out of the ranks
+                MiniGame.MiniGame.StaticPlayerJoinedInProgress(other, 0);
                 QuickMatchRace.instance.RaceStart(); // the match's own countdown has run
                 EngineHost.RunFor(3f);
                 Assert.False(race.IsRaceInProgress);
