@@ -36,6 +36,12 @@ namespace Tests.Gameplay
             EngineHost.RunFor(1f);
             Assert.Equal(left, crate.currentDurability);
 
+            // a fixed block dipped in, pulled out and dipped again before it is put out burns on in the lava
+            G8_Tests.Meta(VoxelType.blockBlue, false, u.VoxelDynamics.kinematic);
+            var box = G8_SpecialBlockTests.Placed<VoxelData>(VoxelType.blockBlue, new Vector3(30, 0, 0), 2); var rb2 = box.gameObject.AddComponent<Rigidbody>(); rb2.isKinematic = true;
+            foreach (var (x, t) in new[] { (2, 0.5f), (30, 1f), (2, 2.5f) }) { rb2.position = box.transform.position = new Vector3(x, 0, 0); EngineHost.RunFor(t); }
+            Assert.NotNull(box.transform.Find("FX_BlockFire"));
+
             // a player walking in catches fire (one hit a second), and burns out 3 s after leaving
             var pc = G8_SpecialBlockTests.Player(new Vector3(-2, 0, 0));
             var flames = G1_Tests.Path(pc.transform, "OnFireFX");
