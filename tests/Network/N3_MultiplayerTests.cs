@@ -127,6 +127,7 @@ namespace Tests.Network
             Assert.True(PhotonNetwork.IsMasterClient && NetworkManager.isTimeTrial);
             Assert.Equal((beginner, 1L), (Convert.ToInt32(match["l"]), Convert.ToInt64(match["p"])));      // the room is announced with its level and one player
             Assert.Equal(beginner, PhotonNetwork.CurrentRoom.GetLevelId());
+            Assert.Equal(4.25f, new LevelRecord { rating = new LevelRecord.Rating { rating = 17, total = 4 } }.GetRating()); // a level is weighted in the pick by its mean: 17 stars from 4 raters
         }
 
         // A player joins a match in play: the host counts the late joiner, gives it a team, updates the room's head count and answers its sync request.
