@@ -76,7 +76,7 @@ namespace Tests.Social
         GameServer.MailRec Mail(Rec to, string subject, int daysAgo, string body = "", bool announce = false, int credits = 0)
         {
             var m = new GameServer.MailRec { Id = srv.State.NextId(), To = announce ? 0 : to.Ugid, From = 7, Subject = subject, Body = body, Announcement = announce, CreatedAt = DateTime.UtcNow.AddDays(-daysAgo).ToString("o") };
-            if (credits > 0) m.Attachments.Add(new JObject { ["icon"] = "Tier1-Credits", ["package"] = new JObject { ["credit"] = credits } });
+            if (credits > 0) m.Attachments.Add(new JObject { ["icon"] = "Tier1-Credits", ["package"] = new JObject { ["credit"] = credits, ["traits"] = new JArray() } }); // a currency reward lists no avatar items
             srv.State.Mail.Add(m); return m;
         }
 
