@@ -50,6 +50,9 @@ namespace Tests.UI
             Assert.Equal(3, Visible()); // deathmatch keeps three, the oldest is recycled
             EngineHost.RunFor(4.5f); // 3 s display and 1 s fade-out
             Assert.Equal(0, Visible());
+            feed.RegisterInfection(100, 200); // so does an infection between players who have left
+            Assert.Equal(1, Visible());
+            EngineHost.RunFor(4.5f);
 
             // nothing is shown with the HUD hidden or in the outpost (pre-lobby)
             RecordingTools.showHud = false;
