@@ -74,6 +74,8 @@ namespace Tests.Gameplay
             pcs[1].livesLeft = 2; // a foe lost a life and comes back
             pcs[1].photonView.RPC("RpcPlayerRespawned", RpcTarget.All, Vector3.zero);
             Assert.Equal(("2", "3"), (Lives(pcs[1]), Lives(pcs[2])));
+            ScoreManager.AddTeamPoints(1, 2); overlay.UpdateOverlay(); // our team's kills show under "Team Kills"
+            Assert.Equal("2", Get<TextMeshProUGUI>(flags[1], "ctfTeamPoints").text);
             ScoreManager.scoreOrLivesChanged = null; PhotonNetwork.Disconnect();
         }
     }
