@@ -103,11 +103,11 @@ namespace Tests.UI
                 Set(vd, "cameraAnimationDuration", 0.5f); Set(vd, "cameraAnimationSpeedOverDuration", AnimationCurve.Linear(0, 0, 1, 1)); Set(vd, "cameraOffset", new Vector3(0, 0, 4));
                 view.gameObject.SetActive(false);
 
-                // definitions come from the server once logged in and the scene is loaded
-                Assert.True(Tests.Network.N1_Tests.Wait(() => Part(npcs, "_data") is var d && Get<GetNpcDefinitionsResponse>(d, "getNpcDefinitionsResponse") != null));
                 var vgo = new GameObject("Axel"); vgo.SetActive(false);
                 var axel = vgo.AddComponent<NPCVoxel>(); axel.nPCCharacter = NPCCharacter.Axel; axel.transform.position = new Vector3(0, 0, 10);
-                vgo.SetActive(true); // registers, gets an indicator showing the intro's prompt
+                vgo.SetActive(true); // registers before the definitions arrive
+                // definitions come from the server once logged in and the scene is loaded; the indicator then shows the intro's prompt
+                Assert.True(Tests.Network.N1_Tests.Wait(() => Part(npcs, "_data") is var d && Get<GetNpcDefinitionsResponse>(d, "getNpcDefinitionsResponse") != null));
                 object IC(NPCWUIIndicator i) => Part(i, "_components");
                 var indicator = axel.nPCWUIIndicator;
                 Assert.Equal("Hi!", Get<TMPro.TextMeshProUGUI>(IC(indicator), "textLabel").text);
