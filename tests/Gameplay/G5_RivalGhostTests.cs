@@ -75,6 +75,8 @@ namespace Tests.Gameplay
                 RacingGhost ghost = null;
                 Assert.True(Wait(() => (ghost = Object.FindObjectsOfType<RacingGhost>().Single()).GetComponentsInChildren<VoxelData>().Length == 1)); // a car rebuilt: the rival's run
                 Assert.Equal(("ghost-" + rival.Ugid, 42f), (ghost.name, Get<RacingGhostArchive>(ghost, "_archive").RaceTime));
+                ChallengeRace.instance.SetGhosts(new List<int> { rival.Ugid }); // the rival chosen again mid-game: still one ghost
+                Assert.True(Wait(() => Object.FindObjectsOfType<RacingGhost>().Length == 1 && !ghost));
                 EngineHost.RunFor(7f);
                 Assert.True(RaceComposable.HasActiveRace);
 
