@@ -134,6 +134,7 @@ namespace Tests.Gameplay
                 Assert.Equal((3, 6, 1f), (race.CompletedLapCount, race.CheckpointCount, race.Rank));
                 Assert.False(RaceComposable.HasActiveRace);
                 Assert.True(SingleWindow<OutpostMiniGamePostMatch>.instance.gameObject.activeSelf);
+                Assert.StartsWith("NEW ALL TIME BEST", Part<TMPro.TextMeshProUGUI>(SingleWindow<OutpostMiniGamePostMatch>.instance, "allTimeBestLabel").text); // the first run is the best
                 Assert.True(Wait(() => { lock (srv.State) return srv.State.ContextLog.Any(l => l.ugid == me.Ugid && l.kind == "leaderboard" && l.body.StartsWith("q_track_cr/totalracetime=")); }));
                 RacingGhostArchive mine = null;
                 SaveLoadManager.instance.LoadRacingGhostArchive(RacingGhostArchive.GetFilename(me.Ugid, "Q Track", "cr"), a => mine = a);
