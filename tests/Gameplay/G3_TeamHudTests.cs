@@ -76,6 +76,9 @@ namespace Tests.Gameplay
             Assert.Equal(("2", "3"), (Lives(pcs[1]), Lives(pcs[2])));
             ScoreManager.AddTeamPoints(1, 2); overlay.UpdateOverlay(); // our team's kills show under "Team Kills"
             Assert.Equal("2", Get<TextMeshProUGUI>(flags[1], "ctfTeamPoints").text);
+            pcs[1].livesLeft = 0; pcs[2].SetHP(10); pcs[1].photonView.RPC("RpcPlayerRespawned", RpcTarget.All, Vector3.zero); // one foe out of lives, the other up: only the first greys
+            float Grey(PlayerOrAi p) => Get<UnityEngine.UI.Image>(Rows(p.team).Single(r => r.player == p), "playerPortrait").material.GetFloat("_EffectAmount");
+            Assert.Equal((1f, 0f), (Grey(pcs[1]), Grey(pcs[2])));
             ScoreManager.scoreOrLivesChanged = null; PhotonNetwork.Disconnect();
         }
     }
