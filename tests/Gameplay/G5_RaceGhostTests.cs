@@ -154,6 +154,8 @@ namespace Tests.Gameplay
             // a host's score sync: unfinished racers rank by checkpoints before time
             race.OnSyncScores(new[] { 42, 7 }, new[] { 5f, 1f }, new[] { 4, 2 }, new[] { false, false });
             Assert.Equal(new[] { 1, 2 }, new[] { race.GetRank(42), race.GetRank(7) });
+            UnityEngine.Object.DestroyImmediate(goals[2].gameObject);
+            Assert.Same(goals[1], mgr.FinalGoal); // the finish removed: the goal before it ends a lap
             race.GameEnd();
             Assert.Null(MiniGame.RaceComposable.activeInstance);
             UnityEngine.Object.DestroyImmediate(host);
