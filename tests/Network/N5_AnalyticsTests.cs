@@ -118,6 +118,9 @@ namespace Tests.Network
             var m = LoginManager.player.meta;
             Assert.Equal((5, 9, true), (m.deaths, m.killPoints, m.dirty));
             Assert.Contains(4, LoginManager.player.states);             // meta states join the player's states
+            lock (srv.State) me.Meta = "";                               // an empty server meta keeps the local counters
+            done = false; u.Server.GetPlayerRecord(me.Ugid, http => { u.Server.RefreshPlayer(http); done = true; });
+            Assert.True(N1_Tests.Wait(() => done)); Assert.Equal(5, LoginManager.player.meta.deaths);
         }
 
         // The match's end: the winner's Finished reaches every client, each sends its stats, the postgame screen shows the summary.
