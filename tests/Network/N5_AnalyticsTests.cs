@@ -159,6 +159,9 @@ namespace Tests.Network
             me.deaths.Clear(); me.deaths.Add(new DeathRecord(-1)); me.hits.Clear();                       // only the baddies got me, I got nobody
             sum = stats.BuildPlayerSessionSummary(me, UserMetricsManager.LevelResult.lost);
             Assert.Equal(("Baddies", "None", 0), (sum.nemesis, sum.favoriteTarget, sum.outcome));
+            foreach (var k in new[] { false, true }) { me.deaths.Add(new DeathRecord(-150)); me.hits.Add(new HitRecord(-150, k, false, false, false, WeaponFamily.melee)); }   // an AI (ids -100 and below) got me most, and I got it
+            sum = stats.BuildPlayerSessionSummary(me, UserMetricsManager.LevelResult.lost);
+            Assert.Equal(("Baddies", "Baddies"), (sum.nemesis, sum.favoriteTarget));
             PlayerCharacter.allPlayers.Clear(); SingleMonoBehaviour<DataCollectionManager>.instance = null; Team.markerVoxels = new TeamMarkerVoxel[0];
         }
     }
