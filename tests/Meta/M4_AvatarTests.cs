@@ -307,6 +307,8 @@ namespace Tests.Meta
                 Assert.True(ads.RentalActive && salon.HasCachedOutfit);
                 Assert.Equal((101, 102, BodyType.Straight), (salon.GetItem(DollParts.Hat).FriendlyId, salon.GetItem(DollParts.Torso).FriendlyId, salon.GetBody().body));
                 EngineHost.Step(2); Assert.Equal(LoginManager.appearance, PhotonProps.GetAppearance(Photon.Pun.PhotonNetwork.LocalPlayer));
+                market.SetOwnedWearables(new WearablesRecord { variants = new[] { "102v1" }, dyes = new int[0] });   // owned, yet not the one worn
+                salon.RentOutfit(new[] { hat, coat });   // rented again before the return: the own outfit stays cached
                 EngineHost.FrameDeltaTime = 1f; EngineHost.RunFor(601);
                 Assert.False(ads.RentalActive || salon.HasCachedOutfit); // returned: the own outfit is back on
                 Assert.Equal(100, salon.GetItem(DollParts.Torso).FriendlyId);
