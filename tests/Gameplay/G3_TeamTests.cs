@@ -57,6 +57,13 @@ namespace Tests.Gameplay
             Assert.Equal(2, late.GetTeam(9));
             Assert.False(Team.isFreeForAll);
             Assert.Equal(3, Team.Count);
+
+            // a joiner in a match lobby with two flags: everyone is placed again, the joiner keeps its side
+            Markers(2); NetworkManager.startMode = StartMode.timeTrial; GameStateManager.gameState = GameState.lobby;
+            var j = PhotonServer.AddPlayer("j"); late.SetUGID(5); j.SetUGID(6); p[2].SetPartyId(7L); j.SetPartyId(7L);
+            foreach (var x in new[] { p[0], p[1], late }) x.SetPartyId(5L);
+            EngineHost.Step(); Team.ChooseTeamForPlayer(j); EngineHost.Step(); GameStateManager.gameState = GameState.earlyMenus;
+            Assert.Equal(new byte[] { 0, 0, 1, 1, 0, 1 }, p.Append(late).Append(j).Select(x => x.GetTeam(9)).ToArray());
         }
 
         [Fact]
