@@ -176,6 +176,12 @@ namespace Tests.Gameplay
             EngineHost.RunFor(4f);
             for (int goal = 0; goal < 3; goal++) { Assert.False(ScoreManager.hasGameEnded); Throw(20); EngineHost.RunFor(5f); }
             Assert.True(ScoreManager.hasGameEnded && StatisticsManager.wonLastMatch && ScoreManager.teamPoints[0] == 3);
+
+            sm.DestructionModeEnded(); SettingBlock.settings[(int)SettingBlock.Setting.forceTimeTrial] = 0; ScoreManager.allowShortQM = true;
+            sm.DestructionStarted(); EngineHost.RunFor(4f);
+            ScoreManager.teamPoints[1] = 1; Object.Destroy(pcs[1].gameObject);   // the leading team's only player leaves
+            Assert.True(Ended()); Assert.False(StatisticsManager.wonLastMatch);   // time up all the same: no one present won
+            ScoreManager.allowShortQM = false;
         }
 
         [Fact]
