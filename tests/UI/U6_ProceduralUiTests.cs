@@ -56,6 +56,9 @@ namespace Tests.UI
             var colors = MeshOf(text).colors;
             Assert.Contains(colors, c => c.r > 0.9f && c.b < 0.1f);
             Assert.Contains(colors, c => c.b > 0.9f && c.r < 0.1f);
+            canvas.scaleFactor = 2; var tri = Ui<ResizeableTriangleGraphic>(canvas.transform); tri.direction = ResizeableTriangleGraphic.Direction.down; EngineHost.Step(2);
+            var tm = MeshOf(tri);   // fills its 200 x 100 rect whatever the canvas scale
+            Assert.Equal(new[] { new Vector3(-100, 50), new Vector3(0, -50), new Vector3(100, 50) }, System.Array.ConvertAll(tm.triangles, i => tm.vertices[i]));
 
             // state colours wrap: past the end to the first, below zero to the last
             Set(filled, "stateColors", new[] { Color.green, Color.yellow });
