@@ -39,6 +39,7 @@ public class TraitGroupRecord {
         get {
             if(requiredCategories != null) return requiredCategories;
             requiredCategories = new List<AvatarCategory>();
+            if(categories.required == null) return requiredCategories;
             for (int i = 0; i < SetItems.Count; i++) {
                 // Category names are compared case-insensitively and must equal the enum name
                 // exactly, unlike CheckCategory, which matches by substring.
