@@ -120,8 +120,8 @@ public class TutorialInstructionVoxel : VoxelData {
         if(type == TutorialType.build)
           index += buildTutorialOffset;
 
-        // Only the PC column is read here, so the VR texts are never shown by this method.
-        string[] tutorialInstructions = allTutorialTips[(int) type, 0];
+        // The VR column is read on a VR platform, otherwise the PC column.
+        string[] tutorialInstructions = allTutorialTips[(int) type, u.Platform.currentIsVR ? 1 : 0];
 
         // An index outside the tip list leaves the block's text as it was.
         if (index >= 0 && index < tutorialInstructions.Length) {
