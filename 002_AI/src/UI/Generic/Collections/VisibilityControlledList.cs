@@ -133,7 +133,7 @@ namespace UI.Generic.Collections
 
                if ( item.hideUntilForceFactorLevel != 0 )
                {
-                  finalState = ProgressionDataManager.PlayerLevel > item.hideUntilForceFactorLevel - 1;
+                  finalState = finalState && ProgressionDataManager.PlayerLevel > item.hideUntilForceFactorLevel - 1;
                }
                
                if ( item.forceHide )
