@@ -19,6 +19,7 @@ namespace UI.Generic.Countdowns
         [SerializeField] private string _timerStringIdentifier = "[TIMER]";
 
         private int _duration = default;
+        private bool _isTimeUp = default;
         private string _deltaText = default;
         private string _initialText = string.Empty;
 
@@ -62,9 +63,10 @@ namespace UI.Generic.Countdowns
 
         private void UpdateTimeOutput()
         {
+            if(_isTimeUp) return;
             // _duration is an absolute Time.time in seconds, not a length. For example, 90 at a
             // current time of 30 shows 00:01:00.
-            TimeSpan timeSpan = TimeSpan.FromSeconds(_duration - Time.time);
+            TimeSpan timeSpan = TimeSpan.FromSeconds(Mathf.Max(0f, _duration - Time.time));
             string time = string.Format(_timerStringFormat, timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds);
             string text = _initialText.Replace(_timerStringIdentifier, time);
 
@@ -78,12 +80,13 @@ namespace UI.Generic.Countdowns
             _deltaText = text;
             _text.text = _deltaText;
 
-            // Nothing stops the timer, so both callbacks fire every frame once time is up.
+            // Both callbacks fire once when time is up, until SetDuration is called again.
             // _onTimeUpAction is null until SetDuration is called.
             if(Time.time >= _duration)
             {
+                _isTimeUp = true;
                 _onTimeUp.Invoke();
-                _onTimeUpAction.Invoke();
+                _onTimeUpAction?.Invoke();
             }
         }
 
@@ -93,6 +96,7 @@ namespace UI.Generic.Countdowns
             if(completionAction == null) _onTimeUpAction = ()=>{};
             else _onTimeUpAction = completionAction;
             _duration = value;
+            _isTimeUp = false;
         }
         
         #endregion
