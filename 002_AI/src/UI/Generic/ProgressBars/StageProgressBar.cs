@@ -43,9 +43,10 @@ namespace UI.Generic.ProgressBars
         {
             _complete = false;
             _quantity = quantity;
+            _progress = 0;
 
             // Clear runs after _quantity is updated but only touches the old list. _progress is
-            // not reset, so earlier progress carries over.
+            // reset above, so new stages start from zero.
             Clear();
 
             for (int i = 0; i < quantity; i++)
