@@ -344,7 +344,7 @@ namespace UI.Systems.Social.Chat
                 IncreaseNoiseLevel();
             }
 
-            if (IsChatIdCommons(chatId))
+            if (IsChatIdCommons(chatId) && chatId != chatIdParty)
             {
                 string chatName = GameStateManager.CurrentCommonsName;
                 if (NetworkManager.isPersonalDaldatec) chatName = PlayerCharacter.GetByUgid(SingleMonoBehaviour<SaveLoadManager>.instance.GetActiveLevelRecord().owner)?.GetName() + "'s Home Base";
