@@ -48,6 +48,8 @@ namespace UI.Systems.Social.Chat
 			if (chatListItem == null)
 			{
 				chatListItem = Add(chatMessageData.chatId, new List<ChatMessageData>());
+				if (_selectedChatListItem != null && _selectedChatListItem != chatListItem)
+					chatListItem.siblingChat.gameObject.SetActive(false);
 				chatListItem.InboundMessage(chatMessageData);
 			}
 			else
