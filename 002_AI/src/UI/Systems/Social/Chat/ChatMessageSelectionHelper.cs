@@ -135,7 +135,7 @@ namespace UI.Systems.Social.Chat
                 _container.gameObject.SetActive(true);
                 Push();
                 _events.onSelect.Invoke();
-                _addFriend.SetActive(profileData.isFriend);
+                _addFriend.SetActive(!profileData.isFriend);
             });
 
             return true;
