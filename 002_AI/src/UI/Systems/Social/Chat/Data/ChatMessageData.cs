@@ -58,8 +58,11 @@ namespace UI.Systems.Social.Chat.Data
                         return;
                     }
                     r.users.Add(userId);
+                    return;
                 }
             }
+
+            this.reactions.Add(new Reaction { chatMessageEmoji = chatMessageEmoji, users = new List<string> { userId } });
         }
 
         internal void DeleteForUser(int userId)
