@@ -33,9 +33,10 @@ namespace UI.Systems.Social.Chat
             }
 
             string check = regexFilter.Replace(text, string.Empty).ToLower().Replace(" ", ""); //collapses repeated chars and removes spaces
+            string plain = text.ToLower().Replace(" ", ""); //uncollapsed, so entries with doubled letters match as typed
             foreach (string s in BlackList)
             {
-                if (check.Contains(s))
+                if (check.Contains(s) || plain.Contains(s))
                 {
                     return true;
                 }
