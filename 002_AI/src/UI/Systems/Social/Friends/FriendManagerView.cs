@@ -376,7 +376,6 @@ namespace UI.Systems.Social.Friends
             else if (existingFriend.pending)
             {
                 existingFriend.RefreshImage();
-                _components.friends.Add(existingFriend);
             }
 
             DisplayFriendsOnlineCount();
