@@ -21,7 +21,9 @@ namespace UI.Systems.Social.Notifications {
 
         internal void Enqueue(string text) {
             queue.Enqueue(text);
-            UE_TryShowNext();
+            if (_ready) {
+                UE_TryShowNext();
+            }
         }
 
         /// <summary>
