@@ -303,8 +303,8 @@ namespace UI.Systems.Social.Profile {
                     ToggleHomeBase(false);
                 });
 
-                // A friend outside the pre-lobby that matches neither later branch keeps the
-                // button states from the previous profile.
+                // A friend outside the pre-lobby that matches neither later branch gets report
+                // and remove only.
                 if(isFriend) {
                     if (isPreLobby) {
                         if (!isOnline) {
@@ -321,6 +321,8 @@ namespace UI.Systems.Social.Profile {
                     } else if (isPlaygroundOrDaldatec) {
                         SetButtonActiveStates(add: false, report: true, remove: true, joinGame: false, joinInstance: false, cancelRequest: false);
                     } else if (isConstructOrDaldatec) {
+                        SetButtonActiveStates(add: false, report: true, remove: true, joinGame: false, joinInstance: false, cancelRequest: false);
+                    } else {
                         SetButtonActiveStates(add: false, report: true, remove: true, joinGame: false, joinInstance: false, cancelRequest: false);
                     }
                 } else {
