@@ -80,7 +80,9 @@ public class PlayerAvatar : MonoBehaviour
 
     void GetAvatarInfo(Daldatec.HTTPResponse response)
     {
-        var character = u.ServerFBHelpers.Get<Daldatec.Characters>(response).Chars(0).Value;
+        // A player with no character has no appearance to show.
+        if (!(u.ServerFBHelpers.Get<Daldatec.Characters>(response).Chars(0) is Daldatec.Character character))
+            return;
 
         AvatarOutfitData data = JsonUtility.FromJson<AvatarOutfitData>(character.Appearance);
 

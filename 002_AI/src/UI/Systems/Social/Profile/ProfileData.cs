@@ -73,7 +73,11 @@ namespace UI.Systems.Social.Profile
 						response =>
 						{
 							// Reads only the first character's avatar url.
-							SetAndCacheAvatarImageI(u.ServerFBHelpers.S(u.ServerFBHelpers.Get<Characters>(response).Chars(0).Value.AvatarUrl), setImage);
+							var charMaybe = u.ServerFBHelpers.Get<Characters>(response).Chars(0);
+							if (charMaybe.HasValue)
+								SetAndCacheAvatarImageI(u.ServerFBHelpers.S(charMaybe.Value.AvatarUrl), setImage);
+							else
+								setImage?.Invoke(null);
 						}
 					);
 				}
