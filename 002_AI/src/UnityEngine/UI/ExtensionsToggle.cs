@@ -21,8 +21,7 @@ namespace UnityEngine.UI
             }
             set
             {
-                this.m_Group = value;
-                this.SetToggleGroup(this.m_Group, true);
+                this.SetToggleGroup(value, true);
                 this.PlayEffect(true);
             }
         }
