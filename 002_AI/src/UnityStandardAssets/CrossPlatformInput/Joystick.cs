@@ -69,8 +69,8 @@ namespace UnityStandardAssets.CrossPlatformInput
             // While a mini game runs without an active race, both axes are held at zero and the
             // drag is ignored.
             if (MiniGame.RaceComposable.HasActiveGame && !MiniGame.RaceComposable.HasActiveRace) {
-                m_HorizontalVirtualAxis.Update(0f);
-                m_VerticalVirtualAxis.Update(0f);
+                m_HorizontalVirtualAxis?.Update(0f);
+                m_VerticalVirtualAxis?.Update(0f);
                 return;
             }
 
@@ -95,8 +95,8 @@ namespace UnityStandardAssets.CrossPlatformInput
                 delta = new Vector2(0f, 0.0078125f / 8);
             }
 
-            // Any nonzero offset becomes length 1, discarding distance.
-            if(linearMovement) delta = delta.normalized;
+            // Larger offsets become length 1, discarding distance.
+            else if(linearMovement) delta = delta.normalized;
 
             // Respect the user's camera inversion settings
             float xInversion = 1, yInversion = 1;
