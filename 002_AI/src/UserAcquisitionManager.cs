@@ -125,6 +125,7 @@ public class UserAcquisitionManager : SingleMonoBehaviour<UserAcquisitionManager
 	[System.Serializable]
 	private struct Components
 	{
+		[SerializeField]
 		internal RecentPlayer recentPlayer;
 
 		[SerializeField]
