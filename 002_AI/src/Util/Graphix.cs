@@ -24,11 +24,13 @@ namespace Util
 		public static byte[] GrabScreenshotSynchronous(int width, int height, Format format, bool hideUILayer = true, int superCount = 1, bool wantAlpha = false)
 		{
 			var tex = GrabScreenshotSynchronous(width, height, hideUILayer, superCount, wantAlpha);
-			return format switch
+			var bytes = format switch
 			{
 				Format.jpg => tex.EncodeToJPG(),
 				_ => tex.EncodeToPNG()
 			};
+			Object.Destroy(tex);
+			return bytes;
 		}
 		
 		/// <summary>
