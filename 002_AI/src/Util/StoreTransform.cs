@@ -61,7 +61,7 @@ namespace Util
 		{
 			return position.Equals(transform.position) &&
 			       rotation.Equals(transform.rotation) &&
-			       scale.Equals(transform.lossyScale);
+			       scale.Equals(transform.localScale);
 		}
 	}
 
