@@ -6,7 +6,7 @@ public class VRDistanceFadeIn : MonoBehaviour
 	public Graphic graphic;
 	public float outerFadeInDistance;
 	public float innerFadeInDistance;
-	private float colorAlpha;
+	private float colorAlpha = float.NaN;
 	public float fadeInRange => outerFadeInDistance - innerFadeInDistance;
 	private void Update()
 	{
@@ -31,7 +31,7 @@ public class VRDistanceFadeIn : MonoBehaviour
 	}
 	private void SetColorAlpha(float alpha)
 	{
-		// colorAlpha starts at 0, so a first alpha of 0 leaves the graphic's alpha as set.
+		// colorAlpha starts as NaN, so the first requested alpha is always applied.
 		if (colorAlpha == alpha)
 		{
 			return;
