@@ -28,6 +28,7 @@ public class VendingMachineMenu : SingleWindow<VendingMachineMenu>
     private TRoutine waitOnCapsuleRedeemedAnimationTRoutine = TRoutine.Null;
     private float vendingAnimWaitTime = 6.5f;
     private int tokenButtonsClickedCount = 0;
+    private GameObject spawnedCapsuleFX;
 
     /// <summary>
     /// Both stay -1 until a spend starts and a reward response arrives.
@@ -183,7 +184,7 @@ public class VendingMachineMenu : SingleWindow<VendingMachineMenu>
         if (TokenRecord.all != null)
         {
             tokensView.UpdateTokenViewUIElements(TokenRecord.TokenCounts);
-            additionalTokensLabel?.SetText("");
+            additionalTokensLabel?.SetText(GetAdditionalTokensString());
         }
         else
         {
@@ -232,6 +233,7 @@ public class VendingMachineMenu : SingleWindow<VendingMachineMenu>
         if (TokenRecord.all == null)
         {
             SetButtonsLabelText(noTokensPromptString);
+            EnableCanvasGroup(true);
             return;
         }
 
@@ -244,6 +246,7 @@ public class VendingMachineMenu : SingleWindow<VendingMachineMenu>
             string warningMessage = "No more - Tokens.";
             SetButtonsLabelText(warningMessage.Replace("-", currentTokenData.TextName));
             StartCoroutine(DelayedCheckButtons());
+            EnableCanvasGroup(true);
             return;
         }
 
@@ -293,13 +296,14 @@ public class VendingMachineMenu : SingleWindow<VendingMachineMenu>
     public void ProcessTokenButtonClicked(TokenData currentTokenData)
     {
         // Input is blocked on the first click; the counter resets once a press is handled, and a
-        // "none" token returns before the reset, so later clicks are ignored.
+        // "none" token resets it and returns.
         tokenButtonsClickedCount++;
 
         if (tokenButtonsClickedCount < 2)
         {
             if (currentTokenData.Type == TokenRecord.Type.none)
             {
+                tokenButtonsClickedCount = 0;
                 return;
             }
 
@@ -334,6 +338,18 @@ public class VendingMachineMenu : SingleWindow<VendingMachineMenu>
     {
         waitOnVendingMachineAnimationTRoutine.Stop();
         waitOnCapsuleRedeemedAnimationTRoutine.Stop();
+        if (PlayerCharacter.localInstance.inVendingAnimation)
+        {
+            if (spawnedCapsuleFX != null)
+            {
+                Destroy(spawnedCapsuleFX);
+                spawnedCapsuleFX = null;
+            }
+            SingleMonoBehaviour<CameraManager>.instance?.SetFreeCamera(false);
+            SingleMonoBehaviour<MobileInputCanvasController>.instance?.scaledCanvas?.SetActive(true);
+            HUDBehaviour<HUDBase>.instance?.SetVisible(true);
+            SingleMonoBehaviour<NotificationManager>.instance?.ToggleNotifications(true);
+        }
         PlayerCharacter.localInstance.inVendingAnimation = false;
     }
     
@@ -375,6 +391,7 @@ public class VendingMachineMenu : SingleWindow<VendingMachineMenu>
         var spawnPosition = newCameraTransform.TransformPoint(0, -0.15f, 1.5f);
                                 
         GameObject newFX = Instantiate(SingleWindow<VendingMachineMenu>.instance.fxCapsuleRewards, spawnPosition, newCameraTransform.rotation * Quaternion.AngleAxis(70, Vector3.up));
+        spawnedCapsuleFX = newFX;
         Renderer capsuleRenderer = newFX.transform.GetComponentInChildren<Renderer>();
         capsuleRenderer.sharedMaterial.SetColor(MaterialProp.Color, capsuleColor);
         capsuleRenderer.gameObject.SetActive(true);
@@ -388,6 +405,7 @@ public class VendingMachineMenu : SingleWindow<VendingMachineMenu>
         // Everything hidden for the animation is restored here; reward presentation only opens if
         // that window exists.
         Destroy(newFX);
+        spawnedCapsuleFX = null;
         SingleMonoBehaviour<CameraManager>.instance.SetFreeCamera(false);
         PlayerCharacter.localInstance.inVendingAnimation = false;
         SingleMonoBehaviour<MobileInputCanvasController>.instance?.scaledCanvas?.SetActive(true);
