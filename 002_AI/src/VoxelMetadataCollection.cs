@@ -97,9 +97,9 @@ public class VoxelMetadataCollection : SerializedScriptableObject
         int count = 0;
         foreach (KeyValuePair<string, VoxelMetadata> blocks in VoxelDataDB)
         {
-            // Both bounds are exclusive, so level-1 blocks and blocks unlocking exactly at level
-            // are not counted.
-            if (blocks.Value.unlockLevel > 1 && blocks.Value.unlockLevel < level)
+            // The lower bound is exclusive, so level-1 blocks are not counted; blocks unlocking
+            // exactly at level are counted.
+            if (blocks.Value.unlockLevel > 1 && blocks.Value.unlockLevel <= level)
             {
                 count++;
             }
