@@ -42,8 +42,8 @@ public class Window : UGenBaseWindow
 
     public static bool HasOpenWindow
     {
-        // True only when both stacks have something on top, not when either one does.
-        get { return WindowManager.GetTopWindow() != null && WindowManager.GetTopNonWindow() != null; }
+        // True when either stack has something on top.
+        get { return WindowManager.GetTopWindow() != null || WindowManager.GetTopNonWindow() != null; }
     }
 
     public bool IsOpen
