@@ -45,22 +45,25 @@ public static class WindowManager
 
     public static void PopAllWindows()
     {
-        // Each Pop must remove the top entry; if it leaves it on the stack, or if the entry is
-        // null, this loop never ends.
+        // Each Pop must remove the top entry, or this loop never ends; a destroyed entry is popped
+        // here.
         while (nonWindowStack.Count > 0)
         {
             var iWindowMenu = nonWindowStack.Peek();
 
             if (iWindowMenu != null) iWindowMenu.Pop();
+            else nonWindowStack.Pop();
         }
 
         while (stack.Count > 0)
         {
             var window = stack.PeekWindow();
-            // escapePopsThis is read before the null check, so a destroyed top window throws here.
+            // escapePopsThis is a plain field, still readable on a destroyed window, which is
+            // popped here.
             if (window.escapePopsThis)
             {
                 if (window != null) window.Pop();
+                else stack.Pop();
             }
             else break;
         }
