@@ -194,7 +194,7 @@ internal sealed class YoungUserProtectionManager : SingleWindow<YoungUserProtect
         }
             
         _nextAllowResendEmailTime = Time.time + _resendEmailCooldownDuration;
-        ShowPage(Page.VerificationResentSupport);
+        ShowPage(Page.VerificationResent);
         ResendEmail();
     }
 
