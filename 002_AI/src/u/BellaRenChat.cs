@@ -176,6 +176,10 @@ public class BellaRenChat : MonoBehaviour
         if (key == LoginManager.ugid)
             return;
         
+        // Firebase events may arrive off the Unity thread, so the proxy list is read and changed
+        // on the main thread.
+        SyncContext.RunOnUnityThread(() =>
+        {
         var proxy = GetProxy(key);
 
         
@@ -215,6 +219,7 @@ public class BellaRenChat : MonoBehaviour
             
             proxy.Healthbar?.SetSource(proxy);
             proxy.Healthbar?.Refresh();
+        });
         });
     }
     
