@@ -55,11 +55,12 @@ public class MatExplosion : MonoBehaviour {
             matExplosion.Populate(prefab);
         } else
             matExplosion.transform.SetPositionAndRotation(position, q);
+        // Sets the scale from the prefab's scale, so a reused instance does not carry over the
+        // scale of its previous play. It is set before parenting, so a scaled parent does not change
+        // the world scale.
+        matExplosion.transform.localScale = prefab.transform.localScale * scaleFactor;
         if ((bool) parent)
             matExplosion.transform.SetParent(parent);
-        // Multiplies rather than sets the scale, so a reused instance keeps growing on each play
-        // unless scaleFactor is 1.
-        matExplosion.transform.localScale *= scaleFactor;
         matExplosion.Play();
     }
 
