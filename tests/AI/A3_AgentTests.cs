@@ -137,7 +137,7 @@ namespace Tests.AI
             EngineHost.RunFor(8f);
             Assert.False(charger.rb.isKinematic); // pushed, slammed, back to physics
             Assert.False(Get<bool>(whirler, "whirlAttackInProgress")); // the whirl is over
-            Assert.True(spores.parent == null && !spores.gameObject.activeSelf && sporer.tr.Find("spores(Clone)")); // the cloud ended after 5 s; a new attack made another
+            Assert.True(sporer.tr.Find("spores(Clone)") == spores && spores.gameObject.activeSelf); // the cloud ended after 5 s; a new attack took it back from the pool
 
             // the local player finishes the digger: its loot drops and the kill scores
             var player = LoginManager.player;

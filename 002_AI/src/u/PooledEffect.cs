@@ -15,8 +15,7 @@ public class PooledEffect : MonoBehaviour {
         if (prefab == null)
             return null;
 
-        // activeEffects is never added to in this class, so this loop and the push in Recycle do
-        // nothing until an entry is added.
+        // Cancels the oldest active effects once the active limit is reached.
         while (activeEffects.Count >= maxActiveEffects)
             activeEffects[0].Cancel();
 
@@ -48,6 +47,7 @@ public class PooledEffect : MonoBehaviour {
             pooledEffect.transform.SetPosition(position);
         }
         pooledEffect.Play();
+        activeEffects.Add(pooledEffect);
         return pooledEffect.gameObject;
     }
 
@@ -81,6 +81,13 @@ public class PooledEffect : MonoBehaviour {
     private void Cancel() {
         CancelInvoke("Recycle");
         this.Recycle();
+    }
+
+    /// <summary>
+    /// An effect destroyed with its parent while in play leaves the active list.
+    /// </summary>
+    private void OnDestroy() {
+        activeEffects.Remove(this);
     }
 
     private void Play() {
