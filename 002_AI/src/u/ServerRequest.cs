@@ -127,8 +127,8 @@ public class ServerRequest<T>
                     break;
                 }
                 case RequestType.PURGE: {
-                    // PURGE sets neither method nor upload handler, so the request goes out with
-                    // UnityWebRequest's default verb.
+                    // PURGE sets the method only; no upload handler is attached.
+                    www.method = "PURGE";
                     break;
                 }
                 case RequestType.POST:
