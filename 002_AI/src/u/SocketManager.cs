@@ -51,9 +51,11 @@ public class SocketManager : SingleMonoBehaviour<SocketManager>
     static uint incrementingPingId = 0; // Increments for each global ping sent, can wrap
     
     /// <summary>
-    /// Each call starts a new receive thread; UnPause only calls it when there is no client, so no
-    /// second thread runs over the same static socket.
+    /// Each call starts a new receive thread; UnPause only calls it when no receive thread is
+    /// running, so no second thread runs over the same static socket.
     /// </summary>
+    static Thread receiveThread;
+
     public static void Startup()
     {
         failCount = 0;
@@ -64,6 +66,7 @@ public class SocketManager : SingleMonoBehaviour<SocketManager>
             Name = "DaldatecSocketThread",
             IsBackground = true //so Unity doesn't wait for it to quit
         };
+        receiveThread = bt;
         bt.Start();
     }
 
@@ -262,7 +265,7 @@ public class SocketManager : SingleMonoBehaviour<SocketManager>
     public static void UnPause()
     {
         pauseTimeout = long.MaxValue;
-        if (client == null)
+        if (receiveThread == null || !receiveThread.IsAlive)
             Startup();
     }
 
@@ -431,13 +434,13 @@ public class SocketManager : SingleMonoBehaviour<SocketManager>
     private static void SendBuffer(byte[] toSend)
     {
         var count = toSend.Length;
-        // Header: 4 ASCII digits, then the zero byte that the new array already holds. Bodies of
-        // 10000 bytes or more give a 5-digit string that is cut to 4.
-        var inorderToSend = new byte[count + 5];
+        // Header: at least 4 ASCII digits, then the zero byte that the new array already holds.
+        // Bodies of 10000 bytes or more use as many digits as needed.
         var tmp2 = count.ToString("D4");
-        System.Text.Encoding.ASCII.GetBytes(tmp2, 0, 4, inorderToSend, 0); //Forgive me - I was lazy and it has to be written as an ascii string
+        var inorderToSend = new byte[count + tmp2.Length + 1];
+        System.Text.Encoding.ASCII.GetBytes(tmp2, 0, tmp2.Length, inorderToSend, 0); //Forgive me - I was lazy and it has to be written as an ascii string
         for (int i = 0; i < count; i++)
-            inorderToSend[i + 5] = toSend[i];
+            inorderToSend[i + tmp2.Length + 1] = toSend[i];
 
         if (usingSSL)
         {
