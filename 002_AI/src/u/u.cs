@@ -120,7 +120,7 @@ public static class Geometry {
 		var c = Cross(from,to);
 		float d = Dot(from,to);
 		float len = c.Length();
-		// if len == 0 then to is a scalar multiple of from (i.e. they have the same direction!)
+		// if len == 0 then to is a scalar multiple of from (same or opposite direction)
 		if (len > 0.0009765625f) {
 			// len is |from||to|sin(angle) and d is |from||to|cos(angle), so atan2 cancels the
 			// magnitudes and the inputs need not be normalized.
@@ -130,7 +130,21 @@ public static class Geometry {
 			// len normalizes the axis without a separate normalize call.
 			return math.quaternion(math.float4(c * (s / len), cs));
 		}
+		else if (d < 0) {
+			// Opposite directions: half turn about any axis perpendicular to from.
+			return math.quaternion(math.float4(AnyPerpendicular(from), 0));
+		}
 		else return quaternion.identity;
+	}
+
+	/// <summary>
+	/// A unit vector perpendicular to v: v crossed with the axis of its smallest component.
+	/// </summary>
+	[MethodImpl(MethodImplOptions.AggressiveInlining)]
+	static float3 AnyPerpendicular(float3 v) {
+		var a = math.abs(v);
+		var pick = (a.x <= a.y && a.x <= a.z) ? math.float3(1,0,0) : (a.y <= a.z ? math.float3(0,1,0) : math.float3(0,0,1));
+		return math.normalize(Cross(v,pick));
 	}
 	
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -138,13 +152,14 @@ public static class Geometry {
 		var c = Cross(from,to);
 		float d = Dot(from,to);
 		float len = c.Length();
-		// if len == 0 then to is a scalar multiple of from (i.e. they have the same direction!)
+		// if len == 0 then to is a scalar multiple of from (same or opposite direction)
 		if (len > 0.0009765625f) {
 			float angle = math.atan2(len,d);
 			// Rotation vector whose direction is the axis and whose length is the angle in
 			// radians. For example, from (1,0,0) to (0,1,0) gives (0,0,pi/2).
 			return c * (angle / len);
 		}
+		else if (d < 0) return AnyPerpendicular(from) * math.PI;
 		else return float3.zero;
 	}
 	
@@ -153,11 +168,12 @@ public static class Geometry {
 		var c = UGen.Cross(from,to);
 		float d = UGen.Dot(from,to);
 		float len = c.magnitude;
-		// if len == 0 then to is a scalar multiple of from (i.e. they have the same direction!)
+		// if len == 0 then to is a scalar multiple of from (same or opposite direction)
 		if (len > 0.0009765625f) {
 			float angle = math.atan2(len,d);
 			return c * (angle / len);
 		}
+		else if (d < 0) return AnyPerpendicular(from) * math.PI;
 		else return Vector3.zero;
 	}
 
@@ -166,15 +182,19 @@ public static class Geometry {
 		var c = Cross(from,to);
 		float d = Dot(from,to);
 		float len = c.Length();
-		// if len == 0 then to is a scalar multiple of from (i.e. they have the same direction!)
+		// if len == 0 then to is a scalar multiple of from (same or opposite direction)
 		if (len > 0.0009765625f) {
 			angle = math.atan2(len,d);
 			return c / len;
 		}
+		else if (d < 0) {
+			angle = math.PI;
+			return AnyPerpendicular(from);
+		}
 		else {
 			angle = 0;
-			// Parallel or degenerate inputs return an arbitrary up axis with angle 0, so callers
-			// always get a usable unit axis.
+			// Same-direction or degenerate inputs return an arbitrary up axis with angle 0, so
+			// callers always get a usable unit axis.
 			return Vector3.up;
 		}
 	}
