@@ -144,6 +144,21 @@ namespace Tests.Gameplay
         }
 
         [Fact]
+        public void G12_LinearJoystickInsideTheDeadZoneStaysNearZero()
+        {
+            PlayerCharacter.localInstance = null; GameStateManager.gameState = GameState.earlyMenus; // not building
+            var stick = Add<Joystick>(); stick.linearMovement = true;
+            EngineHost.Step(1);
+
+            stick.OnPointerDown(At(100, 100));
+            stick.OnDrag(At(104, 103)); // a resting finger: only the tiny upward value, not a full push
+            Assert.InRange(CrossPlatformInputManager.GetAxis("Vertical"), 0.0001f, 0.01f);
+            stick.OnDrag(At(100, 130)); // past the dead zone: full length whatever the distance
+            Assert.Equal(1f, CrossPlatformInputManager.GetAxis("Vertical"), 3);
+            stick.OnPointerUp(At(100, 130));
+        }
+
+        [Fact]
         public void G12_HandGrabsCarriesAndThrowsABlock()
         {
             Tests.AI.A3_AgentTests.JoinRoom(); // the VR rig with its right hand, the camera, the local player
