@@ -276,5 +276,21 @@ namespace Tests.UI
             Assert.False(OvermapManager.IsOverMapVisible || CameraManager.camera.orthographic);
             ProgressionDataManager.playerForceFactorResponse = null; es.enabled = false; SingleMonoBehaviour<CameraManager>.instance = null;
         }
+
+        // The quick menu's rows: a row gated by level that is also for admins only stays hidden from a player once the level is reached.
+        [Fact]
+        public void U2_QuickMenuLevelGateKeepsAnAdminRowHidden()
+        {
+            LoginManager.isAdmin = false; ProgressionDataManager.playerForceFactorResponse = null; // level 1
+            var go = new GameObject("quickMenu"); go.SetActive(false);
+            var list = go.AddComponent<global::UI.Generic.Collections.VisibilityControlledList>();
+            var itemType = typeof(global::UI.Generic.Collections.VisibilityControlledList).GetNestedType("Item", System.Reflection.BindingFlags.NonPublic);
+            var row = new GameObject("adminRow"); var item = Activator.CreateInstance(itemType, true);
+            Set(item, "gameObject", row); Set(item, "hideIfNotAdmin", true); Set(item, "hideUntilForceFactorLevel", 1);
+            var items = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(itemType)); items.Add(item);
+            Set(list, "_items", items); Set(list, "_onActivate", new UnityEngine.Events.UnityEvent()); Set(list, "_onDeactivate", new UnityEngine.Events.UnityEvent());
+            list.SetState(true);
+            Assert.False(row.activeSelf);
+        }
     }
 }
