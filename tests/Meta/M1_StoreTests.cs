@@ -120,5 +120,21 @@ namespace Tests.Meta
             market.GetMarketplaceRecords(null);
             Assert.True(W.Wait(() => !offer.gameObject.activeSelf));
         }
+
+        // The reward tile's countdown: at its end the time-up event and action run once, and the text stops at zero.
+        [Fact]
+        public void M1_RewardCountdownEndsOnce()
+        {
+            var go = new GameObject("timer", typeof(RectTransform)); go.SetActive(false);
+            var text = go.AddComponent<TMPro.TextMeshProUGUI>(); text.text = "Next in [TIMER]";
+            var countdown = go.AddComponent<global::UI.Generic.Countdowns.Countdown>();
+            Set(countdown, "_text", text); Set(countdown, "_onTimeUp", new UnityEngine.Events.UnityEvent()); Set(countdown, "_onTick", new UnityEngine.Events.UnityEvent());
+            int ups = 0, done = 0; countdown.onTimeUp.AddListener(() => ups++);
+            countdown.SetDuration((int)Time.time + 2, () => done++);
+            go.SetActive(true);
+            EngineHost.RunFor(4);
+            Assert.Equal((1, 1), (ups, done));
+            Assert.Equal("Next in 00:00:00", text.text);
+        }
     }
 }
