@@ -53,6 +53,14 @@ namespace Tests.Gameplay
         }
 
         [Fact]
+        public void G7_HitEffectFacesOutOfAWallHitHeadOn()
+        {
+            // a shot along +z meets the wall's normal at -z: the effect turns round to face it
+            var q = u.Quat.LookRotation(new Unity.Mathematics.float3(0, 0, -1));
+            Assert.Equal(-1f, Unity.Mathematics.math.mul(q, new Unity.Mathematics.float3(0, 0, 1)).z, 4);
+        }
+
+        [Fact]
         public void G7_WeaponLoadsAndReloadsItsClip()
         {
             PlayerCharacter.localInstance = null;
