@@ -239,5 +239,15 @@ namespace Tests.Social
             Assert.Equal("later", Text(Messages(cm).Last()));
         }
 
+        [Fact]
+        public void S1_ProfanityEntryWithDoubledLetter()
+        {
+            var words = ScriptableObject.CreateInstance<TxtAssetDataCollection>(); words.profanityBlackList = new TextAsset("darn,\n shoot");
+            SingleMonoBehaviour<DataCollectionManager>.instance = null; Set(Add<DataCollectionManager>(), "textAssetDataCollection", words); Static(typeof(SimpleProfanityFilter), "blackList", null);
+            Assert.True(SimpleProfanityFilter.IsProfane("oh shoot"));   // the listed word, typed as listed
+            Assert.False(SimpleProfanityFilter.IsProfane("nice shot"));   // one letter short of it is not the word
+            Static(typeof(SimpleProfanityFilter), "blackList", null);
+        }
+
     }
 }
