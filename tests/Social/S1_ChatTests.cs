@@ -240,6 +240,18 @@ namespace Tests.Social
         }
 
         [Fact]
+        public void S1_PartyChatArrivesWhileCommonsIsOpen()
+        {
+            Rec ada;
+            lock (srv.State) ada = srv.State.CreatePlayer("Ada");
+            var (cm, _, _) = BuildChat(srv, ada);
+            cm.SelectChat(-1);
+            cm.LogPartyMessage("Group Created");   // the party chat is made by its first line
+            Assert.True(cm.GetGeneralChat().gameObject.activeSelf);
+            Assert.False(cm.GetPartyChat().gameObject.activeSelf);   // one chat page shows at a time
+        }
+
+        [Fact]
         public void S1_ProfanityEntryWithDoubledLetter()
         {
             var words = ScriptableObject.CreateInstance<TxtAssetDataCollection>(); words.profanityBlackList = new TextAsset("darn,\n shoot");
