@@ -249,6 +249,7 @@ namespace Tests.Social
             cm.LogPartyMessage("Group Created");   // the party chat is made by its first line
             Assert.True(cm.GetGeneralChat().gameObject.activeSelf);
             Assert.False(cm.GetPartyChat().gameObject.activeSelf);   // one chat page shows at a time
+            Assert.Equal("Party", Get<TextMeshProUGUI>(Parts(cm.GetPartyChat()), "contextText").text);
         }
 
         [Fact]
