@@ -88,6 +88,25 @@ namespace Tests.Social
         }
 
         [Fact]
+        public void S9_ResentEmailStillWaitsForTheParent()
+        {
+            var me = M5.SignIn(srv, "Kid", p => p.Approved = null);
+            M5.Windows();
+            var gate = Gate(); int ran = 0;
+            gate.SafeGuard(() => ran++);
+            Part<UnityEngine.UI.Slider>(gate, "_pageComponents", "ageSlider").value = 8;
+            gate.UE_Continue();
+            gate.UE_EnterEmail();
+            Part<TMP_InputField>(gate, "_pageComponents", "sendEmailInput").text = "mom@home.example"; gate.UE_SendEmail();
+            Assert.True(Wait(() => { lock (srv.State) return me.AgeGate == "parent:mom@home.example"; }));
+            gate.UE_ResendEmail();                                                   // the mail got lost: sent again
+            Assert.True(Page(gate, "verificationResent").activeSelf);
+            srv.ParentAnswers(me.Ugid, true);
+            Assert.True(Wait(() => Page(gate, "verified").activeSelf));             // the check goes on after the resend
+            Assert.True(LoginManager.player.isApproved);
+        }
+
+        [Fact]
         public void S9_RenameThenSuspensionAndBan()
         {
             var me = M5.SignIn(srv, "Ada", p => p.Renames = 1);
