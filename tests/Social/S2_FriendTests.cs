@@ -124,6 +124,19 @@ namespace Tests.Social
         }
 
         [Fact]
+        public void S2_NotificationsShowOneAtATime()
+        {
+            var note = C<DismissableNotification>(Go("Friends")); var text = note.gameObject.AddComponent<TextMeshProUGUI>(); Set(note, "_text", text); Set(note, "_onShow", Ev());
+            note.Enqueue("FRIEND REQUEST SENT");
+            note.Enqueue("PLAYER BLOCKED");          // while the first one shows
+            Assert.Equal("FRIEND REQUEST SENT", text.text);
+            note.UE_TryShowNext();                   // its hide animation ends
+            Assert.Equal("PLAYER BLOCKED", text.text);
+            note.UE_TryShowNext();
+            Assert.False(note.gameObject.activeSelf);
+        }
+
+        [Fact]
         public void S2_BlockListAndPeerInspectorButtons()
         {
             Rec ada, bob, cid, dee;
