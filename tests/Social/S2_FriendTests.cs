@@ -137,6 +137,35 @@ namespace Tests.Social
         }
 
         [Fact]
+        public void S2_FriendInAHomeBaseGetsFriendButtons()
+        {
+            Rec ada, cid, dee;
+            lock (srv.State)
+            {
+                (ada, cid, dee) = (srv.State.CreatePlayer("Ada"), srv.State.CreatePlayer("Cid"), srv.State.CreatePlayer("Dee"));
+                ada.Friends.Add(cid.Ugid); cid.Friends.Add(ada.Ugid); ada.RequestsOut.Add(dee.Ugid); dee.RequestsIn.Add(ada.Ugid);
+            }
+            BuildChat(srv, ada);
+            SingleWindow<PeerInspector>.instance = null; var ig = Go("Peer"); ig.SetActive(false); var pi = ig.AddComponent<PeerInspector>();
+            var buttons = new[] { "pokeButton", "addFriendButton", "cancelRequestButton", "reportButton", "removeButton", "kickButton", "joinGameButton", "joinInstanceButton", "visitHomeBase", "moreButton" }.ToDictionary(n => n, n => C<Button>(ig, n));
+            Put(pi, "Components", buttons.Select(b => (b.Key, (object)b.Value)).Concat(new (string, object)[] { ("container", Go()), ("profileViewContainer", Go("views", ig).transform),
+                ("moreMenuContainer", Go()), ("gameLevelTitle", Tx(ig)), ("instanceLevelTitle", Tx(ig)), ("homeBaseBG", C<Image>(ig)), ("homeBaseClosed", Go()) }).ToArray());
+            Put(pi, "Prefabs", ("friend", Row<Friend>("f")), ("pending", Row<Friend>("p", true)), ("recentPlayer", Row<RecentPlayer>("r")));
+            pi.Init();
+            EnterCommons(ada, cid, dee);
+            u.SocialServer.RefreshFriendsLists();
+            Assert.True(W(() => u.SocialServer.friends.Count == 1 && u.SocialServer.outgoingFriendRequests.Length == 1));
+
+            // In a home base: Dee's profile offers cancel; Cid's, shown next, offers remove and not cancel.
+            NetworkManager.startMode = StartMode.personalDaldatec;
+            pi.Show(ProfileData.Find(dee.Ugid));
+            Assert.True(W(() => buttons["cancelRequestButton"].gameObject.activeSelf));
+            pi.Show(ProfileData.Find(cid.Ugid));
+            Assert.True(W(() => buttons["removeButton"].gameObject.activeSelf && !buttons["cancelRequestButton"].gameObject.activeSelf));
+            Assert.False(buttons["addFriendButton"].gameObject.activeSelf);
+        }
+
+        [Fact]
         public void S2_BlockListAndPeerInspectorButtons()
         {
             Rec ada, bob, cid, dee;
