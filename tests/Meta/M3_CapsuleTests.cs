@@ -124,6 +124,19 @@ namespace Tests.Meta
             Assert.True(N(() => TokenRecord.CountAll() == 1));
         }
 
+        [Fact]
+        public void M3_EmptySlotOrSpentKindKeepsTheMachineUsable()
+        {
+            SingleWindow<VendingMachineMenu>.instance = null; SingleMonoBehaviour<MobileScreenSpace>.instance = null;
+            var screen = new GameObject("MobileScreenSpace", typeof(RectTransform)).AddComponent<MobileScreenSpace>();
+            var menu = M2.Fill(Child<VendingMachineMenu>(screen, "vending"), 1);
+            TokenRecord.all = new TokenRecord[0];                                  // the token list arrived: none of any kind left
+            menu.ProcessTokenButtonClicked(Data(T.none, "", Color.clear));         // an empty slot
+            menu.ProcessTokenButtonClicked(Data(T.findersFallsCommon, "Finders", Color.blue));   // a kind already spent
+            Assert.Equal("No more Finders Tokens.", Get<TextMeshProUGUI>(menu, "buttonsLabelText").text);
+            Assert.True(menu.CanvasGroup.interactable);                            // another token can still be picked
+        }
+
         static bool N(System.Func<bool> c) => Tests.Network.N1_Tests.Wait(c);
     }
 }
