@@ -130,6 +130,15 @@ namespace Tests.Meta
         }
 
         [Fact]
+        public void M4_SetSentWithoutRequiredListAnswersOwnership()
+        {
+            Scene();
+            var set = new TraitGroupRecord { id = "pirate", categories = new TraitGroupCategoryRecord { optional = new string[0] } };   // the group's items, no required names
+            Assert.Null(Record.Exception(() => set.OwnsCompleteSet()));
+            Assert.Empty(set.RequiredCategories);
+        }
+
+        [Fact]
         public void M4_RoleplaySetModalBuysTheMissingPieces()
         {
             Scene();
