@@ -49,5 +49,17 @@ namespace Tests.Network
             Assert.InRange((System.DateTime.UtcNow - start).TotalSeconds, 2, 6);
             Assert.True(N1_Tests.Wait(() => { lock (srv.State) return srv.State.ContextLog.Any(l => l.ugid == me.Ugid && l.kind == "Ping"); }));   // then the first ping
         }
+
+        // The app resumes while the socket waits to retry a failed connect: the waiting thread goes on, no second one starts.
+        [Fact]
+        public void N2_ResumeDuringBackOffKeepsOneSocketThread()
+        {
+            int live = Server.contextPort; var gone = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0); gone.Start();
+            Server.contextPort = ((System.Net.IPEndPoint)gone.LocalEndpoint).Port; gone.Stop();   // a port nobody listens on
+            Add<SocketManager>(); UnityEngine.EngineHost.Step();               // its Start opens the socket
+            System.Threading.Thread.Sleep(500); SocketManager.UnPause();       // the first connect failed; the thread waits 2 s
+            Assert.Equal(1, SocketThreads());
+            Server.contextPort = live;
+        }
     }
 }

@@ -29,7 +29,7 @@ namespace Tests
 
         public virtual void Dispose() => EngineHost.Reset();
 
-        static int SocketThreads() => !Directory.Exists("/proc/self/task") ? 0 : System.Linq.Enumerable.Count(Directory.GetDirectories("/proc/self/task"),
+        protected static int SocketThreads() => !Directory.Exists("/proc/self/task") ? 0 : System.Linq.Enumerable.Count(Directory.GetDirectories("/proc/self/task"),
             t => { try { return File.ReadAllText(t + "/comm").StartsWith("DaldatecSocket"); } catch (IOException) { return false; } });
 
         /// <summary>Adds a component on a new active object, as a scene would.</summary>
