@@ -53,6 +53,19 @@ namespace Tests.UI
             Assert.True(a.IsOpen && WindowManager.stack.Count == 1);
         }
 
+        // Escape-all meets a menu and a window destroyed while still on the stacks: they are popped, not spun on.
+        [Fact]
+        public void U1_EscapeAllPopsDestroyedWindows()
+        {
+            ResetUi();
+            var a = Add<Window>("A"); var b = Add<Window>("B"); a.escapePopsThis = false;
+            WindowManager.stack.Push(a); WindowManager.stack.Push(b);
+            var menu = Add<global::UI.Systems.Social.Chat.ChatMessageSelectionHelper>(); WindowManager.PushWindowMenu(menu);
+            Object.DestroyImmediate(b.gameObject); Object.DestroyImmediate(menu.gameObject);
+            Assert.True(System.Threading.Tasks.Task.Run(WindowManager.PopAllWindows).Wait(2000));   // returns
+            Assert.True(WindowManager.nonWindowStack.Count == 0 && a.IsOpen);
+        }
+
         static T Ui<T>(string name) where T : Component => new GameObject(name, typeof(RectTransform)).AddComponent<T>();
 
         static T Child<T>(Component parent, string name) where T : Component
