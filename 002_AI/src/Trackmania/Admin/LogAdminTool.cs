@@ -146,6 +146,9 @@ namespace Trackmania.Admin
 					AdminTool.instance.Push( false );
 					AdminTool.instance.ShowTab( gameObject );
 				}
+				// While the viewer is off, the row is made when the stored data is replayed.
+				if( !SettingsManager.showAdminToolLog )
+					return;
 				LogAdminToolLog lAdminToolLog = CreateMessage();
 				lAdminToolLog.Populate( message, stackTrace, logType, System.DateTime.Now );
 				SetLogVisibility( lAdminToolLog );
