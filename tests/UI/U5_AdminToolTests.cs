@@ -119,14 +119,13 @@ namespace Tests.UI
             Assert.Equal(2, kinds.Count);
             u.SocketManager.Shutdown(); u.ContextServer.globalMessageHandlers.Clear();
         }
-            [Fact]
-        public void U5_LogTabMirrorsTheLogWithFiltersSearchAndCap()
+        static Trackmania.Admin.LogAdminTool LogTab(out object c, out RectTransform list)
         {
             SettingsManager.showAdminToolLog = true; LoginManager.isAdmin = false;
             var go = new GameObject("Log"); go.SetActive(false);
             var tool = go.AddComponent<Trackmania.Admin.LogAdminTool>();
-            var c = Part(tool, "_components");
-            var list = new GameObject("list").AddComponent<RectTransform>();
+            c = Part(tool, "_components");
+            list = new GameObject("list").AddComponent<RectTransform>();
             Set(c, "logContainer", list); Set(c, "logAdminToolLogs", new List<Trackmania.Admin.LogAdminToolLog>());
             foreach (var n in new[] { "logCountText", "errorCountText", "warningCountText", "stackText" }) Set(c, n, new GameObject(n).AddComponent<TextMeshProUGUI>());
             foreach (var n in new[] { "showLogObject", "showErrorObject", "showWarningObject" }) Set(c, n, new GameObject(n).AddComponent<RectTransform>());
@@ -143,7 +142,13 @@ namespace Tests.UI
             Set(Part(tool, "_prefabs"), "log", row);
             go.SetActive(true);
             tool.Initialize();
+            return tool;
+        }
 
+            [Fact]
+        public void U5_LogTabMirrorsTheLogWithFiltersSearchAndCap()
+        {
+            var tool = LogTab(out var c, out var list);
             Debug.Log("match started"); Debug.LogWarning("slow frame"); Debug.LogError("lost socket");
             TextMeshProUGUI T(string n) => Get<TextMeshProUGUI>(c, n);
             Assert.Equal(3, list.childCount);
@@ -159,6 +164,17 @@ namespace Tests.UI
             Assert.Equal("tick 39", list.GetChild(0).GetComponent<Trackmania.Admin.LogAdminToolLog>().data.message);
             tool.UE_Clear();
             Assert.Equal("0", T("logCountText").text);
+        }
+
+        // A message logged while the log viewer is off shows once, when the viewer is turned back on.
+        [Fact]
+        public void U5_LogTabShowsAMessageFromWhileItWasOffOnce()
+        {
+            var tool = LogTab(out _, out var list);
+            tool.UE_ToggleActive();                    // off
+            Debug.LogError("lost socket");
+            tool.UE_ToggleActive();                    // on: the unseen message is replayed
+            Assert.Equal(1, list.childCount);
         }
             [Fact]
         public void U5_CheatTabAppliesCurrencyToAPlayer()
