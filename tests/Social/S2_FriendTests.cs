@@ -136,6 +136,18 @@ namespace Tests.Social
             Assert.False(note.gameObject.activeSelf);
         }
 
+        // The profile window with its buttons, as the scene wires it.
+        static PeerInspector Inspector(out Dictionary<string, Button> buttons)
+        {
+            SingleWindow<PeerInspector>.instance = null; var ig = Go("Peer"); ig.SetActive(false); var pi = ig.AddComponent<PeerInspector>();
+            buttons = new[] { "pokeButton", "addFriendButton", "cancelRequestButton", "reportButton", "removeButton", "kickButton", "joinGameButton", "joinInstanceButton", "visitHomeBase", "moreButton" }.ToDictionary(n => n, n => C<Button>(ig, n));
+            Put(pi, "Components", buttons.Select(b => (b.Key, (object)b.Value)).Concat(new (string, object)[] { ("container", Go()), ("profileViewContainer", Go("views", ig).transform),
+                ("moreMenuContainer", Go()), ("gameLevelTitle", Tx(ig)), ("instanceLevelTitle", Tx(ig)), ("homeBaseBG", C<Image>(ig)), ("homeBaseClosed", Go()) }).ToArray());
+            Put(pi, "Prefabs", ("friend", Row<Friend>("f")), ("pending", Row<Friend>("p", true)), ("recentPlayer", Row<RecentPlayer>("r")));
+            pi.Init();
+            return pi;
+        }
+
         [Fact]
         public void S2_FriendInAHomeBaseGetsFriendButtons()
         {
@@ -146,12 +158,7 @@ namespace Tests.Social
                 ada.Friends.Add(cid.Ugid); cid.Friends.Add(ada.Ugid); ada.RequestsOut.Add(dee.Ugid); dee.RequestsIn.Add(ada.Ugid);
             }
             BuildChat(srv, ada);
-            SingleWindow<PeerInspector>.instance = null; var ig = Go("Peer"); ig.SetActive(false); var pi = ig.AddComponent<PeerInspector>();
-            var buttons = new[] { "pokeButton", "addFriendButton", "cancelRequestButton", "reportButton", "removeButton", "kickButton", "joinGameButton", "joinInstanceButton", "visitHomeBase", "moreButton" }.ToDictionary(n => n, n => C<Button>(ig, n));
-            Put(pi, "Components", buttons.Select(b => (b.Key, (object)b.Value)).Concat(new (string, object)[] { ("container", Go()), ("profileViewContainer", Go("views", ig).transform),
-                ("moreMenuContainer", Go()), ("gameLevelTitle", Tx(ig)), ("instanceLevelTitle", Tx(ig)), ("homeBaseBG", C<Image>(ig)), ("homeBaseClosed", Go()) }).ToArray());
-            Put(pi, "Prefabs", ("friend", Row<Friend>("f")), ("pending", Row<Friend>("p", true)), ("recentPlayer", Row<RecentPlayer>("r")));
-            pi.Init();
+            var pi = Inspector(out var buttons);
             EnterCommons(ada, cid, dee);
             u.SocialServer.RefreshFriendsLists();
             Assert.True(W(() => u.SocialServer.friends.Count == 1 && u.SocialServer.outgoingFriendRequests.Length == 1));
@@ -177,12 +184,7 @@ namespace Tests.Social
             var (_, _, pm) = BuildChat(srv, ada);
             S6_Tests.Nav();
             var (sm, view, _) = BuildSocial();
-            SingleWindow<PeerInspector>.instance = null; var ig = Go("Peer"); ig.SetActive(false); var pi = ig.AddComponent<PeerInspector>();
-            var buttons = new[] { "pokeButton", "addFriendButton", "cancelRequestButton", "reportButton", "removeButton", "kickButton", "joinGameButton", "joinInstanceButton", "visitHomeBase", "moreButton" }.ToDictionary(n => n, n => C<Button>(ig, n));
-            Put(pi, "Components", buttons.Select(b => (b.Key, (object)b.Value)).Concat(new (string, object)[] { ("container", Go()), ("profileViewContainer", Go("views", ig).transform),
-                ("moreMenuContainer", Go()), ("gameLevelTitle", Tx(ig)), ("instanceLevelTitle", Tx(ig)), ("homeBaseBG", C<Image>(ig)), ("homeBaseClosed", Go()) }).ToArray());
-            Put(pi, "Prefabs", ("friend", Row<Friend>("f")), ("pending", Row<Friend>("p", true)), ("recentPlayer", Row<RecentPlayer>("r")));
-            pi.Init();
+            var pi = Inspector(out var buttons);
             EnterCommons(ada, cid, dee);
 
             // Blocking Bob drops his request on the server; his row in the privacy list unblocks him.
