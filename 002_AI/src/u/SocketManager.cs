@@ -50,12 +50,12 @@ public class SocketManager : SingleMonoBehaviour<SocketManager>
     
     static uint incrementingPingId = 0; // Increments for each global ping sent, can wrap
     
+    static Thread receiveThread;
+
     /// <summary>
     /// Each call starts a new receive thread; UnPause only calls it when no receive thread is
     /// running, so no second thread runs over the same static socket.
     /// </summary>
-    static Thread receiveThread;
-
     public static void Startup()
     {
         failCount = 0;
