@@ -59,8 +59,8 @@ namespace u
 		/// </summary>
 		private static readonly T[] s_emptyArray = System.Array.Empty<T>();
 
-		static void Release (T[] __items) {
-			if (__items != s_emptyArray) ArrayPool<T>.Release(__items);
+		static void Release (T[] items) {
+			if (items != s_emptyArray) ArrayPool<T>.Release(items);
 		}
 
 		public UList (int capacity = 0) {
@@ -126,12 +126,12 @@ namespace u
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public void Add (T item) {
-			var _names = _items;
+			var items = _items;
 			var size = _size;
 			// One unsigned compare covers the fast path when a free slot exists.
-			if ((uint)size < (uint)_names.Length) {
+			if ((uint)size < (uint)items.Length) {
 				_size = size + 1;
-				_names[size] = item;
+				items[size] = item;
 			} else {
 				EnsureCapacity(size + 1);
 				_size = size + 1;
@@ -218,9 +218,9 @@ namespace u
 			if (_items.Length < min) {
 				// Grows to the smallest 16·2ⁿ that is not below min: min 17 gives 32, and min 40
 				// gives 64.
-				int num = DefaultFirstCapacity;
-				while (num < min) num <<= 1;
-				Capacity = num;
+				int newCapacity = DefaultFirstCapacity;
+				while (newCapacity < min) newCapacity <<= 1;
+				Capacity = newCapacity;
 			}
 		}
 
@@ -256,8 +256,8 @@ namespace u
 		}
 
 		public int FindIndex (int startIndex, int count, System.Predicate<T> match) {
-			int num = startIndex + count;
-			for (int i = startIndex; i < num; i++) {
+			int endIndex = startIndex + count;
+			for (int i = startIndex; i < endIndex; i++) {
 				if (match(_items[i])) {
 					return i;
 				}
@@ -284,8 +284,8 @@ namespace u
 		}
 
 		public int FindLastIndex (int startIndex, int count, System.Predicate<T> match) {
-			int num = startIndex - count;
-			for (int i = startIndex; i > num; i--) {
+			int endIndex = startIndex - count;
+			for (int i = startIndex; i > endIndex; i--) {
 				if (match(_items[i])) {
 					return i;
 				}
@@ -382,9 +382,9 @@ namespace u
 
 		public int LastIndexOf (T item) {
 			var size = _size;
-			var _names = _items;
+			var items = _items;
 			while (--size >= 0) {
-				if (EqualityComparer<T>.Default.Equals(_names[size], item)) return size;
+				if (EqualityComparer<T>.Default.Equals(items[size], item)) return size;
 			}
 			return -1;
 		}
@@ -403,33 +403,33 @@ namespace u
 			int index = 0;
 			while (index < _size && !match(_items[index])) index++;
 			if (index >= _size) return 0;
-			// index is the write position and index2 the read position, so kept items move down in
+			// index is the write position and readIndex the read position, so kept items move down in
 			// their original order.
-			int index2 = index + 1;
-			while (index2 < _size) {
-				while (index2 < _size && match(_items[index2])) index2++;
-				if (index2 < _size) {
-					_items[index++] = _items[index2++];
+			int readIndex = index + 1;
+			while (readIndex < _size) {
+				while (readIndex < _size && match(_items[readIndex])) readIndex++;
+				if (readIndex < _size) {
+					_items[index++] = _items[readIndex++];
 				}
 			}
 			// Slots past the new end are nulled for reference types.
 			if (!typeof(T).IsValueType) {
-				int num = _size;
-				for (int i = index; i < num; i++) _items[i] = default;
+				int size = _size;
+				for (int i = index; i < size; i++) _items[i] = default;
 			}
 			// The number of items removed.
-			var num2 = _size - index;
+			var removedCount = _size - index;
 			_size = index;
-			return num2;
+			return removedCount;
 		}
 
 		public void RemoveAt (int index) {
 			// Items above index shift down one slot, then the freed last slot is reset.
 			_size--;
 			if (index < _size) {
-				var _names = _items;
+				var items = _items;
 				for (int i = _size; index < i; index++) {
-					_names[index] = _names[index + 1];
+					items[index] = items[index + 1];
 				}
 			}
 			_items[_size] = default;
@@ -437,13 +437,13 @@ namespace u
 
 		public void RemoveRange (int index, int count) {
 			if (count <= 0) return;
-			int num = _size;
+			int oldSize = _size;
 			// Items after the range move down by count.
 			_size -= count;
 			for (; index < _size; index++)
 				_items[index] = _items[index + count];
 			if (!typeof(T).IsValueType) {
-				while (index < num) _items[index++] = default;
+				while (index < oldSize) _items[index++] = default;
 			}
 		}
 
@@ -477,9 +477,9 @@ namespace u
 		}
 
 		public bool TrueForAll (System.Predicate<T> match) {
-			var _names = _items;
+			var items = _items;
 			for (int i = 0; i < _size; i++) {
-				if (!match(_names[i])){
+				if (!match(items[i])){
 					return false;
 				}
 			}
