@@ -760,8 +760,7 @@ namespace EvviNex
 
             // Casting truncates the alpha, so only an alpha of exactly 1 or more reads as true;
             // 0.99 reads as false.
-            bool result = Convert.ToBoolean((int)canvasGroup.alpha);
-            return result;
+            return Convert.ToBoolean((int)canvasGroup.alpha);
         }
     }
 
@@ -878,8 +877,7 @@ namespace EvviNex
             // Ignoring reference loops skips back-references (such as a Unity object's link to its
             // own transform) instead of throwing; the skipped members are left out of the output.
             serializerSettings.ReferenceLoopHandling = ReferenceLoopHandling.Ignore;
-            var result =  JsonConvert.SerializeObject(value, serializerSettings);
-            return result;
+            return JsonConvert.SerializeObject(value, serializerSettings);
         }
     }
     
