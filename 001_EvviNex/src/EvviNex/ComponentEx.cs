@@ -259,15 +259,15 @@ namespace EvviNex
 			return component;
 		}
 
-		public static T AddComponentIfNull<T>(this Component thisGameObject, ref T component) where T : Component
+		public static T AddComponentIfNull<T>(this Component thisComponent, ref T component) where T : Component
 		{
 			if (component == null)
 			{
-				component = thisGameObject.gameObject.GetComponent<T>();
+				component = thisComponent.gameObject.GetComponent<T>();
 
 				if (component == null)
 				{
-					component = thisGameObject.gameObject.AddComponent<T>();
+					component = thisComponent.gameObject.AddComponent<T>();
 				}
 			}
 
