@@ -11,12 +11,12 @@ namespace EvviNex
         public static GameObject[] GetAllDirectChildren(this GameObject gameObject)
         {
             int childCount = gameObject.transform.childCount;
-            GameObject[] Children = new GameObject[childCount];
+            GameObject[] children = new GameObject[childCount];
             for (int i = 0; i < childCount; i++)
             {
-                Children[i] = gameObject.transform.GetChild(i).gameObject;
+                children[i] = gameObject.transform.GetChild(i).gameObject;
             }
-            return Children;
+            return children;
         }
 
         /// <summary>
