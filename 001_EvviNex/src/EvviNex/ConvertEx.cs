@@ -149,27 +149,27 @@ namespace EvviNex
 
 		public static double MinutesToSeconds( double minutes )
 		{
-			return minutes * (double)MinutesInAnHour;
+			return minutes * MinutesInAnHour;
 		}
 
 		public static double SecondsToMinutes( this double seconds )
 		{
-			return seconds / (double)MinutesInAnHour;
+			return seconds / MinutesInAnHour;
 		}
 
 		public static double SecondsToHours( this double seconds )
 		{
-			return seconds / ( (double)MinutesInAnHour * (double)SecondsInAMinute );
+			return seconds / ( MinutesInAnHour * SecondsInAMinute );
 		}
 
 		public static double HoursToSeconds( this double hours )
 		{
-			return hours * ( (double)MinutesInAnHour * (double)SecondsInAMinute );
+			return hours * ( MinutesInAnHour * SecondsInAMinute );
 		}
 
 		public static double WeeksToSeconds( double weeks )
 		{
-			return ( (double)MinutesInAnHour * (double)SecondsInAMinute * HoursInADay * 7d ) * weeks;
+			return ( MinutesInAnHour * SecondsInAMinute * HoursInADay * 7d ) * weeks;
 		}
 
 		/// Bytes To Megabytes
