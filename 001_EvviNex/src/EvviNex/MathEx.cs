@@ -100,8 +100,8 @@ namespace EvviNex
         }
         public static double ConvertRange(double originalStart, double originalEnd, double newStart, double newEnd, double value)
         {
-            double scale = (double)(newEnd - newStart) / (originalEnd - originalStart);
-            return (double)(newStart + ((value - originalStart) * scale));
+            double scale = (newEnd - newStart) / (originalEnd - originalStart);
+            return newStart + ((value - originalStart) * scale);
         }
 
         /// <summary>
