@@ -328,14 +328,14 @@ namespace EvviNex
         {
             // The result is default(T) for a null sequence, an empty sequence, or a first element
             // equal to default.
-            T obj = default;
+            T defaultValue = default;
 
             if (sequence == null)
             {
-                return obj;
+                return defaultValue;
             }
 
-            return sequence.DefaultIfEmpty(obj).FirstOrDefault();
+            return sequence.DefaultIfEmpty(defaultValue).FirstOrDefault();
         }
 
         /// <summary>
