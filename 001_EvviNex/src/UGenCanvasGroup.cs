@@ -45,12 +45,12 @@ public class UGenCanvasGroup : BellaRenUIBaseBehaviour
         }
         CanvasGroup.alpha = alphaValue;
         // Any alpha above zero enables every cached graphic; zero or less disables them.
-        bool flag = alphaValue > 0f;
+        bool graphicsEnabled = alphaValue > 0f;
         if (ChildrenGraphics.IsGreaterThanZero<Graphic>())
         {
             for (int count = ChildrenGraphics.Length, i = 0; i < count; i++)
             {
-                ChildrenGraphics[i].enabled = flag;
+                ChildrenGraphics[i].enabled = graphicsEnabled;
             }
         }
     }
