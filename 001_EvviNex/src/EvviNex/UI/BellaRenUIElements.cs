@@ -74,12 +74,12 @@ namespace EvviNex.UI
             
             // Set the scale of the RectTransform object to the world-canvas size divided by the targetResolution.
             // This is how we get the proper aspect ratio using width and height for our world canvas.
-            float size = worldCanvasSizeInMeters / newResolution.x;
+            float widthScale = worldCanvasSizeInMeters / newResolution.x;
             // Both axes use the width's scale factor, for example 1 m over 1920 by 1080 gives a
             // scale of about 0.00052, so the canvas is 1 m wide in world space and keeps
             // the pixel aspect ratio.
-            float size2 = worldCanvasSizeInMeters / newResolution.y;
-            var localScale = new Vector3(size, size, 1);
+            float heightScale = worldCanvasSizeInMeters / newResolution.y;
+            var localScale = new Vector3(widthScale, widthScale, 1);
             RectTransform.SetLocalScale(localScale);
         }
         #endregion
