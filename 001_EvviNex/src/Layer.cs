@@ -37,26 +37,26 @@ public static class Layer
     /// Each mask is 1 shifted by its layer number, e.g. 1 &lt;&lt; 16 = 65536 for pickup; keep the
     /// shift in step with the layer above.
     /// </summary>
-    public const int uiMask = 1 << 5;
+    public const int uiMask = 1 << ui;
     
-    public const int pickupMask = 1 << 16;
-    public const int weaponMask = 1 << 15;
-    public const int terrainMask = 1 << 8;
-    public const int defaultMask = 1 << 0;
+    public const int pickupMask = 1 << pickup;
+    public const int weaponMask = 1 << weapon;
+    public const int terrainMask = 1 << terrain;
+    public const int defaultMask = 1 << _default;
     
-    public const int dynamicCubeMask = 1 << 9;
-    public const int noPathCubeMask = 1 << 10;
+    public const int dynamicCubeMask = 1 << dynamicCube;
+    public const int noPathCubeMask = 1 << noPathCube;
 
-    public const int botMask = 1 << 13;
-    public const int playerMask = 1 << 12;
-    public const int debrisMask = 1 << 17;
-    public const int bulletMask = 1 << 11;
-    public const int flagMask = 1 << 18;
+    public const int botMask = 1 << bot;
+    public const int playerMask = 1 << player;
+    public const int debrisMask = 1 << debris;
+    public const int bulletMask = 1 << bullet;
+    public const int flagMask = 1 << flag;
     /// <summary>
     /// 512 + 1024 + 65536 + 8388608 + 16777216 for layers 9, 10, 16, 23 and 24, the same layers
     /// IsLayerVoxel tests.
     /// </summary>
-    public const int cubeMask = 25232896; //dynamic cube + noPath + pickup + portal + kinematic
+    public const int cubeMask = dynamicCubeMask | noPathCubeMask | pickupMask | portalMask | kinematicCubeMask; //dynamic cube + noPath + pickup + portal + kinematic
     public const int selectionPasteMask = (1 << transparentFX);
     public const int selectionCubeMask = (1 << selectionCube);
     public const int playspaceBoundMask = (1 << playspaceBounds);
