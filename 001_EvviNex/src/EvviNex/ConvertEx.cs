@@ -96,13 +96,12 @@ namespace EvviNex
 
 		public static float MinutesToSeconds( float minutes )
 		{
-			// MinutesInAnHour is reused as the seconds-per-minute factor; both are 60.
-			return minutes * (float)MinutesInAnHour;
+			return minutes * (float)SecondsInAMinute;
 		}
 
 		public static float SecondsToMinutes( this float seconds )
 		{
-			return seconds / (float)MinutesInAnHour;
+			return seconds / (float)SecondsInAMinute;
 		}
 
 		public static float SecondsToHours( this float seconds )
