@@ -34,8 +34,7 @@ public static class Layer
     
     public const int building = 27;
     /// <summary>
-    /// Each mask is 1 shifted by its layer number, e.g. 1 &lt;&lt; 16 = 65536 for pickup; keep the
-    /// shift in step with the layer above.
+    /// Each mask is 1 shifted by its layer number, e.g. 1 &lt;&lt; pickup = 65536.
     /// </summary>
     public const int uiMask = 1 << ui;
     
