@@ -50,10 +50,9 @@ public struct MatchResponse
 		public override string ToString()
 		{
 			string text = "<<Match Data>>\nID: " + this.id;
-			string text2 = text;
 			text = string.Concat(new object[]
 			{
-				text2,
+				text,
 				"\nHost: ",
 				this.host,
 				", Arena: ",
@@ -62,17 +61,15 @@ public struct MatchResponse
 				this.kind
 			});
 			text = text + "\nIs ranked? " + this.ranked.ToString();
-			bool flag = this.summary != null;
-			if (flag)
+			if (this.summary != null)
 			{
 				text += "\nTeams: ";
 				for (int i = 0; i < this.summary.teams.Length; i++)
 				{
 					MatchTeamRecord matchTeamRecord = this.summary.teams[i];
-					text2 = text;
 					text = string.Concat(new object[]
 					{
-						text2,
+						text,
 						"\n  ",
 						i,
 						": Won? ",
@@ -90,16 +87,14 @@ public struct MatchResponse
 
 		public void LogTeams()
 		{
-			int num = this.teams.Length;
-			for (int i = 0; i < num; i++)
+			int teamCount = this.teams.Length;
+			for (int i = 0; i < teamCount; i++)
 			{
-				bool flag = !UGen.IsNullOrEmpty<MatchResponse.Party>(this.teams[i].parties);
-				if (flag)
+				if (!UGen.IsNullOrEmpty<MatchResponse.Party>(this.teams[i].parties))
 				{
 					foreach (MatchResponse.Party party in this.teams[i].parties)
 					{
-						bool flag2 = !UGen.IsNullOrEmpty<MatchResponse.Member>(party.members);
-						if (flag2)
+						if (!UGen.IsNullOrEmpty<MatchResponse.Member>(party.members))
 						{
 							foreach (MatchResponse.Member member in party.members)
 							{
@@ -117,39 +112,33 @@ public struct MatchResponse
 		public byte GetTeam(int ugid)
 		{
 			// With no teams, returns 0 without logging.
-			bool flag = UGen.IsNullOrEmpty<MatchResponse.Team>(this.teams);
 			byte result;
-			if (flag)
+			if (UGen.IsNullOrEmpty<MatchResponse.Team>(this.teams))
 			{
 				result = 0;
 			}
 			else
 			{
-				int num = this.teams.Length;
-				for (int i = 0; i < num; i++)
+				int teamCount = this.teams.Length;
+				for (int i = 0; i < teamCount; i++)
 				{
-					bool flag2 = !UGen.IsNullOrEmpty<MatchResponse.Party>(this.teams[i].parties);
-					if (flag2)
+					if (!UGen.IsNullOrEmpty<MatchResponse.Party>(this.teams[i].parties))
 					{
 						foreach (MatchResponse.Party party in this.teams[i].parties)
 						{
-							bool flag3 = !UGen.IsNullOrEmpty<MatchResponse.Member>(party.members);
-							if (flag3)
+							if (!UGen.IsNullOrEmpty<MatchResponse.Member>(party.members))
 							{
 								foreach (MatchResponse.Member member in party.members)
 								{
 									// The first matching member decides; a ugid listed again later
 									// is never reached.
-									bool flag4 = ugid == member.ugid;
-									if (flag4)
+									if (ugid == member.ugid)
 									{
-										bool flag5 = this.teams[i].name == "Blue Team";
-										if (flag5)
+										if (this.teams[i].name == "Blue Team")
 										{
 											return 0;
 										}
-										bool flag6 = this.teams[i].name == "Orange Team";
-										if (flag6)
+										if (this.teams[i].name == "Orange Team")
 										{
 											return 1;
 										}
