@@ -137,42 +137,42 @@ public class TrajectoryRenderer
 		}
 
 		Vector3 from = pStartPosition;
-		float num = trajectoryTimeBetweenMarkers;
+		float sampleTime = trajectoryTimeBetweenMarkers;
 		// byte.MaxValue in free-for-all is treated as a team no character has, so any hit
 		// character counts as an enemy.
 		byte team = Team.isFreeForAll ? byte.MaxValue : PlayerCharacter.localInstance.team;
 
-		bool flag = false;
+		bool hitsEnemy = false;
 		for (int i = 0; i < numberOfAllowedTrajectoryMarkers; i++)
 		{
-			Vector3 vector = pStartPosition;
-			vector += velocity * num;
+			Vector3 point = pStartPosition;
+			point += velocity * sampleTime;
 			if (wantsGravity)
 			{
-				vector.y += (Physics.gravity.y * num * num * 0.5f);
+				point.y += (Physics.gravity.y * sampleTime * sampleTime * 0.5f);
 			}
-			Vector3 vector2 = vector - from;
-			float num2 = vector2.magnitude;
-			// Zero velocity makes num2 zero and this direction NaN.
-			vector2 /= num2;
+			Vector3 direction = point - from;
+			float distance = direction.magnitude;
+			// Zero velocity makes distance zero and this direction NaN.
+			direction /= distance;
 
 			RaycastHit hitInfo;
 			bool hasHit = false;
-			while (Physics.SphereCast(from, radius, vector2, out hitInfo, num2,
-				       25245440, QueryTriggerInteraction.Ignore))
+			while (Physics.SphereCast(from, radius, direction, out hitInfo, distance,
+				       Layer.constructionLayersMask | Layer.playerMask | Layer.botMask, QueryTriggerInteraction.Ignore))
 			{
 				if (ignoreMe != null && ignoreMe == hitInfo.collider.attachedRigidbody)
 				{
 					// Steps 1 unit past the ignored body and recasts the rest of the segment;
 					// stops if 0.5 or less would remain.
-					float num3 = hitInfo.distance + 1f;
-					if (num2 - num3 <= 0.5f)
+					float step = hitInfo.distance + 1f;
+					if (distance - step <= 0.5f)
 					{
 						break;
 					}
 
-					from += num3 * vector2;
-					num2 -= num3;
+					from += step * direction;
+					distance -= step;
 				}
 				else
 				{
@@ -187,7 +187,7 @@ public class TrajectoryRenderer
 				if (hasHit)
 				{
 					// Places the marker at the sphere centre on contact, not on the surface.
-					vector = (hitInfo.point + hitInfo.normal * radius);
+					point = (hitInfo.point + hitInfo.normal * radius);
 					GameObject go = hitInfo.collider.gameObject;
 					PlayerOrAi poa = null;
 					if (Layer.IsLayerBot(go) || Layer.IsLayerPlayer(go))
@@ -205,16 +205,16 @@ public class TrajectoryRenderer
 
 					if (poa != null)
 					{
-						flag = team != poa.team;
+						hitsEnemy = team != poa.team;
 					}
-					UnityStandardAssets.CrossPlatformInput.TouchPad.isTargeting = flag;
+					UnityStandardAssets.CrossPlatformInput.TouchPad.isTargeting = hitsEnemy;
 				}
 
 				if (!hasHit || hasLineRenderer)
 				{
-					hitInfo.normal = -vector2;
+					hitInfo.normal = -direction;
 				}
-				var mesh = flag ? trajectoryMarkerEndHitMesh : trajectoryMarkerEndMissMesh;
+				var mesh = hitsEnemy ? trajectoryMarkerEndHitMesh : trajectoryMarkerEndMissMesh;
 				// The up hint gets a small vertical bias so LookRotation has a usable up when
 				// velocity is parallel to the normal.
 				var lookRotation = Quaternion.LookRotation(-hitInfo.normal, velocity + Vector3.up * 0.0625f);
@@ -225,22 +225,22 @@ public class TrajectoryRenderer
 
 					if (NVRPlayer.Instance.RightHand.placeable)
                     {
-						var t = NVRPlayer.Instance.RightHand.GetPlacementOrientation(vector, lookRotation.eulerAngles);
-                        vector = t.Item1;
+						var t = NVRPlayer.Instance.RightHand.GetPlacementOrientation(point, lookRotation.eulerAngles);
+                        point = t.Item1;
 						lookRotation = Quaternion.Euler(t.Item2);
 					}
 				}
 
-				var mat = flag ? trajectoryMarkerEndHitMaterial : trajectoryMarkerEndMissMaterial;
+				var mat = hitsEnemy ? trajectoryMarkerEndHitMaterial : trajectoryMarkerEndMissMaterial;
 				latestRaycastHit = hitInfo;
 				if (mesh != null && mat != null)
 				{
-					mat.SetColor(MaterialProp.Color, flag ? Color.red : GameStateManager.isInActiveMatch ? Team.GetTeamColor(PlayerCharacter.localInstance.team).reticleColor : Color.cyan);
+					mat.SetColor(MaterialProp.Color, hitsEnemy ? Color.red : GameStateManager.isInActiveMatch ? Team.GetTeamColor(PlayerCharacter.localInstance.team).reticleColor : Color.cyan);
 					// Scales by the square root of camera distance so far markers stay readable
 					// without growing linearly.
 					var scale = 0.375f * Mathf.Sqrt(
-						UGen.Distance(CameraManager.instance.transform.position, vector));
-					var matrix = Matrix4x4.TRS(vector, lookRotation, (hasHit ? trajectoryMarkerEndHitScale : trajectoryMarkerEndMissScale) * scale);
+						UGen.Distance(CameraManager.instance.transform.position, point));
+					var matrix = Matrix4x4.TRS(point, lookRotation, (hasHit ? trajectoryMarkerEndHitScale : trajectoryMarkerEndMissScale) * scale);
 					Graphics.DrawMesh(mesh, matrix, mat, 0, null, 0, null, false);
 				}
 
@@ -251,29 +251,29 @@ public class TrajectoryRenderer
 					break;
 				};
 				{
-					lineRenderer.SetPositions(new[] { pStartPosition, vector });
+					lineRenderer.SetPositions(new[] { pStartPosition, point });
 					lineRenderer.enabled = true;
 					break;
 				}
 			}
 			if ((lineRenderer == null) && trajectoryMarkerMesh && trajectoryMarkerMaterial)
 			{
-				var matrix = Matrix4x4.TRS(vector, Quaternion.LookRotation(vector2), trajectoryMarkerScale);
+				var matrix = Matrix4x4.TRS(point, Quaternion.LookRotation(direction), trajectoryMarkerScale);
 				Graphics.DrawMesh(trajectoryMarkerMesh, matrix, trajectoryMarkerMaterial, 0, null, 0, null,
 					false);
 			}
 
-			num += trajectoryTimeBetweenMarkers;
-			from = vector;
+			sampleTime += trajectoryTimeBetweenMarkers;
+			from = point;
 		}
 
 		// Colours are rewritten only when the enemy state flips, to avoid per-frame gradient and
 		// material writes.
-		if (hasEnemy != flag)
+		if (hasEnemy != hitsEnemy)
 		{
 			if (lineRenderer)
 			{
-				var c = flag ? Color.red : GameStateManager.isInActiveMatch ? Team.GetTeamColor(PlayerCharacter.localInstance.team).reticleColor : Color.cyan;
+				var c = hitsEnemy ? Color.red : GameStateManager.isInActiveMatch ? Team.GetTeamColor(PlayerCharacter.localInstance.team).reticleColor : Color.cyan;
 				Gradient gradient = lineRenderer.colorGradient;
 				gradient.colorKeys = new[] { new GradientColorKey(c, 0), new GradientColorKey(c, 1) };
 				lineRenderer.colorGradient = gradient;
@@ -281,10 +281,10 @@ public class TrajectoryRenderer
 
 			if (!lineRenderer && (trajectoryMarkerMaterial != null))
 			{
-				trajectoryMarkerMaterial.SetColor(MaterialProp.Color, flag ? Color.red : GameStateManager.isInActiveMatch ? Team.GetTeamColor(PlayerCharacter.localInstance.team).reticleColor : Color.cyan);
+				trajectoryMarkerMaterial.SetColor(MaterialProp.Color, hitsEnemy ? Color.red : GameStateManager.isInActiveMatch ? Team.GetTeamColor(PlayerCharacter.localInstance.team).reticleColor : Color.cyan);
 			}
 
-			hasEnemy = flag;
+			hasEnemy = hitsEnemy;
 		}
 	}
 }
