@@ -26,189 +26,189 @@ public class RadialMenu : MonoBehaviour, ITouchPadMenu, ITouchPadTouchHandler, I
 		selectedItem = GetItem(data.position);
 		if (selectedItem != prevSelectedItem)
 		{
-			// Hover is faked through Unity UI pointer enter/exit so item visuals react without a
+			// Hover is faked through Unity UI pointer enter/exit so exitHandler visuals react without a
 			// real pointer.
 			PointerEventData pointerEventData = new PointerEventData(EventSystem.current);
 			if (prevSelectedItem != null)
 			{
-				foreach (IPointerExitHandler item in prevSelectedItem.GetComponentsInChildren<IPointerExitHandler>())
+				foreach (IPointerExitHandler exitHandler in prevSelectedItem.GetComponentsInChildren<IPointerExitHandler>())
 				{
-					item.OnPointerExit(pointerEventData);
+					exitHandler.OnPointerExit(pointerEventData);
 				}
 			}
-			foreach (IPointerEnterHandler item2 in selectedItem.GetComponentsInChildren<IPointerEnterHandler>()) 
+			foreach (IPointerEnterHandler enterHandler in selectedItem.GetComponentsInChildren<IPointerEnterHandler>()) 
 			{
-				item2.OnPointerEnter(pointerEventData);
+				enterHandler.OnPointerEnter(pointerEventData);
 			}
 			prevSelectedItem = selectedItem;
 		}
 		// Other handlers on this object get the event first. Skipping this one stops the forward
 		// from calling itself forever.
-		foreach (ITouchPadTouchHandler item3 in GetComponents<ITouchPadTouchHandler>())
+		foreach (ITouchPadTouchHandler handler in GetComponents<ITouchPadTouchHandler>())
 		{
-			if (item3 != this)
+			if (handler != this)
 			{
-				item3.OnTouchPadTouch(data);
+				handler.OnTouchPadTouch(data);
 			}
 		}
 		if (selectedItem != null && selectedItem != null)
 		{
-			foreach (ITouchPadTouchHandler item4 in selectedItem.GetComponentsInChildren<ITouchPadTouchHandler>())
+			foreach (ITouchPadTouchHandler itemHandler in selectedItem.GetComponentsInChildren<ITouchPadTouchHandler>())
 			{
-				item4.OnTouchPadTouch(data);
+				itemHandler.OnTouchPadTouch(data);
 			}
 		}
 	}
 	public void OnTouchPadTouchDown(TouchPadEventData data)
 	{
-		foreach (ITouchPadTouchDownHandler item in GetComponents<ITouchPadTouchDownHandler>())
+		foreach (ITouchPadTouchDownHandler handler in GetComponents<ITouchPadTouchDownHandler>())
 		{
-			if (item != this)
+			if (handler != this)
 			{
-				item.OnTouchPadTouchDown(data);
+				handler.OnTouchPadTouchDown(data);
 			}
 		}
 		if (selectedItem != null)
 		{
-			foreach (ITouchPadTouchDownHandler item2 in selectedItem.GetComponentsInChildren<ITouchPadTouchDownHandler>())
+			foreach (ITouchPadTouchDownHandler itemHandler in selectedItem.GetComponentsInChildren<ITouchPadTouchDownHandler>())
 			{
-				item2.OnTouchPadTouchDown(data);
+				itemHandler.OnTouchPadTouchDown(data);
 			}
 		}
 	}
 	public void OnTouchPadTouchUp(TouchPadEventData data)
 	{
-		foreach (ITouchPadTouchUpHandler item in GetComponents<ITouchPadTouchUpHandler>())
+		foreach (ITouchPadTouchUpHandler handler in GetComponents<ITouchPadTouchUpHandler>())
 		{
-			if (item != this)
+			if (handler != this)
 			{
-				item.OnTouchPadTouchUp(data);
+				handler.OnTouchPadTouchUp(data);
 			}
 		}
 		if (selectedItem != null)
 		{
-			foreach (ITouchPadTouchUpHandler item2 in selectedItem.GetComponentsInChildren<ITouchPadTouchUpHandler>())
+			foreach (ITouchPadTouchUpHandler itemHandler in selectedItem.GetComponentsInChildren<ITouchPadTouchUpHandler>())
 			{
-				item2.OnTouchPadTouchUp(data);
+				itemHandler.OnTouchPadTouchUp(data);
 			}
 		}
 	}
 	public void OnTouchPadDown(TouchPadEventData data)
 	{
-		foreach (ITouchPadDownHandler item in GetComponents<ITouchPadDownHandler>())
+		foreach (ITouchPadDownHandler handler in GetComponents<ITouchPadDownHandler>())
 		{
-			if (item != this)
+			if (handler != this)
 			{
-				item.OnTouchPadDown(data);
+				handler.OnTouchPadDown(data);
 			}
 		}
 		if (selectedItem != null)
 		{
-			foreach (ITouchPadDownHandler item2 in selectedItem.GetComponentsInChildren<ITouchPadDownHandler>())
+			foreach (ITouchPadDownHandler itemHandler in selectedItem.GetComponentsInChildren<ITouchPadDownHandler>())
 			{
-				item2.OnTouchPadDown(data);
+				itemHandler.OnTouchPadDown(data);
 			}
 		}
 	}
 	public void OnTouchPadUp(TouchPadEventData data)
 	{
-		foreach (ITouchPadUpHandler item in GetComponents<ITouchPadUpHandler>())
+		foreach (ITouchPadUpHandler handler in GetComponents<ITouchPadUpHandler>())
 		{
-			if (item != this)
+			if (handler != this)
 			{
-				item.OnTouchPadUp(data);
+				handler.OnTouchPadUp(data);
 			}
 		}
 		if (selectedItem != null)
 		{
-			foreach (ITouchPadUpHandler item2 in selectedItem.GetComponentsInChildren<ITouchPadUpHandler>())
+			foreach (ITouchPadUpHandler itemHandler in selectedItem.GetComponentsInChildren<ITouchPadUpHandler>())
 			{
-				item2.OnTouchPadUp(data);
+				itemHandler.OnTouchPadUp(data);
 			}
 		}
 	}
 	public void OnTouchPadPress(TouchPadEventData data)
 	{
-		foreach (ITouchPadPressHandler item in GetComponents<ITouchPadPressHandler>())
+		foreach (ITouchPadPressHandler handler in GetComponents<ITouchPadPressHandler>())
 		{
-			if (item != this)
+			if (handler != this)
 			{
-				item.OnTouchPadPress(data);
+				handler.OnTouchPadPress(data);
 			}
 		}
 		if (selectedItem != null)
 		{
-			foreach (ITouchPadPressHandler item2 in selectedItem.GetComponentsInChildren<ITouchPadPressHandler>())
+			foreach (ITouchPadPressHandler itemHandler in selectedItem.GetComponentsInChildren<ITouchPadPressHandler>())
 			{
-				item2.OnTouchPadPress(data);
+				itemHandler.OnTouchPadPress(data);
 			}
 		}
 	}
 	public void OnSwipeLTR(TouchPadEventData data)
 	{
-		foreach (ISwipeLTRHandler item in GetComponents<ISwipeLTRHandler>())
+		foreach (ISwipeLTRHandler handler in GetComponents<ISwipeLTRHandler>())
 		{
-			if (item != this)
+			if (handler != this)
 			{
-				item.OnSwipeLTR(data);
+				handler.OnSwipeLTR(data);
 			}
 		}
 		if (selectedItem != null)
 		{
-			foreach (ISwipeLTRHandler item2 in selectedItem.GetComponentsInChildren<ISwipeLTRHandler>())
+			foreach (ISwipeLTRHandler itemHandler in selectedItem.GetComponentsInChildren<ISwipeLTRHandler>())
 			{
-				item2.OnSwipeLTR(data);
+				itemHandler.OnSwipeLTR(data);
 			}
 		}
 	}
 	public void OnSwipeRTL(TouchPadEventData data)
 	{
-		foreach (ISwipeRTLHandler item in GetComponents<ISwipeRTLHandler>())
+		foreach (ISwipeRTLHandler handler in GetComponents<ISwipeRTLHandler>())
 		{
-			if (item != this)
+			if (handler != this)
 			{
-				item.OnSwipeRTL(data);
+				handler.OnSwipeRTL(data);
 			}
 		}
 		if (selectedItem != null)
 		{
-			foreach (ISwipeRTLHandler item2 in selectedItem.GetComponentsInChildren<ISwipeRTLHandler>())
+			foreach (ISwipeRTLHandler itemHandler in selectedItem.GetComponentsInChildren<ISwipeRTLHandler>())
 			{
-				item2.OnSwipeRTL(data);
+				itemHandler.OnSwipeRTL(data);
 			}
 		}
 	}
 	public void OnSwipeBTT(TouchPadEventData data)
 	{
-		foreach (ISwipeBTTHandler item in GetComponents<ISwipeBTTHandler>())
+		foreach (ISwipeBTTHandler handler in GetComponents<ISwipeBTTHandler>())
 		{
-			if (item != this)
+			if (handler != this)
 			{
-				item.OnSwipeBTT(data);
+				handler.OnSwipeBTT(data);
 			}
 		}
 		if (selectedItem != null)
 		{
-			foreach (ISwipeBTTHandler item2 in selectedItem.GetComponentsInChildren<ISwipeBTTHandler>())
+			foreach (ISwipeBTTHandler itemHandler in selectedItem.GetComponentsInChildren<ISwipeBTTHandler>())
 			{
-				item2.OnSwipeBTT(data);
+				itemHandler.OnSwipeBTT(data);
 			}
 		}
 	}
 	public void OnSwipeTTB(TouchPadEventData data)
 	{
-		foreach (ISwipeTTBHandler item in GetComponents<ISwipeTTBHandler>())
+		foreach (ISwipeTTBHandler handler in GetComponents<ISwipeTTBHandler>())
 		{
-			if (item != this)
+			if (handler != this)
 			{
-				item.OnSwipeTTB(data);
+				handler.OnSwipeTTB(data);
 			}
 		}
 		if (selectedItem != null)
 		{
-			foreach (ISwipeTTBHandler item2 in selectedItem.GetComponentsInChildren<ISwipeTTBHandler>())
+			foreach (ISwipeTTBHandler itemHandler in selectedItem.GetComponentsInChildren<ISwipeTTBHandler>())
 			{
-				item2.OnSwipeTTB(data);
+				itemHandler.OnSwipeTTB(data);
 			}
 		}
 	}
@@ -243,11 +243,11 @@ public class RadialMenu : MonoBehaviour, ITouchPadMenu, ITouchPadTouchHandler, I
 	protected RadialMenuItem GetItem(Vector2 position)
 	{
 		int count = items.Count;
-		float num = 360f / count;
+		float sliceAngle = 360f / count;
 		// 630 = 360 + 270 turns Atan2(y, -x) into degrees clockwise from the top, and adding half
 		// a slice centres each slice on its item. With 4 items, (0,1) gives 0 and index 0, (1,0)
 		// gives 90 and index 1, and 350 degrees gives 395/90 % 4 = 0.
-		int index = (int)(((630f + Mathf.Atan2(position.y, 0f - position.x) * 57.29578f) % 360f + num / 2f) / num % count);
+		int index = (int)(((630f + Mathf.Atan2(position.y, 0f - position.x) * 57.29578f) % 360f + sliceAngle / 2f) / sliceAngle % count);
 		return items[index];
 	}
 	public void SetEnabled(bool isEnabled)
