@@ -965,7 +965,7 @@ namespace AI
 										   yOffset,
 										   UnityEngine.Random.Range(-gridDepthDiv16, gridDepthDiv16));
 			// snap-down
-			if (Physics.SphereCast(spawnPos, 0.5f, Vector3.down, out var hit, yOffset, 25233152))
+			if (Physics.SphereCast(spawnPos, 0.5f, Vector3.down, out var hit, yOffset, Layer.constructionLayersMask))
 			{
 				spawnPos = hit.point;
 			}
@@ -1559,17 +1559,17 @@ namespace AI
 
 		private void OnCollisionEnter(Collision collision)
 		{
-			GameObject obj = collision.gameObject;
+			GameObject other = collision.gameObject;
 
 			bool okToApplyCollisionDamage = (agent == null || !agent.isOutOfControl);
 			float collisionDamageMultiplier = 1f;
 
-			if (Layer.IsLayerBuff(obj))
+			if (Layer.IsLayerBuff(other))
 			{
 				if (ScoreManager.isCoinAI)
 				{
 					// are you a coin?
-					Coin coin = obj.GetComponent<Coin>();
+					Coin coin = other.GetComponent<Coin>();
 					if (coin)
 					{
 						Coin.Remove(coin);
@@ -1592,18 +1592,18 @@ namespace AI
 			Rigidbody rigidbody = collision.rigidbody;  // stomping on something will apply that something's rigidbody to that collision, even if the player forms a two point contact
 			if (rigidbody)
 			{
-				if (rigidbody.velocity.sqrMagnitude > 36.0f || Layer.IsLayerBullet(obj))
+				if (rigidbody.velocity.sqrMagnitude > 36.0f || Layer.IsLayerBullet(other))
 				{
 					okToApplyCollisionDamage = false;
 				}
 			}
 
-			VoxelData voxelData = obj.GetComponent<VoxelData>();
+			VoxelData voxelData = other.GetComponent<VoxelData>();
 			if (voxelData && voxelData.lastHitBy != -1)
 			{
 				this.lastHitBy = voxelData.lastHitBy;
 			}
-			AiWander otherAi = obj.GetComponent<AiWander>();
+			AiWander otherAi = other.GetComponent<AiWander>();
 			if (otherAi && otherAi.lastHitBy != -1)
 			{
 				if (Damage.IsPlayer(otherAi.lastHitBy))
@@ -1618,7 +1618,7 @@ namespace AI
 
 			if (!okToApplyCollisionDamage)
 			{
-				Bullet bullet = obj.GetComponent<Bullet>();
+				Bullet bullet = other.GetComponent<Bullet>();
 				WeaponFamily weaponId = WeaponFamily.none;
 
 				if (bullet)
