@@ -366,7 +366,7 @@ namespace u
 			rb.maxAngularVelocity = 6;
 
 			var objs = photonView.InstantiationData;
-			var obj = objs[0];
+			var payload = objs[0];
 			voxelIdHeader = (uint)((int)objs[1]);
 			if (!VoxelId.IsGizmoVoxel(((long)voxelIdHeader << 32) + 1))
 			{
@@ -385,13 +385,13 @@ namespace u
 				}
 			}
 
-			if ((obj is byte[]))
+			if ((payload is byte[]))
 			{
-				Load((byte[])obj);
+				Load((byte[])payload);
 			}
 			else
 			{
-				TRoutine.Start(LoadAsync((string)obj));
+				TRoutine.Start(LoadAsync((string)payload));
 			}
 		}
 
@@ -941,13 +941,13 @@ namespace u
 				var go = item.gameObject;
 				var lay = go.layer;
 
-				if (lay == 24 || lay == 10)
+				if (lay == Layer.kinematicCube || lay == Layer.noPathCube)
 				{
-					go.layer = 9;
+					go.layer = Layer.dynamicCube;
 				}
-				else if (lay != 9)
+				else if (lay != Layer.dynamicCube)
 				{
-					go.layer = 9;
+					go.layer = Layer.dynamicCube;
 				}
 
 				if (isFloater)
