@@ -256,7 +256,7 @@ public static class GameArchive
 		}
 
 		// Read header byte count
-		int headerByteCount = Mathf.Min(1024, (int)BitConverter.ToInt32(bytes, 0));
+		int headerByteCount = Mathf.Min(1024, BitConverter.ToInt32(bytes, 0));
 		bytes = new byte[headerByteCount];
 		stream.Read(bytes, 0, headerByteCount);
 		u.ArchiveHeader header = u.ArchiveHeader.Get(new u.ByteStreamReader(bytes));
