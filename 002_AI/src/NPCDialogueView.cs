@@ -220,22 +220,22 @@ internal sealed class NPCDialogueView : SingleWindow<NPCDialogueView>
 			_components.bobbingMarkerImage.sprite = _data.style.sequenceCompleteBobSprite;
 		}
 		_components.dialogueLabel.text = PreprocessText(slide.text);
-		bool flag = !slide.action.IsNullOrEmpty();
-		_components.questHeader.SetActive(_data.isQuest && flag);
-		_components.actionButtonContainer.SetActive(flag);
-		_components.actionButtonLabel.text = (flag ? NPCManager.instance.nPCDialogeStyleData.GetActionNameById(slide.action) : string.Empty);
+		bool hasAction = !slide.action.IsNullOrEmpty();
+		_components.questHeader.SetActive(_data.isQuest && hasAction);
+		_components.actionButtonContainer.SetActive(hasAction);
+		_components.actionButtonLabel.text = (hasAction ? NPCManager.instance.nPCDialogeStyleData.GetActionNameById(slide.action) : string.Empty);
 		Vector2 anchoredPosition = _components.bubbleRectTransform.anchoredPosition;
 		anchoredPosition.y = slide.bubbleOffsetVertical;
 		_components.bubbleRectTransform.anchoredPosition = anchoredPosition;
-		bool flag2 = !slide.trigger.IsNullOrEmpty();
-		if (flag2)
+		bool hasTrigger = !slide.trigger.IsNullOrEmpty();
+		if (hasTrigger)
 		{
 			InternalActionManager.Invoke(slide.trigger);
 		}
 		// A slide with an action button or a trigger cannot be advanced by tapping. The player
 		// must use the action button or the exit.
-		_data.disallowAdvancement = flag || flag2;
-		_components.exitContainer.SetActive(flag || flag2);
+		_data.disallowAdvancement = hasAction || hasTrigger;
+		_components.exitContainer.SetActive(hasAction || hasTrigger);
 		_components.iconContainer.SetActive(value: false);
 		_components.profileContainer.gameObject.SetActive(value: false);
 		if (!slide.icon.IsNullOrEmpty())
@@ -303,18 +303,18 @@ internal sealed class NPCDialogueView : SingleWindow<NPCDialogueView>
 			return;
 		}
 		_data.currentIndex++;
-		for (int num = characterCount - 1; num >= 0; num--)
+		for (int i = characterCount - 1; i >= 0; i--)
 		{
-			int materialReferenceIndex = textInfo.characterInfo[num].materialReferenceIndex;
+			int materialReferenceIndex = textInfo.characterInfo[i].materialReferenceIndex;
 			Color32[] colors = textInfo.meshInfo[materialReferenceIndex].colors32;
-			int vertexIndex = textInfo.characterInfo[num].vertexIndex;
+			int vertexIndex = textInfo.characterInfo[i].vertexIndex;
 			// Characters up to currentIndex are opaque. The next ten fade out linearly: for
 			// example, 3 ahead gives 1 - 3/10 = 0.7, so alpha 178; 10 or more ahead gives 0.
-			byte b = (byte)((float)((num > _data.currentIndex) ? Mathf.Clamp(1f - (float)(num - _data.currentIndex) / 10f, 0f, 1f) : 1f) * 255f);
-			colors[vertexIndex].a = b;
-			colors[++vertexIndex].a = b;
-			colors[++vertexIndex].a = b;
-			colors[++vertexIndex].a = b;
+			byte alpha = (byte)((float)((i > _data.currentIndex) ? Mathf.Clamp(1f - (float)(i - _data.currentIndex) / 10f, 0f, 1f) : 1f) * 255f);
+			colors[vertexIndex].a = alpha;
+			colors[++vertexIndex].a = alpha;
+			colors[++vertexIndex].a = alpha;
+			colors[++vertexIndex].a = alpha;
 		}
 		_components.dialogueLabel.UpdateVertexData(TMP_VertexDataUpdateFlags.Colors32);
 		_data.nextCharTime = Time.time + _data.nextCharDelay;
@@ -380,12 +380,12 @@ internal sealed class NPCDialogueView : SingleWindow<NPCDialogueView>
 		{
 			// The target is fixed in the speaker's starting facing, so turning the speaker during
 			// the move does not swing the camera.
-			Vector3 b = _data.nPCVoxel.transform.position + _data.subjectStartingRotation * _data.cameraOffset;
+			Vector3 targetPosition = _data.nPCVoxel.transform.position + _data.subjectStartingRotation * _data.cameraOffset;
 			// A duration of zero makes t NaN or infinite here, so the duration must be greater
 			// than zero.
 			float t = _data.cameraAnimationProgress / _data.cameraAnimationDuration;
 			t = _data.cameraAnimationSpeedOverDuration.Evaluate(t);
-			CameraManager.instance.transform.position = Vector3.Lerp(_data.cameraStartingPosition, b, t);
+			CameraManager.instance.transform.position = Vector3.Lerp(_data.cameraStartingPosition, targetPosition, t);
 			CameraManager.instance.transform.rotation = Quaternion.Lerp(_data.cameraStartingRotation, Quaternion.LookRotation(_data.subjectStartingRotation * -Vector3.forward), t);
 			_data.cameraAnimationProgress += Time.deltaTime;
 		}
