@@ -29,69 +29,69 @@ internal class HUDHealthBar : SingleMonoBehaviourAuto<HUDHealthBar>
 
   internal void UpdateHealth()
   {
-    if ((Object) PlayerCharacter.localInstance == (Object) null)
+    if (PlayerCharacter.localInstance == null)
       return;
-    float num1 = 0.0f;
-    float deltaGizmoRatio = 0.0f;
-    bool flag = false;
+    float ratio = 0.0f;
+    float priorRatio = 0.0f;
+    bool tookDamage = false;
     if (PlayerCharacter.localInstance.isDriving)
     {
       u.Gizmo localInstance = u.Gizmo.localInstance;
       // maxHp must be nonzero; zero makes the ratio NaN or infinity.
-      num1 = localInstance.hp / localInstance.maxHp;
-      deltaGizmoRatio = this._data.deltaGizmoRatio;
+      ratio = localInstance.hp / localInstance.maxHp;
+      priorRatio = this._data.deltaGizmoRatio;
       // While driving, isPlayer still true means the switch to the vehicle just happened;
       // previousRatio jumps to the current value so the delta bar does not animate across sources.
       if (this._data.isPlayer)
       {
-        this._data.previousRatio = num1;
+        this._data.previousRatio = ratio;
         this.OnChangeToGizmoHealth();
       }
-      if ((double) num1 > (double) this._data.deltaGizmoRatio)
+      if ((double) ratio > (double) this._data.deltaGizmoRatio)
         this.OnHealthIncreased();
-      else if ((double) num1 < (double) this._data.deltaGizmoRatio)
+      else if ((double) ratio < (double) this._data.deltaGizmoRatio)
       {
         // The delta bar holds at the ratio from before the hit, then after
         // deltaCatchupWaitDuration shrinks toward the new value.
-        this._data.previousRatio = deltaGizmoRatio;
+        this._data.previousRatio = priorRatio;
         this.OnHealthReduced();
         this._data.deltaCatchupTime = Time.time + this._data.deltaCatchupWaitDuration;
-        flag = true;
+        tookDamage = true;
       }
-      this._data.deltaGizmoRatio = num1;
+      this._data.deltaGizmoRatio = ratio;
     }
     else
     {
-      num1 = PlayerCharacter.localInstance.hp / PlayerCharacter.localInstance.maxHp;
-      deltaGizmoRatio = this._data.deltaPlayerRatio;
+      ratio = PlayerCharacter.localInstance.hp / PlayerCharacter.localInstance.maxHp;
+      priorRatio = this._data.deltaPlayerRatio;
       if (!this._data.isPlayer)
       {
-        this._data.previousRatio = num1;
+        this._data.previousRatio = ratio;
         this.OnChangedToPlayerHealth();
       }
-      if ((double) num1 > (double) this._data.deltaPlayerRatio)
+      if ((double) ratio > (double) this._data.deltaPlayerRatio)
         this.OnHealthIncreased();
-      else if ((double) num1 < (double) this._data.deltaPlayerRatio)
+      else if ((double) ratio < (double) this._data.deltaPlayerRatio)
       {
-        this._data.previousRatio = deltaGizmoRatio;
+        this._data.previousRatio = priorRatio;
         this.OnHealthReduced();
         this._data.deltaCatchupTime = Time.time + this._data.deltaCatchupWaitDuration;
-        flag = true;
+        tookDamage = true;
       }
-      this._data.deltaPlayerRatio = num1;
+      this._data.deltaPlayerRatio = ratio;
     }
-    this._components.healthFillImage.fillAmount = num1;
-    this._components.healthFillImage.color = this._data.colorOverFill.Evaluate(num1 / 1f);
+    this._components.healthFillImage.fillAmount = ratio;
+    this._components.healthFillImage.color = this._data.colorOverFill.Evaluate(ratio / 1f);
     // Sets the catch-up bar instantly on the frame damage is taken, otherwise only after the wait,
     // and only while it sits above current health.
-    if ((double) this._data.previousRatio > (double) num1 && (double) Time.time >= (double) this._data.deltaCatchupTime | flag)
+    if ((double) this._data.previousRatio > (double) ratio && (double) Time.time >= (double) this._data.deltaCatchupTime | tookDamage)
     {
-      if (!flag)
-        this._data.previousRatio = Mathf.Max(this._data.previousRatio - Time.deltaTime * this._data.deltaCatchupScale, num1);
+      if (!tookDamage)
+        this._data.previousRatio = Mathf.Max(this._data.previousRatio - Time.deltaTime * this._data.deltaCatchupScale, ratio);
       this._components.deltaHealthFillImage.color = this._data.colorOverFill.Evaluate(this._data.previousRatio / 1f);
       this._components.deltaHealthFillImage.fillAmount = this._data.previousRatio;
     }
-    if (num1 <= this._data.lowHealthRatio)
+    if (ratio <= this._data.lowHealthRatio)
       this.OnHealthLow();
     else
       this.OnHealthSafe();
