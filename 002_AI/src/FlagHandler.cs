@@ -140,7 +140,7 @@ public class FlagHandler : SingletonPhotonMonoBehaviour<FlagHandler>, IHandInter
 	{
 		// Only the client that was holding gets the 4 second lockout; everyone else can pick up at
 		// once.
-		validPickupTime = ((capturedMe != PlayerCharacter.localInstance) ? 0f : (Time.time + 4f));
+		validPickupTime = ((capturedMe != PlayerCharacter.localInstance) ? 0f : (Time.time + dropCooldown));
 		SetCapturer(null);
 	}
 
@@ -149,8 +149,8 @@ public class FlagHandler : SingletonPhotonMonoBehaviour<FlagHandler>, IHandInter
 	{
 		// spawnerId must index ScoreManager.flagSpawners on every client, since each resolves it
 		// locally.
-		GameObject gameObject = ScoreManager.flagSpawners[spawnerId];
-		Vector3 position = gameObject.transform.position;
+		GameObject spawner = ScoreManager.flagSpawners[spawnerId];
+		Vector3 position = spawner.transform.position;
 		base.transform.position = position;
 		if ((bool)rb)
 		{
@@ -172,7 +172,7 @@ public class FlagHandler : SingletonPhotonMonoBehaviour<FlagHandler>, IHandInter
 			SetCapturer(null);
 			// Setting spawnPoint after SetCapturer matters, because SetCapturer clears it;
 			// LateUpdate then pins the flag here.
-			spawnPoint = gameObject;
+			spawnPoint = spawner;
 		}
         DarkTonic.MasterAudio.MasterAudio.PlaySound3DAtVector3AndForget("BaddieSpawn", position, 1f);
 	}
@@ -206,9 +206,9 @@ public class FlagHandler : SingletonPhotonMonoBehaviour<FlagHandler>, IHandInter
 	{
 		isGolden = true;
 		SetCapturer(null);
-		Renderer componentInChildren = GetComponentInChildren<Renderer>();
+		Renderer flagRenderer = GetComponentInChildren<Renderer>();
 		base.transform.position = c;
-		componentInChildren.material.color = Color.yellow;
+		flagRenderer.material.color = Color.yellow;
 		// Only the master animates the fall; other clients get the position through serialization.
 		if (PhotonNetwork.IsMasterClient)
 		{
@@ -220,9 +220,9 @@ public class FlagHandler : SingletonPhotonMonoBehaviour<FlagHandler>, IHandInter
 	{
 		// New captures are blocked for 3 seconds, longer than the 2 second shield shown for the
 		// same grab.
-		validPickupTime = Time.time + 3f;
+		validPickupTime = Time.time + pickupCooldown;
 		GetShield().SetActive(true);
-		Invoke("TurnOffShieldEffect", 2f);
+		Invoke("TurnOffShieldEffect", shieldDuration);
 		PlayerOrAi fromPlayerId = PlayerOrAi.GetFromPlayerId(info.Sender.ActorNumber, false);
 		if (fromPlayerId)
 		{
@@ -230,8 +230,8 @@ public class FlagHandler : SingletonPhotonMonoBehaviour<FlagHandler>, IHandInter
 			if (isLocalPlayer && ScoreManager.isKeepAway)
 			{
 				PlayerMatchStats stats = fromPlayerId.stats;
-				float num = stats["TagCount"] + 1f;
-				stats["TagCount"] = num;
+				float tagCount = stats["TagCount"] + 1f;
+				stats["TagCount"] = tagCount;
 			}
 			SetCapturer(fromPlayerId);
 			// The grabber takes ownership so its physics on the ball are what gets serialized.
@@ -255,7 +255,7 @@ public class FlagHandler : SingletonPhotonMonoBehaviour<FlagHandler>, IHandInter
 	{
 		float targetY = 0f;
 		Vector3 position = base.transform.position;
-		if (Physics.Raycast(position, Vector3.down, out RaycastHit hitInfo, 512f, 25233152))
+		if (Physics.Raycast(position, Vector3.down, out RaycastHit hitInfo, 512f, Layer.constructionLayersMask))
 		{
 			targetY = hitInfo.point.y;
 		}
@@ -285,15 +285,15 @@ public class FlagHandler : SingletonPhotonMonoBehaviour<FlagHandler>, IHandInter
 
 	void ProcessCollision(Collider other)
 	{
-        GameObject gameObject = other.gameObject;
+        GameObject otherObject = other.gameObject;
         // Only the master assigns a capturer. The previous holder has to wait for validPickupTime;
         // anyone else can take it at once.
-        if (Layer.IsLayerPlayer(gameObject) && !ScoreManager.isCaptureTheFlagAi && capturedMe == null && PhotonNetwork.IsMasterClient && (Time.time > validPickupTime || gameObject!=lastCapturer.gameObject))
+        if (Layer.IsLayerPlayer(otherObject) && !ScoreManager.isCaptureTheFlagAi && capturedMe == null && PhotonNetwork.IsMasterClient && (Time.time > validPickupTime || otherObject!=lastCapturer.gameObject))
         {
-            PlayerCharacter component = gameObject.GetComponent<PlayerCharacter>();
-            if (!component.isDead)
+            PlayerCharacter player = otherObject.GetComponent<PlayerCharacter>();
+            if (!player.isDead)
             {
-                SetCapturer(component);
+                SetCapturer(player);
             }
         }
     }
@@ -320,7 +320,7 @@ public class FlagHandler : SingletonPhotonMonoBehaviour<FlagHandler>, IHandInter
 		}
 		// The old holder is kept so the keep-away events can tell a transfer from a pickup or a
 		// drop.
-		PlayerOrAi playerOrAi = capturedMe;
+		PlayerOrAi previousCapturer = capturedMe;
 		if ((bool)capturedMe)
 		{
 			lastCapturer = capturedMe;
@@ -335,14 +335,14 @@ public class FlagHandler : SingletonPhotonMonoBehaviour<FlagHandler>, IHandInter
 		capturedMe = c;
 		if ((bool)meshCarry)
 		{
-			MeshFilter componentInChildren = transform.Find("Offset/FlagMesh").GetComponent<MeshFilter>();
+			MeshFilter meshFilter = transform.Find("Offset/FlagMesh").GetComponent<MeshFilter>();
 			if ((bool)c)
 			{
-				componentInChildren.mesh = meshCarry;
+				meshFilter.mesh = meshCarry;
 			}
 			else
 			{
-				componentInChildren.mesh = meshNonCarry;
+				meshFilter.mesh = meshNonCarry;
 			}
 		}
 		if ((bool)c)
@@ -372,21 +372,21 @@ public class FlagHandler : SingletonPhotonMonoBehaviour<FlagHandler>, IHandInter
         MinimapController.instance?.UpdateSymbols();
         if (ScoreManager.isKeepAway)
 		{
-			PlayerCharacter playerCharacter2 = playerOrAi as PlayerCharacter;
-			PlayerCharacter playerCharacter3 = capturedMe as PlayerCharacter;
+			PlayerCharacter previousPlayer = previousCapturer as PlayerCharacter;
+			PlayerCharacter newPlayer = capturedMe as PlayerCharacter;
 			// Both holders set means a pass, only the new one a pickup, only the old one a drop;
 			// AI holders raise no event.
-			if ((bool)playerCharacter2 && (bool)playerCharacter3)
+			if ((bool)previousPlayer && (bool)newPlayer)
 			{
-				KeepAway.ballTransferred?.Invoke(playerCharacter2, playerCharacter3);
+				KeepAway.ballTransferred?.Invoke(previousPlayer, newPlayer);
 			}
-			else if ((bool)playerCharacter3)
+			else if ((bool)newPlayer)
 			{
-				KeepAway.ballPickedUp?.Invoke(playerCharacter3);
+				KeepAway.ballPickedUp?.Invoke(newPlayer);
 			}
-			else if ((bool)playerCharacter2)
+			else if ((bool)previousPlayer)
 			{
-				KeepAway.ballDropped?.Invoke(playerCharacter2);
+				KeepAway.ballDropped?.Invoke(previousPlayer);
 			}
 		}
 	}
@@ -431,7 +431,7 @@ public class FlagHandler : SingletonPhotonMonoBehaviour<FlagHandler>, IHandInter
 				}
 				// An unheld flag goes back to a random spawn after 30 seconds; resetting
 				// lastHeldTime keeps the RPC from repeating on every frame.
-				if (Time.time > lastHeldTime + 30f && (bool)hasAuthority)
+				if (Time.time > lastHeldTime + 30f && hasAuthority)
 				{
 					lastHeldTime = Time.time;
 					ResetToRandomSpawnPoint();
@@ -441,14 +441,14 @@ public class FlagHandler : SingletonPhotonMonoBehaviour<FlagHandler>, IHandInter
 				RaycastHit hitInfo;
 				// Starts the ray 1 unit up so a flag resting on the ground still hits it; beyond 2
 				// units it sinks at 8 units per second.
-				if (Physics.Raycast(position + Vector3.up, Vector3.down, out hitInfo, 256f, 25233152))
+				if (Physics.Raycast(position + Vector3.up, Vector3.down, out hitInfo, 256f, Layer.constructionLayersMask))
 				{
 					if (hitInfo.distance > 2f)
 					{
 						position.y -= 8f * Time.deltaTime;
 						rb.position = position;
 					}
-					if ((bool)hasAuthority && hitInfo.distance < 3.5f)
+					if (hasAuthority && hitInfo.distance < 3.5f)
 					{
 						VoxelType voxelType = hitInfo.collider.gameObject.GetVoxelType();
 						if (voxelType == VoxelType.lava || voxelType == VoxelType.poision)
@@ -464,11 +464,11 @@ public class FlagHandler : SingletonPhotonMonoBehaviour<FlagHandler>, IHandInter
 				{
 					playerCharacter.AbandonJetpack(false, true);
 				}
-				Transform transform = capturedMe.transform.Find("Avatar_Mesh/Avatar_Animator/GR_R_HAND/Flag_Offset");
-				if ((bool)transform)
+				Transform handOffset = capturedMe.transform.Find("Avatar_Mesh/Avatar_Animator/GR_R_HAND/Flag_Offset");
+				if ((bool)handOffset)
 				{
-					base.transform.position = transform.transform.position;
-					base.transform.rotation = transform.rotation;
+					base.transform.position = handOffset.transform.position;
+					base.transform.rotation = handOffset.rotation;
 				}
 				else
 				{
@@ -483,17 +483,17 @@ public class FlagHandler : SingletonPhotonMonoBehaviour<FlagHandler>, IHandInter
 			{
 				// If the local holder's hands no longer hold the ball, as after being knocked
 				// free, it is released for everyone.
-				bool flag = false;
+				bool isHeld = false;
 				NewtonVR.NVRHand[] hands = NewtonVR.NVRPlayer.Instance.Hands;
 				foreach (NewtonVR.NVRHand nVRHand in hands)
 				{
 					GameObject heldGo = nVRHand.heldGo;
 					if ((bool)heldGo && heldGo == gameObject)
 					{
-						flag = true;
+						isHeld = true;
 					}
 				}
-				if (!flag)
+				if (!isHeld)
 				{
 					rb.useGravity = true;
 					photonView.RPC("RpcUncapture", RpcTarget.All, true);
@@ -559,10 +559,10 @@ public class FlagHandler : SingletonPhotonMonoBehaviour<FlagHandler>, IHandInter
 		}
 		else if ((byte)stream.ReceiveNext() == 1)
 		{
-			PhotonView photonView = PhotonView.Find((int)stream.ReceiveNext());
-			if ((bool)photonView)
+			PhotonView capturerView = PhotonView.Find((int)stream.ReceiveNext());
+			if ((bool)capturerView)
 			{
-				SetCapturer(photonView.GetComponent<PlayerOrAi>());
+				SetCapturer(capturerView.GetComponent<PlayerOrAi>());
 			}
 		}
 		else
