@@ -72,7 +72,7 @@ internal sealed class Wallet : HUDBehaviour<Wallet>
 	protected override void Awake()
 	{
 		base.Awake();
-		_components.canvas.sortingOrder = 3;
+		_components.canvas.sortingOrder = NUETRAL_SORT_INDEX;
 	}
 
 	private void LateUpdate()
@@ -84,30 +84,30 @@ internal sealed class Wallet : HUDBehaviour<Wallet>
 	{
 		if ((bool)PersistantSingletonMonobehaviour<OvermapManager>.instance)
 		{
-			bool flag = false;
+			bool front = false;
 			// Only modals that show currency bring the wallet to the front.
 			if (WindowManager.hasAnyOpenWindow || (SingleWindow<AvatarCustomizationController>.instance.isOpen && LoginManager.user.isActivated))
 			{
-				flag = flag || SingleMonoBehaviour<MarketplaceController>.instance.IsCurrencyModalOpen;
-				flag = flag || SingleMonoBehaviour<MarketplaceController>.instance.IsPurchaseConfirmModalOpen;
-				flag = flag || SingleWindow<AvatarCustomizationController>.instance.isOpen;
-				flag = flag || SingleWindow<EndOfMatchRewardsManager>.instance.isActiveAndEnabled;
-				flag = flag || SingleWindow<QuestView>.instance.isActiveAndEnabled;
-				flag = flag || SingleWindow<InventoryGadgetInfoMenuController>.instance.isActiveAndEnabled;
-				flag = flag || SingleWindow<GizmoInspector>.instance.isActiveAndEnabled;
+				front = front || SingleMonoBehaviour<MarketplaceController>.instance.IsCurrencyModalOpen;
+				front = front || SingleMonoBehaviour<MarketplaceController>.instance.IsPurchaseConfirmModalOpen;
+				front = front || SingleWindow<AvatarCustomizationController>.instance.isOpen;
+				front = front || SingleWindow<EndOfMatchRewardsManager>.instance.isActiveAndEnabled;
+				front = front || SingleWindow<QuestView>.instance.isActiveAndEnabled;
+				front = front || SingleWindow<InventoryGadgetInfoMenuController>.instance.isActiveAndEnabled;
+				front = front || SingleWindow<GizmoInspector>.instance.isActiveAndEnabled;
 			}
 			// An active purchase outside the build palette, or an open error dialog, always sends
 			// it back.
 			if (CatalogItemDisplay.PurchaseInProgress && !BuildPaletteController.isActive)
 			{
-				flag = false;
+				front = false;
 			}
 			if (SingleModalContent<DialogBox>.instance.IsErrorAndOpen)
 			{
-				flag = false;
+				front = false;
 			}
-			UpdateOrder(flag);
-			UpdateActiveStates(flag);
+			UpdateOrder(front);
+			UpdateActiveStates(front);
 		}
 	}
 
@@ -115,11 +115,11 @@ internal sealed class Wallet : HUDBehaviour<Wallet>
 	{
 		int sortingOrder = _components.canvas.sortingOrder;
 		// 32767 is the highest sorting order a canvas accepts. 3 is the neutral order.
-		_components.canvas.sortingOrder = ((!front) ? 3 : 32767);
+		_components.canvas.sortingOrder = ((!front) ? NUETRAL_SORT_INDEX : 32767);
 		_components.canvas.sortingLayerName = ((!front) ? "Default" : "Top");
 		// The normal position is saved only when moving from neutral to front, so that repeated
 		// front frames do not overwrite it with the front position.
-		if (front && sortingOrder == 3)
+		if (front && sortingOrder == NUETRAL_SORT_INDEX)
 		{
 			_data.storedContainerPosition = _components.containerRectTransform.anchoredPosition;
 		}
@@ -128,7 +128,7 @@ internal sealed class Wallet : HUDBehaviour<Wallet>
 			_components.stimuli.PauseAll();
 			_components.containerRectTransform.anchoredPosition = _data.frontContainerPosition;
 		}
-		else if (sortingOrder != 3 && !front)
+		else if (sortingOrder != NUETRAL_SORT_INDEX && !front)
 		{
 			_components.containerRectTransform.anchoredPosition = _data.storedContainerPosition;
 		}
@@ -138,10 +138,10 @@ internal sealed class Wallet : HUDBehaviour<Wallet>
 	{
 		// In an outpost or personal daldatec the container stays visible while closed. Elsewhere,
 		// while the HUD is active, or during a minigame session, it hides unless it is in front.
-		bool flag = !GameStateManager.IsInOutpost && !NetworkManager.isPersonalDaldatec && !GameStateManager.IsBuildOutpost;
-		flag = flag || !HUDBehaviour<HUDBase>.instance.gameObject.activeInHierarchy;
-		flag = flag || MiniGame.OutpostRace.SessionIsActive || BackyardBrawlMiniGame.SessionIsActive;
-		_components.container.SetActive(!(!front && flag));
+		bool hideUnlessFront = !GameStateManager.IsInOutpost && !NetworkManager.isPersonalDaldatec && !GameStateManager.IsBuildOutpost;
+		hideUnlessFront = hideUnlessFront || !HUDBehaviour<HUDBase>.instance.gameObject.activeInHierarchy;
+		hideUnlessFront = hideUnlessFront || MiniGame.OutpostRace.SessionIsActive || BackyardBrawlMiniGame.SessionIsActive;
+		_components.container.SetActive(!(!front && hideUnlessFront));
 		_components.cameraButton.SetActive(!front);
 		// The menu or overmap always hides the container when it is not in front.
 		if (!front && (SingleMonoBehaviour<GameStateManager>.instance.menuOn || OvermapManager.IsOverMapVisible))
