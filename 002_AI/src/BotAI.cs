@@ -382,7 +382,7 @@ public class BotAI : MonoBehaviour, IMotionController
 					Vector3.down,
 					out hit,
 					actualDesiredHeight + hoverAltitude + 0.5f + 2.5f,
-					25233152,
+					Layer.constructionLayersMask,
 					QueryTriggerInteraction.Ignore
 				);
 
@@ -519,7 +519,7 @@ public class BotAI : MonoBehaviour, IMotionController
 		
 		// A target over 1.5 units above the desired altitude with a ceiling overhead is treated as
 		// unreachable by climbing.
-		if (overGroundY > (1.5f + desiredAltitude) && Physics.Raycast(currentPosition, Vector3.up, overGroundY, 16778240))
+		if (overGroundY > (1.5f + desiredAltitude) && Physics.Raycast(currentPosition, Vector3.up, overGroundY, Layer.noPathCubeMask | Layer.kinematicCubeMask))
 		{
 			overGroundY = -1f;
 		}
