@@ -110,8 +110,7 @@ public static class GameArchive
 			reader = new u.ByteStreamReader(Decompress(zip));
 		}
 		
-		var result = DeserializeVoxels(reader);
-		return result;
+		return DeserializeVoxels(reader);
 	}
 
 	public static void ConvertFromBytesToVoxelsAndImage(byte[] compresssedData, out byte[] image, out byte[] voxels)
