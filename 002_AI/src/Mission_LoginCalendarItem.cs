@@ -116,14 +116,13 @@ internal class LoginCalendarItem : MonoBehaviour
 
 	private LoginCalendarItemReward CreateReward()
 	{
-		var obj = Object.Instantiate(this._prefabs.rewardItem.gameObject, this._components.rewardContainer.transform);
-		return obj.GetComponent<LoginCalendarItemReward>();
+		var rewardObject = Object.Instantiate(this._prefabs.rewardItem.gameObject, this._components.rewardContainer.transform);
+		return rewardObject.GetComponent<LoginCalendarItemReward>();
 	}
 
 	private GameObject CreatePlus()
 	{
-		var obj = Object.Instantiate(this._prefabs.plus.gameObject, this._components.rewardContainer.transform);
-		return obj;
+		return Object.Instantiate(this._prefabs.plus.gameObject, this._components.rewardContainer.transform);
 	}
 
 	internal void Claimed()
