@@ -18,11 +18,11 @@ namespace UnityEngine.UI.Extensions
         {
             this._sprite = this._image.sprite;
 
-            RectTransform transform = (RectTransform)this.gameObject.transform;
+            RectTransform rectTransform = (RectTransform)this.gameObject.transform;
             RectTransformUtility.ScreenPointToLocalPointInRectangle((RectTransform)this.gameObject.transform, sp, eventCamera, out Vector2 local);
-            Vector2 vector = new Vector2(local.x + (transform.pivot.x * transform.rect.width), local.y + (transform.pivot.y * transform.rect.height));
+            Vector2 point = new Vector2(local.x + (rectTransform.pivot.x * rectTransform.rect.width), local.y + (rectTransform.pivot.y * rectTransform.rect.height));
             Rect textureRect = this._sprite.textureRect;
-            Rect rect2 = transform.rect;
+            Rect rect = rectTransform.rect;
             int x = 0;
             int y = 0;
             switch (this._image.type)
@@ -30,36 +30,36 @@ namespace UnityEngine.UI.Extensions
                 case Image.Type.Sliced:
                     {
                         Vector4 border = this._sprite.border;
-                        if (vector.x < border.x)
+                        if (point.x < border.x)
                         {
-                            x = Mathf.FloorToInt(textureRect.x + vector.x);
+                            x = Mathf.FloorToInt(textureRect.x + point.x);
                         }
-                        else if (vector.x > (rect2.width - border.z))
+                        else if (point.x > (rect.width - border.z))
                         {
-                            x = Mathf.FloorToInt((textureRect.x + textureRect.width) - (rect2.width - vector.x));
-                        }
-                        else
-                        {
-                            x = Mathf.FloorToInt(textureRect.x + border.x + (((vector.x - border.x) / (((rect2.width - border.x) - border.z))) * (((textureRect.width - border.x) - border.z))));
-                        }
-                        if (vector.y < border.y)
-                        {
-                            y = Mathf.FloorToInt(textureRect.y + vector.y);
-                        }
-                        else if (vector.y > (rect2.height - border.w))
-                        {
-                            y = Mathf.FloorToInt((textureRect.y + textureRect.height) - (rect2.height - vector.y));
+                            x = Mathf.FloorToInt((textureRect.x + textureRect.width) - (rect.width - point.x));
                         }
                         else
                         {
-                            y = Mathf.FloorToInt(textureRect.y + border.y + (((vector.y - border.y) / (((rect2.height - border.y) - border.w))) * (((textureRect.height - border.y) - border.w))));
+                            x = Mathf.FloorToInt(textureRect.x + border.x + (((point.x - border.x) / (((rect.width - border.x) - border.z))) * (((textureRect.width - border.x) - border.z))));
+                        }
+                        if (point.y < border.y)
+                        {
+                            y = Mathf.FloorToInt(textureRect.y + point.y);
+                        }
+                        else if (point.y > (rect.height - border.w))
+                        {
+                            y = Mathf.FloorToInt((textureRect.y + textureRect.height) - (rect.height - point.y));
+                        }
+                        else
+                        {
+                            y = Mathf.FloorToInt(textureRect.y + border.y + (((point.y - border.y) / (((rect.height - border.y) - border.w))) * (((textureRect.height - border.y) - border.w))));
                         }
                         break;
                     }
                 default:
                     {
-                        x = Mathf.FloorToInt(textureRect.x + ((textureRect.width * vector.x) / rect2.width));
-                        y = Mathf.FloorToInt(textureRect.y + ((textureRect.height * vector.y) / rect2.height));
+                        x = Mathf.FloorToInt(textureRect.x + ((textureRect.width * point.x) / rect.width));
+                        y = Mathf.FloorToInt(textureRect.y + ((textureRect.height * point.y) / rect.height));
                         break;
                     }
             }
