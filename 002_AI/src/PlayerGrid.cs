@@ -68,22 +68,22 @@ internal sealed class PlayerGrid : MonoBehaviour
 	{
 		byte uiTeam = PlayerCharacter.localInstance.uiTeam;
 		List<PlayerOrAi>[] teamLists = Team.GetTeamLists();
-		int num = 0;
-		for (byte b = 0; b < Team.Count; b++)
+		int slot = 0;
+		for (byte teamIndex = 0; teamIndex < Team.Count; teamIndex++)
 		{
-			List<PlayerOrAi> list = teamLists[b];
+			List<PlayerOrAi> teamPlayers = teamLists[teamIndex];
 			// Takes only the first player of each team, each into the next slot.
 			for (int i = 0; i < 1; i++)
 			{
-				PlayerOrAi playerOrAi = list[i];
-				PlayerGridItem playerGridItem = _playerElements[num];
-				if (b == uiTeam)
+				PlayerOrAi playerOrAi = teamPlayers[i];
+				PlayerGridItem playerGridItem = _playerElements[slot];
+				if (teamIndex == uiTeam)
 				{
 					_playerTeamGridElementMap.Add(playerOrAi, playerGridItem);
 				}
 				playerGridItem.gameObject.SetActive(value: true);
 				playerGridItem.SetPlayer(playerOrAi);
-				num++;
+				slot++;
 			}
 		}
 	}
@@ -91,54 +91,54 @@ internal sealed class PlayerGrid : MonoBehaviour
 	private void PopulateAsTeams()
 	{
 		// Copy of the team lists, reordered so the local team is first and drawn in slots 0-3.
-		List<List<PlayerOrAi>> list = new List<List<PlayerOrAi>>(Team.GetTeamLists());
+		List<List<PlayerOrAi>> teamLists = new List<List<PlayerOrAi>>(Team.GetTeamLists());
 		byte team = PlayerCharacter.localInstance.team;
-		foreach (List<PlayerOrAi> item in list)
+		foreach (List<PlayerOrAi> teamList in teamLists)
 		{
-			if (item.Contains(PlayerCharacter.localInstance))
+			if (teamList.Contains(PlayerCharacter.localInstance))
 			{
 				// Safe to change the list here because the loop breaks right after.
-				list.Remove(item);
-				list.Insert(0, item);
+				teamLists.Remove(teamList);
+				teamLists.Insert(0, teamList);
 				break;
 			}
 		}
-		for (byte b = 0; b < Team.Count; b++)
+		for (byte teamIndex = 0; teamIndex < Team.Count; teamIndex++)
 		{
-			List<PlayerOrAi> list2 = list[b];
+			List<PlayerOrAi> teamPlayers = teamLists[teamIndex];
 			// At most four players per team get a slot.
-			int num = Mathf.Min(list2.Count, 4);
-			int num2;
+			int playerCount = Mathf.Min(teamPlayers.Count, Team.matchMaxPlayersPerTeam);
+			int startSlot;
 			// Start slots per position: 0, 4, 6, else 2; five or more teams or large teams 2 and 3
 			// reuse slots.
-			switch (b)
+			switch (teamIndex)
 			{
 			case 0:
-				num2 = 0;
+				startSlot = 0;
 				break;
 			case 1:
-				num2 = 4;
+				startSlot = 4;
 				break;
 			case 2:
-				num2 = 6;
+				startSlot = 6;
 				break;
 			default:
-				num2 = 2;
+				startSlot = 2;
 				break;
 			}
-			int num3 = num2;
-			for (int i = 0; i < num; i++)
+			int slot = startSlot;
+			for (int i = 0; i < playerCount; i++)
 			{
-				PlayerOrAi playerOrAi = list2[i];
-				PlayerGridItem playerGridItem = _playerElements[num3];
+				PlayerOrAi playerOrAi = teamPlayers[i];
+				PlayerGridItem playerGridItem = _playerElements[slot];
 				// The local team was moved to position 0.
-				if (b == 0)
+				if (teamIndex == 0)
 				{
 					_playerTeamGridElementMap.Add(playerOrAi, playerGridItem);
 				}
 				playerGridItem.gameObject.SetActive(value: true);
 				playerGridItem.SetPlayer(playerOrAi);
-				num3++;
+				slot++;
 			}
 		}
 	}
