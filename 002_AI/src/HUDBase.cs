@@ -146,31 +146,31 @@ internal sealed class HUDBase : HUDBehaviour<HUDBase>
   {
     // Applied sensitivity is clamped to 0.5 to 10, but the raw int is saved, so 0 is stored as 0
     // and applied as 0.5.
-    float num = Mathf.Clamp((float) amt, 0.5f, 10f);
-    this.defaultJoystick.xSensitivity = num;
+    float sensitivity = Mathf.Clamp((float) amt, 0.5f, 10f);
+    this.defaultJoystick.xSensitivity = sensitivity;
     SettingsManager.stickXSensitivity = amt;
   }
 
   internal void SetStickSensitivityY(int amt)
   {
-    float num = Mathf.Clamp((float) amt, 0.5f, 10f);
-    this.defaultJoystick.ySensitivity = num;
+    float sensitivity = Mathf.Clamp((float) amt, 0.5f, 10f);
+    this.defaultJoystick.ySensitivity = sensitivity;
     SettingsManager.stickYSensitivity = amt;
   }
 
   internal void SetCameraSensitivityX(int amt)
   {
     // Linear mapping with a 200 floor: setting 0 gives 200, 4 gives 1000.
-    float num = (float) (amt * 200 + 200);
-    this.defaultTouchpad.Xsensitivity = num;
+    float sensitivity = (float) (amt * 200 + 200);
+    this.defaultTouchpad.Xsensitivity = sensitivity;
     SettingsManager.cameraXSensitivity = amt;
   }
 
   internal void SetCameraSensitivityY(int amt)
   {
     // Setting 0 gives zero vertical camera sensitivity; 3 gives 300.
-    float num = (float) (amt * 100);
-    this.defaultTouchpad.Ysensitivity = num;
+    float sensitivity = (float) (amt * 100);
+    this.defaultTouchpad.Ysensitivity = sensitivity;
     SettingsManager.cameraYSensitivity = amt;
   }
 
@@ -178,14 +178,14 @@ internal sealed class HUDBase : HUDBehaviour<HUDBase>
   {
     // Tenths of a unit capped at 0.95 so inertia never reaches 1; setting 5 gives 0.5, and 10 or
     // more gives 0.95.
-    float num = Mathf.Clamp(amt * 0.1f, 0.0f, 0.95f);
-    this.defaultTouchpad.inertia = num;
+    float inertia = Mathf.Clamp(amt * 0.1f, 0.0f, 0.95f);
+    this.defaultTouchpad.inertia = inertia;
     SettingsManager.cameraInertia = amt;
   }
 
   internal void UpdateGizmoControls()
   {
-    if ((Object) PlayerCharacter.localInstance == (Object) null)
+    if (PlayerCharacter.localInstance == null)
       return;
     bool useRaceControls = SettingsManager.useRaceControls;
     // Race controls apply only while driving and when the setting is on.
