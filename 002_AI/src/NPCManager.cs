@@ -117,8 +117,8 @@ internal sealed class NPCManager : SingleMonoBehaviour<NPCManager>
 		}
 		else
 		{
-			NPCWUIIndicator component = UnityEngine.Object.Instantiate(_prefabs.nPCWUIIndicator.gameObject, _components.npcWUIIndicatorContainer, false).GetComponent<NPCWUIIndicator>();
-			nPCVoxel.nPCWUIIndicator = component;
+			NPCWUIIndicator indicator = UnityEngine.Object.Instantiate(_prefabs.nPCWUIIndicator.gameObject, _components.npcWUIIndicatorContainer, false).GetComponent<NPCWUIIndicator>();
+			nPCVoxel.nPCWUIIndicator = indicator;
 			nPCVoxel.nPCWUIIndicator.Pair(nPCVoxel);
 		}
 		RefreshIndicators();
@@ -129,8 +129,8 @@ internal sealed class NPCManager : SingleMonoBehaviour<NPCManager>
 		foreach (NPCVoxel nPCVoxel in _components.nPCVoxels)
 		{
 			(DialogueSequence, bool) nPCActiveSequence = GetNPCActiveSequence(nPCVoxel.nPCCharacter, isStatusCheck: true);
-			DialogueSequence item = nPCActiveSequence.Item1;
-			nPCVoxel.nPCWUIIndicator.Populate(item);
+			DialogueSequence sequence = nPCActiveSequence.Item1;
+			nPCVoxel.nPCWUIIndicator.Populate(sequence);
 		}
 	}
 
@@ -141,9 +141,9 @@ internal sealed class NPCManager : SingleMonoBehaviour<NPCManager>
 			return;
 		}
 		(DialogueSequence, bool) nPCActiveSequence = GetNPCActiveSequence(nPCVoxel.nPCCharacter, isStatusCheck: false);
-		DialogueSequence item = nPCActiveSequence.Item1;
-		bool item2 = nPCActiveSequence.Item2;
-		NPCDialogueView.instance.Show(nPCVoxel, item, _data.nPCDialogeStyleData.GetStyleByNPCCharacter(nPCVoxel.nPCCharacter, item2), item2);
+		DialogueSequence sequence = nPCActiveSequence.Item1;
+		bool isQuest = nPCActiveSequence.Item2;
+		NPCDialogueView.instance.Show(nPCVoxel, sequence, _data.nPCDialogeStyleData.GetStyleByNPCCharacter(nPCVoxel.nPCCharacter, isQuest), isQuest);
 		// Talking to the character that an automatic dialogue is waiting on cancels that pending
 		// dialogue.
 		if (_data.delayedNPCCharacter == nPCVoxel.nPCCharacter)
@@ -241,8 +241,8 @@ internal sealed class NPCManager : SingleMonoBehaviour<NPCManager>
 		{
 			UGen.GALogEvent("NUXNPCReminderPop");
 		}
-		NPCVoxel[] array = UnityEngine.Object.FindObjectsOfType<NPCVoxel>();
-		foreach (NPCVoxel nPCVoxel in array)
+		NPCVoxel[] voxels = UnityEngine.Object.FindObjectsOfType<NPCVoxel>();
+		foreach (NPCVoxel nPCVoxel in voxels)
 		{
 			if (nPCVoxel.nPCCharacter == nPCCharacter)
 			{
@@ -273,8 +273,8 @@ internal sealed class NPCManager : SingleMonoBehaviour<NPCManager>
 		// the tutorial is finished or at its Commons steps.
 		if (!HUDBehaviour<HUDFindersFalls>.instance.hasEnoughScore || nPCCharacter != NPCCharacter.Hanna)
 		{
-			bool flag = PersistantSingletonMonobehaviour<NUXManager>.instance.target == NUXTarget.CommonsAssociation || PersistantSingletonMonobehaviour<NUXManager>.instance.target == NUXTarget.CommonsUnlocked;
-			if ((PersistantSingletonMonobehaviour<NUXManager>.instance.isFinished || flag) && ProgressionDataManager.getPlayerQuestsResponse.HasStartableDirected())
+			bool atCommonsStep = PersistantSingletonMonobehaviour<NUXManager>.instance.target == NUXTarget.CommonsAssociation || PersistantSingletonMonobehaviour<NUXManager>.instance.target == NUXTarget.CommonsUnlocked;
+			if ((PersistantSingletonMonobehaviour<NUXManager>.instance.isFinished || atCommonsStep) && ProgressionDataManager.getPlayerQuestsResponse.HasStartableDirected())
 			{
 				return (DialogueSequence: ProgressionDataManager.getPlayerQuestsResponse.GetDirectSimpleQuest().dialogueSequence, quest: true);
 			}
