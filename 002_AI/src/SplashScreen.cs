@@ -147,13 +147,13 @@ public class SplashScreen : SingleMonoBehaviour<SplashScreen>
         if (imageDefinition != null && imageDefinition.sprites.Length > 0)
         {
             // New Sprite values not already used
-            int num;
+            int index;
             // Rerolls until an index not shown recently is picked; with one sprite the loop exits
             // at once.
             do
             {
-                num = UnityEngine.Random.Range(0, imageDefinition.sprites.Length);
-            } while (imageDefinition.ignoredIndices.Contains(num) && imageDefinition.sprites.Length > 1);
+                index = UnityEngine.Random.Range(0, imageDefinition.sprites.Length);
+            } while (imageDefinition.ignoredIndices.Contains(index) && imageDefinition.sprites.Length > 1);
 
             // Clears history when all but one have been used, so the loop above can always find an
             // unused index next time.
@@ -162,9 +162,9 @@ public class SplashScreen : SingleMonoBehaviour<SplashScreen>
                 imageDefinition.ignoredIndices.Clear();
             }
 
-            imageDefinition.ignoredIndices.Add(num);
+            imageDefinition.ignoredIndices.Add(index);
 
-            _components.loadingScreenImage.sprite = imageDefinition.sprites[num];
+            _components.loadingScreenImage.sprite = imageDefinition.sprites[index];
         }
         else
         {
