@@ -373,8 +373,8 @@ public class MinimapController : SingleMonoBehaviourAuto<MinimapController>
     {
         // New symbols are placed under dynamicParent; callers move them under staticParent or
         // overParent afterwards.
-        GameObject obj = Instantiate(mapSymbolPrefab, dynamicParent);
-        MinimapElement element = obj.GetComponent<MinimapElement>();
+        GameObject symbolObject = Instantiate(mapSymbolPrefab, dynamicParent);
+        MinimapElement element = symbolObject.GetComponent<MinimapElement>();
         element.HideAllElements();
         inactivePool.Push(element);
     }
