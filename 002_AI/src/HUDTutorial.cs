@@ -45,12 +45,12 @@ internal sealed class HUDTutorial : SingleMonoBehaviour<HUDTutorial>
         {
             return;
         }
-        string text = tutDialogue + state.ToString();
-        if (canRepeat || PlayerPrefs.GetInt(text, 0) <= 0)
+        string key = tutDialogue + state.ToString();
+        if (canRepeat || PlayerPrefs.GetInt(key, 0) <= 0)
         {
             // Marked shown before speaking, so an interrupted dialogue is not replayed later
             // unless canRepeat.
-            PlayerPrefs.SetInt(text, 1);
+            PlayerPrefs.SetInt(key, 1);
             currentTarget = state;
             switch (state)
             {
