@@ -43,13 +43,13 @@ public class WindowLoader : MonoBehaviour
             {
                 if (windowList[i] != null)
                 {
-                    var obj = Instantiate(windowList[i].gameObject);
+                    var windowObject = Instantiate(windowList[i].gameObject);
                     // Keeps the prefab name, avoiding the "(Clone)" suffix Instantiate adds.
-                    obj.name = windowList[i].name;
+                    windowObject.name = windowList[i].name;
                     // The false argument keeps the prefab's local layout rather than its world
                     // position.
-                    obj.transform.SetParent(windowParent, false);
-                    var window = obj.GetComponent<Window>();
+                    windowObject.transform.SetParent(windowParent, false);
+                    var window = windowObject.GetComponent<Window>();
                     // Null prefab slots are skipped; a prefab without a Window component would
                     // throw here.
                     window.Init();
