@@ -90,32 +90,32 @@ internal sealed class RandomLootGroupManager : SingleMonoBehaviour<RandomLootGro
         }
         else
         {
-            List<int> list = new List<int>();
+            List<int> chosenIndices = new List<int>();
             // Distinct random indices are drawn until all free slots are filled; this ends
             // because inactive holds more blocks than free slots here.
             do
             {
-                int num = UnityEngine.Random.Range(0, groupData.inactive.Count);
-                if (!list.Contains(num))
+                int index = UnityEngine.Random.Range(0, groupData.inactive.Count);
+                if (!chosenIndices.Contains(index))
                 {
-                    list.Add(num);
+                    chosenIndices.Add(index);
                 }
             }
-            while (list.Count < slots);
+            while (chosenIndices.Count < slots);
 
-            for (int j = 0; j < list.Count; j++)
+            for (int j = 0; j < chosenIndices.Count; j++)
             {
-                LootVoxelData lootVoxelData2 = groupData.inactive[list[j]];
-                groupData.active.Add(lootVoxelData2);
-                this.SetActive(lootVoxelData2, true);
+                LootVoxelData chosen = groupData.inactive[chosenIndices[j]];
+                groupData.active.Add(chosen);
+                this.SetActive(chosen, true);
             }
 
             // Chosen blocks are removed by value after picking, since removing by index while
             // choosing would shift the other indices.
             for (int k = 0; k < groupData.active.Count; k++)
             {
-                LootVoxelData item = groupData.active[k];
-                groupData.inactive.Remove(item);
+                LootVoxelData activeVoxel = groupData.active[k];
+                groupData.inactive.Remove(activeVoxel);
             }
         }
     }
@@ -124,8 +124,8 @@ internal sealed class RandomLootGroupManager : SingleMonoBehaviour<RandomLootGro
     {
         if (groupData.inactive.Count == 0) return;
 
-        int num = UnityEngine.Random.Range(0, groupData.inactive.Count);
-        LootVoxelData lootVoxelData = groupData.inactive[num];
+        int index = UnityEngine.Random.Range(0, groupData.inactive.Count);
+        LootVoxelData lootVoxelData = groupData.inactive[index];
         groupData.inactive.Remove(lootVoxelData);
         groupData.active.Add(lootVoxelData);
         this.SetActive(lootVoxelData, true);
