@@ -8,9 +8,9 @@ public class PaginationButton : UnityEngine.UI.Button {
     /// Setup throws.
     /// </summary>
     public static GameObject create(LevelScrollList parentList, GameObject prefab, int pageNum) {
-        var obj = GameObject.Instantiate(prefab);
-        obj.GetComponent<PaginationButton>().Setup(parentList, pageNum);
-        return obj;
+        var buttonObject = GameObject.Instantiate(prefab);
+        buttonObject.GetComponent<PaginationButton>().Setup(parentList, pageNum);
+        return buttonObject;
     }
     public void SetPage() {
         // Does nothing when Setup was never called and no parent list is set.
