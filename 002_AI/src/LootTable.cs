@@ -26,13 +26,13 @@ public class LootTable : SerializedMonoBehaviour
 	{
 		// With weights 1 and 3, a roll of 2.5 skips the first (2.5 ≥ 1, leaving 1.5) and returns
 		// the second. An empty table returns null.
-		float num = Random.Range(0f, totalWeight);
+		float roll = Random.Range(0f, totalWeight);
 		foreach (KeyValuePair<GameObject, float> drop in drops)
 		{
 			float value = drop.Value;
-			if (num >= value)
+			if (roll >= value)
 			{
-				num -= value;
+				roll -= value;
 				continue;
 			}
 			return drop.Key;
