@@ -18,25 +18,25 @@ namespace AI.Actions
 			{
 				return AI.Core.NodeState.Failure;
 			}
-			System.Collections.Generic.List<PlayerOrAi> list = u.Pool<System.Collections.Generic.List<PlayerOrAi>>.Alloc();
+			System.Collections.Generic.List<PlayerOrAi> flyers = u.Pool<System.Collections.Generic.List<PlayerOrAi>>.Alloc();
 			// Walks backwards, so the filtered list is in reverse order of the input.
-			for (int num = playersInRange.Count - 1; num >= 0; num--)
+			for (int i = playersInRange.Count - 1; i >= 0; i--)
 			{
-				PlayerOrAi playerOrAi = playersInRange[num];
+				PlayerOrAi playerOrAi = playersInRange[i];
 				Gizmo gizmo = playerOrAi.GetGizmo();
 				if (gizmo != null && gizmo.isFlying)
 				{
-					list.Add(playerOrAi);
+					flyers.Add(playerOrAi);
 				}
 			}
-			if (list.Count > 0)
+			if (flyers.Count > 0)
 			{
 				// A copy is stored in the context.
-				playersInRange = list.GetRange(0, list.Count);
+				playersInRange = flyers.GetRange(0, flyers.Count);
 				context.Set("playersInRange", playersInRange);
 				return AI.Core.NodeState.Success;
 			}
-			list.Free();
+			flyers.Free();
 			return AI.Core.NodeState.Failure;
 		}
 	}
