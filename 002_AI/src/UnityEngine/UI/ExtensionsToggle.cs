@@ -62,11 +62,11 @@ namespace UnityEngine.UI
         {
             if (this.graphic != null)
             {
-                bool flag = !Mathf.Approximately(this.graphic.canvasRenderer.GetColor().a, 0f);
-                if (this.m_IsOn != flag)
+                bool isVisible = !Mathf.Approximately(this.graphic.canvasRenderer.GetColor().a, 0f);
+                if (this.m_IsOn != isVisible)
                 {
-                    this.m_IsOn = flag;
-                    this.Set(!flag);
+                    this.m_IsOn = isVisible;
+                    this.Set(!isVisible);
                 }
             }
             base.OnDidApplyAnimationProperties();
