@@ -65,11 +65,11 @@ namespace AI.Actions
                     retval = new Vector3(Random.Range(-32f, 32f) + playerPos.x, originY, Random.Range(-32f, 32f) + playerPos.z);
                     // Half the grid span less a 4 unit margin; for a 100 unit span the limit is
                     // ±46 on that axis.
-                    float num = Grid.gridSpanInMetersX * 0.5f - 4f;
-                    float num2 = Grid.gridSpanInMetersZ * 0.5f - 4f;
+                    float limitX = Grid.gridSpanInMetersX * 0.5f - 4f;
+                    float limitZ = Grid.gridSpanInMetersZ * 0.5f - 4f;
                     
-                    retval.x = uMath.ClampMag(retval.x, num);
-                    retval.z = uMath.ClampMag(retval.z, num2);
+                    retval.x = uMath.ClampMag(retval.x, limitX);
+                    retval.z = uMath.ClampMag(retval.z, limitZ);
                     retval = UGen.GetClosestPointOnNavmesh(retval, true, false);
                 }
 
