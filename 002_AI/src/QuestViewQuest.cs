@@ -271,12 +271,12 @@ internal sealed class QuestViewQuest : MonoBehaviour
 
         timeUntilMidnight = TimeSpan.FromSeconds(seconds + minutes * 60 + hour * 3600);
 
-        string text = string.Format("{0:D2}:{1:D2}:{2:D2}",
+        string timerLabel = string.Format("{0:D2}:{1:D2}:{2:D2}",
                                     timeUntilMidnight.Hours,
                                     timeUntilMidnight.Minutes,
                                     timeUntilMidnight.Seconds);
 
-        _components.timerText.SetText(text);
+        _components.timerText.SetText(timerLabel);
     }
 
     /// <summary>
