@@ -61,7 +61,7 @@ public class BuffBar : MonoBehaviour
     private void UpdateLayout()
     {
         var buffs = buffList;
-        var num = NumActive;
+        var activeCount = NumActive;
 
         // Every buff is hidden first and then only the active ones are shown, so activeBuffs is
         // rebuilt in buff order before any positions are read.
@@ -69,7 +69,7 @@ public class BuffBar : MonoBehaviour
         ShowBuffs(buffs);
 
         // Counts above five fall through the switch with the active buffs shown but not moved.
-        switch (num)
+        switch (activeCount)
         {
             case 0:
                 return;
