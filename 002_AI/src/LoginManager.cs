@@ -1598,12 +1598,12 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
         }
         else
         {
-            LinkAccountResponse joob = JsonUtility.FromJson<LinkAccountResponse>(www.text);
+            LinkAccountResponse response = JsonUtility.FromJson<LinkAccountResponse>(www.text);
             UGen.GALogEvent("LinkGoogleAccount");
             // A different ugid means the Google account already belongs to another user. The local
             // id, uuid and createdAt are dropped, the player is told to restart, and the app
             // hard-quits after 12 seconds if they do not.
-            if (user.ugid != joob.data.ugid)
+            if (user.ugid != response.data.ugid)
             {
                 File.Delete(idPath);
                 PlayerPrefs.DeleteKey(uuidPrefs);
@@ -1619,7 +1619,7 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
             }
             else
             {
-                SetToken(joob.data.token, true);
+                SetToken(response.data.token, true);
                 SingleModalContent<DialogBox>.instance.OpenNotification(
                    "Congratulations, you have linked your account with Google!");
 
