@@ -105,7 +105,7 @@ public class ScoreManager : SingleMonoBehaviour<ScoreManager>
 
     public int aiWave;
     [NonSerialized]
-    public static int[] aisReachedBase = new int[4];
+    public static int[] aisReachedBase = new int[Team.maxTeams];
 
     internal static GameMode gameMode = GameMode.destruction;
     public static bool IsActiveMatch = false;
@@ -448,7 +448,7 @@ public class ScoreManager : SingleMonoBehaviour<ScoreManager>
         if (lastHitBy <= -100 || lastHitBy >= 0)
         {
             var owner = PlayerOrAi.GetFromPlayerId(lastHitBy, false);
-            if (owner && owner.team < 4)
+            if (owner && owner.team < Team.maxTeams)
             {
                 owner.AddHit(id, true, owner.isInGizmo, false, weapon);
             }
@@ -483,7 +483,7 @@ public class ScoreManager : SingleMonoBehaviour<ScoreManager>
                 {
                     // In free-for-all every team gets the point, so team scores here only count
                     // kills, not who got them.
-                    for (byte i = 0; i < 4; i++)
+                    for (byte i = 0; i < Team.maxTeams; i++)
                     {
                         AddTeamPoints(i, 1);
                     }
@@ -504,12 +504,12 @@ public class ScoreManager : SingleMonoBehaviour<ScoreManager>
         // -1 means a breach counts against every base.
         if (teamMarkerReached == -1)
         {
-            for (byte i = 0; i < 4; i++)
+            for (byte i = 0; i < Team.maxTeams; i++)
             {
                 aisReachedBase[i]++;
             }
         }
-        else if (teamMarkerReached < 4)
+        else if (teamMarkerReached < Team.maxTeams)
         {
             aisReachedBase[teamMarkerReached]++;
             // When the local player's base reaches the breach limit, that player is out of lives
@@ -687,7 +687,7 @@ public class ScoreManager : SingleMonoBehaviour<ScoreManager>
                 // surviving team found clears it.
                 int stillAliveTeam = -1;
                 int teamsAlive = 0;
-                for (byte team = 0; team < 4; team++)
+                for (byte team = 0; team < Team.maxTeams; team++)
                 {
                     if (Team.IsActive(team))
                     {
@@ -722,7 +722,7 @@ public class ScoreManager : SingleMonoBehaviour<ScoreManager>
                     return;
                 }
 
-                for (byte team = 0; team < 4; team++)
+                for (byte team = 0; team < Team.maxTeams; team++)
                 {
                     if (teamPoints[team] >= towerDefenceBaddiesToKill)
                     {
@@ -736,7 +736,7 @@ public class ScoreManager : SingleMonoBehaviour<ScoreManager>
             }
             else
             {
-                for (byte team = 0; team < 4; team++)
+                for (byte team = 0; team < Team.maxTeams; team++)
                 {
                     if (teamPoints[team] >= towerDefenceBaddiesToKill)
                     {
@@ -778,7 +778,7 @@ public class ScoreManager : SingleMonoBehaviour<ScoreManager>
                 }
             }
 
-            for (byte team = 0; team < 4; team++)
+            for (byte team = 0; team < Team.maxTeams; team++)
             {
                 if (teamPoints[team] >= towerDefenceBaddiesToKill)
                 {
@@ -810,7 +810,7 @@ public class ScoreManager : SingleMonoBehaviour<ScoreManager>
         }
         else if (gameMode == GameMode.king_of_the_hill) // game ends when one team scores 3 points
         {
-            for (int team = 0; team < 4; team++)
+            for (int team = 0; team < Team.maxTeams; team++)
             {
                 if (teamPoints[team] >= 3)
                 {
@@ -953,7 +953,7 @@ public class ScoreManager : SingleMonoBehaviour<ScoreManager>
             else if(!areBaddiesStillSpawning)
             {
                 bool isSomeoneScoring = false; //if all players have 0 score it's a tie
-                for (int team = 0; team < 4; team++)
+                for (int team = 0; team < Team.maxTeams; team++)
                 {
                     if (teamPoints[team] > 0)
                     {
@@ -1160,7 +1160,7 @@ public class ScoreManager : SingleMonoBehaviour<ScoreManager>
 
         aiDeathmatchWavesComplete = false;
         trophyResults = null;
-        for (byte i = 0; i < 4; i++)
+        for (byte i = 0; i < Team.maxTeams; i++)
         {
             aisReachedBase[i] = 0;
             teamPoints[i] = 0;
@@ -1322,7 +1322,7 @@ public class ScoreManager : SingleMonoBehaviour<ScoreManager>
                 // Because of the >= test, a later team with an equal score becomes best, and isTie
                 // records whether it only equalled. A later strictly higher score clears the tie,
                 // e.g. scores 2,2,3,0 give team 2 and no tie.
-                for (int team = 1; team < 4; team++)
+                for (int team = 1; team < Team.maxTeams; team++)
                 {
                     if (scores[team] >= bestScore)
                     {
@@ -1603,7 +1603,7 @@ public class ScoreManager : SingleMonoBehaviour<ScoreManager>
                         byte highestPointsFound = teamPoints[0];
                         byte winningTeam = 0;
 
-                        for (int team = 1; team < 4; team++)
+                        for (int team = 1; team < Team.maxTeams; team++)
                         {
                             var points = teamPoints[team];
                             // Equal points mark a tie, but a later team with strictly more points
@@ -2039,7 +2039,7 @@ public class ScoreManager : SingleMonoBehaviour<ScoreManager>
         //timeup !
         byte points = teamPoints[0];
         byte teamWithPoints = 0;
-        for (byte team = 1; team < 4; team++)
+        for (byte team = 1; team < Team.maxTeams; team++)
         {
             var otherPoints = teamPoints[team];
 
