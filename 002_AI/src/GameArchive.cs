@@ -274,7 +274,7 @@ public static class GameArchive
 
 		// Voxels
 		var voxelList = level.GetComponentsInChildren<VoxelData>(true);
-		writer.Write((int)voxelList.Length);
+		writer.Write(voxelList.Length);
 		foreach (var voxelData in voxelList)
 		{
 			writer.Write((ushort)voxelData.voxelType);
