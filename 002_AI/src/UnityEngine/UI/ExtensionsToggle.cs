@@ -74,7 +74,7 @@ namespace UnityEngine.UI
 
         private void SetToggleGroup(ExtensionsToggleGroup newGroup, bool setMemberValue)
         {
-            ExtensionsToggleGroup group = this.m_Group;
+            ExtensionsToggleGroup oldGroup = this.m_Group;
             if (this.m_Group != null)
             {
                 this.m_Group.UnregisterToggle(this);
@@ -87,7 +87,7 @@ namespace UnityEngine.UI
             {
                 this.m_Group.RegisterToggle(this);
             }
-            if (((newGroup != null) && (newGroup != group)) && (this.isOn && this.IsActive()))
+            if (((newGroup != null) && (newGroup != oldGroup)) && (this.isOn && this.IsActive()))
             {
                 this.m_Group.NotifyToggleOn(this);
             }
@@ -132,7 +132,7 @@ namespace UnityEngine.UI
         {
             if (this.graphic != null)
             {
-                this.graphic.CrossFadeAlpha(this.m_IsOn ? ((float)1) : ((float)0), instant ? ((float)0) : ((float)0.1f), true);
+                this.graphic.CrossFadeAlpha(this.m_IsOn ? 1f : 0f, instant ? 0f : 0.1f, true);
             }
         }
 
