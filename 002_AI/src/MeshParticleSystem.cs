@@ -60,11 +60,11 @@ public class MeshParticleSystem : MonoBehaviour
 	private void Start()
 	{
 		materialPropertyBlock = new MaterialPropertyBlock();
-		int num = particleCount;
-		transforms = new Matrix4x4[num];
-		particles = new Particle[num];
-		colors = new Vector4[num];
-		for (int i = 0; i < num; i++)
+		int count = particleCount;
+		transforms = new Matrix4x4[count];
+		particles = new Particle[count];
+		colors = new Vector4[count];
+		for (int i = 0; i < count; i++)
 		{
 			particles[i].q = Random.rotationUniform;
 			particles[i].tBias = Random.value;
@@ -79,70 +79,69 @@ public class MeshParticleSystem : MonoBehaviour
 
 	private void Update()
 	{
-		int num = particleCount;
-		if (num <= 0)
+		int count = particleCount;
+		if (count <= 0)
 		{
 			return;
 		}
 		Vector3 position = base.transform.position;
 		Quaternion rotation = base.transform.rotation;
 		u.Quat.X(rotation);
-		Vector3 vector = (u.Quat.Z(rotation) * velocty);
+		Vector3 velocity = u.Quat.Z(rotation) * velocty;
 		// Global cycle phase in [0,1); each particle adds its tBias, so e.g. phase 0.8 with tBias
 		// 0.3 gives age 0.1.
-		float num2 = Time.time / lifeTime % 1f;
-		AnimationCurve animationCurve = scale;
-		int num3 = 0;
+		float phase = Time.time / lifeTime % 1f;
+		int startIndex = 0;
 		// Finds where the shifted phases wrap back to 0, i.e. the youngest particle, to start the
 		// draw order there.
-		for (int i = 1; i < num; i++)
+		for (int i = 1; i < count; i++)
 		{
-			float num4 = (particles[i - 1].tBias + num2) % 1f;
-			float num5 = (particles[i].tBias + num2) % 1f;
-			if (num4 >= num5)
+			float previousPhase = (particles[i - 1].tBias + phase) % 1f;
+			float currentPhase = (particles[i].tBias + phase) % 1f;
+			if (previousPhase >= currentPhase)
 			{
-				num3 = i;
+				startIndex = i;
 				break;
 			}
 		}
-		int num6;
+		int step;
 		// Orders particles back to front relative to the camera for blending: forward from
 		// youngest when emission points toward the camera, reversed otherwise.
-		if ((UGen.Dot(vector, CameraManager.instance.targetCameraTransform.position - position) >= 0f))
+		if (UGen.Dot(velocity, CameraManager.instance.targetCameraTransform.position - position) >= 0f)
 		{
-			num6 = 1;
+			step = 1;
 		}
 		else
 		{
-			// Adding num - 1 keeps the index non-negative when stepping backward, so the modulo
+			// Adding count - 1 keeps the index non-negative when stepping backward, so the modulo
 			// stays in range.
-			num3 += num - 1;
-			num6 = -1;
+			startIndex += count - 1;
+			step = -1;
 		}
-		for (int j = 0; j < num; j++)
+		for (int j = 0; j < count; j++)
 		{
-			Particle particle = particles[(j * num6 + num3) % num];
-			float num7 = (num2 + particle.tBias) % 1f;
+			Particle particle = particles[(j * step + startIndex) % count];
+			float age = (phase + particle.tBias) % 1f;
 			Matrix4x4 matrix = Matrix4x4.Rotate(particle.q);
-			float num8 = particle.scale * animationCurve.Evaluate(num7);
+			float particleScale = particle.scale * scale.Evaluate(age);
 			// Scales only the rotation part; translation is written separately below.
-			matrix.m00 *= num8;
-			matrix.m01 *= num8;
-			matrix.m02 *= num8;
-			matrix.m10 *= num8;
-			matrix.m11 *= num8;
-			matrix.m12 *= num8;
-			matrix.m20 *= num8;
-			matrix.m21 *= num8;
-			matrix.m22 *= num8;
-			Vector3 vector2 = position + num7 * vector;
-			matrix.m03 = vector2.x;
-			matrix.m13 = vector2.y;
-			matrix.m23 = vector2.z;
+			matrix.m00 *= particleScale;
+			matrix.m01 *= particleScale;
+			matrix.m02 *= particleScale;
+			matrix.m10 *= particleScale;
+			matrix.m11 *= particleScale;
+			matrix.m12 *= particleScale;
+			matrix.m20 *= particleScale;
+			matrix.m21 *= particleScale;
+			matrix.m22 *= particleScale;
+			Vector3 particlePosition = position + age * velocity;
+			matrix.m03 = particlePosition.x;
+			matrix.m13 = particlePosition.y;
+			matrix.m23 = particlePosition.z;
 			transforms[j] = matrix;
-			colors[j] = color.Evaluate(num7);
+			colors[j] = color.Evaluate(age);
 		}
 		materialPropertyBlock.SetVectorArray("_Color", colors);
-		Graphics.DrawMeshInstanced(mesh, 0, material, transforms, num, materialPropertyBlock, UnityEngine.Rendering.ShadowCastingMode.Off, false, 0, CameraManager.camera);
+		Graphics.DrawMeshInstanced(mesh, 0, material, transforms, count, materialPropertyBlock, UnityEngine.Rendering.ShadowCastingMode.Off, false, 0, CameraManager.camera);
 	}
 }
