@@ -63,8 +63,8 @@ public class EnvironmentRestriction : SingleMonoBehaviour<EnvironmentRestriction
 	{
 		if (logType == LogType.Error || logType == LogType.Exception)
 		{
-			string text = ((logType == LogType.Error) ? "[ERROR]" : "[EXCEPTION]");
-			LogError(text + " - " + message);
+			string severity = logType == LogType.Error ? "[ERROR]" : "[EXCEPTION]";
+			LogError(severity + " - " + message);
 		}
 	}
 
@@ -98,8 +98,8 @@ public class EnvironmentRestriction : SingleMonoBehaviour<EnvironmentRestriction
 		if (!(SingleMonoBehaviour<Status>.instance == null) && LoginManager.player != null)
 		{
 			// Kept false, so the FPS suffix is never shown.
-			bool flag = false;
-			_components.detailsText.text = (flag ? $"{CurrentVersion.version} : {LoginManager.ugid} : {u.FloatN.RoundToInt(SingleMonoBehaviour<Status>.instance.lastFps)}FPS" : $"{CurrentVersion.version} : {LoginManager.ugid}");
+			bool showFps = false;
+			_components.detailsText.text = (showFps ? $"{CurrentVersion.version} : {LoginManager.ugid} : {u.FloatN.RoundToInt(SingleMonoBehaviour<Status>.instance.lastFps)}FPS" : $"{CurrentVersion.version} : {LoginManager.ugid}");
 		}
 	}
 
@@ -107,62 +107,61 @@ public class EnvironmentRestriction : SingleMonoBehaviour<EnvironmentRestriction
 	{
 		// Only the suffixes "", "-qa", "-alpha" and "-stage" are matched; any other suffix, or a
 		// matched one whose display flag is off, hides the label.
-		bool flag = u.Server.serverSuffix == "" && _data.displayOnProduction;
-		bool flag2 = u.Server.serverSuffix == "-qa" && _data.displayOnQA;
-		bool flag3 = u.Server.serverSuffix == "-alpha" && _data.displayOnAlpha;
-		bool flag4 = u.Server.serverSuffix == "-stage" && _data.displayOnStaging;
-		string text = "UNDEFINED-ENVIRONMENT";
-		if (flag)
+		bool showProduction = u.Server.serverSuffix == "" && _data.displayOnProduction;
+		bool showQA = u.Server.serverSuffix == "-qa" && _data.displayOnQA;
+		bool showAlpha = u.Server.serverSuffix == "-alpha" && _data.displayOnAlpha;
+		bool showStaging = u.Server.serverSuffix == "-stage" && _data.displayOnStaging;
+		string environmentName = "UNDEFINED-ENVIRONMENT";
+		if (showProduction)
 		{
-			text = "PRODUCTION";
+			environmentName = "PRODUCTION";
 		}
-		else if (flag2)
+		else if (showQA)
 		{
-			text = "QA";
+			environmentName = "QA";
 		}
-		else if (flag3)
+		else if (showAlpha)
 		{
-			text = "ALPHA";
+			environmentName = "ALPHA";
 		}
-		else if (flag4)
+		else if (showStaging)
 		{
-			text = "STAGING";
+			environmentName = "STAGING";
 		}
 		else
 		{
 			// The label text is still written below even though the object is now hidden.
 			base.gameObject.SetActive(value: false);
 		}
-		_components.platformText.text = _data.prefix + text;
+		_components.platformText.text = _data.prefix + environmentName;
 	}
 
 	private void UpdateErrorLog()
 	{
-		string text = string.Empty;
+		string log = string.Empty;
 		// Keys are copied first because the loop writes to the dictionary while walking it.
-		string[] array = new string[_data.errorLogDurationMap.Keys.Count];
-		_data.errorLogDurationMap.Keys.CopyTo(array, 0);
-		List<string> list = new List<string>();
-		for (int i = 0; i < array.Length; i++)
+		string[] messages = new string[_data.errorLogDurationMap.Keys.Count];
+		_data.errorLogDurationMap.Keys.CopyTo(messages, 0);
+		List<string> expiredMessages = new List<string>();
+		for (int i = 0; i < messages.Length; i++)
 		{
-			string text2 = array[i];
-			text = text + text2 + "\n";
-			Data data = _data;
+			string message = messages[i];
+			log = log + message + "\n";
 			// Every listed line loses this frame's delta; a line with 0.016s left is shown once
 			// more, then removed.
-			data.errorLogDurationMap[text2] -= Time.deltaTime;
-			if (_data.errorLogDurationMap[array[i]] <= 0f)
+			_data.errorLogDurationMap[message] -= Time.deltaTime;
+			if (_data.errorLogDurationMap[message] <= 0f)
 			{
-				list.Add(text2);
+				expiredMessages.Add(message);
 			}
 		}
 		// Removal waits until after the first loop so the key snapshot stays consistent.
-		for (int j = 0; j < list.Count; j++)
+		for (int j = 0; j < expiredMessages.Count; j++)
 		{
-			string key = list[j];
+			string key = expiredMessages[j];
 			_data.errorLogDurationMap.Remove(key);
 		}
-		_components.errorLogText.text = text;
+		_components.errorLogText.text = log;
 	}
 
 	internal void LogError(string text)
