@@ -39,33 +39,23 @@ public class UserAcquisitionManager : SingleMonoBehaviour<UserAcquisitionManager
 	/// </summary>
 	private void Populate(InviteAFriendRewardResponse data)
 	{
-		SkuRecord skuById = SingleMonoBehaviour<MarketplaceController>.instance.GetSkuById(data.rewards[1].sku);
-		string text = skuById.package.credit.ToString();
-		string text2 = skuById.package.crystal.ToString();
-		_components.firstTierCreditText.text = text;
-		_components.firstTierCrystalText.text = text2;
-		SkuRecord skuById2 = SingleMonoBehaviour<MarketplaceController>.instance.GetSkuById(data.rewards[2].sku);
-		string text3 = skuById2.package.credit.ToString();
-		string text4 = skuById2.package.crystal.ToString();
-		_components.secondTierCreditText.text = text3;
-		_components.secondTierCrystalText.text = text4;
-		SkuRecord skuById3 = SingleMonoBehaviour<MarketplaceController>.instance.GetSkuById(data.rewards[3].sku);
-		string text5 = skuById3.package.credit.ToString();
-		string text6 = skuById3.package.crystal.ToString();
-		_components.thirdTierCreditText.text = text5;
-		_components.thirdTierCrystalText.text = text6;
+		SkuRecord firstTierSku = SingleMonoBehaviour<MarketplaceController>.instance.GetSkuById(data.rewards[1].sku);
+		_components.firstTierCreditText.text = firstTierSku.package.credit.ToString();
+		_components.firstTierCrystalText.text = firstTierSku.package.crystal.ToString();
+		SkuRecord secondTierSku = SingleMonoBehaviour<MarketplaceController>.instance.GetSkuById(data.rewards[2].sku);
+		_components.secondTierCreditText.text = secondTierSku.package.credit.ToString();
+		_components.secondTierCrystalText.text = secondTierSku.package.crystal.ToString();
+		SkuRecord thirdTierSku = SingleMonoBehaviour<MarketplaceController>.instance.GetSkuById(data.rewards[3].sku);
+		_components.thirdTierCreditText.text = thirdTierSku.package.credit.ToString();
+		_components.thirdTierCrystalText.text = thirdTierSku.package.crystal.ToString();
 		if (data.rewards.Length > 4) {
-			SkuRecord skuById4 = SingleMonoBehaviour<MarketplaceController>.instance.GetSkuById(data.rewards[4].sku);
-			string text7 = skuById4.package.credit.ToString();
-			string text8 = skuById4.package.crystal.ToString();
-			_components.fourthTierCreditText.text = text7;
-			_components.fourthTierCrystalText.text = text8;
+			SkuRecord fourthTierSku = SingleMonoBehaviour<MarketplaceController>.instance.GetSkuById(data.rewards[4].sku);
+			_components.fourthTierCreditText.text = fourthTierSku.package.credit.ToString();
+			_components.fourthTierCrystalText.text = fourthTierSku.package.crystal.ToString();
 			if (data.rewards.Length > 5) {
-				SkuRecord skuById5 = SingleMonoBehaviour<MarketplaceController>.instance.GetSkuById(data.rewards[5].sku);
-				string text9 = skuById5.package.credit.ToString();
-				string text10 = skuById5.package.crystal.ToString();
-				_components.fifthTierCreditText.text = text9;
-				_components.fifthTierCrystalText.text = text10;
+				SkuRecord fifthTierSku = SingleMonoBehaviour<MarketplaceController>.instance.GetSkuById(data.rewards[5].sku);
+				_components.fifthTierCreditText.text = fifthTierSku.package.credit.ToString();
+				_components.fifthTierCrystalText.text = fifthTierSku.package.crystal.ToString();
 			}
 		}
 		// Restarting replaces any earlier wait, so repeated syncs leave one pending display.
