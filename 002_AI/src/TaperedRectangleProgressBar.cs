@@ -38,65 +38,64 @@ internal sealed class TaperedRectangleProgressBar : MonoBehaviour
 		}
 		// The bar grows from the left edge; its centre sits half its width in from the
 		// background's left side.
-		float num = _background.sizeDelta.x * value;
-		float num2 = num / 2f;
-		float num3 = _background.sizeDelta.x / 2f;
-		_progress.sizeDelta = new Vector2(num, _background.sizeDelta.y);
-		_progress.anchoredPosition = new Vector2(_background.anchoredPosition.x - num3 + num2, _background.anchoredPosition.y);
+		float width = _background.sizeDelta.x * value;
+		float halfWidth = width / 2f;
+		float halfBackgroundWidth = _background.sizeDelta.x / 2f;
+		_progress.sizeDelta = new Vector2(width, _background.sizeDelta.y);
+		_progress.anchoredPosition = new Vector2(_background.anchoredPosition.x - halfBackgroundWidth + halfWidth, _background.anchoredPosition.y);
 		// Below _hideWidthFloor the bar is hidden, so very thin slivers do not show.
-		_progress.gameObject.SetActive(num > _hideWidthFloor);
+		_progress.gameObject.SetActive(width > _hideWidthFloor);
 	}
 
 	private bool UpdateAnimatedValue()
 	{
-		bool result = false;
+		bool changed = false;
 		if (value > _animatedValue)
 		{
 			// Moves toward value at _animationRate per second without overshooting and stays
 			// within 0 to 1, so a rate of 2 goes from empty to full in 0.5 seconds.
-			float num = _animatedValue + Time.deltaTime * _animationRate;
-			if (num > value)
+			float next = _animatedValue + Time.deltaTime * _animationRate;
+			if (next > value)
 			{
 				_animatedValue = value;
 			}
 			else
 			{
-				_animatedValue = Mathf.Min(num, 1f);
+				_animatedValue = Mathf.Min(next, 1f);
 			}
-			result = true;
+			changed = true;
 		}
 		else if (value < _animatedValue)
 		{
-			float num2 = _animatedValue - Time.deltaTime * _animationRate;
-			if (num2 < value)
+			float next = _animatedValue - Time.deltaTime * _animationRate;
+			if (next < value)
 			{
 				_animatedValue = value;
 			}
 			else
 			{
-				_animatedValue = Mathf.Max(num2, 0f);
+				_animatedValue = Mathf.Max(next, 0f);
 			}
-			result = true;
+			changed = true;
 		}
-		if (result)
+		if (changed)
 		{
-			bool flag = _animatedValue == 1f;
-			SetProgressGraphics(flag);
+			bool complete = _animatedValue == 1f;
+			SetProgressGraphics(complete);
 			// _onComplete fires on each step that ends at exactly 1, and never in edit mode.
-			if (flag && Application.isPlaying)
+			if (complete && Application.isPlaying)
 			{
 				_onComplete.Invoke();
 			}
 		}
-		return result;
+		return changed;
 	}
 
 	private void SetProgressGraphics(bool complete)
 	{
-		ProgressGraphics[] progressGraphics = _progressGraphics;
-		foreach (ProgressGraphics progressGraphics2 in progressGraphics)
+		foreach (ProgressGraphics progressGraphic in _progressGraphics)
 		{
-			progressGraphics2.graphic.color = (complete ? progressGraphics2.completeColor : progressGraphics2.incompleteColor);
+			progressGraphic.graphic.color = (complete ? progressGraphic.completeColor : progressGraphic.incompleteColor);
 		}
 	}
 	[System.Serializable]
