@@ -343,39 +343,39 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 
 			int layer = prefab.layer;
 
-			if (layer == 10 && md.isClimable)
+			if (layer == Layer.noPathCube && md.isClimable)
 			{
 				md.isClimable = false;
 			}
 			if (!md.isIndestructible)
 			{
-				if(layer != 9 && layer != 16)
+				if(layer != Layer.dynamicCube && layer != Layer.pickup)
 				{
-					prefab.layer = 9;
-					layer = 9;
+					prefab.layer = Layer.dynamicCube;
+					layer = Layer.dynamicCube;
 				}
 			}
 			switch (md.dynamics) 
 			{
 				case VoxelDynamics.kinematic:
 				{
-					if(layer == 24 || layer == 10 
-					|| layer == 23 || layer == 16)
+					if(layer == Layer.kinematicCube || layer == Layer.noPathCube 
+					|| layer == Layer.portal || layer == Layer.pickup)
 					{
 						break;
 					}
-					if(layer != 9 || md.isIndestructible)
+					if(layer != Layer.dynamicCube || md.isIndestructible)
 					{
 						if(md.isIndestructible)
 						{
-							prefab.layer = 24;
+							prefab.layer = Layer.kinematicCube;
 						}
 					}
 					break;
 				}
 				case VoxelDynamics.mixed:
 				{
-					if(layer != 9)
+					if(layer != Layer.dynamicCube)
 					{
 						md.dynamics = VoxelDynamics.kinematic;
 					}
@@ -383,9 +383,9 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 				}
 				case VoxelDynamics.@dynamic:
 				{
-					if(layer != 9)
+					if(layer != Layer.dynamicCube)
 					{
-						layer = 9;
+						layer = Layer.dynamicCube;
 					}
 					break;
 				}
