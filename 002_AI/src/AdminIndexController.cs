@@ -33,15 +33,15 @@ public class AdminIndexController : SingleWindow<AdminIndexController>
     public void UnselectSelectedLevels()
     {
         selectedLeveList.Clear();
-        List<GameObject> list = gridView.MenuItems;
+        List<GameObject> menuItems = gridView.MenuItems;
         int index = 0;
-        while (index < list.Count)
+        while (index < menuItems.Count)
         {
-            AdminIndexElement component = list[index].GetComponent<AdminIndexElement>();
+            AdminIndexElement element = menuItems[index].GetComponent<AdminIndexElement>();
             // Grid items without an AdminIndexElement, such as non-level buttons, are skipped.
-            if (!(component == null))
+            if (!(element == null))
             {
-                component.Checkbox.isOn = false;
+                element.Checkbox.isOn = false;
             }
             index++;
         }
@@ -50,15 +50,15 @@ public class AdminIndexController : SingleWindow<AdminIndexController>
     public void CollectSelectedLevels()
     {
         selectedLeveList.Clear();
-        List<GameObject> list = gridView.MenuItems;
+        List<GameObject> menuItems = gridView.MenuItems;
         int index = 0;
-        while (index < list.Count)
+        while (index < menuItems.Count)
         {
-            AdminIndexElement component = list[index].GetComponent<AdminIndexElement>();
-            if (!(component == null))
+            AdminIndexElement element = menuItems[index].GetComponent<AdminIndexElement>();
+            if (!(element == null))
             {
-                LevelRecord levelRecord = component.LevelRecord;
-                if (levelRecord != null && component.Checkbox.isOn)
+                LevelRecord levelRecord = element.LevelRecord;
+                if (levelRecord != null && element.Checkbox.isOn)
                 {
                     if (levelRecord == null)
                     {
@@ -92,8 +92,7 @@ public class AdminIndexController : SingleWindow<AdminIndexController>
             // Example: 4 selected levels take about 2 s of submissions plus the 2 s wait, about 4
             // s in total.
             yield return new WaitForSeconds(0.5f);
-            int num = i + 1;
-            i = num;
+            i++;
         }
         yield return new WaitForSeconds(2f);
         ViewAndRefresh();
@@ -119,8 +118,7 @@ public class AdminIndexController : SingleWindow<AdminIndexController>
         { 
             SubmitRejectLevel(selectedLeveList[i]);
             yield return new WaitForSeconds(0.5f);
-            int num = i + 1;
-            i = num;
+            i++;
         }
         yield return new WaitForSeconds(2f);
         ViewAndRefresh();
@@ -217,8 +215,7 @@ public class AdminIndexController : SingleWindow<AdminIndexController>
             // reply has arrived.
             SetTags(selectedLeveList[i], ranked, playground, rampage, PC, mobile, race, onFinish: () => { tagCount++; });
             yield return new WaitForSeconds(0.5f);
-            int num = i + 1;
-            i = num;
+            i++;
         }
         // The wait is capped at one second per level plus ten after the last submission: 3 levels
         // allow up to 13 s, so missing replies cannot hang the spinner.
@@ -236,36 +233,36 @@ public class AdminIndexController : SingleWindow<AdminIndexController>
     {
         // Works on a copy, so lr.tags is untouched until the save call; features are passed
         // through unchanged.
-        List<string> list = lr.tags != null ? new List<string>(lr.tags) : new List<string>();
-        list.RemoveAll(s => s == "ranked");
-        list.RemoveAll(s => s == "Ranked");
+        List<string> tags = lr.tags != null ? new List<string>(lr.tags) : new List<string>();
+        tags.RemoveAll(s => s == "ranked");
+        tags.RemoveAll(s => s == "Ranked");
 
-        if (ranked) { list.Add("ranked"); }
-        list.RemoveAll(s => s == "playground");
+        if (ranked) { tags.Add("ranked"); }
+        tags.RemoveAll(s => s == "playground");
 
-        list.RemoveAll(s => s == "Playground");
-        if (playground) { list.Add("playground"); }
+        tags.RemoveAll(s => s == "Playground");
+        if (playground) { tags.Add("playground"); }
 
-        list.RemoveAll(s => s == "rampage");
-        list.RemoveAll(s => s == "Rampage");
-        if (rampage) { list.Add("rampage"); }
+        tags.RemoveAll(s => s == "rampage");
+        tags.RemoveAll(s => s == "Rampage");
+        if (rampage) { tags.Add("rampage"); }
 
-        list.RemoveAll(s => s == "pc");
-        list.RemoveAll(s => s == "PC");
-        if (PC) { list.Add("pc"); }
+        tags.RemoveAll(s => s == "pc");
+        tags.RemoveAll(s => s == "PC");
+        if (PC) { tags.Add("pc"); }
 
-        list.RemoveAll(s => s == "mobile");
-        list.RemoveAll(s => s == "Mobile");
-        if (mobile) { list.Add("mobile"); }
+        tags.RemoveAll(s => s == "mobile");
+        tags.RemoveAll(s => s == "Mobile");
+        if (mobile) { tags.Add("mobile"); }
 
-        list.RemoveAll(s => s == "race");
-        list.RemoveAll(s => s == "Race");
-        if (race) { list.Add("race"); }
+        tags.RemoveAll(s => s == "race");
+        tags.RemoveAll(s => s == "Race");
+        if (race) { tags.Add("race"); }
 
         // With a callback, onFinish runs once the save manager reports completion, which
         // SetTagsRoutine counts on.
-        if (onFinish == null) SingleMonoBehaviour<SaveLoadManager>.instance.SetTagsAndFeatures(lr, list.ToArray(), lr.feature);
-        else SingleMonoBehaviour<SaveLoadManager>.instance.SetTagsAndFeaturesAndCallback(lr, list.ToArray(), lr.feature, onFinish);
+        if (onFinish == null) SingleMonoBehaviour<SaveLoadManager>.instance.SetTagsAndFeatures(lr, tags.ToArray(), lr.feature);
+        else SingleMonoBehaviour<SaveLoadManager>.instance.SetTagsAndFeaturesAndCallback(lr, tags.ToArray(), lr.feature, onFinish);
     }
 
     public void OpenBuildMenu()
@@ -473,21 +470,21 @@ public class AdminIndexController : SingleWindow<AdminIndexController>
     private void AddToFeatured(LevelRecord levelRecord)
     {
         // "staff" is the feature that marks a level as featured; it is added only once.
-        List<string> list = levelRecord != null && levelRecord.feature != null ? new List<string>(levelRecord?.feature) : new List<string>();
-        if (!list.Contains("staff"))
+        List<string> features = levelRecord != null && levelRecord.feature != null ? new List<string>(levelRecord?.feature) : new List<string>();
+        if (!features.Contains("staff"))
         {
-            list.Add("staff");
+            features.Add("staff");
         }
-        SingleMonoBehaviour<SaveLoadManager>.instance.SetTagsAndFeatures(levelRecord, levelRecord.tags, list.ToArray());
+        SingleMonoBehaviour<SaveLoadManager>.instance.SetTagsAndFeatures(levelRecord, levelRecord.tags, features.ToArray());
         ViewAndRefresh();
     }
 
     private void RemoveFromFeatured(LevelRecord levelRecord)
     {
-        List<string> list = levelRecord != null && levelRecord.feature != null ? new List<string>(levelRecord?.feature) : new List<string>();
+        List<string> features = levelRecord != null && levelRecord.feature != null ? new List<string>(levelRecord?.feature) : new List<string>();
         // Only "staff" is removed; all other features are kept.
-        list.Remove("staff");
-        SingleMonoBehaviour<SaveLoadManager>.instance.SetTagsAndFeatures(levelRecord, levelRecord.tags, list.ToArray());
+        features.Remove("staff");
+        SingleMonoBehaviour<SaveLoadManager>.instance.SetTagsAndFeatures(levelRecord, levelRecord.tags, features.ToArray());
         ViewAndRefresh();
     }
 
