@@ -33,7 +33,7 @@ public class TeamOverlay : SingleMonoBehaviour<TeamOverlay>
 	{
 		get
 		{
-			if ((Object)instance != (Object)null)
+			if (instance != null)
 			{
 				return instance.IsOn;
 			}
@@ -73,7 +73,7 @@ public class TeamOverlay : SingleMonoBehaviour<TeamOverlay>
 	{
 		Resolution currentResolution = Screen.currentResolution;
 		// The cast check skips positioning when the transform is not a RectTransform.
-		if ((bool)rectTransform)
+		if (rectTransform)
 		{
 			rectTransform.anchoredPosition = new Vector2(0f, (float)currentResolution.height * 0.1f);
 		}
@@ -155,7 +155,7 @@ public class TeamOverlay : SingleMonoBehaviour<TeamOverlay>
 	{
 		// Setup runs only when there is no GameStateManager or the state is destruction, and never
 		// in the pre-lobby.
-		if (((Object)SingleMonoBehaviour<GameStateManager>.instance != (Object)null && GameStateManager.gameState != GameState.destruction) || NetworkManager.isPreLobby)
+		if ((SingleMonoBehaviour<GameStateManager>.instance != null && GameStateManager.gameState != GameState.destruction) || NetworkManager.isPreLobby)
 		{
 			return;
 		}
@@ -173,7 +173,7 @@ public class TeamOverlay : SingleMonoBehaviour<TeamOverlay>
 	{
 		// Events that arrive while the overlay is inactive are ignored. OnEnable rebuilds the
 		// overlay instead.
-		if ((Object)this == (Object)null)
+		if (this == null)
 		{
 			Team.teamChanged -= OnTeamChanged;
 			ScoreManager.scoreOrLivesChanged -= OnTeamChanged;
@@ -188,27 +188,27 @@ public class TeamOverlay : SingleMonoBehaviour<TeamOverlay>
 	public void UpdateOverlay()
 	{
 		// Elements whose player object has been destroyed are destroyed too. The survivors are
-		// re-keyed through item.player and hidden until a flag shows them.
+		// re-keyed through element.player and hidden until a flag shows them.
 		teams = Team.GetTeamLists();
-		List<OverlayFlagElement> list = new List<OverlayFlagElement>(teamElements.Count);
+		List<OverlayFlagElement> liveElements = new List<OverlayFlagElement>(teamElements.Count);
 		foreach (KeyValuePair<PlayerOrAi, OverlayFlagElement> teamElement in teamElements)
 		{
-			if ((Object)teamElement.Key == (Object)null)
+			if (teamElement.Key == null)
 			{
 				Object.Destroy(teamElement.Value.gameObject);
 			}
 			else
 			{
-				list.Add(teamElement.Value);
+				liveElements.Add(teamElement.Value);
 			}
 		}
 		teamElements.Clear();
-		foreach (OverlayFlagElement item in list)
+		foreach (OverlayFlagElement element in liveElements)
 		{
-			teamElements.Add(item.player, item);
-			item.gameObject.SetActive(value: false);
+			teamElements.Add(element.player, element);
+			element.gameObject.SetActive(value: false);
 		}
-		float num = 0f;
+		float tallestHeight = 0f;
 		// teams is indexed by flag position, so it must have at least as many lists as
 		// overlayFlags has entries.
 		for (int i = 0; i < overlayFlags.Count; i++)
@@ -218,9 +218,9 @@ public class TeamOverlay : SingleMonoBehaviour<TeamOverlay>
 				overlayFlags[i].gameObject.SetActive(value: true);
 				overlayFlags[i].UpdateOverlayFlag(teams[i]);
 				overlayFlags[i].UpdateTeamPoints();
-				if (((RectTransform)overlayFlags[i].transform).sizeDelta.y > num)
+				if (((RectTransform)overlayFlags[i].transform).sizeDelta.y > tallestHeight)
 				{
-					num = ((RectTransform)overlayFlags[i].transform).sizeDelta.y;
+					tallestHeight = ((RectTransform)overlayFlags[i].transform).sizeDelta.y;
 				}
 			}
 			else
@@ -232,7 +232,7 @@ public class TeamOverlay : SingleMonoBehaviour<TeamOverlay>
 		// included.
 		for (int j = 0; j < overlayFlags.Count; j++)
 		{
-			overlayFlags[j].GetComponent<LayoutElement>().minHeight = num;
+			overlayFlags[j].GetComponent<LayoutElement>().minHeight = tallestHeight;
 		}
 	}
 
@@ -279,27 +279,27 @@ public class TeamOverlay : SingleMonoBehaviour<TeamOverlay>
 
 	private void CreateNewPlayer(PlayerOrAi playerData)
 	{
-		GameObject obj = Object.Instantiate(overlayElementPrefab);
-		OverlayFlagElement component = obj.GetComponent<OverlayFlagElement>();
-		component.RegisterPlayerData(playerData);
-		teamElements.Add(playerData, component);
-		obj.SetActive(value: true);
+		GameObject elementObject = Object.Instantiate(overlayElementPrefab);
+		OverlayFlagElement element = elementObject.GetComponent<OverlayFlagElement>();
+		element.RegisterPlayerData(playerData);
+		teamElements.Add(playerData, element);
+		elementObject.SetActive(value: true);
 	}
 
 	private void ReactivatePlayer(PlayerOrAi playerData)
 	{
-		OverlayFlagElement value = inactiveElements[playerData];
-		teamElements.Add(playerData, value);
+		OverlayFlagElement element = inactiveElements[playerData];
+		teamElements.Add(playerData, element);
 		inactiveElements.Remove(playerData);
-		value.gameObject.SetActive(value: true);
+		element.gameObject.SetActive(value: true);
 	}
 
 	private void DeactivatePlayer(PlayerOrAi playerData)
 	{
 		// Throws when the player has no live element. RemovePlayerElement checks for this first.
-		OverlayFlagElement value = teamElements[playerData];
-		inactiveElements.Add(playerData, value);
+		OverlayFlagElement element = teamElements[playerData];
+		inactiveElements.Add(playerData, element);
 		teamElements.Remove(playerData);
-		value.gameObject.SetActive(value: false);
+		element.gameObject.SetActive(value: false);
 	}
 }
