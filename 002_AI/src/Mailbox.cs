@@ -114,16 +114,15 @@ internal class Mailbox : MonoBehaviour
 	/// </summary>
 	internal void DeleteSelection()
 	{
-		List<string> list = new List<string>();
+		List<string> letterIds = new List<string>();
 		foreach (MailboxLetter selectedMailboxLetter in _components.selectedMailboxLetters) {
 			_components.mailboxLetters.Remove(selectedMailboxLetter);
-			string item = selectedMailboxLetter.Delete();
-			list.Add(item);
+			letterIds.Add(selectedMailboxLetter.Delete());
 		}
 		_components.selectedMailboxLetters.Clear();
-		SingleWindow<MailboxManager>.instance.DeleteOnServer(list.ToArray());
+		SingleWindow<MailboxManager>.instance.DeleteOnServer(letterIds.ToArray());
 		RefreshCount();
-		_data.deletedCount += list.Count();
+		_data.deletedCount += letterIds.Count();
 	}
 
 	internal bool TrySaveSelection()
@@ -178,24 +177,24 @@ internal class Mailbox : MonoBehaviour
 
 	internal int GetUnreadCount()
 	{
-		int num = 0;
+		int unreadCount = 0;
 		foreach (MailboxLetter mailboxLetter in _components.mailboxLetters) {
 			if (!mailboxLetter.read) {
-				num++;
+				unreadCount++;
 			}
 		}
-		return num;
+		return unreadCount;
 	}
 
 	internal int GetUnclaimedCount()
 	{
-		int num = 0;
+		int unclaimedCount = 0;
 		foreach (MailboxLetter mailboxLetter in _components.mailboxLetters) {
 			if (!mailboxLetter.data.claimed) {
-				num++;
+				unclaimedCount++;
 			}
 		}
-		return num;
+		return unclaimedCount;
 	}
 
 	internal void ShowSpacer(bool state)
@@ -237,18 +236,18 @@ internal class Mailbox : MonoBehaviour
 	/// </summary>
 	internal MailboxLetter GetNext(MailboxLetter mailboxLetterListItem)
 	{
-		int num = FindLetterPosition(mailboxLetterListItem);
-		if (num != 0) {
-			return _components.mailboxLetters[num - 1];
+		int position = FindLetterPosition(mailboxLetterListItem);
+		if (position != 0) {
+			return _components.mailboxLetters[position - 1];
 		}
 		return null;
 	}
 
 	internal MailboxLetter GetPrevious(MailboxLetter mailboxLetterListItem)
 	{
-		int num = FindLetterPosition(mailboxLetterListItem);
-		if (num != _components.mailboxLetters.Count - 1) {
-			return _components.mailboxLetters[num + 1];
+		int position = FindLetterPosition(mailboxLetterListItem);
+		if (position != _components.mailboxLetters.Count - 1) {
+			return _components.mailboxLetters[position + 1];
 		}
 		return null;
 	}
