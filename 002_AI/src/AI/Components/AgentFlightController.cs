@@ -268,7 +268,7 @@ namespace AI.Components
 
             // Skips every waypoint already within reach in one frame, but never past the last one.
             while (currentWaypointIndex < count - 1 &&
-                   ((Vector3)waypoints[currentWaypointIndex]).DistanceSquaredXZ(p) < PickNextWaypointDistSq)
+                   waypoints[currentWaypointIndex].DistanceSquaredXZ(p) < PickNextWaypointDistSq)
             {
                 currentWaypointIndex++;
             }
