@@ -33,12 +33,11 @@ public class AccumulatorRampageData
 
 	private string GetStringFromPlayerCharacterValue(string startString, int playerCharacterValue)
 	{
-		var result = startString;
 		// Negative stats are clamped to zero, so the number shown is never below 0.
 		playerCharacterValue = Mathf.Max(0, playerCharacterValue);
 		// "_" in the template becomes the number followed by a newline; for example 12 blocks
 		// gives "12\nBlocks\nDestroyed".
-		return result.Replace("_", $"{playerCharacterValue}" + "\n");
+		return startString.Replace("_", $"{playerCharacterValue}" + "\n");
 	}
 
 	private string GetBlocksDestroyedString(PlayerCharacter playerCharacter)
