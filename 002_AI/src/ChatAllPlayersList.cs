@@ -70,22 +70,22 @@ public class ChatAllPlayersList : MonoBehaviour
 	/// </summary>
 	private void RefreshPlayers()
 	{
-		int num = 0;
+		int shownCount = 0;
 		if (PhotonNetwork.InRoom) {
-			List<Player> list = new List<Player>(NetworkManager.roomPlayers);
-			if (list != null) {
+			List<Player> players = new List<Player>(NetworkManager.roomPlayers);
+			if (players != null) {
 				// Sorts a copy, so the shared room player list keeps its order.
-				list.Sort((Player a, Player b) => a.NickName.CompareTo(b.NickName));
-				int num2 = 0;
-				for (int i = 0; i < list.Count; i++) {
-					Player player = list[i];
+				players.Sort((Player a, Player b) => a.NickName.CompareTo(b.NickName));
+				int rowCount = 0;
+				for (int i = 0; i < players.Count; i++) {
+					Player player = players[i];
 					if (!(player == PhotonNetwork.LocalPlayer) && PhotonProps.GetUGID(player) != 0) {
 						// Grows the pool only when there are more visible players than rows ever
 						// created.
-						if (num2 >= _listItems.Count) {
+						if (rowCount >= _listItems.Count) {
 							_listItems.Add(Instantiate(_components.listItemTemplate.gameObject).GetComponent<ChatAllPlayersListItem>());
 						}
-						ChatAllPlayersListItem chatAllPlayersListItem = _listItems[num2];
+						ChatAllPlayersListItem chatAllPlayersListItem = _listItems[rowCount];
 						chatAllPlayersListItem.Text.text = player.NickName;
 						chatAllPlayersListItem.uGID = PhotonProps.GetUGID(player);
 						chatAllPlayersListItem.IsAdmin = PhotonProps.IsAdmin(player);
@@ -94,13 +94,13 @@ public class ChatAllPlayersList : MonoBehaviour
 						// Re-appending each row makes sibling order follow the sorted list even
 						// for reused rows.
 						chatAllPlayersListItem.transform.SetAsLastSibling();
-						num2++;
+						rowCount++;
 					}
 				}
-				num = num2;
+				shownCount = rowCount;
 			}
 		}
-		for (int j = num; j < _listItems.Count; j++) {
+		for (int j = shownCount; j < _listItems.Count; j++) {
 			_listItems[j].gameObject.SetActive(value: false);
 		}
 	}
@@ -111,20 +111,20 @@ public class ChatAllPlayersList : MonoBehaviour
 	/// </summary>
 	private void RefreshColors(List<ProfileData> friends = null)
 	{
-		ChatColor chatColor = ColorManager.GetChatColor("stranger");
+		ChatColor strangerColor = ColorManager.GetChatColor("stranger");
 		for (int i = 0; i < _listItems.Count; i++) {
-			ChatColor chatColor2 = chatColor;
+			ChatColor color = strangerColor;
 			ChatAllPlayersListItem chatAllPlayersListItem = _listItems[i];
 			if (chatAllPlayersListItem.gameObject.activeSelf) {
 				if (chatAllPlayersListItem.IsAdmin) {
-					chatColor2 = ColorManager.GetChatColor("admin");
+					color = ColorManager.GetChatColor("admin");
 				} else if (u.SocialServer.IsFriend(chatAllPlayersListItem.uGID)) {
-					chatColor2 = ColorManager.GetChatColor("friend");
+					color = ColorManager.GetChatColor("friend");
 				} else if (PartyManager.instance.HasMember(chatAllPlayersListItem.uGID)) {
-					chatColor2 = ColorManager.GetChatColor("group");
+					color = ColorManager.GetChatColor("group");
 				}
 			}
-			chatAllPlayersListItem.Text.color = chatColor2.miniChatUsername;
+			chatAllPlayersListItem.Text.color = color.miniChatUsername;
 		}
 	}
 
