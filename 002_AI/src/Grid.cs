@@ -179,9 +179,9 @@ public static class Grid
 	/// </summary>
 	public static Vector3 GetWorldPosAlignedToGrid(Vector3 pos) => new()
 	{
-		x = Mathf.Round((pos.x - voxelOrigin) / voxelSize) * 2 + voxelOrigin,
-		y = Mathf.Round((pos.y - 1) / voxelSize) * 2 + 1,
-		z = Mathf.Round((pos.z - voxelOrigin) / voxelSize) * 2 + voxelOrigin
+		x = Mathf.Round((pos.x - voxelOrigin) / voxelSize) * voxelSize + voxelOrigin,
+		y = Mathf.Round((pos.y - 1) / voxelSize) * voxelSize + 1,
+		z = Mathf.Round((pos.z - voxelOrigin) / voxelSize) * voxelSize + voxelOrigin
 	};
 
 	/// <summary>
@@ -189,9 +189,9 @@ public static class Grid
 	/// </summary>
 	public static Vector3 GetWorldPosAlignedToHalfGrid(Vector3 pos) => new()
 	{
-		x = Mathf.Round((pos.x - voxelOrigin) / halfVoxelSize) * 1 + voxelOrigin,
-		y = Mathf.Round((pos.y - 1) / halfVoxelSize) * 1 + 1,
-		z = Mathf.Round((pos.z - voxelOrigin) / halfVoxelSize) * 1 + voxelOrigin
+		x = Mathf.Round((pos.x - voxelOrigin) / halfVoxelSize) * halfVoxelSize + voxelOrigin,
+		y = Mathf.Round((pos.y - 1) / halfVoxelSize) * halfVoxelSize + 1,
+		z = Mathf.Round((pos.z - voxelOrigin) / halfVoxelSize) * halfVoxelSize + voxelOrigin
 	};
 
 }
