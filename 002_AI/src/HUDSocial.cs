@@ -12,9 +12,9 @@ internal sealed class HUDSocial : HUDBehaviour<HUDSocial>
   {
     // Social HUD is for lobby, personal-space and commons contexts, and it hides during outpost
     // race or brawl sessions.
-    bool flag1 = NetworkManager.isPreLobby || NetworkManager.isPersonalDaldatec || GameStateManager.IsCommonsOutpost;
-    bool flag2 = MiniGame.OutpostRace.SessionIsActive || BackyardBrawlMiniGame.SessionIsActive;
-    this._components.container.SetActive(flag1 && !flag2);
+    bool inSocialContext = NetworkManager.isPreLobby || NetworkManager.isPersonalDaldatec || GameStateManager.IsCommonsOutpost;
+    bool inMiniGameSession = MiniGame.OutpostRace.SessionIsActive || BackyardBrawlMiniGame.SessionIsActive;
+    this._components.container.SetActive(inSocialContext && !inMiniGameSession);
     // Home base buttons depend only on ownership, even if the container around them is hidden.
     this._components.homebaseButtonsContainer.SetActive(NetworkManager.isPersonalDaldatecOwner);
   }
