@@ -92,12 +92,12 @@ public class LootVoxelData : VoxelData {
             // Single-drop mode uses the time-trial table in time trial, capture-the-flag, AI and
             // tutorial modes.
             if (!_spawnRange) {
-                GameObject obj = Instantiate(
+                GameObject lootObject = Instantiate(
                     (!ScoreManager.isTimeTrialOrAi && !ScoreManager.isCaptureTheFlagOrAiOrTutorial) ? UGen.SelectRandom(loot) : UGen.SelectRandom(lootForTimeTrial),
                     transform.position + Vector3.up * 2,
                     Quaternion.identity);
 
-                Rigidbody r = obj.GetComponent<Rigidbody>();
+                Rigidbody r = lootObject.GetComponent<Rigidbody>();
                 if(r != null) {
                     r.velocity = new Vector3(
                         UnityEngine.Random.Range(-1f, 1f),
@@ -105,7 +105,7 @@ public class LootVoxelData : VoxelData {
                         UnityEngine.Random.Range(-1f, 1f));
                 }
 
-                obj.SetActive(true);
+                lootObject.SetActive(true);
             }
             else {
                 // Random.Range with int is exclusive of the upper bound, so +1 makes _range.y
