@@ -127,12 +127,12 @@ internal class MarketplaceNameChange : MonoBehaviour
 	/// </summary>
 	public static MarketplaceNameChange Create(MarketplaceNameChange prefab, Transform parent)
 	{
-		GameObject obj = Object.Instantiate(prefab.gameObject, parent, worldPositionStays: false);
-		MarketplaceNameChange component = obj.GetComponent<MarketplaceNameChange>();
-		obj.SetActive(value: true);
-		Transform transform = obj.transform as RectTransform;
-		transform.SetAsFirstSibling();
-		transform.localScale = Vector3.one;
-		return component;
+		GameObject tileObject = Object.Instantiate(prefab.gameObject, parent, worldPositionStays: false);
+		MarketplaceNameChange tile = tileObject.GetComponent<MarketplaceNameChange>();
+		tileObject.SetActive(value: true);
+		Transform tileTransform = tileObject.transform as RectTransform;
+		tileTransform.SetAsFirstSibling();
+		tileTransform.localScale = Vector3.one;
+		return tile;
 	}
 }
