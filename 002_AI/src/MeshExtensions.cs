@@ -9,20 +9,20 @@ public static class MeshExtensions
 	public static bool ContainsPoint(this Mesh m, Vector2 p)
 	{
 		bool result = false;
-		List<Vector2> list = new List<Vector2>();
+		List<Vector2> triangle = new List<Vector2>();
 		int[] triangles = m.triangles;
-		foreach (int num in triangles)
+		foreach (int vertexIndex in triangles)
 		{
 			// m.vertices returns a copied array on every access, so this allocates once per index.
-			list.Add(m.vertices[num]);
-			if (list.Count == 3)
+			triangle.Add(m.vertices[vertexIndex]);
+			if (triangle.Count == 3)
 			{
-				result = list.ContainsPoint(p);
+				result = triangle.ContainsPoint(p);
 				if (result)
 				{
 					break;
 				}
-				list.Clear();
+				triangle.Clear();
 			}
 		}
 		return result;
