@@ -68,19 +68,19 @@ public class MultiPurchaseSuccessModal : ModalContent
 
 	private void CreateItemDisplay(CatalogItemData itemData)
 	{
-		GameObject obj = Object.Instantiate(itemDisplayPrefab.gameObject);
-		obj.transform.SetParent(itemParent, worldPositionStays: false);
-		SimplifiedCatalogItemDisplay component = obj.GetComponent<SimplifiedCatalogItemDisplay>();
-		component.SetData(itemData);
-		itemDisplayList.Add(component);
+		GameObject displayObject = Object.Instantiate(itemDisplayPrefab.gameObject);
+		displayObject.transform.SetParent(itemParent, worldPositionStays: false);
+		SimplifiedCatalogItemDisplay itemDisplay = displayObject.GetComponent<SimplifiedCatalogItemDisplay>();
+		itemDisplay.SetData(itemData);
+		itemDisplayList.Add(itemDisplay);
 	}
 
 	private void ClearItemDisplays()
 	{
 		// Destroys old displays before adding new ones so repeated opens do not stack items.
-		for (int num = itemDisplayList.Count - 1; num >= 0; num--)
+		for (int i = itemDisplayList.Count - 1; i >= 0; i--)
 		{
-			Object.Destroy(itemDisplayList[num].gameObject);
+			Object.Destroy(itemDisplayList[i].gameObject);
 		}
 		itemDisplayList.Clear();
 	}
