@@ -196,9 +196,9 @@ public class NameChangeScreen : SingleWindow<NameChangeScreen>
 
 	private void TryChangeNameOnServer(string name)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("dname", name);
-		u.Server.Send<NewUserNameResponse>("player/" + LoginManager.user.ugid + "/rename", wWWForm, delegate(NewUserNameResponse data)
+		WWWForm form = new WWWForm();
+		form.AddField("dname", name);
+		u.Server.Send<NewUserNameResponse>("player/" + LoginManager.user.ugid + "/rename", form, delegate(NewUserNameResponse data)
 		{
 			OnNameChangeSuccess(data);
 		}, delegate
@@ -221,9 +221,9 @@ public class NameChangeScreen : SingleWindow<NameChangeScreen>
 
 	private void TryVerifyNameOnServer(string name)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("dname", name);
-		u.Server.Send<VerifyUsernameResponse>("availability/dname", wWWForm, delegate
+		WWWForm form = new WWWForm();
+		form.AddField("dname", name);
+		u.Server.Send<VerifyUsernameResponse>("availability/dname", form, delegate
 		{
 			OnVerificationSuccess(name);
 		}, delegate(ErrorMap errorMap)
@@ -251,24 +251,24 @@ public class NameChangeScreen : SingleWindow<NameChangeScreen>
 		// The generic message stays when the form errors have no name or dname code.
 		LogError("An unknown error occured. Please choose another name.");
 		// Assumes the error map always has a form entry.
-		System.Collections.Generic.Dictionary<string, string[]> dictionary = errors["form"];
-		if (dictionary.TryGetValue("name", out var value) || dictionary.TryGetValue("dname", out value))
+		System.Collections.Generic.Dictionary<string, string[]> formErrors = errors["form"];
+		if (formErrors.TryGetValue("name", out var errorCodes) || formErrors.TryGetValue("dname", out errorCodes))
 		{
-			string text = value[0];
-			UGen.GALogEvent("Rename" + text);
-			if (text == "USED")
+			string errorCode = errorCodes[0];
+			UGen.GALogEvent("Rename" + errorCode);
+			if (errorCode == "USED")
 			{
 				LogError("This display name is unavailable. Please choose another name.");
 			}
-			else if (text == "PROFANE")
+			else if (errorCode == "PROFANE")
 			{
 				LogError("This display name contains profane words. Please choose another name.");
 			}
-			else if (text == "RESERVED")
+			else if (errorCode == "RESERVED")
 			{
 				LogError("This display name contains reserved words. Please choose another name.");
 			}
-			else if (text == "INVALID")
+			else if (errorCode == "INVALID")
 			{
 				LogError("This display name contains invalid characters. Only letters, numbers, and spaces are permitted.");
 			}
