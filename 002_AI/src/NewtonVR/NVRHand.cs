@@ -763,11 +763,11 @@ namespace NewtonVR
 			float minSqrDist = float.MaxValue;
 			Vector3 point = pc.handPosition;
 			const int grabbableLayerMask = 17118721;
-			int num = Physics.OverlapSphereNonAlloc( point, pc.grabRadius, Geometry.physicsOverlapBuffer, grabbableLayerMask, QueryTriggerInteraction.Collide );
+			int hitCount = Physics.OverlapSphereNonAlloc( point, pc.grabRadius, Geometry.physicsOverlapBuffer, grabbableLayerMask, QueryTriggerInteraction.Collide );
 
 			GameObject closestGo = null;
 
-			for( int i = 0; i < num; i++ ) {
+			for( int i = 0; i < hitCount; i++ ) {
 				Collider col = Geometry.physicsOverlapBuffer[i];
 				IHandInteractable go = col.GetComponent<IHandInteractable>();
 				if( !go.IsNull() && held!=go && go.CanInteract( pc.hasWeapon, held ) ) {
