@@ -121,21 +121,21 @@ public class NotificationManager : SingleMonoBehaviour<NotificationManager>
             return null;
         }
 
-        GameObject obj = null;
+        GameObject billboardObject = null;
         // Only Daldatec uses the plain prefab; every other type gets the upgrade prefab.
         if (type == NotificationType.Daldatec)
         {
-            obj = Instantiate(notificationPrefab.gameObject);
+            billboardObject = Instantiate(notificationPrefab.gameObject);
         }
         else
         {
-            obj = Instantiate(upgradeNotificationPrefab.gameObject);
+            billboardObject = Instantiate(upgradeNotificationPrefab.gameObject);
         }
 
         // worldPositionStays false keeps the prefab's local layout under this canvas.
-        obj.transform.SetParent(transform, false);
+        billboardObject.transform.SetParent(transform, false);
 
-        NotificationBillboard billboard = obj.GetComponent<NotificationBillboard>();
+        NotificationBillboard billboard = billboardObject.GetComponent<NotificationBillboard>();
         billboard.RegisterTarget(data.transform, offset);
         billboards.Add(billboard);
         return billboard;
