@@ -81,13 +81,13 @@ internal sealed class PlayerGridItem : MonoBehaviour
 			return;
 		}
 		// Subscribes only when the player changes; the earlier player's infection handler is detached first.
-		bool num = _player == player;
-		if (!num && _player != null)
+		bool samePlayer = _player == player;
+		if (!samePlayer && _player != null)
 		{
 			_player.onInfected -= OnInfected;
 		}
 		_player = player;
-		if (!num)
+		if (!samePlayer)
 		{
 			_player.SubscribeOnHPChanged(OnHPChangedBinding);
 			_player.onInfected += OnInfected;
