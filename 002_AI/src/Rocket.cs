@@ -46,10 +46,10 @@ public class Rocket : Bullet
         if (target)
         {
             Vector3 position = tr.position;
-            Vector3 forward = (target.GetTargetPosition() - position).normalized;
+            Vector3 toTarget = (target.GetTargetPosition() - position).normalized;
             // The turn rate grows with speed. At 32 the turn is about 0.325 rad/s.
-            Vector3 vector2 = Vector3.RotateTowards(tr.forward, forward, speed * steeringSpeed * PlayerLoopManager.fixedDeltaTime, 0);
-            rb.rotation = Quaternion.LookRotation(vector2);
+            Vector3 heading = Vector3.RotateTowards(tr.forward, toTarget, speed * steeringSpeed * PlayerLoopManager.fixedDeltaTime, 0);
+            rb.rotation = Quaternion.LookRotation(heading);
         }
         // Velocity eases toward the nose direction at 6 per second, not instantly.
         rb.velocity = Vector3.Lerp(rb.velocity, u.Quat.Z(rb.rotation) * speed, 6f * PlayerLoopManager.fixedDeltaTime);
