@@ -51,19 +51,19 @@ internal sealed class TimerHudController : SingleMonoBehaviour<TimerHudControlle
 	internal void UpdateTimeLeft(float timeLeft)
 	{
 		// Takes half a second off before flooring, so 65.4 shows 1:04 and 14.7 shows 14.
-		int num = u.FloatN.FloorToInt(timeLeft - 0.5f);
+		int seconds = u.FloatN.FloorToInt(timeLeft - 0.5f);
 		// Under 15 seconds the label shows plain seconds and pulses with a countdown sound on
 		// every update.
-		bool flag = timeLeft < 15f;
-		string text = (flag ? num.ToString() : $"{num / 60}:{num % 60:D2}");
+		bool isFinalCountdown = timeLeft < 15f;
+		string label = (isFinalCountdown ? seconds.ToString() : $"{seconds / 60}:{seconds % 60:D2}");
 		// Below minimumTimeLeft (1 by default) the label reads "GAME OVER!" in place of the
 		// number.
-		if (num < _data.minimumTimeLeft)
+		if (seconds < _data.minimumTimeLeft)
 		{
-			text = "GAME OVER!";
+			label = "GAME OVER!";
 		}
-		_components.timeLabel.text = text;
-		if (flag)
+		_components.timeLabel.text = label;
+		if (isFinalCountdown)
 		{
 			_events.onPulse.Invoke();
 			MasterAudio.PlaySoundAndForget("Countdown");
