@@ -29,7 +29,7 @@ public class TouchPadInputController : MonoBehaviour
 	{
 		m_menu = _menu;
 		// Stays disabled unless a hand exists and simulateVR is set, just as Start requires.
-		if ((Object)hand != (Object)null && SingleMonoBehaviour<UIManager>.instance.simulateVR)
+		if (hand != null && SingleMonoBehaviour<UIManager>.instance.simulateVR)
 		{
 			base.enabled = true;
 		}
@@ -38,7 +38,7 @@ public class TouchPadInputController : MonoBehaviour
 	private void Start()
 	{
 		m_hand = base.gameObject.GetComponent<NVRHand>();
-		if ((Object)hand == (Object)null || !SingleMonoBehaviour<UIManager>.instance.simulateVR)
+		if (hand == null || !SingleMonoBehaviour<UIManager>.instance.simulateVR)
 		{
 			base.enabled = false;
 		}
@@ -65,10 +65,10 @@ public class TouchPadInputController : MonoBehaviour
 				Vector2 touchPad = hand.GetTouchPad();
 				// A positive value means the finger moved left. With a threshold of 0.5, going
 				// from 0.4 to -0.2 gives 0.6 and fires right-to-left.
-				float num = touchStartPosition.x - touchPad.x;
-				if (Mathf.Abs(num) >= swipeDistanceThreshold)
+				float swipeDistance = touchStartPosition.x - touchPad.x;
+				if (Mathf.Abs(swipeDistance) >= swipeDistanceThreshold)
 				{
-					if (Mathf.Sign(num) == 1f)
+					if (Mathf.Sign(swipeDistance) == 1f)
 					{
 						((ISwipeRTLHandler)menu).OnSwipeRTL(eventData);
 					}
