@@ -10,19 +10,19 @@ public class VRDistanceFadeIn : MonoBehaviour
 	public float fadeInRange => outerFadeInDistance - innerFadeInDistance;
 	private void Update()
 	{
-		var cameraTransform = CameraManager.instance.gameObject;
+		var cameraObject = CameraManager.instance.gameObject;
 		// Dividing by the camera's world scale keeps the fade distances in the rig's own units
 		// when the player is scaled.
-		float num = UGen.Distance(transform.position, cameraTransform.transform.position) / cameraTransform.transform.lossyScale.x;
-		if (num > outerFadeInDistance)
+		float distance = UGen.Distance(transform.position, cameraObject.transform.position) / cameraObject.transform.lossyScale.x;
+		if (distance > outerFadeInDistance)
 		{
 			this.SetColorAlpha(0);
 		}
-		else if (num > innerFadeInDistance)
+		else if (distance > innerFadeInDistance)
 		{
 			// With outer 10 and inner 4, a distance of 7 gives (7 - 4) / 6 = 0.5, so alpha is 0.5.
-			float num2 = (num - innerFadeInDistance) / this.fadeInRange;
-			this.SetColorAlpha(1 - num2);
+			float fadeProgress = (distance - innerFadeInDistance) / this.fadeInRange;
+			this.SetColorAlpha(1 - fadeProgress);
 		}
 		else
 		{
