@@ -404,7 +404,7 @@ namespace AI.Actions
             Vector3 bossUp = context.Source.tr.up;
             // The sweep starts 1.25 units up the boss's up axis with radius 0.5, so low clutter
             // under that height does not end the charge early.
-            if (Physics.SphereCast(start + bossUp * 1.25f, 0.5f, hc2t, out RaycastHit hit, chargeDist, 17826816))
+            if (Physics.SphereCast(start + bossUp * 1.25f, 0.5f, hc2t, out RaycastHit hit, chargeDist, Layer.noPathCubeMask | Layer.playspaceBoundMask | Layer.kinematicCubeMask))
             {
                 // target our hit point
                 float hitDist = hit.distance;
@@ -1088,7 +1088,7 @@ namespace AI.Actions
                 Vector3 bossUp = context.Source.tr.up;
                 Vector3 selfToPlayerDir = playerPosition - selfPosition;
                 selfToPlayerDir.Normalize();
-                const int layerMask = 16778752;
+                const int layerMask = Layer.dynamicCubeMask | Layer.noPathCubeMask | Layer.kinematicCubeMask;
                 // A hit on a gizmo does not block sight, so players inside gizmos can still be
                 // seen.
                 if (Physics.Raycast(selfPosition + bossUp, selfToPlayerDir, out RaycastHit hit, maxPlayerDistanceSq, layerMask)
