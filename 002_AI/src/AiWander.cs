@@ -937,7 +937,7 @@ public sealed class AiWander : PlayerOrAi, IPunObservable, IHandInteractable, IP
                                     Vector3 toTarget = bestPosition - fromPosition;
                                     float toTargetDist = toTarget.magnitude;
                                     if (toTargetDist > 2 &&
-                                        Physics.Raycast(fromPosition + Vector3.up, toTarget, toTargetDist, 16778240, QueryTriggerInteraction.Ignore))
+                                        Physics.Raycast(fromPosition + Vector3.up, toTarget, toTargetDist, Layer.noPathCubeMask | Layer.kinematicCubeMask, QueryTriggerInteraction.Ignore))
                                     {//we need to move closer
                                         withinCloseRange = false;
                                     }
@@ -2244,7 +2244,7 @@ public sealed class AiWander : PlayerOrAi, IPunObservable, IHandInteractable, IP
         float maxH = Grid.gridHeightInMeters * .75f;
 
         Vector3 suggestion = new Vector3(UnityEngine.Random.Range(-maxX, maxX), maxH, UnityEngine.Random.Range(-maxZ, maxZ));
-        if (Physics.SphereCast(suggestion, 0.5f, Vector3.down, out RaycastHit info, maxH, 25233152))
+        if (Physics.SphereCast(suggestion, 0.5f, Vector3.down, out RaycastHit info, maxH, Layer.constructionLayersMask))
         {
             suggestion = info.point;
         }
