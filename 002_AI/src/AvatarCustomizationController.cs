@@ -110,7 +110,7 @@ public class AvatarCustomizationController : SingleWindow<AvatarCustomizationCon
     public void Show()
     {
         // Layer 5 only, so the UI layer renders while the editor is showing.
-        RenderCamera.cullingMask = 1 << 5;
+        RenderCamera.cullingMask = Layer.uiMask;
         TRoutine.Start(ShowCoroutine());
         savedChanges = false;
         UIManager.Refresh();
@@ -219,7 +219,7 @@ public class AvatarCustomizationController : SingleWindow<AvatarCustomizationCon
         camera.fieldOfView = 40;
 
         // Layer 25 is used so that only the avatar appears in the portrait.
-        RenderCamera.cullingMask = (1 << 25);
+        RenderCamera.cullingMask = (1 << Layer.avatar);
         PaperdollView.instance.SetPaperdollAvatarLayer();
         PaperdollView.instance.ResetRotation();
         Vector3 portraitPos = PaperdollView.instance.portraitPositionNew;
@@ -314,7 +314,7 @@ public class AvatarCustomizationController : SingleWindow<AvatarCustomizationCon
         float defaultFOV = camera.fieldOfView;
         camera.fieldOfView = 40;
 
-        RenderCamera.cullingMask = (1 << 25);
+        RenderCamera.cullingMask = (1 << Layer.avatar);
         PaperdollView.instance.SetPaperdollAvatarLayer();
         PaperdollView.instance.ResetRotation();
         Vector3 portraitPos = PaperdollView.instance.portraitPositionNew;
