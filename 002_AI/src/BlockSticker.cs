@@ -40,7 +40,7 @@ public class BlockSticker : MonoBehaviour
     {
         // Kinematic or static colliders on layers 9 and 24 within 0.75 of the cell count as
         // occupied. Loose dynamic bodies are ignored so they never block placement.
-        var hits = Physics.OverlapSphere(pos, 0.75f, (1 << 9) | (1 << 24), QueryTriggerInteraction.Ignore);
+        var hits = Physics.OverlapSphere(pos, 0.75f, Layer.dynamicCubeMask | Layer.kinematicCubeMask, QueryTriggerInteraction.Ignore);
         foreach(var hit in hits)
         {
             if (!hit.attachedRigidbody || hit.attachedRigidbody.isKinematic)
