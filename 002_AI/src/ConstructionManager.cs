@@ -789,10 +789,10 @@ public class ConstructionManager : SingletonPhotonMonoBehaviour<ConstructionMana
 
 		Vector3 extentsAdj = (vd.voxelSize - Vector3.one * 0.125f) * 2 * 1/2f; // pad by 1/8 of a block hopefully avoid false collisions but prevent overlap
 		Vector3 voxelOffset = vd.GetMeta().voxelOffset;
-		bool clippingWithComponent = Physics.CheckBox(center + rotation * voxelOffset, extentsAdj, rotation, 1048576);
+		bool clippingWithComponent = Physics.CheckBox(center + rotation * voxelOffset, extentsAdj, rotation, Layer.playspaceBoundMask);
 		if (clippingWithComponent) return false;
 
-        Collider[] hitColliders = Physics.OverlapBox(center + rotation * voxelOffset, extentsAdj, rotation, 134217728);
+        Collider[] hitColliders = Physics.OverlapBox(center + rotation * voxelOffset, extentsAdj, rotation, Layer.buildingMask);
 		for (int i = 0; i < hitColliders.Length; i++) {
 			Collider collider = hitColliders[i];
 
@@ -1015,7 +1015,7 @@ public class ConstructionManager : SingletonPhotonMonoBehaviour<ConstructionMana
 		boxCollider.size = voxelSize * 1.90f;//This makes it a little more constrained so easier to build around w/o to much hassle
 		boxCollider.center = meta.voxelOffset;
 		voxelCollider.transform.SetParent(obj.transform, false);
-		voxelCollider.SetLayer(27, true);
+		voxelCollider.SetLayer(Layer.building, true);
 	}
 
 	static void UpdateBlockCount() {
@@ -1306,21 +1306,21 @@ public class ConstructionManager : SingletonPhotonMonoBehaviour<ConstructionMana
 	public static VoxelData PickBlock(Ray camRay, float range = -1f) {
 		float maxDistance = range < 0f ? 256f : range;
 		RaycastHit hit;
-		if (Physics.Raycast(camRay, out hit, maxDistance, 25233152)) {
+		if (Physics.Raycast(camRay, out hit, maxDistance, Layer.constructionLayersMask)) {
 			return hit.collider.gameObject.GetComponent<VoxelData>();
 		}
 		return null;
 	}
 
 	static void DoSelectionLogic(GameObject _selectionObj) {
-		int layerMask = 134217728;
+		int layerMask = Layer.buildingMask;
 		Collider[] hits = Physics.OverlapSphere(_selectionObj.transform.position, 0.45f, layerMask);
 		if (hits == null || hits.Length < 1) { return; }
 		if (hits.Length == 1) {
 			GameObject go = buildState == BuildState.Paint ? hits[0].gameObject : hits[0].transform.parent.gameObject;
 			VoxelData vd = go.GetComponent<VoxelData>();
 			if (GameStateManager.IsBuildOutpost && !IsMine(vd)) { return; }
-			if (go && go.layer != 8) {
+			if (go && go.layer != Layer.terrain) {
 				if (SingleMonoBehaviour<SelectionStateManager>.instance.isPhaseSelect || SingleMonoBehaviour<SelectionStateManager>.instance.isPhaseMenu) {
 					SelectBlock(go);
 				}
@@ -1341,7 +1341,7 @@ public class ConstructionManager : SingletonPhotonMonoBehaviour<ConstructionMana
 
 		GameObject highlightObj = null;
 		newColor = Color.black;
-		int layerMask = (buildState == BuildState.Paint && !IsInRemoveMode()) ? 25233152 : 134217728;
+		int layerMask = (buildState == BuildState.Paint && !IsInRemoveMode()) ? Layer.constructionLayersMask : Layer.buildingMask;
 		float maxDistance = range < 0f ? 256f : range;
 		bool shiftedPlacement = false;
 		RaycastHit hit;
@@ -1369,12 +1369,12 @@ public class ConstructionManager : SingletonPhotonMonoBehaviour<ConstructionMana
 					if (inBuildMode) {
 						VoxelData hitVD = hitObj.GetComponent<VoxelData>();
 						if (SingleMonoBehaviour<SelectionStateManager>.instance.isPhaseChoose) {
-							if (trigger && hitObj && hitObj.layer != 8 && SelectedBlockList.Contains(hitObj)) {
+							if (trigger && hitObj && hitObj.layer != Layer.terrain && SelectedBlockList.Contains(hitObj)) {
 								SingleMonoBehaviour<BuildSelectionConfirm>.instance.SetBeforeBlock(hitObj.GetComponent<VoxelData>().GetMeta());
 								SingleMonoBehaviour<SelectionStateManager>.instance.SetReplaceList(hitObj.GetVoxelType());
 							}
 						} else if (IsInSelectMode()) {
-							if (trigger && hitObj && hitObj.layer != 8 && (SingleMonoBehaviour<SelectionStateManager>.instance.isPhaseSelect || SingleMonoBehaviour<SelectionStateManager>.instance.isPhaseMenu)) {
+							if (trigger && hitObj && hitObj.layer != Layer.terrain && (SingleMonoBehaviour<SelectionStateManager>.instance.isPhaseSelect || SingleMonoBehaviour<SelectionStateManager>.instance.isPhaseMenu)) {
 								DoSelectionLogic(hitObj);
 							}
 						} else if (IsInEyedropperMode()) {
@@ -1386,7 +1386,7 @@ public class ConstructionManager : SingletonPhotonMonoBehaviour<ConstructionMana
 							}
 						} else if (IsInRotateMode()) {
 							if (GameStateManager.IsBuildOutpost && !IsMine(hitVD)) { return; }
-							if (hitObj && hitObj.layer != 8) {
+							if (hitObj && hitObj.layer != Layer.terrain) {
 								highlightObj = hitObj;
 								newColor = Color.blue;
 							}
@@ -1396,7 +1396,7 @@ public class ConstructionManager : SingletonPhotonMonoBehaviour<ConstructionMana
 							}
 						} else if (IsInRemoveMode() && SingleMonoBehaviour<SelectionStateManager>.instance.isPhaseMenu) {
 							if (GameStateManager.IsBuildOutpost && !IsMine(hitVD)) { return; }
-							if (hitObj && hitObj.layer != 8) {
+							if (hitObj && hitObj.layer != Layer.terrain) {
 								highlightObj = hitObj;
 								newColor = Color.red;
 							}
@@ -1540,7 +1540,7 @@ public class ConstructionManager : SingletonPhotonMonoBehaviour<ConstructionMana
 			VoxelData vd = go.GetComponent<VoxelData>();
             if (GameStateManager.IsBuildOutpost && !IsMine(vd)) { continue; }
             if (!SelectedBlockList.Contains(go)) {
-                if (go && go.layer != 8) {
+                if (go && go.layer != Layer.terrain) {
                     if (SingleMonoBehaviour<SelectionStateManager>.instance.isPhaseSelect || SingleMonoBehaviour<SelectionStateManager>.instance.isPhaseMenu) {
                         SelectBlock(go);
                     }
@@ -1600,7 +1600,7 @@ public class ConstructionManager : SingletonPhotonMonoBehaviour<ConstructionMana
         Vector3[] dir = new Vector3[] {Vector3.up, Vector3.down, Vector3.left, Vector3.right, Vector3.forward, Vector3.back};
         Vector3 targetPos = vd.transform.position;
         for (int i = 0; i < dir.Length; i++) {
-            Collider[] hits = Physics.OverlapSphere(targetPos + (dir[i] * 2f), .75f, 25232896);
+            Collider[] hits = Physics.OverlapSphere(targetPos + (dir[i] * 2f), .75f, Layer.cubeMask);
 			for (int j = 0; j < hits.Length; j++) {
 				VoxelData hit = hits[j].GetComponent<VoxelData>();
                 if (!hit || hit.voxelType!=vd.voxelType) { continue; }
