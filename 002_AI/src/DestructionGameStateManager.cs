@@ -305,7 +305,7 @@ public static class DestructionGameStateManager
 		level.SetActive(false);
 		level.name = LEVEL_NAME;
 		levelTransform = level.transform;
-		level.layer = 24;
+		level.layer = Layer.kinematicCube;
 
 		// populate level
 		if (SaveLoadManager.isLevelGizmo)
