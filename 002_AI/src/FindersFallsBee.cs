@@ -99,8 +99,8 @@ sealed class FindersFallsBee : MonoBehaviour
   const float CAST_UPWARD_OFFSET = 4f;
   const float CAST_DOWNWARD_LENGTH = 20f;
 
-  const int TERRAIN_AND_BLOCKS_MASK = 25232896;
-  const int TERRAIN_AND_BLOCKS_AND_GROUND_BROADPHASE_MASK = 25233152;
+  const int TERRAIN_AND_BLOCKS_MASK = Layer.cubeMask;
+  const int TERRAIN_AND_BLOCKS_AND_GROUND_BROADPHASE_MASK = Layer.constructionLayersMask;
   const int TERRAIN_AND_BLOCKS_AND_OBSTACLE_BROADPHASE_MASK = 25232916;
 
   // UNITY
