@@ -11,7 +11,7 @@ public class FloaterVoxelData : VoxelData
 	{
 		base.Awake();
 		// Layer 9 is set in code, so a layer change in the prefab has no effect.
-		this.gameObject.layer = 9;
+		this.gameObject.layer = Layer.dynamicCube;
 		GetMeta().dynamics = u.VoxelDynamics.mixed;
 	}
 
