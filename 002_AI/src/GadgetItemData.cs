@@ -294,7 +294,7 @@ public class GadgetItemData : SerializedScriptableObject
 
 				PrimaryGadgetMeshPrefab.SetActive(true);
 				// Layer 5 is Unity's built-in UI layer, so only UI cameras render the preview.
-				newGameObject.SetLayer(5, includeChildren: true);
+				newGameObject.SetLayer(Layer.ui, includeChildren: true);
 				var weapon = newGameObject.GetComponent<Weapon>();
 				if(weapon != null)
 				{
@@ -355,7 +355,7 @@ public class GadgetItemData : SerializedScriptableObject
 				
 				ProjectilePrefab.SetActive(true);
 						
-				go.SetLayer(5, includeChildren: true);
+				go.SetLayer(Layer.ui, includeChildren: true);
 				Component[] components = go.GetComponents<Component>();
 				var lineRenderer = go.GetComponent<LineRenderer>();
 				
