@@ -1938,16 +1938,16 @@ public class GameStateManager : SingleMonoBehaviour<GameStateManager> {
     /// spawning inside of a block.
     /// </summary>
     public static Vector3 GetElevatedValidPosition(Vector3 pos) {
-        int playerMask = 25233152;
+        int layerMask = Layer.constructionLayersMask;
         // The overlap radius of 0.875 matches the sphere cast below.
-        var colliders = Physics.OverlapSphere(pos, 0.875f, playerMask, QueryTriggerInteraction.Ignore);
+        var colliders = Physics.OverlapSphere(pos, 0.875f, layerMask, QueryTriggerInteraction.Ignore);
 
         if (colliders.Length != 0) {
             var startY = pos;
             startY.y = 128f;
             // The cast starts at y = 128 and travels 128 units, so it reaches y = 0. If nothing is
             // hit, the original position is returned.
-            if (Physics.SphereCast(startY, 0.875f, Vector3.down, out RaycastHit hit, 128f, playerMask)) {
+            if (Physics.SphereCast(startY, 0.875f, Vector3.down, out RaycastHit hit, 128f, layerMask)) {
                 return hit.point;
             }
         }
@@ -1961,8 +1961,8 @@ public class GameStateManager : SingleMonoBehaviour<GameStateManager> {
     /// check the integrity of the new position.
     /// </summary>
     public static Vector3 GetElevatedValidPositionWithNoRaycast(Vector3 pos, float yOffset = 2f) {
-        int playerMask = 25233152;
-        var colliders = Physics.OverlapSphere(pos, 0.875f, playerMask, QueryTriggerInteraction.Ignore);
+        int layerMask = Layer.constructionLayersMask;
+        var colliders = Physics.OverlapSphere(pos, 0.875f, layerMask, QueryTriggerInteraction.Ignore);
 
         if (colliders.Length != 0) {
             pos.y += yOffset;
