@@ -17,7 +17,7 @@ public class OneWayDoorVoxel : VoxelData {
                 isBlocked = true;
             }
             else {
-                var colliders = Physics.OverlapSphere(p, 0.5f, 1 << 9 | 1 << 10 | 1 << 24);
+                var colliders = Physics.OverlapSphere(p, 0.5f, Layer.dynamicCubeMask | Layer.noPathCubeMask | Layer.kinematicCubeMask);
                 foreach (var c in colliders) {
                     var type = c.gameObject.GetVoxelType();
                     // Platforms, lava and water do not block the exit.
