@@ -186,7 +186,7 @@ public class OvermapCamera : MonoBehaviour
             RaycastHit hitResult;
 
             // Layer mask 1 hits only the Default layer, not cullingMask.
-            if (Physics.Raycast(ray, out hitResult, realDist, 1))
+            if (Physics.Raycast(ray, out hitResult, realDist, Layer.defaultMask))
             {
                 Debug.DrawLine(ray.origin, hitResult.point, Color.red);
 
