@@ -223,14 +223,14 @@ public class PaperdollView : SingleMonoBehaviour<PaperdollView>
     /// </summary>
     public void SetPaperdollAvatarLayer()
     {
-        this.curvyDoll.gameObject.SetLayer(25, true);
-        this.straightDoll.gameObject.SetLayer(25, true);
+        this.curvyDoll.gameObject.SetLayer(Layer.avatar, true);
+        this.straightDoll.gameObject.SetLayer(Layer.avatar, true);
     }
 
     public void SetPaperdollUILayer()
     {
-        this.curvyDoll.gameObject.SetLayer(5, true);
-        this.straightDoll.gameObject.SetLayer(5, true);
+        this.curvyDoll.gameObject.SetLayer(Layer.ui, true);
+        this.straightDoll.gameObject.SetLayer(Layer.ui, true);
     }
 
     /// <summary>
