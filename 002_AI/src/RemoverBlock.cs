@@ -15,7 +15,7 @@ public class RemoverBlock : VoxelData
         {
             // Every voxel hit within 2 units straight below is hidden when play starts, and then
             // the remover hides itself too.
-            RaycastHit[] hits = Physics.RaycastAll(transform.position, Vector3.down, 2f, 25232896);
+            RaycastHit[] hits = Physics.RaycastAll(transform.position, Vector3.down, 2f, Layer.cubeMask);
             foreach (RaycastHit h in hits)
             {
                 GameObject hit_go = h.collider.gameObject;
