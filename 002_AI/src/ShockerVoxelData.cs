@@ -19,7 +19,7 @@ public class ShockerVoxelData : VoxelData {
     Vector3 center = transform.position;
     // The layer mask 12288 is bits 12 and 13, so the 9-unit sphere only finds colliders on those
     // two layers.
-    Collider[] colliders = Physics.OverlapSphere(center, 9f, 12288);
+    Collider[] colliders = Physics.OverlapSphere(center, 9f, Layer.playerMask | Layer.botMask);
     var byID = lastHitBy;
     foreach (Collider c in colliders) {
       // Adding two units of up before normalizing tilts the push upward, so targets level with the
