@@ -101,7 +101,7 @@ namespace Util
                 {
                     // Clearing bit 5 removes layer 5 from both cameras while rendering; the mask
                     // is restored after each render.
-                    cam.cullingMask = mask & ~32;
+                    cam.cullingMask = mask & ~Layer.uiMask;
                 }
                 var oldFov = cam.fieldOfView;
                 var oldPosition = cam.transform.position;
@@ -178,7 +178,7 @@ namespace Util
 				deluxeTonemapper.enabled = false;
 			}
 			var cullingMask = standardCamera.cullingMask;
-			standardCamera.cullingMask = 0x1810600;
+			standardCamera.cullingMask = Layer.cubeMask;
 			standardCamera.targetTexture = cameraRenderTexture;
 			standardCamera.Render();
 			standardCamera.targetTexture = oldRT;
@@ -235,7 +235,7 @@ namespace Util
 				deluxeTonemapper.enabled = false;
 			}
 			var cullingMask = standardCamera.cullingMask;
-			standardCamera.cullingMask = 1 << 12;
+			standardCamera.cullingMask = Layer.playerMask;
 			standardCamera.targetTexture = cameraRenderTexture;
 			standardCamera.Render();
 			standardCamera.targetTexture = oldRT;
