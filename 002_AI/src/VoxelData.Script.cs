@@ -336,7 +336,7 @@ public class VoxelData : MonoBehaviour, IHandInteractable
 			// Frees blocks in a 0.25 radius one unit up, so the stack above falls too. Only level
 			// blocks are freed, and only one level deep, since SetFreeInternal does not spread
 			// further.
-			var hits = Physics.OverlapSphere(transform.position + Vector3.up * 1f, 0.25f, 16778752);
+			var hits = Physics.OverlapSphere(transform.position + Vector3.up * 1f, 0.25f, Layer.dynamicCubeMask | Layer.noPathCubeMask | Layer.kinematicCubeMask);
 			foreach (var hit in hits)
 			{
 				var above = hit.gameObject.GetComponent<VoxelData>();
