@@ -493,7 +493,7 @@ public class Weapon : MonoBehaviour
 			// more than 1 unit below the player. Projecting out the ground-normal component keeps
 			// low shots skimming along the floor instead of into it.
 			if (dotUp < 0 && dotUp > -0.825f
-			              && Physics.Raycast(bulletPosition, forward, out var hit, 24, (1 << 9) | (1 << 24))
+			              && Physics.Raycast(bulletPosition, forward, out var hit, 24, Layer.dynamicCubeMask | Layer.kinematicCubeMask)
 			              && UGen.Dot(hit.normal, pc.groundNormal) > 0.5f
 			              && Vector3.Dot(hit.point - pc.tr.position, pc.groundNormal) >= -1)
 			{
@@ -594,7 +594,7 @@ public class Weapon : MonoBehaviour
 
 				// Targets within 2 units are accepted without a line-of-sight raycast. Farther
 				// ones need a clear path on layers 8 and 24 along the assisted velocity.
-				if (!(mag > 2) || !Physics.Raycast(myC, aimVelocity, mag, (1 << 8) | (1 << 24), QueryTriggerInteraction.Ignore))
+				if (!(mag > 2) || !Physics.Raycast(myC, aimVelocity, mag, Layer.terrainMask | Layer.kinematicCubeMask, QueryTriggerInteraction.Ignore))
 				{
 					target = targetT;
 					velocity = aimVelocity;
