@@ -192,7 +192,7 @@ public class ZapGun : HandHeldWeapon
         // point and shrinking the remaining reach by the distance used plus that 1.
         do
         {
-            if (Physics.Raycast(castOrigin, shotDir, out hitInfo, maxShotDistance, 25247488, QueryTriggerInteraction.Ignore))
+            if (Physics.Raycast(castOrigin, shotDir, out hitInfo, maxShotDistance, Layer.constructionLayersMask | Layer.bulletMask | Layer.playerMask | Layer.botMask, QueryTriggerInteraction.Ignore))
             {
                 GameObject go = hitInfo.collider.gameObject;
                 if (go == owner.gameObject || u.GizoStaticHelper.IsChildOf(go, ownerGizmoObj))
@@ -223,7 +223,7 @@ public class ZapGun : HandHeldWeapon
 
             // Overlap results share a static buffer, so the count is capped by its size and the
             // buffer must not be reused before this loop ends.
-            int chainCount = Physics.OverlapSphereNonAlloc(hitInfo.point, chainRange, u.Geometry.physicsOverlapBuffer, 14336, QueryTriggerInteraction.Ignore);
+            int chainCount = Physics.OverlapSphereNonAlloc(hitInfo.point, chainRange, u.Geometry.physicsOverlapBuffer, Layer.bulletMask | Layer.playerMask | Layer.botMask, QueryTriggerInteraction.Ignore);
             // Start the line-of-sight checks 0.0625 units inside the hit surface so the first
             // collider is not hit again at distance zero.
             var point = hitInfo.point - hitInfo.normal * 0.0625f;
@@ -239,7 +239,7 @@ public class ZapGun : HandHeldWeapon
 
                 var direct = col.bounds.center - point;
                 RaycastHit hitInfo2;
-                if (Physics.Raycast(point, direct, out hitInfo2, direct.magnitude, 25247232, QueryTriggerInteraction.Ignore))
+                if (Physics.Raycast(point, direct, out hitInfo2, direct.magnitude, Layer.cubeMask | Layer.bulletMask | Layer.playerMask | Layer.botMask, QueryTriggerInteraction.Ignore))
                 {
                     // A chain target only counts when the first thing between the hit point and
                     // its bounds centre is that collider itself; any blocker cancels it.
