@@ -364,12 +364,12 @@ public class BellaRenChat : MonoBehaviour
         {
             pos.y += 4;
 
-            if (Physics.Raycast(pos, normal, out var hit, edgeDistOf3, 26281472))
+            if (Physics.Raycast(pos, normal, out var hit, edgeDistOf3, Layer.cubeMask | Layer.playspaceBoundMask))
                 pos = hit.point - hit.normal * 2;
             else
                 pos += normal * (edgeDistOf3 / normal.magnitude);
             
-            if (Physics.Raycast(pos, Vector3.down, out var hit2, 12, 26281728))
+            if (Physics.Raycast(pos, Vector3.down, out var hit2, 12, Layer.constructionLayersMask | Layer.playspaceBoundMask))
                 pos = hit2.point;
             else
                 return pos;
