@@ -653,7 +653,7 @@ namespace u
 
             var finalPosition = rayStart + dirToFriend * 3.0f;
 
-			if (Physics.Raycast(rayStart, dirToFriend, out RaycastHit hit, 3.0f, 25233152))
+			if (Physics.Raycast(rayStart, dirToFriend, out RaycastHit hit, 3.0f, Layer.constructionLayersMask))
             {
                 finalPosition = hit.point;
             }
