@@ -139,7 +139,7 @@ public class BowlingManager : MonoBehaviour
 
                     if (anyBallHitByLocalPlayer)
                     {
-                        u.SocialServer.Send(new ChatMessageData(-1, 0,
+                        u.SocialServer.Send(new ChatMessageData(UI.Systems.Social.Chat.Chat.chatIdCommons, 0,
                             LoginManager.UniqueID(), "*SPECIALMESSAGE*" + LoginManager.player.name + " got a " + strikeOrSpare,
                             null, null, false, System.DateTime.UtcNow, false, 255));
                     }

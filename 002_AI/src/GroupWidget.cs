@@ -140,7 +140,7 @@ internal sealed class GroupWidget : HUDBehaviour<GroupWidget>
     }
     private void Created(PlayerParty party)
     {
-        SingleWindow<UI.Systems.Social.Chat.ChatManager>.instance.SelectChat(-1024); // the party chat
+        SingleWindow<UI.Systems.Social.Chat.ChatManager>.instance.SelectChat(UI.Systems.Social.Chat.Chat.chatIdParty); // the party chat
         SingleWindow<UI.Systems.Social.Chat.ChatManager>.instance.contextualChatWidget.Refresh();
     }
 

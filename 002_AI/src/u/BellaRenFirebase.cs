@@ -451,7 +451,7 @@ public static class BellaRenFirebase
     {
         if (e.DatabaseError != null || !(e.Snapshot.Value is Dictionary<string, object> m)) return;
         var sent = new DateTime(m.TryGetValue("ts", out var ts) ? Convert.ToInt64(ts) : 0, DateTimeKind.Utc);
-        var data = new ChatMessageData(-1, m.TryGetValue("s", out var s) ? Convert.ToInt32(s) : 0, e.Snapshot.Key,
+        var data = new ChatMessageData(UI.Systems.Social.Chat.Chat.chatIdCommons, m.TryGetValue("s", out var s) ? Convert.ToInt32(s) : 0, e.Snapshot.Key,
             m.TryGetValue("t", out var t) ? t as string ?? "" : "", new List<ChatMessageData.Reaction>(), new List<int>(),
             m.TryGetValue("a", out var a) && a is bool admin && admin, sent, sent < roomChatSubscribedAt,
             m.TryGetValue("f", out var f) ? Convert.ToByte(f) : byte.MaxValue);

@@ -103,7 +103,7 @@ namespace u
 
         internal static void Send(ChatMessageData message)
         {
-            if (message.chatId == -1)
+            if (message.chatId == Chat.chatIdCommons)
             {
                 BellaRenFirebase.Send(message);
 

@@ -749,7 +749,7 @@ namespace UI.Systems.Social
             
             // The timestamp is read as DateTime ticks, and sender 0 is treated as a system
             // message.
-            var messageData = new ChatMessageData(-1024, 
+            var messageData = new ChatMessageData(Chat.Chat.chatIdParty, 
                 fm.senderId,
                 fm.firebaseMessageId,
                 fm.text,

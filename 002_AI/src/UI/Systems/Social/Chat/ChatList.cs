@@ -35,7 +35,7 @@ namespace UI.Systems.Social.Chat
 		private List<ChatListItem> _chatListItems = new List<ChatListItem>();
 		private ChatListItem _selectedChatListItem;
 
-		internal int SelectedChat => _selectedChatListItem == null ? -2048 : _selectedChatListItem.chatId;
+		internal int SelectedChat => _selectedChatListItem == null ? Chat.chatIdNull : _selectedChatListItem.chatId;
 
 		internal void OutboundMessage(ChatMessageData chatMessageData)
 		{
@@ -98,7 +98,7 @@ namespace UI.Systems.Social.Chat
 
 		private Chat GetChatPrefabById(int _id)
 		{
-			var id = Chat.IsChatIdCommons(_id) || _id == -1024
+			var id = Chat.IsChatIdCommons(_id) || _id == Chat.chatIdParty
 				? "commons"
 				: null;
 			return _prefabs.chatById.Find(i => i.id == id).chat;

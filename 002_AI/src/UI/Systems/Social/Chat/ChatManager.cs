@@ -111,11 +111,11 @@ namespace UI.Systems.Social.Chat
 				UGen.GALogTimedEvent("SocialExitCommons", "SocialEnterCommons");
 			}
 			_components.chatList.DeselectAll();
-			if (instance.SelectedChat == -1024)
+			if (instance.SelectedChat == Chat.chatIdParty)
 			{
 				GroupChatExitAnalytics();
 			}
-			else if (instance.SelectedChat == -1)
+			else if (instance.SelectedChat == Chat.chatIdCommons)
 			{
 				UGen.GALogTimedEventByOutpostType("ChatExitCommons", "ChatEnterCommons", OvermapOutpostType.Commons);
 			}
@@ -182,7 +182,7 @@ namespace UI.Systems.Social.Chat
 		{
 			switch (chatId)
 			{
-				case -1:
+				case Chat.chatIdCommons:
 					if (!generalChat)
 					{
 						GroupChatExitAnalytics();
@@ -191,7 +191,7 @@ namespace UI.Systems.Social.Chat
 					_components.groupTabBackgroundGraphic.color = _data.unselectedTabColor;
 					generalChat = true;
 					break;
-				case -1024:
+				case Chat.chatIdParty:
 					if (generalChat)
 					{
 						if (UGen.GetEventTime("ChatEnterCommons", true) > 0)
@@ -220,7 +220,7 @@ namespace UI.Systems.Social.Chat
 			}
 			else
 			{
-				if (chatId == -1)
+				if (chatId == Chat.chatIdCommons)
                 {
 					UGen.GALogEventByOutpostType("ChatEnterCommons", OvermapOutpostType.Commons);
 				}
@@ -306,7 +306,7 @@ namespace UI.Systems.Social.Chat
 			ChatMessageData chatMessageData;
 			if (local)
 			{
-				chatMessageData = new ChatMessageData(-1, 0, "", text, new List<ChatMessageData.Reaction>(),
+				chatMessageData = new ChatMessageData(Chat.chatIdCommons, 0, "", text, new List<ChatMessageData.Reaction>(),
 					new List<int>(), false, System.DateTime.UtcNow, false);
 				chatMessageData.special = true;
 				InboundMessage(chatMessageData);
@@ -314,7 +314,7 @@ namespace UI.Systems.Social.Chat
 			else
 			{
 				text = SPECIAL_MESSAGE_STRING + text;
-				chatMessageData = new ChatMessageData(-1, 0, "", text, new List<ChatMessageData.Reaction>(),
+				chatMessageData = new ChatMessageData(Chat.chatIdCommons, 0, "", text, new List<ChatMessageData.Reaction>(),
 					new List<int>(), false, System.DateTime.UtcNow, false);
 				OutboundMessage(chatMessageData);
 			}
@@ -352,7 +352,7 @@ namespace UI.Systems.Social.Chat
 
 		internal void LogPartyMessage(string text)
 		{
-			var chatMessageData = new ChatMessageData(-1024, 0, "", text, new List<ChatMessageData.Reaction>(),
+			var chatMessageData = new ChatMessageData(Chat.chatIdParty, 0, "", text, new List<ChatMessageData.Reaction>(),
 				new List<int>(), false, System.DateTime.UtcNow, false);
 			chatMessageData.special = true;
 			InboundMessage(chatMessageData);
@@ -360,12 +360,12 @@ namespace UI.Systems.Social.Chat
 
 		internal Chat GetGeneralChat()
 		{
-			return _components.chatList.Find(-1)?.siblingChat;
+			return _components.chatList.Find(Chat.chatIdCommons)?.siblingChat;
 		}
 
 		internal Chat GetPartyChat()
 		{
-			return _components.chatList.Find(-1024)?.siblingChat;
+			return _components.chatList.Find(Chat.chatIdParty)?.siblingChat;
 		}
 
 		internal string GetChatLog(int chatId, bool formatHTML)
@@ -398,7 +398,7 @@ namespace UI.Systems.Social.Chat
 
 		internal void RecallCommonsMessage(string messageId)
         {
-			var chatMessageData = new ChatMessageData(-1, 0, "", 
+			var chatMessageData = new ChatMessageData(Chat.chatIdCommons, 0, "", 
 				string.Format("{0},{1},{2}", RECALL_MESSAGE_STRING, -1, messageId), new List<ChatMessageData.Reaction>(),
 				new List<int>(), LoginManager.isAdmin, System.DateTime.UtcNow, false);
 			OutboundMessage(chatMessageData);
@@ -406,16 +406,16 @@ namespace UI.Systems.Social.Chat
 
 		public void UE_GeneralChat()
 		{
-			if (SingleWindow<ChatManager>.instance.SelectedChat != -1)
+			if (SingleWindow<ChatManager>.instance.SelectedChat != Chat.chatIdCommons)
 			{
 				UGen.GALogEventByOutpostType("ChatEnterCommons", OvermapOutpostType.Commons);
 			}
-			SelectChat(-1);
+			SelectChat(Chat.chatIdCommons);
 		}
 
 		public void UE_GroupChat()
 		{
-			if (SingleWindow<ChatManager>.instance.SelectedChat != -1024)
+			if (SingleWindow<ChatManager>.instance.SelectedChat != Chat.chatIdParty)
 			{
 				GroupChatAnalytics();
 			}
@@ -423,7 +423,7 @@ namespace UI.Systems.Social.Chat
 		}
 		private void GroupChat()
 		{
-			SelectChat(-1024);
+			SelectChat(Chat.chatIdParty);
 		}
 		private void GroupChatAnalytics()
 		{
