@@ -1635,7 +1635,7 @@ public sealed class AiWander : PlayerOrAi, IPunObservable, IHandInteractable, IP
     [PunRPC]
     public void SetOnFire(int attackerPlayerId, float damagePerSecond, float effectDuration)
     {
-        if (attackerPlayerId != -1)
+        if (attackerPlayerId != PlayerOrAi.playerIdInvalid)
         {
             lastHitBy = attackerPlayerId;
         }
@@ -1787,7 +1787,7 @@ public sealed class AiWander : PlayerOrAi, IPunObservable, IHandInteractable, IP
             {
                 ProcessCollisionWithVoxel(collision, vd);
             }
-            if (vd.lastHitBy != -1)
+            if (vd.lastHitBy != PlayerOrAi.playerIdInvalid)
             {
                 SetLastHitBy(vd.lastHitBy);
             }
@@ -2108,7 +2108,7 @@ public sealed class AiWander : PlayerOrAi, IPunObservable, IHandInteractable, IP
         int id;
         do
         {
-            id = -100 - UnityEngine.Random.Range(1, 268435455);
+            id = PlayerOrAi.playerIdAIStart - UnityEngine.Random.Range(1, 268435455);
         }
         while (allAis.Find(ai => ai.id == id));
         return PhotonNetwork.Instantiate(prefabName, position, q, 0, new object[]

@@ -207,7 +207,7 @@ internal sealed class BackyardBrawlMiniGame : MiniGameS<BackyardBrawlMiniGame>
             SaveLoadManager.KillDeployedGizmos();
             // Lethal damage ends the local player's run; gizmos are cleared first so none outlive
             // the round.
-            PlayerCharacter.localInstance.TakeDamage(int.MaxValue, -1, WeaponFamily.none, false, Damage.Type.fire);
+            PlayerCharacter.localInstance.TakeDamage(int.MaxValue, PlayerOrAi.playerIdInvalid, WeaponFamily.none, false, Damage.Type.fire);
         }
 
         if (SingleModalContent<DialogBox>.instance.isOpen)

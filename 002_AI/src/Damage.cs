@@ -36,13 +36,13 @@ public static class Damage
     public static bool IsPlayer(int playerId)
     {
         // Non-negative ids are players.
-        return playerId >= 0;
+        return playerId >= PlayerOrAi.playerIdPlayerStart;
     }
 
     public static bool IsPlayerOrAi(int playerId)
     {
         // Ids of -100 and below are AI; ids from -99 to -1 are neither player nor AI.
-        return playerId >= 0 || playerId <= -100;
+        return playerId >= PlayerOrAi.playerIdPlayerStart || playerId <= PlayerOrAi.playerIdAIStart;
     }
     
     public static bool IsBouncy(this Collider cld)

@@ -38,7 +38,7 @@ public class FloatingText : MonoBehaviour
 
         // -1 credits no one, -2 credits the local player, and any other id is looked up; points
         // are credited before the popup even if none shows.
-        if (playerId != -1)
+        if (playerId != PlayerOrAi.playerIdInvalid)
         {
             PlayerOrAi player = playerId == -2 ? PlayerCharacter.localInstance : PlayerOrAi.GetFromPlayerId(playerId);
             if (player)

@@ -186,7 +186,7 @@ public class KillFeedElement : MonoBehaviour
 	{
 		// An id of -3 stands for lava: the name and lava sprite replace the player, so the player
 		// may be null here.
-		bool damagedByLava = (id == -3);
+		bool damagedByLava = (id == PlayerOrAi.playerIdLava);
 		string playerName = damagedByLava ? "Lava" : (player != null ? player.GetName() : string.Empty);
 		text.text = playerName;
 

@@ -15,7 +15,7 @@ public class PoisonVoxel : VoxelData
         if (Layer.IsLayerPlayer(go))
         {
             PlayerCharacter player = go.GetComponent<PlayerCharacter>();
-            player.TakeDamage(16384, -3, WeaponFamily.none, true, Damage.Type.physical);
+            player.TakeDamage(16384, PlayerOrAi.playerIdLava, WeaponFamily.none, true, Damage.Type.physical);
             player.CmdPlaySound("lavaDeath", player.tr.position);
             return;
         }
@@ -25,7 +25,7 @@ public class PoisonVoxel : VoxelData
         Rigidbody effectiveRigidbody = GizoStaticHelper.GetEffectiveRigidBody(go);
         if (effectiveRigidbody != null && effectiveRigidbody.GetComponent<Gizmo>())
         {
-            go.GetComponent<Gizmo>().TakeDamage(16384, -3, WeaponFamily.none, true, Damage.Type.fire);
+            go.GetComponent<Gizmo>().TakeDamage(16384, PlayerOrAi.playerIdLava, WeaponFamily.none, true, Damage.Type.fire);
             return;
         }
 

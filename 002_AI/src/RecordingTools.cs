@@ -245,11 +245,11 @@ public class RecordingTools : SingleMonoBehaviour<RecordingTools>
 
             if ( lpc.isInGizmo )
             {
-                lpc.GetGizmo().TakeDamage( 50, -3, WeaponFamily.none, false, Damage.Type.fire );
+                lpc.GetGizmo().TakeDamage( 50, PlayerOrAi.playerIdLava, WeaponFamily.none, false, Damage.Type.fire );
             }
             else
             {
-                lpc.TakeDamage( 50, -3, WeaponFamily.none, true, Damage.Type.physical );
+                lpc.TakeDamage( 50, PlayerOrAi.playerIdLava, WeaponFamily.none, true, Damage.Type.physical );
             }
         }
     }

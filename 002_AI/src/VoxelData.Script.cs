@@ -22,7 +22,7 @@ public class VoxelData : MonoBehaviour, IHandInteractable
 	public int creatorUgid = -1;
 
 	[System.NonSerialized]
-	public int lastHitBy = -1;
+	public int lastHitBy = PlayerOrAi.playerIdInvalid;
 
 	public const VoxelType outOfRangePlaceholder = VoxelType.blockBlue;
 
@@ -346,7 +346,7 @@ public class VoxelData : MonoBehaviour, IHandInteractable
 				}
 				// Passes the hitter up, so a kill from the falling blocks is credited to the same
 				// player.
-				if (lastHitBy != -1)
+				if (lastHitBy != PlayerOrAi.playerIdInvalid)
 				{
 					above.lastHitBy = lastHitBy;
 				}
@@ -549,7 +549,7 @@ public class VoxelData : MonoBehaviour, IHandInteractable
 					doDefaultTakeDamage = false;
 					isBullet = true;
 				}
-				else if(lastHitBy != -1 && lastHitBy != player.playerId && !Team.IsPhotonPlayerIdFriendlyFire(player.team, lastHitBy))
+				else if(lastHitBy != PlayerOrAi.playerIdInvalid && lastHitBy != player.playerId && !Team.IsPhotonPlayerIdFriendlyFire(player.team, lastHitBy))
 				{ // getting hit by enemy thrown blocks
 					var theRb = GetEffectiveRigidBody();
 					if (theRb)
@@ -696,7 +696,7 @@ public class VoxelData : MonoBehaviour, IHandInteractable
 				ScoreManager.CheckVictoryConditions();
 			}
 		}
-		if (ScoreManager.isRampage && lastHitBy != -1)
+		if (ScoreManager.isRampage && lastHitBy != PlayerOrAi.playerIdInvalid)
 		{
 			var poa = PlayerOrAi.GetFromPlayerId(lastHitBy);
 			if (poa)

@@ -107,7 +107,7 @@ namespace MiniGame
          pc.SetInfectionMaterial( true );
          
          // An infection with no source (the roulette's pick) is announced too, with a null source.
-         if ( sourcePlayerId == -1 )
+         if ( sourcePlayerId == PlayerOrAi.playerIdInvalid )
          {
             onInfected?.Invoke( null, pc );
          }

@@ -51,7 +51,7 @@ namespace AI.Core {
             do {
                 // Ids are always -101 or lower, which keeps them apart from non-negative ids. The
                 // loop redraws until the id is not already used in allAis.
-                id = -100 - UnityEngine.Random.Range(1, 268435455);
+                id = PlayerOrAi.playerIdAIStart - UnityEngine.Random.Range(1, 268435455);
             } while (allAis.Find(ai => ai.id == id));
             
             
@@ -80,7 +80,7 @@ namespace AI.Core {
             byte nameId = (byte)UnityEngine.Random.Range(0, names.Length);
             int id;
             do {
-                id = -100 - UnityEngine.Random.Range(1, 268435455);
+                id = PlayerOrAi.playerIdAIStart - UnityEngine.Random.Range(1, 268435455);
             } while (allAis.Find(ai => ai.id == id));
             
             // Payload order is team, name index, id; readers of the instantiation data depend on
