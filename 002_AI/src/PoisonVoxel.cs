@@ -15,7 +15,7 @@ public class PoisonVoxel : VoxelData
         if (Layer.IsLayerPlayer(go))
         {
             PlayerCharacter player = go.GetComponent<PlayerCharacter>();
-            player.TakeDamage(16384, PlayerOrAi.playerIdLava, WeaponFamily.none, true, Damage.Type.physical);
+            player.TakeDamage(Damage.killDamage, PlayerOrAi.playerIdLava, WeaponFamily.none, true, Damage.Type.physical);
             player.CmdPlaySound("lavaDeath", player.tr.position);
             return;
         }
@@ -25,13 +25,13 @@ public class PoisonVoxel : VoxelData
         Rigidbody effectiveRigidbody = GizoStaticHelper.GetEffectiveRigidBody(go);
         if (effectiveRigidbody != null && effectiveRigidbody.GetComponent<Gizmo>())
         {
-            go.GetComponent<Gizmo>().TakeDamage(16384, PlayerOrAi.playerIdLava, WeaponFamily.none, true, Damage.Type.fire);
+            go.GetComponent<Gizmo>().TakeDamage(Damage.killDamage, PlayerOrAi.playerIdLava, WeaponFamily.none, true, Damage.Type.fire);
             return;
         }
 
         if (Layer.IsLayerBot(go))
         {
-            go.GetComponent<AiWander>().TakeDamage(16384, WeaponId.bazooka);
+            go.GetComponent<AiWander>().TakeDamage(Damage.killDamage, WeaponId.bazooka);
         }
     }
 }

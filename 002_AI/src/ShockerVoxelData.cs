@@ -37,7 +37,7 @@ public class ShockerVoxelData : VoxelData {
             !component.IsProtectedByFlag(normalized, center)) {
           // The damage value is far above normal amounts so the hit is meant to kill, with
           // friendly fire and flag protection checked first.
-          component.TakeDamage(16384f, lastHitBy, WeaponFamily.none, true, Damage.Type.physical);
+          component.TakeDamage(Damage.killDamage, lastHitBy, WeaponFamily.none, true, Damage.Type.physical);
           // Only the client that destroyed the block shows the floating score, and never for a hit
           // on its own character.
           if (byID == PhotonNetwork.LocalPlayer.ActorNumber && component.photonView.OwnerActorNr != byID) {
