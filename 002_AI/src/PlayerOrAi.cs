@@ -554,7 +554,7 @@ public abstract partial class PlayerOrAi : PhotonMonoBehaviour {
         byte winningTeam = team;
         switch ( finishedSelection ) {
             case FinishedSelection.everyoneLost:
-                winningTeam = 255;
+                winningTeam = ScoreManager.winningTeamNone;
                 break;
             case FinishedSelection.everyoneWon:
                 winningTeam = PlayerCharacter.localInstance.team;
@@ -563,7 +563,7 @@ public abstract partial class PlayerOrAi : PhotonMonoBehaviour {
                 winningTeam = team;
                 break;
             case FinishedSelection.iLost:
-                winningTeam = 255;
+                winningTeam = ScoreManager.winningTeamNone;
                 break;
         }
 
@@ -1728,7 +1728,7 @@ public abstract partial class PlayerOrAi : PhotonMonoBehaviour {
     const int animationBits = 4;
     internal const byte eventAnimationIdWave = 0, eventAnimationIdThumbsUp = 1, eventAnimationIdNone = 255;
     internal readonly static int[] eventAnimations = new[]{ animIdWave, animIdThumbsUp };
-    protected byte eventAnimationIdPending = 255;
+    protected byte eventAnimationIdPending = eventAnimationIdNone;
 
     #endregion
 

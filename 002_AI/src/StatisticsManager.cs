@@ -209,7 +209,7 @@ public class StatisticsManager : SingleMonoBehaviour<StatisticsManager> {
 
         // 255 is used as the "no winning team" value and yields an empty winner array instead of a
         // one-element one.
-        if (winningTeam != 255) {
+        if (winningTeam != ScoreManager.winningTeamNone) {
             summary.winner = new int[] { winningTeam };
         }
         else {
@@ -279,7 +279,7 @@ public class StatisticsManager : SingleMonoBehaviour<StatisticsManager> {
         string matchSummary = "";
         // 254 marks a construction session: only the player count is sent, with no winner, teams
         // or scores.
-        if (winningTeam == 254) {
+        if (winningTeam == ScoreManager.winningTeamConstruction) {
             SummaryGameMatchConstruction summary;
             summary.players = PhotonNetwork.CurrentRoom.PlayerCount;
             matchSummary = JsonUtility.ToJson(summary);

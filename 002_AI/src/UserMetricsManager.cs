@@ -289,7 +289,7 @@ public static class UserMetricsManager {
 	/// Closes a match or lobby visit. It does nothing if no start was recorded, so calling it twice
 	/// is harmless. The default winningTeam of 255 means no team was given.
 	/// </summary>
-	public static void UserCompletedDestruction(LevelResult result, byte winningTeam=255) {
+	public static void UserCompletedDestruction(LevelResult result, byte winningTeam=ScoreManager.winningTeamNone) {
 		if(destructionStartTime == 0) { return; }
 
 		float matchDuration = Time.time - destructionStartTime;
