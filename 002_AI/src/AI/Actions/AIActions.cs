@@ -373,7 +373,7 @@ namespace AI.Actions
             force.y += force.magnitude * 0.25f;
             force.Normalize();
             force *= 36f;
-            gizmo.photonView.RPC("RPCGizmoHitByMelee", RpcTarget.All, false, force, boomForce, attackerID, 100f, (byte) 255);
+            gizmo.photonView.RPC("RPCGizmoHitByMelee", RpcTarget.All, false, force, boomForce, attackerID, 100f, Team.teamIDInvalid);
         }
         
         private bool ComputeTargetPosition(BehaviorTreeContext context, PlayerOrAi targetPlayer, 
