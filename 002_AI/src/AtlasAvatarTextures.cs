@@ -28,7 +28,7 @@ public class AtlasAvatarTextures : MonoBehaviour
     private const int maxAtlasSizeDiffuse = 512;
     private const int maxAtlasSizeMask = 256;
 
-    private const int partCount = 11;
+    private const int partCount = AvatarOutfitData.partCount;
 
     /// <summary>
     /// Drops every cached entry except one whose first 58 appearance bytes equal
@@ -48,7 +48,7 @@ public class AtlasAvatarTextures : MonoBehaviour
             var oldData = cache[i].appearance;
             // OR-ing the byte differences leaves zero only if all 58 bytes match; a shorter
             // appearance array would throw here.
-            for (int d = 0; d < 58; d++) appearanceDiff |= (byte)(oldData[d] - LoginManager.appearance[d]);
+            for (int d = 0; d < AvatarOutfitData.byteCount; d++) appearanceDiff |= (byte)(oldData[d] - LoginManager.appearance[d]);
             if (appearanceDiff == 0) last = cache[i];
             else
             {

@@ -444,7 +444,7 @@ public class CatalogDisplay : MonoBehaviour
 		List<int> ids = new List<int>();
 		// Collects the worn item id for each of the first 11 doll parts; duplicates are possible
 		// and Contains only checks presence.
-		for (int i = 0; i < 11; i++)
+		for (int i = 0; i < AvatarOutfitData.partCount; i++)
 		{
 			ids.Add(SingleMonoBehaviourAuto<SalonController>.instance.GetItemWithMeshData((DollParts)i).LookupData.FriendlyId);
 		}

@@ -532,7 +532,7 @@ public class EndOfMatchReward : MonoBehaviour
     {
         // The first appearance value picks the body: 1 means the male paperdoll, anything else the
         // female one.
-        bool maleAvatar = LoginManager.appearance[0] == 1;
+        bool maleAvatar = LoginManager.appearance[AvatarOutfitData.bodyTypeOffset] == 1;
         _components.playerAvatar.gameObject.SetActive (false);
         _components.playerAvatarFemale.gameObject.SetActive (false);
         PaperdollBody targetPaperdoll = maleAvatar ? _components.playerAvatar : _components.playerAvatarFemale;

@@ -99,16 +99,16 @@ public class PlayerAvatar : MonoBehaviour
         var appearance = this.appearance;
         if (appearance == null)
             return;
-        var glove = appearance[0];
-        var jumpsuitId = appearance[45];
+        var glove = appearance[AvatarOutfitData.bodyTypeOffset];
+        var jumpsuitId = appearance[AvatarOutfitData.skinColorOffset];
 
         var defaultAvatar = new AvatarOutfitData(null, appearance);
 
-        for (int i = 0; i < 11; i++)
+        for (int i = 0; i < AvatarOutfitData.partCount; i++)
         {
             // Part i reads bytes 2i+1 and 2i+2; for example bytes 0x05 and 0x80 give 0x8005, which
             // is concealed with item id 5.
-            var itemId = appearance[i * 2 + 1] + (appearance[i * 2 + 1 + 1] << 8);
+            var itemId = appearance[i * 2 + AvatarOutfitData.itemOffset] + (appearance[i * 2 + AvatarOutfitData.itemOffset + 1] << 8);
             bool concealed = false;
             if ((itemId & 0x8000) != 0)
             {
@@ -162,8 +162,8 @@ public class PlayerAvatar : MonoBehaviour
             // Assigning material creates a per-renderer instance, so the dye colours set below
             // affect only this avatar.
             meshes[i].material = mm_pair.material;
-            meshes[i].material.SetColor(MaterialProp.PrimaryDye, DyeItemManager.GetItem(appearance[23 + i]).color);
-            meshes[i].material.SetColor(MaterialProp.TeamColor, DyeItemManager.GetItem(appearance[34 + i]).color);
+            meshes[i].material.SetColor(MaterialProp.PrimaryDye, DyeItemManager.GetItem(appearance[AvatarOutfitData.primaryDyeOffset + i]).color);
+            meshes[i].material.SetColor(MaterialProp.TeamColor, DyeItemManager.GetItem(appearance[AvatarOutfitData.teamDyeOffset + i]).color);
             meshes[i].material.SetColor(MaterialProp.SkinColor, DyeItemManager.GetItem(jumpsuitId).color);
         }
     }

@@ -480,7 +480,7 @@ public class PurchasableDisplay : MonoBehaviour
     {
         // The first byte of the login appearance data is compared with Gender.Male. Any other
         // value selects the female body.
-        bool isMale = LoginManager.appearance[0] == (byte)Gender.Male;
+        bool isMale = LoginManager.appearance[AvatarOutfitData.bodyTypeOffset] == (byte)Gender.Male;
         playerAvatar.gameObject.SetActive(false);
         playerAvatarFemale.gameObject.SetActive(false);
         PaperdollBody paperdoll = isMale ? playerAvatar : playerAvatarFemale;

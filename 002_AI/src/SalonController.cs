@@ -52,23 +52,23 @@ public class SalonController : SingleMonoBehaviourAuto<SalonController>
     /// Per-part arrays are sized 11 and indexed by (int)DollParts, so every part value must stay
     /// below 11.
     /// </summary>
-    AvatarItemLookupData[] avatarItems => m_avatarItems ?? (m_avatarItems = new AvatarItemLookupData[11]);
+    AvatarItemLookupData[] avatarItems => m_avatarItems ?? (m_avatarItems = new AvatarItemLookupData[AvatarOutfitData.partCount]);
     AvatarItemLookupData[] m_avatarItems = null;
 
     /// <summary>
     /// The setter replaces the array with whatever length the caller gives; SetAlt checks bounds
     /// but GetAlt does not.
     /// </summary>
-    int[] altIds { get => m_altIds ?? (m_altIds = new int[11]); set => m_altIds = value; }
+    int[] altIds { get => m_altIds ?? (m_altIds = new int[AvatarOutfitData.partCount]); set => m_altIds = value; }
     int[] m_altIds = null;
 
     DyeItemData skinColor;
     DyeItemData hairDye;
 
-    DyeItemData[] primaryDyes => m_primaryDyes ?? (m_primaryDyes = new DyeItemData[11]);
+    DyeItemData[] primaryDyes => m_primaryDyes ?? (m_primaryDyes = new DyeItemData[AvatarOutfitData.partCount]);
     DyeItemData[] m_primaryDyes = null;   // replaces hard-coded direct primary dye access across many areas
 
-    DyeItemData[] teamDyes => m_teamDyes ?? (m_teamDyes = new DyeItemData[11]);
+    DyeItemData[] teamDyes => m_teamDyes ?? (m_teamDyes = new DyeItemData[AvatarOutfitData.partCount]);
     DyeItemData[] m_teamDyes = null;   // replaces hard-coded direct team dye access across many areas
 
     AvatarItemData[] cachedOutfit = null;

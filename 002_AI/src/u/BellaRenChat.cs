@@ -201,7 +201,7 @@ public class BellaRenChat : MonoBehaviour
                     return;
 
                 // A nonzero first appearance byte picks the female prefab.
-                var go = Instantiate(pi.appearance[0] != 0 ? femaleProxyPrefab : maleProxyPrefab);
+                var go = Instantiate(pi.appearance[AvatarOutfitData.bodyTypeOffset] != 0 ? femaleProxyPrefab : maleProxyPrefab);
                 go.SetActive(true);
                 
                 proxy = go.GetComponent<AvatarProxy>();

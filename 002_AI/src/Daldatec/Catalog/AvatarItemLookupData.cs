@@ -212,7 +212,7 @@ namespace Daldatec.Catalog
         public static int[] GetDefaultAlts()
         {
             // Every part starts with alternate 0.
-            return new int[11];
+            return new int[AvatarOutfitData.partCount];
         }
 
         public static int[] GetDefaultPrimaryDyeIds(int[] items)
