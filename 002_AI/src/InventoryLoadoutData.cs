@@ -18,14 +18,14 @@ public class InventoryGadgetLoadoutData : InventoryLoadoutData<string>
     /// </summary>
     public static GadgetRecord[] ConvertToGadgetRecords(InventoryLoadoutRecord record)
     {
-        var convertedRecords = new GadgetRecord[3];
+        var convertedRecords = new GadgetRecord[InventoryManager.DefaultLoadoutSize];
 
         convertedRecords = record.objects?.Select(item =>
         {
             return InventoryManager.GetGadgetRecordByFriendlyId(item);
         }).WhereNotNull().ToArray();
 
-        return (convertedRecords ?? new GadgetRecord[0]).Take(3).ToArray();
+        return (convertedRecords ?? new GadgetRecord[0]).Take(InventoryManager.DefaultLoadoutSize).ToArray();
     }
 }
 
@@ -38,7 +38,7 @@ public class InventoryGizmoLoadoutData : InventoryLoadoutData<int>
     /// </summary>
     public static GizmoRecord[] ConvertToGizmoRecords(InventoryLoadoutRecord record)
     {
-        var convertedRecords = new GizmoRecord[3];
+        var convertedRecords = new GizmoRecord[InventoryManager.DefaultLoadoutSize];
 
         convertedRecords = (record.objects ?? Enumerable.Empty<string>())
             .Select(item => 
@@ -57,6 +57,6 @@ public class InventoryGizmoLoadoutData : InventoryLoadoutData<int>
                 return InventoryManager.GetGizmoRecordById(item);
             }).WhereNotNull().ToArray();
 
-        return convertedRecords.Take(3).ToArray();
+        return convertedRecords.Take(InventoryManager.DefaultLoadoutSize).ToArray();
     }
 }

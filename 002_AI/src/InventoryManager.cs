@@ -44,9 +44,9 @@ public class InventoryManager
     private static int[] GizmoLoadoutIds = null;
 
     [NonSerialized]
-    private static GadgetRecord[] currentGadgetLoadout = new GadgetRecord[3];
+    private static GadgetRecord[] currentGadgetLoadout = new GadgetRecord[DefaultLoadoutSize];
     [NonSerialized]
-    private static GizmoRecord[] currentGizmoLoadout = new GizmoRecord[3];
+    private static GizmoRecord[] currentGizmoLoadout = new GizmoRecord[DefaultLoadoutSize];
     [NonSerialized]
     public static bool IsGoingToVendingMachine = false;
     [NonSerialized]
@@ -301,7 +301,7 @@ public class InventoryManager
         {
             yield return null;
         }
-        GadgetRecord[] loadout = new GadgetRecord[3];
+        GadgetRecord[] loadout = new GadgetRecord[DefaultLoadoutSize];
         loadout[0] = GadgetRecordCache[1];
         loadout[1] = GadgetRecordCache[0];
         currentGadgetLoadoutId = 1;
@@ -320,7 +320,7 @@ public class InventoryManager
                 // The server loadout replaces the three-slot default with at most three records.
                 // Ids that match no cached gadget are dropped, so the array can be shorter than
                 // three and can be empty.
-                loadout = serverRecords.Take(3).ToArray();
+                loadout = serverRecords.Take(DefaultLoadoutSize).ToArray();
                 currentGadgetLoadoutId = serverLoadout.loadout;
             }
         }
@@ -376,7 +376,7 @@ public class InventoryManager
         {
             yield return null;
         }
-        GizmoRecord[] loadout = new GizmoRecord[3];
+        GizmoRecord[] loadout = new GizmoRecord[DefaultLoadoutSize];
         loadout[0] = GizmoRecordCache[0];
         currentGizmoLoadoutId = 1;
         if (CollectionEx.IsGreaterThanZero(GizmoRecordCache) && !UGen.IsNullOrEmpty(records))
@@ -391,7 +391,7 @@ public class InventoryManager
                     .Select(item => GetGizmoRecordById(item))
                     .Where(item => item != null)
                     .ToArray();
-                loadout = serverRecords.Take(3).ToArray();
+                loadout = serverRecords.Take(DefaultLoadoutSize).ToArray();
                 currentGizmoLoadoutId = serverLoadout.loadout;
             }
         }
@@ -425,7 +425,7 @@ public class InventoryManager
 
     public static void UpdateCurrentGadgetLoadout(GadgetRecord[] newGadgetRecords)
     {
-        CollectionEx.For(newGadgetRecords.Take(3).ToList(), (int index, GadgetRecord item) =>
+        CollectionEx.For(newGadgetRecords.Take(DefaultLoadoutSize).ToList(), (int index, GadgetRecord item) =>
         {
             UpdateCurrentGadgetLoadout(index, item);
         });
@@ -435,7 +435,7 @@ public class InventoryManager
     {
         // Takes at most three records, which matches the three-slot backing array. Each record is
         // read back from the source array by the same index.
-        List<GizmoRecord> records = newGizmoRecords.Take(3).ToList();
+        List<GizmoRecord> records = newGizmoRecords.Take(DefaultLoadoutSize).ToList();
         for (int i = 0; i < records.Count; i++)
         {
             UpdateCurrentGizmoLoadout(i, newGizmoRecords[i]);
