@@ -339,7 +339,7 @@ public sealed class AiWander : PlayerOrAi, IPunObservable, IHandInteractable, IP
         name = GetName();
 
 
-        gizmoMeter = 100;
+        gizmoMeter = gizmoMeterMax;
 
         PathUpdateManager.TouchPaths();
 
@@ -1014,7 +1014,7 @@ public sealed class AiWander : PlayerOrAi, IPunObservable, IHandInteractable, IP
                     ResetIdleTimeout();
                     lastPosition = pos;
 
-                    if(gizmoMeter == 100 && !isInGizmo && !pendingGizmoDeploy)
+                    if(gizmoMeter == gizmoMeterMax && !isInGizmo && !pendingGizmoDeploy)
                     {
                         DeployGizmo();
                     }
