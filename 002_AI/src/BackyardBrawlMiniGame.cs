@@ -168,7 +168,7 @@ internal sealed class BackyardBrawlMiniGame : MiniGameS<BackyardBrawlMiniGame>
 
         GadgetLoadoutTray.instance.EquipCurrentWeapon();
         PlayerCharacter.localInstance.WeaponReload();
-        PlayerCharacter.localInstance.SetGizmoMeter(100);
+        PlayerCharacter.localInstance.SetGizmoMeter(PlayerOrAi.gizmoMeterMax);
 
         MinimapController.instance.UpdateSymbols();
         

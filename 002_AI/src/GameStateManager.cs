@@ -1029,7 +1029,7 @@ public class GameStateManager : SingleMonoBehaviour<GameStateManager> {
 
         if (PlayerCharacter.localInstance) {
                 SingleMonoBehaviour<MatchPrologue>.instance?.UpdateTextCountdown("GO!", Color.green, 160);
-                PlayerCharacter.localInstance.SetGizmoMeter(100);
+                PlayerCharacter.localInstance.SetGizmoMeter(PlayerOrAi.gizmoMeterMax);
                 // Initial gizmos are deployed only in a real match, not in hubs, tutorials or home
                 // bases.
                 if (isInActiveMatch) {
