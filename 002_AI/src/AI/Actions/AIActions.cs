@@ -298,7 +298,7 @@ namespace AI.Actions
             int viewId = context.Source.photonView.ViewID;
             var players = PlayerOrAi.all;
             Vector3 bossPosition = context.Source.tr.position;
-            for (int i = 0, num = players.Count; i < num; i++)
+            for (int i = 0, count = players.Count; i < count; i++)
             {
                 PlayerOrAi player = players[i];
                 // Damage is sent to the view owner of each living player on another team.
@@ -753,7 +753,7 @@ namespace AI.Actions
             TurretController targetTurret = null;
             int thisAiId = context.Source.id;
             List<PlayerOrAi> otherGardeners = Pool<List<PlayerOrAi>>.Alloc();
-            for (int i = 0, num = AIManager.allAis.Count; i < num; i++)
+            for (int i = 0, count = AIManager.allAis.Count; i < count; i++)
             {
                 AgentController ai = AIManager.allAis[i];
                 // Other poison gardeners are gathered to decide which agent each damaged turret
@@ -1069,7 +1069,7 @@ namespace AI.Actions
             OneWaySphere oneWaySphere = SingleMonoBehaviour<OneWaySphere>.instance;
             Vector3 selfPosition = context.Source.transform.position;
             float maxPlayerDistanceSq = context.Source.baseStats.scanRange.Squared();
-            for (int i = 0, num = PlayerCharacter.allPlayers.Count; i < num; i++)
+            for (int i = 0, count = PlayerCharacter.allPlayers.Count; i < count; i++)
             {
                 PlayerCharacter player = PlayerCharacter.allPlayers[i];
                 if (player.isGhostOrDead || player.isInvisible)
@@ -1168,7 +1168,7 @@ namespace AI.Actions
             Vector3 thisPosition = context.Source.transform.position;
             float closestDistSq = float.MaxValue;
             PlayerOrAi closestPlayer = null;
-            for (int i = 0, num = players.Count; i < num; i++)
+            for (int i = 0, count = players.Count; i < count; i++)
             {
                 PlayerOrAi player = players[i];
                 // Players may have died or gone invisible since the list was built, so they are
