@@ -101,10 +101,10 @@ public class AccountCreationController : SingleMonoBehaviour<AccountCreationCont
         foreach (Transform child in form)
         {
             Transform formGroup = child.Find("InputComponents/Input");
-            var tmp = formGroup.GetComponent<TMP_InputField>();
-            if (tmp != null)
+            var inputField = formGroup.GetComponent<TMP_InputField>();
+            if (inputField != null)
             {
-                if (tmp.isFocused)
+                if (inputField.isFocused)
                 {
                     indexToSelect = child.GetSiblingIndex();
                 }
