@@ -207,12 +207,10 @@ public class AdManager : SingleMonoBehaviour<AdManager>
         var kindAsString = kind.ToString();
         var ugidAsString = $"{LoginManager.ugid}";
 
-        var temp = new Dictionary<string, string>(){
+        return new Dictionary<string, string>(){
             {"ugid", ugidAsString},
             {"kind", kindAsString }
             };
-
-        return temp;
     }
 
     /// <summary>
