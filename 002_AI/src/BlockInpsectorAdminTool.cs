@@ -60,9 +60,9 @@ public class BlockInpsectorAdminTool : MonoBehaviour
 		PopulateDetails(voxelData);
     }
 
-	private VoxelData GetVoxelData(Vector2 vector2)
+	private VoxelData GetVoxelData(Vector2 screenPosition)
 	{
-		if (Physics.Raycast(SingleMonoBehaviour<CameraManager>.instance.ScreenPointToRay(vector2), out RaycastHit raycastHit))
+		if (Physics.Raycast(SingleMonoBehaviour<CameraManager>.instance.ScreenPointToRay(screenPosition), out RaycastHit raycastHit))
 		{
 			VoxelData voxelData = raycastHit.collider.gameObject.GetComponent<VoxelData>();
 
