@@ -11,14 +11,14 @@ public class ElevationSliderController : SingleMonoBehaviour<ElevationSliderCont
     /// so 6 reads as 4. The camera gets the raw value that was passed in.
     /// </summary>
     public void UE_OnSliderChanged(float val) {
-        float val2 = elevationSlider.value;
+        float sliderValue = elevationSlider.value;
         float increment = 2f;
         
-        val2 = Mathf.Round(val2 / increment) * increment;
+        sliderValue = Mathf.Round(sliderValue / increment) * increment;
 
-        if (elevationSlider.value != val2)
+        if (elevationSlider.value != sliderValue)
         {
-            elevationSlider.value = val2;
+            elevationSlider.value = sliderValue;
         }
         
         SingleMonoBehaviour<CameraManager>.instance?.SetBuildCameraHeight(val);
