@@ -245,10 +245,10 @@ public class KillFeedElement : MonoBehaviour
 
 	internal void TransitionIn(float transTime)
 	{
-		var temp = _components.offset.anchoredPosition;
+		var position = _components.offset.anchoredPosition;
 		// Starts 500 units above and slides down to 0 over the transition time.
-		temp.y = 500.0f;
-		_components.offset.anchoredPosition = temp;
+		position.y = 500.0f;
+		_components.offset.anchoredPosition = position;
 		LeanTween.moveY(_components.offset, 0.0f, transTime);
 	}
 
