@@ -293,9 +293,9 @@ public class MarketplaceController : SingleMonoBehaviour<MarketplaceController>
             if (hasDupes)
             {
                 var allSkRecords = avatarSkus.Where(x => x.package.traits[0].Equals(sku.package.traits[0]));
-                foreach (var s1 in allSkRecords)
+                foreach (var dupeSku in allSkRecords)
                 {
-                    dupeSkus.Add(s1);
+                    dupeSkus.Add(dupeSku);
                 }
             }
         }
