@@ -24,13 +24,13 @@ public class NumberedPaginationButton : PaginationButton {
     /// the number.
     /// </summary>
     public override void SetActive(bool isActive) {
-        var str = label.text.Replace("<u>", "").Replace("</u>", "");
+        var number = label.text.Replace("<u>", "").Replace("</u>", "");
         if (isActive) {
             label.color = ColorManager.colorMap["cyan"];
-            label.SetText($"<u>{str}</u>");
+            label.SetText($"<u>{number}</u>");
         } else {
             label.color = ColorManager.colorMap["white"];
-            label.SetText($"{str}");
+            label.SetText($"{number}");
         }
     }
 }
