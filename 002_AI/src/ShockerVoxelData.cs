@@ -28,29 +28,29 @@ public class ShockerVoxelData : VoxelData {
       if ((bool)c.attachedRigidbody) {
         c.attachedRigidbody.AddForce(normalized * deltaVelocity, ForceMode.VelocityChange);
       }
-      PlayerCharacter component = c.GetComponent<PlayerCharacter>();
-      if ((bool)component) {
+      PlayerCharacter player = c.GetComponent<PlayerCharacter>();
+      if ((bool)player) {
         // The foot spring is switched off for a quarter second so the upward velocity change is
         // not cancelled at once.
-        component.DisableFootSpring(0.25f);
-        if (!Team.IsPhotonPlayerIdFriendlyFire(component.team, byID) &&
-            !component.IsProtectedByFlag(normalized, center)) {
+        player.DisableFootSpring(0.25f);
+        if (!Team.IsPhotonPlayerIdFriendlyFire(player.team, byID) &&
+            !player.IsProtectedByFlag(normalized, center)) {
           // The damage value is far above normal amounts so the hit is meant to kill, with
           // friendly fire and flag protection checked first.
-          component.TakeDamage(Damage.killDamage, lastHitBy, WeaponFamily.none, true, Damage.Type.physical);
+          player.TakeDamage(Damage.killDamage, lastHitBy, WeaponFamily.none, true, Damage.Type.physical);
           // Only the client that destroyed the block shows the floating score, and never for a hit
           // on its own character.
-          if (byID == PhotonNetwork.LocalPlayer.ActorNumber && component.photonView.OwnerActorNr != byID) {
+          if (byID == PhotonNetwork.LocalPlayer.ActorNumber && player.photonView.OwnerActorNr != byID) {
             FloatingText.Create(5000, c.gameObject.transform.position, byID, 1f, 1f, 3f);
           }
         }
       }
-      AiWander component2 = c.GetComponent<AiWander>();
-      if ((bool)component2) component2.TakeDamage(aiDamage, (WeaponId)weaponId);
+      AiWander ai = c.GetComponent<AiWander>();
+      if ((bool)ai) ai.TakeDamage(aiDamage, (WeaponId)weaponId);
       // One bolt is spawned per collider hit and removed after one second.
-      GameObject gameObject = Instantiate(lightningPrefab, center, Quaternion.identity);
-      gameObject.GetComponent<LightningBolt>().target = c.transform;
-      Destroy(gameObject, 1f);
+      GameObject bolt = Instantiate(lightningPrefab, center, Quaternion.identity);
+      bolt.GetComponent<LightningBolt>().target = c.transform;
+      Destroy(bolt, 1f);
     }
   }
 }
