@@ -65,7 +65,7 @@ namespace UnityStandardAssets.CrossPlatformInput
 		public float 											deadZone = 5f;
 
 
-		internal Action<Vector2>								onDrag = delegate (Vector2 vector2) { };
+		internal Action<Vector2>								onDrag = delegate (Vector2 dragDelta) { };
 
 		private Vector2 										dragVel = Vector2.zero;
 
