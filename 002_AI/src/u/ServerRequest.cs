@@ -281,9 +281,9 @@ public class ServerRequest<T>
     /// </summary>
     public void ParseJsonAsync(object bytes) {
         try {
-            var str = Encoding.UTF8.GetString((byte[])bytes);
-            response = typeof(T).IsDefined(typeof(ResponseFastParse)) ? JsonUtility.FromJson<ServerResponse<T>>(str) : 
-                                                                        JsonConvert.DeserializeObject<ServerResponse<T>>(str);
+            var json = Encoding.UTF8.GetString((byte[])bytes);
+            response = typeof(T).IsDefined(typeof(ResponseFastParse)) ? JsonUtility.FromJson<ServerResponse<T>>(json) : 
+                                                                        JsonConvert.DeserializeObject<ServerResponse<T>>(json);
         } catch(Exception e) {
             UGen.LogException(e);
         }
