@@ -436,11 +436,11 @@ public class SocketManager : SingleMonoBehaviour<SocketManager>
         var count = toSend.Length;
         // Header: at least 4 ASCII digits, then the zero byte that the new array already holds.
         // Bodies of 10000 bytes or more use as many digits as needed.
-        var tmp2 = count.ToString("D4");
-        var inorderToSend = new byte[count + tmp2.Length + 1];
-        System.Text.Encoding.ASCII.GetBytes(tmp2, 0, tmp2.Length, inorderToSend, 0); //Forgive me - I was lazy and it has to be written as an ascii string
+        var header = count.ToString("D4");
+        var inorderToSend = new byte[count + header.Length + 1];
+        System.Text.Encoding.ASCII.GetBytes(header, 0, header.Length, inorderToSend, 0); //Forgive me - I was lazy and it has to be written as an ascii string
         for (int i = 0; i < count; i++)
-            inorderToSend[i + tmp2.Length + 1] = toSend[i];
+            inorderToSend[i + header.Length + 1] = toSend[i];
 
         if (usingSSL)
         {
