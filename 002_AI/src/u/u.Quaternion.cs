@@ -762,8 +762,8 @@ namespace u
 			var rotations = cardinalRotations;
 			for (int i = 0; i < cardinalRotationCount; i++)
 			{
-				var str = Dot(q, rotations[i]);
-				if (str >= .9375f || str <= -.9375f) return (byte)i;
+				var dot = Dot(q, rotations[i]);
+				if (dot >= .9375f || dot <= -.9375f) return (byte)i;
 			}
 
 			return 0;
@@ -776,10 +776,10 @@ namespace u
 			var max = 0f;
 			for (int i = 0; i < cardinalRotationCount; i++)
 			{
-				var str = math.abs(Dot(q, rotations[i]));
-				if (str > max)
+				var dot = math.abs(Dot(q, rotations[i]));
+				if (dot > max)
 				{
-					max = str;
+					max = dot;
 					idx = (byte)i;
 				}
 			}
