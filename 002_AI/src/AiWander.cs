@@ -1119,7 +1119,7 @@ public sealed class AiWander : PlayerOrAi, IPunObservable, IHandInteractable, IP
 
         ClosestType closestType = ClosestType.none;//none, player, buff, pickup
 
-        float closestDist = NetworkManager.isTimeTrialOrAi ? float.MaxValue : (float) scanRange;
+        float closestDist = NetworkManager.isTimeTrialOrAi ? float.MaxValue : scanRange;
 
         closest = null;
         bestPosition = Vector3.zero;
