@@ -395,7 +395,7 @@ public class BuildPaletteController : SingleMonoBehaviour<BuildPaletteController
 
             category.HideGroups();
 
-            GameObject newObj = (GameObject)Instantiate(categoryTabPrefab.gameObject);
+            GameObject newObj = Instantiate(categoryTabPrefab.gameObject);
             BuildCategoryTab buildCategoryTab = newObj.GetComponent<BuildCategoryTab>();
             newObj.transform.SetParent(paletteCategoryParent, false);
             newObj.name = blockPalette.name + "Tab";
