@@ -52,11 +52,11 @@ public class BuildToolArrows : MonoBehaviour
         // Calculate transparency of arrow at i
         if (fullOpacityIndex < i || fullOpacityIndex - i >= arrows.Length)
         {
-          alpha = (float)minAlpha;
+          alpha = minAlpha;
         }
         else
         {
-          alpha = ((i - fullOpacityIndex + arrows.Length) % arrows.Length) / (arrows.Length - (float)1);
+          alpha = ((i - fullOpacityIndex + arrows.Length) % arrows.Length) / (arrows.Length - 1f);
           float max = maxAlpha < minAlpha ? minAlpha : maxAlpha;
           alpha = Mathf.Clamp(alpha, minAlpha, max);
         }
