@@ -38,7 +38,7 @@ public class CatalogPageData : ScriptableObject
         for (int i = 0; i < ComponentList.Count; i++)
         {
             string id = CatalogItemDisplay.avatarPrefix + ComponentList[i].id;
-            int playerLevel = (int)(ProgressionDataManager.PlayerLevel);
+            int playerLevel = ProgressionDataManager.PlayerLevel;
             // Players above level 1 get unvisited items marked new once they reach an unlock level
             // above 1. Items that start unlocked are never flagged.
             if(NewAlertManager.GetState(id) != NewAlertState.Visited && playerLevel > 1)
