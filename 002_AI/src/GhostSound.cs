@@ -39,7 +39,7 @@ public class GhostSound : MonoBehaviour
 			{
 				// Once at max pitch, it adds a small sine wobble; the pitch can therefore drift a
 				// little past maxPitch.
-				modifier += PlayerLoopManager.fixedDeltaTime * ((float)Mathf.PI) / 2f;
+				modifier += PlayerLoopManager.fixedDeltaTime * Mathf.PI / 2f;
 				sound.pitch += Mathf.Sin(modifier) * 0.005f;
 			}
 			if (sound.volume < maxVolume)
