@@ -209,7 +209,7 @@ public class HitFeed : SingleMonoBehaviour<HitFeed>
   void ExecuteHit(HitFeedData data)
   {
     // Update queue
-    HitFeedElement feedEntry = (HitFeedElement)hitEntries[0];
+    HitFeedElement feedEntry = hitEntries[0];
     feedEntry.ResetAnim();
     hitEntries.RemoveAt(0);
     hitEntries.Add(feedEntry);
