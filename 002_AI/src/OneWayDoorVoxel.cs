@@ -35,8 +35,8 @@ public class OneWayDoorVoxel : VoxelData {
                 var s = new PathUpdateManager.NodeLinkData {
                     // not one way since first check does not exist
                     oneWay = false,
-                    c0 = (Vector3) transform.position - transform.forward * 2 - Vector3.up * Grid.voxelOrigin,
-                    c1 = (Vector3) transform.position + transform.forward * 2 - Vector3.up * Grid.voxelOrigin,
+                    c0 = transform.position - transform.forward * 2 - Vector3.up * Grid.voxelOrigin,
+                    c1 = transform.position + transform.forward * 2 - Vector3.up * Grid.voxelOrigin,
                 };
                 PathUpdateManager.nodeLinks.Add(s);
             }
