@@ -315,11 +315,11 @@ class SelfieCameraController : SingleWindow<SelfieCameraController>
     {
         foreach (EmoteData uiEmote in _data.emoteData)
         {
-            var gameObject = Instantiate(_prefabs.emotePrefab.gameObject, _components.emoteContainer.transform);
-            var emote      = gameObject.GetComponent<ChatEmoteButton>();
+            var emoteObject = Instantiate(_prefabs.emotePrefab.gameObject, _components.emoteContainer.transform);
+            var emote      = emoteObject.GetComponent<ChatEmoteButton>();
 
             emote.Populate(uiEmote);
-            gameObject.SetActive(true);
+            emoteObject.SetActive(true);
         }
     }
 
