@@ -9,9 +9,9 @@ namespace UI.Generic
 
         internal IconDescriptionPair CreateNewItem()
         {
-            var id = Instantiate(_IconDescriptionButtonPrefab.gameObject, base.transform) as GameObject;
-            id.transform.localScale = _IconDescriptionButtonPrefab.transform.localScale;
-            var iconDescriptionPair = id.GetComponent<IconDescriptionPair>();
+            var itemObject = Instantiate(_IconDescriptionButtonPrefab.gameObject, base.transform);
+            itemObject.transform.localScale = _IconDescriptionButtonPrefab.transform.localScale;
+            var iconDescriptionPair = itemObject.GetComponent<IconDescriptionPair>();
             return iconDescriptionPair;
         }
 
