@@ -388,7 +388,7 @@ namespace u {
             // The search box is 3x2x3 cells after truncation, rotated with the platform, and
             // raised 3 units by the offset below. The 0.25 margins absorb rotation error before
             // the int cast.
-            var extents = new int3((float3)abs(Quat.Mul(rot, new float3(3.25f, 2.25f, 3.25f))));
+            var extents = new int3(abs(Quat.Mul(rot, new float3(3.25f, 2.25f, 3.25f))));
             var offset = (float3)platform.meta.voxelOffset;
             offset.y += 3;
             var rotOffset = Quat.Mul(rot, offset);
