@@ -749,7 +749,7 @@ namespace NewtonVR
 			return Physics.CheckSphere(
 				new Vector3( bounds.center.x, bounds.center.y + bounds.extents.y + 0.25f, bounds.center.z ),
 				0.1875f,
-				16778240,
+				Layer.noPathCubeMask | Layer.kinematicCubeMask,
 				QueryTriggerInteraction.Ignore
 			);
 		}
@@ -762,7 +762,7 @@ namespace NewtonVR
 			IHandInteractable closest = null;
 			float minSqrDist = float.MaxValue;
 			Vector3 point = pc.handPosition;
-			const int grabbableLayerMask = 17118721;
+			const int grabbableLayerMask = Layer.defaultMask | Layer.dynamicCubeMask | Layer.noPathCubeMask | Layer.playerMask | Layer.botMask | Layer.pickupMask | Layer.flagMask | Layer.kinematicCubeMask;
 			int hitCount = Physics.OverlapSphereNonAlloc( point, pc.grabRadius, Geometry.physicsOverlapBuffer, grabbableLayerMask, QueryTriggerInteraction.Collide );
 
 			GameObject closestGo = null;
@@ -803,7 +803,7 @@ namespace NewtonVR
 				if( ( GameStateManager.IsPvPOutpost && !BackyardBrawlMiniGame.SessionIsActive ) || GameStateManager.IsMovementOutpost || GameStateManager.isPreviewMode ) { // If there is no blossom block, see if there is an interactable sights thing  
 
 					RaycastHit hitInfo;
-					const int layerMask = 17114625;
+					const int layerMask = Layer.defaultMask | Layer.dynamicCubeMask | Layer.noPathCubeMask | Layer.botMask | Layer.pickupMask | Layer.flagMask | Layer.kinematicCubeMask;
 					if( Physics.Raycast( transform.position, transform.forward, out hitInfo, pc.sightInspectDistance, layerMask ) ) {
 						if( hitInfo.collider.gameObject.GetComponent<ISightInteractable>() != null ) {
 							closest = hitInfo.collider.gameObject.GetComponent<IHandInteractable>();
