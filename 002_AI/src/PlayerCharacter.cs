@@ -4080,7 +4080,7 @@ public sealed class PlayerCharacter : PlayerOrAi, IPunObservable, IHandInteracta
             float distLast = smoothedTraceDistances[i];
             distLast = Mathf.MoveTowards(distLast, distNext, Time.deltaTime * 8);
             smoothedTraceDistances[i] = distLast;
-            if (Physics.Raycast(handPos, tr, out RaycastHit rayLimit, distLast, 1048576))
+            if (Physics.Raycast(handPos, tr, out RaycastHit rayLimit, distLast, Layer.playspaceBoundMask))
             {
                 var _gfx = SingleMonoBehaviour<PhotonPool>.instance.playerNearBoundaryEffectPrefab;
                 var mesh = _gfx.GetComponent<MeshFilter>().sharedMesh;
