@@ -57,7 +57,7 @@ public partial class LoginManager
             }
         }
 
-        apn(record);
+        ApplyPlayerRecord(record);
         RegisterForceFactorLogin();
         SingleMonoBehaviour<SaveLoadManager>.instance?.LoadLevelsFromServer();   // the browsers' lists, once signed in
         AuthFinished();

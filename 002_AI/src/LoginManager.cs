@@ -1127,7 +1127,7 @@ public partial class LoginManager : SingleMonoBehaviourAuto<LoginManager>
     /// bound to the user's ugid is created so later reads of player do not hit null. Permissions
     /// are replaced only when the response carries an actions list.
     /// </summary>
-    void apn(HTTPResponse http)
+    void ApplyPlayerRecord(HTTPResponse http)
     {
         Server.RefreshPlayer(http);
 

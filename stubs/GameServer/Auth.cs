@@ -98,7 +98,7 @@ namespace GameServer
             return SessionTables(PlayerRecord(fb, p), p).Reply();
         }
 
-        // The sign-in's token counts (PlayerTokens) and daily calendar week of each track (DailyTracks), read by LoginManager.apn.
+        // The sign-in's token counts (PlayerTokens) and daily calendar week of each track (DailyTracks), read by LoginManager.ApplyPlayerRecord.
         Fb SessionTables(Fb fb, PlayerRec p)
         {
             var b = fb.B;

@@ -8,7 +8,7 @@ using static Tests.Meta.M5_Tests;
 
 namespace Tests.Network
 {
-    // The sign-in reply's FlatBuffers tables (PlayerTokens, DailyTracks) reaching the game through LoginManager.apn.
+    // The sign-in reply's FlatBuffers tables (PlayerTokens, DailyTracks) reaching the game through LoginManager.ApplyPlayerRecord.
     public class N4_TablesTests : EngineTest
     {
         readonly GameServer.Server srv = GameServer.Server.Start();
