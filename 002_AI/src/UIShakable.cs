@@ -42,7 +42,7 @@ public class UIShakable : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		if ((Object)SingleMonoBehaviour<CameraManager>.instance != (Object)null)
+		if (SingleMonoBehaviour<CameraManager>.instance != null)
 		{
 			SingleMonoBehaviour<CameraManager>.instance.UnregisterUIShakable(this);
 		}
