@@ -37,6 +37,9 @@ public class SocketManager : SingleMonoBehaviour<SocketManager>
 
     static TcpClient client;
     private static SslStream sslStream;
+    // The read under way on sslStream. The TLS stream can hold decrypted data while the raw socket
+    // shows nothing available, so the receive loop waits on this read, not on the socket.
+    private static System.Threading.Tasks.Task<int> sslRead;
     private static NetworkStream networkStream;
     internal static bool connectionReady = false;
 
@@ -155,6 +158,7 @@ public class SocketManager : SingleMonoBehaviour<SocketManager>
         try
         {
             networkStream  = null;
+            sslRead = null;
             if (sslStream != null)
             {
                 var s = sslStream;
@@ -309,15 +313,18 @@ public class SocketManager : SingleMonoBehaviour<SocketManager>
             try
             {
                 var sleepOnListEmpty = true;
-                if (client.Available > 0)
+                if (usingSSL && sslRead == null)
+                    sslRead = sslStream.ReadAsync(inBuf, currentBufferSize, inBuf.Length - currentBufferSize);
+                if (usingSSL ? sslRead.IsCompleted : client.Available > 0)
                 {
                     if (currentBufferSize <= inBuf.Length)
                     {
                         try
                         {
                             int newRead = usingSSL
-                                ? sslStream.Read(inBuf, currentBufferSize, inBuf.Length - currentBufferSize)
+                                ? sslRead.Result
                                 : networkStream.Read(inBuf, currentBufferSize, inBuf.Length - currentBufferSize);
+                            sslRead = null;
                             currentBufferSize = newRead + currentBufferSize;
                         }
                         catch (Exception)
