@@ -1880,7 +1880,15 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
         --LoginManager.wwwsInFlight;
         UGen.LogWww(www);
 
-	    SubmitLevelResponse res = JsonConvert.DeserializeObject<SubmitLevelResponse>(www.text);
+	    // An empty or non-JSON body, as after a network error, has no errors to log.
+	    SubmitLevelResponse res = default;
+	    try
+	    {
+		    res = JsonConvert.DeserializeObject<SubmitLevelResponse>(www.text);
+	    }
+	    catch (JsonException)
+	    {
+	    }
         Action onComplete;
 	    if (!string.IsNullOrEmpty(www.error))
 	    {
@@ -2076,7 +2084,15 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
         yield return www;
         --LoginManager.wwwsInFlight;
         UGen.LogWww(www);
-	    SubmitLevelResponse res = JsonConvert.DeserializeObject<SubmitLevelResponse>(www.text);
+	    // An empty or non-JSON body, as after a network error, has no errors to log.
+	    SubmitLevelResponse res = default;
+	    try
+	    {
+		    res = JsonConvert.DeserializeObject<SubmitLevelResponse>(www.text);
+	    }
+	    catch (JsonException)
+	    {
+	    }
         Action onComplete;
 	    if (!string.IsNullOrEmpty(www.error))
 	    {

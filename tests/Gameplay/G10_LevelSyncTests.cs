@@ -95,6 +95,11 @@ namespace Tests.Gameplay
                 Level("Tower", 1); Level("Arch", 1); // mine; the second only on this device
                 var errs = Errors();
 
+                UnityEngine.Networking.UnityWebRequest.HostRedirect = "http://127.0.0.1:1"; // no reply and no body: the submit fails, the next may go
+                bool failed = false;
+                slm.SubmitLevel("Tower", null, () => failed = true);
+                Assert.True(Network.N1_Tests.Wait(() => failed));
+                srv.PointGameHere();
                 bool ok = false;
                 slm.SubmitLevel("Tower", () => ok = true, null); // sent, then the level list is fetched again
                 Assert.True(Network.N1_Tests.Wait(() => ok));
@@ -146,7 +151,7 @@ namespace Tests.Gameplay
                 Assert.Equal(new[] { "Arch" }, Shown());
                 Assert.Empty(errs);
             }
-            finally { srv.Stop(); LoginManager.user = default; SaveLoadManager.active = null; SaveLoadManager.remoteLevelData = null; SaveLoadManager.levelRecordCache = new LevelRecord[0]; GameStateManager.gameState = GameState.earlyMenus; }
+            finally { srv.PointGameHere(); srv.Stop(); LoginManager.user = default; SaveLoadManager.active = null; SaveLoadManager.remoteLevelData = null; SaveLoadManager.levelRecordCache = new LevelRecord[0]; GameStateManager.gameState = GameState.earlyMenus; }
         }
     }
 }
