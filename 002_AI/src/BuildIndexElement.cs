@@ -212,7 +212,8 @@ public class BuildIndexElement : IndexElement
             StartCoroutine(SingleMonoBehaviour<SaveLoadManager>.instance.DeleteOrRejectLevel(new LevelId(menuItem.unactivated)));
         }
 
-        // refresh grid
+        // reload the offline levels, then refresh grid
+        SingleWindow<BuildIndexController>.instance.gridView.ViewOfflineLevels();
         SingleWindow<BuildIndexController>.instance.gridView.ForceRefresh();
     }
 

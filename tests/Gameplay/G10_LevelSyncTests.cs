@@ -149,6 +149,8 @@ namespace Tests.Gameplay
                 lock (srv.State) Assert.NotNull(srv.State.Levels.Values.Single(l => l.Title == "Tower").DeletedAt);
                 index.FilterAllQuirks();
                 Assert.Equal(new[] { "Arch" }, Shown());
+                Rows()[0].DeleteLevel(); // only on this device: off the list at once
+                Assert.Empty(Shown());
                 Assert.Empty(errs);
             }
             finally { srv.PointGameHere(); srv.Stop(); LoginManager.user = default; SaveLoadManager.active = null; SaveLoadManager.remoteLevelData = null; SaveLoadManager.levelRecordCache = new LevelRecord[0]; GameStateManager.gameState = GameState.earlyMenus; }
