@@ -140,6 +140,7 @@ public class BuildIndexSelectModal : MonoBehaviour
             StartCoroutine(SingleMonoBehaviour<SaveLoadManager>.instance.DeleteOrRejectLevel(new LevelId(menuItem.unactivated)));
         }
         // Runs as soon as the delete coroutines start, not after they finish.
+        BuildIndexController.instance.gridView.ViewOfflineLevels();
         BuildIndexController.instance.gridView.ForceRefresh();
     }
 }

@@ -77,6 +77,7 @@ namespace Tests.Gameplay
             Assert.Equal(1f, Alpha(wins.confirmDelete));
             wins.confirmDelete.yesButton.onClick.Invoke();
             Assert.False(File.Exists(FileLocations.LevelNameToFilePath("Arch")));
+            Assert.Equal(new[] { "Tower" }, Rows().Select(e => Text(e, "title"))); // off the list at once
             Assert.Equal(0f, Alpha(wins.confirmDelete) + Alpha(wins.selectModal) + Alpha(wins.versionSelect));
             index.FilterAllQuirks();
             Assert.Equal(new[] { "Tower" }, Rows().Select(e => Text(e, "title")));
