@@ -2458,7 +2458,8 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 			if(task.Status == System.Threading.Tasks.TaskStatus.RanToCompletion)
 			{
 				byte[] arcData = task.Result;
-				_rachingGhostArchiveCache[path] = arcData;
+				// The download completes off the Unity thread, so the cache is written back on it.
+				SyncContext.RunOnUnityThread(() => _rachingGhostArchiveCache[path] = arcData);
 				arc = RacingGhostArchive.Deserialize(arcData);
 			}
 			onComplete(arc);
