@@ -162,5 +162,21 @@ namespace Tests.Social
             Assert.True(Wait(() => !Fb($"parties/{epid}/members/{ada.Ugid}").GetValueAsync().Result.Exists));
             Assert.Equal(dpid, P.PartyId);
         }
+
+        [Fact]
+        public void S3_JoinOfGonePartyJoinsNothing()
+        {
+            Rec ada, bob;
+            lock (srv.State) (ada, bob) = (srv.State.CreatePlayer("Ada"), srv.State.CreatePlayer("Bob"));
+            BuildChat(srv, ada);
+            BuildParty();
+            EnterCommons(ada, bob);
+
+            // An invite to a party deleted meanwhile joins nothing and leaves the player free.
+            var join = P.Join(((long)bob.Ugid << 32) + 1);
+            Assert.True(Wait(() => join.IsCompleted));
+            Assert.False(join.IsFaulted);
+            Assert.False(P.PartyExists);
+        }
     }
 }

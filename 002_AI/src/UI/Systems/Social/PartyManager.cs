@@ -174,9 +174,10 @@ namespace UI.Systems.Social
         internal async Task Join(long pid)
         {
             var party = await BellaRenFirebase.GetPartyAsync(pid);
-            // A null party returns early inside HandlePartyCreated, but the loop below would still
-            // dereference it.
+            // A null party, e.g. one deleted since the invite, is not joined.
             HandlePartyCreated(party);
+            if (party == null)
+                return;
 
             foreach (KeyValuePair<int, int> member in party.members)
             {
@@ -360,6 +361,8 @@ namespace UI.Systems.Social
             // Join runs before the accept write so the subscriptions exist when this player's
             // status changes from pending to member.
             await Join(args.pid);
+            if (_party == null)
+                return;
             await BellaRenFirebase.AcceptPartyRequestAsync(args.pid);
 
             base.AcceptRequest(args);
