@@ -5,6 +5,7 @@ using Testing.Pelvidex;
 using TMPro;
 using UI.Systems.Social;
 using UI.Systems.Social.Chat;
+using UI.Systems.Social.Profile;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -177,6 +178,23 @@ namespace Tests.Social
             Assert.True(Wait(() => join.IsCompleted));
             Assert.False(join.IsFaulted);
             Assert.False(P.PartyExists);
+        }
+
+        [Fact]
+        public void S3_FirstInviteWhileOwnProfileLoads()
+        {
+            Rec ada, bob;
+            lock (srv.State) (ada, bob) = (srv.State.CreatePlayer("Ada"), srv.State.CreatePlayer("Bob"));
+            BuildChat(srv, ada);
+            BuildParty();
+            EnterCommons(ada, bob);
+
+            // Between rooms the own profile loads from the database, after the party is made: the first invite still goes out.
+            Photon.Pun.PhotonNetwork.LeaveRoom(); EngineHost.Step();
+            ProfileData.profileDatas.Clear();
+            P.SendRequest(PartyManagerRequestArgs.Create(ada.Ugid, ProfileData.Get(bob.Ugid, "Bob")));
+            Assert.True(Wait(() => P.GetMemberStatus(ada.Ugid) == PStatus.Leader));
+            Assert.True(Wait(() => P.GetMemberStatus(bob.Ugid) == PStatus.Pending));
         }
     }
 }

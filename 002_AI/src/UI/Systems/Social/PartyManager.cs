@@ -328,9 +328,9 @@ namespace UI.Systems.Social
             if (_party == null)
                 return;
 
-            // Only the leader can invite. A freshly created party satisfies this only if the
-            // creator's leader entry has already arrived through HandleMemberAdded.
-            if (GetMemberStatus(LoginManager.ugid) != PlayerPartyMemberStatus.Leader)
+            // Only the leader can invite. LeaderUgid comes from the party snapshot, so a freshly
+            // created party passes before the creator's leader entry arrives through HandleMemberAdded.
+            if (LeaderUgid != LoginManager.ugid)
                 return;
 
             if (_outgoingMemberRequests.ContainsKey(args.profileData.ugid))
