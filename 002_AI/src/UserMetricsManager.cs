@@ -131,12 +131,12 @@ public static class UserMetricsManager {
 
 					if(NetworkManager.soloPlay) {
 						BellaRenAnalytics.SendCohortEvent("EntryInTDMAI", true);
-						BellaRenAnalytics.SendCohortEvent("D0EntryInTDMAI", true);
+						if(LoginManager.IsD0) { BellaRenAnalytics.SendCohortEvent("D0EntryInTDMAI", true); }
 						if(PartyManager.instance.PartyExists) { UGen.GALogEvent("EntryInTDMAIG"); }
 					}
 					else {
 						BellaRenAnalytics.SendCohortEvent("EntryInTDMPVP", true);
-						BellaRenAnalytics.SendCohortEvent("D0EntryInTDMPVP", true);
+						if(LoginManager.IsD0) { BellaRenAnalytics.SendCohortEvent("D0EntryInTDMPVP", true); }
 						if(PartyManager.instance.PartyExists) { UGen.GALogEvent("EntryInTDMPVPG"); }
 					}
 

@@ -74,6 +74,23 @@ namespace Tests.Network
             Assert.True(int.Parse(File.ReadAllText(LoginManager.maxDurationPath)) >= 20);
         }
     
+        // A player who signed up a week ago gets the match events, but none of the first-day cohort's.
+        [Fact]
+        public void N5_ReturningUserSendsNoFirstDayMatchEvents()
+        {
+            PlayerPrefs.SetInt("createdAt", new u.SmallTime(DateTime.Now.Date.AddDays(-7).AddHours(12)));
+            SaveLoadManager.active = new LevelRef("Arena", 0, "q8");
+            Add<u.Server>(); Add<SaveLoadManager>(); Add<ScoreManager>(); N3_Tests.Ui(typeof(NUXManager)); Add<StatisticsManager>();
+            ScoreManager.gameMode = GameMode.death_match;
+            var pc = new GameObject("me"); pc.SetActive(false); PlayerCharacter.localInstance = pc.AddComponent<PlayerCharacter>();
+            PhotonNetwork.ConnectUsingSettings(); EngineHost.Step(); PhotonNetwork.JoinOrCreateRoom("q8", null, null); EngineHost.Step();
+            NetworkManager.SetStartMode(StartMode.timeTrial);
+
+            UserMetricsManager.DestructionStart();
+            Assert.True(Logged("EntryInTDMPVP"));
+            Assert.False(Logged("D0EntryInTDMPVP"));
+        }
+
         [Fact]
         public void N5_IdleEnterAndExitInAMatch()
         {
