@@ -367,11 +367,11 @@ public static class UserMetricsManager {
 									UGen.GALogEventWithCondition("D0tdm_played", LoginManager.IsD0);
 									if(NetworkManager.soloPlay) {
 										UGen.GALogEvent("tdmai_played");
-										UGen.GALogEvent("D0tdmai_played");
+										UGen.GALogEventWithCondition("D0tdmai_played", LoginManager.IsD0);
 									}
 									else {
 										UGen.GALogEvent("tdmpvp_played");
-										UGen.GALogEvent("D0tdmpvp_played");
+										UGen.GALogEventWithCondition("D0tdmpvp_played", LoginManager.IsD0);
 									}
 								}
 								if(!LoginManager.user.meta.TDMNewUserExperienceCompleted()) {

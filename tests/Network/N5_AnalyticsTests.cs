@@ -74,7 +74,7 @@ namespace Tests.Network
             Assert.True(int.Parse(File.ReadAllText(LoginManager.maxDurationPath)) >= 20);
         }
     
-        // A player who signed up a week ago gets the match events, but none of the first-day cohort's.
+        // A player who signed up a week ago gets the match's entry and played events, but none of the first-day cohort's.
         [Fact]
         public void N5_ReturningUserSendsNoFirstDayMatchEvents()
         {
@@ -89,6 +89,10 @@ namespace Tests.Network
             UserMetricsManager.DestructionStart();
             Assert.True(Logged("EntryInTDMPVP"));
             Assert.False(Logged("D0EntryInTDMPVP"));
+            EngineHost.RunFor(5);
+            UserMetricsManager.UserCompletedDestruction(UserMetricsManager.LevelResult.won, 0);
+            Assert.True(Logged("tdmpvp_played"));
+            Assert.False(Logged("D0tdmpvp_played"));
         }
 
         [Fact]
