@@ -340,13 +340,12 @@ internal sealed class NPCManager : SingleMonoBehaviour<NPCManager>
 
 	internal void SyncWithServer()
 	{
-		// Failures are ignored, so definitions stay unset and no retry is made.
+		// No error handler is given, so the request retries a failure itself, as the other
+		// definitions requests do.
 		u.Server.Send("npcs", delegate(GetNpcDefinitionsResponse data)
 		{
 			_data.getNpcDefinitionsResponse = data;
 			RefreshIndicators();
-		}, delegate
-		{
-		}, isBlocking: false);
+		}, null, isBlocking: false);
 	}
 }

@@ -140,6 +140,30 @@ namespace Tests.UI
             }
             finally { srv.Stop(); }
         }
+
+        // The server is out of reach when the character definitions are asked for: the request tries again and they arrive.
+        [Fact]
+        public void U2_NpcDefinitionsArriveAfterAFailedRequest()
+        {
+            var srv = GameServer.Server.Start();
+            var live = UnityEngine.Networking.UnityWebRequest.HostRedirect;
+            try
+            {
+                lock (srv.State) LoginManager.SetToken(srv.State.NewToken(srv.State.CreatePlayer("Zed")), true);
+                SingleMonoBehaviour<NPCManager>.instance = null; SingleMonoBehaviour<SaveLoadManager>.instance = null; SingleMonoBehaviour<u.Server>.instance = null; Add<u.Server>();
+                var mgo = new GameObject("NPCManager"); mgo.SetActive(false);
+                var npcs = mgo.AddComponent<NPCManager>();
+                Set(npcs, "_data", Activator.CreateInstance(typeof(NPCManager).GetField("_data", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).FieldType, true));
+                mgo.SetActive(true);
+                UnityEngine.Networking.UnityWebRequest.HostRedirect = "http://127.0.0.1:1";   // nothing listens: no bytes back
+                LoginManager.wwwsInFlight = 0;
+                npcs.SyncWithServer();
+                Assert.True(Tests.Network.N1_Tests.Wait(() => LoginManager.wwwsInFlight == 0));
+                UnityEngine.Networking.UnityWebRequest.HostRedirect = live;   // the server is back before the next try
+                Assert.True(Tests.Network.N1_Tests.Wait(() => Get<GetNpcDefinitionsResponse>(Part(npcs, "_data"), "getNpcDefinitionsResponse") != null));
+            }
+            finally { UnityEngine.Networking.UnityWebRequest.HostRedirect = live; srv.Stop(); }
+        }
             [Fact]
         public void U2_MinimapTracksPlayersAroundTheLocalOne()
         {
