@@ -33,6 +33,7 @@ namespace Tests.EvviNexLib
             Assert.Equal(1.5f, p3.x); Assert.Equal(-100.25f, p3.y); Assert.True(p3.z > 511f && p3.z < 512f);
             var rq = r.ReadRotation();
             Assert.True(Quaternion.Angle(q, rq) < 1f);
+            Assert.Equal(Mathf.PI / 2, Quaternion.Euler(0, 90, 0).GetPureTurn(), 3); // a quarter turn about Y, in radians
             Assert.Equal(270f, r.ReadEulerAngle(), 0);
             r.AssertUsedUp();
             Assert.True(r.isUsedUp);

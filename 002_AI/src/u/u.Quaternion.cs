@@ -393,7 +393,7 @@ namespace u
 		}
 
 		/// <returns>Radians</returns>
-		public static float GetPureTurn(this Quaternion q) => math.atan(uMath.ClampMag(q.y, 1))
+		public static float GetPureTurn(this Quaternion q) => math.asin(uMath.ClampMag(q.y, 1))
 		                                                      * (q.w >= 0 ? 2 : -2);
 
 		/// <returns>Radians</returns>
