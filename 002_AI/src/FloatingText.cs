@@ -33,9 +33,6 @@ public class FloatingText : MonoBehaviour
 
     public static FloatingText Create(int points, Vector3 target, int playerId, float speedScale = 1.0f, float localScale = 1.0f, float lifeSpan = 3f)
     {
-        if (!RecordingTools.showFloatingText)
-            return null;
-
         // -1 credits no one, -2 credits the local player, and any other id is looked up; points
         // are credited before the popup even if none shows.
         if (playerId != PlayerOrAi.playerIdInvalid)
@@ -44,6 +41,9 @@ public class FloatingText : MonoBehaviour
             if (player)
                 player.AddScore(points);
         }
+
+        if (!RecordingTools.showFloatingText)
+            return null;
 
         // For example, 25 points reads "+25K" in green.
         string pointsText = "+" + points + "K";

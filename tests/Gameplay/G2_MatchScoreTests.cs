@@ -73,6 +73,10 @@ namespace Tests.Gameplay
             ScoreManager.allowShortQM = true;
             Assert.Equal(22f, ScoreManager.GetCurrentMatchDuration());
             ScoreManager.allowShortQM = false;
+            PlayerCharacter.localInstance = pc; RecordingTools.showFloatingText = false; // points are credited with the text turned off too
+            Assert.Null(FloatingText.Create(25, Vector3.zero, -2));
+            RecordingTools.showFloatingText = true; PlayerCharacter.localInstance = null;
+            Assert.Equal(25, pc.stats.destruction);
 
             var bests = new PlayerGameStats();
             foreach (var kills in new[] { 3f, 7f, 5f })
