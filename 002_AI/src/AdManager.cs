@@ -363,6 +363,14 @@ public class AdManager : SingleMonoBehaviour<AdManager>
     private void StartRentalTimer(AdRewardType adRewardType, EndOfMatchReward.Data _data)
     {
         Debug.LogError($"AdManager::StartRentalTimer");
+        // Stopping the old routine fires OnRentalComplete, which restores cached items and resets
+        // currentRental to None, so it runs before the new rental is applied.
+        if (rentalRoutine.Exists())
+        {
+            Debug.LogError($"AdManager::StartRentalTimer, rentalRoutine exists so STOP");
+            rentalRoutine.Stop();
+        }
+
         currentRental = adRewardType;
         rentalEndTime = Time.realtimeSinceStartup + rentalDuration;
 
@@ -375,14 +383,6 @@ public class AdManager : SingleMonoBehaviour<AdManager>
         {
             SingleMonoBehaviourAuto<SalonController>.instance.RentOutfit(_data.rentalOutfit);
             UGen.GALogEvent("RolePlaylPreviewStarted");
-        }
-
-        // Stopping the old routine fires OnRentalComplete, which restores cached items and resets
-        // currentRental to None. That happens after the new rental has already been applied above.
-        if (rentalRoutine.Exists())
-        {
-            Debug.LogError($"AdManager::StartRentalTimer, rentalRoutine exists so STOP");
-            rentalRoutine.Stop();
         }
 
         rentalRoutine = TRoutine.Start(DoRentalTimer()).OnStop(OnRentalComplete);

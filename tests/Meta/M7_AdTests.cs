@@ -53,5 +53,30 @@ namespace Tests.Meta
             Assert.Equal(AdManager.AdRewardType.None, ads.CurrentRentalType);
             Assert.Equal(new[] { a, b, c }, InventoryManager.CurrentGadgetLoadout);
         }
+
+        [Fact]
+        public void M7_ConfirmedRentalReplacesTheRunningOne()
+        {
+            var ads = Add<AdManager>();
+            WindowManager.stack.Clear(); SingleWindow<ModalWindow>.instance = null; SingleModalContent<DialogBox>.instance = null; SingleWindow<LevelUpScreen>.instance = null; SingleMonoBehaviour<GameStateManager>.instance = null;
+            Add<GameStateManager>(); Add<LevelUpScreen>().gameObject.SetActive(false); // the scene's dialog and what closing it touches
+            M2_Tests.Scene<ModalWindow>(m => Set(m, "bottomBar", M2_Tests.Scene<ModalBottomBar>())).gameObject.SetActive(false);
+            var dialog = M2_Tests.Scene<DialogBox>();
+            SetStatic<InventoryManager>("isRenting", false);
+            GadgetRecord a = new GadgetRecord { gadget = "g01001" }, b = new GadgetRecord { gadget = "g01002" }, c = new GadgetRecord { gadget = "g01003" };
+            GadgetRecord first = new GadgetRecord { gadget = "g02001" }, second = new GadgetRecord { gadget = "g02002" };
+            SetStatic<InventoryManager>("currentGadgetLoadout", new[] { a, b, c });
+            ads.TryStartRentalTimer(AdManager.AdRewardType.GadgetRental, new EndOfMatchReward.Data { rentalGadget = first });
+            EngineHost.Step(2);
+            ads.TryStartRentalTimer(AdManager.AdRewardType.GadgetRental, new EndOfMatchReward.Data { rentalGadget = second });
+            Assert.True(dialog.isOpen);
+            dialog.ExecuteOnAccept(); // the player cancels the running rental for the new one
+            Assert.Same(second, InventoryManager.CurrentGadgetLoadout[0]);
+            Assert.Equal(AdManager.AdRewardType.GadgetRental, ads.CurrentRentalType);
+            EngineHost.FrameDeltaTime = 0.25f;
+            EngineHost.RunFor(601);
+            Assert.False(ads.RentalActive);
+            Assert.Equal(new[] { a, b, c }, InventoryManager.CurrentGadgetLoadout); // the own gadget is back
+        }
     }
 }
