@@ -33,7 +33,9 @@ public class BuildToolController : SingleMonoBehaviour<BuildToolController>
     get => m_currentPalette;
     set
     {
-      // Every change remembers the old palette as previousMenu, and that setter closes it.
+      // Every change remembers the old palette as previousMenu, and that setter closes it. Setting
+      // the current palette again (as a rebuild does) is no change, so it is not remembered.
+      if (m_currentPalette == value) return;
       previousMenu = m_currentPalette;
       m_currentPalette = value;
     }

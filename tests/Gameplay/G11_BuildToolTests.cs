@@ -60,5 +60,56 @@ namespace Tests.Gameplay
             Assert.Same(radial.items[0].radial, radial.radialMenu.selectedItem);
             Assert.True(errs.Count == 0, string.Join("\n", errs));
         }
+
+        [Fact]
+        public void G11_PagingAfterARefreshClosesTheFirstPalette()
+        {
+            var red = G11_Tests.MetaOf(VoxelType.blockRed, 5);
+            G11_Tests.Prefabs(VoxelType.blockRed);
+            G11_Tests.BuildScene();
+            var errs = G11_Tests.Errors();
+            SingleMonoBehaviour<UIManager>.instance = null; Add<UIManager>();
+            SingleMonoBehaviour<SaveLoadManager>.instance = null; Add<SaveLoadManager>();
+            LoginManager.user = new UserRecord { ugid = 1, meta = new UserRecord.Meta() };
+            try
+            {
+                // the slice prefab and hub the palettes take from the scene's mobile build tool
+                var slice = EngineHost.CreatePrefab("slice", typeof(RectTransform), typeof(RadialMenuItem), typeof(BuildToolItem));
+                G11_Tests.Fill(slice.GetComponent<BuildToolItem>(), 0);
+                var hubGo = new GameObject("hub"); hubGo.SetActive(false); // shown with the radial menu
+                var hub = hubGo.AddComponent<BuildToolHub>();
+                hub.components = new BuildToolHubComponents { title = new GameObject("t").AddComponent<TMPro.TextMeshProUGUI>(), category = new GameObject("c").AddComponent<TMPro.TextMeshProUGUI>() };
+                var mobile = new GameObject("mobileTool", typeof(RectTransform)); mobile.SetActive(false);
+                var mt = SingleMonoBehaviour<MobileBuildToolController>.instance = mobile.AddComponent<MobileBuildToolController>();
+                mt.prefabs = new BuildToolPrefabs { ItemPrefab = slice }; mt.components = new BuildToolComponents { hubPC = hub };
+                // the radial build tool with two palettes of one block each
+                var palettes = new GameObject("palettes");
+                BuildPalette Palette(string title)
+                {
+                    var p = new GameObject(title, typeof(RectTransform), typeof(RadialMenu), typeof(BuildPalette)).GetComponent<BuildPalette>();
+                    p.title = title; p.metadataList = new List<BuildToolItemMetadata> { red };
+                    p.transform.SetParent(palettes.transform);
+                    return p;
+                }
+                var first = Palette("First"); var second = Palette("Second");
+                SingleMonoBehaviour<BuildToolController>.instance = null;
+                var go = new GameObject("buildToolPC", typeof(RectTransform)); go.SetActive(false);
+                var tool = go.AddComponent<BuildToolController>();
+                tool.components = new BuildToolComponents { palettes = palettes, arrows = new GameObject("arrows"), hubPC = hub };
+                go.SetActive(true);
+                EngineHost.Step(5);
+                Assert.Same(first, tool.currentPalette);
+                tool.Refresh(); // the palettes are rebuilt and the first is current again
+                EngineHost.Step(5);
+                tool.Open();
+                Assert.True(first.gameObject.activeSelf);
+                tool.OpenNextMenu();
+                Assert.Same(second, tool.currentPalette);
+                Assert.True(second.gameObject.activeSelf);
+                Assert.False(first.gameObject.activeSelf); // only the paged-to palette is shown
+                Assert.True(errs.Count == 0, string.Join("\n", errs));
+            }
+            finally { LoginManager.user = default; }
+        }
     }
 }
