@@ -30,9 +30,10 @@ public class CapsulePresentation : SingleWindow<CapsulePresentation>
     yield return new WaitForSeconds(cardDelay);
 
     collectButton.SetActive(true);
-    global::CapsuleRewardsView.instance?.SetupRewards(rewardRecords);
-    // Unlike the lines above, this call has no null check on the view instance.
+    // Unlike the lines above, this call has no null check on the view instance. It runs before the
+    // setup, as the view's OnEnable hides every reward object.
     global::CapsuleRewardsView.instance.EnableCapsuleRewardsView(true);
+    global::CapsuleRewardsView.instance?.SetupRewards(rewardRecords);
   }
 
   /// <summary>

@@ -124,6 +124,25 @@ namespace Tests.Meta
             Assert.True(N(() => TokenRecord.CountAll() == 1));
         }
 
+        // The reward view may come inactive: opening it for a capsule keeps the rewards just set up.
+        [Fact]
+        public void M3_InactiveRewardViewStillShowsTheReward()
+        {
+            M5.SignIn(srv, "Ada"); LoginManager.user.meta = new UserRecord.Meta();
+            SingleWindow<CapsulePresentation>.instance = null; SingleMonoBehaviour<MobileScreenSpace>.instance = null; M6_Tests.SetStatic<CapsuleRewardsView>("m_instance", null);
+            CapsulePresentation pres = null; CapsuleRewardsView rewards = null;
+            EngineHost.Build(() =>
+            {
+                var screen = new GameObject("MobileScreenSpace", typeof(RectTransform)).AddComponent<MobileScreenSpace>();
+                pres = M2.Fill(Child<CapsulePresentation>(screen, "capsules"), 1); rewards = M2.Fill(Child<CapsuleRewardsView>(pres, "rewards"), 1); Set(pres, "capsuleRewardsView", rewards);
+                foreach (var n in rewards.GetComponentsInChildren<TextMeshProUGUI>(true)) if (n.GetComponent<NumberToText>() == null) n.gameObject.AddComponent<NumberToText>();
+            });
+            rewards.gameObject.SetActive(false);
+            pres.PopulatePresentation(new[] { new SpendTokenRecord { kind = "currency.credits", quantity = 25 } });
+            EngineHost.RunFor(1f);
+            Assert.True(rewards.gameObject.activeSelf && Get<GameObject>(rewards, "creditsGameObject").activeSelf);
+        }
+
         [Fact]
         public void M3_EmptySlotOrSpentKindKeepsTheMachineUsable()
         {
