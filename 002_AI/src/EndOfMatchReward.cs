@@ -50,8 +50,8 @@ public class EndOfMatchReward : MonoBehaviour
     }
 
     /// <summary>
-    /// Does nothing for a substitute tile. After a gadget push, purchasePrice reads gadgetRecord,
-    /// so a block reward with a price label set would hit a null record.
+    /// Does nothing for a substitute tile. The price label shows the unlock price of the gadget,
+    /// or of the block for a block reward.
     /// </summary>
     public void UE_ShowRewardDetails()
     {
@@ -71,7 +71,7 @@ public class EndOfMatchReward : MonoBehaviour
 
         if (_components.purchasePrice != null)
         {
-            _components.purchasePrice.text = _data.gadgetRecord.UnlockPriceText;
+            _components.purchasePrice.text = _data.gadgetRecord != null ? _data.gadgetRecord.UnlockPriceText : _data.voxelMetadata.UnlockPriceText;
         }
     }
 

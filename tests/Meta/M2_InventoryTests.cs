@@ -272,6 +272,19 @@ namespace Tests.Meta
             Assert.True(market.IsCurrencyModalOpen && !market.IsPurchaseConfirmModalOpen);
         }
 
+        // An end-of-match part reward's details: the part's card opens and the tile shows the part's price.
+        [Fact]
+        public void M2_EndOfMatchPartRewardShowsItsCardAndPrice()
+        {
+            var (_, card, red) = PartCard("{id:'red',group:'parts',ff_unlock:1,cards_required:5,content:{en:{title:'Red part',desc:'Sturdy'}}}", () => me.BlockCards["red"] = 2);
+            var piece = M5_Tests.Ui<EndOfMatchRewardProgressElement>(p => Set(Get<object>(p, "_components"), "rarityColoredGraphic", p.gameObject.AddComponent<UnityEngine.UI.Image>())); EngineHost.MakePrefab(piece.gameObject);
+            var tile = M5_Tests.Ui<EndOfMatchReward>(r => { Set(Get<object>(r, "_prefabs"), "unlockProgressElement", piece); Set(Get<object>(r, "_components"), "borderGraphic", r.gameObject.AddComponent<UnityEngine.UI.Image>()); });
+            tile.PopulateAsBlockProgressive(red, 2, 5, false, "red");
+            tile.UE_ShowRewardDetails();
+            Assert.True(card.isPushed);
+            Assert.EndsWith("> 50", Get<TMPro.TextMeshProUGUI>(Get<object>(tile, "_components"), "purchasePrice").text); // the part sku's 50 credits
+        }
+
         [Fact]
         public void M2_EndOfMatchGadgetRentalTakesALoadoutSlot()
         {
