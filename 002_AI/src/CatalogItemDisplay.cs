@@ -117,15 +117,15 @@ public class CatalogItemDisplay : MonoBehaviour {
 
     #region Public Methods
     /// <summary>
-    /// When shown, the lock overlay is active only on unlocked tiles, and when hidden only on
-    /// locked ones; the refresh runs first so the overlay state is set last.
+    /// Shown or hidden, the lock overlay is active only on locked tiles; the refresh runs first so
+    /// the overlay state is set last.
     /// </summary>
     public void UE_ShowUnlockLevel(bool show) {
         catalogDisplay.Refresh(this);
         if (unlockLevelDisplay == null) return;
         if (show) {
             unlockLevelDisplay.SetActive(true);
-            lockedOverlay.gameObject.SetActive(IsUnlocked);
+            lockedOverlay.gameObject.SetActive(!IsUnlocked);
         } else {
             unlockLevelDisplay.SetActive(false);
             lockedOverlay.gameObject.SetActive(!IsUnlocked);

@@ -201,6 +201,17 @@ namespace Tests.Meta
             Assert.Equal(new[] { true, false }, marks.Take(2).Select(m => m.State));
         }
 
+        // A selected tile shows its unlock level; the lock stays on the locked item only.
+        [Fact]
+        public void M4_SelectedTileShowsItsUnlockLevelWithItsLock()
+        {
+            Scene();
+            EngineHost.Build(() => { var t = new GameObject("tile", typeof(RectTransform)).AddComponent<CatalogItemDisplay>(); Set(t, "buyButtonBackground", M2_Tests.Fill(t).gameObject.AddComponent<UnityEngine.UI.Image>()); salon.catalogItemPrefab = EngineHost.MakePrefab(t.gameObject); });
+            var display = M2_Tests.Scene<CatalogDisplay>();
+            var locks = new[] { 100, 103 }.Select(id => { var t = CatalogItemDisplay.Create(display.transform, display, null); t.SetData(catalog.GetAllAvatarDataSorted().Single(c => c.id == id)); t.UE_ShowUnlockLevel(true); return Get<CatalogItemLock>(t, "lockedOverlay").gameObject.activeSelf; });
+            Assert.Equal(new[] { false, true }, locks); // level 1 unlocks the basic top; the pants wait for level 50
+        }
+
         AvatarCustomizationController editor; DialogBox dialog; SplashScreen splash; PaperdollBody curvy;
 
         // The avatar editor scene on top of Scene(), opened.
