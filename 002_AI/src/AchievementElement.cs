@@ -396,8 +396,8 @@ internal sealed class AchievementElement : MonoBehaviour
 
     private void ShowReward()
     {
-        // rewardIndex is never reset here, so a second claim on the same element starts at the
-        // index the previous reveal ended on.
+        // rewardIndex starts at 0 for each claim's response and is stepped by
+        // UE_OnDisplayRewardComplete.
         PackageYield packageYield = _data.claimPlayerAchievementRewardsResponse.rewards[_data.rewardIndex];
 
         _components.rewardImage.sprite = MarketplaceController.instance.marketplaceItemData.GetItemIcon(packageYield.kind);
@@ -419,6 +419,7 @@ internal sealed class AchievementElement : MonoBehaviour
                 (ClaimPlayerAchievementRewardsResponse data) =>
                 {
                     _data.claimPlayerAchievementRewardsResponse = data;
+                    _data.rewardIndex = 0;
                     
                     ShowReward();
 

@@ -123,6 +123,10 @@ namespace Tests.Meta
             elements[0].UE_OnDisplayRewardComplete(); elements[0].UE_OnFadeClaimContainerComplete();
             Assert.Equal("3/5", Part<TextMeshProUGUI>(elements[0], "progressLabel").text);   // tier 2 is next
             Assert.False(elements[0].isComplete || Part<GameObject>(elements[0], "claimContainer").activeSelf);
+            ProgressionDataManager.SyncAggregateMetricWithServer(ProgressionMetric.BowlingStrikesPerformed, 2);   // 5 strikes: tier 2 done, claimed on the same element
+            Assert.True(Wait(() => elements[0].isComplete));
+            elements[0].UE_Claim();
+            Assert.True(Wait(() => Part<TextMeshProUGUI>(elements[0], "rewardCountLabel").text == "5"));   // its own reward, the 5 crystals
 
             // quests: the day's two are listed, the story quest waits to be started
             quests.Push();                                                           // opening asks again
