@@ -164,6 +164,7 @@ namespace Tests.UI
             }
             finally { UnityEngine.Networking.UnityWebRequest.HostRedirect = live; srv.Stop(); }
         }
+
             [Fact]
         public void U2_MinimapTracksPlayersAroundTheLocalOne()
         {
