@@ -205,11 +205,12 @@ public class ExplodingTop : PhotonMonoBehaviour, IPunObservable, IPunInstantiate
         else if (state == State.Exploding && Time.time >= explodeTime)
         {
             state = State.None;
-            // Runs on every client so each shows the explosion; only the authority despawns the
-            // object.
+            // Only the authority gets here; it sends the explosion to the other clients before
+            // despawning the object, so each shows it and applies the blast to its own player.
             DoExplosion(true);
             if (hasAuthority)
             {
+                photonView.RPC(nameof(DoExplosion), RpcTarget.Others, false, true);
                 Die();
             }
         }
@@ -252,6 +253,7 @@ public class ExplodingTop : PhotonMonoBehaviour, IPunObservable, IPunInstantiate
         }
     }
 
+    [PunRPC]
     public void DoExplosion(bool dealDamage)
     {
         var pos = tr.position;

@@ -171,6 +171,10 @@ namespace Tests.Gameplay
                 for (int i = 0; i < 14 && t; i++) EngineHost.RunFor(1f); // seeks the spot, then a 3 s fuse
                 Assert.True(t == null);
                 Assert.Equal((80f, 100f), (pc.hp, whirler.hp)); // blown up near the player: the boss out of reach
+                var host = PhotonServer.AddPlayer("host"); // a top of another client's: its owner's explosion reaches this one
+                var other = PhotonServer.InstantiateFor(host, top.name, pc.transform.position + Vector3.forward, Quaternion.identity, new object[] { whirler.id, pc.playerId, 1f });
+                PhotonServer.SendRpc(host, other.GetComponent<PhotonView>(), "DoExplosion", true); EngineHost.Step(2);
+                Assert.Equal(60f, pc.hp); // the blast hits the player here
             }
             finally { Physics.gravity = gravity; }
         }
