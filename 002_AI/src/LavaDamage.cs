@@ -344,14 +344,15 @@ public class LavaDamage : MonoBehaviour
 	private void StartFireFX( GameObject go )
 	{
 		Transform goTransform = go.transform;
-		// Instantiated over the network so that every client sees the fire, then parented so it
-		// follows the voxel.
-		GameObject fxInstance = Photon.Pun.PhotonNetwork.Instantiate( "FX_BlockFire", goTransform.position, Quaternion.identity, 0 );
+		// Made from the pool on this client only, as every client runs this trigger itself, then
+		// parented so it follows the voxel.
+		GameObject fxInstance = PhotonPool.instance.Instantiate( "FX_BlockFire", goTransform.position, Quaternion.identity );
 		if ( fxInstance == null )
 		{
 			return;
 		}
 
+		fxInstance.SetActive( true );
 		fxInstance.transform.SetParent( goTransform );
 
 		ParticleSystem ps = fxInstance.GetComponent<ParticleSystem>();
@@ -370,7 +371,7 @@ public class LavaDamage : MonoBehaviour
 		}
 
 		fxInstance.transform.SetParent( null );
-		Photon.Pun.PhotonNetwork.Destroy( fxInstance );
+		PhotonPool.instance.Destroy( fxInstance );
 	}
 
 	private void ExtinguishVoxel( GameObject go )

@@ -27,12 +27,13 @@ namespace Tests.Gameplay
             rb.position = crate.transform.position = new Vector3(2, 0, 0);
             EngineHost.RunFor(1f);
             Assert.True(burn.enabled);
-            Assert.NotNull(crate.transform.Find("FX_BlockFire"));
+            var fire = crate.transform.Find("FX_BlockFire").gameObject;
+            Assert.Equal(0, fire.GetComponent<PhotonView>().ViewID); // this client's own fire, not a networked copy
             Assert.InRange(crate.currentDurability, 78f, 81f);
             rb.position = crate.transform.position = new Vector3(30, 0, 0);
             EngineHost.RunFor(4f);
             var left = crate.currentDurability; Assert.InRange(left, 18f, 30f);
-            Assert.Null(crate.transform.Find("FX_BlockFire")); // put out
+            Assert.Null(crate.transform.Find("FX_BlockFire")); Assert.False(fire.activeSelf); // put out, back in the pool
             EngineHost.RunFor(1f);
             Assert.Equal(left, crate.currentDurability);
 
@@ -40,7 +41,7 @@ namespace Tests.Gameplay
             G8_Tests.Meta(VoxelType.blockBlue, false, u.VoxelDynamics.kinematic);
             var box = G8_SpecialBlockTests.Placed<VoxelData>(VoxelType.blockBlue, new Vector3(30, 0, 0), 2); var rb2 = box.gameObject.AddComponent<Rigidbody>(); rb2.isKinematic = true;
             foreach (var (x, t) in new[] { (2, 0.5f), (30, 1f), (2, 2.5f) }) { rb2.position = box.transform.position = new Vector3(x, 0, 0); EngineHost.RunFor(t); }
-            Assert.NotNull(box.transform.Find("FX_BlockFire"));
+            Assert.Same(fire, box.transform.Find("FX_BlockFire").gameObject); Assert.True(fire.activeSelf); // the pooled fire reused
 
             // a player walking in catches fire (one hit a second), and burns out 3 s after leaving
             var pc = G8_SpecialBlockTests.Player(new Vector3(-2, 0, 0));
