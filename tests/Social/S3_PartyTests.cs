@@ -167,9 +167,9 @@ namespace Tests.Social
         [Fact]
         public void S3_JoinOfGonePartyJoinsNothing()
         {
-            Rec ada, bob;
-            lock (srv.State) (ada, bob) = (srv.State.CreatePlayer("Ada"), srv.State.CreatePlayer("Bob"));
-            BuildChat(srv, ada);
+            Rec zed, ada, bob;
+            lock (srv.State) (zed, ada, bob) = (srv.State.CreatePlayer("Zed"), srv.State.CreatePlayer("Ada"), srv.State.CreatePlayer("Bob"));
+            var (cm, _, _) = BuildChat(srv, ada);
             BuildParty();
             EnterCommons(ada, bob);
 
@@ -178,6 +178,15 @@ namespace Tests.Social
             Assert.True(Wait(() => join.IsCompleted));
             Assert.False(join.IsFaulted);
             Assert.False(P.PartyExists);
+
+            // Zed, away from the room, disbands just after Ada joins: his removal, still loading his profile, lands after hers.
+            long zpid = ((long)zed.Ugid << 32) + 1; var errs = Tests.Gameplay.G11_Tests.Errors();
+            Fb($"parties/{zpid}/members").UpdateChildrenAsync(new Dictionary<string, object> { { $"{zed.Ugid}", 3 }, { $"{ada.Ugid}", 2 } });
+            join = P.Join(zpid);
+            Assert.True(Wait(() => join.IsCompleted));
+            Fb($"parties/{zpid}").RemoveValueAsync();
+            Assert.True(Wait(() => Lines(cm.GetPartyChat()).Contains("Zed has left the group")));
+            Assert.DoesNotContain(errs, e => e.Contains("PartyManager"));
         }
 
         [Fact]

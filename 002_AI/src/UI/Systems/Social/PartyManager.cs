@@ -792,6 +792,10 @@ namespace UI.Systems.Social
                         
                         HandleMemberRemoved(PartyManagerMemberArgs.Create(p, status));
 
+                        // A profile that loaded late can land after the local player's removal tore the party down.
+                        if (_party == null)
+                            return;
+
                         var requestArgs = PartyManagerRequestArgs.Create(_party.id, p);
                         if (_outgoingMemberRequests.ContainsKey(ugid))
                             HandleOutgoingRequestDeclined(requestArgs);
