@@ -429,6 +429,9 @@ internal sealed class AchievementElement : MonoBehaviour
                     MarketplaceController.instance.RefreshAfterClaim();
                 }, (ErrorMap errorMap) =>
                 {
+                    // A failed claim lets refreshes in again and gives the button back for a retry.
+                    _data.claiming = false;
+                    _components.claimButton.SetActive(true);
                 }, false);
     }
 

@@ -115,6 +115,10 @@ namespace Tests.Meta
             Assert.Equal("33%", Part<TextMeshProUGUI>(achievements, "playProgressLabel").text);   // 1 of 3 play definitions
             Assert.True(Part<GameObject>(elements[0], "claimContainer").activeSelf);
 
+            lock (srv.State) me.ClaimedAchievements.Add("1:1");   // a claim the server refuses gives the button back and lets refreshes in
+            elements[0].UE_Claim();
+            Assert.True(Wait(() => Part<GameObject>(elements[0], "claimButton").activeSelf && !elements[0].isClaimed));
+            lock (srv.State) me.ClaimedAchievements.Remove("1:1");
             long credits; lock (srv.State) credits = me.Credits;
             elements[0].UE_Claim();
             Assert.True(Wait(() => Part<TextMeshProUGUI>(elements[0], "rewardCountLabel").text == "50"));
