@@ -2052,12 +2052,12 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
     IEnumerator UpdateMultipleLevels(int[] levelIDs, string[] tags, string[] feature, Action onSuccess, Action onFailure)
     {
 	    List<int> ids = new List<int>(levelIDs);
-	    // Ids below 1 are dropped. For example, [3, 0, -2, 7] becomes "&id=3&id=7".
+	    // Ids below 1 are dropped. For example, [3, 0, -2, 7] becomes "?id=3&id=7".
 	    ids.RemoveAll((int item) => {return item < 1;});
 		string refinedIDs = "";
 		for(int i = 0; i < ids.Count; i++)
 		{
-			refinedIDs += "&id=" + ids[i];
+			refinedIDs += (i == 0 ? "?id=" : "&id=") + ids[i];
 		}
 
         WWWForm form = new WWWForm();

@@ -311,6 +311,8 @@ namespace Tests.UI
             Row("Castle").Checkbox.isOn = true;
             index.OpenMultiActionModal(); // collects the ticked rows
             Assert.Equal(new[] { "Castle" }, index.SelectedLevelList.Select(l => l.title));
+            SingleMonoBehaviour<SaveLoadManager>.instance.SetMultipleTagsAndFeatures(index.SelectedLevelList.ToArray(), new[] { "ranked" }, new[] { "race" }); // the selection's tags and features, set at once
+            Assert.True(Wait(() => { lock (srv.State) return srv.State.Levels[castle].Tags.Contains("ranked") && srv.State.Levels[castle].Feature.Contains("race"); }));
             index.RejectSelectedLevels();
             Assert.True(Wait(() => { lock (srv.State) return srv.State.Levels[castle].RejectedAt != null; }));
             EngineHost.RunFor(2.6f); // then the list is fetched again
