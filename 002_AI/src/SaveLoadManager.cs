@@ -2861,13 +2861,14 @@ public class SaveLoadManager : SingleMonoBehaviour<SaveLoadManager>
 
                 InventoryManager.GizmoRecordCache = response.gizmos;
 	            
-	            // run build metrics
+	            // run build metrics for the saved gizmo only: the updated record, or for a new gizmo (0)
+	            // the record flagged new above; with no save (-1) they stay cached for the next one
 	            var gizmoRecordsForMetrics = InventoryManager.GizmoRecordCache;
 	            if (gizmoRecordsForMetrics.IsGreaterThanZero())
 	            {
 		            for (int i = 0; i < gizmoRecordsForMetrics.Length; ++i)
 		            {
-			            if (gizmoRecordsForMetrics[i] == null)
+			            if (gizmoRecordsForMetrics[i] == null || (submittedGizmo > 0 ? gizmoRecordsForMetrics[i].id != submittedGizmo : submittedGizmo < 0 || !gizmoRecordsForMetrics[i].IsNewAlert))
 			            {
 				            continue;
 			            }

@@ -56,12 +56,15 @@ namespace Tests.Gameplay
                 var inspector = Hud();
                 var tray = Ui<GizmoLoadoutTray>(1);
                 var slots = Array.ConvertAll(new int[3], _ => Ui<GizmoLoadoutTrayItem>());
+                EngineHost.Build(() => new GameObject("socket").AddComponent<u.SocketManager>()); // the context socket, for the build metrics
+                Assert.True(Network.N1_Tests.Wait(() => srv.IsConnected(me.Ugid)));
                 var errs = Errors();
                 foreach (var n in new[] { 2, 1 }) // two gizmos built and saved in turn: two blocks, then one
                 {
                     SaveLoadManager.active = new LevelRef("gizmo", 0, null, true);
                     ConstructionManager.ResetUnsavedVoxelCount(); // as loading a gizmo does
                     for (int i = 0; i < n; i++) mcc.UE_PaintButtonAction();
+                    if (n == 1) { SaveLoadManager.CollectGizmoBuildMetrics(); SaveLoadManager.CachedBuildMetrics.wheelTypes = 4; } // the second has four kinds of wheel
                     int before = InventoryManager.GizmoRecordCache.Count(g => g.id != 0);
                     SaveLoadManager.instance.SubmitGizmo(0);
                     Assert.True(Network.N1_Tests.Wait(() => InventoryManager.GizmoRecordCache.Count(g => g.id != 0) > before));
@@ -73,6 +76,8 @@ namespace Tests.Gameplay
                     Assert.Equal(2, me.Blocks["r"]);
                 }
                 Assert.Equal(2, red.quantity); // taken from the player's stock here too
+                var wheels = (ProgressionDataManager.GetMetricDefinitionByMetric(ProgressionMetric.GizmosCreated4DifferentWheels)?.id ?? (int)ProgressionMetric.GizmosCreated4DifferentWheels) + ":1:";
+                Assert.True(Network.N1_Tests.Wait(() => { lock (srv.State) return srv.State.ContextLog.Any(l => l.body == wheels + srv.State.Gizmos.Keys.Max()); })); // credited to the gizmo saved, not the first
                 var cache = InventoryManager.GizmoRecordCache;
                 Assert.Equal(2, cache.Length);
                 Assert.Equal(cache.Select(g => g.id), InventoryManager.CurrentGizmoLoadout.Select(g => g.id)); // new gizmos fill the loadout's open slots
@@ -107,7 +112,7 @@ namespace Tests.Gameplay
                 Assert.True(Get<GameObject>(Get<object>(slots[1], "_components"), "addGizmo").activeSelf);
                 Assert.Empty(errs);
             }
-            finally { srv.Stop(); LoginManager.user = default; LoginManager.player = null; InventoryManager.GizmoRecordCache = null; SaveLoadManager.active = null; NetworkManager.startMode = StartMode.overmap; CameraManager.uiCamera = null; }
+            finally { u.SocketManager.Shutdown(); srv.Stop(); LoginManager.user = default; LoginManager.player = null; InventoryManager.GizmoRecordCache = null; SaveLoadManager.active = null; NetworkManager.startMode = StartMode.overmap; CameraManager.uiCamera = null; }
         }
 
         [Fact]
