@@ -724,12 +724,19 @@ public class SalonController : SingleMonoBehaviourAuto<SalonController>
         DialogBox.instance.Open("Discard changes and randomize your avatar?", TogglePresetI, "Yes", null, "");
     }
     
+    void OnLevelChanged(int _) => RefreshCatalogDisplay();
+
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        ProgressionDataManager.onLevelChanged -= OnLevelChanged;
+    }
+
     void Start()
     {
-        // Each lambda is a new delegate, so this removal never matches the earlier subscription,
-        // and a handler is added on every Start.
-        ProgressionDataManager.onLevelChanged -= (_) => { RefreshCatalogDisplay(); };
-        ProgressionDataManager.onLevelChanged += (_) => { RefreshCatalogDisplay(); };
+        // Removing first keeps a single subscription; OnDestroy removes it.
+        ProgressionDataManager.onLevelChanged -= OnLevelChanged;
+        ProgressionDataManager.onLevelChanged += OnLevelChanged;
 
         // if we're not logged in, select a random avatar preset so we don't start with stolen clothes
         if(!LoginManager.user.isActivated)

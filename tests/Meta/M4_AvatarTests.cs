@@ -127,6 +127,11 @@ namespace Tests.Meta
             var o = AvatarCustomizationController.outfitData;
             Assert.Equal(new[] { 102, 100 }, new[] { o.itemIDs[(int)DollParts.Torso], o.itemIDs[(int)DollParts.Pants] }); // bought coat kept, locked pants back to the default
             Assert.Equal(new[] { 2, 3 }, new[] { o.skinColorId, o.hairDyeId });
+
+            // a destroyed salon leaves no level handler behind
+            Object.DestroyImmediate(salon.gameObject);
+            var onLevel = (System.Action<int>)typeof(ProgressionDataManager).GetField("onLevelChanged", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+            Assert.DoesNotContain(onLevel?.GetInvocationList() ?? new System.Delegate[0], d => ReferenceEquals(d.Target, salon));
         }
 
         [Fact]
