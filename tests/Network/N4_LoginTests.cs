@@ -87,6 +87,17 @@ namespace Tests.Network
             lock (srv.State) Assert.Single(srv.State.Identities.Keys.Where(k => k.StartsWith("hash:")));
         }
 
+        [Fact]
+        public void N4_NativeAccountLoginHandsOverTheReply()
+        {
+            Add<u.Server>();
+            var form = new WWWForm(); form.AddField("service", "google"); form.AddField("method", "hash"); form.AddField("create", "true"); form.AddField("hash", "dev-1");
+            Daldatec.HTTPResponse? reply = null;
+            u.Server.NativeAccountLogin(form, r => reply = r);
+            Assert.True(N1_Tests.Wait(() => reply != null));   // the sign-in reply itself, with the user body the sign-in reads
+            lock (srv.State) Assert.Contains("\"ugid\":" + srv.State.Identities["hash:dev-1"], u.ServerFBHelpers.GetN<Daldatec.String>(reply.Value, "user").Value.Value);
+        }
+
         [Theory]
         [InlineData("currentVersionPH", "99.0.0", "new version")]
         [InlineData("serverMaintenance", "1", "Back at")]

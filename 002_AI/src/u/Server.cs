@@ -234,7 +234,7 @@ namespace u
         public static void NativeAccountLogin(WWWForm data, Action<HTTPResponse> successHandler, Action<int, string> errorHandler = null)
         {
             // Login blocks, and it is routed to the auth service through its flag.
-            Send("auth", data, successHandler, errorHandler, ServerFlags.auth, isBlocking: true);
+            Post("auth", data, successHandler, errorHandler, ServerFlags.auth, isBlocking: true);
         }
 
         public static void GoogleLogin(WWWForm data, Action<LoginManager.UserData> successHandler, Action<ErrorMap> errorHandler = null)
